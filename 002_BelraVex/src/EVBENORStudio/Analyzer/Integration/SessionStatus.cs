@@ -1,0 +1,13 @@
+namespace BelraVex.EVBENORStudio.Analyzer.Integration
+{
+    /// <summary>
+    /// Moves only forward: NotStarted, Starting, Running, Finished.
+    /// </summary>
+    public enum SessionStatus
+    {
+        NotStarted,
+        Starting,
+        Running,
+        Finished
+    }
+}

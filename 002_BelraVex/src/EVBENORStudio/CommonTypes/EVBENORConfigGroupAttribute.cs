@@ -1,0 +1,18 @@
+using System;
+
+namespace BelraVex.EVBENORStudio.CommonTypes
+{
+	/// <summary>
+	/// Names the config group of a field; a field can carry only one.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+	internal class EVBENORConfigGroupAttribute
+		: Attribute
+	{
+		public string GroupName { get; private set; }
+		public EVBENORConfigGroupAttribute(string groupName)
+		{
+			GroupName = groupName;
+		}
+	}
+}

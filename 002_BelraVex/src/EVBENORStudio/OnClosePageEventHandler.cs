@@ -1,0 +1,6 @@
+using System;
+
+namespace BelraVex.EVBENORStudio
+{
+    public delegate void OnClosePageEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace BelraVex.EVBENORStudio
+{
+    public delegate void OnOpenPageEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,17 @@
+namespace BelraVex.EVBENORStudio
+{
+	/// <summary>
+	/// Items that stand for one source file.
+	/// </summary>
+	public interface IIndividualFileItem : IProcessableItem
+	{
+		string GetSourceFileName();
+	}
+
+	public interface IProjectContainingItem : IProcessableItem
+	{
+		string GetProjectDir();
+
+		string GetProjectPath();
+	}
+}

@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+{
+  public class EVBENORToolStrip : ToolStrip
+  {
+    /// <summary>
+    /// Lets code outside the class raise ItemClicked, which is protected on ToolStrip.
+    /// </summary>
+    internal void HandleItemClick(ToolStripItemClickedEventArgs e)
+    {
+      base.OnItemClicked(e);
+    }
+  }
+}

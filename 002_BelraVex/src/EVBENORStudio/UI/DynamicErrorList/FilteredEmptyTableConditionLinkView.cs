@@ -1,0 +1,17 @@
+using SourceGrid.Conditions;
+using SourceGrid.Cells.Views;
+
+namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+{
+  /// <summary>
+  /// Applies the given view to cells for which evaluateFunction returns true.
+  /// </summary>
+  public class FilteredEmptyTableConditionLinkView :
+    ConditionView
+  {
+    public FilteredEmptyTableConditionLinkView(IView view, EvaluateFunctionDelegate evaluateFunction)
+      : base(view) {
+        EvaluateFunction = evaluateFunction;
+      }
+  }
+}

@@ -1,0 +1,16 @@
+using SourceGrid.Cells.Views;
+using SourceGrid.Conditions;
+
+namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+{
+  /// <summary>
+  /// Applies the given view to cells for which evaluateFunction returns true.
+  /// </summary>
+  public class FilteredEmptyTableConditionView : ConditionView
+  {
+    public FilteredEmptyTableConditionView(IView view, EvaluateFunctionDelegate evaluateFunction)
+      : base(view) {
+        EvaluateFunction = evaluateFunction;
+      }
+  }
+}

@@ -1,0 +1,20 @@
+using SourceGrid;
+using SourceGrid.Conditions;
+using SourceGrid.Cells.Views;
+using SourceGrid.Cells;
+
+
+namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+{
+  /// <summary>
+  /// Applies the given view to cells for which evaluateFunction returns true.
+  /// </summary>
+  public class SelectedAndRetiredConditionView : ConditionView
+  {
+    public SelectedAndRetiredConditionView(IView view, EvaluateFunctionDelegate evaluateFunction)
+      : base(view)
+    {
+      this.EvaluateFunction = evaluateFunction;
+    }
+  }
+}

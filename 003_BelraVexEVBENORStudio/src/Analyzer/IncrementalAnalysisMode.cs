@@ -1,0 +1,15 @@
+namespace BelraVex.EVBENORStudio.Analyzer
+{
+	/// <summary>
+	/// Modes for running the analyzer incrementally.
+	/// </summary>
+	public enum IncrementalAnalysisMode
+	{
+		NoIncrementalAnalysis,
+		Scan,
+		AppendScan,
+		Analyze,
+		ScanAndAnalyze,
+		Plugin
+	}
+}

@@ -1,0 +1,7 @@
+namespace BelraVex.EVBENORStudio.Analyzer.Integration
+{
+	/// <summary>
+	/// Raised when the analyzer enters a new stage.
+	/// </summary>
+	public delegate void AnalysisStageChangedHandler(object sender, AnalysisStageChangedEventArgs e);
+}

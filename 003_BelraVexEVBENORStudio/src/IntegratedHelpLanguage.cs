@@ -1,0 +1,11 @@
+namespace BelraVex.EVBENORStudio
+{
+	/// <summary>
+	/// Values are explicit, so reordering does not change stored settings.
+	/// </summary>
+	public enum IntegratedHelpLanguage
+	{
+		English = 0,
+		Russian = 1
+	}
+}

@@ -1,0 +1,27 @@
+namespace BelraVex.EVBENORStudio
+{
+	/// <summary>
+	/// Language standard names passed as configuration values.
+	/// </summary>
+	internal static class LanguageStandardsParamCfg
+		{
+			public const string STD_C_90   = "c90";
+			public const string STD_C_99   = "c99";
+			public const string STD_C_11   = "c11";
+			public const string STD_C_17   = "c17";
+			public const string STD_C_20   = "c20";
+
+			public const string STD_CPP_98 = "c++98";
+			public const string STD_CPP_03 = "c++03";
+			public const string STD_CPP_11 = "c++11";
+			public const string STD_CPP_14 = "c++14";
+			public const string STD_CPP_17 = "c++17";
+			public const string STD_CPP_20 = "c++20";
+		}
+
+		internal static class VersionInfo
+		{
+			public const string Current = "7.20.63382.3731";
+			public const string ShortCurrent = "7.20";
+		}
+}

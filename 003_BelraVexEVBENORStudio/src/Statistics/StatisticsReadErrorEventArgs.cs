@@ -1,0 +1,18 @@
+using System;
+
+namespace BelraVex.EVBENORStudio.Statistics
+{
+    /// <summary>
+    /// ErrorMessage stays null until a raiser assigns it.
+    /// </summary>
+    public class StatisticsReadErrorEventArgs : EventArgs
+    {
+        private String m_ErrorMessage;
+
+        public string ErrorMessage
+        {
+            get { return m_ErrorMessage; }
+            set { m_ErrorMessage = value; }
+        }
+    }
+}

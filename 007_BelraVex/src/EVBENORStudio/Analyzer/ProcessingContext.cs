@@ -1,0 +1,17 @@
+using System;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+
+namespace BelraVex.EVBENORStudio.Analyzer
+{
+    class ProcessingContext
+    {
+        /// <summary>
+        /// Unsigned, so a priority is never negative; unset properties default to zero, false and
+        /// the enum's zero value.
+        /// </summary>
+        internal UInt32 Priority { get; set; }
+        internal bool IsIgnoreGlobalConfig { get; set; }
+
+        internal EVBENORRulesConfig.EVBENORConfigType ConfigType { get; set; }
+    }
+}

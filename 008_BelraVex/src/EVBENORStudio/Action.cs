@@ -1,0 +1,7 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// A parameterless callback declared in this namespace.
+    /// </summary>
+    public delegate void Action();
+}

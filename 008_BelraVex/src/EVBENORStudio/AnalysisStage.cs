@@ -1,0 +1,11 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// Stages of an analysis run.
+    /// </summary>
+    public enum AnalysisStage
+    {
+        Intermodular,
+        Analysis,
+    }
+}

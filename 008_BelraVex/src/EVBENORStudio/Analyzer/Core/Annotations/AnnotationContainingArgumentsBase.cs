@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+{
+    public abstract class AnnotationContainingArgumentsBase
+    {
+        public string NamespaceName { get; }
+        public string ClassName { get;}
+        public List<CSharpMethodArgumentAnnotation> Arguments { get; protected set; } 
+        /// <summary>
+        /// A null params array throws here, because its Length is read.
+        /// </summary>
+        public AnnotationContainingArgumentsBase(string namespaceName, string className,
+            params CSharpMethodArgumentAnnotation[] methodArgumentAnnotations)
+        {
+            NamespaceName = namespaceName;
+            ClassName = className;
+            // The list is only sized from the array. Its elements are not copied into it.
+            Arguments = new List<CSharpMethodArgumentAnnotation>(methodArgumentAnnotations.Length);
+        }
+
+        public abstract AnnotationContainingArgumentsBase ShallowCopyWithNewArguments(IEnumerable<CSharpMethodArgumentAnnotation> argumentsAnnotation);
+    }
+}

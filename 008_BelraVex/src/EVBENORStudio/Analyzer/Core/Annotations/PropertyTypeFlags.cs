@@ -1,0 +1,14 @@
+using System;
+
+using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations {
+	/// <summary>
+	/// Only one flag besides None; value 1 matches PropertyFlags.NotLookToSubclass.
+	/// </summary>
+	[Flags]
+	public enum PropertyTypeFlags {
+		None = 0,
+		NotLookToSubclass = 1,
+	}
+}

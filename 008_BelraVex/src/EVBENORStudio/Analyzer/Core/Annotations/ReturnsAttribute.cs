@@ -1,0 +1,18 @@
+using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+using BelraVex.EVBENORStudio.Analyzer.Core.AnnotationSchema;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+{
+    /// <summary>
+    /// Attributes that can be attached to a method's return value in annotations.
+    /// </summary>
+    public enum ReturnsAttribute
+    {
+        AlwaysTaint,
+        NotApplyToChildClass,
+        TransferAnnotationsFromCaller,
+        NotNull,
+        FilePath,
+        SensitiveData
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelraVex.EVBENORStudio.Analyzer.Core
+{
+    /// <summary>
+    /// A configuration result whose paths are resolved against a given root directory.
+    /// </summary>
+    internal interface IPathContainable : IProcessingResult
+    {
+        void ResolvePath(string rootDir);
+    }
+}

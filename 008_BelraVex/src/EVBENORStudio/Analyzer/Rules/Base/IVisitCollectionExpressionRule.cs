@@ -1,0 +1,15 @@
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+{
+	/// <summary>
+	/// Implemented by rules that inspect collection expressions; called once per such node during a
+	/// walk.
+	/// </summary>
+	public interface IVisitCollectionExpressionRule : IRule
+	{
+		void VisitCollectionExpression(SemanticModelAdapter model, VisitInfo visitInfo, CollectionExpressionSyntax node, AnalysisResults results);
+	}
+}

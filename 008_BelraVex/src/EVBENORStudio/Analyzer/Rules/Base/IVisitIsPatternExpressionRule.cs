@@ -1,0 +1,14 @@
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+{
+	/// <summary>
+	/// Implemented by rules that inspect is-pattern expressions; called once per such node.
+	/// </summary>
+	public interface IVisitIsPatternExpressionRule : IRule
+	{
+		void VisitIsPatternExpression(SemanticModelAdapter model, VisitInfo visitInfo, IsPatternExpressionSyntax node, AnalysisResults results);
+	}
+}

@@ -1,0 +1,14 @@
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+{
+	/// <summary>
+	/// Implemented by rules that inspect tuple expressions; called once per such node.
+	/// </summary>
+	public interface IVisitTupleExpressionRule : IRule
+	{
+		void VisitTupleExpression(SemanticModelAdapter model, VisitInfo visitInfo, TupleExpressionSyntax node, AnalysisResults results);
+	}
+}

@@ -1,0 +1,20 @@
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+{
+    /// <summary>
+    /// Rules implementing this receive each XmlProcessingInstructionSyntax node, with the semantic
+    /// model adapter, visit info and results.
+    /// </summary>
+    public interface IVisitXmlProcessingInstructionRule : IRule
+    {
+        void VisitXmlProcessingInstruction(
+            SemanticModelAdapter model,
+            VisitInfo visitInfo,
+            XmlProcessingInstructionSyntax node,
+            AnalysisResults results);
+    }
+}

@@ -1,0 +1,20 @@
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+{
+    /// <summary>
+    /// Rules implementing this receive each XmlTextAttributeSyntax node, with the semantic model
+    /// adapter, visit info and results.
+    /// </summary>
+    public interface IVisitXmlTextAttributeRule : IRule
+    {
+        void VisitXmlTextAttribute(
+            SemanticModelAdapter model,
+            VisitInfo visitInfo,
+            XmlTextAttributeSyntax node,
+            AnalysisResults results);
+    }
+}

@@ -1,0 +1,64 @@
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Operations;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.EVBENORStudio.CommonTypes;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules
+{
+    public class V3075CSharpRule : ISingleErrorCodeRule, IVisitPrefixUnaryExpressionRule
+    {
+        public AnalyzerType AnalyzerType { get; } = AnalyzerType.General;
+        public string ErrorCode { get; } = "V3075";
+        public uint Level { get; set; } = 2;
+        public uint CWEId => 0;
+
+        public uint lowLevel = 3;
+
+        public void VisitPrefixUnaryExpression(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo,
+            PrefixUnaryExpressionSyntax node, AnalysisResults results)
+        {
+            if (ApplyRule(model, node))
+            {
+                results.AppendError(this, node, 
+                    string.Format(AnalyzerResources.V3075Message, node.OperatorToken), 
+                    string.Format(AnalyzerResources.V3075VerboseMessage, 
+                        node.OperatorToken, node.GetNormalizedText()), Level);
+            }
+        }
+
+        /// <summary>
+        /// Reports a prefix operator applied directly to the same operator, with parentheses in
+        /// between ignored. For example "--x", "!!x" or "-(-x)".
+        /// </summary>
+        private bool ApplyRule(SemanticModelAdapter model, PrefixUnaryExpressionSyntax node)
+        {
+            var operand = node.Operand.SkipParenthesize();
+            var outerUnary = node;
+            var innerUnary = operand;
+            if(outerUnary.Kind() == innerUnary.Kind())
+            {
+                // For "!!", a null or reference operand type means no report. Value-type cases are
+                // still reported, but with Level raised to lowLevel.
+                if(innerUnary.IsKind(SyntaxKind.LogicalNotExpression))
+                {
+                    var unaryExpr = innerUnary.SkipParenthesize() as PrefixUnaryExpressionSyntax;
+                    if(unaryExpr is null)
+                        return false;
+                    var operandType = model.GetTypeSymbol(unaryExpr.Operand);
+                    if(operandType is null || operandType.IsReferenceType)
+                        return false;
+                    // Level is an instance property that is overwritten here and never reset, so
+                    // later reports from this rule instance keep the value 3.
+                    Level = lowLevel;
+                }
+
+                return true;
+            }
+            return false;
+        }
+    }
+}

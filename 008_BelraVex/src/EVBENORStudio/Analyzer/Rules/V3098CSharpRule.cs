@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.EVBENORStudio.Analyzer.Misc;
+using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.EVBENORStudio.CommonTypes;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules
+{
+  public class V3098CSharpRule : ISingleErrorCodeRule, IVisitDoStatementRule
+  {
+    public const string errorCode = "V3098";
+
+    public AnalyzerType AnalyzerType => AnalyzerType.General;
+
+    public string ErrorCode => errorCode;
+
+    public uint Level => 1;
+
+    public uint CWEId => 670;
+
+    public void VisitDoStatement(
+      SemanticModelAdapter model,
+      VisitInfo visitInfo,
+      DoStatementSyntax node,
+      AnalysisResults results)
+    {
+      Optional<object> constantValue = model.GetConstantValue((SyntaxNode) node.Condition);
+      // Only a condition whose constant value prints as false counts, so the body runs exactly
+      // once and a continue jumps to that false check, acting like a break.
+      if (!constantValue.HasValue || constantValue.Value.ToString() != false.ToString())
+        return;
+      // Descent stops at nested loops, because a continue inside one of them targets that inner
+      // loop, not this do statement.
+      SyntaxNode syntaxNode = ((SyntaxNode) node.Statement).DescendantNodesAndSelf((Func<SyntaxNode, bool>) (a =>
+        !(a is CommonForEachStatementSyntax) && !(a is ForStatementSyntax) && !(a is DoStatementSyntax) && !(a is WhileStatementSyntax)), false).FirstOrDefault<SyntaxNode>((Func<SyntaxNode, bool>) (a => a.IsKind(SyntaxKind.ContinueStatement)));
+      if (syntaxNode == null)
+        return;
+      // Both the continue and the condition lines are reported, so the warning links the jump to
+      // the check it lands on.
+      results.AppendError((IRuleInfo) this, (IEnumerable<int>) new int[2]
+      {
+        syntaxNode.GetLineNumber(),
+        ((SyntaxNode) node.Condition).GetLineNumber()
+      }, AnalyzerResources.V3098Message, "", new uint?(), new uint?(), "");
+    }
+  }
+}

@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.EVBENORStudio.Core.VirtualValues;
+
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.EVBENORStudio.Rules.Base;
+
+namespace BelraVex.EVBENORStudio.Analyzer.Rules
+{
+    /// <summary>
+    /// Flags outside data that reaches a server-side request target without SSRF sanitization. Most
+    /// of the flow tracking is in TaintRuleBase. This class supplies the target kind, the sanitizer
+    /// check and the messages.
+    /// </summary>
+    public sealed class V5618CSharpRule : TaintRuleBase, ISASTRuleInfo
+    {
+        public IEnumerable<string> SASTIds
+            => new[] 
+            { 
+                AnalysisResults.GetOWASPId(5, 2, 6), 
+                AnalysisResults.GetOWASPId(12, 6, 1)
+            };
+
+        public override string ErrorCode => "V5618";
+
+        public override uint Level => 1;
+
+        public override uint CWEId => 918;
+
+        public override AnalyzerType AnalyzerType => AnalyzerType.OWASP;
+
+        /// <summary>
+        /// The CWE is the same whatever the infector or call site, so all overloads and messages
+        /// report 918.
+        /// </summary>
+        protected override uint GetCWEId(
+            ExpressionSyntax infector,
+            SemanticModelAdapter model,
+            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo = default,
+            ExpressionSyntax previousInfector = null) => CWEId;
+
+        protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cwe)
+            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618Message,
+                                             verboseMessage: AnalyzerResources.V5618MessageVerbose,
+                                             infectorStr);
+
+        protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithInfector(
+            string methodKindStr, string indexNumberAsString, string infectorStr, uint cweId) 
+            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterprocedural,
+                                             verboseMessage: AnalyzerResources.V5618MessageInterproceduralVerbose,
+                                             methodKindStr, indexNumberAsString, infectorStr);
+
+        /// <summary>
+        /// With no infector string, the short interprocedural message is used for both fields, and
+        /// there is no infector argument to format.
+        /// </summary>
+        protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithoutInfector(
+            string methodKindStr, string indexNumberAsString, uint cweId) 
+            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterprocedural,
+                                             verboseMessage: AnalyzerResources.V5618MessageInterprocedural,
+                                             methodKindStr, indexNumberAsString);
+
+        protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithInfector(
+            ExpressionSyntax property, string infectorStr) 
+            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterproceduralProperty,
+                                             verboseMessage: AnalyzerResources.V5618MessageInterproceduralPropertyVerbose,
+                                             infectorStr);
+
+        /// <summary>
+        /// Only the short message is set here, so there is no verbose text or infector to format.
+        /// </summary>
+        protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithoutInfector(
+            ExpressionSyntax property) 
+            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterproceduralProperty);
+
+        protected override UtilizationEventType GetAttackTargetUtilizationEventType() =>
+            UtilizationEventType.SSRFTarget;
+
+        protected override string GetDefaultMessage(uint cweId) =>
+            AnalyzerResources.V5618Message;
+
+        protected override string GetFormatMessageForVariable(uint cweId) =>
+            AnalyzerResources.V5618MessageVariableVerbose;
+
+        protected override bool IsArgAttackTarget(CSharpMethodArgumentAnnotation annotation) =>
+            annotation.SSRFTarget;
+
+        protected override bool IsPropertyAttackTarget(CSharpPropertyAnnotation annotation) =>
+            annotation.SSRFTarget;
+
+        /// <summary>
+        /// Only SSRF sanitization clears a value for this rule. Sanitization of other kinds still
+        /// leaves it flagged.
+        /// </summary>
+        protected override bool IsValueSanitized(TaintAnnotation annotation) =>
+            annotation.IsSanitized(SanitizationType.SSRF);
+
+        protected override bool CheckExceptionsBeforeAppendError(
+            ExpressionSyntax infector,
+            SyntaxNode infectionSource,
+            SemanticModelAdapter model,
+            VisitInfoContainer container,
+            AnalysisResults results,
+            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo)
+        {
+            // A value whose taint source is a parameter of the method is not reported by this
+            // rule. Every other source goes on to the base class checks.
+            if (infectionSource.IsKind(SyntaxKind.Parameter))
+                return true;
+
+            return base.CheckExceptionsBeforeAppendError(
+                infector, infectionSource, model, container,
+                results, interprocInfo);
+        }
+    }
+}

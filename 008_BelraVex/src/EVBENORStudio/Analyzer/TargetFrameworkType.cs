@@ -1,0 +1,14 @@
+namespace BelraVex.EVBENORStudio.Analyzer
+{
+    /// <summary>
+    /// Target framework family of a .NET project.
+    /// </summary>
+    internal enum TargetFrameworkType
+    {
+        Unknown,
+        NETFramework,
+        NETCore,
+        NETStandard,
+        NET
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using CommandLine;
+
+using BelraVex.EVBENORStudio.Analyzer;
+using BelraVex.EVBENORStudio.CommonTypes;
+
+namespace BelraVex.EVBENORStudio
+{
+	/// <summary>
+	/// Arguments of the main analysis mode; every option is optional, so checking which
+	/// combinations make sense happens elsewhere.
+	/// </summary>
+	sealed class AnalyzerArguments : CommandLineArguments<AnalysisRunState>
+	{
+		/// <summary>
+		/// The numeric values are explicit; NoSuppression is 0, so it is also the default enum
+		/// value and matches the option default.
+		/// </summary>
+		public enum SuppressAllSwitches
+		{
+			NoSuppression = 0,
+			AnalyzeAndSuppress = 1,
+			SuppressOnly = 2,
+			FilterFromSuppress = 3,
+		}
+
+		[Option('t', "target", Required = false, HelpText = "Solution (.sln) or project (.csproj/.vcxproj) path to run analysis on.")]
+		public string FilePath { get; set; }
+
+		/// <summary>
+		/// This list file is an alternative to a solution or project target; the -D and -R options
+		/// only take effect together with it.
+		/// </summary>
+		[Option('f', "sourceFiles", Required = false, HelpText = "Path to a plaintext file with a list of source files that will be analyzed, each file path on a separate line. Relative and absolute paths are supported. This mode generates compile dependencies cache when analyzing C and C++ files, the location of the cache can be controlled with the '-D' flag.")]
+		public string SourceFilesPath { get; set; }
+
+		/// <summary>
+		/// In the SuppressOnly and FilterFromSuppress modes this path names an existing input
+		/// report rather than a file to write.
+		/// </summary>
+		[Option('o', "output", Required = false, HelpText = "Path to output file.")]
+		public string PlogPath { get; set; }
+
+		[Option('p', "platform", Required = false, HelpText = "Project's build platform to analyze.")]
+		public string Platform { get; set; }
+
+		[Option('c', "configuration", Required = false, HelpText = "Project's build configuration to analyze.")]
+		public string Configuration { get; set; }
+
+		/// <summary>
+		/// Shares the short name 's' with CredentialsArguments.Settings; the two never clash
+		/// because they belong to different argument classes.
+		/// </summary>
+		[Option('s', "settings", Required = false, HelpText = "Path to the EVBENOR-Studio settings file.")]
+		public string SettingsPath { get; set; }
+
+		[Option('r', "progress", Required = false, DefaultValue = false, HelpText = "Log progress to stdout.")]
+		public bool Progress { get; set; }
+
+		[Option('a', "suppressAll", Required = false, DefaultValue = SuppressAllSwitches.NoSuppression, HelpText = "Add all non-suppressed messages to suppress files of corresponding projects or a specified suppress file (through the '-u' flag). Possible parameters are: [AnalyzeAndSuppress] - run analysis and suppress all newly found messages afterwards. The output log file will contain only newly found (for current analysis run) issues. [SuppressOnly] - suppress messages in existing report file without starting analysis. Use '-o' parameter to specify the input report (.plog, .json or unparsed output). [FilterFromSuppress] - filter messages in existing report file without starting analysis. Use the '-o' option to specify the input report (.plog, .json or unparsed output).")]
+		public SuppressAllSwitches SuppressAllMessages { get; set; }
+
+		[Option('e', "sourceTreeRoot", Required = false, HelpText = "The root of a source tree. EVBENOR-Studio will use this value to generate relative paths in its messages. Setting this option will override the SourceTreeRoot value in EVBENOR-Studio settings.")]
+		public string SourceTreeRoot { get; set; }
+
+		[Option('i', "incremental", Required = false, DefaultValue = IncrementalAnalysisMode.NoIncrementalAnalysis, HelpText = "Use incremental analysis mode. Possible parameters are: [Scan] - scan dependencies to determine source files for incremental analysis (analysis will not be started, should be used before building the target). Information from previous scans will be discarded; [AppendScan] - scan and accumulate information about source files for the analysis with previous scans; [Analyze] - run the incremental analysis on the target (should be used after running the Analyzer with '-i Scan'); [ScanAndAnalyze] - scan dependencies to determine source files for incremental analysis and run the analysis (should be used before building the target)")]
+		public IncrementalAnalysisMode IncrementalAnalysisMode { get; set; }
+
+		/// <summary>
+		/// Split on '|' rather than ';' because MSBuild property values may themselves contain
+		/// semicolons; each item has the form Name=Value, e.g. "WarningLevel=2|OutDir=bin\\Debug"
+		/// gives two items.
+		/// </summary>
+		[OptionList('m', "msBuildProperties", Required = false, Separator = '|', HelpText = "Set or override the specified MSBuild project-level properties. Use a vertical bar (|) to separate multiple properties: --msBuildProperties WarningLevel=2|OutDir=bin\\Debug")]
+		public List<string> MSBuildProperties { get; set; }
+
+		/// <summary>
+		/// Split on ';', so "DEF1;DEF2" becomes the two defines DEF1 and DEF2.
+		/// </summary>
+		[OptionList('x', "excludeDefines", Required = false, Separator = ';', HelpText = "A list of defines which will be excluded from analyzed projects (C# projects only). Use a semicolon to separate multiple defines: --excludeDefines \"DEF1;DEF2\"")]
+		public IEnumerable<string> ExcludeDefines { get; set; }
+
+		[OptionList('d', "appendDefines", Required = false, Separator = ';', HelpText = "A list of defines which will be appended to analyzed projects (C# projects only). Use a semicolon to separate multiple defines: --appendDefines \"DEF1;DEF2\"")]
+		public IEnumerable<string> AppendDefines { get; set; }
+
+		/// <summary>
+		/// Select and exclude lists are both split on ';' and hold project names taken from the
+		/// analysis target.
+		/// </summary>
+		[OptionList('S', "selectProjects", Required = false, Separator = ';', HelpText = "Allows to specify for analysis individual projects from analyzer's target.")]
+		public IEnumerable<string> SelectedProjects { get; set; }
+
+		[OptionList('E', "excludeProjects", Required = false, Separator = ';', HelpText = "Allows to exclude from analysis individual projects from analyzer's target.")]
+		public IEnumerable<string> ExcludedProjects { get; set; }
+
+		[Option('C', "rulesConfig", Required = false, HelpText = "Path to the diagnostic configuration file (.pvsconfig)")]
+		public string EVBENORRulesConfigPath { get; set; }
+
+		[Option('D', "dependencyRoot", Required = false, HelpText = "An optional path to directory that will be used to store all dependency caches. Use this option together with the --sourceFiles (-f) argument.")]
+		public string DependencyCachesRoot { get; set; }
+
+		[Option('R', "dependencyCacheSourcesRoot", Required = false, HelpText = "An optional path to directory that will be used as a root directory to generate relative paths in dependency caches. Use this option together with the --sourceFiles (-f) argument.")]
+		public string DependencyCacheSourcesRoot { get; set; }
+		/// <summary>
+		/// The options below are documented as internal use only and have no public contract.
+		/// </summary>
+		[Option("pipe", Required = false, HelpText = "Internal use only.")]
+		public string PipeName { get; set; }
+
+		[Option('w', "writeToStdout", Required = false, HelpText = "Internal use only.")]
+		public bool WriteToStdout { get; set; }
+
+		[Option("version", Required = false, HelpText = "Internal use only.")]
+		public bool GetVersion { get; set; }
+
+		[Option("benchmark", Required = false, HelpText = "Internal use only.")]
+		public bool Benchmark { get; set; }
+
+		[Option('q', "sonarqubedata", Required = false, DefaultValue = false, HelpText = "Internal use only.")]
+		public bool SonarQubeData { get; set; }
+
+		[Option("logCompilerErrors", Required = false, HelpText = "Internal use only.")]
+		public bool LogCompilerErrors { get; set; }
+
+		[Option("parseSolutionMode", Required = false, HelpText = "Internal use only.")]
+		public bool ParseSolutionMode { get; set; }
+
+		[Option("parseProjectsMode", Required = false, HelpText = "Internal use only.")]
+		public bool ParseProjectsMode { get; set; }
+
+		[Option('g', "ignoreGlobalRulesConfig", Required = false, HelpText = "Disable loading global pvsconfig (located in %APPDATA%/EVBENOR-Studio).")]
+		public bool IgnoreGlobalEvbenorConfig { get; set; }
+
+		/// <summary>
+		/// Shares 'u' with CredentialsArguments.Username; these are separate classes, so the two do
+		/// not conflict.
+		/// </summary>
+		[Option('u', "useSuppressFile", Required = false, HelpText = "Path to suppress file to use.")]
+		public string SuppressFilePath { get; set; }
+
+		[Option('h', "disableLicenseExpirationCheck", Required = false, HelpText = "Resets return code and disables license expiration warning when the license is about to expire.")]
+		public bool DisableLicenseExpirationCheck { get; set; }
+
+		protected override string GetUtilityReturnValuesDescription()
+		{
+			return Resources.CommandLineUtilityReturnValuesDescription;
+		}
+
+		protected override string GetAdditionalOptionsDescription()
+		{
+			// The main help is followed by the additional working modes section, so the
+			// credentials verb appears in the same usage output.
+			return Resources.AdditionalWorkingModesDescription + AdditionalWorkingModesParser.GetOptionsDescriprion();
+		}
+	}
+}

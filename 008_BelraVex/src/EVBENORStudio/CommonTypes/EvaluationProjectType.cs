@@ -1,0 +1,12 @@
+namespace BelraVex.EVBENORStudio.CommonTypes
+{
+	public enum EvaluationProjectType
+	{
+		/// <summary>
+		/// Vcxproj is first, so default(EvaluationProjectType) is Vcxproj.
+		/// </summary>
+		Vcxproj,
+		Csproj,
+		Unsupported
+	}
+}

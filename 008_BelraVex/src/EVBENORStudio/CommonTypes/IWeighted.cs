@@ -1,0 +1,10 @@
+namespace BelraVex.EVBENORStudio.CommonTypes
+{
+	public interface IWeighted
+	{
+		/// <summary>
+		/// Weight is uint, so it is never negative.
+		/// </summary>
+		uint Weight { get; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace BelraVex.EVBENORStudio.CommonTypes
+{
+	internal enum OSFamily
+	{
+		/// <summary>
+		/// Windows is first, so default(OSFamily) is Windows.
+		/// </summary>
+		Windows,
+		Linux,
+		OSX
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+	/// <summary>
+	/// Bit flags; values may be combined.
+	/// </summary>
+	[Flags]
+	public enum AdditionalAnnotationInfo
+	{
+		None = 0,
+		TaintUtilization = 1 << 0,
+		NullStateDependentOrMerge = 1 << 1,
+		NullStateDependentAndMerge = 1 << 2
+	}
+}

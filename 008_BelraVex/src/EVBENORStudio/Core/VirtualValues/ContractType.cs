@@ -1,0 +1,15 @@
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    public enum ContractType
+    {
+        /// <summary>
+        /// Undefined is the first member, so default(ContractType) is Undefined.
+        /// </summary>
+        Undefined,
+        Expression,
+        OwnerNotNull,
+        Invocation,
+        Explicit,
+        Throw
+    }
+}

@@ -1,0 +1,12 @@
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    public interface IBooleanVirtualValue : IVirtualValue
+    {
+        bool Value { get; }
+
+        /// <summary>
+        /// Returns the concrete BooleanVirtualValue type rather than IBooleanVirtualValue.
+        /// </summary>
+        BooleanVirtualValue CopyAsDefault();
+    }
+}

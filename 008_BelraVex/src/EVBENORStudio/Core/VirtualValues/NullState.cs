@@ -1,0 +1,13 @@
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    public enum NullState
+    {
+        /// <summary>
+        /// Unknown is first, so default(NullState) is Unknown.
+        /// </summary>
+        Unknown,
+        NotNull,
+        Null,
+        PotentialNull
+    }
+}

@@ -1,0 +1,15 @@
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    public enum ObjectTypeInfo
+    {
+        /// <summary>
+        /// IsType is first, so default(ObjectTypeInfo) is IsType, not Unknown.
+        /// </summary>
+        IsType,
+        Possible,
+        Unknown,
+        Empty,
+        PossibleNot,
+        NotType
+    }
+}

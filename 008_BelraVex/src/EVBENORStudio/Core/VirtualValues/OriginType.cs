@@ -1,0 +1,22 @@
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    public enum OriginType
+    {
+        /// <summary>
+        /// Undefined is first, so default(OriginType) is Undefined.
+        /// </summary>
+        Undefined,
+        Local,
+        Parameter,
+        Field,
+        Property,
+        Invocation,
+        WeakReferenceTarget,
+        HasToBeUsed,
+        DefaultNullValue,
+        AsCast,
+        TaintedObject,
+        BoolToReferenceRelation,
+        SensitiveData
+    }
+}

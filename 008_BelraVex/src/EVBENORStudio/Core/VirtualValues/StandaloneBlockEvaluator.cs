@@ -1,0 +1,18 @@
+using Microsoft.CodeAnalysis;
+using BelraVex.EVBENORStudio.Analyzer.Core;
+using System.Threading;
+
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    /// <summary>
+    /// Concrete evaluator that only passes its arguments to the base, including the optional seed
+    /// values.
+    /// </summary>
+    public class StandaloneBlockEvaluator : BlockVirtualValuesEvaluator
+    {
+        public StandaloneBlockEvaluator(SemanticModelAdapter model, SyntaxNode block, CancellationToken cancellationToken, VirtualValuesContainer seedContainer = null)
+            : base(model, block, cancellationToken, seedContainer)
+        {
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    /// <summary>
+    /// A string variable bound to a syntax node. Its hash is an identity that every clone keeps.
+    /// </summary>
+    public class StringVariable : IVirtualVariable
+    {
+        public SyntaxNode Node {
+            get;
+            private set;
+        }
+        public ExpressionSyntax Owner { get; private set; }
+        public StringVirtualValue Value {
+            get;
+            private set;
+        }
+        public bool IsConstant { get; private set; }
+        public long Hash { get; private set; }
+
+        public StringVariable(SyntaxNode node, ExpressionSyntax owner, StringVirtualValue value)
+            : this(node, owner, value, false)
+        {
+
+        }
+
+        public StringVariable(SyntaxNode node, ExpressionSyntax owner, StringVirtualValue value, bool isConstant)
+            : this(node, owner, value, isConstant, VirtualValueHashEvaluator.GetNextHash())
+        {
+
+        }
+
+        /// <summary>
+        /// The node is stored without parentheses and casts. The hash is taken as given so clones
+        /// can share it.
+        /// </summary>
+        public StringVariable(SyntaxNode node, ExpressionSyntax owner, StringVirtualValue value, bool isConstant, long hash)
+        {
+            this.Node = node.SkipParenthesizeAndCast();
+            this.Owner = owner;
+            this.Value = value;
+            this.IsConstant = isConstant;
+            this.Hash = hash;
+        }
+
+        public SyntaxNode GetNode()
+        {
+            return Node;
+        }
+
+        public ExpressionSyntax GetOwner()
+        {
+            return Owner;
+        }
+
+        IVirtualValue IVirtualVariable.GetValue()
+        {
+            return Value;
+        }
+
+        public bool GetIsConstant()
+        {
+            return IsConstant;
+        }
+
+        public long GetHash()
+        {
+            return Hash;
+        }
+
+        public IVirtualVariable Clone()
+        {
+            // Node, owner and hash are shared with the source; only the value is cloned.
+            return new StringVariable(Node, Owner, Value.Clone(), IsConstant, Hash);
+        }
+
+        /// <summary>
+        /// копирует объект.
+        /// </summary>
+        public IVirtualVariable Clone(bool preserveAssignments)
+        {
+            // The preserveAssignments flag is passed on to the value's clone.
+            return new StringVariable(Node, Owner, Value.Clone(preserveAssignments), IsConstant, Hash);
+        }
+
+        /// <summary>
+        /// Same identity as the source, but the value is reset to its default.
+        /// </summary>
+        public IVirtualVariable CloneWithDefaultValue()
+        {
+            return new StringVariable(Node, Owner, Value.CopyAsDefault(), IsConstant, Hash);
+        }
+
+        public override string ToString()
+        {
+            return $"{Node.ToString()}: {Value.ToString()};   ";
+        }
+
+        /// <summary>
+        /// Throws InvalidCastException unless newValue is a StringVirtualValue.
+        /// </summary>
+        void IVirtualVariable.ReplaceValue(IVirtualValue newValue)
+        {
+            Value = (StringVirtualValue)newValue;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+	/// <summary>
+	/// Choices for how values pass along during analysis.
+	/// </summary>
+	public enum TransmissionMode
+	{
+		RegularTransmission,
+		ExtendedTransmission,
+		WithoutTransmission
+	}
+}

@@ -1,0 +1,68 @@
+using System.Diagnostics.CodeAnalysis;
+
+using BelraVex.EVBENORStudio.CSharp.VirtualMachine.Annotation;
+
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    /// <summary>
+    /// Values are implicit, so inserting or reordering members renumbers every member after that
+    /// point.
+    /// </summary>
+    public enum UtilizationEventType
+    {
+        Dereference,
+        OutOfBoundsIndex,
+        Division,
+        ComparedToZero,
+        FormatPattern,
+        RegexPattern,
+        PositiveExpected,
+        NonNegativeExpected,
+        FilePathExpected,
+        PotentialNullThrow,
+        ExplisitCast,
+        NotNullArgumentExpected,
+        AwaitedOnNullOrPotentialNull,
+        NegativeSizeArrayCreation,
+        /// <summary>
+        /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
+        /// carry no attribute.
+        /// </summary>
+        [TaintAnalysisAnnotation]
+        SQLInjectionTarget,
+        [TaintAnalysisAnnotation]
+        PathTraversalTarget,
+        [TaintAnalysisAnnotation]
+        XSSInjectionTarget,
+        [TaintAnalysisAnnotation]
+        InsecureDeserializationTarget,
+        [TaintAnalysisAnnotation]
+        UsedAsTLSProtocol,
+        [TaintAnalysisAnnotation]
+        XMLParser,
+        [TaintAnalysisAnnotation]
+        XMLSourceToParse,
+        [TaintAnalysisAnnotation]
+        DataParsedViaParserVulnerableToXXE,
+        [TaintAnalysisAnnotation]
+        DataParsedViaParserVulnerableToXEE,
+        [TaintAnalysisAnnotation]
+        CommandInjectionTarget,
+        [TaintAnalysisAnnotation]
+        UsedAsSessionExpirationTime,
+        [TaintAnalysisAnnotation]
+        SSRFTarget,
+        [TaintAnalysisAnnotation]
+        UsedForLogMessage,
+        [TaintAnalysisAnnotation]
+        LDAPInjectionTarget,
+        [TaintAnalysisAnnotation]
+        SensitiveDataExposed,
+        [TaintAnalysisAnnotation]
+        XPathInjectionTarget,
+        [TaintAnalysisAnnotation]
+        OpenRedirectTarget,
+        [TaintAnalysisAnnotation]
+        ConfigurationAttackTarget,
+    }
+}

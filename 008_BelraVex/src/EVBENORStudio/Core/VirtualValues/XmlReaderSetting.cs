@@ -1,0 +1,16 @@
+using System.Xml;
+
+using BelraVex.EVBENORStudio.CSharp.VirtualMachine;
+
+namespace BelraVex.EVBENORStudio.Core.VirtualValues
+{
+    /// <summary>
+    /// Values are explicit, so reordering members does not change their numbers.
+    /// </summary>
+    public enum XmlReaderSetting
+    {
+        DTDProcessing = 0,
+        MaxExternalEntitiesChars = 1,
+        XmlResolver = 2
+    }
+}

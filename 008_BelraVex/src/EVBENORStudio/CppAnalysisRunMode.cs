@@ -1,0 +1,14 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// Which pass of a C++ analysis run is executing.
+    /// </summary>
+    public enum CppAnalysisRunMode
+    {
+        AnalysisCanceled,
+        Default,
+        FirstRun,
+        MergeRun,
+        SecondRun
+    }
+}

@@ -1,0 +1,15 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// The mode to write cache of source files
+    /// </summary>
+    public enum DependencyCacheMode
+    {
+        NotUseCache,
+        RegenerateDependencyCacheAndRunAnalysis,
+        RegenerateDependencyCacheAndSkipAnalysis,
+        AnalyzeSourceFiles,
+        RegenerateDependencyCacheAndAnalyzeSourceFiles,
+        AnanlyzeChangedFiles
+    }
+}

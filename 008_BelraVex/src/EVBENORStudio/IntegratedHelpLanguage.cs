@@ -1,0 +1,11 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// Language of the integrated help.
+    /// </summary>
+    public enum IntegratedHelpLanguage
+    {
+        English = 0,
+        Russian = 1,
+    }
+}

@@ -1,0 +1,13 @@
+namespace BelraVex.EVBENORStudio.Standalone
+{
+	public enum SearchMode
+	{
+		/// <summary>
+		/// Default is first and is also default(SearchMode).
+		/// </summary>
+		Default,
+		WholeWord,
+		CppSymbol,
+		CppDefinition,
+	}
+}

@@ -1,0 +1,12 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// Trace logging verbosity.
+    /// </summary>
+    public enum TraceMode
+    {
+        Off,
+        Information,
+        Verbose
+    }
+}

@@ -1,0 +1,11 @@
+namespace BelraVex.EVBENORStudio
+{
+    /// <summary>
+    /// Full and short product version strings.
+    /// </summary>
+    internal static class VersionInfo
+    {
+        public const string Current = "7.20.63382.3731";
+        public const string ShortCurrent = "7.20";
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// An IRule that also carries a sequence of RuleAlias values.
+	/// </summary>
+	public interface IAliasedRule : IRule {
+		IEnumerable<RuleAlias> RuleAliases { get; }
+	}
+}

@@ -1,0 +1,17 @@
+using BelraVex.EVBENORStudio.CommonTypes;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	public interface IRuleInfo {
+		string ErrorCode { get; }
+
+		/// <summary>
+		/// Level and CWEId are unsigned, so neither can go below zero.
+		/// </summary>
+		uint Level { get; }
+
+		uint CWEId { get; }
+
+		AnalyzerType AnalyzerType { get; }
+	}
+}

@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+	Analyzer.Core;
+using BelraVex.EVBENORStudio.
+	Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// An alias::Name form, including global:: qualified names.
+	/// </summary>
+	public interface IVisitAliasQualifiedNameRule : IRule {
+		void VisitAliasQualifiedName(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				AliasQualifiedNameSyntax node,
+				AnalysisResults results);
+	}
+}

@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+		Analyzer.Core;
+using BelraVex.EVBENORStudio.
+		Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// Also appears inside bracketed lists such as indexers; RefKindKeyword holds ref, out or in.
+	/// </summary>
+	public interface IVisitArgumentRule : IRule {
+		void VisitArgument(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				ArgumentSyntax node,
+				AnalysisResults results);
+	}
+}

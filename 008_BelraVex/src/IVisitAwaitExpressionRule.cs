@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+		Analyzer.Core;
+using BelraVex.EVBENORStudio.
+		Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// await e; the node's Expression is the awaited operand.
+	/// </summary>
+	public interface IVisitAwaitExpressionRule : IRule {
+		void VisitAwaitExpression(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				AwaitExpressionSyntax node,
+				AnalysisResults results);
+	}
+}

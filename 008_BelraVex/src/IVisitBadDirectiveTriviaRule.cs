@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+		Analyzer.Core;
+using BelraVex.EVBENORStudio.
+		Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// Structured trivia for an unrecognised # directive, not an ordinary child node.
+	/// </summary>
+	public interface IVisitBadDirectiveTriviaRule : IRule {
+		void VisitBadDirectiveTrivia(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				BadDirectiveTriviaSyntax node,
+				AnalysisResults results);
+	}
+}

@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+		Analyzer.Core;
+using BelraVex.EVBENORStudio.
+		Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// The base keyword in base.M() or base[i]; a constructor's : base(...) is a different node.
+	/// </summary>
+	public interface IVisitBaseExpressionRule : IRule {
+		void VisitBaseExpression(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				BaseExpressionSyntax node,
+				AnalysisResults results);
+	}
+}

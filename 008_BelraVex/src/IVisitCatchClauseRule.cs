@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+		Analyzer.Core;
+using BelraVex.EVBENORStudio.
+		Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// The whole catch; Declaration and Filter are null for a bare catch { }.
+	/// </summary>
+	public interface IVisitCatchClauseRule : IRule {
+		void VisitCatchClause(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				CatchClauseSyntax node,
+				AnalysisResults results);
+	}
+}

@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+		Analyzer.Core;
+using BelraVex.EVBENORStudio.
+		Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// checked { } or unchecked { } blocks, told apart by Kind.
+	/// </summary>
+	public interface IVisitCheckedStatementRule : IRule {
+		void VisitCheckedStatement(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				CheckedStatementSyntax node,
+				AnalysisResults results);
+	}
+}

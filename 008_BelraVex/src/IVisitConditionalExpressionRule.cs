@@ -1,0 +1,20 @@
+using BelraVex.EVBENORStudio.
+	Analyzer.Core;
+using BelraVex.EVBENORStudio.
+	Analyzer.Core.Walkers;
+
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace BelraVex.EVBENORStudio.
+		Analyzer.Rules.Base {
+	/// <summary>
+	/// c ? a : b; only one branch is evaluated at run time.
+	/// </summary>
+	public interface IVisitConditionalExpressionRule : IRule {
+		void VisitConditionalExpression(
+				SemanticModelAdapter model,
+				VisitInfo visitInfo,
+				ConditionalExpressionSyntax node,
+				AnalysisResults results);
+	}
+}

@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using BelraVex.ObmeRix.CommonTypes;
+using System.Collections.Concurrent;
+using System.Linq;
+using LoggingSystem;
+using BelraVex.ObmeRix.Analyzer;
+
+namespace BelraVex.ObmeRix
+{
+    public static class DependencyUnitExtension
+    {
+        /// <summary>
+        /// Replaces Dependencies with a key-sorted copy so serialized output is stable. The new map
+        /// uses the default comparer, not the OS path comparer.
+        /// </summary>
+        public static DependencyUnit Order(this DependencyUnit unit)
+        {
+            unit.Dependencies = new ConcurrentDictionary<string, string>(from dep in unit.Dependencies orderby dep.Key select dep);
+            return unit;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace BelraVex.ObmeRix
+{
+    public class FailedToGetCompilerVersionException : Exception
+    {
+        public FailedToGetCompilerVersionException(string message) : base(message)
+        {
+        }
+    }
+}

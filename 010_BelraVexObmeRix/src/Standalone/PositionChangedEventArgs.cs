@@ -1,0 +1,15 @@
+namespace BelraVex.ObmeRix.Standalone
+{
+    /// <summary>
+    /// Carries the new position of a change event.
+    /// </summary>
+    public class PositionChangedEventArgs : System.EventArgs
+    {
+        public readonly int NewPosition;
+
+        public PositionChangedEventArgs(int newPosition)
+        {
+            NewPosition = newPosition;
+        }
+    }
+}
