@@ -1,5 +1,5 @@
 using System;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 
 /// <summary>
 /// Pairs a settings item with its priority and the level it came from.

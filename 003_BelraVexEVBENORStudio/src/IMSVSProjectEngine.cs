@@ -1,6 +1,6 @@
 using EnvDTE;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Interface for working with Microsoft VisualStudio projects.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// http://msdn.microsoft.com/en-us/library/windows/desktop/ms693761(v=vs.85).aspx

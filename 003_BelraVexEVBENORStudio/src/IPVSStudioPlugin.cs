@@ -3,10 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Analyzer.Integration;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Integration;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	public interface IPVSStudioPlugin
 	{

@@ -1,9 +1,9 @@
 using System;
 using Microsoft.VisualStudio.VCProjectEngine;
 using VCFile = Microsoft.VisualStudio.VCProjectEngine.VCFile;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	public delegate void Action();
 

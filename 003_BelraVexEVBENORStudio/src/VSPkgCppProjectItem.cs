@@ -1,7 +1,7 @@
 using EnvDTE;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// C++ source file wrapper; the project path and folder come from the base class, so only the

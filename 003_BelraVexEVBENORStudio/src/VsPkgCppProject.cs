@@ -1,7 +1,7 @@
 using System.IO;
 using Microsoft.VisualStudio.Shell.Interop;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Класс для представления C++ проектов

@@ -1,7 +1,7 @@
 using System.IO;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// C# project.

@@ -1,8 +1,8 @@
 using EnvDTE;
 using System.IO;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// C# project item.

@@ -1,9 +1,9 @@
 using Microsoft.CodeAnalysis;
 
-using BelraVex.EVBENORStudio.
+using BelraVex.ObmeRix.
 	Analyzer.Core.Walkers;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Core.Walkers {
 	/// <summary>
 	/// Standard event signature; sender is the object raising the event.

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Integration {
 	internal static class AnalyzerPipeCredentials {
 		public const string PipeRoot = "net.pipe://localhost/";

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.ServiceModel;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Integration {
 	/// <summary>
 	/// Sessions are required, and callbacks return over the same duplex channel, so the binding

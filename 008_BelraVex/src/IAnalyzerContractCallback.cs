@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.ServiceModel;
 
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Integration {
 	/// <summary>
 	/// Operations are request-reply, not one-way, so each call waits until the client handler

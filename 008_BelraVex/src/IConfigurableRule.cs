@@ -1,6 +1,6 @@
 using System.Collections.Immutable;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {
 	public interface IConfigurableRule {
 		/// <summary>

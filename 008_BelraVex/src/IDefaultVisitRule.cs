@@ -1,11 +1,11 @@
 using Microsoft.CodeAnalysis;
 
-using BelraVex.EVBENORStudio.
+using BelraVex.ObmeRix.
 	Analyzer.Core;
-using BelraVex.EVBENORStudio.
+using BelraVex.ObmeRix.
 	Analyzer.Core.Walkers;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {
 	/// <summary>
 	/// Interface which allows to register the rule to be

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {
 	public interface IDisableableRule {
 		/// <summary>

@@ -1,4 +1,4 @@
-using BelraVex.EVBENORStudio.Analyzer.Core.EVBENORRulesConfig;
+using BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
 
 /// <summary>
 /// Base contract for parsed configuration items: the raw source data and the kind of configuration

@@ -1,6 +1,6 @@
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {
 	public interface IRuleInfo {
 		string ErrorCode { get; }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {
 	public interface ISASTRuleInfo : IRuleInfo {
 		/// <summary>

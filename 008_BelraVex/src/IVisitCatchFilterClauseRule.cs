@@ -1,11 +1,11 @@
-using BelraVex.EVBENORStudio.
+using BelraVex.ObmeRix.
 		Analyzer.Core;
-using BelraVex.EVBENORStudio.
+using BelraVex.ObmeRix.
 		Analyzer.Core.Walkers;
 
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {
 	/// <summary>
 	/// The when (condition) exception filter attached to a catch clause.

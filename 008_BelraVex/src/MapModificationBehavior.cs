@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.
+namespace BelraVex.ObmeRix.
 		Analyzer.Rules {
 	/// <summary>
 	/// Not flags: Add is 0 and therefore the default value.

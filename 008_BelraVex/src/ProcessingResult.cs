@@ -1,7 +1,7 @@
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 using Newtonsoft.Json;
-using BelraVex.EVBENORStudio.Infrastructure.Utils.Logger.ConfigComponents;
-using BelraVex.EVBENORStudio.Processing.ConfigHandler;
+using BelraVex.ObmeRix.Infrastructure.Utils.Logger.ConfigComponents;
+using BelraVex.ObmeRix.Processing.ConfigHandler;
 using EVBENOR_Studio_Cmd.MessageHandler;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   // AnalysisGroupCategoryAttribute is used to group properties in categories
   // in settings panel

@@ -15,20 +15,20 @@ using EnvDTE;
 using EnvDTE80;
 using System.Threading;
 using System.Runtime.InteropServices;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using System.IO;
-using BelraVex.EVBENORStudio.UI.OutputWindow;
+using BelraVex.ObmeRix.UI.OutputWindow;
 using System.Runtime.Remoting.Contexts;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using BelraVex.EVBENORStudio.CommonTypes.DetailedReports;
-using BelraVex.EVBENORStudio.UI;
-using BelraVex.EVBENORStudio.CommonTypes.Logger;
+using BelraVex.ObmeRix.CommonTypes.DetailedReports;
+using BelraVex.ObmeRix.UI;
+using BelraVex.ObmeRix.CommonTypes.Logger;
 
 #pragma warning disable 219
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public class Application
     {
@@ -73,7 +73,7 @@ namespace BelraVex.EVBENORStudio
             EVBENORStudio.DTE.MainWindow.Activate();
             if (!ProcessingStarted.IsRunning)
             {
-                global::BelraVex.EVBENORStudio.UI.DynamicErrorList.DynamicErrorListControl.Instance.tray_EVBENOR.HideIcon();
+                global::BelraVex.ObmeRix.UI.DynamicErrorList.DynamicErrorListControl.Instance.tray_EVBENOR.HideIcon();
             }
 
             ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");

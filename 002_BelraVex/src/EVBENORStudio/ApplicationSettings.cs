@@ -5,9 +5,9 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
 using System.IO;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Default column widths and visibility for the analysis output list; the readonly widths are

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Plain public fields with no validation, so any of them may be null.

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public static class ColorExtensions
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel.Design;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// A class used to implement common actions relating to the extension's menu commands.

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     [System.Runtime.InteropServices.ComVisible(false)]
     public sealed class EVBENORFolderEditor : UITypeEditor, IDisposable

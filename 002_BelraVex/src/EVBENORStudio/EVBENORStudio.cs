@@ -4,25 +4,25 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.Win32;
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Analyzer.Integration;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Logic;
-using BelraVex.EVBENORStudio.Monitoring;
-using BelraVex.EVBENORStudio.Mru;
-using BelraVex.EVBENORStudio.PendingLogMonitoring;
-using BelraVex.EVBENORStudio.Settings;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.UI;
-using BelraVex.EVBENORStudio.UI.About;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
-using BelraVex.EVBENORStudio.UI.FileLoadingProgressForm;
-using BelraVex.EVBENORStudio.UI.MessageBox;
-using BelraVex.EVBENORStudio.UI.OptionsPages;
-using BelraVex.EVBENORStudio.UI.OptionsPages.CommonPages;
-using BelraVex.EVBENORStudio.UI.OptionsPages.CPPCommonPages;
-using BelraVex.EVBENORStudio.UI.OptionsPages.Specific;
-using BelraVex.EVBENORStudio.UI.Utils;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Integration;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Logic;
+using BelraVex.ObmeRix.Monitoring;
+using BelraVex.ObmeRix.Mru;
+using BelraVex.ObmeRix.PendingLogMonitoring;
+using BelraVex.ObmeRix.Settings;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.UI;
+using BelraVex.ObmeRix.UI.About;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
+using BelraVex.ObmeRix.UI.FileLoadingProgressForm;
+using BelraVex.ObmeRix.UI.MessageBox;
+using BelraVex.ObmeRix.UI.OptionsPages;
+using BelraVex.ObmeRix.UI.OptionsPages.CommonPages;
+using BelraVex.ObmeRix.UI.OptionsPages.CPPCommonPages;
+using BelraVex.ObmeRix.UI.OptionsPages.Specific;
+using BelraVex.ObmeRix.UI.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -41,7 +41,7 @@ using System.Windows.Forms;
 using Process = System.Diagnostics.Process;
 using Thread = System.Threading.Thread;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	[PackageRegistration(UseManagedResourcesOnly = true)]
 	[InstalledProductRegistration("#110", "#112", "7.20.63382.3731", IconResourceID = 400)]
@@ -84,7 +84,7 @@ namespace BelraVex.EVBENORStudio
 		public static IVsMonitorUserContext MonitorUserContext;
 		public static IVsUIShell UIShell;
 
-		public static BelraVex.EVBENORStudio.Application AppInstance;
+		public static BelraVex.ObmeRix.Application AppInstance;
 		public static OleMenuCommandService MCS;
 		public static EVBENORStudio Package;
 
@@ -191,7 +191,7 @@ namespace BelraVex.EVBENORStudio
 
 			CommandManager.EnableCommands(true);
 
-			AppInstance = new BelraVex.EVBENORStudio.Application();
+			AppInstance = new BelraVex.ObmeRix.Application();
 			UIShell = (IVsUIShell)GetService(typeof(SVsUIShell));
 			MonitorUserContext = (IVsMonitorUserContext)GetService(typeof(SVsMonitorUserContext));
 
@@ -1064,10 +1064,10 @@ namespace BelraVex.EVBENORStudio
 
 			// A project is accepted only if its kind is supported, it is C++ or C#, and it is
 			// loaded; anything else falls through to child enumeration.
-			if (!BelraVex.EVBENORStudio.Application.IsProjectKindSupported(project.Kind) ||
+			if (!BelraVex.ObmeRix.Application.IsProjectKindSupported(project.Kind) ||
 				(CppProjectEngineInstance.IsCppProject(project) == false &&
 				VCsProjectEngine.IsCsProject(project) == false) ||
-				BelraVex.EVBENORStudio.Application.ProjectUnloaded(project)
+				BelraVex.ObmeRix.Application.ProjectUnloaded(project)
 			   )
 			{
 				TraceGuard.TraceMessage(() => "Unsupported project found: " + project.Name + "(" + project.FullName + ")",
@@ -2135,7 +2135,7 @@ namespace BelraVex.EVBENORStudio
 							if (!_isUnrealEngineReminderShowedForThisRunVisualStudio)
 							{
 								_isUnrealEngineReminderShowedForThisRunVisualStudio = true;
-								using (var reminderDlg = new BelraVex.EVBENORStudio.Reminder.ReminderDialog(Resources.UnrealEngineAutoloadOptionEnableTip,
+								using (var reminderDlg = new BelraVex.ObmeRix.Reminder.ReminderDialog(Resources.UnrealEngineAutoloadOptionEnableTip,
 											Resources.UnrealEngineAutoloadOptionEnableMessage, string.Empty, null, false))
 								{
 									if (!reminderDlg.DontShowAgain)

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// GUID strings used by attributes and command tables; the Guid fields below are parsed from them

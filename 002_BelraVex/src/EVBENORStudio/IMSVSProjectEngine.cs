@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using EnvDTE;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Classifies EnvDTE project items for C++ handling.

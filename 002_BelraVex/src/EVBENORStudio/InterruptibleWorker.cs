@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.Runtime.InteropServices;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     [ComVisible(false)]
     public class InterruptibleWorker : BackgroundWorker

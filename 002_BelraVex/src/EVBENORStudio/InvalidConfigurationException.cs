@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     [Serializable()]
     public class InvalidConfigurationException : Exception

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using EnvDTE;
 using EnvDTE80;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   public static class LightweightLoad
   {

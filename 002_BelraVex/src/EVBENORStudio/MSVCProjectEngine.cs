@@ -6,15 +6,15 @@ using System.Windows;
 using Config = EnvDTE.Configuration;
 using Process = System.Diagnostics.Process;
 using ProcessStartInfo = System.Diagnostics.ProcessStartInfo;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
+using BelraVex.ObmeRix;
 using System.Windows.Forms;
 
 using System.IO;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public class MSVCProjectEngine : IMSVSProjectEngine
     {

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Windows.Interop;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public class NativeWindowWrapper : System.Windows.Forms.IWin32Window
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public delegate void OnClosePageEventHandler(object sender, EventArgs e);
 }

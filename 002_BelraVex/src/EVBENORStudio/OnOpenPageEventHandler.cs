@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public delegate void OnOpenPageEventHandler(object sender, EventArgs e);
 }

@@ -4,9 +4,9 @@ using Microsoft.VisualStudio.Shell;
 using System.ComponentModel;
 using System.Windows;
 
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Base for option pages: subclasses supply the hosted control, build it on demand and name the

@@ -3,9 +3,9 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   [Guid(GuidList.guidPageCommonString)]
   public class OptionsPageCommon : PropertyGridOptionsPage

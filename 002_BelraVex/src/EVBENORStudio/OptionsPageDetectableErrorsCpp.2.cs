@@ -2,13 +2,13 @@ using System;
 using System.Linq;
 
 using System.ComponentModel;
-using BelraVex.EVBENORStudio.Options;
+using BelraVex.ObmeRix.Options;
 using System.Diagnostics;
 
 using Microsoft.VisualStudio.Shell;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public partial class OptionsPageDetectableErrorsCpp : OptionsPageDetectableErrors
     {

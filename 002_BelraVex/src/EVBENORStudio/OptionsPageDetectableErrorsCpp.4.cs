@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	public partial class OptionsPageDetectableErrorsCpp : OptionsPageDetectableErrors
 	{

@@ -8,7 +8,7 @@ using EnvDTE;
 using EnvDTE80;
 using System.Windows;
 
-namespace BelraVex.EVBENORStudio {
+namespace BelraVex.ObmeRix {
   /// <summary>
   /// Implements the OptionsPage to store Options for EVBENOR-Studio package.
   /// </summary>

@@ -2,7 +2,7 @@ using System.Linq;
 using Microsoft.VisualStudio.Shell;
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public partial class OptionsPageDetectableErrorsCpp : OptionsPageDetectableErrors
     {

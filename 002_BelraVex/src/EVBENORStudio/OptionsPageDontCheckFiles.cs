@@ -9,10 +9,10 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.IO;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI.OptionsPages;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI.OptionsPages;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Marks a mask property with its kind and whether its editor shows the browse button.

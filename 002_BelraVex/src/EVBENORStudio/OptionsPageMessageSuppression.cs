@@ -5,10 +5,10 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI.OptionsPages.KeywordMessageFiltering;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI.OptionsPages.KeywordMessageFiltering;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Page for keyword filters hiding report messages; editing happens in a WPF control.

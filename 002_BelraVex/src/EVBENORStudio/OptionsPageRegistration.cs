@@ -4,10 +4,10 @@ using System.Windows.Forms;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Runtime.InteropServices;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   [Guid(GuidList.guidPageRegistrationString)]
   public class OptionsPageRegistration : PropertyGridOptionsPage

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Items that stand for one source file.

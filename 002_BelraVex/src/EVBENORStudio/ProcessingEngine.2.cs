@@ -7,11 +7,11 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using BelraVex.EVBENORStudio.Analyzer.Integration;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.UI;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.Analyzer.Integration;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.UI;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using Microsoft.Win32;
 using System.Windows.Forms;
 using System.Text;
@@ -24,7 +24,7 @@ using System.Globalization;
 using PlogParser;
 using Newtonsoft.Json;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Single engine that runs an analysis, filters input files, feeds analyzer messages into the

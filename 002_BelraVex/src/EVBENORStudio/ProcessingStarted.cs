@@ -1,9 +1,9 @@
 using System;
 using System.Threading;
 using System.Runtime.InteropServices;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Tracks the spirit of check start. Prohibit re-starting. Do post-processing after analysing (inform the dll that the work had been done).

@@ -4,7 +4,7 @@ using Microsoft.VisualStudio.Shell;
 using System.ComponentModel;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Options page that shows its own public browsable properties in a categorized property grid.

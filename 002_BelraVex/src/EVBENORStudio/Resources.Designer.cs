@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio {
+namespace BelraVex.ObmeRix {
     /// <summary>
     ///   Класс ресурса со строгой типизацией для поиска локализованных строк и пр.
     /// </summary>
@@ -25,7 +25,7 @@ namespace BelraVex.EVBENORStudio {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BelraVex.EVBENORStudio.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BelraVex.ObmeRix.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -9,9 +9,9 @@ using Microsoft.Win32;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 
-using R = BelraVex.EVBENORStudio.Resources;
+using R = BelraVex.ObmeRix.Resources;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	#region Enum definitions
 

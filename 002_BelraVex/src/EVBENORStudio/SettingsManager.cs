@@ -1,13 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix;
 using System.Reflection;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Process-wide singleton that owns the current settings and writes them to the default file

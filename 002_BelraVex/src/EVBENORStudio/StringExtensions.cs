@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// String extensions for internal usage

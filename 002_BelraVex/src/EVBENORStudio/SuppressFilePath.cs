@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   public class SuppressFilePath : System.IEquatable<SuppressFilePath>
   {

@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Meant for a using block. Construction logs entry and indents the listeners; Dispose logs

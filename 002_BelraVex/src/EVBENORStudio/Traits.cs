@@ -1,9 +1,9 @@
 using System.Resources;
 using System.Windows.Forms;
-using R = BelraVex.EVBENORStudio.Resources;
+using R = BelraVex.ObmeRix.Resources;
 using System.ComponentModel.Design.Serialization;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	internal static class LanguageStandardsParamCfg
 	{
@@ -21,7 +21,7 @@ namespace BelraVex.EVBENORStudio
 	}
 
 }
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	internal static class AnalyzerPipeCredentials
 	{

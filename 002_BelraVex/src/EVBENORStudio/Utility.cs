@@ -16,13 +16,13 @@ using System.Xml;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using Size = System.Drawing.Size;
 using MessageBox = System.Windows.Forms.MessageBox;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	public sealed class Utility
 	{
@@ -57,7 +57,7 @@ namespace BelraVex.EVBENORStudio
 				// A new document is parsed on every access, with the MSBuild assembly path taken
 				// from this module's directory.
 				string sBuildXML = Resources.EVBENORStudioMSBuildXML
-					.Replace("%EVBENORStudio_AssemblyFilePath%", BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils.GetModuleDirectory() + Path.DirectorySeparatorChar + "EVBENOR-Studio-MSBuild.dll");
+					.Replace("%EVBENORStudio_AssemblyFilePath%", BelraVex.ObmeRix.CommonTypes.EnvironmentUtils.GetModuleDirectory() + Path.DirectorySeparatorChar + "EVBENOR-Studio-MSBuild.dll");
 
 				XmlDocument xmlDoc = new XmlDocument();
 				xmlDoc.LoadXml(sBuildXML);
@@ -116,13 +116,13 @@ namespace BelraVex.EVBENORStudio
 			if (SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Timeout)
 			{
 				LogMessageFromExtension(Resources.RenewMarker, Resources.LicenseExpired);
-				BelraVex.EVBENORStudio.UI.DynamicErrorList.DynamicErrorListControl.Instance.DumpTestData();
+				BelraVex.ObmeRix.UI.DynamicErrorList.DynamicErrorListControl.Instance.DumpTestData();
 				return true;
 			}
 			if (SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.TrialMode)
 			{
 				LogMessageFromExtension(Resources.TrialMarker, Resources.TrialLicense);
-				BelraVex.EVBENORStudio.UI.DynamicErrorList.DynamicErrorListControl.Instance.DumpTestData();
+				BelraVex.ObmeRix.UI.DynamicErrorList.DynamicErrorListControl.Instance.DumpTestData();
 				return true;
 			}
 			return false;
@@ -397,7 +397,7 @@ namespace BelraVex.EVBENORStudio
 
 		public static void ShowDocumentationPdf()
 		{
-			string DocumentationFilePath = BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils.GetModuleDirectory() + Path.DirectorySeparatorChar + "EVBENOR-Studio-Documentation.pdf";
+			string DocumentationFilePath = BelraVex.ObmeRix.CommonTypes.EnvironmentUtils.GetModuleDirectory() + Path.DirectorySeparatorChar + "EVBENOR-Studio-Documentation.pdf";
 			try
 			{
 				Process proc = new Process();
@@ -539,11 +539,11 @@ namespace BelraVex.EVBENORStudio
 
 		public static DialogResult QuestionMessage(string msg)
 		{
-			return ShowModalDialog(msg, MessageBoxButtons.YesNo, MessageBoxIcon.Question, BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils.GetAppName());
+			return ShowModalDialog(msg, MessageBoxButtons.YesNo, MessageBoxIcon.Question, BelraVex.ObmeRix.CommonTypes.EnvironmentUtils.GetAppName());
 		}
 		public static DialogResult QuestionMessage2(string msg)
 		{
-			return ShowModalDialog(msg, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils.GetAppName());
+			return ShowModalDialog(msg, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, BelraVex.ObmeRix.CommonTypes.EnvironmentUtils.GetAppName());
 		}
 		public static DialogResult QuestionMessageWithTitle(string msg, string title)
 		{
@@ -579,7 +579,7 @@ namespace BelraVex.EVBENORStudio
 			// don't interrupt the build. Dialogs that ask a question are still shown.
 			if (ProcessingStarted.IsRunning && ProcessingStarted.IsRunningAndIncremental && buttons == MessageBoxButtons.OK)
 				return DialogResult.OK;
-			string mTitle = string.IsNullOrEmpty(title) ? BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils.GetAppName() : title;
+			string mTitle = string.IsNullOrEmpty(title) ? BelraVex.ObmeRix.CommonTypes.EnvironmentUtils.GetAppName() : title;
 
 			// A native parent handle bypasses the modeless handling below and shows the box
 			// directly over that window.
@@ -637,7 +637,7 @@ namespace BelraVex.EVBENORStudio
 			string mTitle;
 			if (String.IsNullOrEmpty(title))
 			{
-				mTitle = BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils.GetAppName();
+				mTitle = BelraVex.ObmeRix.CommonTypes.EnvironmentUtils.GetAppName();
 			}
 			else
 			{

@@ -3,11 +3,11 @@ using System.IO;
 using EnvDTE;
 using EnvDTE80;
 using Microsoft.VisualStudio.Shell.Interop;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using VSLangProj;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     internal static class VCsProjectEngine
     {

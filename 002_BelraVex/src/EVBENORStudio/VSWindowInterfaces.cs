@@ -9,9 +9,9 @@ using EnvDTE;
 using EnvDTE80;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using BelraVex.EVBENORStudio.Analyzer.Integration;
+using BelraVex.ObmeRix.Analyzer.Integration;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// COM message filter interface, identified by its fixed interface GUID; the methods return
@@ -68,9 +68,9 @@ namespace BelraVex.EVBENORStudio
 
 		void EnableCommands(bool Enable);
 
-		string PlaceTODOMArkInCode(BelraVex.EVBENORStudio.CommonTypes.ErrorInfo ei);
+		string PlaceTODOMArkInCode(BelraVex.ObmeRix.CommonTypes.ErrorInfo ei);
 
-		bool PlaceFAMarkInCode(BelraVex.EVBENORStudio.CommonTypes.ErrorInfo ei, bool enableMark);
+		bool PlaceFAMarkInCode(BelraVex.ObmeRix.CommonTypes.ErrorInfo ei, bool enableMark);
 
 		bool OpenFileInIDEAndNavigateTo(string path, int line, int column, int[] hightLightLines = null);
 

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using Microsoft.VisualStudio.Shell;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
   /// <summary>
   /// Options page hosting a WPF control inside a Windows Forms ElementHost.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Meant for a using block. It shows the wait cursor and restores the previous cursor on

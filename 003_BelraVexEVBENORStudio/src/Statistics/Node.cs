@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Statistics
+namespace BelraVex.ObmeRix.Statistics
 {
     /// <summary>
     /// Suppressed messages are counted separately from MessagesCount.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Statistics
+namespace BelraVex.ObmeRix.Statistics
 {
     public sealed class StatFilterController {
         private readonly StatFilterEntity _filterEntity;

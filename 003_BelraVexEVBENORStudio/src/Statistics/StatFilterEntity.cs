@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Statistics {
+namespace BelraVex.ObmeRix.Statistics {
     /// <summary>
     /// Non-enum types yield an empty array, so callers never hit the exception Enum.GetValues
     /// throws for them.

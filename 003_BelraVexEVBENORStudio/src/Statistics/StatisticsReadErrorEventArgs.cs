@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Statistics
+namespace BelraVex.ObmeRix.Statistics
 {
     /// <summary>
     /// ErrorMessage stays null until a raiser assigns it.

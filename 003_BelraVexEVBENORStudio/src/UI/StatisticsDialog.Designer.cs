@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
     partial class StatisticsDialog
     {
@@ -38,7 +38,7 @@ namespace BelraVex.EVBENORStudio.UI
             this.buttonClear = new System.Windows.Forms.Button();
             this.StatFilterGroupBox = new System.Windows.Forms.GroupBox();
             this.filterSettings_tableLayoutPanel = new System.Windows.Forms.TableLayoutPanel();
-            this.StatFilterControl = new BelraVex.EVBENORStudio.UI.LogFilterSelector();
+            this.StatFilterControl = new BelraVex.ObmeRix.UI.LogFilterSelector();
             this.checkBoxSuppressed = new System.Windows.Forms.CheckBox();
             this.filterDateControls_tableLayoutPanel = new System.Windows.Forms.TableLayoutPanel();
             this.labelFrom = new System.Windows.Forms.Label();
@@ -135,7 +135,7 @@ namespace BelraVex.EVBENORStudio.UI
             this.StatFilterControl.GaLevel1 = false;
             this.StatFilterControl.GaLevel2 = false;
             this.StatFilterControl.GaLevel3 = false;
-            this.StatFilterControl.FilterState = new BelraVex.EVBENORStudio.CommonTypes.SerializableDictionary<BelraVex.EVBENORStudio.CommonTypes.AnalyzerType, System.Collections.Generic.List<uint>>();
+            this.StatFilterControl.FilterState = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<BelraVex.ObmeRix.CommonTypes.AnalyzerType, System.Collections.Generic.List<uint>>();
             this.StatFilterControl.Location = new System.Drawing.Point(3, 3);
             this.StatFilterControl.Name = "StatFilterControl";
             this.StatFilterControl.OpLevel1 = false;
@@ -317,7 +317,7 @@ namespace BelraVex.EVBENORStudio.UI
             this.CancelButton = this.buttonClose;
             this.ClientSize = new System.Drawing.Size(579, 381);
             this.Controls.Add(this.main_tableLayoutPanel);
-            this.Icon = BelraVex.EVBENORStudio.Resources.Package;
+            this.Icon = BelraVex.ObmeRix.Resources.Package;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.MinimumSize = new System.Drawing.Size(595, 420);

@@ -4,11 +4,11 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Statistics;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Statistics;
 using System.Threading;
 
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
     public partial class StatisticsDialog : SystemDefaultStyleForm
     {

@@ -1,5 +1,5 @@
 using System;
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public class ProjectEvaluationErrorEventArgs : EventArgs
     {

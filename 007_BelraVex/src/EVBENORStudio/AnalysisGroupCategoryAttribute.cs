@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class AnalysisGroupCategoryAttribute : Attribute

@@ -2,7 +2,7 @@ using System.ComponentModel.Design;
 
 #pragma warning disable 1591
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public sealed class CommandManager
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Marks a mask property for the WPF page. isVisibility shows or collapses the explorer button,

@@ -3,10 +3,10 @@ using System.ComponentModel;
 using Microsoft.VisualStudio.Shell;
 using System.Windows.Forms;
 using System.Linq;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI.CheckableMessageBox;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI.CheckableMessageBox;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Base class for the package's option pages. The shell hosts whatever Filler returns as the

@@ -5,10 +5,10 @@ using System.Text;
 
 using Microsoft.VisualStudio.Shell.Interop;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Property-grid page for general analyzer options; every property reads and writes the shared

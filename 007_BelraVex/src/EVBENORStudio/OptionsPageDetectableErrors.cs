@@ -3,11 +3,11 @@ using System.ComponentModel;
 
 using Microsoft.VisualStudio.Shell.Interop;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.CommonTypes.UnsafeContainers;
-using BelraVex.EVBENORStudio.UI.OptionsPages;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes.UnsafeContainers;
+using BelraVex.ObmeRix.UI.OptionsPages;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Base page for switching single diagnostics on or off; the disabled codes are kept in one

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio {
+namespace BelraVex.ObmeRix {
 	public partial class OptionsPageDetectableErrorsCpp : OptionsPageDetectableErrors {
 		/// <summary>
 		/// Each property below is one on/off switch for one C++ diagnostic. The grid uses the

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public partial class OptionsPageDetectableErrorsCpp : OptionsPageDetectableErrors
     {

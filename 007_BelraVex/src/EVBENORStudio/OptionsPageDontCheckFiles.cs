@@ -1,7 +1,7 @@
 using System;
 using Microsoft.VisualStudio.Shell;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI.OptionsPages;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI.OptionsPages;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.IO;
@@ -9,7 +9,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Options page for the file-name and path masks that are excluded from analysis. It reads and

@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 
 using Microsoft.VisualStudio.Shell.Interop;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.UI.OptionsPages.KeywordMessageFiltering;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.UI.OptionsPages.KeywordMessageFiltering;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Options page for keyword filters; the WPF control does the editing and the filter list lives

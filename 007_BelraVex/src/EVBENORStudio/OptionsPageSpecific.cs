@@ -6,12 +6,12 @@ using System.Runtime.InteropServices;
 
 using Microsoft.VisualStudio.Shell.Interop;
 
-using BelraVex.EVBENORStudio;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Property-grid page for the grouped analyzer options; each property maps one-to-one onto a

@@ -19,20 +19,20 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Shell;
 using Microsoft.Win32;
-using BelraVex.EVBENORStudio.Analyzer.Integration;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
-using BelraVex.EVBENORStudio.DTE;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.UI;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.Analyzer.Integration;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.DTE;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.UI;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using EvbenorReportsLibrary.AnalyzerReport;
 using EvbenorReportsLibrary.AnalyzerReport.Errors;
 using EvbenorReportsLibrary.Infrastructure;
-using Utils = BelraVex.EVBENORStudio.UI.DynamicErrorList.Utils;
+using Utils = BelraVex.ObmeRix.UI.DynamicErrorList.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	public sealed class ProcessingEngine
 	{

@@ -1,6 +1,6 @@
 using System.ComponentModel.Design;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public class VSConst
     {

@@ -3,9 +3,9 @@ using Microsoft.VisualStudio.Shell;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Controls;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     
     /// <summary>

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// A parameterless callback declared in this namespace.

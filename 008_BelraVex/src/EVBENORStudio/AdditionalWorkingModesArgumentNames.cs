@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Reflection;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	static class AdditionalWorkingModesArgumentNames
 	{

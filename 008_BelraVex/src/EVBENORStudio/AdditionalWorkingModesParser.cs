@@ -1,7 +1,7 @@
 using CommandLine;
 using CommandLine.Text;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	sealed class AdditionalWorkingModesParser
 	{

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Two tasks count as equal when their SourceFilePath values match under Comparer, so

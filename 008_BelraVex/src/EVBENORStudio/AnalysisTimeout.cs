@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Values are in seconds. 999999 stands for no timeout.

@@ -5,10 +5,10 @@ using System.Linq;
 
 using CommandLine;
 
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Arguments of the main analysis mode; every option is optional, so checking which

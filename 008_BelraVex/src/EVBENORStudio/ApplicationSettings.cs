@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.IO;
 using System.Xml.Serialization;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Settings object persisted with XmlSerializer; public fields become XML elements, and the

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Long and short command-line option names. Short names are case-sensitive ('s' and 'S', 'e'

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 
     //http://www.pinvoke.net/default.aspx/credui/CREDUI_INFO.html

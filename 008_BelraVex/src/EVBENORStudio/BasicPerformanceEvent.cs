@@ -1,6 +1,6 @@
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Holds elapsed time in nanoseconds and peak memory in bytes, both unsigned so they can never

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Compilers recognized by compilation monitoring. Description is the display name. CLANG_CL

@@ -1,7 +1,7 @@
 using CommandLine;
-using BelraVex.EVBENORStudio.Analyzer.Core.EVBENORRulesConfig;
+using BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Help texts for the logging options; the value of the options switch lists the accepted

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Global analyser settings as one log event; field initialisers are the values logged when

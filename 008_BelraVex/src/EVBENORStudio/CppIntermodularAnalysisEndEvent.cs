@@ -1,6 +1,6 @@
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Ends the intermodular stage for the matching fileId.

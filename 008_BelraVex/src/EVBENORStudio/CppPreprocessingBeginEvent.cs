@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Class name differs from the file name; the id says preprocessing.

@@ -1,6 +1,6 @@
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Closes the preprocessing stage opened by CppPreprocessingBeginEvent with the same fileId.

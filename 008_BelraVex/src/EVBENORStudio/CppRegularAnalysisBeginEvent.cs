@@ -1,6 +1,6 @@
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Artifacts fields start null, so an artifact that is never set is logged as absent.

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Option names for the credentials mode. They are a separate set, so 'u' and 's' here can

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Captures the executor's command line and logging setup; all lists start empty rather than

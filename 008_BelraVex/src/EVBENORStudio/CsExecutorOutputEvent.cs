@@ -1,6 +1,6 @@
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Status of the executor run as a whole, with no file id, unlike the per-file end events.

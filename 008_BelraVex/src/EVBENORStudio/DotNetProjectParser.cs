@@ -15,15 +15,15 @@ using Microsoft.Build.Exceptions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.MSBuild;
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 using Project = Microsoft.CodeAnalysis.Project;
-using SolutionFile = BelraVex.EVBENORStudio.Analyzer.SolutionFile;
+using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     class DotNetProjectParser : IProjectParser
     {

@@ -8,12 +8,12 @@ using System.Threading.Tasks;
 using Microsoft.Build.Construction;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Cpp;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Cpp;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Evaluates MSBuild projects, from a solution or alone, into project boxes, and merges the

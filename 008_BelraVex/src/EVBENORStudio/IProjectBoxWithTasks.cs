@@ -1,7 +1,7 @@
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// A project box that holds analysis tasks which callers may remove one by one.

@@ -1,9 +1,9 @@
 using Microsoft.Build.Construction;
-using BelraVex.EVBENORStudio.Analyzer;
+using BelraVex.ObmeRix.Analyzer;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Opens projects from a solution or from a project-to-files map and exposes the boxes it

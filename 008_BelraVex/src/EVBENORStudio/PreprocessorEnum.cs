@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Preprocessor kinds. The numbers are explicit and not contiguous, and 3 is unused.

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Mirrors a subset of PreprocessorEnum, so the numeric values stay equal.

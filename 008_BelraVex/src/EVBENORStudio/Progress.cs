@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio;
+using BelraVex.ObmeRix;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public sealed class Progress : IDisposable
     {

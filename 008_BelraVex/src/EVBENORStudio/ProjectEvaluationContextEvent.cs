@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// Records how a project was evaluated; isSuccess defaults to false, so an event left unfilled

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LoggingSystem;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
 	/// <summary>
 	/// References list starts null, unlike most lists here, so an unset event carries no list at

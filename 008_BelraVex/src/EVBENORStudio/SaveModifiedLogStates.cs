@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Whether a modified log is saved on close.

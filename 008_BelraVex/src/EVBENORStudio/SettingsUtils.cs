@@ -7,11 +7,11 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 using System.Threading;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Text.RegularExpressions;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public static class SettingsUtils
     {

@@ -11,21 +11,21 @@ using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
 using Microsoft.Build.Execution;
 
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Analyzer.Cpp;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Cpp;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 
 
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-using BelraVex.EVBENORStudio.CommonTypes.Helpers;
+using BelraVex.ObmeRix.CommonTypes.Helpers;
 
-using BelraVex.EVBENORStudio.DataContracts;
+using BelraVex.ObmeRix.DataContracts;
 
-using SolutionFile = BelraVex.EVBENORStudio.Analyzer.SolutionFile;
+using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     class SolutionParser : IDisposable
     {

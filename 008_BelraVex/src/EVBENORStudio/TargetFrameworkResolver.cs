@@ -12,10 +12,10 @@ using Microsoft.Build.Construction;
 using Microsoft.Build.Evaluation;
 using Newtonsoft.Json.Linq;
 
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Chooses one target framework per project so that multi-targeted projects are analysed once;

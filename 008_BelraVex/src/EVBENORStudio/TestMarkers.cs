@@ -2,7 +2,7 @@ using System.Linq.Expressions;
 using System.ServiceModel.Configuration;
 
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     public class TestMarkers
     {

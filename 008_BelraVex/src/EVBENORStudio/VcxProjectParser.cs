@@ -9,15 +9,15 @@ using System.Xml;
 using Microsoft.Build.Construction;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Cpp;
-using static BelraVex.EVBENORStudio.Analyzer.AnalysisResults;
-using static BelraVex.EVBENORStudio.Analyzer.EVBENORLogger;
-using SolutionFile = BelraVex.EVBENORStudio.Analyzer.SolutionFile;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Cpp;
+using static BelraVex.ObmeRix.Analyzer.AnalysisResults;
+using static BelraVex.ObmeRix.Analyzer.EVBENORLogger;
+using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     internal class VcxProjectParser : IProjectParser
     {

@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
-using BelraVex.EVBENORStudio.Analyzer;
+using BelraVex.ObmeRix.Analyzer;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
 	/// <summary>
 	/// Lists the modes of incremental analysis.

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Changing either name changes the table name everywhere these constants are used.

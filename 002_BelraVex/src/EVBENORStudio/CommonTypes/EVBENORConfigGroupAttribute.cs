@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// Names the config group of a field; a field can carry only one.

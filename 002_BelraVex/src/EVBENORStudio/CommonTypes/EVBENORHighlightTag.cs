@@ -1,6 +1,6 @@
 using Microsoft.VisualStudio.Text.Tagging;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Picks the main or the secondary marker style by name; the names must match the exported

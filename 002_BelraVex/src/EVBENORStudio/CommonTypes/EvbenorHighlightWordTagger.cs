@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using EnvDTE;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	///This tagger provides highlight tags for the lines passed to HighlightLines.
 	public class EvbenorHighlightWordTagger : ITagger<EVBENORHighlightTag>

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Each index is one more than the previous one, so inserting a member shifts every index after

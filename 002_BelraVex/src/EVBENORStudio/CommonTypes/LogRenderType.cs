@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public enum LogRenderType
     {

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// Members take implicit values Windows 0, Linux 1, OSX 2, so order matters.

@@ -1,7 +1,7 @@
 using Microsoft.Build.Evaluation;
-using BelraVex.EVBENORStudio.ProcessesMessages;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.ProcessesMessages;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Process-wide cache of backend evaluation results for the current solution, keyed by project

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Carries the path being evaluated, the backend message and an optional exception to

@@ -1,10 +1,10 @@
 using Microsoft.Build.Evaluation;
-using BelraVex.EVBENORStudio.Suppression;
+using BelraVex.ObmeRix.Suppression;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Per-project data cached by ProjectEvaluationCache; public fields and a parameterless

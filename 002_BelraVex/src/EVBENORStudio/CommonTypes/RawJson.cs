@@ -6,7 +6,7 @@ using System.Threading;
 using System.IO;
 using Newtonsoft.Json;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// JSON form of one warning as exchanged with the analyzer; the property names are the wire

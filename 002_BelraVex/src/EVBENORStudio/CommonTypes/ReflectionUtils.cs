@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public static class ReflectionUtils
     {

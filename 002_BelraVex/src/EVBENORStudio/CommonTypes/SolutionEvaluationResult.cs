@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Root object the backend's parse-projects output is deserialized into; both lists start empty

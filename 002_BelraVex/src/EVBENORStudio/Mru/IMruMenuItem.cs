@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Mru
+namespace BelraVex.ObmeRix.Mru
 {
     /// <summary>
     /// Both properties are settable, so an existing item can be changed in place.

@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Mru
+namespace BelraVex.ObmeRix.Mru
 {
 	public interface IMruMenuItemFactory
 	{

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.Mru
+namespace BelraVex.ObmeRix.Mru
 {
     /// <summary>
     /// IndexOf, GetAt, Insert and RemoveMruItemAt all take positions among the enumerated items.

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.VisualStudio.Shell;
 
-namespace BelraVex.EVBENORStudio.Mru
+namespace BelraVex.ObmeRix.Mru
 {
 	/// <summary>
 	/// An MRU entry keeps its own text and click handler; the OLE menu command it shows through can

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.VisualStudio.Shell;
 
-namespace BelraVex.EVBENORStudio.Mru
+namespace BelraVex.ObmeRix.Mru
 {
 	/// <summary>
 	/// Hands out OLE menu commands for MRU entries. It registers a new command with the service

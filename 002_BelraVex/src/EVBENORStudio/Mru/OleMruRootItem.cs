@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.VisualStudio.Shell;
 
-namespace BelraVex.EVBENORStudio.Mru
+namespace BelraVex.ObmeRix.Mru
 {
 	/// <summary>
 	/// Each list position stays bound to the same command. Inserts and removals move commands

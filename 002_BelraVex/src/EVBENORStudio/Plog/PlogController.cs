@@ -5,15 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Suppression;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Suppression;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 
-namespace BelraVex.EVBENORStudio.Plog
+namespace BelraVex.ObmeRix.Plog
 {
     public sealed class PlogController : IDisposable
     {

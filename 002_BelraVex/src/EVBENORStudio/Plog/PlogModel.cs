@@ -1,8 +1,8 @@
 using System;
 using System.Data;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Plog
+namespace BelraVex.ObmeRix.Plog
 {
     /// <summary>
     /// Owns the analyzer warning tables: the full set, a displayed copy rebuilt from it, suppressed

@@ -1,6 +1,6 @@
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Plog
+namespace BelraVex.ObmeRix.Plog
 {
 	/// <summary>
 	/// Full is 0, so an unset WriteMode field reads as Full.

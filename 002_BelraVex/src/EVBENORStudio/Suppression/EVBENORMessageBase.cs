@@ -4,9 +4,9 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Provides a common functional for warning suppressing. Suppress file API.

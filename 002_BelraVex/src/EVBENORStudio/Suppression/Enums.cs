@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
 	public delegate bool SuppressErrorCallbackHandler(object sender, SuppressMessageErrorEventArgs e);
 

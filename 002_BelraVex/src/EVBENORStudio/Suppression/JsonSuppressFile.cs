@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Data;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
   /// <summary>
   /// The JSON shape of a suppress file: a version number and a list of warnings.

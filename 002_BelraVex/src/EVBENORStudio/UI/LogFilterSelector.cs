@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
     public partial class LogFilterSelector : UserControl
     {

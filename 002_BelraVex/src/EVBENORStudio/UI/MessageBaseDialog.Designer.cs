@@ -4,13 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
     public class MessageBaseDialog : SystemDefaultStyleForm
     {
-        private BelraVex.EVBENORStudio.UI.DynamicErrorList.DynamicErrorListControl EVBENOROutputWindow;
+        private BelraVex.ObmeRix.UI.DynamicErrorList.DynamicErrorListControl EVBENOROutputWindow;
         
         /// <summary>
         /// Required designer variable.
@@ -35,7 +35,7 @@ namespace BelraVex.EVBENORStudio.UI
         private System.Windows.Forms.Label label3;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanelCheckbox;
 
-        public MessageBaseDialog(BelraVex.EVBENORStudio.UI.DynamicErrorList.DynamicErrorListControl parent)
+        public MessageBaseDialog(BelraVex.ObmeRix.UI.DynamicErrorList.DynamicErrorListControl parent)
         {
             EVBENOROutputWindow = parent;
             InitializeComponent();
@@ -638,7 +638,7 @@ namespace BelraVex.EVBENORStudio.UI
             this.CancelButton = this.buttonClose;
             this.ClientSize = new System.Drawing.Size(704, 608);
             this.Controls.Add(this.main_tableLayoutPanel);
-            this.Icon = global::BelraVex.EVBENORStudio.UI.Resources.Package;
+            this.Icon = global::BelraVex.ObmeRix.UI.Resources.Package;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.MinimumSize = new System.Drawing.Size(719, 647);

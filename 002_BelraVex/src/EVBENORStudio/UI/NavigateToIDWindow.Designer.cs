@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
     partial class NavigateToIDWindow
     {

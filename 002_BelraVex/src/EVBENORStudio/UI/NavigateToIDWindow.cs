@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
     public partial class NavigateToIDWindow : SystemDefaultStyleForm
     {

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	/// <summary>
 	/// Raised when the analyzer enters a new stage.

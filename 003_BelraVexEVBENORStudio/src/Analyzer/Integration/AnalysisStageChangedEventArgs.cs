@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	/// <summary>
 	/// Contains data that notifies about the beginning of the new analysis stage.

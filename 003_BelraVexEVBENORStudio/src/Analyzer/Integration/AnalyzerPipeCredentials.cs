@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	internal static class AnalyzerPipeCredentials
 	{

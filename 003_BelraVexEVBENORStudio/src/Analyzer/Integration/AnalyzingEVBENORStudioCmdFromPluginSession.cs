@@ -1,6 +1,6 @@
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	/// <summary>
 	/// Raised for analyzer errors and for every line the child writes to its output streams.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.ServiceModel;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	/// <summary>
 	/// SessionMode.Required ties all calls to one channel session, which is needed for duplex

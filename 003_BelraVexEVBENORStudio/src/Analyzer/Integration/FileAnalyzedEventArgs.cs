@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	/// <summary>
 	/// Contains information about an analyzed file.

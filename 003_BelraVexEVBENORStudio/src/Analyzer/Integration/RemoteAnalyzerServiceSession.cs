@@ -9,12 +9,12 @@ using System.ServiceModel;
 using System.Threading;
 using System.ServiceModel.Channels;
 using System.Resources;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-using BelraVex.EVBENORStudio.Analyzer.Integration;
-using BelraVex.EVBENORStudio.CommonTypes.Helpers;
+using BelraVex.ObmeRix.Analyzer.Integration;
+using BelraVex.ObmeRix.CommonTypes.Helpers;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	/// <summary>
 	/// Session that runs the command-line analyzer as a hidden child process and talks to it over a

@@ -1,11 +1,11 @@
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList {
+namespace BelraVex.ObmeRix.UI.DynamicErrorList {
     using Microsoft.VisualStudio.Text;
     using Microsoft.VisualStudio.Text.Editor;
     using Microsoft.VisualStudio.Text.Tagging;
     using Microsoft.VisualStudio.TextManager.Interop;
     using Newtonsoft.Json;
-    using BelraVex.EVBENORStudio.CommonTypes;
-    using BelraVex.EVBENORStudio.Plog;
+    using BelraVex.ObmeRix.CommonTypes;
+    using BelraVex.ObmeRix.Plog;
     using SourceGrid.Cells.Editors;
     using System.IO;
     using System;
@@ -19,7 +19,7 @@ namespace BelraVex.EVBENORStudio.UI.DynamicErrorList {
     using System.Windows.Forms;
     using System.Windows.Forms.Integration;
     using Timer = System.Windows.Forms.Timer;
-    using env = BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils;
+    using env = BelraVex.ObmeRix.CommonTypes.EnvironmentUtils;
     using pre = ProcessingEngine.PluginInstance;
 
     /// <summary>
@@ -696,4 +696,4 @@ namespace BelraVex.EVBENORStudio.UI.DynamicErrorList {
         }
 
     } // class DynamicErrorListControl
-} // namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+} // namespace BelraVex.ObmeRix.UI.DynamicErrorList

@@ -7,7 +7,7 @@ using DevAge.Drawing;
 using SourceGrid.Cells.Models;
 using ImageAttributes = System.Drawing.Imaging.ImageAttributes;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     /// <summary>
     /// Supplies the cell images for one grid column, chosen by the column name passed in. GetValue

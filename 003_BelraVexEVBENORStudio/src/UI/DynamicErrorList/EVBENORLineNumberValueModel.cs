@@ -1,7 +1,7 @@
 using SourceGrid;
 using SourceGrid.Cells.Models;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     class EVBENORLineNumberValueModel : IValueModel
     {

@@ -9,10 +9,10 @@ using SourceGrid.Cells;
 using SourceGrid.Cells.Controllers;
 using SourceGrid;
 
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     /// <summary>
     /// Menu renderer that reads every colour from the current theme on each paint, so a theme

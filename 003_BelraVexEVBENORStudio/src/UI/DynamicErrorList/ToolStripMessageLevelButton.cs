@@ -3,7 +3,7 @@ using System.Drawing;
 
 using System.Windows.Forms;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     /// <summary>
     /// Hosts a MessageLevelButton as a tool strip item. Its clicks are routed to the owning strip,

@@ -4,7 +4,7 @@ using System.Resources;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio.UI.Notification
+namespace BelraVex.ObmeRix.UI.Notification
 {
     /// <summary>
     /// Tray icon wrapper that animates while analysis runs, offers pause/abort in its context menu

@@ -4,9 +4,9 @@ using System.Threading;
 using Windows.UI.Notifications;
 using Windows.Data.Xml.Dom;
 
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI.Notification
+namespace BelraVex.ObmeRix.UI.Notification
 {
     /// <summary>
     /// Shows one toast and waits on a background thread until the user activates or dismisses it,

@@ -2,7 +2,7 @@ using System;
 using SourceGrid.Cells.Models;
 using SourceGrid;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     class EVBENORLineNumberValueModel:IValueModel
     {

@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     class ProcessingContext
     {

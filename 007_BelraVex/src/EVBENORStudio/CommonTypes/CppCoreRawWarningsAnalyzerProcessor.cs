@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Turns raw analyzer stderr and stdout text into ErrorInfo records. It holds no state, so

@@ -1,6 +1,6 @@
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Site links have the form base + "en" or "ru" + path.

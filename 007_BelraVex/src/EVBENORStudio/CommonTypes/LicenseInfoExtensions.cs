@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public class LicenseReloadedEventArgs : EventArgs
     {

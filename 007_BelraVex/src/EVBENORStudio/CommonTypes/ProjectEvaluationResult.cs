@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Build.Evaluation;
-using BelraVex.EVBENORStudio.Suppression;
+using BelraVex.ObmeRix.Suppression;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public class ProjectEvaluationResult
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Collects per-project results together with solution-level item paths.

@@ -1,9 +1,9 @@
 using System;
 using System.Data;
 using System.IO;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Two messages are equal only when all six fields match.

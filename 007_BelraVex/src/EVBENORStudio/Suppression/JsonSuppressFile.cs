@@ -4,9 +4,9 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// JSON shape of a suppress file. The property names come from these constants, and existing

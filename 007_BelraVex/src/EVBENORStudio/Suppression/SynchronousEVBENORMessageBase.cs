@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
   using System;
   using System.Collections.Generic;

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
   partial class ExecutionDlg
   {
@@ -213,7 +213,7 @@ namespace BelraVex.EVBENORStudio.UI
 			// 
 			this.PinButton.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
 			this.PinButton.Appearance = System.Windows.Forms.Appearance.Button;
-			this.PinButton.BackgroundImage = global::BelraVex.EVBENORStudio.UI.Resources.pin;
+			this.PinButton.BackgroundImage = global::BelraVex.ObmeRix.UI.Resources.pin;
 			this.PinButton.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
 			this.PinButton.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
 			this.PinButton.Location = new System.Drawing.Point(207, -1);
@@ -247,7 +247,7 @@ namespace BelraVex.EVBENORStudio.UI
 			// 
 			this.buttonHideToGrid.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.buttonHideToGrid.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-			this.buttonHideToGrid.BackgroundImage = global::BelraVex.EVBENORStudio.UI.Resources.Icon_hide;
+			this.buttonHideToGrid.BackgroundImage = global::BelraVex.ObmeRix.UI.Resources.Icon_hide;
 			this.buttonHideToGrid.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
 			this.buttonHideToGrid.Location = new System.Drawing.Point(165, -1);
 			this.buttonHideToGrid.Name = "buttonHideToGrid";
@@ -260,7 +260,7 @@ namespace BelraVex.EVBENORStudio.UI
 			// 
 			this.buttonMinimize.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.buttonMinimize.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-			this.buttonMinimize.BackgroundImage = global::BelraVex.EVBENORStudio.UI.Resources.minimize;
+			this.buttonMinimize.BackgroundImage = global::BelraVex.ObmeRix.UI.Resources.minimize;
 			this.buttonMinimize.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
 			this.buttonMinimize.Location = new System.Drawing.Point(186, -1);
 			this.buttonMinimize.Name = "buttonMinimize";
@@ -387,7 +387,7 @@ namespace BelraVex.EVBENORStudio.UI
 			this.Controls.Add(this.mainTableLayoutPanel);
 			this.Font = new System.Drawing.Font("Segoe UI", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-			this.Icon = global::BelraVex.EVBENORStudio.UI.Resources.Package;
+			this.Icon = global::BelraVex.ObmeRix.UI.Resources.Package;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "ExecutionDlg";

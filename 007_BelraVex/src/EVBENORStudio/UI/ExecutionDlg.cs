@@ -2,9 +2,9 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 
-namespace BelraVex.EVBENORStudio.UI
+namespace BelraVex.ObmeRix.UI
 {
   public partial class ExecutionDlg : SystemDefaultStyleForm
   {
@@ -313,14 +313,14 @@ namespace BelraVex.EVBENORStudio.UI
 			// control's thread.
 			DynamicErrorListControl.Instance.BeginInvoke((Action)(() =>
 			{
-				var pauseIcon = WantPause == 0 ? BelraVex.EVBENORStudio.UI.Resources.icoPause : BelraVex.EVBENORStudio.UI.Resources.icoPlay;
+				var pauseIcon = WantPause == 0 ? BelraVex.ObmeRix.UI.Resources.icoPause : BelraVex.ObmeRix.UI.Resources.icoPlay;
 				var pauseImg = ProcessingEngine.PluginInstance.ApplyColorTheme(pauseIcon, EVBENORColorIndexes.ToolStripBackgroundGradientBegin);
 
 				DynamicErrorListControl.Instance.toolRevealProgress.Visible
 						= DynamicErrorListControl.Instance.toolStopAnalysis.Visible
 						= DynamicErrorListControl.Instance.toolPauseResumeAnalysis.Visible = ExecutionDlgHidden;
 				DynamicErrorListControl.Instance.toolPauseResumeAnalysis.Image = pauseImg;
-				DynamicErrorListControl.Instance.toolPauseResumeAnalysis.ToolTipText = WantPause == 0 ? BelraVex.EVBENORStudio.UI.Resources.PauseTT : BelraVex.EVBENORStudio.UI.Resources.ResumeTT;
+				DynamicErrorListControl.Instance.toolPauseResumeAnalysis.ToolTipText = WantPause == 0 ? BelraVex.ObmeRix.UI.Resources.PauseTT : BelraVex.ObmeRix.UI.Resources.ResumeTT;
 				DynamicErrorListControl.Instance.toolRevealProgress.Checked = DynamicErrorListControl.Instance.toolStopAnalysis.Checked = DynamicErrorListControl.Instance.toolPauseResumeAnalysis.Checked = false;
 			}));
 		}

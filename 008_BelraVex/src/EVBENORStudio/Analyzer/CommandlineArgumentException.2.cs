@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     [Serializable]
     internal class CommandlineArgumentException : Exception

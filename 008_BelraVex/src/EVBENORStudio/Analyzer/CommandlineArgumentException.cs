@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
     /// Carries the exit code the tool should return for a bad command-line argument.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
     /// Error sink for the run; the instance owns what it writes to and must be disposed.

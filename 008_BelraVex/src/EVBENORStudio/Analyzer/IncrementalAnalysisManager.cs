@@ -7,10 +7,10 @@ using System.Xml.Serialization;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
-using BelraVex.EVBENORStudio.CommonTypes;
-using StringExtensions = BelraVex.EVBENORStudio.CommonTypes.StringExtensions;
+using BelraVex.ObmeRix.CommonTypes;
+using StringExtensions = BelraVex.ObmeRix.CommonTypes.StringExtensions;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     public static class IncrementalAnalysisManager
     {

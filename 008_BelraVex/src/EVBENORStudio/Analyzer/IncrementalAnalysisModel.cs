@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
     /// One saved configuration of a project: the platform and configuration pair and the source

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
     /// Signals a project configuration that cannot be used for analysis.

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     // factory for loading plogs with different formats
     public abstract class PlogLoader

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer
+namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
     /// Target framework family of a .NET project.

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	[Flags]
 	public enum AnalyzerLanguage

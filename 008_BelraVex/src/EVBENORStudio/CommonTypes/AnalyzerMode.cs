@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// Each mode is its own bit, so modes combine: GA | OP is 0x0C.

@@ -7,9 +7,9 @@ using System.Xml;
 
 using Newtonsoft.Json;
 
-using BelraVex.EVBENORStudio.Analyzer;
+using BelraVex.ObmeRix.Analyzer;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public abstract class AnalyzerReportLoader : IDisposable
     {

@@ -6,10 +6,10 @@ using System.Text;
 
 using Newtonsoft.Json;
 
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Turns raw analyzer output (JSON lines, include markers, compiler noise) into warning records

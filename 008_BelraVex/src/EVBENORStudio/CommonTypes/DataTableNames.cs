@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// These are const, so referencing assemblies inline the values and must be rebuilt after a

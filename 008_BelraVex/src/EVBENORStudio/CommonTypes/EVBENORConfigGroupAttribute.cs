@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Marks a configuration field with the group it belongs to; only one group per field.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public static class EnumarableExtensions
     {

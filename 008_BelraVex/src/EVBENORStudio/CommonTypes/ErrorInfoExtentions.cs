@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
   public static class ErrorInfoExtentions
   {

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// Memory figures in bytes, one implementation per operating system.

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// Description holds a file name suffix per format; values are explicit and stay fixed if

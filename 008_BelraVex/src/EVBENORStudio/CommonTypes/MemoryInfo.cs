@@ -1,8 +1,8 @@
 using System;
 
-using BelraVex.EVBENORStudio.CommonTypes.Systems;
+using BelraVex.ObmeRix.CommonTypes.Systems;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     public static class MemoryInfo
     {

@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
-using BelraVex.EVBENORStudio.DBase;
+using BelraVex.ObmeRix.DBase;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
 	/// <summary>
 	/// Paths and settings for one project's precompiled header.

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.IO;
-using BelraVex.EVBENORStudio.Extensions;
+using BelraVex.ObmeRix.Extensions;
 
-namespace BelraVex.EVBENORStudio.CommonTypes
+namespace BelraVex.ObmeRix.CommonTypes
 {
     /// <summary>
     /// Compact JSON form of a warning; field names are fixed by the JsonProperty attributes below,

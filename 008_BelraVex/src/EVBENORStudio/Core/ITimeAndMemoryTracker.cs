@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Core
+namespace BelraVex.ObmeRix.Core
 {
 	public interface ITimeAndMemoryTracker
 	{

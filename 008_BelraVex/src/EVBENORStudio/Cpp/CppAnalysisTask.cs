@@ -8,9 +8,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Cpp
+namespace BelraVex.ObmeRix.Cpp
 {
     public abstract class CppAnalysisTask : IAnalysisTask
     {

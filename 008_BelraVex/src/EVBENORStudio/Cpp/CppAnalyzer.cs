@@ -7,12 +7,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Cpp.Helpers;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Cpp.Helpers;
 
-namespace BelraVex.EVBENORStudio.Cpp
+namespace BelraVex.ObmeRix.Cpp
 {
     internal class CppAnalyzer : IDisposable
     {

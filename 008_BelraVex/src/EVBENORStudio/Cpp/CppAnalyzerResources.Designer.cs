@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Cpp {
+namespace BelraVex.ObmeRix.Cpp {
     /// <summary>
     ///   Strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -26,7 +26,7 @@ namespace BelraVex.EVBENORStudio.Cpp {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BelraVex.EVBENORStudio.Cpp.CppAnalyzerResources", typeof(CppAnalyzerResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BelraVex.ObmeRix.Cpp.CppAnalyzerResources", typeof(CppAnalyzerResources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Build.Evaluation;
-using BelraVex.EVBENORStudio.Cpp;
-using BelraVex.EVBENORStudio.Cpp.Helpers;
+using BelraVex.ObmeRix.Cpp;
+using BelraVex.ObmeRix.Cpp.Helpers;
 using PVSCMD;
 
-namespace BelraVex.EVBENORStudio.Cpp
+namespace BelraVex.ObmeRix.Cpp
 {
     /// <summary>
     /// Describes one source file to analyze together with the MSBuild item and project it came

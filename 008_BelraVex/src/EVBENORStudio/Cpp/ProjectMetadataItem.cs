@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Cpp
+namespace BelraVex.ObmeRix.Cpp
 {
     /// <summary>
     /// A metadata name and its evaluated value from a project item.

@@ -8,12 +8,12 @@ using System.Linq;
 
 using Microsoft.Build.Evaluation;
 
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.Cpp.Helpers;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Cpp.Helpers;
+using BelraVex.ObmeRix.CommonTypes;
 using PVSCMD;
 
-namespace BelraVex.EVBENORStudio.Cpp
+namespace BelraVex.ObmeRix.Cpp
 {
     /// <summary>
     /// Runs the Visual C++ environment script once per toolset and platform and caches the

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-namespace BelraVex.EVBENORStudio.Standalone
+namespace BelraVex.ObmeRix.Standalone
 {
 	public struct FindResult
 	{
@@ -302,4 +302,4 @@ namespace BelraVex.EVBENORStudio.Standalone
 			  base.OnListChanged(e);
 		}
 	}
-}// end namespace BelraVex.EVBENORStudio.Standalone
+}// end namespace BelraVex.ObmeRix.Standalone

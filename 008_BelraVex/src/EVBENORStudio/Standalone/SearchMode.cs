@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Standalone
+namespace BelraVex.ObmeRix.Standalone
 {
 	public enum SearchMode
 	{

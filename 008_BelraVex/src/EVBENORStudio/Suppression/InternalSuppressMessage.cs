@@ -3,9 +3,9 @@ using System.Data;
 using System.IO;
 using System.Runtime.InteropServices;
 
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Key for one suppression entry; equality and hashing use all six fields, so two warnings

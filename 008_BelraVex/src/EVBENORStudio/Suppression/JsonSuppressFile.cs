@@ -6,7 +6,7 @@ using Formatting = Newtonsoft.Json.Formatting;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
 using JsonPropertyAttribute = Newtonsoft.Json.JsonPropertyAttribute;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Json class for saving and reading warnings from *.suppress file.

@@ -5,12 +5,12 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using BelraVex.EVBENORStudio;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.Suppression.Json;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.Suppression.Json;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
 	/// <summary>
 	/// Helper methods for building and filling the table of suppressed messages.

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
 	/// <summary>Exception indicating incorrect suppress file version</summary>
 	[Serializable]

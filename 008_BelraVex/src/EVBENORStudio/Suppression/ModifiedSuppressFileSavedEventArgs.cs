@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Raised after a modified suppress file has been written; carries the path that was saved.

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Each member's ProjectMetaData attribute gives the column's data type and default value.

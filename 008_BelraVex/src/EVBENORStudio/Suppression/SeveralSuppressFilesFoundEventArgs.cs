@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
 	/// <summary>Arguments of the event raised when several suppress files found for the project</summary>
 	public sealed class SeveralSuppressFilesFoundEventArgs : EventArgs

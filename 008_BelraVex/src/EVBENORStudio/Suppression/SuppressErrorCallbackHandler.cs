@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
 	/// <summary>
 	/// Handlers get the sender and error details and return a bool to whoever raised the error.

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     /// <summary>
     /// Common base so one handler can take both the saved and the deleted suppress file events.

@@ -7,11 +7,11 @@ using System.Xml.Schema;
 
 using Newtonsoft.Json;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Logger;
-using BelraVex.EVBENORStudio.EVBENORStudioCmd;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Logger;
+using BelraVex.ObmeRix.EVBENORStudioCmd;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
     public class SuppressMessageErrorHandlerProvider
     {

@@ -3,13 +3,13 @@ using System.IO;
 using System.Linq;
 using System;
 using Microsoft.Build.Evaluation;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.ProjectExtensions;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.Suppression.Json;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.ProjectExtensions;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.Suppression.Json;
 using System.Resources;
 
-namespace BelraVex.EVBENORStudio.Suppression
+namespace BelraVex.ObmeRix.Suppression
 {
 	/// <summary>Provides the basic utilities to handle project's suppress file</summary>
 	public static class SuppressionUtils

@@ -5,13 +5,13 @@ using Microsoft.Build.CPPTasks;
 using System.Diagnostics;
 using System.Collections.Generic;
 using System.Text;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Cpp.Helpers;
-using BelraVex.EVBENORStudio.Cpp;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Cpp.Helpers;
+using BelraVex.ObmeRix.Cpp;
 using System.Security.AccessControl;
 using System.Security.Permissions;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     /// <summary>
     /// Project item built from one monitored compiler invocation. It works out include roots and

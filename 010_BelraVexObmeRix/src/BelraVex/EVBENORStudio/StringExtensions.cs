@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio
+namespace BelraVex.ObmeRix
 {
     internal static class StringExtensions
     {

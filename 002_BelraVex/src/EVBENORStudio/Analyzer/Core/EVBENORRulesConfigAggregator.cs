@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     public class EVBENORRulesConfigAggregator
     {

@@ -1,6 +1,6 @@
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
 	public delegate void ErrorEncounteredHandler(object sender, ErrorEncounteredEventArgs e);
 }

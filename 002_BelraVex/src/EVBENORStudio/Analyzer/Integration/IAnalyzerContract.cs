@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.ServiceModel;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     /// <summary>
     /// Sessionful duplex contract; the callbacks go through IAnalyzerContractCallback on the same

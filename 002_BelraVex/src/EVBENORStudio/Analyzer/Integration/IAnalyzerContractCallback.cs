@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.ServiceModel;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     /// <summary>
     /// Calls sent from the analyzer process back to the IDE session.

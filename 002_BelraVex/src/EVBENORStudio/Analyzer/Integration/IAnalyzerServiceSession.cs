@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Threading;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     /// <summary>
     /// Disposing the session kills the analyzer process if it is still running.

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     public delegate void ProjectOpenedHandler(object sender, EventArgs e);
 }

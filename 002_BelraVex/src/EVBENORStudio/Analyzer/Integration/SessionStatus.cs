@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     /// <summary>
     /// Moves only forward: NotStarted, Starting, Running, Finished.

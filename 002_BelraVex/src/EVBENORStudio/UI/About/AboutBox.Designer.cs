@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.UI.About
+namespace BelraVex.ObmeRix.UI.About
 {
     internal partial class AboutBox
     {

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Diagnostics;
 
-namespace BelraVex.EVBENORStudio.UI.About
+namespace BelraVex.ObmeRix.UI.About
 {
     internal partial class AboutBox : SystemDefaultStyleForm
     {

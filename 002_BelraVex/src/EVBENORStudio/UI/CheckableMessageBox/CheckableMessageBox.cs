@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace BelraVex.EVBENORStudio.UI.CheckableMessageBox
+namespace BelraVex.ObmeRix.UI.CheckableMessageBox
 {
 	public class CheckableMessageBox : RegistrySaveForm
 	{
@@ -154,7 +154,7 @@ namespace BelraVex.EVBENORStudio.UI.CheckableMessageBox
 		    this.ClientSize = new System.Drawing.Size(370, 117);
 		    this.Controls.Add(this.tableLayoutPanelMain);
 		    this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-		    this.Icon = global::BelraVex.EVBENORStudio.UI.Resources.Package;
+		    this.Icon = global::BelraVex.ObmeRix.UI.Resources.Package;
 		    this.MaximizeBox = false;
 		    this.MinimizeBox = false;
 		    this.MinimumSize = new System.Drawing.Size(370, 117);

@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     /// <summary>
     /// Singleton remembering which positions of the last navigated row have been visited, so

@@ -10,7 +10,7 @@ using System.Data;
 using Microsoft.VisualStudio.Shell;
 using System.Linq.Expressions;
 using Microsoft.VisualStudio.Shell.Interop;
-using BelraVex.EVBENORStudio.EVBENORStudioSolution;
+using BelraVex.ObmeRix.EVBENORStudioSolution;
 using System.IO.MemoryMappedFiles;
 using System.Threading;
 using Microsoft.VisualStudio;
@@ -19,7 +19,7 @@ using ListView = System.Windows.Controls.ListView;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using Timer = System.Windows.Forms.Timer;
 using UserControl = System.Windows.Controls.UserControl;
-using BelraVex.EVBENORStudio.VisualStudio.WindowPkg.Maximalism;
+using BelraVex.ObmeRix.VisualStudio.WindowPkg.Maximalism;
 using StringList = System.Collections.Generic.List<string>;
 using SourceGrid;
 using SourceGrid.Cells.Views;
@@ -32,7 +32,7 @@ using DataGridViewHeaderCellEventArgs = System.Windows.Forms.DataGridViewHeaderC
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 using Keys = System.Windows.Forms.Keys;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
-using Resources = BelraVex.EVBENORStudio.UI.DynamicErrorList.Properties.Resources;
+using Resources = BelraVex.ObmeRix.UI.DynamicErrorList.Properties.Resources;
 using DataGridViewCell = System.Windows.Forms.DataGridViewCell;
 using Image = System.Drawing.Image;
 using Cursors = System.Windows.Forms.Cursors;
@@ -40,15 +40,15 @@ using CheckBox = System.Windows.Forms.CheckBox;
 using Microsoft.CSharp.RuntimeBinder;
 using Convert = System.Convert;
 using ImageList = System.Windows.Forms.ImageList;
-using BelraVex.EVBENORStudio.DynamicErrorList;
-using SourceGridViews = BelraVex.EVBENORStudio.UI.DynamicErrorList.Classes.SourceGridViews;
-using SourceGridRows = BelraVex.EVBENORStudio.UI.DynamicErrorList.Classes.SourceGridRows;
-using SourceGridColumns = BelraVex.EVBENORStudio.UI.DynamicErrorList.Classes.SourceGridColumns;
+using BelraVex.ObmeRix.DynamicErrorList;
+using SourceGridViews = BelraVex.ObmeRix.UI.DynamicErrorList.Classes.SourceGridViews;
+using SourceGridRows = BelraVex.ObmeRix.UI.DynamicErrorList.Classes.SourceGridRows;
+using SourceGridColumns = BelraVex.ObmeRix.UI.DynamicErrorList.Classes.SourceGridColumns;
 using System.Reflection.Emit;
 using System.Security.AccessControl;
 using System.Security.Principal;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     public partial class DynamicErrorListControl : System.Windows.Forms.UserControl
     {

@@ -7,9 +7,9 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Plog;
-using BelraVex.EVBENORStudio.ProcessingEngine;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.ProcessingEngine;
 
 using DevAge.Drawing;
 using DevAge.ComponentModel;
@@ -17,10 +17,10 @@ using SourceGrid;
 using SourceGrid.Cells.Views;
 using SourceGrid.Conditions;
 
-using MessageTypes = BelraVex.EVBENORStudio.Plog.Constants.MessageTypes;
-using FileForAnalysis = BelraVex.EVBENORStudio.CommonTypes.FileForAnalysis;
+using MessageTypes = BelraVex.ObmeRix.Plog.Constants.MessageTypes;
+using FileForAnalysis = BelraVex.ObmeRix.CommonTypes.FileForAnalysis;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     public partial class DynamicErrorListControl : UserControl
     {

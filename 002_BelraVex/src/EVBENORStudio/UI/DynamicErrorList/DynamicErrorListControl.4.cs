@@ -8,12 +8,12 @@ using System.Windows.Forms;
 using EnvDTE;
 using EnvDTE80;
 using SourceGrid;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.Reminder;
-using BelraVex.EVBENORStudio.Plog;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.Reminder;
+using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 
     public partial class DynamicErrorListControl : UserControl

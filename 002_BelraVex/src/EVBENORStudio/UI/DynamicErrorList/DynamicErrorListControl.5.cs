@@ -7,9 +7,9 @@ using System.Data;
 using System.Windows.Forms;
 using System.Linq;
 
-using BelraVex.EVBENORStudio.DataTableSerialization;
-using BelraVex.EVBENORStudio.Extension;
-using BelraVex.EVBENORStudio.Plog;
+using BelraVex.ObmeRix.DataTableSerialization;
+using BelraVex.ObmeRix.Extension;
+using BelraVex.ObmeRix.Plog;
 
 using SourceGrid;
 using SourceGrid.Cells.Data;
@@ -17,11 +17,11 @@ using SourceGrid.Cells.Editors;
 using SourceGrid.Cells.Models;
 using SourceGrid.Cells.Views;
 using SourceGrid.Cells;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
 #pragma warning disable 420 //'reference to volatile field will not be treated as volatile'
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
   /// <summary>
   /// Control for "Error List" window.

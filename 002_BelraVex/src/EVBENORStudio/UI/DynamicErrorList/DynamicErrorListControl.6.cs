@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     #region Using directives
 
@@ -7,7 +7,7 @@ namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
     using System.Linq;
     using System.Windows.Forms;
     using System.Data;
-    using BelraVex.EVBENORStudio.CommonTypes;
+    using BelraVex.ObmeRix.CommonTypes;
     using SourceGrid;
 
     #endregion
@@ -633,7 +633,7 @@ namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
                 uint hLineLength = (uint)items[12];
                 // Some diagnostics have no source position, so their help page opens instead.
                 // Navigation then still runs if a file name is present.
-                if (BelraVex.EVBENORStudio.Plog.PlogController.IsSpecialDiagnosticWithoutPositions((string)items[3]))
+                if (BelraVex.ObmeRix.Plog.PlogController.IsSpecialDiagnosticWithoutPositions((string)items[3]))
                 {
                     OpenURLForErrorCode(row);
                 }

@@ -11,12 +11,12 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Formatting;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Plog;
-using BelraVex.EVBENORStudio.Suppression;
-using BelraVex.EVBENORStudio.Tagging;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.Suppression;
+using BelraVex.ObmeRix.Tagging;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     public partial class DynamicErrorListControl : UserControl
     {

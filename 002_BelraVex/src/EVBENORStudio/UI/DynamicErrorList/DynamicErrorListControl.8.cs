@@ -9,13 +9,13 @@ using System.Timers;
 using System.Windows.Forms;
 using Microsoft.Build.Construction;
 using Microsoft.Build.Execution;
-using BelraVex.EVBENORStudio.Plog;
-using BelraVex.EVBENORStudio.UI.Notification;
+using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.UI.Notification;
 using Process = System.Diagnostics.Process;
 using Environment = System.Environment;
-using BelraVex.EVBENORStudio.UI.Log;
+using BelraVex.ObmeRix.UI.Log;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     public partial class DynamicErrorListControl : UserControl
     {

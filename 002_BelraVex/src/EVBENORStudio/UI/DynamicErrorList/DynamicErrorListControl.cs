@@ -5,26 +5,26 @@ using System.IO;
 using System.Collections.Generic;
 using SourceGrid.Cells.Models;
 using SourceGrid.Cells.Controllers;
-using BelraVex.EVBENORStudio.Plog;
-using BelraVex.EVBENORStudio.UI.Docking;
-using BelraVex.EVBENORStudio.UI.Settings;
+using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.UI.Docking;
+using BelraVex.ObmeRix.UI.Settings;
 using SourceGrid;
-using BelraVex.EVBENORStudio.UI.Notification;
-using BelraVex.EVBENORStudio.Reminder;
-using BelraVex.EVBENORStudio.SolutionCheck;
-using BelraVex.EVBENORStudio.UI.Annotations;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList;
-using BelraVex.EVBENORStudio.UI.EnvDTE;
-using BelraVex.EVBENORStudio.UI.OutputWindow;
-using BelraVex.EVBENORStudio.UI.Toolbars;
+using BelraVex.ObmeRix.UI.Notification;
+using BelraVex.ObmeRix.Reminder;
+using BelraVex.ObmeRix.SolutionCheck;
+using BelraVex.ObmeRix.UI.Annotations;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
+using BelraVex.ObmeRix.UI.EnvDTE;
+using BelraVex.ObmeRix.UI.OutputWindow;
+using BelraVex.ObmeRix.UI.Toolbars;
 using Microsoft.VisualStudio.Shell;
 using EnvDTE80;
 using EnvDTE;
 using System.ComponentModel;
-using BelraVex.EVBENORStudio.UI;
+using BelraVex.ObmeRix.UI;
 
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList {
+namespace BelraVex.ObmeRix.UI.DynamicErrorList {
     public partial class DynamicErrorListControl : UserControl {
         #region Fields
 

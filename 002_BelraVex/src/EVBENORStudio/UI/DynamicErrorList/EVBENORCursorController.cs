@@ -3,11 +3,11 @@ using System.Windows.Forms;
 using SourceGrid;
 using SourceGrid.Cells.Controllers;
 using System.Data;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Runtime.InteropServices;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     [ComVisible(false)]
     public class EVBENORCursorController : MouseCursor

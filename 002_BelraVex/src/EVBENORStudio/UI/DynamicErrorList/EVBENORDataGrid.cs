@@ -9,7 +9,7 @@ using SourceGrid;
 using SourceGrid.Cells.Views;
 using DevAge.Drawing;
 using System.Collections;
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	using Range = SourceGrid.Range;
 	[System.Runtime.InteropServices.ComVisible(false)]

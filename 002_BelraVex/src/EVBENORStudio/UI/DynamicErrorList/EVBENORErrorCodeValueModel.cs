@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using SourceGrid.Cells.Models;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	/// <summary>
 	/// Read-only cell value holding the row's ErrorCode; the grid must not edit it.

@@ -2,10 +2,10 @@ using System;
 using SourceGrid;
 using SourceGrid.Cells.Models;
 using System.Data;
-using BelraVex.EVBENORStudio;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	/// <summary>
 	/// File cell: the full path with the source-tree root made relative, or the short name, plus

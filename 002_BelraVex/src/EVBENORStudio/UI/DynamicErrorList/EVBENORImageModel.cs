@@ -5,10 +5,10 @@ using System.Drawing.Drawing2D;
 using SourceGrid;
 using SourceGrid.Cells;
 using System.Data;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using SourceGrid.Cells.Models;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	#region EVBENORImageModel class
 	

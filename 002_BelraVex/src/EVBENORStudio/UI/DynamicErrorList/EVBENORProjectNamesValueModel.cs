@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using SourceGrid.Cells.Models;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	/// <summary>
 	/// Shows the '%'-joined project list of a row separated by ", ", for example "A%B" as "A, B".

@@ -2,7 +2,7 @@ using System;
 using SourceGrid;
 using SourceGrid.Selection;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
   /// <summary>
   /// Row selection that ignores select and deselect requests while the owning grid is disabled, so

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
   public class EVBENORToolStrip : ToolStrip
   {

@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     [ComVisible(false)]
     public class EVBENORToolStripRenderer : ToolStripProfessionalRenderer

@@ -4,10 +4,10 @@ using System.Text;
 using SourceGrid;
 using SourceGrid.Cells.Models;
 using System.Data;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.IO;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	/// <summary>
 	/// Tooltips per grid column index; the indexes refer to grid columns, while ItemArray indexes

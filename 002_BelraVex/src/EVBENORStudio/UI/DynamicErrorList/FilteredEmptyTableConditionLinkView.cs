@@ -1,7 +1,7 @@
 using SourceGrid.Conditions;
 using SourceGrid.Cells.Views;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
   /// <summary>
   /// Applies the given view to cells for which evaluateFunction returns true.

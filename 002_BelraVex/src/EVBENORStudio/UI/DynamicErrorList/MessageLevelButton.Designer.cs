@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
   partial class MessageLevelButton
   {

@@ -1,9 +1,9 @@
 using System;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Data;
 using SourceGrid.Cells.Models;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	/// <summary>
 	/// Read-only weakness-code cell; database nulls show as empty text so the cell never displays

@@ -4,7 +4,7 @@ using SourceGrid.Cells.Views;
 using SourceGrid.Cells;
 
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
   /// <summary>
   /// Applies the given view to cells for which evaluateFunction returns true.

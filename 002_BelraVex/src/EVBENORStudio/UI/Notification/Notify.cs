@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.UI.Notification
+namespace BelraVex.ObmeRix.UI.Notification
 {
     /// <summary>
     /// Tray icon wrapper: owns a NotifyIcon, a frame animation driven by a UI timer, and a

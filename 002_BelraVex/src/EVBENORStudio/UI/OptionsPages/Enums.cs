@@ -1,5 +1,5 @@
 using System.ComponentModel;
-namespace BelraVex.EVBENORStudio.UI.OptionsPages
+namespace BelraVex.ObmeRix.UI.OptionsPages
 {
 	public delegate void CategoryStatusChangingEventHandler(object sender, CategoryStatusChangingEventArgs e);
 

@@ -15,11 +15,11 @@ using Path = System.IO.Path;
 using Process = System.Diagnostics.Process;
 using Task = System.Threading.Tasks.Task;
 
-using BelraVex.EVBENORStudio.EditorUtils;
-using BelraVex.EVBENORStudio.UI.Notification;
+using BelraVex.ObmeRix.EditorUtils;
+using BelraVex.ObmeRix.UI.Notification;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	public partial class DynamicErrorListControl : UserControl
 	{

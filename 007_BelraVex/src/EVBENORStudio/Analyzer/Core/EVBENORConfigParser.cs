@@ -1,4 +1,4 @@
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 using Newtonsoft.Json.Linq;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     internal class EVBENORConfigParser
     {

@@ -6,10 +6,10 @@ using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using System.IO;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation; 
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation; 
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     internal class RemoteAnalyzerServiceSession : IAnalyzerServiceSession, IAnalyzerContractCallback
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation
+namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
 {
     public class SettingsSpecific
     {

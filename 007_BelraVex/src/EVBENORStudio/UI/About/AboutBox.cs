@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.UI.About
+namespace BelraVex.ObmeRix.UI.About
 {
 	internal partial class AboutBox : SystemDefaultStyleForm
 	{
@@ -167,7 +167,7 @@ namespace BelraVex.EVBENORStudio.UI.About
 			// 
 			this.aboutPictureBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.aboutPictureBox.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.aboutPictureBox.Image = BelraVex.EVBENORStudio.Resources.about_unicorn;
+			this.aboutPictureBox.Image = BelraVex.ObmeRix.Resources.about_unicorn;
 			this.aboutPictureBox.Location = new System.Drawing.Point(3, 3);
 			this.aboutPictureBox.Name = "aboutPictureBox";
 			this.aboutPictureBox.Size = new System.Drawing.Size(315, 214);

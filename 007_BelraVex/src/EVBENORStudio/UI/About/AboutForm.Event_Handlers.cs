@@ -4,7 +4,7 @@ using System.Reflection;
 using System.IO;
 using System.CodeDom.Compiler;
 
-namespace BelraVex.EVBENORStudio.UI.About
+namespace BelraVex.ObmeRix.UI.About
 {
     internal partial class AboutBox
 	{

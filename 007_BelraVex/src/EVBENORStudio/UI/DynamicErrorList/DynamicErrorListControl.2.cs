@@ -6,12 +6,12 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using BelraVex.EVBENORStudio.UI.DynamicErrorList.Resources;
+using BelraVex.ObmeRix.UI.DynamicErrorList.Resources;
 using EVBENORStudio;
 using SourceGrid.Cells.Editors;
 using Task = System.Threading.Tasks.Task;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	public partial class DynamicErrorListControl : UserControl
 	{

@@ -1,6 +1,6 @@
 using SourceGrid;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     public partial class DynamicErrorListControl : System.Windows.Forms.UserControl
     {

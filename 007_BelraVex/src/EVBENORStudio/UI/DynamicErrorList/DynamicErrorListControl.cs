@@ -12,7 +12,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.VCProjectEngine;
 using EnvDTE;
 
-namespace BelraVex.EVBENORStudio.UI.DynamicErrorList
+namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
     public partial class DynamicErrorListControl : System.Windows.Forms.UserControl
     {

@@ -1,10 +1,10 @@
 using System;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
 	/// <summary>
 	/// Immutable set of run options; changing rules goes through WithEVBENORRulesConfig, which

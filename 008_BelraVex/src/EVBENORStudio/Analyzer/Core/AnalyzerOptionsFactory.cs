@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     /// <summary>
     /// Builds analyzer options. Verification runs only when a callback was supplied at

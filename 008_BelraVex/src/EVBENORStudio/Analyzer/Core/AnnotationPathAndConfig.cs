@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     /// <summary>
     /// Carries a user annotations path with its config type, and an error message for reporting

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.CommonTypes.Exceptions;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes.Exceptions;
 
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core {
+namespace BelraVex.ObmeRix.Analyzer.Core {
 #nullable enable
 	/// <summary>
 	/// One source document of a project prepared for analysis. Constructing it registers a pending

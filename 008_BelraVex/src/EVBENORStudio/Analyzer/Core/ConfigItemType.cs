@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     /// <summary>
     /// Numbering starts at 1 and each later member takes the next value, so inserting a member

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CredentialManagement;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     /// <summary>
     /// Класс для сбора конфигов evbenorConfig в соответствии с их приоритетом 

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     /// <summary>
     /// A configuration result whose paths are resolved against a given root directory.

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
 	public class IgnoreApplicationSettingsItem : ConfigItemBase
 	{

@@ -1,22 +1,22 @@
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Core.VirtualValues;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Core;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.ClassesDatabase;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.CriticalErrors;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.Values;
-using BelraVex.EVBENORStudio.LanguageBridge.SyntaxUtils;
-using BelraVex.EVBENORStudio.Logging;
-using BelraVex.EVBENORStudio.StringExtensions;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.ClassesDatabase;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.CriticalErrors;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.Values;
+using BelraVex.ObmeRix.LanguageBridge.SyntaxUtils;
+using BelraVex.ObmeRix.Logging;
+using BelraVex.ObmeRix.StringExtensions;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
   /// <summary>
   ///   Represents analyzed variants and saved analysis information

@@ -4,12 +4,12 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reflection;
 
-using BelraVex.EVBENORStudio.Analyzer.Rules;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core {
+namespace BelraVex.ObmeRix.Analyzer.Core {
 	/// <summary>
 	/// Groups rule constructors by each rule interface and builds, per configuration, a container
 	/// whose groups share one rule instance per concrete type.

@@ -1,8 +1,8 @@
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
     public class RulesTweaker
     {

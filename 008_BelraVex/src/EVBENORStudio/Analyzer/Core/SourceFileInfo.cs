@@ -1,7 +1,7 @@
 using System;
 
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core {
+namespace BelraVex.ObmeRix.Analyzer.Core {
 #nullable enable
 	/// <summary>
 	/// Holds the raw lines of one source file for reporting.

@@ -3,22 +3,22 @@ using System.Linq;
 using System.Threading;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.VisualBasic;
-using BelraVex.EVBENORStudio.Analyzer.ProjectTypes;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Core;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.ClassesDatabase;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Menu;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.CriticalErrors;
-using BelraVex.EVBENORStudio.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.Values;
-using BelraVex.EVBENORStudio.LanguageBridge.SyntaxUtils;
-using BelraVex.EVBENORStudio.Logging;
-using static BelraVex.EVBENORStudio.Analyzer.AnalyzerActions;
-using BelraVex.EVBENORStudio.Analyzer.AnalyzerManagment;
+using BelraVex.ObmeRix.Analyzer.ProjectTypes;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.ClassesDatabase;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Menu;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.CriticalErrors;
+using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.Values;
+using BelraVex.ObmeRix.LanguageBridge.SyntaxUtils;
+using BelraVex.ObmeRix.Logging;
+using static BelraVex.ObmeRix.Analyzer.AnalyzerActions;
+using BelraVex.ObmeRix.Analyzer.AnalyzerManagment;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core
+namespace BelraVex.ObmeRix.Analyzer.Core
 {
   /// <summary>
   /// Allows to invoke methods for a certain VB project

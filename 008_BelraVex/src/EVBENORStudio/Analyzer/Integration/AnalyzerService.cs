@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     /// <summary>
     /// A single instance serves every call; the flags are static so the host manager can poll them

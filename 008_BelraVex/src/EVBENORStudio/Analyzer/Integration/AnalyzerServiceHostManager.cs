@@ -6,12 +6,12 @@ using System.ServiceModel;
 using System.Threading;
 using Microsoft.CodeAnalysis.MSBuild;
 using Newtonsoft.Json;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Cpp;
-using EnvUtils = BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Cpp;
+using EnvUtils = BelraVex.ObmeRix.CommonTypes.EnvironmentUtils;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Integration
+namespace BelraVex.ObmeRix.Analyzer.Integration
 {
     /// <summary>
     /// Hosts the analyzer as a named-pipe WCF service and keeps the one analysis run's state in

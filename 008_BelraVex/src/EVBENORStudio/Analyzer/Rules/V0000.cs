@@ -1,11 +1,11 @@
 using System;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
     /// Marks this rule as switched off; the visitor body is empty, so it never reports anything

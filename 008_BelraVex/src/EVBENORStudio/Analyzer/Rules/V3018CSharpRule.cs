@@ -2,13 +2,13 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Linq;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Syntax.Elements;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Syntax.Elements;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     #region metadata
     /// <summary>
@@ -20,7 +20,7 @@ namespace BelraVex.EVBENORStudio.Analyzer.Rules
         private const uint defaultLevel = 2;
 
         private uint level = defaultLevel;
-        public BelraVex.EVBENORStudio.CommonTypes.AnalyzerType AnalyzerType => BelraVex.EVBENORStudio.CommonTypes.AnalyzerType.General;
+        public BelraVex.ObmeRix.CommonTypes.AnalyzerType AnalyzerType => BelraVex.ObmeRix.CommonTypes.AnalyzerType.General;
         public string ErrorCode => errorCode;
         public uint Level => level;
         public uint CWEId => 670;

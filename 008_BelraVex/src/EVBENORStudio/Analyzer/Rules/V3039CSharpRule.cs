@@ -6,19 +6,19 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Core.VirtualValues;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Extensions;
-using BelraVex.EVBENORStudio.CommonTypes;
-using CommonSourceFilePosition = BelraVex.EVBENORStudio.CommonTypes.SourceFilePosition;
-using AnalyzerType = BelraVex.EVBENORStudio.CommonTypes.AnalyzerType;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Rules.Extensions;
+using BelraVex.ObmeRix.CommonTypes;
+using CommonSourceFilePosition = BelraVex.ObmeRix.CommonTypes.SourceFilePosition;
+using AnalyzerType = BelraVex.ObmeRix.CommonTypes.AnalyzerType;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules {
+namespace BelraVex.ObmeRix.Analyzer.Rules {
   /// <summary>
   /// Possible access to invalid file path.
   /// </summary>

@@ -4,15 +4,15 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Extensions;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Rules.Extensions;
 
-using AnalyzerType = BelraVex.EVBENORStudio.CommonTypes.AnalyzerType;
+using AnalyzerType = BelraVex.ObmeRix.CommonTypes.AnalyzerType;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules {
+namespace BelraVex.ObmeRix.Analyzer.Rules {
   /// <summary>
   /// Comparison of an integer value with a real constant that has a fractional part.
   /// </summary>

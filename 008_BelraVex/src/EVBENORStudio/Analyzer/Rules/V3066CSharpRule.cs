@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Extension;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Extension;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules {
+namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3066CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule,
 		IVisitObjectCreationExpressionRule, IVisitBlockRule, IDisableableRule {
 		private bool _disabled = false;

@@ -1,21 +1,21 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelraVex.EVBENORStudio.Analyzer.Resources;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Standalone;
-using BelraVex.EVBENORStudio.Standalone.Core;
+using BelraVex.ObmeRix.Analyzer.Resources;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Standalone;
+using BelraVex.ObmeRix.Standalone.Core;
 using String = System.String;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
     /// Flags set, add and remove accessors whose body never refers to the incoming value parameter,

@@ -8,13 +8,13 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Diagnostics;
 
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/// <summary>
 	/// V3082 Thread object is created but is not started.

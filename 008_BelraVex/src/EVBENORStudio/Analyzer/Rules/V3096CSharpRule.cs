@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	using Core;
 	using Core.Walkers;

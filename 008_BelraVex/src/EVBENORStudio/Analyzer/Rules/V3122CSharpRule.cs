@@ -5,14 +5,14 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Globalization;
 using System.Threading;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Core.Utils;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules {
+namespace BelraVex.ObmeRix.Analyzer.Rules {
     public class V3122CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule, IVisitInvocationExpressionRule {
         public AnalyzerType AnalyzerType => AnalyzerType.General;
 

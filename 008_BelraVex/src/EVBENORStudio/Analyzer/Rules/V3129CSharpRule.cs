@@ -8,14 +8,14 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using CSharpExtensions = Microsoft.CodeAnalysis.CSharp.CSharpExtensions;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Extensions;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Extensions;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
     /// Flags loop variables captured by lambdas or anonymous methods that are stored, subscribed or

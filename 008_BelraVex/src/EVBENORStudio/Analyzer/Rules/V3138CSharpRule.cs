@@ -4,15 +4,15 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils.Errors;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils.JsonVerbose;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Utils.Errors;
+using BelraVex.ObmeRix.Analyzer.Core.Utils.JsonVerbose;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
     /// Flags a plain string literal whose brace expressions parse as an interpolation hole and name

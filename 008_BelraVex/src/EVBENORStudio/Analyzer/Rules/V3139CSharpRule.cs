@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {		
     public class V3139CSharpRule : ISingleErrorCodeRule, IVisitSwitchStatementRule
     {

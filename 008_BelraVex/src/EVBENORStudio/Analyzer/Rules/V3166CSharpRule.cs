@@ -1,15 +1,15 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Resources;
-using BelraVex.EVBENORStudio.Analyzer.Core.Helpers;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Resources;
+using BelraVex.ObmeRix.Analyzer.Core.Helpers;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core.VirtualValues;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3166CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule
     {

@@ -10,14 +10,14 @@ using Microsoft.CodeAnalysis.CSharp;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Rules.RulesUtils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Rules.RulesUtils;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public partial class V3224CSharpRule : ISingleErrorCodeRule, IVisitCompilationUnitRule, IVisitInvocationExpressionRule, IVisitObjectCreationExpressionRule, IVisitImplicitObjectCreationExpressionRule, IVisitBlockRule
 	{

@@ -1,15 +1,15 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Analyzer.Extensions;
-using BelraVex.EVBENORStudio.Rules.Base;
-using OWASP = BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using static BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Analyzer.Extensions;
+using BelraVex.ObmeRix.Rules.Base;
+using OWASP = BelraVex.ObmeRix.Analyzer.Rules.Base;
+using static BelraVex.ObmeRix.CommonTypes;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public sealed class V5610CSharpRule :
         TaintRuleBase,

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Rules.Base;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
     /// Reports XML parsers open to external-entity (XXE) resolution.

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Rules.Base;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Rules.Base;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules
+namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
     /// Taint rule that reports unsanitized input used as a redirect or forward target.

@@ -12,7 +12,7 @@ using System.Management;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
-namespace BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation
+namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
 {
 	public class EnvironmentUtilsSpecific
 	{

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation
+namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
 {
 	public class NativeMethodsSpecific
 	{

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation
+namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
 {
 	/// <summary>
 	/// Class for path manipulations

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes.Systems
+namespace BelraVex.ObmeRix.CommonTypes.Systems
 {
     internal sealed class LinuxMemoryInfoProvider : IMemoryInfoProvider
     {

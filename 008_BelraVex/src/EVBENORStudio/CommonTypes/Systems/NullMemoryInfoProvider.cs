@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.CommonTypes.Systems
+namespace BelraVex.ObmeRix.CommonTypes.Systems
 {
     /// <summary>
     /// Fallback for unsupported systems; every figure reads as a failure.

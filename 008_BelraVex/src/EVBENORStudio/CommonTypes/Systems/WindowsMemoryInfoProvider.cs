@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace BelraVex.EVBENORStudio.CommonTypes.Systems
+namespace BelraVex.ObmeRix.CommonTypes.Systems
 {
     internal sealed class WindowsMemoryInfoProvider : IMemoryInfoProvider
     {

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace BelraVex.EVBENORStudio.Core.Utils;
+namespace BelraVex.ObmeRix.Core.Utils;
 
 /// <summary>
 /// Assertions that exist only in builds defining ASSERT_ENABLED; otherwise calls and their argument

@@ -1,13 +1,13 @@
 using System.Collections;
 using System.Collections.Immutable;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.Core.Utils;
+namespace BelraVex.ObmeRix.Core.Utils;
 
 internal static class BoxingUtils
 {

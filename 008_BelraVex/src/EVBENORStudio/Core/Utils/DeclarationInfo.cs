@@ -1,7 +1,7 @@
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Core.Utils;
+namespace BelraVex.ObmeRix.Core.Utils;
 
 /// <summary>
 /// Data gathered about one declaration: the symbols it depends on through access chains, and where

@@ -1,13 +1,13 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace BelraVex.EVBENORStudio.Core.Utils
+namespace BelraVex.ObmeRix.Core.Utils
 {
     /// <summary>
     /// Класс для сборки информации о возможной зависимости нод синтаксического дерева между собой.

@@ -5,10 +5,10 @@ using System.Runtime.CompilerServices;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.SyntaxNodeUtils;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
 
-namespace BelraVex.EVBENORStudio.Core.Utils {
+namespace BelraVex.ObmeRix.Core.Utils {
 
   public static class DeclarationInfoUtils {
 
@@ -29,7 +29,7 @@ namespace BelraVex.EVBENORStudio.Core.Utils {
     public static Dictionary<ISymbol, List<AccessChain>>
       GetAllExpressionDependenciesInfo(
         ExpressionSyntax                   expression,
-        BelraVex.EVBENORStudio.Analyzer.Core.SemanticModelAdapter model
+        BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter model
       ) {
       var dependenciesInfo = new Dictionary<ISymbol, List<AccessChain>>();
       // Only the chunks of the outer chain are visited, and each one is searched for identifiers
@@ -148,7 +148,7 @@ namespace BelraVex.EVBENORStudio.Core.Utils {
 
     public static DeclarationInfo GetInfoOfExpressionDeclaration(
       ExpressionSyntax                                  expression,
-      BelraVex.EVBENORStudio.Analyzer.Core.SemanticModelAdapter model
+      BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter model
     ) {
       var declarationOfAnalyzed = SyntaxNodeUtils.GetDeclaringSyntax(expression, model);
 
@@ -165,7 +165,7 @@ namespace BelraVex.EVBENORStudio.Core.Utils {
 
     public static DeclarationInfo GetInfoOfContainingDeclaration(
       SyntaxNode                                        nodeFromDeclaration,
-      BelraVex.EVBENORStudio.Analyzer.Core.SemanticModelAdapter model
+      BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter model
     ) {
       var containingDeclaration = nodeFromDeclaration;
       // Walks up to the nearest enclosing method, lambda, property, local function, constructor,
@@ -179,7 +179,7 @@ namespace BelraVex.EVBENORStudio.Core.Utils {
 
     public static DeclarationInfo GetInfoOfDeclaration(
       SyntaxNode                                        declaration,
-      BelraVex.EVBENORStudio.Analyzer.Core.SemanticModelAdapter model
+      BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter model
     ) {
       if ( declaration is VariableDeclaratorSyntax variable ) {
         if ( variable.Initializer?.Value is LambdaExpressionSyntax _ ) {
@@ -192,7 +192,7 @@ namespace BelraVex.EVBENORStudio.Core.Utils {
 
     private static DeclarationInfo GetInfoOfDeclaration_Internal(
       SyntaxNode                                        declaration,
-      BelraVex.EVBENORStudio.Analyzer.Core.SemanticModelAdapter model,
+      BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter model,
       List<ISymbol>                                     recursionCache = null,
       int                                               recursionDepth = 4
     ) {

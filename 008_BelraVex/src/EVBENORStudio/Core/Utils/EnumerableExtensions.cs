@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace BelraVex.EVBENORStudio.Core.Utils
+namespace BelraVex.ObmeRix.Core.Utils
 {
     internal static class EnumerableExtensions
     {

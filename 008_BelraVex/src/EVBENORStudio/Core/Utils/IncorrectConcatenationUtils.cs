@@ -7,12 +7,12 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Core.VirtualValues;
 
-namespace BelraVex.EVBENORStudio.Core.Utils
+namespace BelraVex.ObmeRix.Core.Utils
 {
     internal static class IncorrectConcatenationUtils
     {

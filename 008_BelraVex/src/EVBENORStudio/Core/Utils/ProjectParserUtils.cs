@@ -1,9 +1,9 @@
-using EVBENORLogger = BelraVex.EVBENORStudio.Analyzer.EVBENORLogger;
+using EVBENORLogger = BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 
-using SpecificPathUtils = BelraVex.EVBENORStudio.CommonTypes.SpecificCompilation.PathUtilsSpecific;
-using EnvironmentUtils = BelraVex.EVBENORStudio.CommonTypes.EnvironmentUtils;
+using SpecificPathUtils = BelraVex.ObmeRix.CommonTypes.SpecificCompilation.PathUtilsSpecific;
+using EnvironmentUtils = BelraVex.ObmeRix.CommonTypes.EnvironmentUtils;
 
-namespace BelraVex.EVBENORStudio.Core.Utils;
+namespace BelraVex.ObmeRix.Core.Utils;
 
 public static class ProjectParserUtils
 {

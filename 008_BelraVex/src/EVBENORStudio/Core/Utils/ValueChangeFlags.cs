@@ -1,9 +1,9 @@
 using System;
 using System.Linq.Expressions;
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 
-namespace BelraVex.EVBENORStudio.Core.Utils
+namespace BelraVex.ObmeRix.Core.Utils
 {
 	[Flags]
 	public enum ValueChangeFlags

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
 	/// <summary>
 	/// Bit flags; values may be combined.

@@ -1,8 +1,8 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// A boolean variable bound to a syntax node. Its hash works as an identity that every clone

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     using System;
     using System.Collections.Generic;
@@ -6,9 +6,9 @@ namespace BelraVex.EVBENORStudio.Core.VirtualValues
     using System.Runtime.CompilerServices;
     using System.Threading;
     using Microsoft.CodeAnalysis.CSharp.Syntax;
-    using BelraVex.EVBENORStudio.Analyzer.Core;
-    using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-    using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+    using BelraVex.ObmeRix.Analyzer.Core;
+    using BelraVex.ObmeRix.Analyzer.Core.Utils;
+    using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
     /// <summary>
     /// A per-walker memo of the virtual values computed for full-expression DataFlow queries.

@@ -1,6 +1,6 @@
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
 	/// <summary>
 	/// Clone must give a copy whose OriginatingNode can be reset without changing the source event.

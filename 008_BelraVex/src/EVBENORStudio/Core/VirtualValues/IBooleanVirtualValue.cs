@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     public interface IBooleanVirtualValue : IVirtualValue
     {

@@ -1,6 +1,6 @@
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// Represent an abstract source of a value that need to be

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 
 using Microsoft.CodeAnalysis;
 
-using BelraVex.EVBENORStudio.CSharp.VirtualMachine.Annotation;
+using BelraVex.ObmeRix.CSharp.VirtualMachine.Annotation;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     public interface IVirtualValue
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using System.Linq;
 using System.Numerics;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// Value set of an integer variable during analysis, kept as a list of IntegerRange. Each end

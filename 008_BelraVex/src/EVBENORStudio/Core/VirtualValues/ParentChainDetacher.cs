@@ -1,6 +1,6 @@
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues;
+namespace BelraVex.ObmeRix.Core.VirtualValues;
 
 public static partial class ParentChainDetacher
 {

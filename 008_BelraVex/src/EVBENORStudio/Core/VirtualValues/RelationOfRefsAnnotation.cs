@@ -1,10 +1,10 @@
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
   // анотация отношения переменных-ссылок
   public class RelationOfRefsAnnotation : VariableAnnotation<OriginType>

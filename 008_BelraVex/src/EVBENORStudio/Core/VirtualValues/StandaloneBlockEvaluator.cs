@@ -1,8 +1,8 @@
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 using System.Threading;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// Concrete evaluator that only passes its arguments to the base, including the optional seed

@@ -5,7 +5,7 @@ using System.Text;
 
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     public class StringVirtualValue : IVirtualValue
     {

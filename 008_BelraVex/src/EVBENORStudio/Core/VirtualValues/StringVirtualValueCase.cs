@@ -1,9 +1,9 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.CSharp.VirtualMachine.Annotation;
-using BelraVex.EVBENORStudio.CSharp.VirtualMachine.Values;
+using BelraVex.ObmeRix.CSharp.VirtualMachine.Annotation;
+using BelraVex.ObmeRix.CSharp.VirtualMachine.Values;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     public enum StringVirtualValueCase
     {

@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
 	/// <summary>
 	/// Choices for how values pass along during analysis.

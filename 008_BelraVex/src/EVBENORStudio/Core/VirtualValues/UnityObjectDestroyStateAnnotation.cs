@@ -1,7 +1,7 @@
 using Microsoft.CodeAnalysis;
-using BelraVex.EVBENORStudio.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
   /// <summary>
   /// Destroy state of a UnityEngine.Object variable, kept together with the node that set it last.

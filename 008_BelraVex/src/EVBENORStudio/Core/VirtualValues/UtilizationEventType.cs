@@ -1,8 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 
-using BelraVex.EVBENORStudio.CSharp.VirtualMachine.Annotation;
+using BelraVex.ObmeRix.CSharp.VirtualMachine.Annotation;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// Values are implicit, so inserting or reordering members renumbers every member after that

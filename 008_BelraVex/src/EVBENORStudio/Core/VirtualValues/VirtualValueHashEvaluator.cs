@@ -1,8 +1,8 @@
-using BelraVex.EVBENORStudio.Analyzer.Core.SequencePoints;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.SequencePoints;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using System.Threading;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// Hands out the ids that variables keep across clones.

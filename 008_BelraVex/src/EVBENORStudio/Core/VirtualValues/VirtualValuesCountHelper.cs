@@ -5,11 +5,11 @@ using System.Numerics;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues {
+namespace BelraVex.ObmeRix.Core.VirtualValues {
 	/// <summary>
 	/// Tracks the possible element count of lists, arrays and strings as code creates, fills,
 	/// empties or passes them on. Counts are kept as Int64 integer virtual values.

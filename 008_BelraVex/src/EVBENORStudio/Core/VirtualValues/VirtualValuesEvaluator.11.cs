@@ -7,24 +7,24 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.AnnotationsUtils.VarCoverage;
-using BelraVex.EVBENORStudio.Analyzer.Core.Differential;
-using BelraVex.EVBENORStudio.Analyzer.Core.GraphBuilder;
-using BelraVex.EVBENORStudio.Analyzer.Core.GraphBuilder.CFG;
-using BelraVex.EVBENORStudio.Analyzer.Core.ProjectModel.Solution;
-using BelraVex.EVBENORStudio.Analyzer.Core.Span;
-using BelraVex.EVBENORStudio.Analyzer.Core.SyntheticMethodCreator;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Interprocedural;
-using BelraVex.EVBENORStudio.Core.ExternalSemantics;
-using BelraVex.EVBENORStudio.Core.ExternalSemantics.CBan;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.AnnotationsUtils.VarCoverage;
+using BelraVex.ObmeRix.Analyzer.Core.Differential;
+using BelraVex.ObmeRix.Analyzer.Core.GraphBuilder;
+using BelraVex.ObmeRix.Analyzer.Core.GraphBuilder.CFG;
+using BelraVex.ObmeRix.Analyzer.Core.ProjectModel.Solution;
+using BelraVex.ObmeRix.Analyzer.Core.Span;
+using BelraVex.ObmeRix.Analyzer.Core.SyntheticMethodCreator;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Interprocedural;
+using BelraVex.ObmeRix.Core.ExternalSemantics;
+using BelraVex.ObmeRix.Core.ExternalSemantics.CBan;
 
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.SyntaxNodeUtils;
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.TypeUtils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;
 
 #nullable enable
-namespace BelraVex.EVBENORStudio.Core.VirtualValues {
+namespace BelraVex.ObmeRix.Core.VirtualValues {
     public partial class VirtualValuesEvaluator : CSharpSyntaxWalker {
         /// <summary>
         /// Builds the value an operand takes on the branch where a null-check comparison with

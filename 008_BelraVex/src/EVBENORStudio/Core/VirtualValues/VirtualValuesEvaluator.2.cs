@@ -5,15 +5,15 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using EVBENORStudio.OpenSource.Classes;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Types;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Core.VirtualValues.Utils;
-using BelraVex.EVBENORStudio.Core.VirtualValues.Variables;
-using BelraVex.EVBENORStudio.Core.VirtualValues.VirtualValues;
-using BelraVex.EVBENORStudio.Core.VirtualValues.VirtualValues.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Types;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Core.VirtualValues.Utils;
+using BelraVex.ObmeRix.Core.VirtualValues.Variables;
+using BelraVex.ObmeRix.Core.VirtualValues.VirtualValues;
+using BelraVex.ObmeRix.Core.VirtualValues.VirtualValues.Utils;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
 	/// <summary>
 	/// Основной класс, отвечающий за выполнение виртуальной обработки кода.

@@ -4,13 +4,13 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Core.VirtualValues.Extensions;
-using BelraVex.EVBENORStudio.Core.VirtualValues.Utils;
-using SyntaxNodeExtensions = BelraVex.EVBENORStudio.Core.VirtualValues.Extensions.SyntaxNodeExtensions;
-using TypeUtils = BelraVex.EVBENORStudio.Analyzer.Core.Utils.TypeUtils;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Core.VirtualValues.Extensions;
+using BelraVex.ObmeRix.Core.VirtualValues.Utils;
+using SyntaxNodeExtensions = BelraVex.ObmeRix.Core.VirtualValues.Extensions.SyntaxNodeExtensions;
+using TypeUtils = BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues {
+namespace BelraVex.ObmeRix.Core.VirtualValues {
 	public partial class VirtualValuesEvaluator : CSharpSyntaxWalker {
 		/// <summary>
 		/// Works out the possible values of a binary expression from the values already computed

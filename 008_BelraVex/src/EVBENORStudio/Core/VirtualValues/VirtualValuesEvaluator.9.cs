@@ -4,15 +4,15 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Analysis.Interprocedural.Annotations;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.SyntaxNodeUtils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Extensions;
-using BelraVex.EVBENORStudio.Extensions;
+using BelraVex.ObmeRix.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Analysis.Interprocedural.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
+using BelraVex.ObmeRix.Analyzer.Core.Extensions;
+using BelraVex.ObmeRix.Extensions;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     public partial class VirtualValuesEvaluator : CSharpSyntaxWalker
     {

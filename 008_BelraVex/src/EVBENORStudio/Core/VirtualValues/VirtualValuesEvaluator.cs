@@ -5,11 +5,11 @@ using System.Threading;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Core.VirtualValues.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Core.VirtualValues.Utils;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues {
+namespace BelraVex.ObmeRix.Core.VirtualValues {
   public partial class VirtualValuesEvaluator : CSharpSyntaxWalker {
     private readonly CancellationToken _cancellationToken;
     private bool _calculateThrowBasedOnReachability;

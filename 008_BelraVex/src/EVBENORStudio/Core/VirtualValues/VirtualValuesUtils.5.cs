@@ -3,17 +3,17 @@ using System.Numerics;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using BelraVex.EVBENORStudio.Helpers;
-using BelraVex.EVBENORStudio.Core.Contracts;
-using BelraVex.EVBENORStudio.Contracts;
+using BelraVex.ObmeRix.Helpers;
+using BelraVex.ObmeRix.Core.Contracts;
+using BelraVex.ObmeRix.Contracts;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     public static partial class VirtualValuesUtils
     {

@@ -1,8 +1,8 @@
 using System.Xml;
 
-using BelraVex.EVBENORStudio.CSharp.VirtualMachine;
+using BelraVex.ObmeRix.CSharp.VirtualMachine;
 
-namespace BelraVex.EVBENORStudio.Core.VirtualValues
+namespace BelraVex.ObmeRix.Core.VirtualValues
 {
     /// <summary>
     /// Values are explicit, so reordering members does not change their numbers.

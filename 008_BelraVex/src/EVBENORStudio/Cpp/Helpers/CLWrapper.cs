@@ -1,7 +1,7 @@
 using Microsoft.Build.CPPTasks;
 using Microsoft.Build.Framework;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers {
+namespace BelraVex.ObmeRix.Cpp.Helpers {
     /// <summary>
     ///     Обертка Для CL.h, чтобы открыть доступ к C++ ключам
     /// </summary>

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Build.Evaluation;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers
+namespace BelraVex.ObmeRix.Cpp.Helpers
 {
     /// <summary>
     /// Turns MSVC project settings into defines, undefines and options that make a Clang front end

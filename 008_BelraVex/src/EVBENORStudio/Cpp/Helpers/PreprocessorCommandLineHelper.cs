@@ -7,10 +7,10 @@ using System.Threading;
 using Microsoft.Build.CPPTasks;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Cpp.Resources;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Cpp.Resources;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers {
+namespace BelraVex.ObmeRix.Cpp.Helpers {
     /// <summary>
     /// Builds the preprocessing command line for one source file from its build metadata. The line
     /// is for cl through CLWrapper, or for clang-cl through ClangCompile.

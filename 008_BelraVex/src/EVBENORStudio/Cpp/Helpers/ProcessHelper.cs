@@ -5,9 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers {
+namespace BelraVex.ObmeRix.Cpp.Helpers {
     /// <summary>
     /// Functions for working with external processes.
     /// </summary>

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
-using BelraVex.EVBENORStudio.Analyzer;
+using BelraVex.ObmeRix.Analyzer;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers
+namespace BelraVex.ObmeRix.Cpp.Helpers
 {
     /// <summary>
     /// Writes or updates sonar-project.properties in the current working directory so that the

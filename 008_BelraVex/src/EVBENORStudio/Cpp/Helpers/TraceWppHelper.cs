@@ -9,9 +9,9 @@ using Microsoft.Build.Evaluation;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
 
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers
+namespace BelraVex.ObmeRix.Cpp.Helpers
 {
     /// <summary>
     /// Builds and runs the trace-message preprocessor for one source item before analysis, so its

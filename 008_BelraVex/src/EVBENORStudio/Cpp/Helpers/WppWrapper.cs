@@ -1,6 +1,6 @@
 using Microsoft.DriverKit.Build.Tasks;
 
-namespace BelraVex.EVBENORStudio.Cpp.Helpers
+namespace BelraVex.ObmeRix.Cpp.Helpers
 {
     /// <summary>
     /// Exposes the protected command-line builder of the driver kit Wpp task.

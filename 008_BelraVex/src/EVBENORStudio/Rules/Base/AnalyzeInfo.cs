@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Rules.Base
+namespace BelraVex.ObmeRix.Rules.Base
 {
     internal enum AnalyzeInfo
     {

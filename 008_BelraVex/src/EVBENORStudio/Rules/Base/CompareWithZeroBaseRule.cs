@@ -4,14 +4,14 @@ using System.Linq;
 using System.Numerics;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer;
-using BelraVex.EVBENORStudio.CommonTypes;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using AnalyzeInfo = BelraVex.EVBENORStudio.Analyzer.AnalyzeInfo;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using AnalyzeInfo = BelraVex.ObmeRix.Analyzer.AnalyzeInfo;
 
-namespace BelraVex.EVBENORStudio.Rules.Base
+namespace BelraVex.ObmeRix.Rules.Base
 {
   /// <summary>
   /// Base for rules that report a value divided in one branch of an if/else and compared to zero in

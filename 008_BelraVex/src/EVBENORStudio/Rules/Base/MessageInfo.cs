@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Rules.Base;
+namespace BelraVex.ObmeRix.Rules.Base;
 
 /// <summary>
 /// Holds already formatted strings, unlike the nested MessageInfo, which formats lazily from

@@ -1,19 +1,19 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Core.VirtualValues;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.SyntaxNodeUtils;
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.ExpressionSyntaxExtensions;
-using static BelraVex.EVBENORStudio.Core.VirtualValues.VirtualValuesFinder;
-using static BelraVex.EVBENORStudio.Core.VirtualValues.VirtualValuesUtils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.ExpressionSyntaxExtensions;
+using static BelraVex.ObmeRix.Core.VirtualValues.VirtualValuesFinder;
+using static BelraVex.ObmeRix.Core.VirtualValues.VirtualValuesUtils;
 
-namespace BelraVex.EVBENORStudio.Rules.RulesUtils
+namespace BelraVex.ObmeRix.Rules.RulesUtils
 {
 	static class ConditionalRuleUtils
 	{

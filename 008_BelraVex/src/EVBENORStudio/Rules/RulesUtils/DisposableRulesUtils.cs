@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 
-namespace BelraVex.EVBENORStudio.Rules.RulesUtils
+namespace BelraVex.ObmeRix.Rules.RulesUtils
 {
 	static class DisposableRulesUtils
 	{

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.SCA.Common
+namespace BelraVex.ObmeRix.SCA.Common
 {
 	/// <summary>
 	/// Has default struct equality, so Name, Framework and Version are all compared.

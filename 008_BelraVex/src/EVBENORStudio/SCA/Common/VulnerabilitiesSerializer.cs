@@ -1,7 +1,7 @@
 using System.IO;
 using ProtoBuf.Meta;
 
-namespace BelraVex.EVBENORStudio.SCA.Common
+namespace BelraVex.ObmeRix.SCA.Common
 {
 	public static class VulnerabilitiesSerializer
 	{

@@ -7,9 +7,9 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
-using BelraVex.EVBENORStudio.Cpp;
+using BelraVex.ObmeRix.Cpp;
 
-namespace BelraVex.EVBENORStudio.CLMonitoring
+namespace BelraVex.ObmeRix.CLMonitoring
 {
 	/// <summary>
 	/// Command line arguments utlility class

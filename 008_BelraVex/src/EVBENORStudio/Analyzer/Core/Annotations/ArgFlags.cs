@@ -1,8 +1,8 @@
 using System;
 
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations {
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 	/// <summary>
 	/// Backed by long because the flags run past 32 bits; the highest used is bit 38.
 	/// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 // ReSharper disable once CheckNamespace
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {
   /// <summary>
   /// The static constructor fills the table once, in insertion order. Entries are not deduplicated,

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 
 // ReSharper disable once CheckNamespace
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {
   /// <summary>
   /// Describes the declared type that an annotated property must have, by namespace and simple

@@ -1,7 +1,7 @@
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {
     /// <summary>
     /// An object creation annotation from a user file, tied to the Roslyn project it came from.

@@ -1,6 +1,6 @@
 using Microsoft.CodeAnalysis;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {
     /// <summary>
     /// A property annotation from a user file, tied to its Roslyn project.

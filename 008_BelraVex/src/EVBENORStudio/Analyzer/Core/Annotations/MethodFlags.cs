@@ -1,8 +1,8 @@
 using System;
 
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations {
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 	/// <summary>
 	/// Int-backed with bits 0 to 21 in use; 1 &lt;&lt; 31 would be negative, so a flag past bit 30
 	/// needs a wider type.

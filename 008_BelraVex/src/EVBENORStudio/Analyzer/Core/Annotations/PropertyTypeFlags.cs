@@ -1,8 +1,8 @@
 using System;
 
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations {
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 	/// <summary>
 	/// Only one flag besides None; value 1 matches PropertyFlags.NotLookToSubclass.
 	/// </summary>

@@ -1,7 +1,7 @@
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
-using BelraVex.EVBENORStudio.Analyzer.Core.AnnotationSchema;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.AnnotationSchema;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {
     /// <summary>
     /// Attributes that can be attached to a method's return value in annotations.

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Annotations
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {
 	/// <summary>
 	/// Root object of a user annotation JSON file. It must be read with Converter.Settings so the

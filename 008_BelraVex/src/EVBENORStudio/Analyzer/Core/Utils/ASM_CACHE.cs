@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils {
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils {
 	/// <summary>
 	/// Cache-selection bits for CreateAssemblyEnum's dwFlags; they can be OR-ed together.
 	/// </summary>

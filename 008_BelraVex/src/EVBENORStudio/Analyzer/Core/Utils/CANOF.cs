@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils {
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils {
 	internal static class CANOF {
 		/// <summary>
 		/// Flags for CreateAssemblyNameObject; PARSE_DISPLAY_NAME parses szAssemblyName as a

@@ -6,7 +6,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SharedUtils;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     internal static class ExpressionSyntaxExtensions
     {

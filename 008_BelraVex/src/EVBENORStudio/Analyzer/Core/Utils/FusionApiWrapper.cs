@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 
 // ReSharper disable once CheckNamespace
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
   internal static class FusionApiWrapper
   {

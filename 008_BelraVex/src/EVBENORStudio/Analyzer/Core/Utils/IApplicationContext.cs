@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils {
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils {
 	/// <summary>
 	/// Method order must match the native vtable; reordering or removing one misroutes calls.
 	/// Without PreserveSig, a failing HRESULT is thrown.

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils {
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils {
 	/// <summary>
 	/// Vtable order must match the native interface, so these methods stay in this sequence.
 	/// </summary>

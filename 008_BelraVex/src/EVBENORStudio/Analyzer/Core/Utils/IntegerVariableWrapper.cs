@@ -1,4 +1,4 @@
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
   /// <summary>
   /// Holds the value as object, so any integer type can be stored without conversion.

@@ -3,9 +3,9 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 using NativeMethods =
-	BelraVex.EVBENORStudio.Analyzer.Core.Utils.NativeMethods;
+	BelraVex.ObmeRix.Analyzer.Core.Utils.NativeMethods;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils {
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils {
 	internal static class NativeMethods {
 		internal const string MSCORWKS = "clr.dll";
 

@@ -6,7 +6,7 @@ using Microsoft.CodeAnalysis;
 
 using EVBENOR_Studio_Cmd;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     internal static class SymbolExtensions
     {

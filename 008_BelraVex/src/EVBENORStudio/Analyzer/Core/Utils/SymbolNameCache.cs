@@ -4,7 +4,7 @@ using System.Threading;
 using Microsoft.CodeAnalysis;
 
 // ReSharper disable once CheckNamespace
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
   public static class SymbolNameCache
   {

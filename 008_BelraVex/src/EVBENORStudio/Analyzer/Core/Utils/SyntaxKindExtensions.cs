@@ -1,6 +1,6 @@
 using Microsoft.CodeAnalysis.CSharp;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
 
     /// <summary>

@@ -4,7 +4,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     public static partial class SyntaxNodeUtils
     {

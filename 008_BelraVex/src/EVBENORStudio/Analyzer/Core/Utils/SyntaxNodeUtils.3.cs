@@ -1,8 +1,8 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core.Annotations;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core.Annotations;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -10,7 +10,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     public static partial class SyntaxNodeUtils
     { 

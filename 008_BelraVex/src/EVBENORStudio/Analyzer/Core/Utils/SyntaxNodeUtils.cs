@@ -7,7 +7,7 @@ using System.Linq;
 using ExpressionSyntaxExt = Microsoft.CodeAnalysis.CSharp.Syntax.ExpressionSyntax;
 using ParameterSyntaxExt = Microsoft.CodeAnalysis.CSharp.Syntax.ParameterSyntax;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     public static partial class SyntaxNodeUtils
     {

@@ -7,7 +7,7 @@ using System.Text;
 using Microsoft.CodeAnalysis;
 using EVBENOR_Studio_Cmd;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     /// <summary>
     /// Helpers that reason about Roslyn type symbols by comparing formatted full names rather than

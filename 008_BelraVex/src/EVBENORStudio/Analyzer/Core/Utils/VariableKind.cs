@@ -1,7 +1,7 @@
 using System;
-using BelraVex.EVBENORStudio.Analyzer.Core.EVBENORRulesConfig;
+using BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {
     /// <summary>
     /// Bit flags: the single kinds take one bit each, and Global and Member are unions, so test

@@ -1,6 +1,6 @@
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Utils {
+namespace BelraVex.ObmeRix.Analyzer.Core.Utils {
 	[Flags]
 	public enum WrappingExpressions {
 		None = 0,

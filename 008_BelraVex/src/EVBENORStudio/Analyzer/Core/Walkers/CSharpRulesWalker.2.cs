@@ -4,10 +4,10 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Core.VirtualValues;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Walkers
+namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 {
 	public partial class CSharpRulesWalker : CSharpSyntaxWalker, IDisposable
 	{

@@ -5,14 +5,14 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Annotations;
-using BelraVex.EVBENORStudio.Core;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
-using BelraVex.EVBENORStudio.Extensions;
-using SemanticModelExtensions = BelraVex.EVBENORStudio.Extensions.SemanticModelExtensions;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Annotations;
+using BelraVex.ObmeRix.Core;
+using BelraVex.ObmeRix.Core.VirtualValues;
+using BelraVex.ObmeRix.Extensions;
+using SemanticModelExtensions = BelraVex.ObmeRix.Extensions.SemanticModelExtensions;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Walkers
+namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 {
     public partial class CSharpRulesWalker : CSharpSyntaxWalker, IDisposable
     {

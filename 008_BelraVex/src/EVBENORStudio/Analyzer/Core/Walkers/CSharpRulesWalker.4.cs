@@ -5,7 +5,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Walkers
+namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 {
     public partial class CSharpRulesWalker : CSharpSyntaxWalker, IDisposable
     {	

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelraVex.EVBENORStudio.Analyzer.Constants;
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
-using BelraVex.EVBENORStudio.Analyzer.Utils;
-using BelraVex.EVBENORStudio.Core.VirtualValues;
+using BelraVex.ObmeRix.Analyzer.Constants;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Utils;
+using BelraVex.ObmeRix.Core.VirtualValues;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Walkers
+namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 {
 	public partial class CSharpRulesWalker : CSharpSyntaxWalker, IDisposable
 	{

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-using BelraVex.EVBENORStudio.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Core.Walkers
+namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 {
     /// <summary>
     /// Gives access to visit records together with the walker that produced them.

@@ -4,11 +4,11 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using static BelraVex.EVBENORStudio.Analyzer.Core.Utils.WrappingExpressions;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using static BelraVex.ObmeRix.Analyzer.Core.Utils.WrappingExpressions;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+namespace BelraVex.ObmeRix.Analyzer.Rules.Base
 {
     public abstract class DisposableCSharpRuleBase
     {

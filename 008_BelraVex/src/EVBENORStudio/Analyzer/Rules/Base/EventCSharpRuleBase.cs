@@ -4,10 +4,10 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base {
+namespace BelraVex.ObmeRix.Analyzer.Rules.Base {
     /// <summary>
     /// Base for event rules: finds the fields behind events, either field-like events or the
     /// delegate fields a custom add/remove accessor assigns with += or -=.

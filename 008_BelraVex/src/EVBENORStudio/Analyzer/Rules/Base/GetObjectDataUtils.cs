@@ -4,14 +4,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Runtime.CompilerServices;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+namespace BelraVex.ObmeRix.Analyzer.Rules.Base
 {
   /// <summary>
   /// Helpful methods, when working with <see cref="GetObjectData(SerializationInfo, StreamingContext)"/>

@@ -1,8 +1,8 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+namespace BelraVex.ObmeRix.Analyzer.Rules.Base
 {
 	/// <summary>
 	/// Implemented by rules that inspect is-pattern expressions; called once per such node.

@@ -1,9 +1,9 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base
+namespace BelraVex.ObmeRix.Analyzer.Rules.Base
 {
     /// <summary>
     /// Rules implementing this receive each YieldStatementSyntax node, with the semantic model

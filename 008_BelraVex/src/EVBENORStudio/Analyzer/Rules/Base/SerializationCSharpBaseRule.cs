@@ -3,13 +3,13 @@ using System.Collections.Immutable;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.EVBENORStudio.Analyzer.Core;
-using BelraVex.EVBENORStudio.Analyzer.Core.Utils;
-using BelraVex.EVBENORStudio.CommonTypes;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.CommonTypes;
 using Microsoft.CodeAnalysis.CSharp;
 using System;
 
-namespace BelraVex.EVBENORStudio.Analyzer.Rules.Base {
+namespace BelraVex.ObmeRix.Analyzer.Rules.Base {
     /// <summary>
     /// Member helpers for serialization rules.
     /// </summary>
