@@ -1,0 +1,88 @@
+using System.Data;
+using System.IO;
+using System.Linq;
+using BelraVex.ObmeRix.CommonTypes;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    public class CommonTypesTests
+    {
+        [Fact]
+        public void WrittenReportIsReadBackIntoTheSchemaAndIntoErrorInfo()
+        {
+            var written = new ErrorInfo("Possible null dereference.", @"|?|\src\main.cs", "App%Lib")
+            {
+                ErrorCode = "V3080",
+                LineNumber = 12,
+                Level = 1,
+                CweId = 476,
+                SastId = "OWASP-5.1.1",
+                AnalyzerType = AnalyzerType.General,
+                CodeCurrent = ErrorInfo.GetHashCodeEVBENOR("var x = a.b;"),
+                FalseAlarmMark = true,
+            };
+            written.Positions.Add(new SourceFilePosition(@"|?|\src\main.cs", 12));
+            written.Positions.Add(new SourceFilePosition(@"|?|\src\util.cs", 40));
+
+            string plog = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".plog");
+            try
+            {
+                using (var messages = new DataTable())
+                using (var meta = new DataTable())
+                using (var dataSet = new DataSet())
+                {
+                    DataTableUtils.CreateEVBENORDataTable(messages, meta, messages.DefaultView);
+                    Assert.True(DataTableUtils.AppendErrorInfoToDataTable(messages, written));
+                    // The same warning again only adds its project to the row.
+                    Assert.False(DataTableUtils.AppendErrorInfoToDataTable(messages, new ErrorInfo(written.Message, written.FileName, "Tests") { ErrorCode = "V3080", LineNumber = 12 }));
+                    var metaRow = meta.NewRow();
+                    metaRow[DataTableUtils.ReportHeaderSolutionPath] = "app.sln";
+                    metaRow[DataTableUtils.ReportHeaderPlogVersion] = DataTableUtils.CurrentPlogVersion;
+                    meta.Rows.Add(metaRow);
+                    dataSet.Tables.Add(meta);
+                    dataSet.Tables.Add(messages);
+                    dataSet.WriteXml(plog, XmlWriteMode.WriteSchema);
+                    dataSet.Tables.Clear();
+                }
+
+                // Read as the report window reads a report: into tables that already have the schema.
+                using (var messages = new DataTable())
+                using (var meta = new DataTable())
+                using (var dataSet = new DataSet())
+                {
+                    DataTableUtils.CreateEVBENORDataTable(messages, meta, messages.DefaultView);
+                    dataSet.Tables.Add(meta);
+                    dataSet.Tables.Add(messages);
+                    dataSet.ReadXml(plog, XmlReadMode.IgnoreSchema);
+
+                    Assert.Equal("app.sln", meta.Rows[0][DataTableUtils.ReportHeaderSolutionPath]);
+                    var row = messages.Rows.Cast<DataRow>().Single();
+                    Assert.Equal("main.cs", row[(int)ColumnIndex.ShortFile]);
+                    Assert.Equal("CWE-476", row[(int)ColumnIndex.CWECode]);
+                    Assert.Same(row, messages.Rows.Find(DataTableUtils.GetPrimaryKey(written)));
+
+                    var read = DataTableUtils.TransformTableToList(messages).Single();
+                    Assert.Equal(written.ErrorCode, read.ErrorCode);
+                    Assert.Equal(written.Message, read.Message);
+                    Assert.Equal(written.FileName, read.FileName);
+                    Assert.Equal(12, read.LineNumber);
+                    Assert.Equal(1u, read.Level);
+                    Assert.Equal(476u, read.CweId);
+                    Assert.Equal("OWASP-5.1.1", read.SastId);
+                    Assert.Equal(AnalyzerType.General, read.AnalyzerType);
+                    Assert.Equal(written.CodeCurrent, read.CodeCurrent);
+                    Assert.True(read.FalseAlarmMark);
+                    Assert.Equal(new[] { "App", "Lib", "Tests" }, read.ProjectNames);
+                    Assert.Equal(written.Positions, read.Positions);
+                    Assert.Empty(DataTableUtils.TransformTableToList(messages, excludeFalseAlarms: true));
+                }
+            }
+            finally
+            {
+                File.Delete(plog);
+            }
+        }
+    }
+}
