@@ -10,10 +10,10 @@ using Microsoft.Build.Utilities;
 using Microsoft.VisualStudio.Shell;
 using Newtonsoft.Json;
 using BelraVex.ObmeRix;
-using PvsReportsLibrary.AnalyzerReport.Enums;
-using PvsReportsLibrary.AnalyzerReport.Report;
-using PvsReportsLibrary.AnalyzerReport.Report.FSStructs;
-using PvsReportsLibrary.AnalyzerReport.Report.ReportItems;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Report;
+using EvbenorReportsLibrary.AnalyzerReport.Report.FSStructs;
+using EvbenorReportsLibrary.AnalyzerReport.Report.ReportItems;
 using ErrorInfo = BelraVex.ObmeRix.CommonTypes.ErrorInfo;
 
 namespace BelraVex.ObmeRix {

@@ -2,7 +2,7 @@ using System.Collections;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
 using BelraVex.ObmeRix.Cpp.Helpers;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Newtonsoft.Json;
 using BelraVex.CompileCheckWrapper;
 using BelraVex.ObmeRix.Analyzer.Core;

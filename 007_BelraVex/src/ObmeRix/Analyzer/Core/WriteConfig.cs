@@ -84,8 +84,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public abstract bool IsRelatedToRule
 		(
 			string ruleCode,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
 			uint level,
 			string message
 		);
@@ -131,8 +131,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public override bool IsRelatedToRule
 		(
 			string ruleCode,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
 			uint level,
 			string message
 		) =>
@@ -154,9 +154,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 	public class LanguageActivationState : ActivationStateBase
 	{
 		public override ConfigItemType TypeItem => ConfigItemType.LanguageActivationState;
-		public PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage Language { get; }
+		public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage Language { get; }
 
-		public LanguageActivationState(PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage language, bool isActive)
+		public LanguageActivationState(EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage language, bool isActive)
 		{
 			Language = language;
 			IsActive = isActive;
@@ -189,8 +189,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public override bool IsRelatedToRule
 		(
 			string ruleCode,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
 			uint level,
 			string message
 		) =>
@@ -201,7 +201,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public override string Dump()
 		{
 			// Any language other than cpp is written as C#.
-			return "//" + (IsActive ? "+" : "-") + "V::" + (Language == PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage.cpp ? "C++" : "C#");
+			return "//" + (IsActive ? "+" : "-") + "V::" + (Language == EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage.cpp ? "C++" : "C#");
 		}
 		#endregion
 	}
@@ -694,7 +694,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 			+ PVSRulesConfig.GroupPattern + @")($|(,(?<" + GroupPatterName + @">" + PVSRulesConfig.GroupPattern + @"))*)";
 
 		public override ConfigItemType TypeItem => ConfigItemType.GroupActivationState;
-		public PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerGroup { get; }
+		public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerGroup { get; }
 
 		public GroupActivationState(string analyzerGroupStr, bool isActive)
 		{
@@ -730,8 +730,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public override bool IsRelatedToRule
 		(
 			string ruleCode,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
 			uint level,
 			string message
 		) =>
@@ -767,7 +767,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public static string RegexPattern = GroupCategory + @":" + LevelGroup;
 		public override ConfigItemType TypeItem => ConfigItemType.GroupActivationStateByLevel;
 		public uint Level { get; }
-		public PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerGroup { get; }
+		public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerGroup { get; }
 		public GroupActivationStateByLevel(string analyzerGroupStr, uint level)
 		{
 			if (PVSRulesConfig.GroupNamesToAnalyzerType.TryGetValue(analyzerGroupStr, out var group))
@@ -806,8 +806,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public override bool IsRelatedToRule
 		(
 			string ruleCode,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
 			uint level,
 			string message
 		) =>
@@ -891,8 +891,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		public override bool IsRelatedToRule
 		(
 			string ruleCode,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
-			PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType ruleGroup,
+			EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage ruleLanguage,
 			uint level,
 			string message
 		)

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.PreferencesForm.Settings;
 using BelraVex.ObmeRix.Suppression;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SourceGrid;
 using BelraVex.ObmeRix.VSIXExtension;
 using System.Collections;

@@ -26,8 +26,8 @@ using BelraVex.ObmeRix.UI.DynamicErrorList.Testing;
 using BelraVex.ObmeRix.UI.FalseAlarms;
 using BelraVex.ObmeRix.UI.Settings;
 using BelraVex.ObmeRix.UI.Settings.SettingsUserControls;
-using PvsReportsLibrary.AnalyzerReport.Enums;
-using AnalyzerType = PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
+using AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
 using Timer = System.Windows.Forms.Timer;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList
@@ -289,7 +289,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             var ei = new ErrorInfo();
             ei.ErrorCode = string.Empty;
             ei.Message = message;
-            ei.AnalyzerType = PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
+            ei.AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
             ei.Level = 1;
             ei.ProjectNames = new SortedSet<string>();
             ei.FileName = string.Empty;

@@ -14,7 +14,7 @@ using BelraVex.ObmeRix.Plog.Providers.EmbeddedFile;
 using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI.DynamicErrorList.Filters;
 using BelraVex.ObmeRix.UI.Settings;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 	public partial class DynamicErrorListControl : UserControl {

@@ -10,7 +10,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 	using System.Windows.Forms;
 	using Plog;
 	using CommonTypes;
-	using PvsReportsLibrary.AnalyzerReport.Enums;
+	using EvbenorReportsLibrary.AnalyzerReport.Enums;
 	using PresentationLayer;
 
 	public partial class DynamicErrorListControl : UserControl

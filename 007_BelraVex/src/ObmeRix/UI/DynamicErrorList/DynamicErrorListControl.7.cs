@@ -99,7 +99,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						}
 						else if (!isSuppress)
 						{
-							if (errorInfo.RetiredPreprocessor == PvsReportsLibrary.AnalyzerReport.Enums.RetiredMark.Base)
+							if (errorInfo.RetiredPreprocessor == EvbenorReportsLibrary.AnalyzerReport.Enums.RetiredMark.Base)
 							{
 								// Unsuppressed messages that still carry the Base mark are
 								// collected. After saving, they are checked again to see whether
@@ -116,7 +116,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
                     // Only messages that end up with a mark are counted and refreshed later. A
                     // message whose mark is None is skipped.
-                    if (errorInfo.RetiredPreprocessor != PvsReportsLibrary.AnalyzerReport.Enums.RetiredMark.None)
+                    if (errorInfo.RetiredPreprocessor != EvbenorReportsLibrary.AnalyzerReport.Enums.RetiredMark.None)
 					{
 						markedMessages.Add(markedMessage);
 					}
@@ -402,7 +402,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 					// silently.
 					if (!_plogController.RowIsPresentInTable(dataRow))
 					{
-						if (errorInfo.AnalyzerType != PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Common)  //Кроме сообщений общего пользования
+						if (errorInfo.AnalyzerType != EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Common)  //Кроме сообщений общего пользования
 						{
 							throw new PVSStudioException(Resources.DataSourceOutOfSync);
 						}
@@ -707,7 +707,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     if (!string.IsNullOrWhiteSpace(errorInfo.ErrorCode) &&
 						!string.IsNullOrWhiteSpace(errorInfo.FileName) && 
 						errorInfo.ErrorCode != Resources.RenewMarker &&
-						errorInfo.AnalyzerType != PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Common)
+						errorInfo.AnalyzerType != EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Common)
                     {
 						//Путь к файлу должен учитывать корень исходных кодов, и быть полностью квалифицированным
 						var slnDirPath = PathUtilsSpecific.GetActiveSourceTreeRoot(ProcessingEngine.PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings, ProcessingEngine.PluginInstance.IsUseSolutionDirAsSourceTreeRoot(), false);

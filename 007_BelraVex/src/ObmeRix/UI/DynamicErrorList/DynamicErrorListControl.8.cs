@@ -63,7 +63,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 				bool unrealSolution = Utility.IsUnrealEngineSolution();
 
 				static bool errorInfoCanBeProcessedWithSuppressFiles(ErrorInfo ei) =>
-					ei.AnalyzerType != PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Unknown
+					ei.AnalyzerType != EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Unknown
 						&& ei.IsSuitableErrorInfo();
 
 				// Exactly one row gets per-file handling: the hide-by-file and hide-by-folder

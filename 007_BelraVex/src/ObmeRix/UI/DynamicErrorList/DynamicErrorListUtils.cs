@@ -6,7 +6,7 @@ using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 using BelraVex.ObmeRix.VSIXExtension;
 using BelraVex.ObmeRix.VSIXExtension.Constants;
 using BelraVex.ObmeRix.VSIXExtension.VS;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Windows.Input;
 using Keyboard = System.Windows.Input.Keyboard;
 

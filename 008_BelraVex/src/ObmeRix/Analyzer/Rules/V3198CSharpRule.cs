@@ -9,7 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Core.VirtualValues;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using static BelraVex.ObmeRix.Analyzer.Core.RulesTweaker;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

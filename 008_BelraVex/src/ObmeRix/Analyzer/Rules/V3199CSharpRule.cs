@@ -7,8 +7,8 @@ using System.Linq;
 
 using ObmeRix.CSharpLanguageHelper;
 
-using PvsReportsLibrary.AnalyzerReport.Base;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Base;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;

@@ -9,7 +9,7 @@ using BelraVex.ObmeRix.Analyzer.DataLibrary;
 using BelraVex.ObmeRix.Analyzer.DataLibrary.Models;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Rules.RulesUtils;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;
