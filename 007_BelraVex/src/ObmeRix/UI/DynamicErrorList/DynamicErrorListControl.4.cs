@@ -790,7 +790,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 			// empty list still notifies.
 			if (!errorExist || warningExist) {
 				// The notification is shown for 10000 ms, that is 10 seconds.
-				tray_PVS.ShowNotification(message, Resources.PVSTrayMessage, 10000);
+				tray_EVBENOR.ShowNotification(message, Resources.PVSTrayMessage, 10000);
 			}
 
 		}

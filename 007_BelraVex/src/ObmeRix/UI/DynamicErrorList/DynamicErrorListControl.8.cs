@@ -11,7 +11,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
 	public partial class DynamicErrorListControl : UserControl
 	{
-		private void PVSContextMenuStrip_Opened(object sender, EventArgs e)
+		private void EVBENORContextMenuStrip_Opened(object sender, EventArgs e)
 		{
 			try
 			{

@@ -139,12 +139,12 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
             // buttons.
             InitializeErrorList();
 
-            PVSToolStripRenderer renderer = new PVSToolStripRenderer();
+            EVBENORToolStripRenderer renderer = new EVBENORToolStripRenderer();
             PVSToolStrip.Renderer = renderer;
             FiltersToolStrip.Renderer = renderer;
             AdditionalActionsToolStrip.Renderer = renderer;
 
-            PVSContextMenuRenderer contextMenuRenderer = new PVSContextMenuRenderer();
+            EVBENORContextMenuRenderer contextMenuRenderer = new EVBENORContextMenuRenderer();
             PVSContextMenuStrip.Renderer = contextMenuRenderer;
 
             // Filters are applied only after the grid, columns and data binding exist, which
@@ -216,9 +216,9 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         }
 
         private void InitializeNotify() {
-            tray_PVS = new Notify(this);
-            tray_PVS.AbortAnalysis += Tray_PVS_AbortAnalysis;
-            tray_PVS.Click += tray_PVS_BalloonTipClicked;
+            tray_EVBENOR = new Notify(this);
+            tray_EVBENOR.AbortAnalysis += Tray_EVBENOR_AbortAnalysis;
+            tray_EVBENOR.Click += tray_EVBENOR_BalloonTipClicked;
         }
 
         private void InitializeCustomHelp() {
@@ -255,9 +255,9 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         }
 
         private void InitializeErrorList() {
-            tray_PVS.HideIcon();
+            tray_EVBENOR.HideIcon();
             PVSErrorList.Columns.ColumnWidthChanged += ColWidthChanged;
-            PVSErrorList.PreviewKeyDown += PVSErrorList_PreviewKeyDown;
+            PVSErrorList.PreviewKeyDown += EVBENORErrorList_PreviewKeyDown;
             // The controller must exist before Initialize and DataBindingReConnect.
             // RefreshButtonAndColumnVisibility and VisibleRowsCount also rely on it.
             _plogController = new PlogController(PVSErrorList, SelectBindingView);
@@ -275,27 +275,27 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
                 PVSErrorList.Columns[column].DataCell.AddController(SourceGrid.Cells.Controllers.ToolTipText.Default);
             }
             foreach (int column in toolTipColumns) {
-                PVSErrorList.Columns[column].DataCell.Model.AddModel(PVSToolTipModel.Default);
+                PVSErrorList.Columns[column].DataCell.Model.AddModel(EVBENORToolTipModel.Default);
             }
 
             // Custom value models change what column 7, 3, 4 and 8 cells show in place of the raw
             // bound value.
-            PVSErrorList.Columns[7].DataCell.Model.ValueModel = new PVSProjectNamesValueModel(PVSErrorList);
-            PVSErrorList.Columns[3].DataCell.Model.ValueModel = new PVSErrorCodeValueModel();
+            PVSErrorList.Columns[7].DataCell.Model.ValueModel = new EVBENORProjectNamesValueModel(PVSErrorList);
+            PVSErrorList.Columns[3].DataCell.Model.ValueModel = new EVBENORErrorCodeValueModel();
             PVSErrorList.Columns[4].DataCell.Model.ValueModel = new PVSCWEValueModel();
-            PVSErrorList.Columns[8].DataCell.Model.ValueModel = new PVSFileValueModel(PVSErrorList);
+            PVSErrorList.Columns[8].DataCell.Model.ValueModel = new EVBENORFileValueModel(PVSErrorList);
 
             // These columns keep the default arrow cursor instead of any cursor set elsewhere for
             // the cell.
             int[] cursorColumns = {3, 4, 5, 1, 8};
             foreach (int column in cursorColumns) {
-                PVSErrorList.Columns[column].DataCell.AddController(new PVSCursorController(Cursors.Default, false));
+                PVSErrorList.Columns[column].DataCell.AddController(new EVBENORCursorController(Cursors.Default, false));
             }
 
-            PVSErrorList.Columns[0].DataCell.Model.AddModel(new PVSImageModel("Level"));
-            PVSErrorList.Columns[10].DataCell.Model.AddModel(new PVSImageModel("FalseAlarm"));
-            PVSErrorList.Columns[1].DataCell.Model.AddModel(new PVSImageModel("FavIcon"));
-            PVSErrorList.Columns[1].HeaderCell.Model.AddModel(new PVSImageModel("Header_FavIcon"));
+            PVSErrorList.Columns[0].DataCell.Model.AddModel(new EVBENORImageModel("Level"));
+            PVSErrorList.Columns[10].DataCell.Model.AddModel(new EVBENORImageModel("FalseAlarm"));
+            PVSErrorList.Columns[1].DataCell.Model.AddModel(new EVBENORImageModel("FavIcon"));
+            PVSErrorList.Columns[1].HeaderCell.Model.AddModel(new EVBENORImageModel("Header_FavIcon"));
             // The grid-level tooltip is cleared, so only the per-cell tooltips above appear.
             PVSErrorList.ToolTipText = string.Empty;
 
@@ -401,7 +401,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         /// </summary>
         private int ExpectedColumnCount = 11;
 
-        public Notify tray_PVS;
+        public Notify tray_EVBENOR;
         private Boolean _needToSetToolTips = true;
         private Boolean _needSetMenuShortcuts = true;
         private PlogController _plogController;
@@ -431,7 +431,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         #region Designer fields
 
         private IContainer components;
-        private ContextMenuStrip PVSContextMenuStrip;
+        private ContextMenuStrip EVBENORContextMenuStrip;
+        private ContextMenuStrip PVSContextMenuStrip => EVBENORContextMenuStrip;
         private ToolStripMenuItem markSelectedErrorsAsFalseAlarmsToolStripMenuItem;
         private ToolStripMenuItem removeFalseToolStripMenuItem;
         private ToolStripMenuItem copyToolStripMenuItem;
@@ -485,7 +486,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         private ToolStripSeparator toolStripSeparator18;
         private CustomToolStripTextBox QF_Codes;
         private ToolStripSeparator toolStripSeparator14;
-        private PVSDataGrid PVSErrorList;
+        private EVBENORDataGrid EVBENORErrorList;
+        private EVBENORDataGrid PVSErrorList => EVBENORErrorList;
         private ToolStripLabel toolStripLabelFalseAlarms;
         private ToolStripMenuItem markSelecledMessagesAsImportantToolStripMenuItem;
         public ToolStripMessageLevelButton toolstrip_L1Warnings;
@@ -501,9 +503,10 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         private ToolStripMessageLevelButton toolStripButtonShowBestWarnings;
         private ToolStripDropDownButton toolStripButtonDontCheckFiles;
         private ToolStripSeparator toolStripSeparator4;
-        private PVSToolStrip PVSToolStrip;
-        private PVSToolStrip FiltersToolStrip;
-        private PVSToolStrip AdditionalActionsToolStrip;
+        private EVBENORToolStrip EVBENORToolStrip;
+        private EVBENORToolStrip PVSToolStrip => EVBENORToolStrip;
+        private EVBENORToolStrip FiltersToolStrip;
+        private EVBENORToolStrip AdditionalActionsToolStrip;
         private ToolStripDropDownButton toolStripButtonOpenAnalyzedSourceFiles;
         private ToolStripMenuItem openAnalyzedSourceFilesMenuItem;
         private ToolStripMenuItem cWEIDToolStripMenuItem;

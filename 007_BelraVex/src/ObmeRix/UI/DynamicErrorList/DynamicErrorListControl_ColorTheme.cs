@@ -150,7 +150,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
     private void UpdateContextMenuIcons()
     {
-      markSelecledMessagesAsImportantToolStripMenuItem.Image = PVSImageModel.DrawFigure(PVSImageModel.Figure.FavStarToggled, Color.DarkOrange);
+      markSelecledMessagesAsImportantToolStripMenuItem.Image = EVBENORImageModel.DrawFigure(EVBENORImageModel.Figure.FavStarToggled, Color.DarkOrange);
     }
 
     private void UpdateToolstripIcons()
