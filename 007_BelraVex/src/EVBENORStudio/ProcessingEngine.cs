@@ -22,7 +22,6 @@ using Microsoft.Win32;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.DTE;
 using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;

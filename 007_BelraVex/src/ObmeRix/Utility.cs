@@ -15,8 +15,8 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
-using PvsReportsLibrary.AnalyzerReport;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix
 {

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using BelraVex.ObmeRix.UI.DynamicErrorList.Resources;
-using EVBENORStudio;
 using SourceGrid.Cells.Editors;
 using Task = System.Threading.Tasks.Task;
 

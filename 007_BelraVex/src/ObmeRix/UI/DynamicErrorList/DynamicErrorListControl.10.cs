@@ -11,18 +11,13 @@ using EnvDTE80;
 using Microsoft.VisualStudio.Settings;
 using Newtonsoft.Json;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.PreferencesForm.Settings;
 using BelraVex.ObmeRix.Suppression;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SourceGrid;
-using BelraVex.ObmeRix.VSIXExtension;
 using System.Collections;
-using BelraVex.ObmeRix.Behaviours;
 using Process = BelraVex.ObmeRix.CommonTypes.Process;
 using System.Diagnostics;
-using PvsStudio.Infrastructure;
 using Microsoft.VisualStudio;
-using BelraVex.ObmeRix.VSIXExtension.VS;
 using GoAnalysisType = BelraVex.ObmeRix.CommonTypes.AnalysisType;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList

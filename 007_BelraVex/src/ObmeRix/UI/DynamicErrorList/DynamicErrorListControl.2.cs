@@ -11,14 +11,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using EnvDTE;
-using ProcessingEngine;
-using BelraVex.ObmeRix.Interops;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Plog;
-using BelraVex.ObmeRix.UI.DynamicErrorList.Conditions;
 using System.Diagnostics;
-using BelraVex.ObmeRix.CollectionExtensions;
 using PlogFileExtensionUtils = BelraVex.ObmeRix.Interops.PlogFileExtensionUtils;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList {

@@ -6,15 +6,9 @@ using System.Text;
 using System.Windows.Forms;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.DisableMessagesFiles;
-using BelraVex.ObmeRix.EnvironmentSpecific;
-using BelraVex.ObmeRix.Globalization;
 using BelraVex.ObmeRix.Plog;
-using BelraVex.ObmeRix.Plog.Providers.EmbeddedFile;
 using BelraVex.ObmeRix.Suppression;
-using BelraVex.ObmeRix.UI.DynamicErrorList.Filters;
-using BelraVex.ObmeRix.UI.Settings;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 	public partial class DynamicErrorListControl : UserControl {

@@ -10,8 +10,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 	using System.Windows.Forms;
 	using Plog;
 	using CommonTypes;
-	using PvsReportsLibrary.AnalyzerReport.Enums;
-	using PresentationLayer;
+	using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 	public partial class DynamicErrorListControl : UserControl
 	{

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using EnvDTE;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Plog;
-using BelraVex.ObmeRix.Reminder;
 using BelraVex.ObmeRix.Suppression;
 
 

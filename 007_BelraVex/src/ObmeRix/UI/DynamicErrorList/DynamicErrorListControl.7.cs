@@ -1,15 +1,10 @@
 using EnvDTE;
 
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.CommonTypes.CompilationSettings;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.New;
 using BelraVex.ObmeRix.Plog;
-using BelraVex.ObmeRix.TaskList;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
-using BelraVex.ObmeRix.UI.DynamicErrorList.Filters;
-using BelraVex.PVSStudioInternal;
 
 using System;
 using System.Collections.Generic;

@@ -3,10 +3,7 @@ using System.Drawing;
 using Color = System.Drawing.Color;
 using System.Windows.Forms;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
-using BelraVex.ObmeRix.VSIXExtension;
-using BelraVex.ObmeRix.VSIXExtension.Constants;
-using BelraVex.ObmeRix.VSIXExtension.VS;
-using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Windows.Input;
 using Keyboard = System.Windows.Input.Keyboard;
 
