@@ -149,12 +149,5 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             UnSuccess,
             NotSuppressedInAnyPrimarySuppressFileInProject
         }
-
-        private enum SuppressMessageInBaseSpecialMode
-        {
-            Default,
-            UseOnlyPrimarySuppressFiles,
-            IsSuppressAllWithMarkAllSuppressFilesAsPrimary
-        }
 	}
 }
