@@ -1,4 +1,5 @@
 using BelraVex.ObmeRix.CommonTypes;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix.
 		Analyzer.Rules.Base {

@@ -42,7 +42,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 			CommonVisit(typeof(IVisitDoStatementRule), node,
 				(rule, visitInfo) => (rule as IVisitDoStatementRule).VisitDoStatement(Model, visitInfo, node, Result),
 				() => base.VisitDoStatement(node),
-				beforeProcess: () =>
+				beforeVirtualValuesProcessHandler: () =>
 				{
 					// BeforeProcessDoWhile must run before the body is walked so the loop
 					// container exists when rules and nested visits read tracked values.
@@ -51,7 +51,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 					// and no list of branch containers.
 					return Tuple.Create(doWhileContainer, (List<VirtualValuesContainer>)null);
 				},
-				afterProcess: containers =>
+				afterVirtualValuesProcessHandler: containers =>
 				{
 					// Uses the captured local rather than the containers argument; if
 					// beforeProcess never ran, doWhileContainer is still null here.
@@ -64,13 +64,13 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 			CommonVisit(typeof(IVisitElementAccessExpressionRule), node,
 				(rule, visitInfo) => (rule as IVisitElementAccessExpressionRule).VisitElementAccessExpression(Model, visitInfo, node, Result),
 				() => base.VisitElementAccessExpression(node),
-				beforeProcess: () =>
+				beforeVirtualValuesProcessHandler: () =>
 				{
 					// Nothing is prepared before the walk; the empty tuple exists only because an
 					// afterProcess step is needed and CommonVisit is called with both.
 					return Tuple.Create<VirtualValuesContainer, List<VirtualValuesContainer>>(null, null);
 				},
-				afterProcess: containers =>
+				afterVirtualValuesProcessHandler: containers =>
 				{
 					// Runs after the element access and its children have been walked, so tracked
 					// values are updated only once the indexer arguments are processed.
@@ -196,13 +196,13 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 			CommonVisit(typeof(IVisitExpressionStatementRule), node,
 				(rule, visitInfo) => (rule as IVisitExpressionStatementRule).VisitExpressionStatement(Model, visitInfo, node, Result),
 				() => base.VisitExpressionStatement(node),
-				beforeProcess: () =>
+				beforeVirtualValuesProcessHandler: () =>
 				{
 					// As with element access, there is no setup before the statement; only the
 					// after step matters.
 					return Tuple.Create<VirtualValuesContainer, List<VirtualValuesContainer>>(null, null);
 				},
-				afterProcess: containers =>
+				afterVirtualValuesProcessHandler: containers =>
 				{
 					// Goes through the virtual hook instead of calling VirtualValuesProcessor
 					// directly, so an override takes effect here.
@@ -252,14 +252,14 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 			CommonVisit(typeof(IVisitForEachStatementRule), node,
 				(rule, visitInfo) => (rule as IVisitForEachStatementRule).VisitForEachStatement(Model, visitInfo, node, Result),
 				() => base.VisitForEachStatement(node),
-				beforeProcess: () =>
+				beforeVirtualValuesProcessHandler: () =>
 				{
 					// The loop container is set up before the body walk, ahead of any rule or
 					// nested visit reading values inside the loop.
 					VirtualValuesProcessor.BeforeProcessForEach(node, out forEachContainer);
 					return Tuple.Create(forEachContainer, (List<VirtualValuesContainer>)null);
 				},
-				afterProcess: containers =>
+				afterVirtualValuesProcessHandler: containers =>
 				{
 					VirtualValuesProcessor.AfterProcessForEach(node, forEachContainer);
 				},
@@ -275,12 +275,12 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 			CommonVisit(typeof(IVisitForEachVariableStatementRule), node,
 				(rule, visitInfo) => (rule as IVisitForEachVariableStatementRule).VisitForEachVariableStatement(Model, visitInfo, node, Result),
 				() => base.VisitForEachVariableStatement(node),
-				beforeProcess: () =>
+				beforeVirtualValuesProcessHandler: () =>
 				{
 					VirtualValuesProcessor.BeforeProcessForEach(node, out forEachContainer);
 					return Tuple.Create(forEachContainer, (List<VirtualValuesContainer>)null);
 				},
-				afterProcess: containers =>
+				afterVirtualValuesProcessHandler: containers =>
 				{
 					VirtualValuesProcessor.AfterProcessForEach(node, forEachContainer);
 				},

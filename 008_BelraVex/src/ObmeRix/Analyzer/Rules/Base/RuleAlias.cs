@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 
 using BelraVex.ObmeRix.CommonTypes;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules.Base
 {
