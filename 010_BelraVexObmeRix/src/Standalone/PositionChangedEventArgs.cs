@@ -1,5 +1,7 @@
 namespace BelraVex.ObmeRix.Standalone
 {
+    public delegate void PositionChangedEventHandler(object sender, PositionChangedEventArgs e);
+
     /// <summary>
     /// Carries the new position of a change event.
     /// </summary>
