@@ -66,6 +66,32 @@ namespace WeifenLuo.WinFormsUI.Docking
 
         protected override int MeasureHeight() { return Font.Height + 8; }
 
+        bool HasTabs
+        {
+            get { return PanesLeft.Count + PanesRight.Count + PanesTop.Count + PanesBottom.Count > 0; }
+        }
+
+        /// <summary>
+        /// The strip lies over the whole panel and relies on a window region to let the windows
+        /// below show through, which Mono doesn't honour: without auto-hidden windows it takes no
+        /// room at all.
+        /// </summary>
+        protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+        {
+            if (HasTabs)
+                base.SetBoundsCore(x, y, width, height, specified);
+            else
+                base.SetBoundsCore(0, 0, 0, 0, specified);
+        }
+
+        protected override void OnRefreshChanges()
+        {
+            base.OnRefreshChanges();
+            if (!HasTabs && Width > 0)
+                SetBoundsCore(0, 0, 0, 0, BoundsSpecified.All);
+            Invalidate();
+        }
+
         /// <summary>The tabs of one side, laid out along its strip (vertical sides top to bottom).</summary>
         Rectangle TabRect(DockState state, int index)
         {

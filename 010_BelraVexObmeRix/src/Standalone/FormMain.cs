@@ -86,7 +86,7 @@ namespace BelraVex.ObmeRix.Standalone
             menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, viewMenu });
             MainMenuStrip = menuStrip;
 
-            statusFile = new ToolStripStatusLabel { Spring = true, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
+            statusFile = new ToolStripStatusLabel("Ready") { Spring = true, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
             StripProgressLeftFiller = new ToolStripStatusLabel { AutoSize = false, Width = 20, Visible = false };
             StripStatusLabel = new ToolStripStatusLabel { Visible = false };
             StripProgressBar = new ToolStripProgressBar { Visible = false };

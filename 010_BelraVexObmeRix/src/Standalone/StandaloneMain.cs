@@ -22,9 +22,9 @@ namespace BelraVex.ObmeRix.Standalone {
                     fileToOpen = argc[0];
             }
             // Launch WinForms in the correct mode
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new FormMain(fileToOpen));
+            System.Windows.Forms.Application.EnableVisualStyles();
+            System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+            System.Windows.Forms.Application.Run(new FormMain(fileToOpen));
           } catch (Exception e) {
             // Errors thrown while the main form runs end up here, so the process reports them
             // before exiting.
