@@ -34,23 +34,23 @@ namespace BelraVex.ObmeRix
         };
 
         /// <summary>
-        /// Enables or disables EVBENORStudio commands based on the specified parameter.
+        /// Enables or disables ObmeRix commands based on the specified parameter.
         /// </summary>
-        public static void EnableCommands(bool enabled)
+        public static void EnableCommands(bool enable)
         {
             // With no menu command service available there is nothing to switch, so the call does
             // nothing.
-            if (EVBENORStudio.MCS == null)
+            if (ObmeRix.MCS == null)
                 return;
 
             foreach (int commandId in Commands)
             {
                 CommandID commonCommandId = new CommandID(GuidList.guidEVBENORStudioCmdSet, commandId);
-                MenuCommand command = EVBENORStudio.MCS.FindCommand(commonCommandId);
+                MenuCommand command = ObmeRix.MCS.FindCommand(commonCommandId);
                 // Ids not registered with the service are skipped rather than failing.
                 if (command != null)
                 {
-                    command.Enabled = enabled;
+                    command.Enabled = enable;
                 }
             }
         }

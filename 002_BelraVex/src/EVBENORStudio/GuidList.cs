@@ -30,5 +30,12 @@ namespace BelraVex.ObmeRix
     public static readonly System.Guid guidEVBENORStudioCmdSet = new System.Guid(guidEVBENORStudioCmdSetString);
     public static readonly System.Guid guidEVBENORStudioPkg = new System.Guid(guidEVBENORStudioPkgString);
     public static readonly System.Guid guidOnLoadUIContext = new System.Guid(guidOnLoadUIContextString);
+
+    /// <summary>
+    /// The names the ObmeRix package reads: its own Guid attribute and the command set above.
+    /// </summary>
+    public const string guidObmeRixPkgString = "638d6007-3e50-4e32-a6a9-c80f92211f88";
+    public static readonly System.Guid guidObmeRixPkg = new System.Guid(guidObmeRixPkgString);
+    public static readonly System.Guid guidObmeRixCmdSet = guidEVBENORStudioCmdSet;
   }
 }

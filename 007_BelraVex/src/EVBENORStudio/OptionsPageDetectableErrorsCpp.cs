@@ -204,9 +204,9 @@ namespace BelraVex.ObmeRix
                 ChangeInErrors("V008", value);
             }
         }
-        /// <summary>
-        /// No V009 property exists on this page, so that code has no checkbox here.
-        /// </summary>
+        [Category("0. Fails")]
+        [Description("To use free version of EVBENOR-Studio, source code files are required to start with a special comment.")]
+        public bool V009 { get { return CodeIsEnabled("V009"); } set { ChangeInErrors("V009", value); } }
         [Category("0. Fails")]
         [Description("Analysis for the project type or platform toolsets is not supported in this tool. Use direct analyzer integration or compiler monitoring instead.")]
         public bool V010 {
