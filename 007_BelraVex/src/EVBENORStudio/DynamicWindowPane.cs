@@ -32,7 +32,7 @@ namespace BelraVex.ObmeRix
             this.BitmapIndex = 6;
             // The package keeps a single pane reference, so the most recently constructed instance
             // replaces any earlier one.
-            EVBENORStudio.EVBENORErrorList_pane = this;
+            ObmeRix.EVBENORErrorList_pane = this;
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace BelraVex.ObmeRix
             }
 
             var control = new DynamicErrorListControl();
-            EVBENORStudio.Package.AssignDynamicErrorListEvents();
+            ObmeRix.Package.AssignDynamicErrorListEvents();
 
             return control;
         }
@@ -75,7 +75,7 @@ namespace BelraVex.ObmeRix
             // The lazy control must be created here, before OutputWindowPane sets the static flag
             // below. Created after that point, it would be null.
             var _control = control.Value;
-            var _p = (EVBENORStudio)this.Package;
+            var _p = (ObmeRix)this.Package;
             NominalCaption = _p.GetResourceString("@110");
             Caption = NominalCaption;
 
@@ -108,7 +108,7 @@ namespace BelraVex.ObmeRix
                     
                     var outputService = (IVsOutputWindow)GetService(typeof(SVsOutputWindow));
                     var paneGuid = new Guid("{4A6F1229-02E5-4a56-97F6-C618FF626190}");
-                    var pvsstudio = (EVBENORStudio)this.Package; 
+                    var pvsstudio = (ObmeRix)this.Package; 
                     string paneTitle = EnvironmentUtils.GetAppName();
                     ErrorHandler.ThrowOnFailure(outputService.CreatePane(ref paneGuid, paneTitle, 0, 0));
                     IVsOutputWindowPane pane;
