@@ -10,11 +10,11 @@ namespace BelraVex.ObmeRix
         private readonly string _projectPath;
 
         /// <summary>
-        /// The project path comes from EVBENORStudio.AppInstance.GetVCProjectPath, not from the
+        /// The project path comes from ObmeRix.AppInstance.GetVCProjectPath, not from the
         /// item itself.
         /// </summary>
         public VsPkgCppProject(EnvDTE.ProjectItem ideSpecificItem) {
-			_projectPath = EVBENORStudio.AppInstance.GetVCProjectPath(ideSpecificItem);
+			_projectPath = ObmeRix.AppInstance.GetVCProjectPath(ideSpecificItem);
         }
 
         public VsPkgCppProject(string projectPath) {
