@@ -127,7 +127,8 @@ namespace BelraVex.BlameNotifier
             // being skipped.
             using(var commandLineParser = new Parser((ParserSettings parsingSettings) => { parsingSettings.IgnoreUnknownArguments = false; }))
             {
-                if (!commandLineParser.ParseArgumentsStrict(args, blameNotifierArgs, () => { Logger?.LogError(NewLine + "Incorrect command line arguments." + NewLine); }))
+                var parsedOptions = blameNotifierArgs;
+                if (commandLineParser.ParseArguments(() => parsedOptions, args).WithNotParsed(_ => { Logger?.LogError(NewLine + "Incorrect command line arguments." + NewLine); }).Tag != ParserResultType.Parsed)
                 {
                     errorMessage = blameNotifierArgs.GetUsage();
                     return false;

@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using BelraVex.ObmeRix.Resources;
-using BelraVex.ObmeRix.UI.ControlStyleUtils;
+using static BelraVex.ObmeRix.UI.ControlStyleUtils;
 
 namespace ElsaVel.UI
 {
