@@ -312,14 +312,15 @@ namespace BelraVex.ObmeRix.Standalone
 						return;
 					}
 
-					// Waits 2 s before connecting to the helper's named pipe.
+					// Waits 2 s before connecting to the helper's named pipe (TCP where the platform
+					// has no duplex named pipes).
 					Thread.Sleep(2000);
 
 					var proxyCallback = new CLMonitoringContractCallback(this);
 					// The 500 MB message limit allows large file lists to arrive in one callback.
 					var pipeFactory = new DuplexChannelFactory<CLMonitoring.ICLMonitoringContract>(
-						proxyCallback, new NetNamedPipeBinding { MaxReceivedMessageSize = 500L * 1024 * 1024 },
-						new EndpointAddress("net.pipe://localhost/PipeCLMonitoring"));
+						proxyCallback, CLMonitoring.PipeCredentials.CreateBinding(),
+						new EndpointAddress(CLMonitoring.PipeCredentials.Address));
 
 					pipeProxy = pipeFactory.CreateChannel();
 

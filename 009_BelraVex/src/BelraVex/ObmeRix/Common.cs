@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BelraVex.ObmeRix.CommonTypes;
 using System.Data;
-using BelraVex.ObmeRix.Resources;
 using System.Collections;
 using System.Diagnostics;
 
@@ -215,7 +214,7 @@ namespace BelraVex.ObmeRix
             }
             else if ( ProcessTerminationByTimeoutMarker.Equals( consoleResults ) )
             {
-                exception = new FailedToGetCompilerVersionException( Resources.Resources.ProcessTerminatedByTimeout );
+                exception = new FailedToGetCompilerVersionException( Resources.ProcessTerminatedByTimeout );
             }
 
             // Output with no match that is neither IAR nor a timeout returns and caches 0.0
@@ -350,6 +349,9 @@ namespace BelraVex.ObmeRix
                 Proc.Kill();
                 return ProcessTerminationByTimeoutMarker;
             }
+            // The wait without a timeout also waits for the asynchronous readers to reach the end
+            // of both streams; without it the output may still be empty here.
+            Proc.WaitForExit();
             return Output;
         }
 
@@ -441,7 +443,7 @@ namespace BelraVex.ObmeRix
             using ( TextWriter writer = new StreamWriter( new FileStream( fileName, FileMode.Create,
               FileAccess.Write, FileShare.Read ) ) )
             {
-                writer.Write( Resources.Resources.EmptyHtml );
+                writer.Write( Resources.EmptyHtml );
             }
         }
 

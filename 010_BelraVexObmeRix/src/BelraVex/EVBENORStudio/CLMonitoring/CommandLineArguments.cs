@@ -7,6 +7,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
+using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Cpp;
 
 namespace BelraVex.ObmeRix.CLMonitoring
@@ -150,7 +151,7 @@ namespace BelraVex.ObmeRix.CLMonitoring
 				case CLMonitoringPreprocessor.C6000:
 					return AppendCommandLineWithArgs(preprocessor, commandLine, "--no_warnings", "--preproc_only", "--preproc_with_line", "--output_file=" + preprocessingFileName.Replace('\\', '/'), sourceFile.Parameter.Replace('\\', '/'));
 				default:
-					throw new EVBENORStudioException("Incorrect Preprocessor");
+					throw new ObmeRixException("Incorrect Preprocessor");
 			}
 		}
 
@@ -188,6 +189,13 @@ namespace BelraVex.ObmeRix.CLMonitoring
 			IntPtr ptrToSplitArgs;
 			List<string> argsList = new List<string>();
 
+			// shell32 is there on Windows only; elsewhere the same splitting rules run here.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				argsList = SplitArgsLikeCommandLineToArgvW(unsplitArgumentLine).Where(arg => !string.IsNullOrEmpty(arg.Trim())).ToList();
+				return argsList.Count <= 1 ? null : argsList;
+			}
+
 			ptrToSplitArgs = NativeMethods.CommandLineToArgvW(unsplitArgumentLine, out numberOfArgs);
 
 			if (ptrToSplitArgs == IntPtr.Zero)
@@ -213,6 +221,89 @@ namespace BelraVex.ObmeRix.CLMonitoring
 				return null;
 
 			return argsList;
+		}
+
+		/// <summary>
+		/// CommandLineToArgvW's rules: arguments end at blanks outside quotes; 2n backslashes before
+		/// a quote give n backslashes and the quote toggles quoting, 2n+1 give n and a literal quote;
+		/// inside quotes, "" gives a literal quote. The first argument (the program) ends at the
+		/// first blank, or is the quoted text, as is.
+		/// </summary>
+		private static List<string> SplitArgsLikeCommandLineToArgvW(string line)
+		{
+			var args = new List<string>();
+			int i = 0;
+			var current = new StringBuilder();
+			bool inQuotes = false;
+			if (i < line.Length && line[i] == '"')
+			{
+				int end = line.IndexOf('"', 1);
+				if (end < 0) end = line.Length;
+				args.Add(line.Substring(1, end - 1));
+				i = end + 1;
+			}
+			else
+			{
+				while (i < line.Length && line[i] != ' ' && line[i] != '\t')
+					current.Append(line[i++]);
+				args.Add(current.ToString());
+				current.Clear();
+			}
+			bool inArgument = false;
+			for (; i < line.Length; i++)
+			{
+				char c = line[i];
+				if ((c == ' ' || c == '\t') && !inQuotes)
+				{
+					if (inArgument)
+						args.Add(current.ToString());
+					current.Clear();
+					inArgument = false;
+					continue;
+				}
+				inArgument = true;
+				if (c == '\\')
+				{
+					int backslashes = 0;
+					while (i < line.Length && line[i] == '\\')
+					{
+						backslashes++;
+						i++;
+					}
+					if (i < line.Length && line[i] == '"')
+					{
+						current.Append('\\', backslashes / 2);
+						if (backslashes % 2 == 1)
+							current.Append('"');
+						else
+							i--;
+					}
+					else
+					{
+						current.Append('\\', backslashes);
+						i--;
+					}
+				}
+				else if (c == '"')
+				{
+					if (inQuotes && i + 1 < line.Length && line[i + 1] == '"')
+					{
+						current.Append('"');
+						i++;
+					}
+					else
+					{
+						inQuotes = !inQuotes;
+					}
+				}
+				else
+				{
+					current.Append(c);
+				}
+			}
+			if (inArgument)
+				args.Add(current.ToString());
+			return args;
 		}
 
 		private string SplitCompilerFlagArgument(string FullArgument, string Flag)
@@ -565,7 +656,7 @@ namespace BelraVex.ObmeRix.CLMonitoring
 					FlagsLangStand = C6000FlagsLangStand;
 					break;
 				default:
-					throw new EVBENORStudioException("Preprocessor is not supported!");
+					throw new ObmeRixException("Preprocessor is not supported!");
 			}
 
 			// Define identity of flags

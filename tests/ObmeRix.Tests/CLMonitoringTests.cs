@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.CLMonitoring;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    public class CLMonitoringTests
+    {
+        private class Callback : ICLMonitoringContractCallback
+        {
+            public readonly List<PreprocessedFileInfo> Files = new List<PreprocessedFileInfo>();
+            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+
+            public void MonitoringComplete(List<PreprocessedFileInfo> preprocessingList, Dictionary<string, List<string>> precompiledHeaderIncludes, bool isLastCallBack)
+            {
+                Files.AddRange(preprocessingList);
+                if (isLastCallBack)
+                    Done.Set();
+            }
+        }
+
+        /// <summary>A small C project in a fresh (lower-case) temp folder.</summary>
+        private static string MakeCProject()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "clmon" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dir);
+            // Enough functions that gcc runs for a while, so the monitor sees it even on a busy machine.
+            var filler = new System.Text.StringBuilder();
+            for (int i = 0; i < 3000; i++)
+                filler.Append("static int f" + i + "(int x) { return x + " + i + "; }\n");
+            File.WriteAllText(Path.Combine(dir, "util.h"), "int twice(int x);\n");
+            File.WriteAllText(Path.Combine(dir, "util.c"), "#include \"util.h\"\n" + filler + "int twice(int x) { return f0(x) + x; }\n");
+            File.WriteAllText(Path.Combine(dir, "main.c"), "#include \"util.h\"\n" + filler + "int main(void) { return twice(21) - f0(42); }\n");
+            return dir;
+        }
+
+        private static void Run(string file, string args, string dir)
+        {
+            var info = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false };
+            using (var process = Process.Start(info))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// Traces a real gcc build with the CLMonitor program, stops it through the contract the
+        /// way the Standalone client does, and reads the compilation dump it wrote back.
+        /// </summary>
+        [Fact]
+        public void TraceOfGccBuildYieldsItsInvocationsAndDump()
+        {
+            string dir = MakeCProject();
+            string dump = Path.Combine(dir, "compilationdump.gz");
+            string monitorExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CLMonitor.exe");
+            var started = new ManualResetEventSlim();
+            var output = new List<string>();
+            var monitor = new Process
+            {
+                StartInfo = new ProcessStartInfo("mono", "\"" + monitorExe + "\" trace --attached")
+                {
+                    UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+                }
+            };
+            monitor.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data == null) return;
+                lock (output) output.Add(e.Data);
+                if (e.Data.StartsWith("Monitoring started")) started.Set();
+            };
+            monitor.ErrorDataReceived += (s, e) => { };
+            monitor.Start();
+            monitor.BeginOutputReadLine();
+            monitor.BeginErrorReadLine();
+            try
+            {
+                Assert.True(started.Wait(TimeSpan.FromSeconds(60)), "CLMonitor did not start");
+                Thread.Sleep(1000);
+                Run("gcc", "-c -DLEVEL=2 main.c -o main.o", dir);
+                Run("gcc", "-c util.c -o util.o", dir);
+                Thread.Sleep(1000);
+
+                var callback = new Callback();
+                var factory = new DuplexChannelFactory<ICLMonitoringContract>(callback, PipeCredentials.CreateBinding(),
+                    new EndpointAddress(PipeCredentials.Address));
+                factory.CreateChannel().StopMonitoring(dump);
+                Assert.True(callback.Done.Wait(TimeSpan.FromSeconds(120)), "no result came back");
+                Assert.True(monitor.WaitForExit(30000));
+
+                lock (output) Assert.Contains(output, line => line.StartsWith("Compiler invocations detected: "));
+                var main = callback.Files.Single(f => Path.GetFileName(f.SourceFileName) == "main.c");
+                Assert.Single(callback.Files, f => Path.GetFileName(f.SourceFileName) == "util.c");
+                Assert.Equal(dir, main.WorkingDir);
+                Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
+                Assert.Equal(CLMonitoringPreprocessor.GCC, main.preprocessor);
+
+                // The dump holds each call as it was seen (a call may be seen twice), and only gcc's.
+                var invocations = ClMonitoring.ReadCompilationDump(dump);
+                Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c -DLEVEL=2 main.c -o main.o") && i.CurrentDirectory == dir);
+                Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c util.c -o util.o"));
+                Assert.All(invocations, i => Assert.Equal(CLMonitoringPreprocessor.GCC, i.Preprocessor));
+                Assert.All(invocations, i => Assert.Matches("gcc -c ", i.CommandLine));
+            }
+            finally
+            {
+                if (!monitor.HasExited) monitor.Kill();
+            }
+        }
+    }
+}
