@@ -188,6 +188,17 @@ namespace BelraVex.ObmeRix
             // that gets upgraded.
             appSettings = settings;
             appSettings.Upgrade(EnvironmentUtils.GetShortCurrentVersion());
+            lastSavedAppSettings = appSettings;
+        }
+
+        /// <summary>
+        /// The settings last loaded (or saved) by this process; null before any.
+        /// </summary>
+        internal static ApplicationSettings lastSavedAppSettings;
+
+        public static ApplicationSettings GetLastLoadedSettings()
+        {
+            return lastSavedAppSettings;
         }
 
         /// <summary>
@@ -204,6 +215,7 @@ namespace BelraVex.ObmeRix
                 Directory.CreateDirectory(directory);
 
             SerializeSettingsToFile(settingsPath, settings);
+            lastSavedAppSettings = settings;
         }
 
         private static void SerializeSettingsToFile(string settingsPath, ApplicationSettings settings)
@@ -225,7 +237,7 @@ namespace BelraVex.ObmeRix
         /// root's direct child elements. IO, access and InvalidOperation failures are returned as
         /// SettingsLoadException; other exceptions are rethrown.
         /// </summary>
-        private static SettingsLoadException DeserializeSettingsFile(string settingsPath, ref ApplicationSettings settings, List<string> specifiedNodes = null)
+        internal static SettingsLoadException DeserializeSettingsFile(string settingsPath, ref ApplicationSettings settings, List<string> specifiedNodes = null)
         {
             SettingsLoadException settingsException = null;
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(ApplicationSettings));
@@ -347,6 +359,14 @@ namespace BelraVex.ObmeRix
             return true;
         }
 
+        /// <summary>
+        /// A mask with a wildcard inside it ("a*b"), which a filter's LIKE can't take.
+        /// </summary>
+        public static bool IsWildCardPattern(string pattern)
+        {
+            return !IsMaskPatternSupported(pattern);
+        }
+
         public static int GetAnalysisMode(ApplicationSettings settings)
         {
             var s = (int)GetAnalysisModeInternal(settings);
@@ -360,13 +380,13 @@ namespace BelraVex.ObmeRix
         /// </summary>
         private static AnalyzerMode GetAnalysisModeInternal(ApplicationSettings settings)
         {
-            return (AnalyzerMode)((settings.Disable64BitAnalysis ? 0 : (int)AnalyzerMode.Mode_64) |
-                                  (settings.DisableGAAnalysis ? 0 : (int)AnalyzerMode.GA_Messages) |
-                                  (settings.DisableOPAnalysis ? 0 : (int)AnalyzerMode.OP_Messages) |
-                                  (settings.DisableCSAnalysis ? 0 : (int)AnalyzerMode.CS_Messages) |
-                                  (settings.DisableMISRAAnalysis ? 0 : (int)AnalyzerMode.MISRA_Messages) |
-                                  (settings.DisableAUTOSARAnalysis ? 0 : (int)AnalyzerMode.AUTOSAR_Messages) |
-                                  (settings.DisableOWASPAnalysis ? 0 : (int)AnalyzerMode.OWASP_Messages));
+            return (AnalyzerMode)((settings.Disable64BitAnalysis ? 0 : (int)AnalyzerMode.Garsanor) |
+                                  (settings.DisableGAAnalysis ? 0 : (int)AnalyzerMode.GA) |
+                                  (settings.DisableOPAnalysis ? 0 : (int)AnalyzerMode.OP) |
+                                  (settings.DisableCSAnalysis ? 0 : (int)AnalyzerMode.CS) |
+                                  (settings.DisableMISRAAnalysis ? 0 : (int)AnalyzerMode.MISRA) |
+                                  (settings.DisableAUTOSARAnalysis ? 0 : (int)AnalyzerMode.AUTOSAR) |
+                                  (settings.DisableOWASPAnalysis ? 0 : (int)AnalyzerMode.OWASP));
         }
 
         public class SettingsContainsNonValidLicenseEventArgs

@@ -24,7 +24,7 @@ using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace BelraVex.ObmeRix
 {
-	public sealed class Utility
+	public sealed partial class Utility
 	{
 		public static bool ProxyRequestHandler() { return InformationMessageYesNo(Resources.ProxyDetected) == DialogResult.Yes; }
 

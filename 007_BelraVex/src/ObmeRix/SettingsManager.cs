@@ -36,7 +36,7 @@ namespace BelraVex.ObmeRix
 
         SettingsManager()
         {
-            string pvsFolder = EnvironmentUtilsSpecific.GetCurrentUserPVSDataFolder();
+            string pvsFolder = EnvironmentUtilsSpecific.GetCurrentUserEVBENORDataFolder();
             _defaultSettingsPath = EnvironmentUtilsSpecific.GetDefaultSettingsPath();
 
             if (!Directory.Exists(pvsFolder))
@@ -309,7 +309,7 @@ namespace BelraVex.ObmeRix
 
             // The tracing mode is reapplied because the new instance may carry a different trace
             // setting.
-            TraceGuard.SetTraceMode(Settings.TraceModePVS);
+            TraceGuard.SetTraceMode(Settings.TraceModeEVBENOR);
             Save();
         }
     }

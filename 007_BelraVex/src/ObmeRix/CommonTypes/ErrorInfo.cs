@@ -88,6 +88,24 @@ namespace BelraVex.ObmeRix.CommonTypes
             ProjectNames = SplitProjectNames(projectName);
         }
 
+        /// <summary>
+        /// A message about a file, its path made relative to the source tree root ("|?|...") when
+        /// the file is in it.
+        /// </summary>
+        public ErrorInfo(string message, string fileName, string projectName, string sourceTreeRoot)
+            : this(message, PathUtils.TransformPathToRelative(fileName, sourceTreeRoot), projectName)
+        {
+        }
+
+        /// <summary>
+        /// A message about a file, its path made relative to the source tree root that the
+        /// settings give for the solution directory.
+        /// </summary>
+        public ErrorInfo(string message, string fileName, string projectName, ApplicationSettings settings, string solutionDirectory)
+            : this(message, settings != null ? settings.TransformPathToRelative(fileName, solutionDirectory) : fileName, projectName)
+        {
+        }
+
         public static List<string> SplitProjectNames(string projectNames)
         {
             return string.IsNullOrEmpty(projectNames)

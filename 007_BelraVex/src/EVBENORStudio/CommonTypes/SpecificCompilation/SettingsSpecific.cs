@@ -55,7 +55,7 @@ namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
 
             if (prevSettingsVersion < new Version(4, 50))
             {
-                applicationSettings.Preprocessor = PreprocessorOptions.SimplePreprocess;
+                applicationSettings.Preprocessor = PreprocessorOptions.VisualCPPAfterClang;
             }
 
             if(prevSettingsVersion < new Version(4, 51))
@@ -164,10 +164,10 @@ namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
             // that were set to SimplePreprocess end up as No.
             if(prevSettingsVersion <= new Version(6, 21))
             {
-                if(applicationSettings.Preprocessor == PreprocessorOptions.FullPreprocess ||
-                    applicationSettings.Preprocessor == PreprocessorOptions.SimplePreprocess)
+                if(applicationSettings.Preprocessor == PreprocessorOptions.Clang ||
+                    applicationSettings.Preprocessor == PreprocessorOptions.VisualCPPAfterClang)
                 {
-                    applicationSettings.Preprocessor = PreprocessorOptions.No;
+                    applicationSettings.Preprocessor = PreprocessorOptions.VisualCPP;
                 }
             }
             if (prevSettingsVersion < new Version(6, 27))
