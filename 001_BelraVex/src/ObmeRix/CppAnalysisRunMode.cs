@@ -15,6 +15,7 @@ namespace BelraVex.ObmeRix
         Default = 1,
         FirstRun,
         MergeRun,
-        SecondRun
+        SecondRun,
+        SingleRun
     }
 }

@@ -195,7 +195,7 @@ namespace BelraVex.ObmeRix
                     AdditionalIncludeDirectories = additionalIncludeDirectories.ToArray(),
                 };
                 var compilerArgs = commandLineTask.GenerateCommandLine(
-                    VCToolTask.CommandLineFormat.ForBuildLogging,
+                    VCToolTask.CommandLineFormat.ForBuildLog,
                     VCToolTask.EscapeFormat.Default);
                 // The MSVC-specific options go first, then the generated options, then the
                 // original command line.

@@ -30,7 +30,7 @@ namespace BelraVex.ObmeRix.Cpp.Helpers {
                                                                 RedirectStandardOutput = true,
                                                                 CreateNoWindow = true,
                                                                 WorkingDirectory = task.CompilerWorkingDirectory,
-                                                                FileName = EnvironmentUtils.GetEVBENORStudioExePath(),
+                                                                FileName = EnvironmentUtils.GetEVBENORStudioExePath(task.Settings),
                                                                 Arguments = cmdLine,
                                                                 StandardErrorEncoding = Encoding.UTF8,
                                                                 StandardOutputEncoding = Encoding.UTF8
