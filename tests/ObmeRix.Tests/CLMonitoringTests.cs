@@ -114,5 +114,53 @@ namespace ObmeRix.Tests
                 if (!monitor.HasExited) monitor.Kill();
             }
         }
+
+        /// <summary>
+        /// Analyze from dump: a saved compilation dump is read back and turned into one
+        /// preprocessing job per source file, with gcc's version and the -E command line.
+        /// </summary>
+        [Fact]
+        public void DumpIsReadBackIntoPreprocessingJobs()
+        {
+            string dir = MakeCProject();
+            string dump = Path.Combine(dir, "dump.gz");
+            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
+            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
+                environment[(string)variable.Key] = (string)variable.Value;
+            ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
+            {
+                new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c -DLEVEL=2 main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, environment),
+                new ClMonitoring.CompilerProcessInfo(101, dir, "/usr/bin/gcc -c util.c -o util.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, environment)
+            });
+
+            var errors = new List<Exception>();
+            ClMonitoring.ParsePreprocessorInfo(ClMonitoring.ReadCompilationDump(dump), errors.Add,
+                out List<PreprocessedFileInfo> jobs, out Dictionary<string, List<string>> precompiledHeaderIncludes);
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "main.c", "util.c" }, jobs.Select(j => Path.GetFileName(j.SourceFileName)).OrderBy(n => n));
+            var main = jobs.Single(j => j.SourceFileName.EndsWith("main.c"));
+            Assert.True(main.CompilerVersion > new Version(1, 0));
+            Assert.Equal(100, main.OwnerPID);
+            Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
+            Assert.Contains("-E", main.PreprocessorCommandLine);
+            Assert.DoesNotContain("main.o", main.PreprocessorCommandLine);
+        }
+
+        /// <summary>
+        /// A file that is no dump is refused with the errors the monitoring client turns into its
+        /// "dump reading error" warning: a gzip error, or an XML document of another kind.
+        /// </summary>
+        [Fact]
+        public void FileThatIsNoDumpIsRefused()
+        {
+            string dir = MakeCProject();
+            // .NET reports bad gzip data as InvalidDataException, Mono as IOException.
+            var notGzip = Record.Exception(() => ClMonitoring.ReadCompilationDump(Path.Combine(dir, "main.c")));
+            Assert.True(notGzip is InvalidDataException || notGzip is IOException, notGzip?.ToString());
+            string xml = Path.Combine(dir, "other.xml");
+            File.WriteAllText(xml, "<Settings><UserName>x</UserName></Settings>");
+            Assert.Throws<InvalidOperationException>(() => ClMonitoring.ReadCompilationDump(xml));
+        }
     }
 }

@@ -118,8 +118,9 @@ namespace BelraVex.ObmeRix.Standalone
 			catch (Exception e)
 			{
 				// Data and operation errors while reading the dump are shown to the user as a
-				// warning; anything else is reported as an internal error.
-				if (e is InvalidDataException || e is InvalidOperationException)
+				// warning (Mono reports bad gzip data as IOException); anything else is reported
+				// as an internal error.
+				if (e is InvalidDataException || e is IOException || e is InvalidOperationException)
 				{
 					Utility.WarningMessage(Resources.DumpReadingError + ": " + (e.InnerException ?? e).Message);
 				}

@@ -7,15 +7,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using PVS_Studio_Cmd;
 using BelraVex.ObmeRix.Analyzer.Cpp;
-using BelraVex.ObmeRix.Analyzer.Cpp.DataModel;
-using BelraVex.ObmeRix.Analyzer.Integration.Registrator;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.Configuration;
-using BelraVex.ObmeRix.Core.Integration.Progress;
 using BelraVex.ObmeRix.Cpp.Helpers;
-using BelraVex.ObmeRix.Cpp.Preprocessors;
 
 namespace BelraVex.ObmeRix.Analyzer.Integration
 {
@@ -127,7 +122,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 				&& maxDegreeOfParallelism > LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount)
 			{
 				OnErrorEncountered(
-					String.Format(DataTypes.Resources.MaxThreadsNonEnterprise, LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount,
+					String.Format(Resources.MaxThreadsNonEnterprise, LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount,
 						16));
 				maxDegreeOfParallelism = LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount;
 			}
@@ -223,7 +218,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 			{
 				if (cancellationToken.IsCancellationRequested)
 				{
-					ProcessHelper.KillAllPvsProcesses(_settings.RemoveIntermediateFiles);
+					ProcessHelper.KillAllEvbenorProcesses(_settings.RemoveIntermediateFiles);
 				}
 			}
 			finally
@@ -482,9 +477,9 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 					, licFilePath, pvsRulesConfigPaths, analysisMode);
 			}
 
-			ProcessHelper.RunObmeRixExe("--cfg \"" + task.CfgFile + "\"", task, cancellationToken);
+			ProcessHelper.RunEvbenorStudioExe("--cfg \"" + task.CfgFile + "\"", task, cancellationToken);
 
-			if (task.PVSExitCode == 0)
+			if (task.EVBENORExitCode == 0)
 			{	
 				if (task.ParseOnly)
 				{
@@ -501,7 +496,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 						// Clears the parse pass's console output before the full run, so that
 						// output is not kept together with the new results.
 						task.ClearConsoleOutput();
-						ProcessHelper.RunObmeRixExe("--cfg \"" + task.CfgFile + "\"", task, cancellationToken);
+						ProcessHelper.RunEvbenorStudioExe("--cfg \"" + task.CfgFile + "\"", task, cancellationToken);
 					}
 					else
 					{
@@ -511,7 +506,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 
 				// Checks again because the second run inside the parse-only branch replaces the
 				// exit code.
-				if (task.PVSExitCode == 0)
+				if (task.EVBENORExitCode == 0)
 				{
 					task.AnalysisSucceeded = true;
 				}
@@ -550,7 +545,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 					TrialMode = false,
 					FileName = task.SourceFilePath.Replace("/", "\\"),
 					ErrorCode = "V008",
-					Message = String.Format(DataTypes.Resources.V008ErrorMessage, task.SourceFilePath),
+					Message = String.Format(Resources.V008ErrorMessage, task.SourceFilePath),
 					FalseAlarmMark = false,
 					Level = 0,
 					AnalyzerType = AnalyzerType.Unknown,
