@@ -64,9 +64,9 @@ namespace BelraVex.ObmeRix.UI
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Closing is refused while the client reports an error status, and this includes
+            // Closing is refused while the client is monitoring or analyzing, and this includes
             // Escape.
-            if (_monitoringClient.CurrentStatus != CLMonitoringUIClient.Status.NoErrors)
+            if (_monitoringClient.CurrentStatus != MonitoringStatus.NotRunning)
             {
                 e.Cancel = true;
             }
@@ -301,7 +301,7 @@ namespace BelraVex.ObmeRix.UI
         {
             try
             {
-                if (_monitoringClient.CurrentStatus == CLMonitoringUIClient.Status.NoErrors)
+                if (_monitoringClient.CurrentStatus == MonitoringStatus.NotRunning)
                 {
                     // Disabled to prevent a second start during the call, and enabled again only
                     // if starting fails. On success the dialog stays hidden.
@@ -336,7 +336,7 @@ namespace BelraVex.ObmeRix.UI
             var dumpFile = dumpFilePathTextBox.Text;
             try
             {
-                if (_monitoringClient.CurrentStatus == CLMonitoringUIClient.Status.NoErrors)
+                if (_monitoringClient.CurrentStatus == MonitoringStatus.NotRunning)
                 {
                     Hide();
                     // Analysis runs on a separate thread so the UI is not blocked. Exceptions
