@@ -135,7 +135,7 @@ namespace BelraVex.ObmeRix.UI
             this.StatFilterControl.GaLevel1 = false;
             this.StatFilterControl.GaLevel2 = false;
             this.StatFilterControl.GaLevel3 = false;
-            this.StatFilterControl.FilterState = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<BelraVex.ObmeRix.CommonTypes.AnalyzerType, System.Collections.Generic.List<uint>>();
+            this.StatFilterControl.FilterState = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType, System.Collections.Generic.List<uint>>();
             this.StatFilterControl.Location = new System.Drawing.Point(3, 3);
             this.StatFilterControl.Name = "StatFilterControl";
             this.StatFilterControl.OpLevel1 = false;

@@ -164,7 +164,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
                 // The table schema must be set up before ReadXml so the rows load into the
                 // expected columns.
-                DataTableUtils.CreatePVSDataTable(dataTable, tableLevel, dataTable.DefaultView);
+                DataTableUtils.CreateEVBENORDataTable(dataTable, tableLevel, dataTable.DefaultView);
 
                 dataSet.ReadXml(InputLogPath);
                 return DataTableUtils.TransformTableToList(dataTable);

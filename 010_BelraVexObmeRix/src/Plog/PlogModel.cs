@@ -23,7 +23,7 @@ namespace BelraVex.ObmeRix.Plog
         {
             _fullTable = new DataTable();
             _solutionPathTable = new DataTable();
-            CommonTypes.DataTableUtils.CreatePVSDataTable(_fullTable, _solutionPathTable, _fullTable.DefaultView);
+            CommonTypes.DataTableUtils.CreateEVBENORDataTable(_fullTable, _solutionPathTable, _fullTable.DefaultView);
 
             // Clone copies columns and constraints but no rows, so these tables start empty with
             // the full table's schema.
@@ -39,7 +39,7 @@ namespace BelraVex.ObmeRix.Plog
             var errorInfoForEmpty = new CommonTypes.ErrorInfo(Resources.FilteredEmptyTableMessage, string.Empty, string.Empty, null, null)
             {
                 LineNumber = 0,
-                AnalyzerType = CommonTypes.AnalyzerType.Transient,
+                AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Transient,
                 ErrorCode = Resources.ErrorCodeFilteredMessages
             };
             CommonTypes.DataTableUtils.AppendErrorInfoToDataTable(forEmptyErrorInfoTable, errorInfoForEmpty);
@@ -159,7 +159,7 @@ namespace BelraVex.ObmeRix.Plog
             {
                 ErrorCode = string.Empty,
                 Message = message,
-                AnalyzerType = CommonTypes.AnalyzerType.Transient,
+                AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Transient,
                 Level = 1u,
                 ProjectNames = new System.Collections.Generic.List<string>(),
                 FileName = string.Empty

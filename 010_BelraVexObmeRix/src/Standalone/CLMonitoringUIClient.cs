@@ -274,7 +274,7 @@ namespace BelraVex.ObmeRix.Standalone
 					UI.DynamicErrorList.DynamicErrorListControl.Instance.AppendErrorToErrorList(new CommonTypes.ErrorInfo
 					{
 						Message = message,
-						AnalyzerType = CommonTypes.AnalyzerType.Transient
+						AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Transient
 					});
 
 					PreprocessingList.Clear();

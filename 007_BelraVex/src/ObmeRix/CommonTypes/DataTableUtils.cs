@@ -100,7 +100,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// Gives the message table (and the metadata table, when one is passed) the report schema.
         /// Tables that already have columns are left as they are.
         /// </summary>
-        public static void CreateEVBENORDataTable(DataTable errorsTable, DataTable metaTable, DataView view)
+        public static void CreateEVBENORDataTable(this DataTable errorsTable, DataTable metaTable, DataView view)
         {
             if (errorsTable != null && errorsTable.Columns.Count == 0)
             {

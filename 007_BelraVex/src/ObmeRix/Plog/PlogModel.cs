@@ -32,7 +32,7 @@ namespace BelraVex.ObmeRix.Plog
 		{
 			_fullTable = new DataTable();
 			_solutionPathTable = new DataTable();
-			_fullTable.CreatePVSDataTable(_solutionPathTable, _fullTable.DefaultView);
+			_fullTable.CreateEVBENORDataTable(_solutionPathTable, _fullTable.DefaultView);
 			_suppressedMessagesTable = _fullTable.Clone();
 			_bindedTable = _fullTable.Clone();
 

@@ -65,9 +65,9 @@ namespace BelraVex.ObmeRix.Analyzer {
 
       if (notRetiredRowsList.Count > 0) {
         foreach (var notRetiredRow in notRetiredRowsList) {
-          if (!((bool)notRetiredRow.ItemArray[(int)DataTableUtils.ErrorInfoIndex.FalseAlarm]) &&
-              Convert.ToInt32(notRetiredRow.ItemArray[(int)DataTableUtils.ErrorInfoIndex.Level]) != 0) {
-            string errorCode = (string)notRetiredRow.ItemArray[(int)DataTableUtils.ErrorInfoIndex.ErrorCode];
+          if (!((bool)notRetiredRow.ItemArray[(int)ColumnIndex.FalseAlarm]) &&
+              Convert.ToInt32(notRetiredRow.ItemArray[(int)ColumnIndex.Level]) != 0) {
+            string errorCode = (string)notRetiredRow.ItemArray[(int)ColumnIndex.ErrorCode];
             if (!string.IsNullOrWhiteSpace(errorCode)) {
               int.TryParse(errorCode.TrimStart('V'), out int errorId);
               if (errorId > 100) {

@@ -700,7 +700,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                     SolutionErrorsAggregator.AppendSolutionError(new CommonTypes.ErrorInfo()
                     {
                         Message = msg,
-                        CodeCurrent = CommonTypes.ErrorInfo.GetHashCodePVS(msg),
+                        CodeCurrent = CommonTypes.ErrorInfo.GetHashCodeEVBENOR(msg),
                         ErrorCode = "V020",
                         FileName = rawInfo.FilePath,
                         LineNumber = rawInfo.LineNumber

@@ -308,7 +308,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 			}
 			
 			int currentLine = ProcessingEngine.PluginInstance.GetCurrentLineNumber(Doc);
-			uint currentLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+			uint currentLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 			int topLine = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, false);
 			int lastline = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, true);
 			int secondpriority = currentLine; // place cursor where nothing found
@@ -335,7 +335,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine + i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentUpperLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentUpperLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							
 							if (currentUpperLineHash == TargetLineHash_Cur) //current line
 							{
@@ -360,7 +360,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine - i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentLowerLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentLowerLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							
 							if (currentLowerLineHash == TargetLineHash_Cur) 
 							{
@@ -403,7 +403,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 							discoveredLine = currentLine + i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
 
-							uint currentUpperLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentUpperLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							currentLocalLinesHash[10 + i] = currentUpperLineHash;
 							
 							if (currentUpperLineHash == TargetLineHash_Cur)
@@ -418,7 +418,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine - i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentLowerLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentLowerLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							currentLocalLinesHash[10 - i] = currentLowerLineHash;
 							
 							if (currentLowerLineHash == TargetLineHash_Cur)

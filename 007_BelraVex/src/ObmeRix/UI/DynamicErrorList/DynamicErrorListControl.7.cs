@@ -720,7 +720,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 							return;
                         }
 
-                        var hashCode = ErrorInfo.GetHashCodePVS(message);                        
+                        var hashCode = ErrorInfo.GetHashCodeEVBENOR(message);                        
                         // Column 11 of the full table receives the hash of the returned text.
                         _plogController.ModifyUnderlyingFullTable(data_row, 11, hashCode);
                     }

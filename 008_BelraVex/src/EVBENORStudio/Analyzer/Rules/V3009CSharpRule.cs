@@ -23,7 +23,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public uint Level => _level;
 
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General;
 
         public uint CWEId => 393;
 

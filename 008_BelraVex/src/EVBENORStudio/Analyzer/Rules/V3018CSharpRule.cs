@@ -20,7 +20,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         private const uint defaultLevel = 2;
 
         private uint level = defaultLevel;
-        public BelraVex.ObmeRix.CommonTypes.AnalyzerType AnalyzerType => BelraVex.ObmeRix.CommonTypes.AnalyzerType.General;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General;
         public string ErrorCode => errorCode;
         public uint Level => level;
         public uint CWEId => 670;

@@ -21,7 +21,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public const string errorCode = "V3063";
         private const uint CWEIdAlwaysTrue = 571; // CWE-571 : Expression is Always True 
         private const uint CWEIdAlwaysFalse = 570; // CWE-570 : Expression is Always False 
-        public CommonTypes.AnalyzerType AnalyzerType { get; } = CommonTypes.AnalyzerType.General;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType { get; } = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General;
         public bool Disable { get; set; }
         public string ErrorCode => errorCode;
         public uint Level => 2;

@@ -15,13 +15,13 @@ using BelraVex.ObmeRix.Options.Rules;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [CSharpRuleName("V3084")]
-    [RuleAnalyzerType(CommonTypes.AnalyzerType.General)]
+    [RuleAnalyzerType(EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General)]
     [Level(DiagnosticLevel.Level.Level1)]
     public class V3084CSharpRule : EventCSharpRuleBase,
         ISingleErrorCodeRule,
         IVisitAssignmentExpressionRule
     {
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General;
 
         public string ErrorCode => "V3084";
 

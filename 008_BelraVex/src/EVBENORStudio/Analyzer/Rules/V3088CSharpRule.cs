@@ -13,7 +13,7 @@ using BelraVex.ObmeRix.Options.Rules;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [CSharpRuleName(errorCode)]
-    [RuleAnalyzerType(CommonTypes.AnalyzerType.General)]
+    [RuleAnalyzerType(EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General)]
     [Level(DiagnosticLevel.Level.Level2)]
     public class V3088CSharpRule :
         ISingleErrorCodeRule,
@@ -24,7 +24,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         IVisitArgumentListRule
     {
         public const string errorCode = "V3088";
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General;
 
         public string ErrorCode => errorCode;
 

@@ -89,7 +89,7 @@ namespace BelraVex.ObmeRix.Rules.Base
 		public abstract uint CWEId { get; }
 
 		/// <inheritdoc cref="IRuleInfo.AnalyzerType"/>
-		public abstract CommonTypes.AnalyzerType AnalyzerType { get; }
+		public abstract EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType { get; }
 
 		protected struct MessageInfo
 		{

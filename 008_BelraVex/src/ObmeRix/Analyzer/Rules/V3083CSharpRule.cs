@@ -15,8 +15,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules {
         IVisitClassDeclarationRule, IVisitStructDeclarationRule {
         private const uint defaultLevel = 2;
         public IEnumerable<RuleAlias> RuleAliases { get; } = new[] {
-            new RuleAlias("V3083", CommonTypes.AnalyzerType.General, 2, 367),
-            new RuleAlias("V5605", CommonTypes.AnalyzerType.OWASP, 2, 367, AnalysisResults.GetOWASPId(1, 11, 3), AnalysisResults.GetOWASPId(11, 1, 6))
+            new RuleAlias("V3083", EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General, 2, 367),
+            new RuleAlias("V5605", EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.OWASP, 2, 367, AnalysisResults.GetOWASPId(1, 11, 3), AnalysisResults.GetOWASPId(11, 1, 6))
         };
 
         private readonly IDictionary<ITypeSymbol, Dictionary<ISymbol, HashSet<int>>> _results = new Dictionary<ITypeSymbol, Dictionary<ISymbol, HashSet<int>>>(Microsoft.CodeAnalysis.SymbolEqualityComparer.Default);

@@ -24,7 +24,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         IDisableableRule
     {
         public const string errorCode = "V3100";
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General;
         public string ErrorCode => errorCode;
         public uint Level => 3;
 

@@ -29,7 +29,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public string ErrorCode => "V5601";
         public uint Level => 3;
         public uint CWEId => 798;
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.OWASP;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.OWASP;
         public IEnumerable<string> SASTIds { get; } =
             new[] { AnalysisResults.GetOWASPId(2, 10, 4) };
 

@@ -310,7 +310,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             }
 
             int curLine = ProcessingEngine.PluginInstance.GetCurrentLineNumber(Doc);
-            uint errorLine = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+            uint errorLine = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
             int pDocMinLineNumber = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, false);
             int pDocMaxLineNumber = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, true);
             int preferredLine = curLine;
@@ -339,7 +339,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     {
                         discoveredLine = curLine + i;
                         ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-                        UInt32 curLineBelow = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+                        UInt32 curLineBelow = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
                         if (curLineBelow == TargetLineHash_Cur)
                         {
                             discoveredLine = curLine + i;                            
@@ -366,7 +366,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     {
                         discoveredLine = curLine - i;
                         ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-                        UInt32 curLineAbove = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+                        UInt32 curLineAbove = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
                         if (curLineAbove == TargetLineHash_Cur)
                         {
                             discoveredLine = curLine - i;
@@ -409,7 +409,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     {
                         discoveredLine = curLine + i;
                         ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-                        UInt32 curLineBelow = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+                        UInt32 curLineBelow = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
                         CheckStack[maxOffsetToMove + i] = curLineBelow;
 
                         if (curLineBelow == TargetLineHash_Cur)
@@ -426,7 +426,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     {
                         discoveredLine = curLine - i;
                         ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-                        UInt32 curLineAbove = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+                        UInt32 curLineAbove = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
                         CheckStack[maxOffsetToMove - i] = curLineAbove;
 
                         if (curLineAbove == TargetLineHash_Cur)
