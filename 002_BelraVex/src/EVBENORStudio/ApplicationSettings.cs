@@ -93,6 +93,18 @@ namespace BelraVex.ObmeRix
     public bool DisableGAAnalysis;
     public bool DisableOPAnalysis;
     public bool DisableGAAnalysisCs;
+    public bool DisableOPAnalysisCs;
+    public bool DisableIncrementalPCHTracking;
+    public bool DisableTemplateInstantiationCpp;
+    public bool UseOldCppParser;
+    public bool SecurityRelatedIssues;
+    public bool DisableSynchronizeSuppressFiles;
+    public bool EnableFalseAlarmsWithHash;
+    public bool ShowBestWarningsButton;
+    public bool HideProgressWindow;
+    public bool OfflineHelp;
+    public bool MessageBudget;
+    public bool TaskProvider;
     public bool PerformPreBuildStep;
     public bool PerformTFVCCheckout;
     public bool AutoSettingsImport;

@@ -136,7 +136,7 @@ namespace BelraVex.ObmeRix
 
 				if( ( PVSTrace.Listeners[ "PVSTextListener" ] as TextWriterTraceListener ) == null )
 				{
-					string TraceLogFilesDir = EnvironmentUtilsSpecific.GetCurrentUserPVSDataFolder() + Path.DirectorySeparatorChar + @"PVSTrace";
+					string TraceLogFilesDir = EnvironmentUtilsSpecific.GetCurrentUserEVBENORDataFolder() + Path.DirectorySeparatorChar + @"PVSTrace";
 					// The name is folder + "PVSTrace" + 4-digit process id + "_" + 3-digit index +
 					// ".log", e.g. process 42, index 7 gives "PVSTrace0042_007.log".
 					TraceLogFilesDir += Process.GetCurrentProcess().Id.ToString( "D4" ) + "_{0}.log";
@@ -153,7 +153,7 @@ namespace BelraVex.ObmeRix
 						if( i >= 1000 )
 						{
 							Utility.InformationMessage( Resources.TracingLogsTooMany );
-							SettingsManager.Instance.Settings.TraceModePVS = TraceMode.NoTracing;
+							SettingsManager.Instance.Settings.TraceModeEVBENOR = TraceMode.NoTracing;
 							return;
 						}
 					} while( File.Exists( FileName ) );
@@ -174,12 +174,12 @@ namespace BelraVex.ObmeRix
 			}
 			catch( IOException e )
 			{
-				SettingsManager.Instance.Settings.TraceModePVS = TraceMode.NoTracing;
+				SettingsManager.Instance.Settings.TraceModeEVBENOR = TraceMode.NoTracing;
 				Utility.InformationMessage( string.Format( Resources.TracingLogLocked, e.Message ) );
 			}
 			catch( Exception e )
 			{
-				SettingsManager.Instance.Settings.TraceModePVS = TraceMode.NoTracing;
+				SettingsManager.Instance.Settings.TraceModeEVBENOR = TraceMode.NoTracing;
 				Utility.ErrorMessage( e.Message, "PVS-Studio tracing error" );
 			}
 		}

@@ -380,7 +380,7 @@ namespace BelraVex.ObmeRix
                 // this analyzer.
                 if (!string.IsNullOrEmpty(ei.Message))
                 {
-                    ei.AnalyzerType = AnalyzerType.PVSStudio;
+                    ei.AnalyzerType = AnalyzerType.ObmeRix;
                     queue.Enqueue(ei);
                 }
             }

@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix.Cpp
         /// Derived from PreprocessedFile, so it changes when a unique name is assigned to that
         /// file.
         /// </summary>
-        public string DfoFile => Path.Combine(CompilerWorkingDirectory, PathUtils.GetFilenameWithoutObmeRixExtension(PreprocessedFile) + Path.GetExtension(SourceFilePath) + ".PVS-Studio.dfo");
+        public string DfoFile => Path.Combine(CompilerWorkingDirectory, PathUtils.GetFilenameWithoutEVBENORStudioExtension(PreprocessedFile) + Path.GetExtension(SourceFilePath) + ".PVS-Studio.dfo");
         // ReSharper disable once VirtualMemberNeverOverridden.Global
         public virtual string MergeDfoFile => TargetPath + ".dfo";
 

@@ -114,6 +114,20 @@ namespace BelraVex.ObmeRix.CommonTypes
         }
 
         /// <summary>
+        /// A copy whose lists (projects, analyzed files, positions) are its own, so changing the
+        /// copy leaves this warning as it is.
+        /// </summary>
+        public ErrorInfo Clone()
+        {
+            var clone = (ErrorInfo)MemberwiseClone();
+            clone.ProjectNames = ProjectNames == null ? null : new List<string>(ProjectNames);
+            clone.AnalyzedSourceFiles = AnalyzedSourceFiles == null ? null : new List<string>(AnalyzedSourceFiles);
+            clone.Positions = Positions == null ? null
+                : new SourceFilePositions(Positions.Select(position => new SourceFilePosition(position.FilePath, position.LineNumber)));
+            return clone;
+        }
+
+        /// <summary>
         /// The project names as the report stores them: joined with '%'.
         /// </summary>
         public string GetProjectsString()

@@ -675,7 +675,7 @@ namespace BelraVex.ObmeRix.Plog
                             if(suspect)
                             {
                                 // Only when you mark a message as suppressed
-                                if(retiredMessagesAreSeparated && row.AnalyzerType is not AnalyzerType.PVSStudio_CSharp)
+                                if(retiredMessagesAreSeparated && row.AnalyzerType is not AnalyzerType.CSharp)
                                     MoveRetiredRowToSuppressedTable(row);
                             }
                             else

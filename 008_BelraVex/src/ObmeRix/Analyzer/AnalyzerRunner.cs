@@ -1864,7 +1864,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             // Loading settings to object.
             SettingsSpecific.LoadSettings(settingsPath, ref _settings, out settingWithLicensePath);
-            EnvironmentUtilsSpecific.GetObmeRixExePath(_settings);
+            EnvironmentUtilsSpecific.GetEVBENORStudioExePath(_settings);
 
             // A source tree root given on the command line overrides the one from the loaded
             // settings.

@@ -41,7 +41,7 @@ namespace BelraVex.ObmeRix.Analyzer.Cpp
             CLMonitoringItem = preprocessedItem;
             // Every task of a monitoring run points at the same per-user merge file, so all second
             // runs read one merged result.
-            MergeDfoFile = Path.Combine(EnvironmentUtils.GetCurrentUserPVSDataFolder(), "CLMonitorRun.merge.dfo");
+            MergeDfoFile = Path.Combine(EnvironmentUtils.GetCurrentUserEVBENORDataFolder(), "CLMonitorRun.merge.dfo");
         }
 
         protected override string GetPreprocessorInstallDir()
@@ -255,7 +255,7 @@ namespace BelraVex.ObmeRix.Analyzer.Cpp
         /// </summary>
         public string CreateCfgMergeFile(StandaloneAnalysisTask task, IEnumerable<string> intermodularFiles)
         {
-            var mergeFileFullName = Path.Combine(EnvironmentUtils.GetCurrentUserPVSDataFolder(), "CLMonitorRun.merge.cfg");
+            var mergeFileFullName = Path.Combine(EnvironmentUtils.GetCurrentUserEVBENORDataFolder(), "CLMonitorRun.merge.cfg");
             using (TextWriter tw = new StreamWriter(new FileStream(mergeFileFullName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite), Encoding.Default))
             {
                 tw.WriteLine("intermodular=merge-info");
@@ -281,7 +281,7 @@ namespace BelraVex.ObmeRix.Analyzer.Cpp
             // The configuration sits beside the preprocessed file, under the compiler working
             // directory or a temporary folder if that directory is a system path. The source
             // extension is kept in the name so that, for example, a.c and a.cpp do not collide.
-            var cfgFile = Path.Combine(PathUtils.RedirectToTempIfSystemPath(item.PreprocessedInfo.WorkingDir), PathUtils.GetFilenameWithoutObmeRixExtension(item.PreprocessedFilename))
+            var cfgFile = Path.Combine(PathUtils.RedirectToTempIfSystemPath(item.PreprocessedInfo.WorkingDir), PathUtils.GetFilenameWithoutEVBENORStudioExtension(item.PreprocessedFilename))
                             + Path.GetExtension(task.SourceFilePath) + ".PVS-Studio.cfg";
             // This writer is closed only at the end of the method; an exception before that leaves
             // the file open.

@@ -525,7 +525,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                 }
 
                 string outputFileName = "GUITestData.txt";
-                string outputFolderName = EnvironmentUtils.GetCurrentUserPVSDataFolder();
+                string outputFolderName = EnvironmentUtils.GetCurrentUserEVBENORDataFolder();
                 string outputFullFileName = outputFolderName + Path.DirectorySeparatorChar + outputFileName;
 
                 if (!Directory.Exists(outputFolderName))
