@@ -1,6 +1,7 @@
 using System.Data;
 using System.IO;
 using System.Linq;
+using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Xunit;
@@ -82,6 +83,38 @@ namespace ObmeRix.Tests
             finally
             {
                 File.Delete(plog);
+            }
+        }
+
+        [Fact]
+        public void SavedSettingsAreLoadedBackUpgradedAndWithoutLicence()
+        {
+            string settingsPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Settings.xml");
+            try
+            {
+                var saved = new ApplicationSettings { SourceTreeRoot = "/src/app/", NoNoise = true, Version = "4.0" };
+                saved.FileMasks = new[] { "*.g.cs" };
+                SettingsUtils.SaveSettings(settingsPath, saved);
+
+                ApplicationSettings loaded = null;
+                SettingsUtils.LoadSettings(settingsPath, ref loaded);
+
+                Assert.Equal("/src/app/", loaded.SourceTreeRoot);
+                Assert.True(loaded.NoNoise);
+                Assert.Contains("*.g.cs", loaded.FileMasks);
+                // Loading upgrades old settings to the current version.
+                Assert.Equal(EnvironmentUtils.GetShortCurrentVersion().ToString(), loaded.Version);
+                Assert.Same(loaded, SettingsUtils.GetLastLoadedSettings());
+                Assert.Equal("|?|" + Path.DirectorySeparatorChar + "main.cs", loaded.TransformPathToRelative("/src/app" + Path.DirectorySeparatorChar + "main.cs"));
+
+                // Without a user name and serial number there is no licence to ask the core about.
+                var license = new LicenseInfo();
+                license.Reload(loaded, null, null, false);
+                Assert.Equal(LicenseInfo.RegistrationStates.Unknown, license.RegistrationState);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(settingsPath), true);
             }
         }
     }
