@@ -100,7 +100,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// Gives the message table (and the metadata table, when one is passed) the report schema.
         /// Tables that already have columns are left as they are.
         /// </summary>
-        public static void CreateEVBENORDataTable(DataTable errorsTable, DataTable metaTable, DataView view)
+        public static void CreateEVBENORDataTable(this DataTable errorsTable, DataTable metaTable, DataView view)
         {
             if (errorsTable != null && errorsTable.Columns.Count == 0)
             {
@@ -123,7 +123,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             }
         }
 
-        public static void SetPrimaryKey(DataTable table)
+        public static void SetPrimaryKey(this DataTable table)
         {
             table.PrimaryKey = PrimaryKeyColumns.Select(index => table.Columns[(int)index]).ToArray();
         }
@@ -148,7 +148,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// is not added again: its project names join those of the row. Returns whether a row was
         /// added.
         /// </summary>
-        public static bool AppendErrorInfoToDataTable(DataTable table, ErrorInfo errorInfo, uint[] suppressFilesHashCodes = null)
+        public static bool AppendErrorInfoToDataTable(this DataTable table, ErrorInfo errorInfo, uint[] suppressFilesHashCodes = null)
         {
             if (table.PrimaryKey.Length > 0)
             {
@@ -252,7 +252,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             return errorInfo;
         }
 
-        public static List<ErrorInfo> TransformTableToList(DataTable table, bool excludeFalseAlarms = false)
+        public static List<ErrorInfo> TransformTableToList(this DataTable table, bool excludeFalseAlarms = false)
         {
             var result = new List<ErrorInfo>(table.Rows.Count);
             foreach (DataRow row in table.Rows)
