@@ -51,10 +51,10 @@ namespace BelraVex.ObmeRix
 			{
 				// Each extension is the first Description attribute on the matching LogRenderType
 				// member. First throws if that member has none.
-				PlogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.XML ).First().Description;
-				PlainTextLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.Text ).First().Description;
-				CsvLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.CSV ).First().Description;
-				HtmlLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.MiningReportHTML ).First().Description;
+				PlogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.Plog ).First().Description;
+				PlainTextLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.Txt ).First().Description;
+				CsvLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.Csv ).First().Description;
+				HtmlLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.Html ).First().Description;
 				JsonLogExtension = ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>( LogRenderType.JSON ).First().Description;
 
 				// Keep this order in step with the joined filter string. A dialog's 1-based

@@ -1,7 +1,6 @@
-using EnvDTE;
 using Microsoft.Build.Evaluation;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.ProcessingEngine;
+using static BelraVex.ObmeRix.ProcessingEngine;
 using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
 using System;
@@ -15,7 +14,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Serialization;
-using IServiceProvider = Microsoft.VisualStudio.Shell.Interop.IServiceProvider;
 
 namespace BelraVex.ObmeRix.CommonTypes
 {
@@ -184,7 +182,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 			}
 			catch (Exception ex)
 			{
-				throw new PVSStudioException(string.Format(Resources.InvalidPathForFileWatcher, watchedFile), ex);
+				throw new ObmeRixException(string.Format(Resources.InvalidPathForFileWatcher, watchedFile), ex);
 			}
 		}
 

@@ -88,7 +88,7 @@ namespace BelraVex.ObmeRix.Plog
                     // Only the fixed prefix is matched, so the message counts whatever version
                     // text follows it.
                     int prefixLengh = "Starting PVS-Studio C#".Length;
-                    string str = Resources.StartingPvsStudioCsharpAnalyzerWithVersion.Substring(0, prefixLengh);
+                    string str = Resources.StartingObmeRixCsharpAnalyzerWithVersion.Substring(0, prefixLengh);
                     string filter = $"(Message LIKE '{str}*')";
                     return (int)_model.BindedTable.Compute("Count(Message)", filter) > 0;
                 }
@@ -279,7 +279,7 @@ namespace BelraVex.ObmeRix.Plog
             // Throws while a view is bound, since moving rows under a live binding would change
             // what the grid shows.
             if(_model.View != null)
-                throw new PVSStudioException(Resources.DataBindingStateIncorrect);
+                throw new ObmeRixException(Resources.DataBindingStateIncorrect);
 
             var projectNameEsсaped = DataTableUtils.EscapeLikeExpression(projectName);
 
@@ -317,7 +317,7 @@ namespace BelraVex.ObmeRix.Plog
         {
             // Same rule as RemoveRetiredRowsForProject: only allowed while no view is bound.
             if (_model.View != null)
-                throw new PVSStudioException(Resources.DataBindingStateIncorrect);
+                throw new ObmeRixException(Resources.DataBindingStateIncorrect);
             lock(_tableAppendLocker)
             {
                 if(!useSuppressedTable)
@@ -438,7 +438,7 @@ namespace BelraVex.ObmeRix.Plog
         public void SetFullTableFilter(string filterExpression)
         {
             if(_model.View != null)
-                throw new PVSStudioException(Resources.DataBindingStateIncorrect);
+                throw new ObmeRixException(Resources.DataBindingStateIncorrect);
 
             lock(_tableAppendLocker)
             {
@@ -534,7 +534,7 @@ namespace BelraVex.ObmeRix.Plog
             {
                 var row = FindRowInFullTable(bindedRowToUpdate);
                 if(row == bindedRowToUpdate)
-                    throw new PVSStudioException(Resources.FullTableBindedRowMistmatch);
+                    throw new ObmeRixException(Resources.FullTableBindedRowMistmatch);
 
                 row[columnIndex] = newValue;
             }
@@ -558,7 +558,7 @@ namespace BelraVex.ObmeRix.Plog
                 FindRowInBindedTable(ei)[columnIndex] = newValue;
                 return true;
             }
-            catch(PVSStudioException)
+            catch(ObmeRixException)
             {
                 return false;
             }
@@ -675,7 +675,7 @@ namespace BelraVex.ObmeRix.Plog
                             if(suspect)
                             {
                                 // Only when you mark a message as suppressed
-                                if(retiredMessagesAreSeparated && row.AnalyzerType is not AnalyzerType.PVSStudio_CSharp)
+                                if(retiredMessagesAreSeparated && row.AnalyzerType is not AnalyzerType.CSharp)
                                     MoveRetiredRowToSuppressedTable(row);
                             }
                             else
@@ -801,16 +801,15 @@ namespace BelraVex.ObmeRix.Plog
                         WasFullTable = true;
                         break;
                     default:
-                        throw new PVSStudioException(Resources.WriteModeNotSpecified);
+                        throw new ObmeRixException(Resources.WriteModeNotSpecified);
                 }
 
                 if(savingJson)
                 {
                     // Table index 1 holds the messages; index 0 is MetaTable.
                     var messages = DataTableUtils.TransformTableToList(dataSet.Tables[1]);
-                    var json = JsonPvsReport.Create(Enumerable.Empty<IAnalysisConfigurationContainable>());
+                    var json = new JsonEvbenorReport();
                     json.AddRange(messages);
-                    json.ResetFormatToOldVersionIfAnalysisConfigsIsEmpty();
 
                     using StreamWriter writer = new StreamWriter(fileName);
                     json.Serialize(writer);
@@ -851,7 +850,7 @@ namespace BelraVex.ObmeRix.Plog
 
             // Reading is refused while a view is bound.
             if(this._model.View != null)
-                throw new PVSStudioException(Resources.DataBindingStateIncorrect);
+                throw new ObmeRixException(Resources.DataBindingStateIncorrect);
 
             lock(this._tableAppendLocker)
             {
@@ -887,14 +886,15 @@ namespace BelraVex.ObmeRix.Plog
                         var settings = new JsonSerializerSettings
                         {
                             Formatting = Newtonsoft.Json.Formatting.Indented,
+                            Error = handler,
                         };
 
-                        JsonPvsReport productFromJson;
+                        JsonEvbenorReport productFromJson;
                         using(var stream = File.OpenRead(filename))
                         using(var bufferedStream = new BufferedStream(stream))
                         using(var streamReader = new StreamReader(bufferedStream))
                             productFromJson = JsonSerializer.CreateDefault(settings)
-                                .Deserialize(streamReader, typeof(JsonPvsReport)) as JsonPvsReport;
+                                .Deserialize(streamReader, typeof(JsonEvbenorReport)) as JsonEvbenorReport;
 
                         reporVersion = productFromJson.Version;
 
@@ -909,11 +909,9 @@ namespace BelraVex.ObmeRix.Plog
                         if(!successfullyParsed)
                             throw new JsonReaderException(errorFromJson);
 
-                        JsonPvsReport.ValidateConfigIndices(productFromJson);
-
                         // The stack keeps the warnings after the report's list is cleared; popping
                         // appends them to FullTable in reverse file order.
-                        var warningsStack = new Stack<JsonPvsReport.Warning>(productFromJson.Warnings);
+                        var warningsStack = new Stack<JsonEvbenorReport.Warning>(productFromJson.Warnings);
                         
                         productFromJson.Warnings.Clear();
                         
@@ -1069,7 +1067,7 @@ namespace BelraVex.ObmeRix.Plog
         {
             var oigRow = _model.FullTable.Rows.Find(DataTableUtils.GetPrimaryKey(bindedRow));
             if(oigRow == null)
-                throw new PVSStudioException(Resources.DataSourceOutOfSync);
+                throw new ObmeRixException(Resources.DataSourceOutOfSync);
 
             return oigRow;
         }
@@ -1099,7 +1097,7 @@ namespace BelraVex.ObmeRix.Plog
         {
             var oigRow = table.Rows.Find(DataTableUtils.GetPrimaryKey(row));
             if(oigRow == null)
-                throw new PVSStudioException(Resources.DataSourceOutOfSync);
+                throw new ObmeRixException(Resources.DataSourceOutOfSync);
 
             return oigRow;
         }
@@ -1109,7 +1107,7 @@ namespace BelraVex.ObmeRix.Plog
         {
             var oigRow = table.Rows.Find(DataTableUtils.GetPrimaryKey(ei));
             if(oigRow == null)
-                throw new PVSStudioException(Resources.DataSourceOutOfSync);
+                throw new ObmeRixException(Resources.DataSourceOutOfSync);
 
             return oigRow;
         }
@@ -1135,7 +1133,7 @@ namespace BelraVex.ObmeRix.Plog
         private void MoveRetiredRowToSuppressedTable(ErrorInfo ei)
         {
             if(!RetiredMessagesAreSeparated)
-                throw new PVSStudioException(Resources.SuppressedRowsAreNotSeparated);
+                throw new ObmeRixException(Resources.SuppressedRowsAreNotSeparated);
 
             var rowFromFullTable = FindRowInFullTable(ei);
             // A missing row is returned as null here, so the method does nothing for it.

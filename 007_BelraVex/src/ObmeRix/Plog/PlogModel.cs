@@ -32,7 +32,7 @@ namespace BelraVex.ObmeRix.Plog
 		{
 			_fullTable = new DataTable();
 			_solutionPathTable = new DataTable();
-			_fullTable.CreatePVSDataTable(_solutionPathTable, _fullTable.DefaultView);
+			_fullTable.CreateEVBENORDataTable(_solutionPathTable, _fullTable.DefaultView);
 			_suppressedMessagesTable = _fullTable.Clone();
 			_bindedTable = _fullTable.Clone();
 
@@ -46,7 +46,7 @@ namespace BelraVex.ObmeRix.Plog
 			var info = new ErrorInfo(Resources.FilteredEmptyTableMessage, String.Empty, String.Empty)
 			{
 				LineNumber = 0,
-				AnalyzerType = (AnalyzerReport.Enums.AnalyzerType) (-1),
+				AnalyzerType = (AnalyzerType)(-1),
 				ErrorCode = Resources.ErrorCodeFilteredMessages
 			};
 
@@ -94,9 +94,9 @@ namespace BelraVex.ObmeRix.Plog
 		{
             _bindedTable.Clear();
             _bindedTable = _fullTable.DefaultView.ToTable();
-            // The copied table carries no primary key, so duplicate rows from the full table can
-            // coexist in the working table.
-            _bindedTable.SetPrimaryKey(null);
+            // The copied table carries no primary key; it gets the full table's key, which the
+            // controller's lookups in the working table (Rows.Find, Rows.Contains) need.
+            _bindedTable.SetPrimaryKey();
             View_Main = _bindedTable.DefaultView;
             // Shows current and unchanged rows only, which keeps rows deleted from the working
             // table out of the grid.
@@ -124,9 +124,9 @@ namespace BelraVex.ObmeRix.Plog
             {
                 ErrorCode = String.Empty,
                 Message = message,
-                AnalyzerType = (AnalyzerReport.Enums.AnalyzerType)(-1),
+                AnalyzerType = (AnalyzerType)(-1),
                 Level = 1u,
-                ProjectNames = new SortedSet<string>(),
+                ProjectNames = new List<string>(),
                 FileName = String.Empty
             };
 

@@ -13,8 +13,6 @@ namespace BelraVex.ObmeRix.Suppression
 	using System.Runtime;
 	using CommonTypes;
 	using BelraVex.ObmeRix.UI.DynamicErrorList;
-	using BelraVex.ObmeRix.Threading;
-	using BelraVex.ObmeRix.TasksChains;
 	
 
 	/// <summary> A evbenor message base. </summary>

@@ -8,7 +8,7 @@ namespace BelraVex.ObmeRix.Suppression
     /// Wraps a suppress message table and tracks whether it has changed since it was last marked
     /// clean.
     /// </summary>
-    public sealed class PVSMessageTable : IDisposable
+    public sealed class EVBENORMessageTable : IDisposable
     {
         public const string PrimarySuppressFileTemplateMessageTableName = "PrimarySuppressFileTemplateMessageTableName";
         private readonly DataTable _dataTable;
@@ -54,7 +54,7 @@ namespace BelraVex.ObmeRix.Suppression
             }
         }
 
-        public PVSMessageTable(DataTable messageTable, bool IsPrimarySuppressFile = false)
+        public EVBENORMessageTable(DataTable messageTable, bool IsPrimarySuppressFile = false)
         {
             _dataTable = messageTable;
             _isPrimarySuppressFile = IsPrimarySuppressFile;

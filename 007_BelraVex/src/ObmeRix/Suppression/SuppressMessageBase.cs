@@ -123,7 +123,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// Relative paths are resolved against the process current directory; rooted paths are
         /// returned unchanged.
         /// </summary>
-        public static string RestoreToCurrentDirectory(string path)
+        public static string RestoreToCurrentDirectory(this string path)
         {
             if (!Path.IsPathRooted(path))
             {
@@ -159,7 +159,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// left out unless withOptionalColumns is true. The six-column primary key is set at the
         /// end.
         /// </summary>
-        public static DataTable ManufactureProjectTable(string dataTableName, bool withOptionalColumns=false, bool? caseSensitivity = null)
+        public static DataTable ManufactureProjectTable(this string dataTableName, bool withOptionalColumns=false, bool? caseSensitivity = null)
         {
             var dataTable = new DataTable(dataTableName);
             // When caseSensitivity is null the DataTable default is kept, which decides whether
@@ -203,7 +203,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// Requires all key columns to be present. A missing column gives a null entry and setting
         /// PrimaryKey then fails.
         /// </summary>
-        public static void ManufactureProjectPrimaryKey(DataTable projectTable)
+        public static void ManufactureProjectPrimaryKey(this DataTable projectTable)
         {
             var primaryKeyColumnNames = GetPrimaryKeyColumnNames();
             var primaryKeyColumnNameStrings = new List<string>(primaryKeyColumnNames.Length);
@@ -227,7 +227,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// </summary>
         /// <param name="errorInfo">error information</param>
         /// <returns>array of suppress message primary key values</returns>
-        public static object[] GetMessagePkValues(ErrorInfo errorInfo)
+        public static object[] GetMessagePkValues(this ErrorInfo errorInfo)
         {
             return new object[]
             {
@@ -241,7 +241,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// </summary>
         /// <param name="suppresssMessage">suppress message</param>
         /// <returns>array of suppress message primary key values</returns>
-        public static object[] GetMessagePkValues(JsonSuppressFile.SuppressMessage suppresssMessage)
+        public static object[] GetMessagePkValues(this JsonSuppressFile.SuppressMessage suppresssMessage)
         {
             return new object[]
                    {
@@ -250,7 +250,7 @@ namespace BelraVex.ObmeRix.Suppression
                    };
         }
 
-        public static object[] GetMessagePkValues(DataRow row)
+        public static object[] GetMessagePkValues(this DataRow row)
         {
             return new[]
             {
@@ -268,7 +268,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// </summary>
         /// <param name="analyzerMessage">analyzer message</param>
         /// <param name="messageRecord">message record</param>
-        public static void FillRecord(ErrorInfo analyzerMessage, DataRow messageRecord)
+        public static void FillRecord(this ErrorInfo analyzerMessage, DataRow messageRecord)
         {
             string columnName = GetSuppressFileColumnName(ProjectDataColumnNames.FileName);
             if (columnName != null) messageRecord[columnName] = analyzerMessage.FileName;
@@ -294,7 +294,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// </summary>
         /// <param name="anErrorInfo"></param>
         /// <returns></returns>
-        public static bool IsSuitableErrorInfo(ErrorInfo anErrorInfo)
+        public static bool IsSuitableErrorInfo(this ErrorInfo anErrorInfo)
         {
             // Possible Description is empty Or Code is Empty
             return (anErrorInfo != null)
@@ -312,7 +312,7 @@ namespace BelraVex.ObmeRix.Suppression
         /// <param name="aString">a message string to be normalized</param>
 		/// <param name="replacementChar">a character that replaces numbers in a message string</param>
         /// <returns>a normalized message string</returns>
-		public static string NormalizeMessageForSuppressFile(string aString, char replacementChar)
+		public static string NormalizeMessageForSuppressFile(this string aString, char replacementChar)
         {
             StringBuilder resultStr = new StringBuilder(aString.Length);
             for (int i = 0; i < aString.Length; i++)

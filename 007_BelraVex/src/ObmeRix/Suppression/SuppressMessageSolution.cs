@@ -169,7 +169,7 @@ namespace BelraVex.ObmeRix.Suppression
             return isPrimarySuppressFile;
         }
 
-        internal static void UpdatePrimaryMarkSuppressFilesCache(PVSMessageBase pvsMessageBase, 
+        internal static void UpdatePrimaryMarkSuppressFilesCache(EVBENORMessageBase evbenorMessageBase, 
                                                                  IEnumerable<string> solutionSuppressFiles, 
                                                                  out bool hasAnyPrimaryProjectSuppressFile, 
                                                                  params string[] suppressFilePaths)
@@ -179,7 +179,7 @@ namespace BelraVex.ObmeRix.Suppression
             {
                 // Only project-level primary files set the flag; a primary file that belongs to
                 // the solution does not count.
-                if (TryGetFromCacheOrUpdateInCacheIsPrimarySuppressFile(suppressPath, pvsMessageBase))
+                if (TryGetFromCacheOrUpdateInCacheIsPrimarySuppressFile(suppressPath, evbenorMessageBase))
                 {
                     if (!solutionSuppressFiles.Contains(suppressPath, EnvironmentUtils.OSDependentPathComparer))
                     {
@@ -189,7 +189,7 @@ namespace BelraVex.ObmeRix.Suppression
             }
         }
        
-        private static bool TryGetFromCacheOrUpdateInCacheIsPrimarySuppressFile(string suppressPath, PVSMessageBase pvsMessageBase)
+        private static bool TryGetFromCacheOrUpdateInCacheIsPrimarySuppressFile(string suppressPath, EVBENORMessageBase evbenorMessageBase)
         {
             if (string.IsNullOrWhiteSpace(suppressPath))
             {
@@ -206,17 +206,17 @@ namespace BelraVex.ObmeRix.Suppression
                 return isPrimarySuppressFile;
             }
 
-            return UpdateAndGetIsPrimarySuppressFileInCache(suppressPath, pvsMessageBase);
+            return UpdateAndGetIsPrimarySuppressFileInCache(suppressPath, evbenorMessageBase);
         }
 
-        internal static bool UpdateAndGetIsPrimarySuppressFileInCache(string suppressPath, PVSMessageBase pvsMessageBase)
+        internal static bool UpdateAndGetIsPrimarySuppressFileInCache(string suppressPath, EVBENORMessageBase evbenorMessageBase)
         {
             if (string.IsNullOrWhiteSpace(suppressPath))
             {
                 return false;
             }
 
-            bool isPrimarySuppressFile = pvsMessageBase.IsPrimarySuppressFile(suppressPath);
+            bool isPrimarySuppressFile = evbenorMessageBase.IsPrimarySuppressFile(suppressPath);
             // The fresh value replaces any cached one, so this forces a re-read of the primary
             // mark.
             PrimaryMarkSuppressFilesCache.AddOrUpdate(suppressPath, isPrimarySuppressFile, (key, oldValue) => isPrimarySuppressFile);
@@ -231,7 +231,7 @@ namespace BelraVex.ObmeRix.Suppression
         internal static bool GetMergedDisableSuppressFileSyncStatus(bool disableSynchronizeSuppressFilesFromPvsConfigOrFromSettingsXml, 
                                                                     bool hasAnyPrimarySuppressFile,
                                                                     string suppressPath, 
-                                                                    PVSMessageBase pvsMessageBase, 
+                                                                    EVBENORMessageBase evbenorMessageBase, 
                                                                     IEnumerable<string> allSuppressPathsForProject, 
                                                                     ErrorInfo errorInfo)
         {
@@ -240,8 +240,8 @@ namespace BelraVex.ObmeRix.Suppression
             // the message is already in one of this project's files, or when this path is not
             // primary while another file is.
             return disableSynchronizeSuppressFilesFromPvsConfigOrFromSettingsXml
-                || !pvsMessageBase.GetSuppressFilesForMessageFromInterProjectCache(errorInfo).Any()
-                || pvsMessageBase.GetSuppressFilesForMessageFromInterProjectCache(errorInfo).Intersect(allSuppressPathsForProject, EnvironmentUtils.OSDependentPathComparer).Any()
+                || !evbenorMessageBase.GetSuppressFilesForMessageFromInterProjectCache(errorInfo).Any()
+                || evbenorMessageBase.GetSuppressFilesForMessageFromInterProjectCache(errorInfo).Intersect(allSuppressPathsForProject, EnvironmentUtils.OSDependentPathComparer).Any()
 				||  (hasAnyPrimarySuppressFile && (!GetIsPrimarySuppressFileFromCache(suppressPath, out isPrimarySuppressFileFromCache)));
         }
 

@@ -3,6 +3,7 @@ using Microsoft.Build.Execution;
 using Microsoft.Build.Exceptions;
 using Microsoft.Build.Utilities;
 using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -516,7 +517,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             }
             else
             {
-                throw new EVBENORStudioException($"Unsupported project type: {extension}.");
+                throw new ObmeRixException($"Unsupported project type: {extension}.");
             }
 
             string platformToolset = null;
@@ -679,7 +680,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             // "Current" while MSBUILD_EXE_PATH points to the dummy path, since such a load can
             // succeed yet yield wrong parameters.
             if (project == null || (string.Equals(GetMSBuildVersion(), "Current", StringComparison.OrdinalIgnoreCase)
-                && string.Equals(Environment.GetEnvironmentVariable("MSBUILD_EXE_PATH"), EnvironmentUtils.DummyMSBuildPath, EnvironmentUtils.OSDependentPathComparisonOption)))
+                && string.Equals(Environment.GetEnvironmentVariable("MSBUILD_EXE_PATH"), EnvironmentUtilsSpecific.DummyMSBuildPath, EnvironmentUtils.OSDependentPathComparisonOption)))
             {
                 string msBuildVersion = GetMSBuildVersion();
                 // The reload uses the running MSBuild version only when it is one of the known

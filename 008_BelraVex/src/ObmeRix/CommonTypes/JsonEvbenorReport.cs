@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using EVBENOR_Studio.Cmd.Converters;
 
 namespace BelraVex.ObmeRix.CommonTypes {
     /// <summary>
@@ -15,6 +15,27 @@ namespace BelraVex.ObmeRix.CommonTypes {
                 this.Warnings.Add(new Warning(error));
             }
         }
+
+        /// <summary>
+        /// Reads a report as the JSON report writers write it; null for an empty text.
+        /// </summary>
+        public static JsonEvbenorReport Deserialize(TextReader reader) {
+            return (JsonEvbenorReport)JsonSerializer.CreateDefault().Deserialize(reader, typeof(JsonEvbenorReport));
+        }
+
+        /// <summary>
+        /// Writes the report indented, with the line of a position written as 1 where it is 0, as
+        /// the other report writers do.
+        /// </summary>
+        public void Serialize(TextWriter writer) {
+            var serializer = new JsonSerializer {
+                Formatting = Formatting.Indented,
+                ContractResolver = new SastPropertyExcludeResolver()
+            };
+            serializer.Serialize(writer, this);
+        }
+
+        public ErrorInfo WarningToErrorInfo(Warning warning) => Warning.WarningToErrorInfo(warning);
 
         [JsonProperty("version")]
         public int Version { get; set; } = CurrentJsonReportVersion;
