@@ -8,11 +8,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Plog;
 using BelraVex.ObmeRix.Suppression;
-<<<<<<< HEAD
-using BelraVex.ObmeRix.UI.DynamicErrorList.Filters;
-using BelraVex.ObmeRix.UI.Settings;
-=======
->>>>>>> reportwindow
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList {

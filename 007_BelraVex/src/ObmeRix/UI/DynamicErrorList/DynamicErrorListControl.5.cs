@@ -11,10 +11,6 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 	using Plog;
 	using CommonTypes;
 	using EvbenorReportsLibrary.AnalyzerReport.Enums;
-<<<<<<< HEAD
-	using PresentationLayer;
-=======
->>>>>>> reportwindow
 
 	public partial class DynamicErrorListControl : UserControl
 	{

@@ -3,12 +3,6 @@ using System.Drawing;
 using Color = System.Drawing.Color;
 using System.Windows.Forms;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
-<<<<<<< HEAD
-using BelraVex.ObmeRix.VSIXExtension;
-using BelraVex.ObmeRix.VSIXExtension.Constants;
-using BelraVex.ObmeRix.VSIXExtension.VS;
-=======
->>>>>>> reportwindow
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Windows.Input;
 using Keyboard = System.Windows.Input.Keyboard;
