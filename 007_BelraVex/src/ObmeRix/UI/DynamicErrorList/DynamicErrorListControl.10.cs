@@ -133,7 +133,6 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             {
             }
         }
-        public delegate void LogEventHandler(object sender, LogEventArgs e);
         private delegate void UpdatePVSErrorList_Delegate(List<ErrorInfo> items, System.Drawing.Drawing2D.FillMode mode);
 
 		private enum SuppressionAction
