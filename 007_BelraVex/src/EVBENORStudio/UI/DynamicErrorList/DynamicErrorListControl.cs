@@ -6,7 +6,6 @@ using System.Xml.XPath;
 using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Win32;
-using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.VCProjectEngine;

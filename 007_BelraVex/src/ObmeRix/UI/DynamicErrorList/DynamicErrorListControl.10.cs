@@ -15,10 +15,8 @@ using BelraVex.ObmeRix.Suppression;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SourceGrid;
 using System.Collections;
-using Process = BelraVex.ObmeRix.CommonTypes.Process;
 using System.Diagnostics;
 using Microsoft.VisualStudio;
-using GoAnalysisType = BelraVex.ObmeRix.CommonTypes.AnalysisType;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {

@@ -15,7 +15,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Plog;
 using System.Diagnostics;
-using PlogFileExtensionUtils = BelraVex.ObmeRix.Interops.PlogFileExtensionUtils;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList {
     public partial class DynamicErrorListControl : UserControl {
