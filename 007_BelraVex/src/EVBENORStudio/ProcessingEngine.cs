@@ -28,7 +28,7 @@ using BelraVex.ObmeRix.UI.DynamicErrorList;
 using EvbenorReportsLibrary.AnalyzerReport;
 using EvbenorReportsLibrary.AnalyzerReport.Errors;
 using EvbenorReportsLibrary.Infrastructure;
-using Utils = BelraVex.ObmeRix.UI.DynamicErrorList.Utils;
+using Utils = BelraVex.ObmeRix.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace BelraVex.ObmeRix

@@ -632,7 +632,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         private SuppressStatus AddMessageToBase(ErrorInfo message, IEnumerable<string> suppressPaths,
             string projectName, SuppressMessageInBaseSpecialMode suppressMessageInBaseSpecialMode)
         {
-            PVSMessageBase pvsMessageBase = ProcessingEngine.RetiredMessageBase;
+            EVBENORMessageBase pvsMessageBase = ProcessingEngine.RetiredMessageBase;
             return SuppressMessageInBase(
                 message,
                 suppressPaths,
@@ -645,7 +645,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
         private SuppressStatus RemoveMessageFromBase(ErrorInfo message, IEnumerable<string> suppressPaths, string projectName)
         {
-            PVSMessageBase pvsMessageBase = ProcessingEngine.RetiredMessageBase;
+            EVBENORMessageBase pvsMessageBase = ProcessingEngine.RetiredMessageBase;
             return UnSuppressMessageInBase(message, suppressPaths, projectName, pvsMessageBase);
         }
 
@@ -655,7 +655,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         /// still tried.
         /// </summary>
         private SuppressStatus SuppressMessageInBase(ErrorInfo message, IEnumerable<string> suppressPaths,
-            string projectName, PVSMessageBase pvsMessageBase,
+            string projectName, EVBENORMessageBase pvsMessageBase,
             SuppressMessageInBaseSpecialMode suppressMessageInBaseSpecialMode)
         {
             SuppressStatus result = SuppressStatus.Success;
@@ -720,7 +720,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         /// the plog cache only where the removal succeeded.
         /// </summary>
         private SuppressStatus UnSuppressMessageInBase(ErrorInfo message, IEnumerable<string> suppressPaths, string projectName,
-            PVSMessageBase pvsMessageBase)
+            EVBENORMessageBase pvsMessageBase)
         {
             SuppressStatus result = SuppressStatus.Success;
 
