@@ -77,7 +77,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 					{
 						// DTE access can throw while the shell is busy; a null doc then counts as
 						// a different document and clears the highlight.
-						doc = EVBENORStudio.DTE?.ActiveDocument;
+						doc = ObmeRix.DTE?.ActiveDocument;
 					}
 					catch (Exception) { }
 					// The highlight only survives losing focus if the owning document is still the
@@ -147,7 +147,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 				ITextBuffer buffer = null;
 				try
 				{
-                    document = EVBENORStudio.DTE.ActiveDocument;
+                    document = ObmeRix.DTE.ActiveDocument;
                     buffer = prop.GetValue(sourceBuffer, new object[0]) as ITextBuffer;
 				}
 				catch (ArgumentException)
