@@ -18,13 +18,10 @@ using System.Runtime.InteropServices;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
 using System.IO;
-using BelraVex.ObmeRix.UI.OutputWindow;
 using System.Runtime.Remoting.Contexts;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using BelraVex.ObmeRix.CommonTypes.DetailedReports;
 using BelraVex.ObmeRix.UI;
-using BelraVex.ObmeRix.CommonTypes.Logger;
 
 #pragma warning disable 219
 
@@ -46,17 +43,17 @@ namespace BelraVex.ObmeRix
 
         public void OpenProjectInMSVS(string Path)
         {
-            EVBENORStudio.AppInstance.ExecuteDTECommand("File.OpenProject", " \"" + Path + "\"");
+            ObmeRix.AppInstance.ExecuteDTECommand("File.OpenProject", " \"" + Path + "\"");
         }
 
         public string GetDTEVersion()
         {
-            return EVBENORStudio.DTE.Version;
+            return ObmeRix.DTE.Version;
         }
 
         public bool IsSolutionOpen()
         {
-            Solution2 solution = EVBENORStudio.DTE.Solution as Solution2;
+            Solution2 solution = ObmeRix.DTE.Solution as Solution2;
             if (solution == null)
             {
                 return false;
@@ -70,18 +67,18 @@ namespace BelraVex.ObmeRix
         /// </summary>
         public void BringEVBENORToolWindowToFront()
         {
-            EVBENORStudio.DTE.MainWindow.Activate();
+            ObmeRix.DTE.MainWindow.Activate();
             if (!ProcessingStarted.IsRunning)
             {
                 global::BelraVex.ObmeRix.UI.DynamicErrorList.DynamicErrorListControl.Instance.tray_EVBENOR.HideIcon();
             }
 
-            ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
+            ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
         }
 
         public string GetBindingForCommand(string Command)
         {
-            Command DTE_Command = EVBENORStudio.DTE.Commands.Item(Command, -1);
+            Command DTE_Command = ObmeRix.DTE.Commands.Item(Command, -1);
             object[] bindingsArray = (object[])DTE_Command.Bindings;
 
             if (bindingsArray.Length == 0)
@@ -98,7 +95,7 @@ namespace BelraVex.ObmeRix
         public bool? FindLineInMSVSDocument(uint TargetLineHash_Cur, uint TargetLineHash_Prev, uint TargetLineHash_Next, out int lineToGo)
         {
             lineToGo = -1;
-            Document doc = EVBENORStudio.IDEActiveDocument;
+            Document doc = ObmeRix.IDEActiveDocument;
             if (doc == null)
             {
                 return false;
@@ -111,7 +108,7 @@ namespace BelraVex.ObmeRix
 
         public void NavigateToURLInWindow(string url)
         {
-            EVBENORStudio.DTE.ItemOperations.Navigate(url, vsNavigateOptions.vsNavigateOptionsNewWindow);
+            ObmeRix.DTE.ItemOperations.Navigate(url, vsNavigateOptions.vsNavigateOptionsNewWindow);
         }
         
         /// <summary>
@@ -215,7 +212,7 @@ namespace BelraVex.ObmeRix
         /// </summary>
         public DialogResult CanCheckCppProject(Project project)
         {
-            if (EVBENORStudio.Package.CppProjectEngineInstance.IsCppProject(project))
+            if (ObmeRix.Package.CppProjectEngineInstance.IsCppProject(project))
             {
                 if (IsX64PlatformActive(project))
                 {
@@ -238,7 +235,7 @@ namespace BelraVex.ObmeRix
 
         public void ExecuteDTECommand(string command, string arg)
         {
-            EVBENORStudio.DTE.ExecuteCommand(command, arg);
+            ObmeRix.DTE.ExecuteCommand(command, arg);
         }
 
         public void SaveAllFiles()
@@ -271,7 +268,7 @@ namespace BelraVex.ObmeRix
                 Utility.WarningMessage(Resources.ErrorIntermodularModWithIncrementalAnalysis);
                 return;
             }
-            if (EVBENORStudio.Package.CheckFolderViewMode())
+            if (ObmeRix.Package.CheckFolderViewMode())
             {
                 return;
             }
@@ -368,8 +365,8 @@ namespace BelraVex.ObmeRix
             string param = (string)((object[])data)[0];
             bool IncrementalBuild = (bool)((object[])data)[1];
             ProcessingEngine.Instance.CurrentLogIsIncremental = IncrementalBuild;
-            EVBENORStudio.InteractiveMode = SystemInformation.UserInteractive;
-            bool visibleMode = EVBENORStudio.InteractiveMode;
+            ObmeRix.InteractiveMode = SystemInformation.UserInteractive;
+            bool visibleMode = ObmeRix.InteractiveMode;
 
             try
             {
@@ -398,7 +395,7 @@ namespace BelraVex.ObmeRix
 
                         if (!IncrementalBuild)
                         {
-                            ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
+                            ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
                         }
 
                         if (!ProcessingEngine.Instance.RunFromCommandLine)
@@ -417,7 +414,7 @@ namespace BelraVex.ObmeRix
                             return;
                         }
 
-                        EnvDTE80.Solution2 solution = (Solution2)EVBENORStudio.DTE.Solution;
+                        EnvDTE80.Solution2 solution = (Solution2)ObmeRix.DTE.Solution;
 
                         if (!solution.IsOpen)
                         {
@@ -534,7 +531,7 @@ namespace BelraVex.ObmeRix
         /// </summary>
         private bool SetPlatfromAndConfiguration(string platform, string configuration)
         {
-            EnvDTE.SolutionConfigurations SolutionConfigurations = ((_Solution)EVBENORStudio.DTE.Solution).SolutionBuild.SolutionConfigurations;
+            EnvDTE.SolutionConfigurations SolutionConfigurations = ((_Solution)ObmeRix.DTE.Solution).SolutionBuild.SolutionConfigurations;
             var IsSolutionConfigurationAvailable = true;
 
             for (int i = 1; i <= SolutionConfigurations.Count; i++)
@@ -628,7 +625,7 @@ namespace BelraVex.ObmeRix
                 return;
             }
 
-            if (EVBENORStudio.Package.CheckFolderViewMode())
+            if (ObmeRix.Package.CheckFolderViewMode())
             {
                 return;
             }
@@ -673,7 +670,7 @@ namespace BelraVex.ObmeRix
                 return;
             }
 
-            if (EVBENORStudio.Package.CheckFolderViewMode())
+            if (ObmeRix.Package.CheckFolderViewMode())
             {
                 return;
             }
@@ -785,9 +782,9 @@ namespace BelraVex.ObmeRix
                 {
                     ProcessingEngine.Instance.CurrentLogIsIncremental = true;
 
-                    EVBENORStudio.InteractiveMode = SystemInformation.UserInteractive;
+                    ObmeRix.InteractiveMode = SystemInformation.UserInteractive;
 
-                    bool visibleMode = EVBENORStudio.InteractiveMode;
+                    bool visibleMode = ObmeRix.InteractiveMode;
                     List<ProjectItem> files = new List<ProjectItem>();
                     using (new ProcessingStarted(true))
                     {
@@ -803,13 +800,13 @@ namespace BelraVex.ObmeRix
                         // The run returns only when both maps are null. The loop below
                         // dereferences IncrementalProjectsToFilesMap, and the count check
                         // dereferences ProjectsToIAProcessingErrorsMap.
-                        if (EVBENORStudio.IncrementalProjectsToFilesMap == null &&
-                            EVBENORStudio.ProjectsToIAProcessingErrorsMap == null)
+                        if (ObmeRix.IncrementalProjectsToFilesMap == null &&
+                            ObmeRix.ProjectsToIAProcessingErrorsMap == null)
                             return;
 
                         List<IProcessableItem> Sources = new List<IProcessableItem>();
 
-                        foreach (KeyValuePair<string, IEnumerable<string>> kvp in EVBENORStudio.IncrementalProjectsToFilesMap)
+                        foreach (KeyValuePair<string, IEnumerable<string>> kvp in ObmeRix.IncrementalProjectsToFilesMap)
                         {
                             string extension = Path.GetExtension(kvp.Key).ToLower();
                             // A project with no listed files is queued as a whole project.
@@ -849,7 +846,7 @@ namespace BelraVex.ObmeRix
 
                         // A run still happens with no sources if there are per-project errors to
                         // report, so those errors reach the error list.
-                        if (Sources.Count > 0 || EVBENORStudio.ProjectsToIAProcessingErrorsMap.Count > 0)
+                        if (Sources.Count > 0 || ObmeRix.ProjectsToIAProcessingErrorsMap.Count > 0)
                         {
                             if (ProcessingEngine.Instance.LogModificationCheck(
                                 ProcessingEngine.LogModificationCheckType.OnIncremental) == false) 
@@ -857,9 +854,9 @@ namespace BelraVex.ObmeRix
                                 return; 
                             }
 
-                            if (EVBENORStudio.EVBENORErrorList_pane != null)
+                            if (ObmeRix.EVBENORErrorList_pane != null)
                             {
-                                var captionTitle = (Action)(() => EVBENORStudio.SetEVBENORErrorCaption(EVBENORStudio.EVBENORErrorList_pane.NominalCaption));
+                                var captionTitle = (Action)(() => ObmeRix.SetEVBENORErrorCaption(ObmeRix.EVBENORErrorList_pane.NominalCaption));
                                 Utility.CommonUIInvoke(DynamicErrorListControl.Instance, captionTitle);
 
                                 DynamicErrorListControl.Instance.ClearErrorList();
@@ -872,7 +869,7 @@ namespace BelraVex.ObmeRix
                                     );
                             }
 
-                            foreach (var item in EVBENORStudio.ProjectsToIAProcessingErrorsMap)
+                            foreach (var item in ObmeRix.ProjectsToIAProcessingErrorsMap)
                             {
                                 Utility.LogMessageFromExtensionInBackground(string.Empty, item.Value, item.Key);
                             }
@@ -893,8 +890,8 @@ namespace BelraVex.ObmeRix
             }
             finally
             {
-                EVBENORStudio.IncrementalProjectsToFilesMap = null;
-                EVBENORStudio.ProjectsToIAProcessingErrorsMap = null;
+                ObmeRix.IncrementalProjectsToFilesMap = null;
+                ObmeRix.ProjectsToIAProcessingErrorsMap = null;
             }
         }
 
@@ -919,7 +916,7 @@ namespace BelraVex.ObmeRix
             prItem = CurrentItem as EnvDTE.ProjectItem;
             if (prItem != null)
             {
-                if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(prItem) && !files.Contains(prItem))
+                if (ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(prItem) && !files.Contains(prItem))
                 {
                     files.Add(prItem);
                     return;
@@ -958,7 +955,7 @@ namespace BelraVex.ObmeRix
                         fileType == HierarchyFileType.CppHeader ||
                         fileType == HierarchyFileType.CppSource)
                     {
-                        if (EVBENORStudio.Package.CppProjectEngineInstance.IsCppProject(prj))
+                        if (ObmeRix.Package.CppProjectEngineInstance.IsCppProject(prj))
                         {
                             if (ProjectExcludedFromBuild(prj))
                             {
@@ -1050,8 +1047,8 @@ namespace BelraVex.ObmeRix
             }
 
 
-            EVBENORStudio.InteractiveMode = SystemInformation.UserInteractive;
-            bool visibleMode = EVBENORStudio.InteractiveMode;
+            ObmeRix.InteractiveMode = SystemInformation.UserInteractive;
+            bool visibleMode = ObmeRix.InteractiveMode;
 
             try
             {
@@ -1069,7 +1066,7 @@ namespace BelraVex.ObmeRix
                         if (!BackGroundLoadingCheck())
                             return;
 
-                        ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
+                        ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
 
                         if (ProcessingEngine.Instance.NeedUpdate(false))
                             return;
@@ -1100,7 +1097,7 @@ namespace BelraVex.ObmeRix
                             {
                                 if(IsProjectKindSupported(item.Project.Kind))
                                 {
-                                    if (EVBENORStudio.Package.CppProjectEngineInstance.IsCppProject(item.Project))
+                                    if (ObmeRix.Package.CppProjectEngineInstance.IsCppProject(item.Project))
                                     {
                                         GetFilesFromProject(item.Project, HierarchyFileType.CppSource, visibleMode, SelectedFiles, true);
                                     }
@@ -1127,7 +1124,7 @@ namespace BelraVex.ObmeRix
                             }
                             else if(item.ProjectItem != null)
                             {
-                                if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(item.ProjectItem))
+                                if (ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(item.ProjectItem))
                                 {
                                     if (!SelectedFiles.Contains(item.ProjectItem))
                                         SelectedFiles.Add(item.ProjectItem);
@@ -1152,7 +1149,7 @@ namespace BelraVex.ObmeRix
 
                         // Writes the shared static isClIncludeCpp, which the last run to reach
                         // this point overwrites.
-                        isClIncludeCpp = SelectedFiles.Where((file) => EVBENORStudio.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(file)).Any();
+                        isClIncludeCpp = SelectedFiles.Where((file) => ObmeRix.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(file)).Any();
                         if (isClIncludeCpp)
                         {
                             Utility.InformationMessage(Resources.WrongCppSourceItemType);
@@ -1224,8 +1221,8 @@ namespace BelraVex.ObmeRix
         /// </summary>
         private void ProcessCurrentProjectInternal()
         {
-            EVBENORStudio.InteractiveMode = SystemInformation.UserInteractive;
-            bool visibleMode = EVBENORStudio.InteractiveMode;
+            ObmeRix.InteractiveMode = SystemInformation.UserInteractive;
+            bool visibleMode = ObmeRix.InteractiveMode;
 
             try
             {
@@ -1243,7 +1240,7 @@ namespace BelraVex.ObmeRix
                         if (!BackGroundLoadingCheck())
                             return;
 
-                        ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
+                        ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
 
                         if (ProcessingEngine.Instance.NeedUpdate(false))
                             return;
@@ -1257,7 +1254,7 @@ namespace BelraVex.ObmeRix
                             return;
                         }
 
-                        EnvDTE.Project project = LightweightLoad.GetProjectForDocument(EVBENORStudio.IDEActiveDocument);
+                        EnvDTE.Project project = LightweightLoad.GetProjectForDocument(ObmeRix.IDEActiveDocument);
                         if (project == null)
                         {
                             project = LightweightLoad.GetFirstSelectedProject();
@@ -1287,7 +1284,7 @@ namespace BelraVex.ObmeRix
                             return;
                         }
 
-                        isClIncludeCpp = files.Where((file) => EVBENORStudio.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(file)).Any();
+                        isClIncludeCpp = files.Where((file) => ObmeRix.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(file)).Any();
                         if (isClIncludeCpp)
                         {
                             Utility.InformationMessage(Resources.WrongCppSourceItemType);
@@ -1356,7 +1353,7 @@ namespace BelraVex.ObmeRix
                 return;
             }
 
-            if (EVBENORStudio.Package.CheckFolderViewMode())
+            if (ObmeRix.Package.CheckFolderViewMode())
             {
                 return;
             }
@@ -1388,7 +1385,7 @@ namespace BelraVex.ObmeRix
                 return;
             }
 
-            if (EVBENORStudio.Package.CheckFolderViewMode())
+            if (ObmeRix.Package.CheckFolderViewMode())
             {
                 return;
             }
@@ -1434,7 +1431,7 @@ namespace BelraVex.ObmeRix
                         if (!BackGroundLoadingCheck())
                             return;
 
-                        ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
+                        ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
 
                         if (ProcessingEngine.Instance.NeedUpdate(false))
                             return;
@@ -1449,16 +1446,16 @@ namespace BelraVex.ObmeRix
                         }
 
                         ProcessingEngine.Instance.CurrentLogIsIncremental = false;
-                        EVBENORStudio.InteractiveMode = SystemInformation.UserInteractive;
-                        bool visibleMode = EVBENORStudio.InteractiveMode;
+                        ObmeRix.InteractiveMode = SystemInformation.UserInteractive;
+                        bool visibleMode = ObmeRix.InteractiveMode;
 
                         bool wrongItemTypesWereFound = false;
 
                         List<ProjectItem> files = new List<ProjectItem>();
-                        if (EVBENORStudio.DTE.Documents != null)
+                        if (ObmeRix.DTE.Documents != null)
                         {
                             PatternsForActiveConfigurationsCache.Clear();
-                            foreach (EnvDTE.Document doc in EVBENORStudio.DTE.Documents)
+                            foreach (EnvDTE.Document doc in ObmeRix.DTE.Documents)
                             {
                                 // Only documents with a visible window count as open.
                                 if (doc.ActiveWindow != null && doc.ActiveWindow.Visible)
@@ -1466,7 +1463,7 @@ namespace BelraVex.ObmeRix
                                     ProjectItem projectItem = LightweightLoad.GetProjectItemForDocument(doc);
                                     if (projectItem != null)
                                     {
-                                        if (EVBENORStudio.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(projectItem))
+                                        if (ObmeRix.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(projectItem))
                                         {
                                             wrongItemTypesWereFound = true;
                                         }
@@ -1539,8 +1536,8 @@ namespace BelraVex.ObmeRix
             {
                 // An item also counts as C++ or C# when its project is of that kind, even if the
                 // file itself is not a source.
-                if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(file) ||
-                    EVBENORStudio.Package.CppProjectEngineInstance.IsCppProject(file.ContainingProject))
+                if (ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(file) ||
+                    ObmeRix.Package.CppProjectEngineInstance.IsCppProject(file.ContainingProject))
                 {
                     Sources.Add(addAsProjects ? new VsPkgCppProject(file) : (IProcessableItem)new VSPkgCppProjectItem(file));
                 }
@@ -1570,19 +1567,19 @@ namespace BelraVex.ObmeRix
             {
                 return false;
             }
-            if (!VCsProjectEngine.IsCsSourceFile(item) && !EVBENORStudio.Package.CppProjectEngineInstance.IsCompilerRight(item))
+            if (!VCsProjectEngine.IsCsSourceFile(item) && !ObmeRix.Package.CppProjectEngineInstance.IsCompilerRight(item))
             {
                 return false;
             }
-            if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPHeader(item))
+            if (ObmeRix.Package.CppProjectEngineInstance.IsCPPHeader(item))
             {
                 return false;
             }
-            if (EVBENORStudio.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(item))
+            if (ObmeRix.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(item))
             {
                 return false;
             }
-            if (!EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(item) && !VCsProjectEngine.IsCsSourceFile(item))
+            if (!ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(item) && !VCsProjectEngine.IsCsSourceFile(item))
             {
                 return false;
             }
@@ -1598,8 +1595,8 @@ namespace BelraVex.ObmeRix
         private void ProcessCurrentFileInternal()
         {
             ProcessingEngine.Instance.CurrentLogIsIncremental = false;
-            EVBENORStudio.InteractiveMode = SystemInformation.UserInteractive;
-            bool visibleMode = EVBENORStudio.InteractiveMode;
+            ObmeRix.InteractiveMode = SystemInformation.UserInteractive;
+            bool visibleMode = ObmeRix.InteractiveMode;
 
             ProjectItem currentItem = null;
             try
@@ -1623,7 +1620,7 @@ namespace BelraVex.ObmeRix
 
                     using (new ProcessingStarted(false))
                     {
-                        ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
+                        ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
 
                         if (ProcessingEngine.Instance.NeedUpdate(false))
                             return;
@@ -1659,21 +1656,21 @@ namespace BelraVex.ObmeRix
                             return;
                         }
 
-                        if (!VCsProjectEngine.IsCsSourceFile(currentItem) && !EVBENORStudio.Package.CppProjectEngineInstance.IsCompilerRight(currentItem))
+                        if (!VCsProjectEngine.IsCsSourceFile(currentItem) && !ObmeRix.Package.CppProjectEngineInstance.IsCompilerRight(currentItem))
                         {
                             Utility.InformationMessage(Resources.CurrentFileInNotVisualCPP);
                             return;
                         }
 
-                        if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPHeader(currentItem))
+                        if (ObmeRix.Package.CppProjectEngineInstance.IsCPPHeader(currentItem))
                         {
                             Utility.WarningMessage(Resources.CannotProcessHeaderFile);
                         }
-                        else if (EVBENORStudio.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(currentItem))
+                        else if (ObmeRix.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(currentItem))
                         {
                             Utility.WarningMessage(Resources.WrongItemType);
                         }
-                        else if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(currentItem) || VCsProjectEngine.IsCsSourceFile(currentItem))
+                        else if (ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(currentItem) || VCsProjectEngine.IsCsSourceFile(currentItem))
                         {
                             if (CanCheckProject == DialogResult.Yes)
                             {
@@ -1729,7 +1726,7 @@ namespace BelraVex.ObmeRix
 
         public ProjectItem GetCurrentFile()
         {
-            ProjectItem projectItem = LightweightLoad.GetProjectItemForDocument(EVBENORStudio.IDEActiveDocument);
+            ProjectItem projectItem = LightweightLoad.GetProjectItemForDocument(ObmeRix.IDEActiveDocument);
             if (projectItem == null)
             {
                 projectItem = LightweightLoad.GetFirstSelectedProjectItem();                
@@ -1760,7 +1757,7 @@ namespace BelraVex.ObmeRix
         /// </summary>
         public bool IntelCPPProjectsPresentInSolution()
         {
-            IVsSolution solution = EVBENORStudio._IVsSolution;
+            IVsSolution solution = ObmeRix._IVsSolution;
             if (solution != null)
             {
                 IEnumHierarchies ppEnum = null;
@@ -1835,7 +1832,7 @@ namespace BelraVex.ObmeRix
                         case HierarchyFileType.CppSource:
                             try
                             {
-                                if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(oLeaf))
+                                if (ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(oLeaf))
                                 {
                                     isFile = true;
                                     if (!files.Contains(oLeaf))
@@ -1858,7 +1855,7 @@ namespace BelraVex.ObmeRix
                         case HierarchyFileType.CppProject:
                             try
                             {
-                                if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPSource(oLeaf))
+                                if (ObmeRix.Package.CppProjectEngineInstance.IsCPPSource(oLeaf))
                                 {
                                     isFile = true;
                                     if (!files.Contains(oLeaf))
@@ -1881,8 +1878,8 @@ namespace BelraVex.ObmeRix
                             }
                             break;                   
                         case HierarchyFileType.CppHeader:
-                            if (EVBENORStudio.Package.CppProjectEngineInstance.IsCPPHeader(oLeaf) ||
-                                EVBENORStudio.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(oLeaf))
+                            if (ObmeRix.Package.CppProjectEngineInstance.IsCPPHeader(oLeaf) ||
+                                ObmeRix.Package.CppProjectEngineInstance.IsCLIncludeCppItemType(oLeaf))
                             {
                                 isFile = true;
                                 if (!files.Contains(oLeaf))
@@ -1927,7 +1924,7 @@ namespace BelraVex.ObmeRix
                             }
                             break;
                         case HierarchyFileType.NonBuildableItems:
-                            if (EVBENORStudio.Package.CppProjectEngineInstance.IsCppNonBuildabaleFile(oLeaf))
+                            if (ObmeRix.Package.CppProjectEngineInstance.IsCppNonBuildabaleFile(oLeaf))
                             {
                                 isFile = true;
                                 if (!files.Contains(oLeaf))
@@ -1955,11 +1952,11 @@ namespace BelraVex.ObmeRix
                             ProcessingEngine.Instance.PerformProjectProgressDialogStep(1, _prj.FullName);
                         }
 
-                        DialogResult Result = EVBENORStudio.AppInstance.CanCheckCppProject(_prj);
+                        DialogResult Result = ObmeRix.AppInstance.CanCheckCppProject(_prj);
                         // Any result other than Yes prunes the project, including Cancel after the
                         // missing-x64-compiler message.
                         if (Result != DialogResult.Yes ||
-                            ((itemTypeToSearchFor != HierarchyFileType.SolutionItems) && EVBENORStudio.AppInstance.ProjectExcludedFromBuild(_prj))
+                            ((itemTypeToSearchFor != HierarchyFileType.SolutionItems) && ObmeRix.AppInstance.ProjectExcludedFromBuild(_prj))
                             )
                         {
                             return;
@@ -1984,7 +1981,7 @@ namespace BelraVex.ObmeRix
                     {
                         // Hierarchy item ids may arrive boxed as different integer types.
                         // GetItemId normalises them, and VSITEMID_NIL ends the sibling loop.
-                        uint itemidChild = EVBENORStudio.AppInstance.GetItemId(pvarProp);
+                        uint itemidChild = ObmeRix.AppInstance.GetItemId(pvarProp);
                         while (itemidChild != VSConstants.VSITEMID_NIL)
                         {
                             EnumHierarchyItemsFlatInternal(itemidChild, hierarchy, recursionLevel, visibleNodesOnly, files,
@@ -2005,7 +2002,7 @@ namespace BelraVex.ObmeRix
 
                             if (hr == VSConstants.S_OK)
                             {
-                                itemidChild = EVBENORStudio.AppInstance.GetItemId(pvarProp);
+                                itemidChild = ObmeRix.AppInstance.GetItemId(pvarProp);
                             }
                             else
                             {
@@ -2057,7 +2054,7 @@ namespace BelraVex.ObmeRix
         public bool GetFilesForAnalysisForSolution(List<ProjectItem> files, bool ShowProgressDialog, 
             HierarchyFileType itemType = HierarchyFileType.AllSourceFiles)
         {
-            IVsSolution solution = EVBENORStudio._IVsSolution;
+            IVsSolution solution = ObmeRix._IVsSolution;
 
             if (solution != null)
             {
@@ -2175,7 +2172,7 @@ namespace BelraVex.ObmeRix
                 return true;
             }
 
-            var solution = (Solution2)EVBENORStudio.DTE.Solution;
+            var solution = (Solution2)ObmeRix.DTE.Solution;
             SolutionBuild2 sb = (SolutionBuild2)solution.SolutionBuild;
 
             if (sb.ActiveConfiguration == null)
@@ -2295,7 +2292,7 @@ namespace BelraVex.ObmeRix
 
         public bool VisualStudioWantShutdown()
         {
-            return (EVBENORStudio.WantShutdown != 0);
+            return (ObmeRix.WantShutdown != 0);
         }
 
         /// <summary>
@@ -2471,7 +2468,7 @@ namespace BelraVex.ObmeRix
             outputWindowPaneGuid = default(Guid);
             outputWindowPaneGuid = Microsoft.VisualStudio.VSConstants.OutputWindowPaneGuid.BuildOutputPane_guid;
 
-            foreach (OutputWindowPane item in EVBENORStudio.DTE.ToolWindows.OutputWindow.OutputWindowPanes)
+            foreach (OutputWindowPane item in ObmeRix.DTE.ToolWindows.OutputWindow.OutputWindowPanes)
             {
                 if (item.Guid.Equals("{" + outputWindowPaneGuid.ToString() + "}", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -2538,7 +2535,7 @@ namespace BelraVex.ObmeRix
                 string compareDocFileFullName = Path.GetFullPath(fileName);
                 compareDocFileFullName = compareDocFileFullName.ToLower();
 
-                Documents Documents = EVBENORStudio.DTE.Documents;
+                Documents Documents = ObmeRix.DTE.Documents;
                 for (int i = 1; i <= Documents.Count; i++)
                 {
                     Document doc = Documents.Item(i);
@@ -2741,7 +2738,7 @@ namespace BelraVex.ObmeRix
 
         public string GetCurrentSelection()
         {
-            Document doc = EVBENORStudio.IDEActiveDocument;
+            Document doc = ObmeRix.IDEActiveDocument;
 
             if (doc == null) return String.Empty;
             TextDocument txdoc = (TextDocument)doc.Object(String.Empty);

@@ -41,7 +41,7 @@ namespace BelraVex.ObmeRix
     public static IList<ProjectData> GetSelectedItems()
     {
       var result = new List<ProjectData>();
-      foreach (SelectedItem item in EVBENORStudio.DTE.SelectedItems)
+      foreach (SelectedItem item in ObmeRix.DTE.SelectedItems)
         result.Add(new ProjectData(item.Project, item.ProjectItem));
       return result;
     }
@@ -86,7 +86,7 @@ namespace BelraVex.ObmeRix
       // warning and null.
       try
       {
-        projects = (Array)EVBENORStudio.DTE.ActiveSolutionProjects;
+        projects = (Array)ObmeRix.DTE.ActiveSolutionProjects;
       }
       catch (Exception)
       {
@@ -99,8 +99,8 @@ namespace BelraVex.ObmeRix
       {
         // With no active project, a solution whose Projects count is exactly 2 falls back to item
         // 1; the collection is one-based.
-        if (EVBENORStudio.DTE.Solution.Projects.Count == 2)
-          return EVBENORStudio.DTE.Solution.Projects.Item(1);
+        if (ObmeRix.DTE.Solution.Projects.Count == 2)
+          return ObmeRix.DTE.Solution.Projects.Item(1);
         else
         {
           Utility.WarningMessage(Resources.ProjectNotSelected);
@@ -116,7 +116,7 @@ namespace BelraVex.ObmeRix
     /// </summary>
     public static ProjectItem GetFirstSelectedProjectItem()
     {
-      var itemsSelected = EVBENORStudio.DTE.SelectedItems;
+      var itemsSelected = ObmeRix.DTE.SelectedItems;
       if (itemsSelected.Count == 0)
         return null;
       // SelectedItems is one-based, so index 1 is the first entry.

@@ -34,7 +34,7 @@ namespace BelraVex.ObmeRix
   sealed public class ProcessingEngine
   {
     //--------------------------- Private data, which is partially exposed to clients
-    public static IPVSStudioPlugin PluginInstance = null;
+    public static IObmeRixPlugin PluginInstance = null;
     //------------------------------------------------ public data and constructors
     public bool SuppressMessagesHaveErrors = false;
     //---------------------------

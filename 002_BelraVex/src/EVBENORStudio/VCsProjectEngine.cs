@@ -40,7 +40,7 @@ namespace BelraVex.ObmeRix
 
         public static bool IsCsProject(Project project){
 
-            IVsSolution solution = EVBENORStudio._IVsSolution;
+            IVsSolution solution = ObmeRix._IVsSolution;
             if (solution != null)
             {
                 Guid projectType = Guid.Empty;

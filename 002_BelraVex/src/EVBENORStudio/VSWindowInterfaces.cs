@@ -32,7 +32,7 @@ namespace BelraVex.ObmeRix
 		int MessagePending(System.IntPtr hTaskCallee, int dwTickCount, int dwPendingType);
 	}
 
-	public interface IPVSStudioPlugin
+	public interface IObmeRixPlugin
 	{
 		IAnalyzerServiceSession GetAnalyzerServiceSession();
 
@@ -92,7 +92,7 @@ namespace BelraVex.ObmeRix
 
 		void BringEVBENORToolWindowToFront();
 
-		string GetKeyBindingsForCommand(EVBENORStudioGLobalCommands Command);
+		string GetKeyBindingsForCommand(ObmeRixGLobalCommands Command);
 
 		string GetProjectGroupDirectory();
 
@@ -165,7 +165,7 @@ namespace BelraVex.ObmeRix
 
 	}	
 
-	public enum EVBENORStudioGLobalCommands
+	public enum ObmeRixGLobalCommands
 	{
 		AnalyzerOutputNavigateToNext,
 		AnalyzerOutputNavigateToPrevious,

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.CommonTypes.UnsafeContainers;
 using BelraVex.ObmeRix.UI.OptionsPages;
 
 namespace BelraVex.ObmeRix

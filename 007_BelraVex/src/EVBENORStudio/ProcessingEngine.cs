@@ -36,7 +36,7 @@ namespace BelraVex.ObmeRix
 {
 	public sealed class ProcessingEngine
 	{
-		public static IPVSStudioPlugin PluginInstance = null; // interface to MSVS INTEGRATION
+		public static IObmeRixPlugin PluginInstance = null; // interface to MSVS INTEGRATION
 		private static bool _IsShowMessageMismatchVersion = false;
 
 		public enum LogModificationCheckType : int

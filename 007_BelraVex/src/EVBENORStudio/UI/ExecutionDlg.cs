@@ -357,9 +357,9 @@ namespace BelraVex.ObmeRix.UI
 		{
 			// The main IDE window state is remembered only while it is not minimized. This lets
 			// the hide button restore it to that state rather than leave it minimized.
-			if (EVBENORStudio.DTE.MainWindow.WindowState != EnvDTE.vsWindowState.vsWindowStateMinimize)
+			if (ObmeRix.DTE.MainWindow.WindowState != EnvDTE.vsWindowState.vsWindowStateMinimize)
 			{
-				prevWindowState = EVBENORStudio.DTE.MainWindow.WindowState;
+				prevWindowState = ObmeRix.DTE.MainWindow.WindowState;
 			}
 			// Elapsed grows by one second on every tick, paused or not. While paused the label is
 			// simply not refreshed.
@@ -448,10 +448,10 @@ namespace BelraVex.ObmeRix.UI
 			this.ExecutionDlgHidden = true;
 			// If the IDE is minimized when the dialog hides itself, it is brought back so that the
 			// results list controls can be seen.
-			if (EVBENORStudio.DTE.MainWindow.WindowState == EnvDTE.vsWindowState.vsWindowStateMinimize)
+			if (ObmeRix.DTE.MainWindow.WindowState == EnvDTE.vsWindowState.vsWindowStateMinimize)
 			{
-				EVBENORStudio.DTE.MainWindow.WindowState = prevWindowState;
-				EVBENORStudio.DTE.MainWindow.Activate();
+				ObmeRix.DTE.MainWindow.WindowState = prevWindowState;
+				ObmeRix.DTE.MainWindow.Activate();
 			}
 			DynamicErrorListControl.Instance.revealMiniControls();
 		}

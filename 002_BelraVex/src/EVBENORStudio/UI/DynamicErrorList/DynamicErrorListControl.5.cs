@@ -228,8 +228,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           return;
         }
 
-        var nextBinding = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(EVBENORStudioGLobalCommands.AnalyzerOutputNavigateToNext);
-        var previousBinding = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(EVBENORStudioGLobalCommands.AnalyzerOutputNavigateToPrevious);
+        var nextBinding = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputNavigateToNext);
+        var previousBinding = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputNavigateToPrevious);
 
         if (!string.IsNullOrEmpty(nextBinding))
         {
