@@ -6,14 +6,13 @@ using System.Text;
 using System.Windows.Forms;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.DisableMessagesFiles;
-using BelraVex.ObmeRix.EnvironmentSpecific;
-using BelraVex.ObmeRix.Globalization;
 using BelraVex.ObmeRix.Plog;
-using BelraVex.ObmeRix.Plog.Providers.EmbeddedFile;
 using BelraVex.ObmeRix.Suppression;
+<<<<<<< HEAD
 using BelraVex.ObmeRix.UI.DynamicErrorList.Filters;
 using BelraVex.ObmeRix.UI.Settings;
+=======
+>>>>>>> reportwindow
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList {
@@ -790,7 +789,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 			// empty list still notifies.
 			if (!errorExist || warningExist) {
 				// The notification is shown for 10000 ms, that is 10 seconds.
-				tray_PVS.ShowNotification(message, Resources.PVSTrayMessage, 10000);
+				tray_EVBENOR.ShowNotification(message, Resources.PVSTrayMessage, 10000);
 			}
 
 		}
