@@ -356,12 +356,12 @@ namespace BelraVex.ObmeRix
         {
             get
             {
-                return SettingsManager.Instance.Settings.ShowPVSTrayIcon;
+                return SettingsManager.Instance.Settings.ShowEVBENORTrayIcon;
             }
 
             set
             {
-                SettingsManager.Instance.Settings.ShowPVSTrayIcon = value;
+                SettingsManager.Instance.Settings.ShowEVBENORTrayIcon = value;
             }
         }
 
@@ -371,12 +371,12 @@ namespace BelraVex.ObmeRix
         {
             get
             {
-                return SettingsManager.Instance.Settings.TraceModePVS;
+                return SettingsManager.Instance.Settings.TraceModeEVBENOR;
             }
 
             set
             {
-                SettingsManager.Instance.Settings.TraceModePVS = value;
+                SettingsManager.Instance.Settings.TraceModeEVBENOR = value;
                 // The tracer is switched at once, not only when the settings are saved.
                 TraceGuard.SetTraceMode(value);
             }

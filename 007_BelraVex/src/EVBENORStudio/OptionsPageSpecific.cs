@@ -82,47 +82,6 @@ namespace BelraVex.ObmeRix
             }
         }
 
-        [Category("False Alarms")]
-        [Description("When using 'Mark as False Alarm' function, EVBENOR-Studio can additionally insert analyzer message into your code.")]
-        public bool InsertFalseAlarmComment
-        {
-            get
-            {
-                return SettingsManager.Instance.Settings.InsertFalseAlarmComment;
-            }
-
-            set
-            {
-                SettingsManager.Instance.Settings.InsertFalseAlarmComment = value;
-            }
-        }
-
-        /// <summary>
-        /// C# analyser provide intermodular analysis by default.
-        /// </summary>
-        [Category("Analysis")]
-        [Description("Enable intermodular analysis for C and C++ projects. C# analyser provide intermodular analysis by default.")]
-        public bool IntermodularAnalysisCpp
-        {
-            get
-            {
-                return SettingsManager.Instance.Settings.IntermodularAnalysisCpp;
-            }
-
-            set
-            {
-                // Turning on intermodular analysis is refused while incremental analysis is
-                // enabled: the user is warned and the old value is kept. Turning it off is always
-                // allowed.
-                if (value && SettingsManager.Instance.Settings.IncrementalAnalysis)
-                {
-                    Utility.WarningMessage(Resources.ErrorIntermodularModWithIncrementalAnalysis);
-                    return;
-                }
-                SettingsManager.Instance.Settings.IntermodularAnalysisCpp = value;
-            }
-        }
-
         /// <summary>
         /// The attribute key names the setting that can lock this property from editing.
         /// </summary>
