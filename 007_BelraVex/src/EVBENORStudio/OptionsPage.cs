@@ -102,7 +102,7 @@ namespace BelraVex.ObmeRix
             if (ProcessingStarted.IsRunning == false)
             {
                 SettingsManager.Instance.Load("");
-                ProcessingEngine.PluginInstance.UpdateIncrementalAnalysisMenuItem();
+                ProcessingEngine.PluginInstance.UpdateIncrementalAnalysisMenuItem(false);
                 // Instance is null until the error list control has been created.
                 if (UI.DynamicErrorList.DynamicErrorListControl.Instance != null)
                 {
