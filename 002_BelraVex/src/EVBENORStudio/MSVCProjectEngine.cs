@@ -132,6 +132,19 @@ namespace BelraVex.ObmeRix
             return (ext.Equals(".c") || ext.Equals(".cpp") || ext.Equals(".cxx") || ext.Equals(".cc") || ext.Equals(".c++") || ext.Equals(".C")) && String.Equals(vcFile.ItemType, "ClInclude", StringComparison.InvariantCultureIgnoreCase);
         }
 
+        /// <summary>
+        /// Subscribes to the C++ project engine's item events; the events object is kept in the
+        /// field so its handlers stay alive.
+        /// </summary>
+        public void AssignHandlersToProjectItemEvents()
+        {
+            m_ProjectItemsEvents = ObmeRix.DTE.Events.GetObject("VCProjectEngineEventsObject") as VCProjectEngineEvents;
+            if (m_ProjectItemsEvents != null)
+            {
+                m_ProjectItemsEvents.ItemRemoved += m_ProjectItemsEvents_ItemRemoved;
+            }
+        }
+
         public void m_ProjectItemsEvents_ItemRemoved(object item, object itemParent) 
         {
             // Records removals only during a run. Initialize clears the flag when each run starts.

@@ -253,7 +253,7 @@ namespace BelraVex.ObmeRix
         [Category("Save/Load (analyzer report)")]
         [Description("Use this setting to specify the root of your source tree. PVS-Studio will use this value to generate relative paths for its "
             + "messages. If this value is not set, or the message is generated on a file outside of the specified tree root, absolute paths will be used.")]
-        [Editor(typeof(PVSFolderEditor), typeof(System.Drawing.Design.UITypeEditor))]
+        [Editor(typeof(EVBENORFolderEditor), typeof(System.Drawing.Design.UITypeEditor))]
         public string SourceTreeRoot
         {
             get

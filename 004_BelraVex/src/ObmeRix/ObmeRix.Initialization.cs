@@ -46,6 +46,9 @@ namespace BelraVex.ObmeRix
 			this.m_BuildCancelCommandEvents = ObmeRix.DTE.Events.CommandEvents[VSConstants.GUID_VSStandardCommandSet97.ToString("B"), (int)VSConstants.VSStd97CmdID.CancelBuild];
 			this.m_BuildCancelCommandEvents.BeforeExecute += this.BuildCancelBeforeExecute;
 
+			// C++ project items removed while an analysis runs.
+			this.CppProjectEngineInstance.AssignHandlersToProjectItemEvents();
+
 			// IVsSolutionEvents and IVsSolutionLoadEvents (project cache, background loading state).
 			IVsSolution solution = ObmeRix._IVsSolution;
 			if (solution != null)
