@@ -13,14 +13,14 @@ namespace BelraVex.ObmeRix
 		{
 		}
 
-		public Color GetColorForComponent(PVSColorIndexes field, byte alpha)
+		public Color GetColorForComponent(EVBENORColorIndexes field, byte alpha)
 		{
             // The one-argument overload always returns a color, so Value is safe here. The given
             // alpha replaces the stored one.
             return Color.FromArgb(alpha, GetColorForComponent(field).Value);
 		}
 
-        public Color? GetColorForComponent(PVSColorIndexes field)
+        public Color? GetColorForComponent(EVBENORColorIndexes field)
 		{
             // If the theme table has no entry, GridLink falls back to Blue and everything else to
             // Gray.
@@ -28,7 +28,7 @@ namespace BelraVex.ObmeRix
 		    if ( registedColor != null )
 		        return registedColor;
 
-		    if ( field == PVSColorIndexes.GridLink )
+		    if ( field == EVBENORColorIndexes.GridLink )
                 return Color.Blue;
 
             return Color.Gray;

@@ -317,7 +317,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         {
           // History is keyed by the row's hash code, matching the check in the single-click
           // handler, so only a double-click on the same row advances the cycle.
-          nextPosition = CyclicNavigationHistory.Instance.GetNextPosition(drv.Row.GetHashCode(), key: sourceFilePositions.First(), value: sourceFilePositions);
+          nextPosition = CyclicNavigationHistory.Instance.GetNextPosition(drv.Row.GetHashCode(), currentPosition: sourceFilePositions.First(), positions: sourceFilePositions);
           // Only related lines in the same file as the target are highlighted, because the
           // highlight belongs to one open document.
           LightYellowLinesToHighlight = sourceFilePositions.Where(position => String.Equals(position.FilePath, nextPosition.FilePath, EnvironmentUtils.OSDependentPathComparisonOption)).Select(position => position.LineNumber - 1).ToArray();
@@ -331,7 +331,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           nextPosition = new SourceFilePosition(filename, lineNumber);
         }
 
-        if (ProcessingEngine.Instance.OpenRelativePathAndPerformNavigation(path: nextPosition.FilePath, row: nextPosition.LineNumber - 1, column: 0, LightYellowLinesToHighlight: LightYellowLinesToHighlight))
+        if (ProcessingEngine.Instance.OpenRelativePathAndPerformNavigation(path: nextPosition.FilePath, line: nextPosition.LineNumber - 1, column: 0, hightLightLines: LightYellowLinesToHighlight))
         {
           if (!relatedPositionsExist || nextPosition.LineNumber - 1 == lineNumber) // if its main position (which is strong yellow) of message and see other (related (which is highlighted with light yellow)) positions is done, then go to main position
           {
@@ -342,7 +342,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
               // If the text was found on another line, every highlighted line is moved by the same
               // offset. For example, with the main line at 0-based row 10 now found at line 14,
               // the offset is 14 - 1 - 10 = 3.
-              ProcessingEngine.Instance.OpenRelativePathAndPerformNavigation(path: filename, row: lineToGo - 1, column: 0, LightYellowLinesToHighlight: LightYellowLinesToHighlight.Select(x => x + (lineToGo - 1 - lineNumber)).ToArray());
+              ProcessingEngine.Instance.OpenRelativePathAndPerformNavigation(path: filename, line: lineToGo - 1, column: 0, hightLightLines: LightYellowLinesToHighlight.Select(x => x + (lineToGo - 1 - lineNumber)).ToArray());
             }
             else
             {
@@ -491,12 +491,12 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
     private void toolStripButton_NextMsg_Click(object sender, EventArgs e)
     {
-      CycleMessage(MoveForward: true);
+      CycleMessage(cycleNext: true);
     }
 
     private void toolStripButton_PrevMsg_Click(object sender, EventArgs e)
     {
-      CycleMessage(MoveForward: false);
+      CycleMessage(cycleNext: false);
     }
 
 
@@ -525,13 +525,13 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
     /// </summary>
     internal void MarkMessagesAsFalseAlarms()
     {
-      UpdateFalseAlarms(setFalseAlarmsToFalse: false);
+      UpdateFalseAlarms(removeMark: false);
       DumpTestData();
     }
 
     internal void UnMarkMessagesAsFalseAlarms()
     {
-      UpdateFalseAlarms(setFalseAlarmsToFalse: true);
+      UpdateFalseAlarms(removeMark: true);
       DumpTestData();
     }
 
@@ -584,7 +584,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         }
 
         AfterProcessSelectedMessages(processedMsgCount, selectedRowsIndexForReturn,
-          suppressAction: SuppressionAction.MoveToSuppress, suppressWasChanged: suppressWasModified);
+          suppressionAction: SuppressionAction.MoveToSuppress, hasSpecialDiagnosticWithoutPositions: suppressWasModified);
       }
       catch (MessageBaseException ex)
       {
@@ -640,12 +640,12 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         bool addSuppression = false;
         using (new WaitCursor())
         {
-          processedMsgCount = ProcessSelectedMessages(lstSelection, addToSuppress: addSuppression,
-            suppressWasModified: out suppressWasModified, selectedSuppressFilesPaths: selectedSuppressFilesPaths);
+          processedMsgCount = ProcessSelectedMessages(lstSelection, isSuppress: addSuppression,
+            hasSpecialDiagnosticWithoutPositions: out suppressWasModified, selectedSuppressFilesPaths: selectedSuppressFilesPaths);
         }
 
         AfterProcessSelectedMessages(processedMsgCount, selectedRowsIndexForReturn,
-          suppressAction: SuppressionAction.RemoveFromSuppress, suppressWasChanged: suppressWasModified);
+          suppressionAction: SuppressionAction.RemoveFromSuppress, hasSpecialDiagnosticWithoutPositions: suppressWasModified);
 
       }
       catch (MessageBaseException ex)
@@ -711,12 +711,12 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
               return;
           }
 
-          processedMsgCount = ProcessSelectedMessages(lstSelection, addToSuppress: addSuppression,
-            suppressWasModified: out suppressWasModified, useOnlyPrimarySuppressFilesPaths: useOnlyPrimarySuppressFilesPaths, selectedSuppressFilesPaths: selectedSuppressFilesPaths);
+          processedMsgCount = ProcessSelectedMessages(lstSelection, isSuppress: addSuppression,
+            hasSpecialDiagnosticWithoutPositions: out suppressWasModified, useOnlyPrimarySuppressFilesPaths: useOnlyPrimarySuppressFilesPaths, selectedSuppressFilesPaths: selectedSuppressFilesPaths);
         }
 
         AfterProcessSelectedMessages(processedMsgCount, selectedRowsIndexForReturn,
-          suppressAction: SuppressionAction.AddToSuppress, suppressWasChanged: suppressWasModified);
+          suppressionAction: SuppressionAction.AddToSuppress, hasSpecialDiagnosticWithoutPositions: suppressWasModified);
       }
       catch (MessageBaseException ex)
       {

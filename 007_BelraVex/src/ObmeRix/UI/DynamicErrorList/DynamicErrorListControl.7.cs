@@ -27,7 +27,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         /// selectedSuppressFilesPaths is given, only those files are written, and messages are
         /// mirrored into them as needed.
         /// </summary>
-        private int ProcessSelectedMessages(object[] sel_rows, bool isSuppress, out bool hasSpecialDiagnosticWithoutPositions, bool useOnlyPrimarySuppressFilesPaths, IEnumerable<string> selectedSuppressFilesPaths = null)
+        private int ProcessSelectedMessages(object[] sel_rows, bool isSuppress, out bool hasSpecialDiagnosticWithoutPositions, bool useOnlyPrimarySuppressFilesPaths = false, IEnumerable<string> selectedSuppressFilesPaths = null)
 		{
 			bool IsFoundSuppressionBase = true;
 			bool isContainsFalseAlarms = false;

@@ -18,8 +18,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
     {
       try
       {
-        PVSErrorList.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridBackground).Value;
-        PVSErrorList.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridText).Value;
+        PVSErrorList.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridBackground).Value;
+        PVSErrorList.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridText).Value;
         // Both selection colours are set to transparent so that the highlight comes from the
         // SelectionConditionView backgrounds set below, which use the theme's selection colour at
         // alpha 150.
@@ -31,10 +31,10 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         foreach (var column in PVSErrorList.Columns)
         {
           column.HeaderCell.View = new ColumnHeaderSolidBlack();
-          column.HeaderCell.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridHeaderBackground).Value;
-          column.HeaderCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridHeaderText).Value;
-          column.DataCell.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridBackground).Value;
-          column.DataCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridText).Value;
+          column.HeaderCell.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridHeaderBackground).Value;
+          column.HeaderCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridHeaderText).Value;
+          column.DataCell.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridBackground).Value;
+          column.DataCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridText).Value;
 
           // Checks go from the most specific condition type to the plain ConditionView fallback.
           // This order matters if the specific views derive from ConditionView, because otherwise
@@ -45,23 +45,23 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             {
               var c = cond as SelectedAndRetiredConditionView;
 
-              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridSelection, 150);
-              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.RetiredMessageText).Value;
+              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridSelection, 150);
+              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.RetiredMessageText).Value;
               continue;
             }
 
             if (cond is SelectionConditionView)
             {
               var c = cond as SelectionConditionView;
-              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridSelection, 150);
+              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridSelection, 150);
               var colIdx = PVSErrorList.Columns.IndexOf(column);
 
               // Columns 3 and 4 keep link colouring while selected, so that they still look
               // clickable.
               if (colIdx == 3 || colIdx == 4)
-                c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridLink).Value;
+                c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridLink).Value;
               else
-                c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridText).Value;
+                c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridText).Value;
               
               continue;
             }
@@ -69,32 +69,32 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             if(cond is FilteredEmptyTableConditionView)
             {
               var c = cond as FilteredEmptyTableConditionView;
-              Color backColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridHeaderBackground).Value;
+              Color backColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridHeaderBackground).Value;
               c.View.BackColor = ColorThemeManager.Manager.ChangeBrightness(backColor, 25);
-              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.SearchFieldDefaultText).Value;
+              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.SearchFieldDefaultText).Value;
               continue;
             }
             if(cond is FilteredEmptyTableConditionLinkView)
             {
               var c = cond as FilteredEmptyTableConditionLinkView;
-              Color backColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridHeaderBackground).Value; ;
+              Color backColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridHeaderBackground).Value; ;
               c.View.BackColor = ColorThemeManager.Manager.ChangeBrightness(backColor, 25);
-              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridLink).Value;
+              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridLink).Value;
               continue;
             }
             if(cond is RetiredMessageConditionView)
             {
               var c = cond as RetiredMessageConditionView;
-              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridBackground).Value;
-              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.RetiredMessageText).Value;
+              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridBackground).Value;
+              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.RetiredMessageText).Value;
               continue;
             }
             //Fallback for all conditions
             if (cond is ConditionView)
             {
               var c = cond as ConditionView;
-              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridBackground).Value;
-              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridText).Value;
+              c.View.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridBackground).Value;
+              c.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridText).Value;
               continue;
             }
           }
@@ -102,14 +102,14 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           // Column 10 gets text in the background colour so that its values don't show.
           if(column.Index == 10)
           {
-            column.DataCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridBackground).Value;
+            column.DataCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridBackground).Value;
           }
 
           // Columns 3 to 5 are drawn as links. This runs after the generic data colour set above,
           // so it overrides it.
           if (column.Index == 3 || column.Index == 4 || column.Index == 5)
           {
-            column.DataCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.GridLink).Value;
+            column.DataCell.View.ForeColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.GridLink).Value;
             continue;
           }
         }
@@ -127,8 +127,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           if (item is CustomToolStripTextBox)
           {
             CustomToolStripTextBox tb = (CustomToolStripTextBox)item;
-            tb.BackColor = ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.SearchFieldBackground).Value;
-            tb.ForeColor = tb.IsDefaultState ? ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.SearchFieldDefaultText).Value : ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.SearchFieldText).Value;
+            tb.BackColor = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.SearchFieldBackground).Value;
+            tb.ForeColor = tb.IsDefaultState ? ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.SearchFieldDefaultText).Value : ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.SearchFieldText).Value;
           }
         }
         UpdateToolstripIcons();
@@ -169,11 +169,11 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
       // made later aren't picked up here.
       if (_needSetMenuShortcuts)
       {
-        markSelectedErrorsAsFalseAlarmsToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(PVSStudioGLobalCommands.AnalyzerOutputMarkSelectedMessagesAsFalseAlarms);
-        removeFalseToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(PVSStudioGLobalCommands.AnalyzerOutputRemoveFalseAlarmMarkFromSelectedMessages);
-        addSelectedMessagesToSuppressionBaseToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(PVSStudioGLobalCommands.AnalyzerOutputAddSelectedMessagesToSuppressFile);
-        removeFromRetiredMessagesToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(PVSStudioGLobalCommands.AnalyzerOutputRemoveSelectedMessagesFromSuppressFile);
-        markSelecledMessagesAsImportantToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(PVSStudioGLobalCommands.AnalyzerOutputMarkOrUnmarkSelectedMessagesAsImportant);
+        markSelectedErrorsAsFalseAlarmsToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputMarkSelectedMessagesAsFalseAlarms);
+        removeFalseToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputRemoveFalseAlarmMarkFromSelectedMessages);
+        addSelectedMessagesToSuppressionBaseToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputAddSelectedMessagesToSuppressFile);
+        removeFromRetiredMessagesToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputRemoveSelectedMessagesFromSuppressFile);
+        markSelecledMessagesAsImportantToolStripMenuItem.ShortcutKeyDisplayString = ProcessingEngine.PluginInstance.GetKeyBindingsForCommand(ObmeRixGLobalCommands.AnalyzerOutputMarkOrUnmarkSelectedMessagesAsImportant);
         _needSetMenuShortcuts = false;
       }
     }
@@ -204,7 +204,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
       {
         // Menu icons are themed against the menu background, and toolbar icons below against the
         // toolbar background, because the two surfaces can differ in colour.
-        Bitmap bitmap = ProcessingEngine.PluginInstance.ApplyColorTheme(item.Value as Bitmap, PVSColorIndexes.MenuBackgroundGradientBegin);
+        Bitmap bitmap = ProcessingEngine.PluginInstance.ApplyColorTheme(item.Value as Bitmap, EVBENORColorIndexes.MenuBackgroundGradientBegin);
         item.Key.Image = bitmap;
       }
 
@@ -260,7 +260,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
       const int iconWidth = 22;
       foreach (var item in toolstripIcons)
       {
-        Bitmap bitmap = ProcessingEngine.PluginInstance.ApplyColorTheme(item.Value as Bitmap, PVSColorIndexes.ToolStripBackgroundGradientBegin);
+        Bitmap bitmap = ProcessingEngine.PluginInstance.ApplyColorTheme(item.Value as Bitmap, EVBENORColorIndexes.ToolStripBackgroundGradientBegin);
 
         var dpi = GetDpi();
         float coef = dpi / 96f;
@@ -312,13 +312,13 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           g.FillPolygon(fillBrush, topArrow);
         }
       }
-      toolStripButton_PrevMsg.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, PVSColorIndexes.ToolStripBackgroundGradientBegin);
+      toolStripButton_PrevMsg.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, EVBENORColorIndexes.ToolStripBackgroundGradientBegin);
 
       // The next-message arrow is a clone of the up arrow rotated 180 degrees and mirrored on X,
       // which gives a downward arrow with the same shape.
       bitmap = bitmap.Clone() as Bitmap;
       bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
-      toolStripButton_NextMsg.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, PVSColorIndexes.ToolStripBackgroundGradientBegin);
+      toolStripButton_NextMsg.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, EVBENORColorIndexes.ToolStripBackgroundGradientBegin);
     }
 
     private void RecreateFilterIcon()
@@ -348,7 +348,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           g.FillPolygon(fillBrush, funnel);
         }
       }
-      toolStripButton_Filters.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, PVSColorIndexes.ToolStripBackgroundGradientBegin);
+      toolStripButton_Filters.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, EVBENORColorIndexes.ToolStripBackgroundGradientBegin);
     }
 
     private void RecreateAdditionalActionsIcon()
@@ -371,7 +371,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           g.DrawLine(pen, 0, height - stemThickness, width, height - stemThickness);
         }
       }
-      toolStripButtonAdditionalActions.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, PVSColorIndexes.ToolStripBackgroundGradientBegin);
+      toolStripButtonAdditionalActions.Image = ProcessingEngine.PluginInstance.ApplyColorTheme(bitmap, EVBENORColorIndexes.ToolStripBackgroundGradientBegin);
     }
 
     private void Selection_SelectionChanged(object sender, SourceGrid.RangeRegionChangedEventArgs e)

@@ -37,7 +37,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             var colorForeground = button.ForeColor;
             // Level buttons blink in their own bar color at alpha 191; other items use the theme's
             // pressed-button color, so the value set just above is always replaced.
-            highlightColor = (button is ToolStripMessageLevelButton) ? Color.FromArgb(191, (button as ToolStripMessageLevelButton).BarColor) : ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.ToolStripPressedButtonBackground).Value;
+            highlightColor = (button is ToolStripMessageLevelButton) ? Color.FromArgb(191, (button as ToolStripMessageLevelButton).BarColor) : ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.ToolStripPressedButtonBackground).Value;
 
             var isHighlited = false;
             var counter = 0;
