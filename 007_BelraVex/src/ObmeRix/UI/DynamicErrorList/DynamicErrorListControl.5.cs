@@ -304,7 +304,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 			}
 			
 			int currentLine = ProcessingEngine.PluginInstance.GetCurrentLineNumber(Doc);
-			uint currentLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+			uint currentLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 			int topLine = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, false);
 			int lastline = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, true);
 			int secondpriority = currentLine; // place cursor where nothing found
@@ -331,7 +331,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine + i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentUpperLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentUpperLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							
 							if (currentUpperLineHash == TargetLineHash_Cur) //current line
 							{
@@ -356,7 +356,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine - i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentLowerLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentLowerLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							
 							if (currentLowerLineHash == TargetLineHash_Cur) 
 							{
@@ -399,7 +399,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 							discoveredLine = currentLine + i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
 
-							uint currentUpperLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentUpperLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							currentLocalLinesHash[10 + i] = currentUpperLineHash;
 							
 							if (currentUpperLineHash == TargetLineHash_Cur)
@@ -414,7 +414,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine - i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentLowerLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentLowerLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							currentLocalLinesHash[10 - i] = currentLowerLineHash;
 							
 							if (currentLowerLineHash == TargetLineHash_Cur)
