@@ -27,7 +27,7 @@ using BelraVex.ObmeRix.UI;
 
 namespace BelraVex.ObmeRix
 {
-    public class Application
+    public partial class Application
     {
         public enum HierarchyFileType
         {
