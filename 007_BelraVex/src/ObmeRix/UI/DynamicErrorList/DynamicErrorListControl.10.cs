@@ -15,10 +15,8 @@ using BelraVex.ObmeRix.Suppression;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SourceGrid;
 using System.Collections;
-using Process = BelraVex.ObmeRix.CommonTypes.Process;
 using System.Diagnostics;
 using Microsoft.VisualStudio;
-using GoAnalysisType = BelraVex.ObmeRix.CommonTypes.AnalysisType;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList
 {
@@ -133,7 +131,6 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             {
             }
         }
-        public delegate void LogEventHandler(object sender, LogEventArgs e);
         private delegate void UpdatePVSErrorList_Delegate(List<ErrorInfo> items, System.Drawing.Drawing2D.FillMode mode);
 
 		private enum SuppressionAction
