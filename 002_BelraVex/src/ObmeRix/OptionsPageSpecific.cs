@@ -253,7 +253,7 @@ namespace BelraVex.ObmeRix
         [Category("Save/Load (analyzer report)")]
         [Description("Use this setting to specify the root of your source tree. PVS-Studio will use this value to generate relative paths for its "
             + "messages. If this value is not set, or the message is generated on a file outside of the specified tree root, absolute paths will be used.")]
-        [Editor(typeof(PVSFolderEditor), typeof(System.Drawing.Design.UITypeEditor))]
+        [Editor(typeof(EVBENORFolderEditor), typeof(System.Drawing.Design.UITypeEditor))]
         public string SourceTreeRoot
         {
             get
@@ -356,12 +356,12 @@ namespace BelraVex.ObmeRix
         {
             get
             {
-                return SettingsManager.Instance.Settings.ShowPVSTrayIcon;
+                return SettingsManager.Instance.Settings.ShowEVBENORTrayIcon;
             }
 
             set
             {
-                SettingsManager.Instance.Settings.ShowPVSTrayIcon = value;
+                SettingsManager.Instance.Settings.ShowEVBENORTrayIcon = value;
             }
         }
 
@@ -371,12 +371,12 @@ namespace BelraVex.ObmeRix
         {
             get
             {
-                return SettingsManager.Instance.Settings.TraceModePVS;
+                return SettingsManager.Instance.Settings.TraceModeEVBENOR;
             }
 
             set
             {
-                SettingsManager.Instance.Settings.TraceModePVS = value;
+                SettingsManager.Instance.Settings.TraceModeEVBENOR = value;
                 // The tracer is switched at once, not only when the settings are saved.
                 TraceGuard.SetTraceMode(value);
             }

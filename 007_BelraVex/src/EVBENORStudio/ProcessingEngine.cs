@@ -28,14 +28,14 @@ using BelraVex.ObmeRix.UI.DynamicErrorList;
 using EvbenorReportsLibrary.AnalyzerReport;
 using EvbenorReportsLibrary.AnalyzerReport.Errors;
 using EvbenorReportsLibrary.Infrastructure;
-using Utils = BelraVex.ObmeRix.UI.DynamicErrorList.Utils;
+using Utils = BelraVex.ObmeRix.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace BelraVex.ObmeRix
 {
 	public sealed class ProcessingEngine
 	{
-		public static IPVSStudioPlugin PluginInstance = null; // interface to MSVS INTEGRATION
+		public static IObmeRixPlugin PluginInstance = null; // interface to MSVS INTEGRATION
 		private static bool _IsShowMessageMismatchVersion = false;
 
 		public enum LogModificationCheckType : int

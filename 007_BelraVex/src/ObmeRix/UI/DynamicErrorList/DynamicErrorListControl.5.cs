@@ -11,10 +11,6 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 	using Plog;
 	using CommonTypes;
 	using EvbenorReportsLibrary.AnalyzerReport.Enums;
-<<<<<<< HEAD
-	using PresentationLayer;
-=======
->>>>>>> reportwindow
 
 	public partial class DynamicErrorListControl : UserControl
 	{
@@ -308,7 +304,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 			}
 			
 			int currentLine = ProcessingEngine.PluginInstance.GetCurrentLineNumber(Doc);
-			uint currentLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+			uint currentLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 			int topLine = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, false);
 			int lastline = ProcessingEngine.PluginInstance.GetDocBorderLineNumber(Doc, true);
 			int secondpriority = currentLine; // place cursor where nothing found
@@ -335,7 +331,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine + i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentUpperLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentUpperLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							
 							if (currentUpperLineHash == TargetLineHash_Cur) //current line
 							{
@@ -360,7 +356,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine - i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentLowerLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentLowerLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							
 							if (currentLowerLineHash == TargetLineHash_Cur) 
 							{
@@ -403,7 +399,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 							discoveredLine = currentLine + i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
 
-							uint currentUpperLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentUpperLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							currentLocalLinesHash[10 + i] = currentUpperLineHash;
 							
 							if (currentUpperLineHash == TargetLineHash_Cur)
@@ -418,7 +414,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						{
 							discoveredLine = currentLine - i;
 							ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
-							uint currentLowerLineHash = ErrorInfo.GetHashCodePVS(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
+							uint currentLowerLineHash = ErrorInfo.GetHashCodeEVBENOR(ProcessingEngine.PluginInstance.GetCurrentLineText(Doc));
 							currentLocalLinesHash[10 - i] = currentLowerLineHash;
 							
 							if (currentLowerLineHash == TargetLineHash_Cur)

@@ -27,7 +27,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         /// selectedSuppressFilesPaths is given, only those files are written, and messages are
         /// mirrored into them as needed.
         /// </summary>
-        private int ProcessSelectedMessages(object[] sel_rows, bool isSuppress, out bool hasSpecialDiagnosticWithoutPositions, bool useOnlyPrimarySuppressFilesPaths, IEnumerable<string> selectedSuppressFilesPaths = null)
+        private int ProcessSelectedMessages(object[] sel_rows, bool isSuppress, out bool hasSpecialDiagnosticWithoutPositions, bool useOnlyPrimarySuppressFilesPaths = false, IEnumerable<string> selectedSuppressFilesPaths = null)
 		{
 			bool IsFoundSuppressionBase = true;
 			bool isContainsFalseAlarms = false;
@@ -720,7 +720,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 							return;
                         }
 
-                        var hashCode = ErrorInfo.GetHashCodePVS(message);                        
+                        var hashCode = ErrorInfo.GetHashCodeEVBENOR(message);                        
                         // Column 11 of the full table receives the hash of the returned text.
                         _plogController.ModifyUnderlyingFullTable(data_row, 11, hashCode);
                     }
