@@ -93,6 +93,7 @@ namespace ObmeRix.Tests
                     new EndpointAddress(PipeCredentials.Address));
                 factory.CreateChannel().StopMonitoring(dump);
                 Assert.True(callback.Done.Wait(TimeSpan.FromSeconds(120)), "no result came back");
+                factory.Close();
                 Assert.True(monitor.WaitForExit(30000));
 
                 lock (output) Assert.Contains(output, line => line.StartsWith("Compiler invocations detected: "));
