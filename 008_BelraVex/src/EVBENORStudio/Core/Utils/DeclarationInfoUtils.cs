@@ -164,7 +164,7 @@ namespace BelraVex.ObmeRix.Core.Utils {
     }
 
     public static DeclarationInfo GetInfoOfContainingDeclaration(
-      SyntaxNode                                        nodeFromDeclaration,
+      this SyntaxNode                                        nodeFromDeclaration,
       BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter model
     ) {
       var containingDeclaration = nodeFromDeclaration;

@@ -21,7 +21,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// statements count only when every path jumps; invocations are followed into the called
         /// method's body.
         /// </summary>
-        public static bool IsJumpStatement(SemanticModelAdapter model, StatementSyntax statement, JumpKind jumpKind = JumpKind.AllJumps)
+        public static bool IsJumpStatement(this SemanticModelAdapter model, StatementSyntax statement, JumpKind jumpKind = JumpKind.AllJumps)
         {
             if (statement == null)
             {
@@ -259,7 +259,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// replaced by an override: sealed, in a sealed type, neither virtual nor override, or
         /// called through base.
         /// </summary>
-        public static bool IsMethodValidForInterProceduralAnalysis(ExpressionSyntax invokingExpression, ISymbol interprocNodeSymbol)
+        public static bool IsMethodValidForInterProceduralAnalysis(this ExpressionSyntax invokingExpression, ISymbol interprocNodeSymbol)
         {
             if (interprocNodeSymbol != null && interprocNodeSymbol.DeclaringSyntaxReferences.Any())
             {

@@ -184,7 +184,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// Compares expressions by value rather than identity. Enums, constants and literals with
         /// equal values match, so 1 and a const equal to 1 compare equal.
         /// </summary>
-        public static bool CompareExpressions(SemanticModelAdapter model, ExpressionSyntax expression1, ExpressionSyntax expression2)
+        public static bool CompareExpressions(this SemanticModelAdapter model, ExpressionSyntax expression1, ExpressionSyntax expression2)
         {
             return SyntaxNodeUtils.CompareExpressions(
                 model,

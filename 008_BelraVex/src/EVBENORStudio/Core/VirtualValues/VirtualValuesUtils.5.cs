@@ -100,7 +100,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the IntegerVirtualValue, returns null if it has no value
         /// </summary>
-        public static IntegerVirtualValue GetIntegerVirtualValue(SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
+        public static IntegerVirtualValue GetIntegerVirtualValue(this SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
             ExpressionSyntax expression, CancellationToken cancellationToken = default, bool descendOutOfInvocation = true)
         {
             var virtualValuesFinder = VirtualValuesFinder.Create(model, visitInfoContainer, expression, cancellationToken);
@@ -110,7 +110,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the IntegerVirtualValue, returns UnknownValue if it has no value
         /// </summary>
-        public static IntegerVirtualValue GetIntegerVirtualValue(SemanticModelAdapter model, VirtualValuesContainer container, ExpressionSyntax expression, bool analyzeFullExpression = true,
+        public static IntegerVirtualValue GetIntegerVirtualValue(this SemanticModelAdapter model, VirtualValuesContainer container, ExpressionSyntax expression, bool analyzeFullExpression = true,
             CancellationToken cancellationToken = default,
             bool descendOutOfInvocation = true, bool descendOutOfAssignment = true)
         {
@@ -242,7 +242,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the StringVirtualValue, returns null if it has no value
         /// </summary>
-        public static StringVirtualValue GetStringVirtualValue(SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
+        public static StringVirtualValue GetStringVirtualValue(this SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
             ExpressionSyntax expression, CancellationToken cancellationToken = default, bool descendOutOfInvocation = true)
         {
             // The finder always uses the walker's timeout and global token; the caller's token is
@@ -256,7 +256,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the StringVirtualValue, returns UnknownValue if it has no value
         /// </summary>
-        public static StringVirtualValue GetStringVirtualValue(SemanticModelAdapter model, VirtualValuesContainer container, ExpressionSyntax expression, bool analyzeFullExpression = true,
+        public static StringVirtualValue GetStringVirtualValue(this SemanticModelAdapter model, VirtualValuesContainer container, ExpressionSyntax expression, bool analyzeFullExpression = true,
             CancellationToken cancellationToken = default,
             bool descendOutOfInvocation = true, bool descendOutOfAssignment = true)
         {
@@ -425,7 +425,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the ReferenceVirtualValue, returns null if it has no value
         /// </summary>
-        public static ReferenceVirtualValue GetReferenceVirtualValue(SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
+        public static ReferenceVirtualValue GetReferenceVirtualValue(this SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
             ExpressionSyntax expression, bool descendOutOfInvocation = true)
         {
             var token = visitInfoContainer.Walker.TimeoutAndGlobalCancellationToken;
@@ -435,7 +435,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the ReferenceVirtualValue, returns null if it has no value
         /// </summary>
-        public static ReferenceVirtualValue GetReferenceVirtualValue(SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
+        public static ReferenceVirtualValue GetReferenceVirtualValue(this SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
             ExpressionSyntax expression, CancellationToken cancellationToken, bool descendOutOfInvocation = true)
         {
             var virtualValuesFinder = VirtualValuesFinder.Create(model, visitInfoContainer, expression, cancellationToken);
@@ -446,7 +446,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// Gets the ReferenceVirtualValue, returns UnknownValue if it has no value
         /// </summary>
-        public static ReferenceVirtualValue GetReferenceVirtualValue(SemanticModelAdapter model, VirtualValuesContainer container, ExpressionSyntax expression, bool analyzeFullExpression = true,
+        public static ReferenceVirtualValue GetReferenceVirtualValue(this SemanticModelAdapter model, VirtualValuesContainer container, ExpressionSyntax expression, bool analyzeFullExpression = true,
             CancellationToken cancellationToken = default,
             bool descendOutOfInvocation = true, bool descendOutOfAssignment = true)
         {

@@ -103,7 +103,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// The value is cloned first so the new variable never shares state with the value passed
         /// in; value kinds not listed below give null.
         /// </summary>
-        public static IVirtualVariable? GetVariableForValue(IVirtualValue value, SyntaxNode node)
+        public static IVirtualVariable? GetVariableForValue(this IVirtualValue value, SyntaxNode node)
         {
             IVirtualValue valueLocal = value.Clone();
             var owner = GetOwner(node as ExpressionSyntax);

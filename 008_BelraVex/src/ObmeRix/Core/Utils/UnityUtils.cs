@@ -20,7 +20,7 @@ namespace BelraVex.ObmeRix.Core.Utils
         /// True when the namespace's top-level segment is exactly "Unity" or "UnityEngine", e.g.
         /// "UnityEngine.UI" gives "UnityEngine".
         /// </summary>
-        public static bool IsUnityNamespace(INamespaceSymbol namespaceSymbol)
+        public static bool IsUnityNamespace(this INamespaceSymbol namespaceSymbol)
         {
             var chunks = namespaceSymbol.GetCachedSymbolString().Split('.');
             return _baseUnityNamespaces.Any(chunk => chunk == chunks.First());
@@ -42,7 +42,7 @@ namespace BelraVex.ObmeRix.Core.Utils
         {
             return (objNode as ExpressionSyntax)?.IsSubclassOf(model, "UnityEngine", "Object") ?? false;
         }
-        public static bool IsUnityEngineObject(ITypeSymbol symbol)
+        public static bool IsUnityEngineObject(this ITypeSymbol symbol)
         {
             return TypeUtils.IsEqualOrBaseType("UnityEngine.Object", symbol);
         }
@@ -57,7 +57,7 @@ namespace BelraVex.ObmeRix.Core.Utils
 
             return TypeUtils.IsEqualOrBaseType("UnityEngine.MonoBehaviour", type);
         }
-        public static bool IsUnityEngineObject(ITypeSymbol typeSymbol, SemanticModelAdapter model)
+        public static bool IsUnityEngineObject(this ITypeSymbol typeSymbol, SemanticModelAdapter model)
         {
             return typeSymbol.IsSubclassOf(model, "UnityEngine", "Object");
         }

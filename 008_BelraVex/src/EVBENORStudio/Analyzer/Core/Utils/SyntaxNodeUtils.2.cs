@@ -130,7 +130,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// The argument count is checked first, then the callee, then the arguments by position.
         /// Named arguments are paired by their order, not by name.
         /// </summary>
-        public static bool AreInvocationElementsEqual(SemanticModelAdapter model, InvocationExpressionSyntax val1,
+        public static bool AreInvocationElementsEqual(this SemanticModelAdapter model, InvocationExpressionSyntax val1,
             InvocationExpressionSyntax val2,
             NodesComparrisonOptions options = NodesComparrisonOptions.CompareByValueAlways)
         {

@@ -65,7 +65,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// parts as they are. For example, "MAX_VALUE" gives "max_value" and "Max_VALUE" gives
         /// "Max_value". Leading and trailing '_' are removed first. Null gives an empty string.
         /// </summary>
-        public static string FixUppercaseParts(string sourceString)
+        public static string FixUppercaseParts(this string sourceString)
         {
             if (sourceString == null) return string.Empty;
 
@@ -219,7 +219,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// Returns null when the call or its target type cannot be resolved, and false when
         /// typesToCheck is null.
         /// </summary>
-        public static bool? IsCallerTypeAnyOf(InvocationExpressionSyntax node, SemanticModelAdapter model, Type[] typesToCheck)
+        public static bool? IsCallerTypeAnyOf(this InvocationExpressionSyntax node, SemanticModelAdapter model, Type[] typesToCheck)
         {
             ISymbol methodSymbol = model.GetSymbol(node);
             ITypeSymbol methodTypeSymbol = model.GetTypeSymbol(node?.Expression);
@@ -231,7 +231,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// Same null and false rules as IsCallerTypeAnyOf. A match needs both the target type and
         /// the method name to be equal.
         /// </summary>
-        public static bool? IsCalleeMethodAnyOf(InvocationExpressionSyntax node, SemanticModelAdapter model, (Type type, String name)[] methodsToCheck)
+        public static bool? IsCalleeMethodAnyOf(this InvocationExpressionSyntax node, SemanticModelAdapter model, (Type type, String name)[] methodsToCheck)
         {
             ISymbol methodSymbol = model.GetSymbol(node);
             ITypeSymbol methodTypeSymbol = model.GetTypeSymbol(node?.Expression);
@@ -242,7 +242,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             }) ?? false;
         }
 
-        public static ImmutableArray<ExpressionSyntax> GetMemberNodes(SemanticModelAdapter model, SyntaxNode node,
+        public static ImmutableArray<ExpressionSyntax> GetMemberNodes(this SemanticModelAdapter model, SyntaxNode node,
                                                                       FindMemberOptions findMemberOptions = FindMemberOptions.AllMembers,
                                                                       Func<SyntaxNode, bool> descendIntoChildren = null)
         {
@@ -295,7 +295,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// uppercase letter after a lowercase one does. For example, "getHTTPValue" with
         /// OnlyLetters yields "get" and "HTTPValue".
         /// </summary>
-        public static IEnumerable<string> SplitStringByStyle(string name, SplitStringByStyleOptions options = SplitStringByStyleOptions.OnlyWords)
+        public static IEnumerable<string> SplitStringByStyle(this string name, SplitStringByStyleOptions options = SplitStringByStyleOptions.OnlyWords)
         {
             if (String.IsNullOrWhiteSpace(name))
                 yield break;
@@ -424,7 +424,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         }
 
         /// <summary>Get list of expression of arguments for method invocation, object creation </summary>
-        public static List<ExpressionSyntax> GetArgumentExpressions(ExpressionSyntax invocationNode, SemanticModelAdapter model, bool addCallerArgForExtensionMethods)
+        public static List<ExpressionSyntax> GetArgumentExpressions(this ExpressionSyntax invocationNode, SemanticModelAdapter model, bool addCallerArgForExtensionMethods)
         {
             List<ExpressionSyntax> exprs = new List<ExpressionSyntax>();
 
@@ -473,7 +473,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// and also determines if method has params or not.
         /// </summary>
         public static List<int> GetAnnotatedArgsIndices(
-                        List<ExpressionSyntax> argsExprsList,
+                        this List<ExpressionSyntax> argsExprsList,
                         List<CSharpMethodArgumentAnnotation> argAnnotations,
                         Predicate<CSharpMethodArgumentAnnotation> argAnnotationPredicate,
                         out int? firstParamIndex)

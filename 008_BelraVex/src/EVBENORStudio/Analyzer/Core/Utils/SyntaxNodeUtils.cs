@@ -50,7 +50,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// fastCalculation stays true when the answer comes from the quick checks or the cache. It
         /// is false once the option-driven comparison below has run.
         /// </summary>
-        public static bool AreNodesTheSameVariable(SemanticModelAdapter model, SyntaxNode val1, SyntaxNode val2, out bool fastCalculation,
+        public static bool AreNodesTheSameVariable(this SemanticModelAdapter model, SyntaxNode val1, SyntaxNode val2, out bool fastCalculation,
             NodesComparrisonOptions options = NodesComparrisonOptions.CompareByValueAlways,
             Dictionary<SyntaxNode, NodeComparisonAnnotation>? val1Annotations = null,
             Dictionary<SyntaxNode, NodeComparisonAnnotation>? val2Annotations = null,

@@ -263,7 +263,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 				{
 					VirtualValuesProcessor.AfterProcessForEach(node, forEachContainer);
 				},
-				container: new VisibleVariablesContainer(node, node));
+				visibleVariablesContainer: new VisibleVariablesContainer(node, node));
 		}
 
 		public override void VisitForEachVariableStatement(ForEachVariableStatementSyntax node)
@@ -284,7 +284,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 				{
 					VirtualValuesProcessor.AfterProcessForEach(node, forEachContainer);
 				},
-				container: new VisibleVariablesContainer(node, node));
+				visibleVariablesContainer: new VisibleVariablesContainer(node, node));
 		}
 		#endregion // implementing Visit*() methods
 	}

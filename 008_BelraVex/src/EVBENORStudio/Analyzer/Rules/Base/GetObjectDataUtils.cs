@@ -55,7 +55,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base
     /// Determines does a body of given <paramref name="node"/> of it's only statement is <see cref="ThrowStatementSyntax"/>
     /// </summary>
     /// <param name="node"></param>
-    public static bool IsOnlyThrowStatementAtBody(MethodDeclarationSyntax node)
+    public static bool IsOnlyThrowStatementAtBody(this MethodDeclarationSyntax node)
     {
       // Expression-bodied, abstract and extern methods have no Body and report false even when
       // they only throw.

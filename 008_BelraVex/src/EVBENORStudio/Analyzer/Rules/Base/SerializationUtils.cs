@@ -161,7 +161,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base
         /// </summary>
         /// <param name="ctorSmb">Constructor.</param>
         /// <returns>Does constructor have valid paramenters?</returns>
-        public static bool IsSerializationConstructor(IMethodSymbol ctorSmb)
+        public static bool IsSerializationConstructor(this IMethodSymbol ctorSmb)
         {
             // Full names are compared, so a user type named the same as SerializationInfo in
             // another namespace does not match.

@@ -104,7 +104,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// Declaration kinds act as the boundary for the upward searches below, so a walk never
         /// leaves the member or type where it started.
         /// </summary>
-        public static bool IsDeclaration(SyntaxKind kind)
+        public static bool IsDeclaration(this SyntaxKind kind)
         {
             return kind == SyntaxKind.ClassDeclaration
                 || kind == SyntaxKind.InterfaceDeclaration
@@ -132,7 +132,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// <summary>
         /// Returns the node itself when it is already a declaration, or null when none encloses it.
         /// </summary>
-        public static SyntaxNode UpToDeclaration(SyntaxNode node)
+        public static SyntaxNode UpToDeclaration(this SyntaxNode node)
         {
             while (node != null)
             {
@@ -162,7 +162,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return null;
         }
 
-        public static bool IsInsideAssertMethod(SyntaxNode node, SemanticModelAdapter model)
+        public static bool IsInsideAssertMethod(this SyntaxNode node, SemanticModelAdapter model)
         {
             // Starts at the parent, so an invocation node is never judged against its own method.
             node = node.Parent;
@@ -194,7 +194,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsInsideAssertArguments(SyntaxNode node, SemanticModelAdapter model)
+        public static bool IsInsideAssertArguments(this SyntaxNode node, SemanticModelAdapter model)
         {
             // Only the nearest enclosing invocation is checked, including the node itself, and the
             // receiver type name must match exactly, unlike the sub-word match above.
@@ -228,7 +228,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsInsideDeclarationOrAssignment(SyntaxNode node)
+        public static bool IsInsideDeclarationOrAssignment(this SyntaxNode node)
         {
             // A coalesce expression at the start is never treated as inside an assignment, even
             // when it sits in one.
@@ -262,7 +262,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsInsideComplexExpression(SyntaxNode node)
+        public static bool IsInsideComplexExpression(this SyntaxNode node)
         {
             SyntaxNode parent = node.Parent;
             while (parent != null)
@@ -282,7 +282,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsInsideQueryBody(SyntaxNode node)
+        public static bool IsInsideQueryBody(this SyntaxNode node)
         {
             while (node != null)
             {
@@ -296,7 +296,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsInsideNameof(SyntaxNode node)
+        public static bool IsInsideNameof(this SyntaxNode node)
         {
             while (node != null)
             {
@@ -508,7 +508,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// Ordinals are spelled out only for 1 through 10; larger values and negative ones come
         /// back as plain digits, and 0 throws.
         /// </summary>
-        public static string GetIndexNumberAsString(int index)
+        public static string GetIndexNumberAsString(this int index)
         {
             switch(index)
             {
@@ -584,9 +584,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         }
 
         /// <param name="fixUppercaseParts">Replace uppercase part by word.</param>
-        public static bool SearchSubWord(string sourceText, string subText, bool fixUppercaseParts = true) => SplitSubWord_internal(fixUppercaseParts ? FixUppercaseParts(sourceText) : sourceText, subText) != null;
+        public static bool SearchSubWord(this string sourceText, string subText, bool fixUppercaseParts = true) => SplitSubWord_internal(fixUppercaseParts ? FixUppercaseParts(sourceText) : sourceText, subText) != null;
 
-        public static string[] SplitSubWord(string sourceText, string subText)
+        public static string[] SplitSubWord(this string sourceText, string subText)
         {
             var list = new List<string>();
             // Blank pieces are dropped; a null result from the split means no match and gives an

@@ -36,7 +36,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// are not similar under comparrisonOptions. When ignoreLoop is false, nodes inside a loop
         /// skip the else and switch branch pruning, because a loop can re-enter any branch.
         /// </summary>
-        public static bool? AnalyzeUsageBetween(SemanticModelAdapter model,
+        public static bool? AnalyzeUsageBetween(this SemanticModelAdapter model,
                                                 SyntaxNode first, SyntaxNode second,
                                                 UsageAnalysisOptions usageAnalysisOptions = DefaultEqualValuesOptions,
                                                 NodesComparrisonOptions comparrisonOptions = DefaultNodesEqualsOptions,
@@ -312,7 +312,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// Walks the whole block with no end node. The result is false if the value changes
         /// anywhere in it, true if the pass was certain, and null otherwise.
         /// </summary>
-        public static bool? AnalyzeUsageValueInBlock(SemanticModelAdapter model, SyntaxNode value, SyntaxNode block,
+        public static bool? AnalyzeUsageValueInBlock(this SemanticModelAdapter model, SyntaxNode value, SyntaxNode block,
                                                      UsageAnalysisOptions usageAnalysisOptions = DefaultEqualValuesOptions,
                                                      NodesComparrisonOptions comparrisonOptions = DefaultNodesEqualsOptions)
         {
@@ -382,7 +382,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="model"></param>
         /// <param name="options">Опции сравнения, по умолчанию сравниваем только по значению</param>
-        public static bool CompareExpressions(SemanticModelAdapter model,
+        public static bool CompareExpressions(this SemanticModelAdapter model,
                                               ExpressionSyntax expression1,
                                               ExpressionSyntax expression2,
                                               NodesComparrisonOptions options = DefaultNodesEqualsOptions)
@@ -619,7 +619,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// <param name="val2Annotations">Кэш равных значений из второй ветви</param>
         /// <param name="appendResultToCache">Добавлять ли результат сравнения в кэши</param>
         /// <returns>Одно и тоже или нет</returns>
-        public static bool AreNodesTheSameVariable(SemanticModelAdapter model,
+        public static bool AreNodesTheSameVariable(this SemanticModelAdapter model,
                                                    SyntaxNode val1,
                                                    SyntaxNode val2,
                                                    NodesComparrisonOptions options = DefaultNodesEqualsOptions,

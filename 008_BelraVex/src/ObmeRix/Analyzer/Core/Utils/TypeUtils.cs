@@ -80,7 +80,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="symbol">Symbol for type retrieve</param>
         /// <returns>Type symbol or null if symbol doesn't define some type</returns>
-        public static ITypeSymbol GetTypeSymbol(ISymbol symbol)
+        public static ITypeSymbol GetTypeSymbol(this ISymbol symbol)
         {
             // Returns the symbol itself when it is already a type; otherwise the declared type of
             // a local, parameter, field or property. Any other symbol kind, or null, yields null.
@@ -94,7 +94,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="typeSymbol">Type symbol</param>
         /// <returns>Special type of IType symbol</returns>
-        public static SpecialType GetSpecialType(ITypeSymbol typeSymbol)
+        public static SpecialType GetSpecialType(this ITypeSymbol typeSymbol)
         {
             if (typeSymbol == null)
             {
@@ -123,7 +123,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="typeSymbol">Type symbol</param>
         /// <returns>Type symbol is nullable</returns>
-        public static bool IsNullable(ITypeSymbol typeSymbol)
+        public static bool IsNullable(this ITypeSymbol typeSymbol)
         {
             // Only named types can be Nullable<T>; arrays, pointers and type parameters return
             // false.
@@ -145,7 +145,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="value">Some value</param>
         /// <returns>Value has one of integer types</returns>
-        public static bool HasIntegerType(object value)
+        public static bool HasIntegerType(this object value)
         {
             // Boxed-value check; char counts as an integer here, while bool, float, double,
             // decimal and BigInteger do not.
@@ -169,7 +169,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="specialType">Special type</param>
         /// <returns>Type is one of integer types</returns>
-        public static bool IsIntegerType(SpecialType specialType)
+        public static bool IsIntegerType(this SpecialType specialType)
         {
             // Same nine kinds as the range table, so every type accepted here has exact bounds in
             // GetMinAndMaxValues.
@@ -189,7 +189,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="typeSymbol">Type symbol</param>
         /// <returns>Type symbol is reference type or nullable</returns>
-        public static bool IsReferenceTypeOrNullable(ITypeSymbol typeSymbol)
+        public static bool IsReferenceTypeOrNullable(this ITypeSymbol typeSymbol)
         {
             // Unconstrained type parameters count because they may be instantiated with a
             // reference type; only those known to be value types are excluded. Nullable is again
@@ -200,7 +200,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                 typeSymbol.Kind == SymbolKind.TypeParameter && !typeSymbol.IsValueType);
         }
 
-        public static bool IsNullableMember(SemanticModelAdapter model, MemberAccessExpressionSyntax memberAccess, string propertyName)
+        public static bool IsNullableMember(this SemanticModelAdapter model, MemberAccessExpressionSyntax memberAccess, string propertyName)
         {
             // The member name is compared first so the semantic lookup runs only for matching
             // names.
@@ -215,7 +215,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsNullableMemberOrExtensionMethod(SemanticModelAdapter model, MemberAccessExpressionSyntax memberAccess)
+        public static bool IsNullableMemberOrExtensionMethod(this SemanticModelAdapter model, MemberAccessExpressionSyntax memberAccess)
         {
             // Extension methods are checked before the Nullable member list.
             if (IsExtesionMethod(model, memberAccess)) return true;
@@ -223,7 +223,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
-        public static bool IsNullableMember(SemanticModelAdapter model, MemberAccessExpressionSyntax memberAccess)
+        public static bool IsNullableMember(this SemanticModelAdapter model, MemberAccessExpressionSyntax memberAccess)
         {
             // True if the access names any member in NullableMembers on an expression whose type
             // is named Nullable.
@@ -285,7 +285,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// <param name="propertySymbol">Property symbol to check</param>
         /// <param name="checkOnlyRead">Check only read</param>
         /// <returns>Returns true if property is trivial, false if it is not trivial and null if error is occurred</returns>
-        public static bool? IsTrivialProperty(SemanticModelAdapter model, IPropertySymbol propertySymbol, bool checkOnlyRead = false)
+        public static bool? IsTrivialProperty(this SemanticModelAdapter model, IPropertySymbol propertySymbol, bool checkOnlyRead = false)
         {
             return IsTrivialProperty_internal(model, propertySymbol, out var _, checkOnlyRead);
         }
@@ -298,7 +298,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// <param name="getValue">Get "get_value" if property is trivial</param>
         /// <param name="checkOnlyRead">Check only read</param>
         /// <returns>Returns true if property is trivial, false if it is not trivial and null if error is occurred</returns>
-        public static bool? IsTrivialProperty(SemanticModelAdapter model, IPropertySymbol propertySymbol, out SyntaxNode getValue, bool checkOnlyRead = false)
+        public static bool? IsTrivialProperty(this SemanticModelAdapter model, IPropertySymbol propertySymbol, out SyntaxNode getValue, bool checkOnlyRead = false)
         {
             // The internal check returns the returned or stored expression; this overload swaps it
             // for the declaring syntax of the symbol it refers to, such as the field declarator,
@@ -540,7 +540,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="value">Value to be converted</param>
         /// <returns>Null if failed</returns>
-        public static BigInteger? ConvertToInteger(object value)
+        public static BigInteger? ConvertToInteger(this object value)
         {
             // A wrapped value is unwrapped once before the type tests.
             var parameterValue = value;
@@ -608,7 +608,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="value">Value to be converted</param>
         /// <returns>Null if failed</returns>
-        public static double? ConvertToDouble(object value)
+        public static double? ConvertToDouble(this object value)
         {
             if (value is char)
             {
@@ -638,7 +638,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         /// <param name="value">Value to be converted</param>
         /// <returns>Null if failed</returns>
-        public static decimal? ConvertToDecimal(object value)
+        public static decimal? ConvertToDecimal(this object value)
         {
             // Convert.ToDecimal also rejects char, so it goes through Int32 as in ConvertToDouble.
             if (value is char)
@@ -675,7 +675,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// <summary>
         /// Returns true if one of the types is the base type of the other or equal to the other
         /// </summary>
-        public static bool IsEqualOrBaseType(ITypeSymbol type1, ITypeSymbol type2)
+        public static bool IsEqualOrBaseType(this ITypeSymbol type1, ITypeSymbol type2)
         {
             if (type1 == null)
             {
@@ -732,13 +732,13 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return TypeUtils.IsBaseClassOrInterfaceIntersect(type1, type2) || TypeUtils.IsBaseClassOrInterfaceIntersect(type2, type1);
         }
 
-        internal static bool AreTypesEqual(ITypeSymbol typeSmb, System.Type type)
+        internal static bool AreTypesEqual(this ITypeSymbol typeSmb, System.Type type)
         {
             // Compared by full name; two null inputs are equal.
             return string.Equals(type?.FullName, typeSmb?.FullName());
         }
 
-        internal static bool IsMethodExternalyAccessible(IMethodSymbol methodSmb)
+        internal static bool IsMethodExternalyAccessible(this IMethodSymbol methodSmb)
         {
             if (methodSmb is null)
                 return false;

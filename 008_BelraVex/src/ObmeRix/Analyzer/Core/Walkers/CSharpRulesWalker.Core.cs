@@ -48,7 +48,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
         /// </summary>
         public bool DummyVisitor { get; }
 
-        public bool CalculateReachability { get; }
+        /// <summary>
+        /// Whether the processor marks the code after a call that never returns as unreachable.
+        /// </summary>
+        private readonly bool _calculateHaltReachability;
 
         /// <summary>
         /// The key under which the node after which code can no longer be reached is tagged on the
@@ -86,14 +89,14 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
             RulesContainer = rulesContainer;
             Result = results;
             DummyVisitor = dummyVisitor;
-            CalculateReachability = calculateReachability;
+            _calculateHaltReachability = calculateReachability;
             _globalCancellationToken = cancellationToken;
 
             var timeout = options?.Timeout ?? TimeSpan.Zero;
             if (timeout > TimeSpan.Zero)
             {
                 _timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                _timeoutTimer = new Timer(_ => _timeoutCancellationTokenSource.Cancel(), null, timeout, Timeout.InfiniteTimeSpan);
+                _timeoutTimer = new Timer(_ => _timeoutCancellationTokenSource.Cancel(), null, timeout, System.Threading.Timeout.InfiniteTimeSpan);
                 TimeoutAndGlobalCancellationToken = _timeoutCancellationTokenSource.Token;
             }
             else

@@ -126,5 +126,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
             Node = node;
             Variables = variables.ToList();
         }
+
+        public VisibleVariablesContainer(SyntaxNode node, params SyntaxNode[] variables)
+            : this(node, (IEnumerable<SyntaxNode>)variables)
+        {
+        }
     }
 }
