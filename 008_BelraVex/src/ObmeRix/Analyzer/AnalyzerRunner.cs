@@ -28,6 +28,7 @@ using static BelraVex.ObmeRix.CommonTypes.PVSLogger;
 using PvsTimer = BelraVex.ObmeRix.CommonTypes.Timer;
 using BelraVex.ObmeRix.CommonTypes.FileNameMatchers;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer
 {
     class AnalyzerRunner

@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public sealed class V3009CSharpRule : ISingleErrorCodeRule, IVisitMethodDeclarationRule
@@ -23,7 +24,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public uint Level => _level;
 
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public AnalyzerType AnalyzerType => AnalyzerType.General;
 
         public uint CWEId => 393;
 

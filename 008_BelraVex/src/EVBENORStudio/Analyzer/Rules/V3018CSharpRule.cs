@@ -8,6 +8,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     #region metadata
@@ -20,7 +21,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         private const uint defaultLevel = 2;
 
         private uint level = defaultLevel;
-        public BelraVex.ObmeRix.CommonTypes.AnalyzerType AnalyzerType => BelraVex.ObmeRix.CommonTypes.AnalyzerType.General;
+        public AnalyzerType AnalyzerType => AnalyzerType.General;
         public string ErrorCode => errorCode;
         public uint Level => level;
         public uint CWEId => 670;

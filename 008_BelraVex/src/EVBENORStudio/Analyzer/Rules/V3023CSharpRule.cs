@@ -7,6 +7,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

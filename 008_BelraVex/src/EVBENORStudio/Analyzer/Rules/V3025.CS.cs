@@ -15,6 +15,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

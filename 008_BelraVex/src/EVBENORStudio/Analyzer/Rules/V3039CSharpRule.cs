@@ -16,7 +16,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Rules.Extensions;
 using BelraVex.ObmeRix.CommonTypes;
 using CommonSourceFilePosition = BelraVex.ObmeRix.CommonTypes.SourceFilePosition;
-using AnalyzerType = BelraVex.ObmeRix.CommonTypes.AnalyzerType;
+using AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules {
   /// <summary>

@@ -10,7 +10,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Rules.Extensions;
 
-using AnalyzerType = BelraVex.ObmeRix.CommonTypes.AnalyzerType;
+using AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules {
   /// <summary>

@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 using System.Text;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

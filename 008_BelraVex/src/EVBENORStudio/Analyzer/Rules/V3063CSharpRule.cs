@@ -11,6 +11,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3063CSharpRule : ISingleErrorCodeRule,
@@ -21,7 +22,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public const string errorCode = "V3063";
         private const uint CWEIdAlwaysTrue = 571; // CWE-571 : Expression is Always True 
         private const uint CWEIdAlwaysFalse = 570; // CWE-570 : Expression is Always False 
-        public CommonTypes.AnalyzerType AnalyzerType { get; } = CommonTypes.AnalyzerType.General;
+        public AnalyzerType AnalyzerType { get; } = AnalyzerType.General;
         public bool Disable { get; set; }
         public string ErrorCode => errorCode;
         public uint Level => 2;

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3065CSharpRule : ISingleErrorCodeRule, IVisitMethodDeclarationRule, IVisitParenthesizedLambdaExpressionRule, IVisitAnonymousMethodExpressionRule

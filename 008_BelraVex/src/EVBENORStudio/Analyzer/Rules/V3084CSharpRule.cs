@@ -12,16 +12,17 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Options.Attributes;
 using BelraVex.ObmeRix.Options.Rules;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [CSharpRuleName("V3084")]
-    [RuleAnalyzerType(CommonTypes.AnalyzerType.General)]
+    [RuleAnalyzerType(AnalyzerType.General)]
     [Level(DiagnosticLevel.Level.Level1)]
     public class V3084CSharpRule : EventCSharpRuleBase,
         ISingleErrorCodeRule,
         IVisitAssignmentExpressionRule
     {
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public AnalyzerType AnalyzerType => AnalyzerType.General;
 
         public string ErrorCode => "V3084";
 

@@ -10,10 +10,11 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Options.Attributes;
 using BelraVex.ObmeRix.Options.Rules;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [CSharpRuleName(errorCode)]
-    [RuleAnalyzerType(CommonTypes.AnalyzerType.General)]
+    [RuleAnalyzerType(AnalyzerType.General)]
     [Level(DiagnosticLevel.Level.Level2)]
     public class V3088CSharpRule :
         ISingleErrorCodeRule,
@@ -24,7 +25,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         IVisitArgumentListRule
     {
         public const string errorCode = "V3088";
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public AnalyzerType AnalyzerType => AnalyzerType.General;
 
         public string ErrorCode => errorCode;
 

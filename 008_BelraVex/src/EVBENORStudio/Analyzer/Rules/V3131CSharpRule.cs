@@ -10,6 +10,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Resources;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3131CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule, IVisitCastExpressionRule

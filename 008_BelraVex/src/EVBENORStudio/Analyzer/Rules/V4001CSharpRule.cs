@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 using System.Collections.Generic;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [DisableRule]

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public sealed class V5610CSharpRule :

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Rules.Base
 {
 	/// <summary>
@@ -89,7 +90,7 @@ namespace BelraVex.ObmeRix.Rules.Base
 		public abstract uint CWEId { get; }
 
 		/// <inheritdoc cref="IRuleInfo.AnalyzerType"/>
-		public abstract CommonTypes.AnalyzerType AnalyzerType { get; }
+		public abstract AnalyzerType AnalyzerType { get; }
 
 		protected struct MessageInfo
 		{

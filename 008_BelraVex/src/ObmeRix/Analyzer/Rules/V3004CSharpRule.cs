@@ -8,6 +8,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     using CommonTypes;

@@ -1,3 +1,4 @@
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	using System.Collections.Generic;

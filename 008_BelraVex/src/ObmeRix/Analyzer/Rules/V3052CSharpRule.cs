@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     using System;

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System;
 using Microsoft.CodeAnalysis.CSharp;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3059CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule, IVisitEnumDeclarationRule, IVisitAssignmentExpressionRule

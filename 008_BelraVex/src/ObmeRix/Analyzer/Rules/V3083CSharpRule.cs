@@ -10,13 +10,14 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
     public class V3083CSharpRule : EventCSharpRuleBase, IAliasedRule, IVisitInvocationExpressionRule,
         IVisitClassDeclarationRule, IVisitStructDeclarationRule {
         private const uint defaultLevel = 2;
         public IEnumerable<RuleAlias> RuleAliases { get; } = new[] {
-            new RuleAlias("V3083", CommonTypes.AnalyzerType.General, 2, 367),
-            new RuleAlias("V5605", CommonTypes.AnalyzerType.OWASP, 2, 367, AnalysisResults.GetOWASPId(1, 11, 3), AnalysisResults.GetOWASPId(11, 1, 6))
+            new RuleAlias("V3083", AnalyzerType.General, 2, 367),
+            new RuleAlias("V5605", AnalyzerType.OWASP, 2, 367, AnalysisResults.GetOWASPId(1, 11, 3), AnalysisResults.GetOWASPId(11, 1, 6))
         };
 
         private readonly IDictionary<ITypeSymbol, Dictionary<ISymbol, HashSet<int>>> _results = new Dictionary<ITypeSymbol, Dictionary<ISymbol, HashSet<int>>>(Microsoft.CodeAnalysis.SymbolEqualityComparer.Default);

@@ -14,6 +14,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SyntaxNodeExtensions = BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeExtensions;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

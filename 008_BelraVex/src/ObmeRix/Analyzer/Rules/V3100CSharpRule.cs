@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using Microsoft.CodeAnalysis;
 using System;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using CommonTypes = BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
@@ -24,7 +25,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         IDisableableRule
     {
         public const string errorCode = "V3100";
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.General;
+        public AnalyzerType AnalyzerType => AnalyzerType.General;
         public string ErrorCode => errorCode;
         public uint Level => 3;
 

@@ -16,6 +16,7 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Analyzer.Core.CSharp;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3106CSharpRule : ISingleErrorCodeRule,

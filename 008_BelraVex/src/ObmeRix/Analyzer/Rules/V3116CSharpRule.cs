@@ -12,6 +12,7 @@ using System.Numerics;
 using System.Threading;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/* Example:

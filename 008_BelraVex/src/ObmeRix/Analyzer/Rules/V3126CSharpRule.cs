@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 

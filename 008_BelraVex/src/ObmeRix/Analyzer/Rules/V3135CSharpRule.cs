@@ -15,6 +15,7 @@ using BelraVex.ObmeRix.CommonTypes;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.ExpressionSyntaxExtensions;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -12,6 +12,7 @@ using BelraVex.ObmeRix.Analyzer.AbstractClasses;
 using BelraVex.ObmeRix.Analyzer.SemanticModelProvider;
 using BelraVex.ObmeRix.CommonTypes;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -10,6 +10,7 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/// <summary>

@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using PVSCore = BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

@@ -26,7 +26,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public uint CWEId => 0;
 
-        public PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.InterproceduralAnalysis;
+        public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.InterproceduralAnalysis;
 
         public void VisitInvocationExpression(SemanticModelAdapter model, VisitInfo visitInfo, InvocationExpressionSyntax node, AnalysisResults results)
         {

@@ -23,7 +23,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 		public uint CWEId => 704;
 
-		public PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Csharp;
+		public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Csharp;
 
 		public void VisitInvocationExpression(SemanticModelAdapter model, VisitInfo visitInfo, InvocationExpressionSyntax node, AnalysisResults results)
 		{

@@ -17,7 +17,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 		public uint CWEId => 476;
 
-		public PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Csharp;
+		public EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Csharp;
 
 		public void VisitImplicitObjectCreationExpression(SemanticModelAdapter model, VisitInfo visitInfo, ImplicitObjectCreationExpressionSyntax node, AnalysisResults results)
 		{

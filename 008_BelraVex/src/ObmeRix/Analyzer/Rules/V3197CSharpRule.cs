@@ -9,6 +9,7 @@ using PvsReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Immutable;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/// <summary>

@@ -12,6 +12,7 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using PvsReportsLibrary.AnalyzerReport.Enums;
 using static BelraVex.ObmeRix.Analyzer.Core.RulesTweaker;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

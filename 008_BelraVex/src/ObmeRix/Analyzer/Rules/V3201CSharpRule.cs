@@ -17,6 +17,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 #nullable disable
 
 namespace BelraVex.ObmeRix.Analyzer.Rules;

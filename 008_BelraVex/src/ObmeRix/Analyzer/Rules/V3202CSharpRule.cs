@@ -14,6 +14,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Ranged;
 using BelraVex.ObmeRix.Analyzer.Rules.Singled;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3202CSharpRule : ISingleErrorCodeRule,

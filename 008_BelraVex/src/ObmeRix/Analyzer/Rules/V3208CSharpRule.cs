@@ -10,6 +10,7 @@ using BelraVex.ObmeRix.Core.Utils;
 using PvsReportsLibrary.AnalyzerReport.Enums;
 using SyntaxTreeManager.Document;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -10,6 +10,7 @@ using BelraVex.ObmeRix.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using PvsReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3211CSharpRule : ISingleErrorCodeRule,

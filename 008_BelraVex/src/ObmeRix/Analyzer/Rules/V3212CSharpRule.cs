@@ -10,6 +10,7 @@ using Microsoft.CodeAnalysis;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using Microsoft.CodeAnalysis.CSharp;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

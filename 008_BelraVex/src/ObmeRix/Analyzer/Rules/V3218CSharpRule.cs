@@ -12,6 +12,7 @@ using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeExtensions;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
 using static Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

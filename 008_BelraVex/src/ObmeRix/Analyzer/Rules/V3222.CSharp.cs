@@ -8,6 +8,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using PvsReportsLibrary.AnalyzerReport.Enums;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SemanticModelAdapter = BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

@@ -12,6 +12,7 @@ using BelraVex.ObmeRix.Rules.RulesUtils;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -13,6 +13,7 @@ using PvsReportsLibrary.AnalyzerReport.Enums;
 using BelraVex.ObmeRix.Rules.RulesUtils;
 using System.Text.RegularExpressions;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3228CSharpRule : ISingleErrorCodeRule,

@@ -11,6 +11,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Rules.RulesUtils;
 using PvsReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3229CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule, IVisitMethodDeclarationRule

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelraVex.ObmeRix.Rules.Base;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V4002CSharpRule : FrequentlyExecutedCodeRuleBase<StringConcatinationEvent>, ISingleErrorCodeRule

@@ -14,6 +14,7 @@ using BelraVex.ObmeRix.Rules.Base;
 
 using PvsReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V4003CSharpRule : FrequentlyExecutedCodeRuleBase<LambdaUsageEvent>, ISingleErrorCodeRule

@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -29,7 +30,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public string ErrorCode => "V5601";
         public uint Level => 3;
         public uint CWEId => 798;
-        public CommonTypes.AnalyzerType AnalyzerType => CommonTypes.AnalyzerType.OWASP;
+        public AnalyzerType AnalyzerType => AnalyzerType.OWASP;
         public IEnumerable<string> SASTIds { get; } =
             new[] { AnalysisResults.GetOWASPId(2, 10, 4) };
 

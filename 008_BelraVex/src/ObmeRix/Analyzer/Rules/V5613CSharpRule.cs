@@ -9,6 +9,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <inheritdoc/>

@@ -14,6 +14,7 @@ using PvsReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -10,6 +10,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.Algos;
 using PvsReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public partial class V5629CSharpRule : ISingleErrorCodeRule, IVisitCompilationUnitRule, ISASTRuleInfo
