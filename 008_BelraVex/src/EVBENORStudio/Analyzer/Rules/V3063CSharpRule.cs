@@ -355,7 +355,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     string.Format(AnalyzerResources.V3063Message, expression.Item2.ToString().ToLower()),
                     string.Format(AnalyzerResources.V3063VerboseMessage, expression.Item2.ToString().ToLower(),
                         expression.Item1.GetNormalizedText()),
-                    cweId: expression.Item2 == true ? CWEIdAlwaysTrue : CWEIdAlwaysFalse);
+                    cwe: expression.Item2 == true ? CWEIdAlwaysTrue : CWEIdAlwaysFalse);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(this, node,
                     string.Format(AnalyzerResources.V3076Message, typeName),
                     string.Format(AnalyzerResources.V3076VerboseMessage, detectedNode.GetNormalizedText(), typeName),
-                    cweId: node.IsKind(SyntaxKind.NotEqualsExpression) ? CWEIdAlwaysTrue : CWEIdAlwaysFalse);
+                    cwe: node.IsKind(SyntaxKind.NotEqualsExpression) ? CWEIdAlwaysTrue : CWEIdAlwaysFalse);
             }
         }
     }

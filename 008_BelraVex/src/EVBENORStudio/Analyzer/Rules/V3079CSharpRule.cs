@@ -40,7 +40,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules {
                 foreach (var err in errNodes) {
                     results.AppendError(
                         this,
-                        ruleItemNode: err,
+                        node: err,
                         AnalyzerResources.V3079Message,
                         string.Format(AnalyzerResources.V3079VerboseMessage, err.Identifier.ValueText)
                     );

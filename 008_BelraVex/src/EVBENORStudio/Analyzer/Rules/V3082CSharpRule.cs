@@ -75,7 +75,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			{
 				results.AppendError(
 					ruleInfo: this,
-					location: node,
+					node: node,
 					message: AnalyzerResources.V3082Message,
 					verboseMessage: String.Format(AnalyzerResources.V3082VerboseMessage, objName)
 				);

@@ -69,9 +69,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 
                 var verboseMessage = string.Format(AnalyzerResources.V3138VerboseMessage, foundNodes.First());
                 results.AppendError(
-                    rule: this,
+                    ruleInfo: this,
                     node: node,
-                    primaryMessage: AnalyzerResources.V3138Message,
+                    message: AnalyzerResources.V3138Message,
                     verboseMessage: verboseMessage
                 );
                 // One diagnostic per literal is enough, so the remaining expressions are not

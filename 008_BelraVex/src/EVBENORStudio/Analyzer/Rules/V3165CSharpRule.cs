@@ -184,9 +184,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     ),
                     message,
                     messageWithUselessInfo,
-                    GetLevel(calleeMethodSmb, charArgumentsWhereParameterNotChar),
-                    messageTag: uselessInfoForDocs
-            );
+                    GetLevel(calleeMethodSmb, charArgumentsWhereParameterNotChar));
         }
 
         private SeparatedSyntaxList<ArgumentSyntax> GetInvocationArguments(ExpressionSyntax node)

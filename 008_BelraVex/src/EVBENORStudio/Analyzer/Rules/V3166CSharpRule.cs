@@ -88,7 +88,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 invocation,
                 message: message,
                 verboseMessage: verbose,
-                explanation: AnalyzerResources.V3166MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3166MessageVerbose);
         }
     }
 }

@@ -104,7 +104,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 if (notUsed)
                 {
-                    results.AppendError(this, parameterNode, message: AnalyzerResources.V3167Message, verboseMessage: "", explanation: "", level: level);
+                    results.AppendError(this, parameterNode, message: AnalyzerResources.V3167Message, verboseMessage: "", verboseMessageTemplate: "", level: level);
                 }
             }
         }

@@ -250,7 +250,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 verboseMessage: identifierName == null ?
                     AnalyzerResources.V3173Message :
                     string.Format(AnalyzerResources.V3173MessageVerbose, identifierName),
-                errorId: AnalyzerResources.V3173MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3173MessageVerbose);
         }
     }
 }

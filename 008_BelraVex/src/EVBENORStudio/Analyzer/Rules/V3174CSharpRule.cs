@@ -38,7 +38,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node: anomalyNode,
                     message: AnalyzerResources.V3174Message,
                     verboseMessage: verbose,
-                    errorId: AnalyzerResources.V3174VerboseMessage);
+                    verboseMessageTemplate: AnalyzerResources.V3174VerboseMessage);
             }
         }
 

@@ -208,7 +208,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				var messageVerbose = string.Format(AnalyzerResources.V3188MessageInterprocedural
 					, isSetProperty ? "expression" : ordinal + " argument", type, via);
 
-				results.AppendError(this, nodes, messageVerbose, message, Level, verbose: AnalyzerResources.V3188MessageInterproceduralVerbose);
+				results.AppendError(this, nodes, messageVerbose, message, Level, verboseMessageTemplate: AnalyzerResources.V3188MessageInterproceduralVerbose);
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			var nodes = new List<SyntaxNode> { expression, declarationNode };
 
-			results.AppendError(this, nodes, message, messageVerbose, Level, verbose: AnalyzerResources.V3188MessageVerbose);
+			results.AppendError(this, nodes, message, messageVerbose, Level, verboseMessageTemplate: AnalyzerResources.V3188MessageVerbose);
 		}
 
 		private bool HasBeenProcessed(ExpressionSyntax varNode, SemanticModelAdapter model)

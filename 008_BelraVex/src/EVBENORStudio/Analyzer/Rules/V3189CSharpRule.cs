@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 						_targetSyntaxReferences.Add(fieldDeclarationReference);
 						results.AppendError(this, new List<SyntaxNode> { node.Left, typeParameterNode },
 							AnalyzerResources.V3189Message, string.Format(AnalyzerResources.V3189MessageVerbose, callerSymbol.Name, ts.Name),
-							verbose: AnalyzerResources.V3189MessageVerbose);
+							verboseMessageTemplate: AnalyzerResources.V3189MessageVerbose);
 					}
 				}
 			}

@@ -131,8 +131,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 		{
 			string message = AnalyzerResources.V3204Message;
 			var messageVerbose = string.Format(AnalyzerResources.V3204MessageVerbose, rootNode.GetNormalizedText());
-			results.AppendError(this, rootNode, message, messageVerbose, verbose: AnalyzerResources.V3204MessageVerbose,
-				compatibilityCodes: new []{"SEC-OVERFLOW-OR-INT-UINT"});
+			results.AppendError(this, rootNode, message, messageVerbose, verboseMessageTemplate: AnalyzerResources.V3204MessageVerbose,
+				sastMetrics: new []{"SEC-OVERFLOW-OR-INT-UINT"});
 		}
 	}
 }

@@ -164,7 +164,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			if (model.TryGetSymbol(node, out IMethodSymbol method))
 			{
 				var messageVerbose = string.Format(AnalyzerResources.V3206MessageVerbose, method.Name);
-				results.AppendError(this, node.Expression, message, messageVerbose, verbose: AnalyzerResources.V3206MessageVerbose);
+				results.AppendError(this, node.Expression, message, messageVerbose, verboseMessageTemplate: AnalyzerResources.V3206MessageVerbose);
 			}
 		}
 	}

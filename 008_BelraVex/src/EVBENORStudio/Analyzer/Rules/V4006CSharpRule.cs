@@ -91,7 +91,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			var messageVerbose = string.Format(AnalyzerResources.V4006MessageVerbose, @event.ComplexValNode.GetNormalizedText());
 			
-			results.AppendError(this, sites, AnalyzerResources.V4006Message, messageVerbose, level, verbose: AnalyzerResources.V4006MessageVerbose);
+			results.AppendError(this, sites, AnalyzerResources.V4006Message, messageVerbose, level, verboseMessageTemplate: AnalyzerResources.V4006MessageVerbose);
 		}
 	}
 }

@@ -66,7 +66,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         this,
                         node,
                         AnalyzerResources.V5617MessageNegativeValue, message, 1,
-                        verboseMessage: AnalyzerResources.V5617MessageNegativeValueVerbose);
+                        verboseMessageTemplate: AnalyzerResources.V5617MessageNegativeValueVerbose);
                 }
                 else if (value.GetMaxBound() > MaxExpirationTimeBound)
                 {
@@ -76,7 +76,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         this,
                         node,
                         AnalyzerResources.V5617MessageLargeValue, message, 2,
-                        verboseMessage: AnalyzerResources.V5617MessageLargeValueVerbose);
+                        verboseMessageTemplate: AnalyzerResources.V5617MessageLargeValueVerbose);
                 }
             }
             else if (model.TryGetSymbol<IPropertySymbol>(node.Left, out var symbol))

@@ -33,7 +33,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             if (ApplyRuleV3029(model, node, ref line1, ref line2))
             {
-                results.AppendError(this, new List<int> { line1, line2 }, errorMessage: AnalyzerResources.V3029Message, errorVerboseMessage: string.Format(AnalyzerResources.V3029VerboseMessage, line1, line2));
+                results.AppendError(this, new List<int> { line1, line2 }, message: AnalyzerResources.V3029Message, verboseMessage: string.Format(AnalyzerResources.V3029VerboseMessage, line1, line2));
             }
         }
 

@@ -90,9 +90,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 results.AppendError(
                     ruleInfo: this,
-                    sourceLines: lines,
-                    warningMessage: string.Format(AnalyzerResources.V3048Message),
-                    warningVerboseMessage: string.Format(AnalyzerResources.V3048VerboseMessage, propertyGroup.Key, node.Identifier.ToString())
+                    lines: lines,
+                    message: string.Format(AnalyzerResources.V3048Message),
+                    verboseMessage: string.Format(AnalyzerResources.V3048VerboseMessage, propertyGroup.Key, node.Identifier.ToString())
                 );
             }
         }

@@ -157,8 +157,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(
                 ruleInfo: this,
                 node,
-                warningMessage: string.Format(message, statement),
-                warningVerboseMessage: string.Format(verboseMessage, node.GetNormalizedText(), statement)
+                message: string.Format(message, statement),
+                verboseMessage: string.Format(verboseMessage, node.GetNormalizedText(), statement)
             );
         }
     }

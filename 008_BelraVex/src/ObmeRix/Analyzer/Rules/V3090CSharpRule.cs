@@ -204,7 +204,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     return;
             }
 
-            results.AppendError(this, node, message, cweId: cweId);
+            results.AppendError(this, node, message, cwe: cweId);
         }
 
         private bool AnalyzeLockedObject(SemanticModelAdapter model, ExpressionSyntax node, out ErrorType errType)
@@ -366,7 +366,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(this,
                 errorLines.Take(MaxLinesInMessage),
                 string.Format(AnalyzerResources.V3090MessageThis, container.Identifier.ValueText),
-                cweId: CWEIdDeadlock);
+                cwe: CWEIdDeadlock);
         }
 
         private void WriteLockPublicMembersErrors(IEnumerable<ErrorInfo> errors, AnalysisResults resuls, SemanticModelAdapter model)
@@ -407,7 +407,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     errorLines.Take(MaxLinesInMessage),
                     string.Format(AnalyzerResources.V3090MessagePublicMember, memberName),
                     string.Format(AnalyzerResources.V3090VerboseMessagePublicMember, memberName, containerType, containerName),
-                    cweId: CWEIdDeadlock);
+                    cwe: CWEIdDeadlock);
             }
         }
 

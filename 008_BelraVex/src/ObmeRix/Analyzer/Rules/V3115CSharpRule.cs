@@ -53,7 +53,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				var msg = string.Format(AnalyzerResources.V3115Message2, data.Description);
 				results.AppendError(
 					this,
-					locations: data.NullTargets.Select(x => x.GetLineNumber()),
+					lines: data.NullTargets.Select(x => x.GetLineNumber()),
 					message: msg);
 			}
 
@@ -62,9 +62,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				var msg = string.Format(AnalyzerResources.V3115Message1, data.Description);
 				results.AppendError(
 					this,
-					locations: data.ThrowTargets.Select(x => x.GetLineNumber()),
+					lines: data.ThrowTargets.Select(x => x.GetLineNumber()),
 					message: msg,
-					priority: 3);
+					level: 3);
 			}
 		}
 

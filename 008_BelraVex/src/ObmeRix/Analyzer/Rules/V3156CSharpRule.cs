@@ -260,7 +260,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			if (!NodeWasAppend(model, argument))
 			{
-				results.AppendError(this, argument, message, messageVerbose, warningLevel, messageVerboseFormat: AnalyzerResources.V3156MessageVerbose);
+				results.AppendError(this, argument, message, messageVerbose, warningLevel, verboseMessageTemplate: AnalyzerResources.V3156MessageVerbose);
 				_argumentsThatWereAppend.Add(argument);
 			}
 		}
@@ -295,7 +295,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			if (!NodeWasAppend(model, argument))
 			{
-				results.AppendError(this, location, message, messageVerbose, messageVerboseFormat: AnalyzerResources.V3156MessageInterProceduralVerbose);
+				results.AppendError(this, location, message, messageVerbose, verboseMessageTemplate: AnalyzerResources.V3156MessageInterProceduralVerbose);
 				_argumentsThatWereAppend.Add(argument);
 			}
 		}

@@ -70,7 +70,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 					node,
 					AnalyzerResources.V3160Message,
 					string.Format(AnalyzerResources.V3160MessageVerbose, GetTypeNameWithContainingNamespace(rightEnumType), GetTypeNameWithContainingNamespace(leftEnumType)),
-					messageKeyEx: AnalyzerResources.V3160MessageVerbose);
+					verboseMessageTemplate: AnalyzerResources.V3160MessageVerbose);
 			}
 		}
 

@@ -88,7 +88,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 					messageInfo.message,
 					messageInfo.verboseMessage,
 					level,
-					verboseMessageFormat: messageInfo.verboseMessageFormat);
+					verboseMessageTemplate: messageInfo.verboseMessageFormat);
 			}
 		}
 

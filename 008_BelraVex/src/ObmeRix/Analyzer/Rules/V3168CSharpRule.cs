@@ -47,11 +47,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 // The argument number picks the message variant: 1 for a definite null, 2 for a
                 // possible null.
                 results.AppendError(ruleInfo: this,
-                                    syntaxNode: awaitNode,
+                                    node: awaitNode,
                                     message: message.message,
                                     verboseMessage: message.verboseMessage,
-                                    argumentNumber: state == NullState.Null ? 1u : 2u,
-                                    verboseMessageFormat: message.verboseMessageFormat);
+                                    level: state == NullState.Null ? 1u : 2u,
+                                    verboseMessageTemplate: message.verboseMessageFormat);
             }
         }
 
@@ -208,11 +208,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // Two positions: the argument at the call site, then the awaiting site inside the
             // callee.
             results.AppendError(ruleInfo: this,
-                                sitePositions: new[] { argument.GetPosition(), annotationSitePosition },
+                                positions: new[] { argument.GetPosition(), annotationSitePosition },
                                 message: messageInfo.message,
                                 verboseMessage: messageInfo.verboseMessage,
-                                argumentNumber: nullState == NullState.Null ? 1u : 2u, // first AnalysisLocation is a location of an argument expression, not Null/PotentialNull one
-                                verboseMessageFormat: messageInfo.verboseMessageFormat);
+                                level: nullState == NullState.Null ? 1u : 2u, // first AnalysisLocation is a location of an argument expression, not Null/PotentialNull one
+                                verboseMessageTemplate: messageInfo.verboseMessageFormat);
         }
 
         private MessageInfo CreateMessageInfo(ExpressionSyntax awaitedExpression, ISymbol awaitedExpressionSymbol)

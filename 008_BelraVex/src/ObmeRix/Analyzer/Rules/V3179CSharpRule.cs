@@ -78,8 +78,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(this, node,
                     message,
                     verboseMessage,
-                    certaintyLevel: level,
-                    verboseMessageId: AnalyzerResources.V3179MessageVerbose);
+                    level: level,
+                    verboseMessageTemplate: AnalyzerResources.V3179MessageVerbose);
                 // Recording the receiver stops every later call on the same collection in this
                 // method from being reported again.
                 TargetNodes.Add(caller);
@@ -195,8 +195,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                             string.Format(AnalyzerResources.V3179MessageInterproceduralProperty, methodName),
                             string.Format(AnalyzerResources.V3179MessageInterproceduralPropertyVerbose,
                                 methodName, argument.GetNormalizedText()),
-                            certaintyLevel: level,
-                            verboseMessageId: AnalyzerResources.V3179MessageInterproceduralPropertyVerbose);
+                            level: level,
+                            verboseMessageTemplate: AnalyzerResources.V3179MessageInterproceduralPropertyVerbose);
                     }
                     else
                     {
@@ -206,8 +206,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                             string.Format(AnalyzerResources.V3179MessageInterproceduralVerbose, methodName,
                                 methodKindStr,
                                 SyntaxNodeUtils.GetIndexNumberAsString((int)numberOfArgument), argument.GetNormalizedText()),
-                            certaintyLevel: level,
-                            verboseMessageId: AnalyzerResources.V3179MessageInterproceduralVerbose);
+                            level: level,
+                            verboseMessageTemplate: AnalyzerResources.V3179MessageInterproceduralVerbose);
                     }
 
                     TargetNodes.Add(argument);

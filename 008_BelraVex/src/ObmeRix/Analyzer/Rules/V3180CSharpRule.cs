@@ -58,7 +58,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(this, node,
                 AnalyzerResources.V3180Message,
                 string.Format(AnalyzerResources.V3180MessageVerbose, arg.GetNormalizedText()),
-                verboseMessageId: AnalyzerResources.V3180MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3180MessageVerbose);
         }
 
         private bool IsEqualToZero(IntegerVirtualValue val)

@@ -125,7 +125,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node.Left,
                     string.Format(AnalyzerResources.V3181Message, "left"),
                     string.Format(AnalyzerResources.V3181MessageVerbose, node.Left.GetNormalizedText()),
-                    verboseMessageArgumentKey: AnalyzerResources.V3181MessageVerbose
+                    verboseMessageTemplate: AnalyzerResources.V3181MessageVerbose
                 );
                 // The whole node is stored, not the operand, so any enclosing '&' that contains
                 // this node is skipped.
@@ -143,7 +143,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node.Right,
                     string.Format(AnalyzerResources.V3181Message, "right"),
                     string.Format(AnalyzerResources.V3181MessageVerbose, node.Right.GetNormalizedText()),
-                    verboseMessageArgumentKey: AnalyzerResources.V3181MessageVerbose
+                    verboseMessageTemplate: AnalyzerResources.V3181MessageVerbose
                 );
                 _alreadyProcessedNodes.Add(node);
                 return;
@@ -183,7 +183,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node.Left,
                     AnalyzerResources.V3181MessageAssertionLeft,
                     string.Format(AnalyzerResources.V3181MessageVerboseAssertionLeft, node.Left.GetNormalizedText()),
-                    verboseMessageArgumentKey: AnalyzerResources.V3181MessageVerboseAssertionLeft
+                    verboseMessageTemplate: AnalyzerResources.V3181MessageVerboseAssertionLeft
                 );
             }
             if (rightIsZero && !(node.Right.SkipParenthesize() is BinaryExpressionSyntax))
@@ -199,7 +199,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node.Right,
                     AnalyzerResources.V3181MessageAssertionRight,
                     string.Format(AnalyzerResources.V3181MessageVerboseAssertionRight, node.Left.GetNormalizedText(), node.Right.GetNormalizedText()),
-                    verboseMessageArgumentKey: AnalyzerResources.V3181MessageVerboseAssertionRight
+                    verboseMessageTemplate: AnalyzerResources.V3181MessageVerboseAssertionRight
                 );
             }
         }

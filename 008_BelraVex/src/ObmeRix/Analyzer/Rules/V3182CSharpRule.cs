@@ -104,7 +104,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node: node,
                     message: AnalyzerResources.V3182Message,
                     verboseMessage: string.Format(AnalyzerResources.V3182MessageVerbose, node.GetNormalizedText()),
-                    verboseMessageFormat: AnalyzerResources.V3182MessageVerbose
+                    verboseMessageTemplate: AnalyzerResources.V3182MessageVerbose
                 );
                 _alreadyProcessedNodes.Add(node);
             }

@@ -29,7 +29,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (NeedAppendError(node.Statement))
             {
                 results.AppendError(this,
-                    statementsToHighLight: new List<SyntaxNode>()
+                    nodes: new List<SyntaxNode>()
                     {
                         node.Statement,
                         node

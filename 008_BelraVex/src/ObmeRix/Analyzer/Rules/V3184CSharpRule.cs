@@ -174,8 +174,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 node,
                 message,
                 messageVerbose,
-                dopOptionalMessage: AnalyzerResources.V3184MessageVerbose,
-                tags: new[] { "SEC-BUF-OVERFLOW" });
+                verboseMessageTemplate: AnalyzerResources.V3184MessageVerbose,
+                sastMetrics: new[] { "SEC-BUF-OVERFLOW" });
         }
 
         private string GetExceptionConditionAsString(
@@ -413,8 +413,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     allPositions,
                     message,
                     messageVerbose,
-                    dopOptionalMessage: dopMessageVerbose,
-                    tags: new[] { "SEC-BUF-OVERFLOW" });
+                    verboseMessageTemplate: dopMessageVerbose,
+                    sastMetrics: new[] { "SEC-BUF-OVERFLOW" });
             }
         }
 

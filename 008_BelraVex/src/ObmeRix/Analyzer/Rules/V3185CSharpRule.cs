@@ -143,7 +143,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     message,
                     verboseMessage,
                     level: _level,
-                    verboseMessageArgumentKey: AnalyzerResources.V3185MessageVerbose
+                    verboseMessageTemplate: AnalyzerResources.V3185MessageVerbose
                 );
         }
 

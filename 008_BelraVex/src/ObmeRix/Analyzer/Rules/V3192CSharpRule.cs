@@ -100,7 +100,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                 ruleInfo: this,
                                 positions: sourcePositionList,
                                 message: string.Format(AnalyzerResources.V3192Message, memberType),
-                                messageVerbose: string.Format(AnalyzerResources.V3192MessageVerbose, missingMember, memberType),
+                                verboseMessage: string.Format(AnalyzerResources.V3192MessageVerbose, missingMember, memberType),
                                 null,
                                 null,
                                 AnalyzerResources.V3192MessageVerbose);

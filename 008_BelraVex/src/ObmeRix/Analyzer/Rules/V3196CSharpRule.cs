@@ -110,7 +110,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     }.Concat(parametersWithSimilarIdentifier[parameter].OrderBy(n => n.SpanStart).Take(3)),
                         string.Format(AnalyzerResources.V3196Message)!,
                         string.Format(AnalyzerResources.V3196MessageVerbose, parameter.Identifier.Text)!,
-                        messageEn: AnalyzerResources.V3196MessageVerbose);
+                        verboseMessageTemplate: AnalyzerResources.V3196MessageVerbose);
                 }
             }
         }

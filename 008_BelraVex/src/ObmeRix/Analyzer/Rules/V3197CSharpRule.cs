@@ -121,7 +121,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				if (curType == "")
 					return;
 				results.AppendError(this, reportNode, AnalyzerResources.V3197Message,
-					string.Format(AnalyzerResources.V3197MessageVerbose, targetType, curType), verboseMessage: AnalyzerResources.V3197MessageVerbose);
+					string.Format(AnalyzerResources.V3197MessageVerbose, targetType, curType), verboseMessageTemplate: AnalyzerResources.V3197MessageVerbose);
 			}
 		}
 

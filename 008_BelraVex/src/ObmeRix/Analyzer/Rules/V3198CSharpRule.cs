@@ -135,7 +135,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 string.Format(AnalyzerResources.V3198MessageVerbose,
                 leftNode.GetNormalizedText(),
                 assignedValue),
-                verbose: AnalyzerResources.V3198MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3198MessageVerbose);
         }
 
         public void VisitMethodDeclaration(

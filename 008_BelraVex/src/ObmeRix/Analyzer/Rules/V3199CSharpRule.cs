@@ -119,8 +119,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         node,
                         AnalyzerResources.V3199Message,
                         message,
-                        messageVerbose: AnalyzerResources.V3199MessageVerbose,
-                        primaryCWEID: GetCWEId(collection));
+                        verboseMessageTemplate: AnalyzerResources.V3199MessageVerbose,
+                        cwe: GetCWEId(collection));
             }
         }
 

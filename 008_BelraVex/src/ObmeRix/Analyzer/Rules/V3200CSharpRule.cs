@@ -85,8 +85,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     string.Format(AnalyzerResources.V3200MessageVerbose
                         , binaryExpr.GetNormalizedText()
                         , typeSymbol.Name),
-                    messageVerbose: AnalyzerResources.V3200MessageVerbose,
-                    additionalInfo: new []{ "SEC-OVERFLOW-OR-INT-UINT" });
+                    verboseMessageTemplate: AnalyzerResources.V3200MessageVerbose,
+                    sastMetrics: new []{ "SEC-OVERFLOW-OR-INT-UINT" });
             }
         }
 

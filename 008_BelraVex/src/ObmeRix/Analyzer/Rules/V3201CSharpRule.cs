@@ -315,7 +315,7 @@ public class V3201CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionR
 			var messageVerb = string.Format(AnalyzerResources.V3201MessageVerbose, method.Name);
 			var expressionSyntax = ((node.Expression as MemberAccessExpressionSyntax)?.Name
 				?? ((node.Expression as MemberBindingExpressionSyntax)?.Name ?? node.Expression));
-			results.AppendError(this, expressionSyntax, message, messageVerb, verbose: AnalyzerResources.V3201MessageVerbose);
+			results.AppendError(this, expressionSyntax, message, messageVerb, verboseMessageTemplate: AnalyzerResources.V3201MessageVerbose);
 		}
 	}
 

@@ -107,7 +107,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             }
             
             results.AppendError(this, targetCollection, AnalyzerResources.V3202Message, message, level,
-                additionalMessage: AnalyzerResources.V3202MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3202MessageVerbose);
         }
 
         public List<SyntaxNode> GetTargetArmCollection(

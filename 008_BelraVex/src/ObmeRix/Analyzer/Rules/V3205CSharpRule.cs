@@ -73,8 +73,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 ruleInfo: this,
                 node: node,
                 message: fullMessage,
-                messageEn: shortMessage,
-                resourceId: AnalyzerResources.V3205Message
+                verboseMessage: shortMessage,
+                verboseMessageTemplate: AnalyzerResources.V3205Message
             );
         }
     }

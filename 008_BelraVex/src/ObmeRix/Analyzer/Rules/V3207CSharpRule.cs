@@ -39,7 +39,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     string.Format(AnalyzerResources.V3207MessageVerbose,
                         left.GetNormalizedText(),
                         right.GetNormalizedText()),
-                    additionalMessage: AnalyzerResources.V3207MessageVerbose);
+                    verboseMessageTemplate: AnalyzerResources.V3207MessageVerbose);
             }
         }
 

@@ -111,7 +111,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			}
 			
 			results.AppendError(this, node, string.Format(AnalyzerResources.V3211Message, operatorForMessage),
-				levelNumber: Level);
+				level: Level);
 		}
 		
 		private bool IsValueNullOrUnknown(SemanticModelAdapter model, VisitInfo visitInfo, ExpressionSyntax expression)

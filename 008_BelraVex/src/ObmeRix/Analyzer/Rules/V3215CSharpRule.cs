@@ -68,7 +68,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                     string.Format(AnalyzerResources.V3215MessageVerbose,
                                                                           literalNode.Token.ValueText,
                                                                           methodSym.Name),
-                                    confidence, verboseMessage: AnalyzerResources.V3215MessageVerbose);
+                                    confidence, verboseMessageTemplate: AnalyzerResources.V3215MessageVerbose);
                     }
                 }
             }

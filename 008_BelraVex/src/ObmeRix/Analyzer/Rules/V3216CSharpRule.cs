@@ -293,7 +293,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 checkNode,
                 message,
                 verboseMessage,
-                verboseMessageId: AnalyzerResources.V3216MessageVerbose
+                verboseMessageTemplate: AnalyzerResources.V3216MessageVerbose
                 );
 
             return;

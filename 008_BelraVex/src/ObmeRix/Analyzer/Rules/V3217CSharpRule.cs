@@ -133,7 +133,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     results.AppendError(
                         ruleInfo: this,
                         node: node,
-                        defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                        message: string.Format(AnalyzerResources.V3217Message, overflowType),
                         verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                         level: 3,
                                         verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
@@ -202,7 +202,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                                 cwe: cwe,
@@ -378,7 +378,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217MessageTaint, overflowTypeForMessage),
+                    message: string.Format(AnalyzerResources.V3217MessageTaint, overflowTypeForMessage),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageTaintVerbose, overflowTypeForMessage, node.GetNormalizedText(), taintedNode.GetNormalizedText()),
                                 level: _taintErrorLevel,
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageTaintVerbose,
@@ -416,7 +416,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                                 cwe: cwe,
@@ -439,7 +439,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 level: 3,
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
@@ -478,7 +478,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                                         cwe: cwe,

@@ -100,7 +100,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(this, objectCreation, AnalyzerResources.V3222Message,
                 string.Format(AnalyzerResources.V3222MessageVerbose,
                     model.GetTypeSymbol(objectCreation)?.Name,
-                    model.GetTypeSymbol(mainObject)?.Name), secondaryType: AnalyzerResources.V3222MessageVerbose, secondaryCodes: new[] { "SEC-LEAKS" });
+                    model.GetTypeSymbol(mainObject)?.Name), verboseMessageTemplate: AnalyzerResources.V3222MessageVerbose, sastMetrics: new[] { "SEC-LEAKS" });
         }
     }
 }

@@ -212,7 +212,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 results.AppendError(this, secondaryNodesForWarning, AnalyzerResources.V3223Message,
                     string.Format(AnalyzerResources.V3223MessageVerbose, firstNodesForWarning.GetNormalizedText()),
-                    level, cweId: default, AnalyzerResources.V3223MessageVerbose,
+                    level, cwe: default, AnalyzerResources.V3223MessageVerbose,
                     new[] { "SEC-SYNCHRONIZATION" });
             }
 

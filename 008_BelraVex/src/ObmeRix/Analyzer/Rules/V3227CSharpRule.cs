@@ -115,7 +115,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     || (node.Left is BinaryExpressionSyntax expr_ && model.GetConstantValue(expr_).HasValue))
                     _level = 2;
                 results.AppendError(this, node, AnalyzerResources.V3227Message,
-                    string.Format(AnalyzerResources.V3227MessageVerbose, operatorOtherExpression.Text, node.OperatorToken.Text), suggestionMessage: AnalyzerResources.V3227MessageVerbose);
+                    string.Format(AnalyzerResources.V3227MessageVerbose, operatorOtherExpression.Text, node.OperatorToken.Text), verboseMessageTemplate: AnalyzerResources.V3227MessageVerbose);
             }
         }
 

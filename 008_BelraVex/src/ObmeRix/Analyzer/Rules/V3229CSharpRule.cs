@@ -297,7 +297,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			}
 			string message = string.Format(AnalyzerResources.V3229Message, declarationOfV3124Verbose);
 			string rawMessage = string.Format(AnalyzerResources.V3229MessageVerbose, caller.GetNormalizedText(), declarationOfV3124Verbose);
-			results.AppendError(this, locations, message, rawMessage, level, rawMessageEn: AnalyzerResources.V3229MessageVerbose);
+			results.AppendError(this, locations, message, rawMessage, level, verboseMessageTemplate: AnalyzerResources.V3229MessageVerbose);
 		}
 
 		/// <summary>

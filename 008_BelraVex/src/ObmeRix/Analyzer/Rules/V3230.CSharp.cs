@@ -96,7 +96,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                 originExpr, 
                                 AnalyzerResources.V3230Message, 
                                 verboseMessage,
-                                verboseMessage: AnalyzerResources.V3230MessageVerbose);
+                                verboseMessageTemplate: AnalyzerResources.V3230MessageVerbose);
         }
 
         private static bool IsTypeEquals(

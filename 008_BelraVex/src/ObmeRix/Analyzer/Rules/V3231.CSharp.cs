@@ -81,7 +81,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                     AnalyzerResources.V3231Message,
                                     string.Format(AnalyzerResources.V3231MessageVerbose,
                                                   methodSymbol.Name),
-                                    verboseMessage: AnalyzerResources.V3231MessageVerbose);
+                                    verboseMessageTemplate: AnalyzerResources.V3231MessageVerbose);
             }
             else if (node.ExpressionBody?.DescendantNodes().OfType<ThrowExpressionSyntax>().Any() == true)
             {
@@ -90,7 +90,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                     AnalyzerResources.V3231Message,
                                     string.Format(AnalyzerResources.V3231MessageVerbose,
                                                   methodSymbol.Name),
-                                    verboseMessage: AnalyzerResources.V3231MessageVerbose);
+                                    verboseMessageTemplate: AnalyzerResources.V3231MessageVerbose);
             }
         }
 

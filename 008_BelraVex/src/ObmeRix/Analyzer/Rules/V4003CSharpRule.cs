@@ -181,7 +181,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                             string.Format(AnalyzerResources.V4003MessageInterprocedural, item.InterprocNodeKindAsString),
                                             string.Format(AnalyzerResources.V4003MessageInterproceduralVerbose, item.InterprocNodeName, item.InterprocNodeKindAsString),
                                             Level,
-                                            verboseMessage: AnalyzerResources.V4003MessageInterproceduralVerbose);
+                                            verboseMessageTemplate: AnalyzerResources.V4003MessageInterproceduralVerbose);
                     }
                 }
             }
@@ -202,7 +202,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                               string.Join(", ", variables.Select(s => $"'{s}'")),
                               variables.Count == 1 ? "variable" : "variables"),
                 Level,
-                verboseMessage: AnalyzerResources.V4003MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V4003MessageVerbose);
         }
 
         private IEnumerable<ISymbol> GetCapturedSymbols(SemanticModelAdapter model, SyntaxNode site)

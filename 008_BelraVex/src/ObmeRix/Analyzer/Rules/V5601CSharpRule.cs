@@ -485,6 +485,6 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                 string.Format(AnalyzerResources.V5601MessageVerbose,
                                               literalValue),
                                 level ?? Level,
-                                messageVerbose: AnalyzerResources.V5601MessageVerbose);
+                                verboseMessageTemplate: AnalyzerResources.V5601MessageVerbose);
     }
 }

@@ -76,11 +76,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (IsUnrecommendedType(model, objectType, out var unrecommendedTypeInfo))
             {
                 results.AppendError(ruleInfo: this,
-                                    syntaxNode: node,
+                                    node: node,
                                     message: unrecommendedTypeInfo.ErrorMessage,
                                     verboseMessage: "",
-                                    CWEId: unrecommendedTypeInfo.CWE,
-                                    verboseMessageFormat: "");
+                                    cwe: unrecommendedTypeInfo.CWE,
+                                    verboseMessageTemplate: "");
             }
         }
 
@@ -101,11 +101,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 IsUnrecommendedType(model, methodInvocationSymbol.ContainingType, out var unrecommendedTypeInfo))
             {
                 results.AppendError(ruleInfo: this,
-                                    syntaxNode: node,
+                                    node: node,
                                     message: unrecommendedTypeInfo.ErrorMessage,
                                     verboseMessage: "",
-                                    CWEId: unrecommendedTypeInfo.CWE,
-                                    verboseMessageFormat: "");
+                                    cwe: unrecommendedTypeInfo.CWE,
+                                    verboseMessageTemplate: "");
             }
         }
 

@@ -83,8 +83,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 verboseMessage: messageInfo.VerboseMessage,
                 level: level,
                 cwe: cwe,
-                verboseMessageFormat: messageInfo.VerboseMessageFormat,
-                tags: new[] { "SEC-TAINT" });
+                verboseMessageTemplate: messageInfo.VerboseMessageFormat,
+                sastMetrics: new[] { "SEC-TAINT" });
 
         protected override MessageInfo CreateBasicMessageInfo(string infectorStr, uint cweId)
             => new MessageInfo(

@@ -115,7 +115,7 @@ namespace BelraVex.ObmeRix.Rules.Base {
           // so messages list them in source order.
           CreateMessages(model, significantEventsGroup.OrderBy(ev => ev.Site.Span).ToList(), out var defaultMessage, out var verboseMessage, out var verbMsgFormatString);
           results.AppendError(GetRuleInfo(), significantEventsSites, defaultMessage, verboseMessage,
-            currentLevel: level, verbMsgFormatString: verbMsgFormatString);
+            level: level, verboseMessageTemplate: verbMsgFormatString);
           _warningsNumber++;
         }
       }
@@ -164,7 +164,7 @@ namespace BelraVex.ObmeRix.Rules.Base {
 
             CreateInterproceduralMessages(model, sortedRuleIssues.ToList(), nodeEvents, out var defaultMessage, out var verboseMessage, out var verbMsgFormatString);
             results.AppendError(GetRuleInfo(), list, defaultMessage, verboseMessage,
-              currentLevel: level, verbMsgFormatString: verbMsgFormatString);
+              level: level, verboseMessageTemplate: verbMsgFormatString);
             _warningsNumber++;
           }
         }
