@@ -10,24 +10,11 @@ using System.Resources;
 using System.Text;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.CommonTypes.Enums;
-using BelraVex.ObmeRix.CommonTypes.Enums.Settings;
-using BelraVex.ObmeRix.CommonTypes.LicenseProviders;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.Logging;
-using BelraVex.ObmeRix.ProcessingEngine;
-using BelraVex.ObmeRix.ProcessingEngine.ProcessingQueue;
-using BelraVex.ObmeRix.ProcessingEngine.Versions;
 using BelraVex.ObmeRix.Suppression;
-using BelraVex.ObmeRix.Suppression.CommentMessageBase;
-using BelraVex.ObmeRix.SupportClasses;
 using BelraVex.ObmeRix.UI.CheckableMessageBox;
-using BelraVex.ObmeRix.UI.DynamicErrorList.Testing;
-using BelraVex.ObmeRix.UI.FalseAlarms;
-using BelraVex.ObmeRix.UI.Settings;
-using BelraVex.ObmeRix.UI.Settings.SettingsUserControls;
-using PvsReportsLibrary.AnalyzerReport.Enums;
-using AnalyzerType = PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
+using AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
 using Timer = System.Windows.Forms.Timer;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList
@@ -289,7 +276,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             var ei = new ErrorInfo();
             ei.ErrorCode = string.Empty;
             ei.Message = message;
-            ei.AnalyzerType = PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
+            ei.AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
             ei.Level = 1;
             ei.ProjectNames = new SortedSet<string>();
             ei.FileName = string.Empty;

@@ -10,8 +10,11 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 	using System.Windows.Forms;
 	using Plog;
 	using CommonTypes;
-	using PvsReportsLibrary.AnalyzerReport.Enums;
+	using EvbenorReportsLibrary.AnalyzerReport.Enums;
+<<<<<<< HEAD
 	using PresentationLayer;
+=======
+>>>>>>> reportwindow
 
 	public partial class DynamicErrorListControl : UserControl
 	{
