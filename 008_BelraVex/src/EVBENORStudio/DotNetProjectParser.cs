@@ -20,7 +20,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Project = Microsoft.CodeAnalysis.Project;
 using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
 using BelraVex.ObmeRix.Cpp.Helpers;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Newtonsoft.Json;
 using BelraVex.CompileCheckWrapper;
 using BelraVex.ObmeRix.Analyzer.Core;

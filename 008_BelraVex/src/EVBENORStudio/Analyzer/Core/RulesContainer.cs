@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Core {
 	/// <summary>
 	/// Groups rule constructors by each rule interface and builds, per configuration, a container

@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3014CSharpRule : ISingleErrorCodeRule, IVisitForStatementRule

@@ -7,7 +7,6 @@ using Microsoft.CodeAnalysis.CSharp;
 using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

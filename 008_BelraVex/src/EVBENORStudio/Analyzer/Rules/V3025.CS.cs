@@ -15,7 +15,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

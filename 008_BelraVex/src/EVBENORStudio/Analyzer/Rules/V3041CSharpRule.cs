@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3041CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule

@@ -16,7 +16,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Numerics;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

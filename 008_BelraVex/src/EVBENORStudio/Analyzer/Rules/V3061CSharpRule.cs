@@ -11,7 +11,6 @@ using System.Linq;
 using Microsoft.CodeAnalysis.CSharp;
 using System;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3061CSharpRule : ISingleErrorCodeRule,

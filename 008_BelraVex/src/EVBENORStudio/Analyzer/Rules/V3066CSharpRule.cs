@@ -11,7 +11,6 @@ using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Extension;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3066CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule,
 		IVisitObjectCreationExpressionRule, IVisitBlockRule, IDisableableRule {

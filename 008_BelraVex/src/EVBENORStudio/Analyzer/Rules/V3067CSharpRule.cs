@@ -10,7 +10,6 @@ using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Extension;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3067CSharpRule : ISingleErrorCodeRule, IVisitIfStatementRule {
 		public AnalyzerType AnalyzerType { get; } = AnalyzerType.General;

@@ -7,7 +7,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using Microsoft.CodeAnalysis;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3076CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule

@@ -13,7 +13,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Standalone;
 using BelraVex.ObmeRix.Standalone.Core;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using String = System.String;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

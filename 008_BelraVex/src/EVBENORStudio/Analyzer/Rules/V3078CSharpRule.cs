@@ -11,7 +11,6 @@ using System.Linq;
 using BelraVex.ObmeRix.Analyzer.Resources;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

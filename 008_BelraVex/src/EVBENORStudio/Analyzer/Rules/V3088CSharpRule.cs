@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Options.Attributes;
 using BelraVex.ObmeRix.Options.Rules;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [CSharpRuleName(errorCode)]

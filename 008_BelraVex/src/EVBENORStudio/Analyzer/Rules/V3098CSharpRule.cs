@@ -11,7 +11,6 @@ using BelraVex.ObmeRix.Analyzer.Misc;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
   public class V3098CSharpRule : ISingleErrorCodeRule, IVisitDoStatementRule

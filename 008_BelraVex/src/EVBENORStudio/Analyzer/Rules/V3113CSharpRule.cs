@@ -11,7 +11,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3113CSharpRule : ISingleErrorCodeRule, IVisitForStatementRule {
 		public const string errorCode = "V3113";

@@ -12,7 +12,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Core.Utils;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
     public class V3122CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule, IVisitInvocationExpressionRule {
         public AnalyzerType AnalyzerType => AnalyzerType.General;

@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Resources;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3131CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule, IVisitCastExpressionRule

@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3144CSharpRule : ISingleErrorCodeRule, IVisitCompilationUnitRule

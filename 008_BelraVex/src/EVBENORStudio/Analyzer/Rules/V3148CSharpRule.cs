@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using System.Threading;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3148CSharpRule : ISingleErrorCodeRule, IVisitCastExpressionRule, IVisitInvocationExpressionRule, IVisitObjectCreationExpressionRule, IVisitAssignmentExpressionRule

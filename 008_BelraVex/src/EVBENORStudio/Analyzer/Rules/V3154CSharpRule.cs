@@ -12,7 +12,6 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Threading;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [SuppressMessage("StyleCop.CSharp.ReadabilityRules", "SA1015:ClosingGenericBracketsMustBeSpacedCorrectly", Justification = "<Pending>")]

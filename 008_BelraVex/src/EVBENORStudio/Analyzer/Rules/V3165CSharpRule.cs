@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3165CSharpRule :

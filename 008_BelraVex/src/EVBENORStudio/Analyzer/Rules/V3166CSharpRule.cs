@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3166CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule

@@ -13,7 +13,6 @@ using BelraVex.ObmeRix.Analyzer.Resources;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3167CSharpRule : ISingleErrorCodeRule, IVisitMethodDeclarationRule, IVisitLocalFunctionStatementRule

@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3169CSharpRule : ISingleErrorCodeRule, IVisitReturnStatementRule, IVisitMethodDeclarationRule, IVisitAccessorDeclarationRule, IVisitLocalFunctionStatementRule, IVisitAnonymousMethodExpressionRule, IVisitParenthesizedLambdaExpressionRule, IVisitSimpleLambdaExpressionRule

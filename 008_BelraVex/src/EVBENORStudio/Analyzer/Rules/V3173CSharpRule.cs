@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <remarks>Diagnostic message example: <para>V3173. The expression of the form 'a = b = c' is suspicious. Its behavior in C# differs from its behavior in C/C++.</para></remarks>

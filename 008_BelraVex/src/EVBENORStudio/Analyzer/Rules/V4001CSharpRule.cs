@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using System.Linq;
 using System.Collections.Generic;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     [DisableRule]

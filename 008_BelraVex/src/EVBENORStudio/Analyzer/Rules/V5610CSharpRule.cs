@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public sealed class V5610CSharpRule :

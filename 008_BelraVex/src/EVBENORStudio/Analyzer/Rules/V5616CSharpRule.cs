@@ -16,7 +16,6 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Rules.Base;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V5616CSharpRule : TaintRuleBase, ISingleErrorCodeRule, ISASTRuleInfo

@@ -13,7 +13,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using VariableAnnotation = BelraVex.ObmeRix.Core.VirtualValues.VariableAnnotation<BelraVex.ObmeRix.Core.VirtualValues.UtilizationEventType>;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Rules.Base;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

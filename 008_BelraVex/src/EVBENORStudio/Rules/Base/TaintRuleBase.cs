@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Rules.Base
 {
 	/// <summary>

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using Microsoft.Build.Evaluation;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Core
 {
     /// <summary>

@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using System.Collections.Generic;
 using System.Linq;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     using CommonTypes;

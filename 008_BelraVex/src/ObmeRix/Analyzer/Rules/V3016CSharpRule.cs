@@ -1,4 +1,3 @@
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	using System.Collections.Generic;

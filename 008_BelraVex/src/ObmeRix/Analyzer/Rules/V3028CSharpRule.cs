@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using System.Collections.Generic;
 using System.Linq;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Rules.Helpers;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     using System;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System;
 using Microsoft.CodeAnalysis.CSharp;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3059CSharpRule : ISingleErrorCodeRule, IVisitBinaryExpressionRule, IVisitEnumDeclarationRule, IVisitAssignmentExpressionRule

@@ -12,7 +12,6 @@ using Microsoft.CodeAnalysis;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using System;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
     public class V3083CSharpRule : EventCSharpRuleBase, IAliasedRule, IVisitInvocationExpressionRule,
         IVisitClassDeclarationRule, IVisitStructDeclarationRule {

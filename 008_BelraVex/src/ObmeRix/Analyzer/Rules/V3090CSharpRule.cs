@@ -12,7 +12,6 @@ using Microsoft.CodeAnalysis;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.Utils;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

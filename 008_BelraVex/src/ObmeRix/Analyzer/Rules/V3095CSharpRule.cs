@@ -14,7 +14,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SyntaxNodeExtensions = BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeExtensions;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

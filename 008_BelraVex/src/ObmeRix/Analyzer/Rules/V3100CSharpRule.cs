@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using Microsoft.CodeAnalysis;
 using System;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using CommonTypes = BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

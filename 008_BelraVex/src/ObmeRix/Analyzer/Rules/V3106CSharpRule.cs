@@ -16,7 +16,6 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Analyzer.Core.CSharp;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3106CSharpRule : ISingleErrorCodeRule,

@@ -12,7 +12,6 @@ using System.Numerics;
 using System.Threading;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/* Example:

@@ -12,7 +12,6 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Core.VirtualValues.MergeResulting;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3117CSharpRule : ISingleErrorCodeRule, IVisitConstructorDeclarationRule

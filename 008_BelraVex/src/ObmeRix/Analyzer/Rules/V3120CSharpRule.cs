@@ -16,7 +16,6 @@ using static BelraVex.ObmeRix.Analyzer.Core.Utils.TypeSymbolExtensions;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.ExpressionSyntaxExtensions;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public partial class V3120CSharpRule : ISingleErrorCodeRule,

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 

@@ -6,7 +6,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3132CSharpRule : ISingleErrorCodeRule, IVisitLiteralExpressionRule {
 		public AnalyzerType AnalyzerType => AnalyzerType.General;

@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Analyzer.Diagnostics;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3133CSharpRule : ISingleErrorCodeRule, IVisitAssignmentExpressionRule {
 		public const string errorCode = "V3133";

@@ -15,7 +15,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.ExpressionSyntaxExtensions;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -12,7 +12,6 @@ using BelraVex.ObmeRix.Analyzer.AbstractClasses;
 using BelraVex.ObmeRix.Analyzer.SemanticModelProvider;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -12,7 +12,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base.CPP;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.LinqExtensions;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3137CSharpRule : ISingleErrorCodeRule, IVisitBlockRule, IVisitLocalDeclarationStatementRule,

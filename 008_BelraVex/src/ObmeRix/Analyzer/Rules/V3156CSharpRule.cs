@@ -13,7 +13,6 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3156CSharpRule : ISingleErrorCodeRule, IRule, IRuleInfo, IVisitInvocationExpressionRule, IVisitObjectCreationExpressionRule,

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Numerics;
 using System.Threading;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>

@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using System.Collections.Generic;
 using System.Linq;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/// <summary>

@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using PVSCore = BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

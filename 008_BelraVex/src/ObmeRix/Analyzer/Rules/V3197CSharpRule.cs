@@ -5,7 +5,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Immutable;
 using System.Linq;
 

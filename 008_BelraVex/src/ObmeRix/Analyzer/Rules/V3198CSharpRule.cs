@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Core.VirtualValues;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using static BelraVex.ObmeRix.Analyzer.Core.RulesTweaker;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;

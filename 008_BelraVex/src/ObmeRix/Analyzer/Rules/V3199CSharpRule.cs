@@ -8,7 +8,6 @@ using System.Linq;
 using ObmeRix.CSharpLanguageHelper;
 
 using EvbenorReportsLibrary.AnalyzerReport.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using ObmeRix.CSharpLanguageHelper;
 
 using EvbenorReportsLibrary.AnalyzerReport.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 using BelraVex.ObmeRix.Core.VirtualValues;
 

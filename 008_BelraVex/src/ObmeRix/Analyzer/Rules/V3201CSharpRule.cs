@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.DataLibrary;
 using BelraVex.ObmeRix.Analyzer.DataLibrary.Models;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Rules.RulesUtils;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;

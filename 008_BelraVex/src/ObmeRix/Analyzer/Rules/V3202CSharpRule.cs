@@ -6,7 +6,6 @@ using System.Linq;
 using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis.Diagnostics;
 using BelraVex.ObmeRix.Analyzer.Core.Constants;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.ResourceAnalysis;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;

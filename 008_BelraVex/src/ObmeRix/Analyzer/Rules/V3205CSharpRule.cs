@@ -3,7 +3,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Generic;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;

@@ -7,7 +7,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using SemanticModelAdapter = BelraVex.ObmeRix.Analyzer.Core.SemanticModelAdapter;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
@@ -99,7 +98,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(this, objectCreation, AnalyzerResources.V3222Message,
                 string.Format(AnalyzerResources.V3222MessageVerbose,
                     model.GetTypeSymbol(objectCreation)?.Name,
-                    model.GetTypeSymbol(mainObject)?.Name), secondaryType: AnalyzerResources.V3222MessageVerbose, secondaryCodes: new[] { "SEC-LEAKS" });
+                    model.GetTypeSymbol(mainObject)?.Name), verboseMessageTemplate: AnalyzerResources.V3222MessageVerbose, sastMetrics: new[] { "SEC-LEAKS" });
         }
     }
 }

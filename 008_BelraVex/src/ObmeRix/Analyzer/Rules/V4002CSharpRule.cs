@@ -6,7 +6,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using BelraVex.ObmeRix.Rules.Base;

@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Declarations;
 using BelraVex.ObmeRix.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules

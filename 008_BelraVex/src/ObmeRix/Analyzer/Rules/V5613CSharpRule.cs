@@ -9,7 +9,6 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <inheritdoc/>

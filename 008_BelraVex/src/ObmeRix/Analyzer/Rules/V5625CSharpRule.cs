@@ -13,7 +13,6 @@ using BelraVex.ObmeRix.SCA.Common;
 using BelraVex.ObmeRix.SCA.Common.InfoTypes;
 using System.Text.RegularExpressions;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V5625CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule, IVisitObjectCreationExpressionRule, IVisitMemberAccessExpressionRule

@@ -7,7 +7,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 

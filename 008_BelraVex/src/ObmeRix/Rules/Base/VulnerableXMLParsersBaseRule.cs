@@ -12,7 +12,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.CommonTypes;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Rules.Base
 {
     public abstract class VulnerableXMLParsersBaseRule : ISASTRuleInfo, IVisitInvocationExpressionRule, IVisitObjectCreationExpressionRule, IVisitAssignmentExpressionRule

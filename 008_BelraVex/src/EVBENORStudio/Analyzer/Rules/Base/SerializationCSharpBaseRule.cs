@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.CommonTypes;
 using Microsoft.CodeAnalysis.CSharp;
 using System;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules.Base {
     /// <summary>
     /// Member helpers for serialization rules.
