@@ -8,8 +8,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3211CSharpRule : ISingleErrorCodeRule,
@@ -110,7 +110,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			}
 			
 			results.AppendError(this, node, string.Format(AnalyzerResources.V3211Message, operatorForMessage),
-				levelNumber: Level);
+				level: Level);
 		}
 		
 		private bool IsValueNullOrUnknown(SemanticModelAdapter model, VisitInfo visitInfo, ExpressionSyntax expression)

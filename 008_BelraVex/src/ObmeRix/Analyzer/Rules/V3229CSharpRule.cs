@@ -9,8 +9,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Rules.RulesUtils;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	public class V3229CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule, IVisitMethodDeclarationRule
@@ -296,7 +296,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			}
 			string message = string.Format(AnalyzerResources.V3229Message, declarationOfV3124Verbose);
 			string rawMessage = string.Format(AnalyzerResources.V3229MessageVerbose, caller.GetNormalizedText(), declarationOfV3124Verbose);
-			results.AppendError(this, locations, message, rawMessage, level, rawMessageEn: AnalyzerResources.V3229MessageVerbose);
+			results.AppendError(this, locations, message, rawMessage, level, verboseMessageTemplate: AnalyzerResources.V3229MessageVerbose);
 		}
 
 		/// <summary>

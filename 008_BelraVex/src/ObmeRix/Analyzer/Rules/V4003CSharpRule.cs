@@ -12,8 +12,8 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
 
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V4003CSharpRule : FrequentlyExecutedCodeRuleBase<LambdaUsageEvent>, ISingleErrorCodeRule
@@ -180,7 +180,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                             string.Format(AnalyzerResources.V4003MessageInterprocedural, item.InterprocNodeKindAsString),
                                             string.Format(AnalyzerResources.V4003MessageInterproceduralVerbose, item.InterprocNodeName, item.InterprocNodeKindAsString),
                                             Level,
-                                            verboseMessage: AnalyzerResources.V4003MessageInterproceduralVerbose);
+                                            verboseMessageTemplate: AnalyzerResources.V4003MessageInterproceduralVerbose);
                     }
                 }
             }
@@ -201,7 +201,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                               string.Join(", ", variables.Select(s => $"'{s}'")),
                               variables.Count == 1 ? "variable" : "variables"),
                 Level,
-                verboseMessage: AnalyzerResources.V4003MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V4003MessageVerbose);
         }
 
         private IEnumerable<ISymbol> GetCapturedSymbols(SemanticModelAdapter model, SyntaxNode site)
