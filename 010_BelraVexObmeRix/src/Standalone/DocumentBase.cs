@@ -32,7 +32,7 @@ namespace BelraVex.ObmeRix.Standalone {
     public new void Activate() {
       base.Activate();
       if (FloatPane == null) {
-        FloatPane = DockPanel.DockPaneFactory.CreateDockPane(this, DockState.Float, false);
+        FloatPane = DockPanel.Theme.Extender.DockPaneFactory.CreateDockPane(this, DockState.Float, false);
         var fw = FloatPane.FloatWindow;
         if (fw != null) {
           fw.Width = (int)(Screen.PrimaryScreen.WorkingArea.Width * 0.65);

@@ -110,14 +110,21 @@ namespace BelraVex.ObmeRix.Standalone
             RecentFilesMenu.LoadFromFileStorage();
 
             outputWindow = new OutputToolwindow();
+            // A report that the output window has loaded goes to the recent files.
+            UI.DynamicErrorList.DynamicErrorListControl.Instance.LogLoaded += (sender, e) =>
+            {
+                if (InvokeRequired)
+                    BeginInvoke(new Action<string>(RecentFilesMenu.AddFile), e.LogPath);
+                else
+                    RecentFilesMenu.AddFile(e.LogPath);
+            };
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             ShowStartPage();
-            outputWindow.Show(dockPanel, DockState.DockBottom);
-            DynamicErrorListControlLogLoaded();
+            outputWindow.Show(dockPanel);
         }
 
         protected override void OnShown(EventArgs e)
@@ -129,22 +136,10 @@ namespace BelraVex.ObmeRix.Standalone
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            // As the plug-ins do on shutdown: a report changed since it was opened may be saved.
+            ProcessingEngine.Instance.LogModificationCheck(ProcessingEngine.LogModificationCheckType.OnShutwown);
             RecentFilesMenu.SaveToFileStorage();
             base.OnFormClosed(e);
-        }
-
-        /// <summary>
-        /// A report that the output window has loaded goes to the recent files.
-        /// </summary>
-        void DynamicErrorListControlLogLoaded()
-        {
-            UI.DynamicErrorList.DynamicErrorListControl.Instance.LogLoaded += (sender, e) =>
-            {
-                if (InvokeRequired)
-                    BeginInvoke(new Action<string>(RecentFilesMenu.AddFile), e.LogPath);
-                else
-                    RecentFilesMenu.AddFile(e.LogPath);
-            };
         }
 
         void ShowStartPage()

@@ -45,7 +45,7 @@ namespace BelraVex.ObmeRix.Standalone
             // primary screen's working-area width and a third of its height.
             if(this.FloatPane == null)
             {
-                this.FloatPane = this.DockPanel.DockPaneFactory.CreateDockPane(this, DockState.Float, false);
+                this.FloatPane = this.DockPanel.Theme.Extender.DockPaneFactory.CreateDockPane(this, DockState.Float, false);
                 FloatWindow floatWindow = this.FloatPane.FloatWindow;
 
                 if (floatWindow != null)
