@@ -14,7 +14,7 @@ using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI.CheckableMessageBox;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
-using AnalyzerType = PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
+using AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType;
 using Timer = System.Windows.Forms.Timer;
 
 namespace BelraVex.ObmeRix.UI.DynamicErrorList
@@ -276,7 +276,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             var ei = new ErrorInfo();
             ei.ErrorCode = string.Empty;
             ei.Message = message;
-            ei.AnalyzerType = PvsReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
+            ei.AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
             ei.Level = 1;
             ei.ProjectNames = new SortedSet<string>();
             ei.FileName = string.Empty;
