@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -30,12 +29,6 @@ namespace BelraVex.ObmeRix.Mru
             _storage = storage;
             _maxEntries = maxEntries;
             _itemFactory = itemFactory;
-            RootMenuItem.Enabled = false;
-        }
-
-        IEnumerable<string> GetFiles()
-        {
-            return RootMenuItem.Select(item => item.Filename).ToList();
         }
 
         public void AddFile(string filename)
@@ -68,7 +61,6 @@ namespace BelraVex.ObmeRix.Mru
             int number = 1;
             foreach (var item in RootMenuItem)
                 item.Text = (number++) + " " + item.Filename;
-            RootMenuItem.Enabled = RootMenuItem.HasDropDownItems;
         }
 
         void OnItemClick(object sender, EventArgs e)
@@ -80,20 +72,19 @@ namespace BelraVex.ObmeRix.Mru
         public void LoadFromFileStorage()
         {
             RootMenuItem.ClearMruItems();
-            if (_storage.Exists)
+            if (File.Exists(_storage.FullName))
             {
                 // The file lists the newest first, so it is added from its last line up.
                 foreach (var line in File.ReadAllLines(_storage.FullName).Where(l => l.Trim().Length > 0).Reverse())
                     AddFile(line.Trim());
             }
-            Renumber();
         }
 
         public void SaveToFileStorage()
         {
             if (_storage.Directory != null)
                 _storage.Directory.Create();
-            File.WriteAllLines(_storage.FullName, GetFiles());
+            File.WriteAllLines(_storage.FullName, RootMenuItem.Select(item => item.Filename).ToList());
         }
     }
 }
