@@ -6,8 +6,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -57,7 +57,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(this, node,
                 AnalyzerResources.V3180Message,
                 string.Format(AnalyzerResources.V3180MessageVerbose, arg.GetNormalizedText()),
-                verboseMessageId: AnalyzerResources.V3180MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3180MessageVerbose);
         }
 
         private bool IsEqualToZero(IntegerVirtualValue val)

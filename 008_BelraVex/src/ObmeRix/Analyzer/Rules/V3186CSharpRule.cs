@@ -8,11 +8,11 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3186CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule, IVisitAssignmentExpressionRule, IVisitObjectCreationExpressionRule

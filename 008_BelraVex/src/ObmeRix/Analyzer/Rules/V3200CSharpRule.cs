@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using ObmeRix.CSharpLanguageHelper;
 
 using EvbenorReportsLibrary.AnalyzerReport.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 using BelraVex.ObmeRix.Core.VirtualValues;
 
@@ -18,6 +17,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -84,8 +84,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     string.Format(AnalyzerResources.V3200MessageVerbose
                         , binaryExpr.GetNormalizedText()
                         , typeSymbol.Name),
-                    messageVerbose: AnalyzerResources.V3200MessageVerbose,
-                    additionalInfo: new []{ "SEC-OVERFLOW-OR-INT-UINT" });
+                    verboseMessageTemplate: AnalyzerResources.V3200MessageVerbose,
+                    sastMetrics: new []{ "SEC-OVERFLOW-OR-INT-UINT" });
             }
         }
 
