@@ -82,8 +82,13 @@ namespace BelraVex.ObmeRix.Standalone
                 toolStripMenuItemNavigatePrevious,
                 toolStripMenuItemNavigateNext);
 
+            // Compiler monitoring: the client shows its dialog (start monitoring, or analyze a dump).
+            var toolsMenu = new ToolStripMenuItem("&Tools", null,
+                new ToolStripMenuItem("&Analyze Your Files (C and C++)...", null,
+                    (sender, e) => StandaloneTool.instance.MonitoringClient.InitializeMonitoring(Font)));
+
             menuStrip = new MenuStrip();
-            menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, viewMenu });
+            menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, viewMenu, toolsMenu });
             MainMenuStrip = menuStrip;
 
             statusFile = new ToolStripStatusLabel("Ready") { Spring = true, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
