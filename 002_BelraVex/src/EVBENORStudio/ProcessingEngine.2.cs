@@ -2350,7 +2350,7 @@ namespace BelraVex.ObmeRix
             // Trying to open project and use settings from the project.
             if(SettingsManager.Instance.Settings.UseSolutionDirAsSourceTreeRoot)
             {
-              EVBENORStudio.AppInstance.ExecuteDTECommand("File.OpenProject");
+              ObmeRix.AppInstance.ExecuteDTECommand("File.OpenProject");
               projectDir = PluginInstance.GetProjectGroupDirectory();
               newAbsolutePath = SettingsManager.Instance.Settings.TransformPathToAbsolute(path, projectDir);
             }
@@ -2361,14 +2361,14 @@ namespace BelraVex.ObmeRix
               IWin32Window dialogOwner = PluginInstance.GetParent();
               // The folder dialog has no owner when the shell refuses to disable modeless windows.
               // Modeless mode is re-enabled only when an owner was used.
-              if(EVBENORStudio.UIShell != null && EVBENORStudio.UIShell.EnableModeless(0) != 0)
+              if(ObmeRix.UIShell != null && ObmeRix.UIShell.EnableModeless(0) != 0)
               {
                 dialogOwner = null;
               }
               DialogResult fbdResult = fbd.ShowDialog(dialogOwner);
-              if(EVBENORStudio.UIShell != null && dialogOwner != null)
+              if(ObmeRix.UIShell != null && dialogOwner != null)
               {
-                EVBENORStudio.UIShell.EnableModeless(1);
+                ObmeRix.UIShell.EnableModeless(1);
               }
 
               if(fbdResult == DialogResult.OK)

@@ -459,8 +459,8 @@ namespace BelraVex.ObmeRix
 				string nl = String.Empty + Environment.NewLine + Environment.NewLine;
 				string s = String.Empty;
 				s += "EVBENOR-Studio Version: 7.20.63382.3731" + nl;
-				s += "Visual Studio Version: " + EVBENORStudio.DTE.Version + " " + EVBENORStudio.DTE.Edition + nl;
-				var culture = new System.Globalization.CultureInfo(EVBENORStudio.DTE.LocaleID);
+				s += "Visual Studio Version: " + ObmeRix.DTE.Version + " " + ObmeRix.DTE.Edition + nl;
+				var culture = new System.Globalization.CultureInfo(ObmeRix.DTE.LocaleID);
 				s += "Visual Studio LocaleID: " + culture.TwoLetterISOLanguageName + nl;
 				OperatingSystem system = Environment.OSVersion;
 				s += "Windows Version: " + system.VersionString + nl;
@@ -593,7 +593,7 @@ namespace BelraVex.ObmeRix
 			// EnableModeless(0) disables the IDE's modeless windows while the box is open. If that
 			// call fails, the box is shown with no owner, and the re-enable below is skipped
 			// because nothing was disabled.
-			if (EVBENORStudio.UIShell.EnableModeless(0) != VSConstants.S_OK)
+			if (ObmeRix.UIShell.EnableModeless(0) != VSConstants.S_OK)
 				//!нет возможности отключить окно VS, т.к. будет обрабатываться внутренний exception, где что-то показывается пользователю (w/o handle). Например, подключение debugger'a, когда они отключены.
 				return ShowModalDialog(null, msg, mTitle, buttons, icon);
 			else
@@ -606,7 +606,7 @@ namespace BelraVex.ObmeRix
 					result = ShowModalDialog(dw, msg, mTitle, buttons, icon);
 				// This must run after every dialog shown on this branch, or the IDE windows stay
 				// disabled.
-				EVBENORStudio.UIShell.EnableModeless(1);
+				ObmeRix.UIShell.EnableModeless(1);
 			}
 
 			return result;

@@ -350,7 +350,7 @@ namespace BelraVex.ObmeRix
 			// TaskbarItemInfo so later Dispatcher calls can set the progress state.
 			if (_vsWnd == null)
 			{
-				var hWnd = EVBENORStudio.DTE.MainWindow.HWnd;
+				var hWnd = ObmeRix.DTE.MainWindow.HWnd;
 				var wavePtr = HwndSource.FromHwnd(hWnd);
 				_vsWnd = (Window)(wavePtr.RootVisual);
 				_vsWnd.Dispatcher.Invoke(() =>
@@ -2093,7 +2093,7 @@ namespace BelraVex.ObmeRix
 					{
 						if (SettingsManager.Instance.Settings.UseSolutionDirAsSourceTreeRoot)
 						{
-							EVBENORStudio.AppInstance.ExecuteDTECommand("File.OpenProject");
+							ObmeRix.AppInstance.ExecuteDTECommand("File.OpenProject");
 							tmpPath = PathUtils.TransformPathToAbsolute(path, activeSourceTreeRoot);
 						}
 						else
@@ -2101,15 +2101,15 @@ namespace BelraVex.ObmeRix
 							var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 							folderBrowserDialog.ShowNewFolderButton = false;
 							var owner = PluginInstance.GetParent();
-							if (EVBENORStudio.UIShell != null)
+							if (ObmeRix.UIShell != null)
 							{
-								var result = EVBENORStudio.UIShell.EnableModeless(0);
+								var result = ObmeRix.UIShell.EnableModeless(0);
 								if (result != 0) owner = null;
 							}
 							var dr = folderBrowserDialog.ShowDialog(owner);
-							if (EVBENORStudio.UIShell != null && owner != null)
+							if (ObmeRix.UIShell != null && owner != null)
 							{
-								EVBENORStudio.UIShell.EnableModeless(1);
+								ObmeRix.UIShell.EnableModeless(1);
 							}
 							if (dr == DialogResult.OK)
 							{

@@ -518,10 +518,10 @@ namespace BelraVex.ObmeRix
                 string exMessage = string.Empty;
                 // Dump version of Visual Studio
                 exMessage += "PVS-Studio Version: 8.01.112455.57" + lineBreak;
-                exMessage += "Visual Studio Version: " + PVSStudio.DTE.Version + " " + PVSStudio.DTE.Edition + lineBreak;
+                exMessage += "Visual Studio Version: " + ObmeRix.DTE.Version + " " + ObmeRix.DTE.Edition + lineBreak;
 
                 // The IDE LocaleID is an LCID, which is turned into a two-letter language code.
-                var currentCulture = new System.Globalization.CultureInfo(PVSStudio.DTE.LocaleID);
+                var currentCulture = new System.Globalization.CultureInfo(ObmeRix.DTE.LocaleID);
                 exMessage += "Visual Studio LocaleID: " + currentCulture.TwoLetterISOLanguageName + lineBreak;
 
                 // OS Info
@@ -685,7 +685,7 @@ namespace BelraVex.ObmeRix
             var owner = ProcessingEngine.PluginInstance?.GetParent();
             // When the shell reports a nonzero result from disabling modeless windows, the message
             // box is shown without an owner and the shell is not re-enabled on this path.
-            if (PVSStudio.UIShell != null && PVSStudio.UIShell.EnableModeless(0) != 0)
+            if (ObmeRix.UIShell != null && ObmeRix.UIShell.EnableModeless(0) != 0)
             {
                 return ShowModalDialog(null, msg, caption, buttons, icon);
             }
@@ -701,7 +701,7 @@ namespace BelraVex.ObmeRix
             }
             // Re-enables the shell's modeless windows after the dialog closes; this pairs with the
             // EnableModeless(0) call above.
-            PVSStudio.UIShell?.EnableModeless(1);
+            ObmeRix.UIShell?.EnableModeless(1);
             return result;
         }
 
