@@ -380,7 +380,7 @@ namespace BelraVex.ObmeRix
                 // this analyzer.
                 if (!string.IsNullOrEmpty(ei.Message))
                 {
-                    ei.AnalyzerType = AnalyzerType.PVSStudio;
+                    ei.AnalyzerType = AnalyzerType.ObmeRix;
                     queue.Enqueue(ei);
                 }
             }
@@ -390,7 +390,7 @@ namespace BelraVex.ObmeRix
             // thread this would block.
             if (DynamicErrorListControl.Instance == null)
             {
-                ProcessingEngine.PluginInstance.BringPVSToolWindowToFront();
+                ProcessingEngine.PluginInstance.BringEVBENORToolWindowToFront();
             }
 
             while (DynamicErrorListControl.Instance == null)
@@ -404,7 +404,7 @@ namespace BelraVex.ObmeRix
             // The window is brought forward only when the append actually added visible rows.
             if (BringToFront && prevVisibleRowsCount < DynamicErrorListControl.Instance.VisibleRowsCount)
             {
-                ProcessingEngine.PluginInstance.BringPVSToolWindowToFront();
+                ProcessingEngine.PluginInstance.BringEVBENORToolWindowToFront();
             }
         }
 
