@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using CommandLine;
 using CommandLine.Text;
 using BelraVex.BlameNotifier.BlameFormats;
+using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.BlameNotifier
 {
@@ -126,7 +128,10 @@ namespace BelraVex.BlameNotifier
             using (var parser = new Parser(settings => settings.HelpWriter = null))
             {
                 var result = parser.ParseArguments<CmdOptionsBlameNotifier>(new[] { "--help" });
-                return HelpText.AutoBuild(result, helpText => helpText, example => example).ToString();
+                var helpText = HelpText.AutoBuild(result, help => help, example => example);
+                helpText.Heading = EnvironmentUtils.GetEVBENORToolHeading(Assembly.GetEntryAssembly());
+                helpText.Copyright = string.Empty;
+                return helpText.ToString();
             }
         }
     }

@@ -18,7 +18,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using BelraVex.BlameNotifier.BlameFormats;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.BlameNotifier
 {

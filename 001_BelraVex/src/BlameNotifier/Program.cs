@@ -54,7 +54,7 @@ namespace BelraVex.BlameNotifier
                     return 1;
                 }
 
-                if (license.licenseType == CommonTypes.LicenseInfoExtensions.LicenseTypes.Unrecognized ||
+                if (license.licenseType == CommonTypes.LicenseInfoExtensions.LicenseTypes.UnknownLicenseType ||
                     license.RegistrationState == CommonTypes.LicenseInfo.RegistrationStates.Invalid)
                 {
                     Logger?.LogError($@"Your license is invalid or incorrect. Please check that your credentials are spelled correctly.");

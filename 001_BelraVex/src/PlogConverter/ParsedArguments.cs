@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelraVex.ObmeRix.CommonTypes;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.PlogConverter
 {

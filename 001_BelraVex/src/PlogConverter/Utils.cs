@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 namespace BelraVex.PlogConverter
 {
@@ -29,31 +28,11 @@ namespace BelraVex.PlogConverter
         private const uint MaxLevel = 3;
 
         /// <summary>
-        /// Reads the warnings of a report (.plog or .json) with the report loader, and the path of
-        /// the solution the report was made for (empty when the report does not name one).
+        /// Reads the warnings of a .plog report into the report table's schema, and the path of the
+        /// solution the report was made for (empty when the report does not name one).
         /// </summary>
         public static IEnumerable<ErrorInfoAdapter> GetErrors(string plogPath, out string solutionPath)
         {
-            IEnumerable<ErrorInfo> errors;
-            Exception loadingException = null;
-            using (var loader = AnalyzerReportLoader.Create(plogPath, null))
-            {
-                if (!loader.TryLoadPlog(out errors, null, e => loadingException = e))
-                    throw new InvalidOperationException($"Unable to read the report \"{plogPath}\": {loadingException?.Message}", loadingException);
-            }
-
-            solutionPath = ReadSolutionPath(plogPath);
-            return errors.Select(error => new ErrorInfoAdapter(error)).ToList();
-        }
-
-        /// <summary>
-        /// The solution path of a .plog report's metadata table; other reports give an empty path.
-        /// </summary>
-        private static string ReadSolutionPath(string plogPath)
-        {
-            if (!plogPath.EndsWith(".plog", StringComparison.OrdinalIgnoreCase))
-                return string.Empty;
-
             var dataSet = new DataSet();
             var errorTable = new DataTable();
             var metaTable = new DataTable();
@@ -62,9 +41,10 @@ namespace BelraVex.PlogConverter
             dataSet.Tables.Add(errorTable);
             dataSet.ReadXml(plogPath);
 
-            return metaTable.Rows.Count > 0
+            solutionPath = metaTable.Rows.Count > 0
                 ? metaTable.Rows[0][DataTableUtils.ReportHeaderSolutionPath] as string ?? string.Empty
                 : string.Empty;
+            return DataTableUtils.TransformTableToList(errorTable).Select(error => new ErrorInfoAdapter(error)).ToList();
         }
 
         /// <summary>

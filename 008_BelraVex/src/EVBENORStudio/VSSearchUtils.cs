@@ -50,8 +50,8 @@ namespace BelraVex.ObmeRix
         }
 
         /// <summary>
-        /// Tries the registered COM class first, then the exported native function. A failing
-        /// HRESULT from that export is rethrown as a COMException.
+        /// Tries the registered COM class first, then the exported native function (also where the
+        /// platform has no COM). A failing HRESULT from that export is rethrown as a COMException.
         /// </summary>
         private static ISetupConfiguration GetSetupConfiguration()
         {
@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix
                 // query for SetupConfiguration CoClass of VS 2017, SetupConfiguration, SetupConfiguration2 and beyond returned the same CoClass
                 return (SetupConfiguration)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("177F0C4A-1CD3-4DE7-A32C-71DBBB9FA36D")));
             }
-            catch (COMException ex) when (ex.ErrorCode == REGDB_E_CLASSNOTREG)
+            catch (Exception ex) when ((ex as COMException)?.ErrorCode == REGDB_E_CLASSNOTREG || ex is PlatformNotSupportedException)
             {
                 // if not found try to load Microsoft.VisualStudio.Setup.Configuration.Native.dll and call GetSetupConfiguration()
                 ISetupConfiguration setupConfiguration;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
@@ -120,6 +121,18 @@ namespace ElsaVel
             MessageBox.Show( text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand );
         }
 
+        /// <summary>
+        /// The WPF window is shown from a method of its own, so that Main is compiled and runs
+        /// where WPF is not installed.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        private static int ShowInfoWindow()
+        {
+            InfoWindow infoWindow = new InfoWindow();
+            infoWindow.ShowDialog();
+            return SuccessfulExecution;
+        }
+
         [STAThread]
         public static int Main()
         {
@@ -138,9 +151,7 @@ namespace ElsaVel
                        args[ 1 ].Equals( "-i", StringComparison.InvariantCultureIgnoreCase ) ) )
                 {
                     // show info message
-                    InfoWindow infoWindow = new InfoWindow();
-                    infoWindow.ShowDialog();
-                    return SuccessfulExecution;
+                    return ShowInfoWindow();
                 }
 
                 var plogPath = args[ 1 ];
