@@ -53,14 +53,7 @@ namespace ObmeRix.Tests
         [Fact]
         public void SendReportsMailsEachAuthorTheirWarningsAndTheVipTheFullReport()
         {
-            var source = Path.Combine(_dir, "Source.cs");
-            Git("init -q");
-            File.WriteAllText(source, "int a;\nint b;\n");
-            Git("add Source.cs");
-            Git("-c user.name=Alice -c user.email=alice@example.com commit -q -m first");
-            File.WriteAllText(source, "int a;\nint b;\nint c;\n");
-            Git("-c user.name=Bob -c user.email=bob@example.com commit -q -a -m second");
-
+            var source = MakeRepository(aliceCommitDate: null);
             var plog = WriteReport(
                 Warning("V501", "Alice warning", source, 1),
                 Warning("V502", "Bob warning", source, 3),
@@ -87,6 +80,28 @@ namespace ObmeRix.Tests
         }
 
         [Fact]
+        public void LastDaysLeavesOutWarningsOnLinesChangedBefore()
+        {
+            var source = MakeRepository(aliceCommitDate: "2020-01-01T12:00:00");
+            var plog = WriteReport(
+                Warning("V501", "Alice warning", source, 1),
+                Warning("V502", "Bob warning", source, 3));
+            var recipients = WriteFile("recipients.txt", "Alice alice@example.com\nBob bob@example.com\n*Boss boss@example.com\n");
+
+            using (var smtp = new LoopbackSmtpServer())
+            {
+                var logger = Send(plog, recipients, smtp.Port, "--days", "30");
+
+                Assert.Equal(0, logger.ErrorCode);
+                Assert.Contains("Bob warning", smtp.MailTo("bob@example.com"));
+                var boss = smtp.MailTo("boss@example.com");
+                Assert.Contains("Analyzer warnings for the last 30 days", boss);
+                Assert.DoesNotContain("Alice warning", boss);
+                Assert.Equal(2, smtp.Mails.Count);
+            }
+        }
+
+        [Fact]
         public void RecipientLineWithoutMailAddressStopsSendingWithItsLineNumber()
         {
             var plog = WriteReport(Warning("V501", "A warning", Path.Combine(_dir, "a.cs"), 1));
@@ -102,15 +117,28 @@ namespace ObmeRix.Tests
             }
         }
 
-        private DefaultLogger Send(string plog, string recipients, int smtpPort)
+        // Source.cs: lines 1 and 2 committed by Alice, line 3 by Bob.
+        private string MakeRepository(string aliceCommitDate)
         {
-            var args = new[] { "--plog", plog, "--recipients", recipients, "--server", "127.0.0.1", "--port", smtpPort.ToString(), "--sender", "blame@example.com" };
-            var options = new Parser(settings => settings.IgnoreUnknownArguments = false).ParseArguments<CmdOptionsBlameNotifier>(args).Value;
-            Assert.NotNull(options);
-            options.ReplaceMaxTasks();
+            var source = Path.Combine(_dir, "Source.cs");
+            Git("init -q");
+            File.WriteAllText(source, "int a;\nint b;\n");
+            Git("add Source.cs");
+            Git("-c user.name=Alice -c user.email=alice@example.com commit -q -m first" + (aliceCommitDate == null ? "" : " --date=" + aliceCommitDate));
+            File.WriteAllText(source, "int a;\nint b;\nint c;\n");
+            Git("-c user.name=Bob -c user.email=bob@example.com commit -q -a -m second");
+            return source;
+        }
+
+        private DefaultLogger Send(string plog, string recipients, int smtpPort, params string[] options)
+        {
+            var args = new[] { "--plog", plog, "--recipients", recipients, "--server", "127.0.0.1", "--port", smtpPort.ToString(), "--sender", "blame@example.com" }.Concat(options);
+            var parsed = new Parser(settings => settings.IgnoreUnknownArguments = false).ParseArguments<CmdOptionsBlameNotifier>(args).Value;
+            Assert.NotNull(parsed);
+            parsed.ReplaceMaxTasks();
 
             var logger = new DefaultLogger(new StringWriter(), new StringWriter());
-            new Notifier(options, logger).SendReports();
+            new Notifier(parsed, logger).SendReports();
             return logger;
         }
 
@@ -154,7 +182,7 @@ namespace ObmeRix.Tests
     /// </summary>
     internal static class TestPrograms
     {
-        public static (int ExitCode, string Output) Run(string program, string arguments, string workingDirectory = null, bool viaMono = true)
+        public static (int ExitCode, string Output) Run(string program, string arguments, string workingDirectory = null, bool viaMono = true, string monoRegistryPath = null)
         {
             var startInfo = new ProcessStartInfo
             {
@@ -165,6 +193,8 @@ namespace ObmeRix.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
+            if (monoRegistryPath != null)
+                startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = monoRegistryPath;
             using (var process = Process.Start(startInfo))
             {
                 var error = process.StandardError.ReadToEndAsync();
