@@ -50,10 +50,13 @@ namespace ObmeRix.Tests
         }
 
         // Behind the licence check: Notifier made as Program.Main makes it.
-        [Fact]
-        public void SendReportsMailsEachAuthorTheirWarningsAndTheVipTheFullReport()
+        [Theory]
+        [InlineData(VcsType.Git)]
+        [InlineData(VcsType.Mercurial)]
+        [InlineData(VcsType.Svn)]
+        public void SendReportsMailsEachAuthorTheirWarningsAndTheVipTheFullReport(VcsType vcs)
         {
-            var source = MakeRepository(aliceCommitDate: null);
+            var source = MakeRepository(vcs);
             var plog = WriteReport(
                 Warning("V501", "Alice warning", source, 1),
                 Warning("V502", "Bob warning", source, 3),
@@ -62,9 +65,9 @@ namespace ObmeRix.Tests
 
             using (var smtp = new LoopbackSmtpServer())
             {
-                var logger = Send(plog, recipients, smtp.Port);
+                var logger = Send(plog, recipients, smtp.Port, "--vcs", vcs.ToString());
 
-                Assert.Equal(0, logger.ErrorCode);
+                Assert.True(logger.ErrorCode == 0, logger.ErrorWriter.ToString());
                 var alice = smtp.MailTo("alice@example.com");
                 Assert.Contains("Alice warning", alice);
                 Assert.DoesNotContain("Bob warning", alice);
@@ -82,7 +85,7 @@ namespace ObmeRix.Tests
         [Fact]
         public void LastDaysLeavesOutWarningsOnLinesChangedBefore()
         {
-            var source = MakeRepository(aliceCommitDate: "2020-01-01T12:00:00");
+            var source = MakeRepository(VcsType.Git, aliceCommitDate: "2020-01-01T12:00:00");
             var plog = WriteReport(
                 Warning("V501", "Alice warning", source, 1),
                 Warning("V502", "Bob warning", source, 3));
@@ -118,16 +121,35 @@ namespace ObmeRix.Tests
         }
 
         // Source.cs: lines 1 and 2 committed by Alice, line 3 by Bob.
-        private string MakeRepository(string aliceCommitDate)
+        private string MakeRepository(VcsType vcs, string aliceCommitDate = null)
         {
-            var source = Path.Combine(_dir, "Source.cs");
-            Git("init -q");
+            var workingCopy = _dir;
+            if (vcs == VcsType.Svn)
+            {
+                Tool("svnadmin", "create repository", _dir);
+                Tool("svn", "checkout -q \"file://" + Path.Combine(_dir, "repository") + "\" workingCopy", _dir);
+                workingCopy = Path.Combine(_dir, "workingCopy");
+            }
+            else
+                Tool(vcs == VcsType.Git ? "git" : "hg", "init -q", _dir);
+
+            var source = Path.Combine(workingCopy, "Source.cs");
             File.WriteAllText(source, "int a;\nint b;\n");
-            Git("add Source.cs");
-            Git("-c user.name=Alice -c user.email=alice@example.com commit -q -m first" + (aliceCommitDate == null ? "" : " --date=" + aliceCommitDate));
+            Tool(vcs == VcsType.Git ? "git" : vcs == VcsType.Mercurial ? "hg" : "svn", "add Source.cs", workingCopy);
+            Commit(vcs, "Alice", aliceCommitDate == null ? "" : " --date=" + aliceCommitDate, workingCopy);
             File.WriteAllText(source, "int a;\nint b;\nint c;\n");
-            Git("-c user.name=Bob -c user.email=bob@example.com commit -q -a -m second");
+            Commit(vcs, "Bob", "", workingCopy);
             return source;
+        }
+
+        private static void Commit(VcsType vcs, string author, string options, string workingCopy)
+        {
+            if (vcs == VcsType.Git)
+                Tool("git", $"-c user.name={author} -c user.email={author}@example.com commit -q -a -m change" + options, workingCopy);
+            else if (vcs == VcsType.Mercurial)
+                Tool("hg", $"commit -q -u {author} -m change", workingCopy);
+            else
+                Tool("svn", $"commit -q --username {author} -m change", workingCopy);
         }
 
         private DefaultLogger Send(string plog, string recipients, int smtpPort, params string[] options)
@@ -170,10 +192,10 @@ namespace ObmeRix.Tests
             return path;
         }
 
-        private void Git(string arguments)
+        private static void Tool(string program, string arguments, string workingDirectory)
         {
-            var result = TestPrograms.Run("git", arguments, _dir, viaMono: false);
-            Assert.True(result.ExitCode == 0, result.Output);
+            var result = TestPrograms.Run(program, arguments, workingDirectory, viaMono: false);
+            Assert.True(result.ExitCode == 0, program + " " + arguments + ": " + result.Output);
         }
     }
 
