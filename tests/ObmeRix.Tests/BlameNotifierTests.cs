@@ -105,6 +105,28 @@ namespace ObmeRix.Tests
         }
 
         [Fact]
+        public void LevelFilterAndDisabledCodesLeaveWarningsOut()
+        {
+            var source = MakeRepository(VcsType.Git);
+            var plog = WriteReport(
+                Warning("V501", "Kept warning", source, 1),
+                Warning("V502", "Disabled warning", source, 1),
+                Warning("V503", "Low level warning", source, 2, level: 2));
+            var recipients = WriteFile("recipients.txt", "Alice alice@example.com\n");
+
+            using (var smtp = new LoopbackSmtpServer())
+            {
+                var logger = Send(plog, recipients, smtp.Port, "--analyzer", "GA:1", "--disable", "V502");
+
+                Assert.Equal(0, logger.ErrorCode);
+                var alice = smtp.MailTo("alice@example.com");
+                Assert.Contains("Kept warning", alice);
+                Assert.DoesNotContain("Disabled warning", alice);
+                Assert.DoesNotContain("Low level warning", alice);
+            }
+        }
+
+        [Fact]
         public void RecipientLineWithoutMailAddressStopsSendingWithItsLineNumber()
         {
             var plog = WriteReport(Warning("V501", "A warning", Path.Combine(_dir, "a.cs"), 1));
@@ -164,9 +186,9 @@ namespace ObmeRix.Tests
             return logger;
         }
 
-        private static ErrorInfo Warning(string code, string message, string file, int line)
+        private static ErrorInfo Warning(string code, string message, string file, int line, uint level = 1)
         {
-            return new ErrorInfo(message, file, "Project") { ErrorCode = code, LineNumber = line, Level = 1, AnalyzerType = AnalyzerType.General };
+            return new ErrorInfo(message, file, "Project") { ErrorCode = code, LineNumber = line, Level = level, AnalyzerType = AnalyzerType.General };
         }
 
         private string WriteReport(params ErrorInfo[] errors)

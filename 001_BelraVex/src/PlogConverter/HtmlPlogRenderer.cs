@@ -66,11 +66,14 @@ namespace BelraVex.PlogConverter
             if (errors.Count == 0)
                 return page.AppendLine("<h3>No Messages Generated</h3>").Append("</body></html>").ToString();
 
+            // CWE ids have a column of their own; the MISRA, OWASP and AUTOSAR ids are the SAST id.
             var showCwe = ErrorCodeMappings.Contains(ErrorCodeMapping.CWE);
+            var showSast = ErrorCodeMappings.Any(mapping => mapping != ErrorCodeMapping.CWE);
             page.AppendLine("<table style=\"width: 100%; font: 12pt normal Century Gothic;\" >")
                 .AppendLine("<caption align=\"left\" style=\"font-weight: bold;background: #fff;color: #000;border: none !important;\">MESSAGES</caption>")
                 .Append("<tr style=\"background: black; color: white;\"><th>Project</th><th>File</th><th>Line</th><th>Code</th>")
                 .Append(showCwe ? "<th>CWE</th>" : string.Empty)
+                .Append(showSast ? "<th>SAST</th>" : string.Empty)
                 .AppendLine("<th>Message</th></tr>");
 
             foreach (var error in errors)
@@ -82,7 +85,8 @@ namespace BelraVex.PlogConverter
                     .Append(Cell(fileName))
                     .Append(Cell(info.LineNumber > 0 ? info.LineNumber.ToString() : string.Empty))
                     .Append(Cell(info.ErrorCode))
-                    .Append(showCwe ? Cell(info.CweId > 0 ? "CWE-" + info.CweId : string.Empty) : string.Empty)
+                    .Append(showCwe ? Cell(info.ToCWEString()) : string.Empty)
+                    .Append(showSast ? Cell(info.SastId) : string.Empty)
                     .Append(Cell(info.Message))
                     .AppendLine("</tr>");
             }
