@@ -148,7 +148,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// is not added again: its project names join those of the row. Returns whether a row was
         /// added.
         /// </summary>
-        public static bool AppendErrorInfoToDataTable(DataTable table, ErrorInfo errorInfo, uint[] suppressFilesHashCodes = null)
+        public static bool AppendErrorInfoToDataTable(this DataTable table, ErrorInfo errorInfo, uint[] suppressFilesHashCodes = null)
         {
             if (table.PrimaryKey.Length > 0)
             {
