@@ -123,7 +123,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             }
         }
 
-        public static void SetPrimaryKey(DataTable table)
+        public static void SetPrimaryKey(this DataTable table)
         {
             table.PrimaryKey = PrimaryKeyColumns.Select(index => table.Columns[(int)index]).ToArray();
         }
@@ -252,7 +252,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             return errorInfo;
         }
 
-        public static List<ErrorInfo> TransformTableToList(DataTable table, bool excludeFalseAlarms = false)
+        public static List<ErrorInfo> TransformTableToList(this DataTable table, bool excludeFalseAlarms = false)
         {
             var result = new List<ErrorInfo>(table.Rows.Count);
             foreach (DataRow row in table.Rows)

@@ -87,7 +87,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 					messageInfo.message,
 					messageInfo.verboseMessage,
 					level,
-					verboseMessageFormat: messageInfo.verboseMessageFormat);
+					verboseMessageTemplate: messageInfo.verboseMessageFormat);
 			}
 		}
 

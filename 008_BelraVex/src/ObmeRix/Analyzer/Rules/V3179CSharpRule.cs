@@ -11,8 +11,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -77,8 +77,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(this, node,
                     message,
                     verboseMessage,
-                    certaintyLevel: level,
-                    verboseMessageId: AnalyzerResources.V3179MessageVerbose);
+                    level: level,
+                    verboseMessageTemplate: AnalyzerResources.V3179MessageVerbose);
                 // Recording the receiver stops every later call on the same collection in this
                 // method from being reported again.
                 TargetNodes.Add(caller);
@@ -194,8 +194,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                             string.Format(AnalyzerResources.V3179MessageInterproceduralProperty, methodName),
                             string.Format(AnalyzerResources.V3179MessageInterproceduralPropertyVerbose,
                                 methodName, argument.GetNormalizedText()),
-                            certaintyLevel: level,
-                            verboseMessageId: AnalyzerResources.V3179MessageInterproceduralPropertyVerbose);
+                            level: level,
+                            verboseMessageTemplate: AnalyzerResources.V3179MessageInterproceduralPropertyVerbose);
                     }
                     else
                     {
@@ -205,8 +205,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                             string.Format(AnalyzerResources.V3179MessageInterproceduralVerbose, methodName,
                                 methodKindStr,
                                 SyntaxNodeUtils.GetIndexNumberAsString((int)numberOfArgument), argument.GetNormalizedText()),
-                            certaintyLevel: level,
-                            verboseMessageId: AnalyzerResources.V3179MessageInterproceduralVerbose);
+                            level: level,
+                            verboseMessageTemplate: AnalyzerResources.V3179MessageInterproceduralVerbose);
                     }
 
                     TargetNodes.Add(argument);

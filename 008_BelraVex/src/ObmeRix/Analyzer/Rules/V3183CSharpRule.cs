@@ -4,10 +4,10 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3183CSharpRule 
@@ -28,7 +28,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (NeedAppendError(node.Statement))
             {
                 results.AppendError(this,
-                    statementsToHighLight: new List<SyntaxNode>()
+                    nodes: new List<SyntaxNode>()
                     {
                         node.Statement,
                         node

@@ -6,11 +6,11 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3192CSharpRule : ISingleErrorCodeRule, IVisitClassDeclarationRule, IVisitStructDeclarationRule
@@ -99,7 +99,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                 ruleInfo: this,
                                 positions: sourcePositionList,
                                 message: string.Format(AnalyzerResources.V3192Message, memberType),
-                                messageVerbose: string.Format(AnalyzerResources.V3192MessageVerbose, missingMember, memberType),
+                                verboseMessage: string.Format(AnalyzerResources.V3192MessageVerbose, missingMember, memberType),
                                 null,
                                 null,
                                 AnalyzerResources.V3192MessageVerbose);

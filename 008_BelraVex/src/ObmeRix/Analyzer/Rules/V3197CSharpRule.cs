@@ -5,10 +5,10 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Immutable;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
 	/// <summary>
@@ -120,7 +120,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				if (curType == "")
 					return;
 				results.AppendError(this, reportNode, AnalyzerResources.V3197Message,
-					string.Format(AnalyzerResources.V3197MessageVerbose, targetType, curType), verboseMessage: AnalyzerResources.V3197MessageVerbose);
+					string.Format(AnalyzerResources.V3197MessageVerbose, targetType, curType), verboseMessageTemplate: AnalyzerResources.V3197MessageVerbose);
 			}
 		}
 

@@ -8,7 +8,6 @@ using System.Linq;
 using ObmeRix.CSharpLanguageHelper;
 
 using EvbenorReportsLibrary.AnalyzerReport.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
@@ -16,6 +15,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -118,8 +118,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         node,
                         AnalyzerResources.V3199Message,
                         message,
-                        messageVerbose: AnalyzerResources.V3199MessageVerbose,
-                        primaryCWEID: GetCWEId(collection));
+                        verboseMessageTemplate: AnalyzerResources.V3199MessageVerbose,
+                        cwe: GetCWEId(collection));
             }
         }
 

@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.DataLibrary;
 using BelraVex.ObmeRix.Analyzer.DataLibrary.Models;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Rules.RulesUtils;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -17,6 +16,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 #nullable disable
 
 namespace BelraVex.ObmeRix.Analyzer.Rules;
@@ -314,7 +314,7 @@ public class V3201CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionR
 			var messageVerb = string.Format(AnalyzerResources.V3201MessageVerbose, method.Name);
 			var expressionSyntax = ((node.Expression as MemberAccessExpressionSyntax)?.Name
 				?? ((node.Expression as MemberBindingExpressionSyntax)?.Name ?? node.Expression));
-			results.AppendError(this, expressionSyntax, message, messageVerb, verbose: AnalyzerResources.V3201MessageVerbose);
+			results.AppendError(this, expressionSyntax, message, messageVerb, verboseMessageTemplate: AnalyzerResources.V3201MessageVerbose);
 		}
 	}
 

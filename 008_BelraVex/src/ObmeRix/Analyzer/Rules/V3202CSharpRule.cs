@@ -6,7 +6,6 @@ using System.Linq;
 using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis.Diagnostics;
 using BelraVex.ObmeRix.Analyzer.Core.Constants;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.ResourceAnalysis;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
@@ -14,6 +13,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Ranged;
 using BelraVex.ObmeRix.Analyzer.Rules.Singled;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3202CSharpRule : ISingleErrorCodeRule,
@@ -106,7 +106,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             }
             
             results.AppendError(this, targetCollection, AnalyzerResources.V3202Message, message, level,
-                additionalMessage: AnalyzerResources.V3202MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3202MessageVerbose);
         }
 
         public List<SyntaxNode> GetTargetArmCollection(

@@ -12,8 +12,8 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.RulesUtils;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3216CSharpRule : ISingleErrorCodeRule, IVisitUsingDirectiveRule,
@@ -292,7 +292,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 checkNode,
                 message,
                 verboseMessage,
-                verboseMessageId: AnalyzerResources.V3216MessageVerbose
+                verboseMessageTemplate: AnalyzerResources.V3216MessageVerbose
                 );
 
             return;

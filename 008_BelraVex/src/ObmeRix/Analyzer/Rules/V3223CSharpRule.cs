@@ -1,7 +1,6 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
@@ -12,6 +11,7 @@ using BelraVex.ObmeRix.Rules.RulesUtils;
 using System.Collections.Generic;
 using System.Linq;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -211,7 +211,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 results.AppendError(this, secondaryNodesForWarning, AnalyzerResources.V3223Message,
                     string.Format(AnalyzerResources.V3223MessageVerbose, firstNodesForWarning.GetNormalizedText()),
-                    level, cweId: default, AnalyzerResources.V3223MessageVerbose,
+                    level, cwe: default, AnalyzerResources.V3223MessageVerbose,
                     new[] { "SEC-SYNCHRONIZATION" });
             }
 
