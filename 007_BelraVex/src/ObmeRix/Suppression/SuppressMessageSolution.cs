@@ -28,6 +28,9 @@ namespace BelraVex.ObmeRix.Suppression
         public const string SuppressXMLMessagesExt = ".suppress";
         public const string SuppressJSONMessagesExt = ".suppress.json";
 
+        /// <summary>Occurs when several suppress files found for the project</summary>
+        public static event EventHandler<SeveralSuppressFilesFoundEventArgs> SeveralSuppressFilesFound;
+
         /// <summary>
         /// Builds "&lt;dir&gt;/&lt;project name without extension&gt;&lt;ext&gt;". A path without a
         /// directory gives a bare file name, and an invalid path gives an empty string.
@@ -108,7 +111,8 @@ namespace BelraVex.ObmeRix.Suppression
         /// </summary>
         private static readonly ConcurrentDictionary<string, bool> PrimaryMarkSuppressFilesCache = new ConcurrentDictionary<string, bool>(EnvironmentUtils.OSDependentPathComparer);
 
-        public static List<string> GetSuppressPaths(string projectPath, IDictionary<string, string> properties, IEnumerable<string> suppressSolutionPaths, out bool isEvaluationFailed)
+        public static List<string> GetSuppressPaths(string projectPath, IDictionary<string, string> properties, IEnumerable<string> suppressSolutionPaths, out bool isEvaluationFailed,
+            ProjectCollection projectCollection = null, string suppressFileFromFlag = null)
         {
             // Platform and Configuration are added as empty when missing; this changes the
             // caller's dictionary.
@@ -122,7 +126,7 @@ namespace BelraVex.ObmeRix.Suppression
                 properties.Add("Configuration", string.Empty);
             }
 
-            ProjectEvaluationResult projectRes = ProjectEvaluationCache.GetResultForProject(projectPath, properties, out isEvaluationFailed, null, true);
+            ProjectEvaluationResult projectRes = ProjectEvaluationCache.GetResultForProject(projectPath, properties, out isEvaluationFailed, projectCollection, true);
 
             List<string> suppressMessagePaths = new List<string>();
 
@@ -150,7 +154,97 @@ namespace BelraVex.ObmeRix.Suppression
                 suppressMessagePaths.AddRange(suppressSolutionPaths);
             }
 
+            // The suppress file given with --suppress-file is used beside the project's own.
+            if (!string.IsNullOrEmpty(suppressFileFromFlag))
+            {
+                suppressMessagePaths.Add(suppressFileFromFlag);
+            }
+
             return suppressMessagePaths.Distinct(EnvironmentUtils.OSDependentPathComparer).ToList();
+        }
+
+        /// <summary>Gets the projects suppress files paths.</summary>
+        /// <param name="projectPath">The project path.</param>
+        /// <param name="properties">The properties.</param>
+        /// <param name="suppressSolutionPaths">The suppress solution paths.</param>
+        /// <param name="projectCollection">The project collection.</param>
+        /// <param name="suppressFileFromFlag">The suppress file provided with flag --suppress-file.</param>
+        /// <returns>List of suppression files paths</returns>
+        public static List<string> GetSuppressPaths(string projectPath, IDictionary<string, string> properties,
+            IEnumerable<string> suppressSolutionPaths, ProjectCollection projectCollection = null,
+            string suppressFileFromFlag = null)
+        {
+            // Adds empty Platform and Configuration values when absent. This changes the
+            // dictionary the caller passed in.
+            if (!properties.ContainsKey("Platform"))
+                properties.Add("Platform", string.Empty);
+            if (!properties.ContainsKey("Configuration"))
+                properties.Add("Configuration", string.Empty);
+
+            //Get Project information
+            var projectEvaluationResult = ProjectEvaluationCache.GetResultForProject(projectPath, properties, out bool _, projectCollection, true);
+
+            var foundSuppressPaths = new List<string>();
+            if (projectEvaluationResult != null)
+                foundSuppressPaths.AddRange(projectEvaluationResult.SuppressionPaths);
+
+            var sameSuppressFiles = new HashSet<string>(EnvironmentUtils.OSDependentPathComparer);
+            // The default file next to the project is used only when the project lists none. The
+            // XML file is preferred over the JSON file.
+            if (!foundSuppressPaths.Any())
+            {
+                // Suppress file is not provided
+                var defaultXmlSuppressPath = TransformToSuppressPath(projectPath, SuppressXMLMessagesExt);
+                var defaultJsonSuppressPath = TransformToSuppressPath(projectPath, SuppressJSONMessagesExt);
+                if (File.Exists(defaultXmlSuppressPath)) // .suppress extention checked
+                    sameSuppressFiles.Add(defaultXmlSuppressPath);
+                else if (File.Exists(defaultJsonSuppressPath)) // .suppress.json extention checked
+                    sameSuppressFiles.Add(defaultJsonSuppressPath);
+                // Create new .suppress only when there are no solution suppress files and no the one provided with flag --suppress-file
+                else if(!suppressSolutionPaths.Any() &&
+                    string.IsNullOrEmpty(suppressFileFromFlag))
+                    sameSuppressFiles.Add(defaultXmlSuppressPath);
+            }
+
+            if (!string.IsNullOrEmpty(suppressFileFromFlag))
+            {
+                sameSuppressFiles.Add(suppressFileFromFlag);
+            }
+
+            // Only the first project file and the first solution file are kept; each extra one
+            // raises SeveralSuppressFilesFound. The set removes duplicate paths using the OS path
+            // comparer.
+            sameSuppressFiles.UnionWith(ReduceSuppressPathsIfNecessary(foundSuppressPaths,
+                projectPath, Resources.SuppressFileSingleOnlyAllowedPerProject));
+            sameSuppressFiles.UnionWith(ReduceSuppressPathsIfNecessary(suppressSolutionPaths,
+                null, Resources.SuppressFileSingleOnlyAllowedPerSolution));
+
+            // Return suppress files
+            return sameSuppressFiles.ToList();
+        }
+
+        /// <summary>
+        /// Enumerates suppressPaths more than once, so a lazy sequence is evaluated again on each
+        /// pass.
+        /// </summary>
+        private static IEnumerable<string> ReduceSuppressPathsIfNecessary(IEnumerable<string> suppressPaths,
+            string projectPath, string msgFormat)
+        {
+            if (suppressPaths.Count() > 1)
+            {
+                foreach (var suppressFile in suppressPaths.Skip(1))
+                {
+                    OnSeveralSuppressFilesFound(Path.GetFileNameWithoutExtension(projectPath), string.Format(msgFormat, suppressFile));
+                }
+                suppressPaths = suppressPaths.Take(1);
+            }
+
+            return suppressPaths;
+        }
+
+        private static void OnSeveralSuppressFilesFound(string projectName, string message)
+        {
+            SeveralSuppressFilesFound?.Invoke(null, new SeveralSuppressFilesFoundEventArgs(projectName, message));
         }
 
         /// <summary>

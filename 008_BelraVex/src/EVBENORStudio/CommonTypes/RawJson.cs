@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.IO;
-using BelraVex.ObmeRix.Extensions;
 
 namespace BelraVex.ObmeRix.CommonTypes
 {

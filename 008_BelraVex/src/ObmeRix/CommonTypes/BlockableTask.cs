@@ -20,7 +20,7 @@ namespace BelraVex.ObmeRix.CommonTypes {
         public uint Weight { get; }
 
         public BlockableTask(Action action, uint weight = 0)
-            : base(action) {
+            : base(action.Invoke) {
 
             this.Weight = weight;
         }
