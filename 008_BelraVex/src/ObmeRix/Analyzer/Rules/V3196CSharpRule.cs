@@ -6,11 +6,11 @@ using BelraVex.ObmeRix.Analyzer.Core.Data;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -109,7 +109,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     }.Concat(parametersWithSimilarIdentifier[parameter].OrderBy(n => n.SpanStart).Take(3)),
                         string.Format(AnalyzerResources.V3196Message)!,
                         string.Format(AnalyzerResources.V3196MessageVerbose, parameter.Identifier.Text)!,
-                        messageEn: AnalyzerResources.V3196MessageVerbose);
+                        verboseMessageTemplate: AnalyzerResources.V3196MessageVerbose);
                 }
             }
         }

@@ -9,9 +9,9 @@ using BelraVex.ObmeRix.Analyzer.Core.VirtualValues;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using static BelraVex.ObmeRix.Analyzer.Core.RulesTweaker;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -134,7 +134,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 string.Format(AnalyzerResources.V3198MessageVerbose,
                 leftNode.GetNormalizedText(),
                 assignedValue),
-                verbose: AnalyzerResources.V3198MessageVerbose);
+                verboseMessageTemplate: AnalyzerResources.V3198MessageVerbose);
         }
 
         public void VisitMethodDeclaration(

@@ -3,9 +3,9 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Collections.Generic;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -72,8 +72,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 ruleInfo: this,
                 node: node,
                 message: fullMessage,
-                messageEn: shortMessage,
-                resourceId: AnalyzerResources.V3205Message
+                verboseMessage: shortMessage,
+                verboseMessageTemplate: AnalyzerResources.V3205Message
             );
         }
     }

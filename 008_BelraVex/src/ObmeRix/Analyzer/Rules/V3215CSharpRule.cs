@@ -6,10 +6,10 @@ using System.Linq;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Microsoft.CodeAnalysis.Operations;
 using Microsoft.CodeAnalysis.Text;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -67,7 +67,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                     string.Format(AnalyzerResources.V3215MessageVerbose,
                                                                           literalNode.Token.ValueText,
                                                                           methodSym.Name),
-                                    confidence, verboseMessage: AnalyzerResources.V3215MessageVerbose);
+                                    confidence, verboseMessageTemplate: AnalyzerResources.V3215MessageVerbose);
                     }
                 }
             }
