@@ -111,7 +111,6 @@ namespace BelraVex.ObmeRix
     public bool NoNoise;      
     public PreprocessorOptions Preprocessor;
     public bool UseSolutionDirAsSourceTreeRoot = false;
-    public bool DisableIncrementalPCHTracking;
     public SaveModifiedLogStates SaveModifiedLog;
     public bool DisplayCWE;
     public bool DisplaySAST;

@@ -189,19 +189,6 @@ namespace BelraVex.ObmeRix.CommonTypes
             return hash;
         }
 
-        /// <summary>
-        /// A copy whose lists and positions are its own, so that changing the copy (e.g. the
-        /// suppress base normalising its message and file name) leaves this warning as it is.
-        /// </summary>
-        public ErrorInfo Clone()
-        {
-            var clone = (ErrorInfo)MemberwiseClone();
-            clone.ProjectNames = ProjectNames == null ? null : new List<string>(ProjectNames);
-            clone.AnalyzedSourceFiles = AnalyzedSourceFiles == null ? null : new List<string>(AnalyzedSourceFiles);
-            clone.Positions = Positions == null ? null : new SourceFilePositions(Positions);
-            return clone;
-        }
-
         public override string ToString()
         {
             return $"{FileName}({LineNumber}): {ErrorCode}: {Message}";
