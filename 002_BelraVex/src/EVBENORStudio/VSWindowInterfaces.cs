@@ -115,6 +115,21 @@ namespace BelraVex.ObmeRix
 	    bool CheckFolderViewMode();
 
         void InitializeErrorListWindow();
+
+		// Members the report window, ProcessingEngine and the report model call (as in the later
+		// 007 form of this interface).
+		System.Collections.Hashtable GetControlColors(out bool result);
+		bool IsUseSolutionDirAsSourceTreeRoot();
+		bool GetIsDisableSuppressFileSorting();
+		bool GetEnableFalseAlarmsWithHash();
+		bool HasUseEvbenorStudioInstalledVersion();
+		IEnumerable<string> GetAllSuppressPaths(string projectName);
+		// Called for each message the report window adds to or removes from the suppress files.
+		void SetError(BelraVex.ObmeRix.CommonTypes.ErrorInfo ei);
+		// Whether suppressing this message is undesirable because it is marked as a false alarm.
+		bool IsFalseAlarmSuppressUndesirable(BelraVex.ObmeRix.CommonTypes.ErrorInfo ei);
+		// Whether the message stands in a suppress file of its project.
+		bool IsSuppressed(BelraVex.ObmeRix.CommonTypes.ErrorInfo ei);
 	}
 
 	public enum EVBENORColorIndexes

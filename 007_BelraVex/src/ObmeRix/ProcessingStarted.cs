@@ -121,7 +121,7 @@ namespace BelraVex.ObmeRix
 				ProcessingEngine.PluginInstance.EnableCommands( IsRunning );
 
 			if( !ProcessingEngine.PluginInstance.IDEWantsShutDown() && DynamicErrorListControl.Instance != null )
-				DynamicErrorListControl.Instance.tray_PVS.EndAnimation();
+				DynamicErrorListControl.Instance.tray_EVBENOR.EndAnimation();
 
 			// The flags are cleared last, so a waiting Initialize proceeds only after the UI
 			// updates above have finished.
