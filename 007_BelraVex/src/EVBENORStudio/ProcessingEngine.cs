@@ -486,7 +486,7 @@ namespace BelraVex.ObmeRix
 						FalseAlarmMark = false,
 						Level = 3,
 						AnalyzerType = default(EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType),
-						ProjectNames = new SortedSet<string>()
+						ProjectNames = new List<string>()
 					});
 				}
 			}

@@ -333,7 +333,7 @@ namespace BelraVex.ObmeRix
                 {
                     ErrorCode = ErrorCode,
                     Message = message,
-                    ProjectNames = new SortedSet<string> { ProjectName },
+                    ProjectNames = new List<string> { ProjectName },
                     FileName = "",
                     Level = 0
                 };
@@ -364,7 +364,7 @@ namespace BelraVex.ObmeRix
             {
                 ErrorCode = ErrorCode,
                 Message = ErrorMessage,
-                ProjectNames = new SortedSet<string> { ProjectName },
+                ProjectNames = new List<string> { ProjectName },
                 FileName = FileName,
                 Level = ErrorLevel
             };

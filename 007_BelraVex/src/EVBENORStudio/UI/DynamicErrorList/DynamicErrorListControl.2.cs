@@ -91,7 +91,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 				var res = navigateToIDWindow.IDToSearchFor;
 				var success = NavigateToRowByID(res);
 				if (!success)
-					Utility.InformationMessage(String.Format(Resources.Resources.IDNotFound, res));
+					Utility.InformationMessage(String.Format(Resources.IDNotFound, res));
 			}
 			catch (Exception exception)
 			{
@@ -105,7 +105,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 			{
 				string path = e.ClickedItem.Text;
 
-				var res = Utility.QuestionMessage(string.Format(Resources.Resources.DontCheckConfirm, path));
+				var res = Utility.QuestionMessage(string.Format(Resources.DontCheckConfirm, path));
 				if (res != DialogResult.Yes)
 					return;
 
@@ -260,7 +260,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						if (!string.IsNullOrWhiteSpace(tb.Text) && !SettingsManager.Instance.Settings.DisplayCWE)
 						{
 							SettingsManager.Instance.Settings.DisplayCWE = true;
-							EVBENORErrorList.SetColumnVisibility((int)DynamicListColumn.CWE, SettingsManager.Instance.Settings.ColumnStates.CWE, true, true);
+							EVBENORErrorList.SetColumnVisibility((int)Column.CWE, SettingsManager.Instance.Settings.ColumnStates.CWE, true, true);
 						}
 					}
 					else if (tb == QF_SAST)
@@ -268,7 +268,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						if (!string.IsNullOrWhiteSpace(tb.Text) && !SettingsManager.Instance.Settings.DisplaySAST)
 						{
 							SettingsManager.Instance.Settings.DisplaySAST = true;
-							EVBENORErrorList.SetColumnVisibility((int)DynamicListColumn.SAST, SettingsManager.Instance.Settings.ColumnStates.SAST, true, true);
+							EVBENORErrorList.SetColumnVisibility((int)Column.SAST, SettingsManager.Instance.Settings.ColumnStates.SAST, true, true);
 						}
 					}
 				}

@@ -477,7 +477,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
             // later renamed back to "C:\out\report.csv".
             string ext = ".tmp" + PlogFileExtensionUtils.PlogExtension;
 
-            RegistrationState registrationState = SettingsManager.Instance.LicenseInfo.RegistrationState;
+            LicenseInfo.RegistrationStates registrationState = SettingsManager.Instance.LicenseInfo.RegistrationState;
 
             bool directSave = false;
             bool jsonSave = false;
@@ -490,7 +490,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
             try {
                 // The default file name comes from the solution name, with a fixed fallback when
                 // no solution is open.
-                logFilename = Path.GetFileNameWithoutExtension(PluginInstance.GetProjectGroupFilename());
+                logFilename = Path.GetFileNameWithoutExtension(ProcessingEngine.PluginInstance.GetProjectGroupFilename());
 
                 if (String.IsNullOrEmpty(logFilename)) {
                     logFilename = "PVS-Studio-log";
@@ -509,7 +509,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 
                     if (SettingsManager.Instance.Settings.UseSolutionFolderAsInitial) {
                         if (String.IsNullOrEmpty(CurrentLogDirectory)) {
-                            initialPath = PluginInstance.GetProjectGroupDirectory();
+                            initialPath = ProcessingEngine.PluginInstance.GetProjectGroupDirectory();
                         }
                         else {
                             initialPath = CurrentLogDirectory;
@@ -557,7 +557,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
                             }
                         }
                     }
-                    else if (saveDialogType == ProcessingEngine.SaveDialogType.Folder) {
+                    else if (saveDialogType == ProcessingEngine.SaveDialogType.Directory) {
                         using (FolderBrowserDialog fbd = new FolderBrowserDialog()) {
                             fbd.ShowNewFolderButton = true;
 
@@ -616,8 +616,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
                         fullPathToSaveLog = fullPathToSaveLog + ext;
                     }
 
-                    string IDEVersion = PluginInstance.GetIDEVersion();
-                    string projectFileName = PluginInstance.GetProjectGroupFilename();
+                    string IDEVersion = ProcessingEngine.PluginInstance.GetIDEVersion();
+                    string projectFileName = ProcessingEngine.PluginInstance.GetProjectGroupFilename();
 
                     WriteMode curWriteMode = WriteMode.Full;
 
@@ -695,7 +695,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
                 return false;
             }
 
-            string pathToPlogConverter = Path.Combine(SpecificCompilation.EnvironmentUtilsSpecific.GetModuleDirectory(), "PlogConverter.exe");
+            string pathToPlogConverter = Path.Combine(CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.GetModuleDirectory(), "PlogConverter.exe");
 
             if (!File.Exists(pathToPlogConverter)) {
                 throw new InvalidOperationException($"Plog Converter was not found at {pathToPlogConverter}");
@@ -707,7 +707,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 
             switch (selectedExtensionType) {
                 case PlogFileExtensionUtils.PlogFileType.PlainTextLog:
-                    logRenderType = LogRenderType.PlainText;
+                    logRenderType = LogRenderType.Txt;
                     break;
                 case PlogFileExtensionUtils.PlogFileType.CsvLog:
                     logRenderType = LogRenderType.Csv;
@@ -716,7 +716,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
                     logRenderType = LogRenderType.Html;
                     break;
                 case PlogFileExtensionUtils.PlogFileType.FullHtmlLog:
-                    logRenderType = LogRenderType.FullInfoHtml;
+                    logRenderType = LogRenderType.FullHtml;
                     break;
                 default:
                     throw new InvalidOperationException($"Unidentifiable log type: {selectedExtensionType.ToString()}");
@@ -728,8 +728,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
             // would escape the quote when the command line is parsed.
             args += string.Format(@" -o ""{0}""", plogDir.TrimEnd('\\'));
 
-            var treeRoot = PathUtilsSpecific.GetActiveSourceTreeRoot(PluginInstance.GetProjectGroupFilename(),
-                SettingsManager.Instance.Settings, PluginInstance.IsUseSolutionDirAsSourceTreeRoot(), false);
+            var treeRoot = PathUtilsSpecific.GetActiveSourceTreeRoot(ProcessingEngine.PluginInstance.GetProjectGroupFilename(),
+                SettingsManager.Instance.Settings, ProcessingEngine.PluginInstance.IsUseSolutionDirAsSourceTreeRoot(), false);
 
             if (!String.IsNullOrWhiteSpace(treeRoot)) {
                 args += string.Format(@" -r ""{0}""", treeRoot.TrimEnd('\\'));
@@ -756,7 +756,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 
             args += String.Format(@" ""{0}""", plogPath);
 
-            var process = new Process();
+            var process = new System.Diagnostics.Process();
 
             ProcessStartInfo startInfo = new ProcessStartInfo(pathToPlogConverter);
 
@@ -808,11 +808,11 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
                 // The converter names its output after the input plus the render type's
                 // Description. That file replaces the target at the path minus the temporary
                 // suffix. The full HTML report goes to the folder as is and is not renamed.
-                if (logRenderType != LogRenderType.FullInfoHtml)
+                if (logRenderType != LogRenderType.FullHtml)
                 {
                     string pathToFile = plogPath.Substring(0, plogPath.Length - tmpSuffix.Length);
                     string tmpPathToFile = plogPath +
-                                           logRenderType.GetAttributes<DescriptionAttribute, LogRenderType>().First().Description;
+                                           ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>(logRenderType).First().Description;
                     // The existing target is deleted first because File.Move fails if the
                     // destination exists. The overwrite was already confirmed in the save dialog.
                     File.Delete(pathToFile);

@@ -278,7 +278,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             ei.Message = message;
             ei.AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Custom;
             ei.Level = 1;
-            ei.ProjectNames = new SortedSet<string>();
+            ei.ProjectNames = new List<string>();
             ei.FileName = string.Empty;
 
             _plogController.AppendBindedTable(ei);
@@ -552,7 +552,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                 // Project suppress files take precedence. Only a project with none falls back to
                 // the solution files, recorded under the solution file name.
                 foreach (var grouping in sortedRows.GroupBy(kvp => kvp.Key)) {
-                    IList<string> suppressFilePaths = ProcessingEngine.PluginInstance.GetSuppressFilePathsForProject(grouping.Key);
+                    IList<string> suppressFilePaths = ProcessingEngine.PluginInstance.GetSuppressFilePathsForProject(grouping.Key).ToList();
 
                     if (suppressFilePaths.Any()) {
                         foreach (var kvp in grouping) {

@@ -35,7 +35,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 						// (checked or not) and its file is a solution-level suppress file. Every
 						// other case removes retired messages per associated project.
 						if (commands.Count() == 1 && solutionSuppressPaths.Any(solutionSuppressPath => string.Equals(solutionSuppressPath, suppressPath.SuppressFileLocation, EnvironmentUtils.OSDependentPathComparisonOption))) {
-							_plogController.MoveAllRetiredRows(returnRowsStatus: false, updateUI: true);
+							_plogController.MoveAllRetiredRows(useSuppressedTable: false, resetSuppressedMessages: true);
 							dialog.PerformProgress(1);
 							// Progress has already been advanced for this item, so skip the shared
 							// PerformProgress below.
@@ -489,7 +489,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 				ProcessingEngine.PluginInstance.GetProjectGroupFilename(),
 				SettingsManager.Instance.Settings,
 				ProcessingEngine.PluginInstance.IsUseSolutionDirAsSourceTreeRoot(),
-				showInformationalMessage: false);
+				isExplicitlySetSourceTreeRoot: false);
 			bool hasSourceTreeRootForRelativeConsideration = !string.IsNullOrEmpty(relativePathsRoot);
 
 			for (int i = 0; i < SettingsManager.Instance.Settings.PathMasks.Length; i++) {

@@ -116,7 +116,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 						}
 						else
 						{
-							CommonTypes.PvsHighlightWordTagger.ClearHighlightLines();
+							CommonTypes.EvbenorHighlightWordTagger.HighlightLines(null, null);
 						}
 					}
 				}
@@ -502,7 +502,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
 				//using UTF-16, since this is internal file format
 				string filename = @"GUITestData.txt";
-				string pvsdir = CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.GetCurrentUserPVSDataFolder();
+				string pvsdir = CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.GetCurrentUserEVBENORDataFolder();
 				var path = pvsdir + Path.DirectorySeparatorChar + filename;
 				if (!Directory.Exists(pvsdir))
 				{

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using EnvDTE;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.Reminder;
 using BelraVex.ObmeRix.Suppression;
 
 
@@ -146,7 +147,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
       if (string.IsNullOrEmpty(shortCode))
         return false;
 
-      bool isRussian = SettingsManager.Instance.Settings.HelpLanguage == IntegratedHelpLanguage.Ru;
+      bool isRussian = SettingsManager.Instance.Settings.HelpLanguage == IntegratedHelpLanguage.Russian;
       bool isAlwaysUseOfflineManual = SettingsManager.Instance.Settings.OfflineHelp;
 
       var licenseUrl = ErrorCodeUrlHelper.GetUrlAssociatedWithLicense(shortCode, isRussian);
@@ -166,7 +167,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
       {
         // Process.Start passes the URL to the shell, so it opens in the default browser and not in
         // an IDE window.
-        Process.Start(licenseUrl);
+        System.Diagnostics.Process.Start(licenseUrl);
       }
       return true;
     }
@@ -346,7 +347,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             }
             else
             {
-              EvbenorHighlightWordTagger.ClearHighlightLines();
+              EvbenorHighlightWordTagger.HighlightLines(null, null);
             }
           }
         }

@@ -734,7 +734,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         }
         else
         {
-          PvsHighlightWordTagger.ClearHighlightLines();
+          EvbenorHighlightWordTagger.HighlightLines(null, null);
           return;
         }        
       }
