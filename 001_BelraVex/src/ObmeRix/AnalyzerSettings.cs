@@ -18,7 +18,8 @@ namespace BelraVex.ObmeRix
 
     #endregion
 
-    public enum AnalysisStage { Intermodular, Analysis }
+    // Cpp and Csharp: the language of the analysis stage, as the progress dialog labels it.
+    public enum AnalysisStage { Intermodular, Analysis, Cpp, Csharp }
 
     /// <summary>
     /// Values are in seconds, e.g. After_10_minutes = 10 * 60 = 600. No_timeout is 999999 seconds,

@@ -309,7 +309,7 @@ namespace BelraVex.ObmeRix
 		{
 			if (_progressDialog != null && !_progressDialog.IsDisposed && _progressDialog.Visible)
 			{
-				if (analysisStage != AnalysisStage.AfterAnalysis)
+				if (analysisStage != AnalysisStage.Analysis)
 				{
 					Interlocked.Exchange(ref filesProcessed, 0);
 				}
@@ -946,7 +946,7 @@ namespace BelraVex.ObmeRix
 
 					string analysisMessage;
 
-					if(data.AnalysisStage == AnalysisStage.BeforeAnalysis || data.AnalysisStage == AnalysisStage.AfterAnalysis)
+					if(data.AnalysisStage == AnalysisStage.Analysis)
 					{
 						analysisMessage = string.Format(Resources.AnalysisStarted, filesProcessed, totalFilesCount);
 					}
@@ -1150,7 +1150,7 @@ namespace BelraVex.ObmeRix
 				}
 
 				return new ProgressData(DateTime.Now, filesCount,
-					isIntermodularAnalysisCpp ? AnalysisStage.PrepareAnalysis : AnalysisStage.BeforeAnalysis);
+					isIntermodularAnalysisCpp ? AnalysisStage.Intermodular : AnalysisStage.Analysis);
 			});
 		}
 
@@ -1819,7 +1819,7 @@ namespace BelraVex.ObmeRix
 			if (DynamicErrorListControl.Instance == null || !DynamicErrorListControl.Instance.LogModified)
 				return true;
 
-			if (SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.Never)
+			if (SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.No)
 				return true;
 
 			if (!Instance.CurrentLogIsIncremental)
@@ -1828,7 +1828,7 @@ namespace BelraVex.ObmeRix
 				{
 					// With AlwaysSaveReports, processing saves to the current file without asking,
 					// but loading still asks.
-					if (mode != LogModificationCheckType.OnLoad && !String.IsNullOrEmpty(DynamicErrorListControl.Instance.CurrentLogFile) && SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.AlwaysSaveReports)
+					if (mode != LogModificationCheckType.OnLoad && !String.IsNullOrEmpty(DynamicErrorListControl.Instance.CurrentLogFile) && SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.Yes)
 					{
 						SaveCurrentLog();
 						return true;

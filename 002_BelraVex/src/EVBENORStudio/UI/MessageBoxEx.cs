@@ -36,6 +36,14 @@ namespace BelraVex.ObmeRix.UI
             this.MoreMessage.Text = moreMsg;
         }
 
+        /// <summary>
+        /// The details end with the help link: its text and the address it leads to.
+        /// </summary>
+        public MessageBoxEx(string msg, string moreMsg, string linkText, string linkAddress)
+            : this(msg, moreMsg + Environment.NewLine + Environment.NewLine + linkText + ": " + linkAddress)
+        {
+        }
+
         private void More_Click(object sender, EventArgs e) 
         {
             var clientSize = ClientSize;
@@ -53,7 +61,7 @@ namespace BelraVex.ObmeRix.UI
                 } 
                 else 
                 {
-                    throw new EVBENORStudioException("Incorrect window height");
+                    throw new ObmeRixException("Incorrect window height");
                 }
             }
         }

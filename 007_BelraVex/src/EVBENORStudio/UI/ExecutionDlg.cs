@@ -178,6 +178,7 @@ namespace BelraVex.ObmeRix.UI
 				case AnalysisStage.Intermodular:
 					SetIntermodularInformationStyle(intermodularCppModeEnabled);
 					break;
+				case AnalysisStage.Analysis:
 				case AnalysisStage.Cpp:
 				case AnalysisStage.Csharp:
 					SetAnalysisInformationStyle(analysisStage, intermodularCppModeEnabled, hasEVBENOR_VERSIONInSoltuionEvbenorConfig);

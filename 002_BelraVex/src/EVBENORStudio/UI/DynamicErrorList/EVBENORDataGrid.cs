@@ -124,6 +124,15 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 			MouseDown += EVBENORErrorList_MouseDown;
 		}
 
+		/// <summary>
+		/// While the grid is disabled the focused row stays, as the selection does
+		/// (EVBENORRowSelection).
+		/// </summary>
+		private void Selection_FocusRowLeaving(object sender, RowCancelEventArgs e)
+		{
+			e.Cancel = !Enabled;
+		}
+
 		private void EVBENORErrorList_MouseDown(object sender, MouseEventArgs e)
 		{
 			try

@@ -141,7 +141,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     ProcessingEngine.Instance.CurrentLogIsIncremental = false;
                     // With WarnUponChange the report is not remembered as the current file, so a
                     // later save cannot silently overwrite it.
-                    CurrentLogFile = SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.WarnUponChange ? string.Empty : fileName;
+                    CurrentLogFile = SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.Ask_Always ? string.Empty : fileName;
                     ChangeReloadReport();
                     PVSErrorList.StretchToControl();
                     OnLoadLog(this, new LogEventArgs(fileName));

@@ -243,23 +243,23 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 				return;
 			}
 			switch (DepthLevel) {
-				case IncrementalDepthLevels.NoAnalysis:
+				case IncrementalDepthLevels.Preserve_Current_Levels:
 					// NoAnalysis, and any unknown value, leaves the buttons as they are and skips
 					// the refresh.
 					return;
-				case IncrementalDepthLevels.Level1:
+				case IncrementalDepthLevels.Show_Level1_Only:
 					toolstrip_L1Warnings.Checked = true;
 					toolstrip_L2Warnings.Checked = false;
 					toolstrip_L3Warnings.Checked = false;
 					ToolStrip_Errors.Checked = false;
 					break;
-				case IncrementalDepthLevels.Level2:
+				case IncrementalDepthLevels.Show_Level1_and_Level2:
 					toolstrip_L1Warnings.Checked = true;
 					toolstrip_L2Warnings.Checked = true;
 					toolstrip_L3Warnings.Checked = false;
 					ToolStrip_Errors.Checked = false;
 					break;
-				case IncrementalDepthLevels.Level3:
+				case IncrementalDepthLevels.Show_All_Levels:
 					toolstrip_L1Warnings.Checked = true;
 					toolstrip_L2Warnings.Checked = true;
 					toolstrip_L3Warnings.Checked = true;
