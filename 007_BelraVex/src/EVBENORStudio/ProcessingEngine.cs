@@ -48,6 +48,8 @@ namespace BelraVex.ObmeRix
 		}
 
 		public bool SuppressMessagesHaveErrors;
+		// When set, suppressing a special message tells the user about the message budget.
+		public bool DontShowMessageBudgetFlag;
 		public bool InSelfTestingMode => Utility.IsProcessOpen("SelfTester");
 
 		private void ClearChaches()
@@ -138,7 +140,7 @@ namespace BelraVex.ObmeRix
 			// further construction throws.
 			if (Instance != null)
 			{
-				throw new EVBENORStudioException(Resources.ProcessingEngineStartFailure);
+				throw new ObmeRixException(Resources.ProcessingEngineStartFailure);
 			}
 			Instance = this;
 
@@ -495,7 +497,7 @@ namespace BelraVex.ObmeRix
 			// set so that waiting callers see the run as stopped.
 			if (Utility.IsUnrealEngineSolution())
 			{
-				Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+				Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
 				StopAnalysis();
 				return;
 			}
@@ -1021,7 +1023,7 @@ namespace BelraVex.ObmeRix
 					// exercise error handling.
 					if (Utility.GUITestMode && ei.FileName.ToUpper().Contains("200DF32A-B2EC-435E-924F-39357D073364"))
 					{
-						throw new EVBENORStudioException("crash for testing purpose");
+						throw new ObmeRixException("crash for testing purpose");
 					}
 
 					foreach (var projectName in ei.ProjectNames)

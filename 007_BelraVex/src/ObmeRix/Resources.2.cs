@@ -1,5 +1,6 @@
 namespace BelraVex.ObmeRix {
-    // The members the 002 copy of Resources.Designer.cs holds and the built (007) copy lacks.
+    // The members the 002 copy of Resources.Designer.cs holds and the built (007) copy lacks, and
+    // the message-budget and task texts the report window reads, which no copy holds.
     internal partial class Resources {
         internal static string AboutEVBENORStudio {
             get {
@@ -132,6 +133,30 @@ namespace BelraVex.ObmeRix {
         internal static string WildcardNotSupported {
             get {
                 return ResourceManager.GetString("WildcardNotSupported", resourceCulture);
+            }
+        }
+
+        internal static string SpecialMessageBudget {
+            get {
+                return ResourceManager.GetString("SpecialMessageBudget", resourceCulture);
+            }
+        }
+
+        internal static string MediumLevelMessageBudgetWithTask {
+            get {
+                return ResourceManager.GetString("MediumLevelMessageBudgetWithTask", resourceCulture);
+            }
+        }
+
+        internal static string MediumLevelMessageBudget {
+            get {
+                return ResourceManager.GetString("MediumLevelMessageBudget", resourceCulture);
+            }
+        }
+
+        internal static string TaskAlreadyExist {
+            get {
+                return ResourceManager.GetString("TaskAlreadyExist", resourceCulture);
             }
         }
     }

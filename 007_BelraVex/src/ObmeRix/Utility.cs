@@ -87,7 +87,7 @@ namespace BelraVex.ObmeRix
             {
                 // Fills the assembly path placeholder in the embedded MSBuild XML with the DLL
                 // that sits beside this module; the top-level child nodes are returned.
-                string expandedResource = Resources.PVSStudioMSBuildXML.Replace("%PVSStudio_AssemblyFilePath%", EnvironmentUtilsSpecific.GetModuleDirectory(null) + Path.DirectorySeparatorChar + "PVS-Studio-MSBuild.dll");
+                string expandedResource = Resources.ObmeRixMSBuildXML.Replace("%PVSStudio_AssemblyFilePath%", EnvironmentUtilsSpecific.GetModuleDirectory(null) + Path.DirectorySeparatorChar + "PVS-Studio-MSBuild.dll");
 
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(expandedResource);
@@ -997,14 +997,14 @@ namespace BelraVex.ObmeRix
         public static bool IsUnrealEngineSolution()
         {
             var solutionPath = ProcessingEngine.PluginInstance.GetProjectGroupFilename();
-            return BelraVex.ObmeRix.CommonTypes.Utils.IsUnrealEngineSolution(solutionPath);
+            return BelraVex.ObmeRix.Utils.IsUnrealEngineSolution(solutionPath);
         }
 
         public static void ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage()
         {
-            var message = Resources.PVSStudioPluginNotSuppportAnalysisUEProjects;
+            var message = Resources.ObmeRixPluginNotSuppportAnalysisUEProjects;
 
-            var link = Resources.PvsStudioAnalysisUEProjectsDocumentationUrl;
+            var link = Resources.ObmeRixAnalysisUEProjectsDocumentationUrl;
 
             const string patternInMessage = "documentation";
 

@@ -18,7 +18,8 @@ namespace BelraVex.ObmeRix.UI
         private readonly Label _label;
         private readonly Button _buttonCancel;
         private readonly string _unitName;
-        private int _done;
+        /// <summary>The steps done so far (ProcessingEngine reads it for the status bar).</summary>
+        internal int _counter;
         private volatile bool _cancelRequested;
 
         /// <param name="maximum">The number of steps; 0 when it is not known (the bar then only moves).</param>
@@ -47,15 +48,21 @@ namespace BelraVex.ObmeRix.UI
                 Style = maximum > 0 ? ProgressBarStyle.Continuous : ProgressBarStyle.Marquee
             };
             _buttonCancel = new Button { Text = "Cancel", Location = new Point(293, 66), Size = new Size(75, 23), Visible = canCancel };
-            _buttonCancel.Click += (s, e) =>
-            {
-                _cancelRequested = true;
-                _buttonCancel.Enabled = false;
-            };
+            _buttonCancel.Click += buttonCancel_Click;
             Controls.Add(_label);
             Controls.Add(_progressBar);
             Controls.Add(_buttonCancel);
             UpdateLabel();
+        }
+
+        /// <summary>
+        /// Cancel pressed; ProcessingEngine also hands this to the tool window's Stop button when
+        /// the dialog is hidden.
+        /// </summary>
+        internal void buttonCancel_Click(object sender, EventArgs e)
+        {
+            _cancelRequested = true;
+            _buttonCancel.Enabled = false;
         }
 
         /// <summary>Set once the user has pressed Cancel.</summary>
@@ -64,12 +71,12 @@ namespace BelraVex.ObmeRix.UI
         /// <summary>Moves the bar by the given number of steps (from any thread).</summary>
         public void PerformProgress(int steps)
         {
-            Interlocked.Add(ref _done, steps);
+            Interlocked.Add(ref _counter, steps);
             if (IsHandleCreated && !IsDisposed)
                 BeginInvoke(new Action(() =>
                 {
                     if (_progressBar.Style == ProgressBarStyle.Continuous)
-                        _progressBar.Value = Math.Min(_progressBar.Maximum, _done);
+                        _progressBar.Value = Math.Min(_progressBar.Maximum, _counter);
                     UpdateLabel();
                 }));
         }
@@ -124,8 +131,8 @@ namespace BelraVex.ObmeRix.UI
         private void UpdateLabel()
         {
             _label.Text = _progressBar.Style == ProgressBarStyle.Continuous
-                ? string.Format("{0} of {1} {2}", Math.Min(_done, _progressBar.Maximum), _progressBar.Maximum, _unitName)
-                : string.Format("{0} {1}", _done, _unitName);
+                ? string.Format("{0} of {1} {2}", Math.Min(_counter, _progressBar.Maximum), _progressBar.Maximum, _unitName)
+                : string.Format("{0} {1}", _counter, _unitName);
         }
     }
 }

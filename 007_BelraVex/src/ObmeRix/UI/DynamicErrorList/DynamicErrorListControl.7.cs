@@ -399,7 +399,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 					{
 						if (errorInfo.AnalyzerType != EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.Common)  //Кроме сообщений общего пользования
 						{
-							throw new PVSStudioException(Resources.DataSourceOutOfSync);
+							throw new ObmeRixException(Resources.DataSourceOutOfSync);
 						}
 						continue;
 					}
