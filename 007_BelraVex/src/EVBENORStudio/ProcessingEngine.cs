@@ -826,7 +826,7 @@ namespace BelraVex.ObmeRix
 					try
 					{
 						var projectGroupFileName = PluginInstance.GetProjectGroupFilename();
-						serviceSession.Execute(projectFilesMap, platform, configuration, projectGroupFileName, tokenSource.Token, false, incrementalAnalysisMode, intermodularAnalysisCpp, analyzeModifiedFiles );
+						serviceSession.Execute(projectFilesMap, platform, configuration, projectGroupFileName, tokenSource.Token, false, incrementalAnalysisMode);
 					}
 					catch (Exception ex)
 					{
@@ -1425,7 +1425,7 @@ namespace BelraVex.ObmeRix
 		private void StartUnparsedOutput(List<string> logsPathList)
 		{
 
-			using (var pStarted = new ProcessingStarted(isIncremental: false))
+			using (var pStarted = new ProcessingStarted(IsIncremental: false))
 			{
 				DynamicErrorListControl.Instance.ClearErrorList();
 				if (logsPathList.Count >= 1)
@@ -1462,7 +1462,7 @@ namespace BelraVex.ObmeRix
 		{
 			try
 			{
-				using (new ProcessingStarted(isIncremental: false))
+				using (new ProcessingStarted(IsIncremental: false))
 				{
 					var filePath = (string)((object[])param)[0];
 					DynamicErrorListControl.Instance.ClearErrorList();
@@ -1787,7 +1787,7 @@ namespace BelraVex.ObmeRix
 				DynamicErrorListControl.Instance.UnchekedBestWarnings(false);
 				Utility.RunCommandInThreadWithParam(!isUnparsedLog ?
 					new ParameterizedThreadStart(DynamicErrorListControl.Instance.LoadPLog) :
-					new ParameterizedThreadStart(LoadUnparsedLog), filePath);
+					new ParameterizedThreadStart(LoadUnparsedLog), filePath, false);
 			}
 			catch (Exception ex)
 			{
