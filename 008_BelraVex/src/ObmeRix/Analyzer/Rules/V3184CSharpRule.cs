@@ -10,8 +10,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V3184CSharpRule :
@@ -173,8 +173,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 node,
                 message,
                 messageVerbose,
-                dopOptionalMessage: AnalyzerResources.V3184MessageVerbose,
-                tags: new[] { "SEC-BUF-OVERFLOW" });
+                verboseMessageTemplate: AnalyzerResources.V3184MessageVerbose,
+                sastMetrics: new[] { "SEC-BUF-OVERFLOW" });
         }
 
         private string GetExceptionConditionAsString(
@@ -412,8 +412,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     allPositions,
                     message,
                     messageVerbose,
-                    dopOptionalMessage: dopMessageVerbose,
-                    tags: new[] { "SEC-BUF-OVERFLOW" });
+                    verboseMessageTemplate: dopMessageVerbose,
+                    sastMetrics: new[] { "SEC-BUF-OVERFLOW" });
             }
         }
 

@@ -7,12 +7,12 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 using System;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
