@@ -118,8 +118,9 @@ namespace BelraVex.ObmeRix.Standalone
 			catch (Exception e)
 			{
 				// Data and operation errors while reading the dump are shown to the user as a
-				// warning; anything else is reported as an internal error.
-				if (e is InvalidDataException || e is InvalidOperationException)
+				// warning (Mono reports bad gzip data as IOException); anything else is reported
+				// as an internal error.
+				if (e is InvalidDataException || e is IOException || e is InvalidOperationException)
 				{
 					Utility.WarningMessage(Resources.DumpReadingError + ": " + (e.InnerException ?? e).Message);
 				}
@@ -312,14 +313,15 @@ namespace BelraVex.ObmeRix.Standalone
 						return;
 					}
 
-					// Waits 2 s before connecting to the helper's named pipe.
+					// Waits 2 s before connecting to the helper's named pipe (TCP where the platform
+					// has no duplex named pipes).
 					Thread.Sleep(2000);
 
 					var proxyCallback = new CLMonitoringContractCallback(this);
 					// The 500 MB message limit allows large file lists to arrive in one callback.
 					var pipeFactory = new DuplexChannelFactory<CLMonitoring.ICLMonitoringContract>(
-						proxyCallback, new NetNamedPipeBinding { MaxReceivedMessageSize = 500L * 1024 * 1024 },
-						new EndpointAddress("net.pipe://localhost/PipeCLMonitoring"));
+						proxyCallback, CLMonitoring.PipeCredentials.CreateBinding(),
+						new EndpointAddress(CLMonitoring.PipeCredentials.Address));
 
 					pipeProxy = pipeFactory.CreateChannel();
 

@@ -2,7 +2,6 @@ using System.Collections;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
 using BelraVex.ObmeRix.Cpp.Helpers;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using Newtonsoft.Json;
 using BelraVex.CompileCheckWrapper;
 using BelraVex.ObmeRix.Analyzer.Core;
@@ -28,6 +27,7 @@ using static BelraVex.ObmeRix.CommonTypes.PVSLogger;
 using PvsTimer = BelraVex.ObmeRix.CommonTypes.Timer;
 using BelraVex.ObmeRix.CommonTypes.FileNameMatchers;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer
 {
     class AnalyzerRunner
