@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
+using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Mru;
 
 namespace BelraVex.ObmeRix.Standalone

@@ -1,5 +1,3 @@
-using PlogConverter;
-using EVBENORProject.Common.VS;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.UI;
@@ -15,7 +13,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using WeifenLuo.WinFormsUI.Docking;
-using ObmeRix_Cmd;
 
 namespace BelraVex.ObmeRix.Standalone
 {
