@@ -133,6 +133,8 @@ namespace ObmeRix.Tests
         [InlineData("newer.plog", "<NewDataSet><Solution_Path><SolutionPath>a.sln</SolutionPath><PlogVersion>10</PlogVersion></Solution_Path></NewDataSet>")]
         [InlineData("notareport.json", "{ \"version\": 2, \"something\": [] }")]
         [InlineData("newer.json", "{ \"version\": 5, \"warnings\": [] }")]
+        [InlineData("garbage.json", "not json at all")]
+        [InlineData("empty.json", "")]
         public void FileThatIsNotAReportIsRefused(string name, string content)
         {
             string path = Path.Combine(_dir, name);

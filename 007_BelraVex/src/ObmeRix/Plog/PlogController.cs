@@ -896,7 +896,8 @@ namespace BelraVex.ObmeRix.Plog
                             productFromJson = JsonSerializer.CreateDefault(settings)
                                 .Deserialize(streamReader, typeof(JsonEvbenorReport)) as JsonEvbenorReport;
 
-                        reporVersion = productFromJson.Version;
+                        // Text that is no JSON object (or no text at all) gives no report.
+                        reporVersion = productFromJson?.Version ?? 0;
 
                         // The version is checked before the parse result, so a report newer than
                         // version 4 is rejected as unsupported even if it also had parse errors.
@@ -906,7 +907,7 @@ namespace BelraVex.ObmeRix.Plog
                             return false;
                         }
 
-                        if(!successfullyParsed)
+                        if(!successfullyParsed || productFromJson == null)
                             throw new JsonReaderException(errorFromJson);
 
                         // The stack keeps the warnings after the report's list is cleared; popping
