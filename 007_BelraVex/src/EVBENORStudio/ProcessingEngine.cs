@@ -48,6 +48,8 @@ namespace BelraVex.ObmeRix
 		}
 
 		public bool SuppressMessagesHaveErrors;
+		// When set, suppressing a special message tells the user about the message budget.
+		public bool DontShowMessageBudgetFlag;
 		public bool InSelfTestingMode => Utility.IsProcessOpen("SelfTester");
 
 		private void ClearChaches()
@@ -138,7 +140,7 @@ namespace BelraVex.ObmeRix
 			// further construction throws.
 			if (Instance != null)
 			{
-				throw new EVBENORStudioException(Resources.ProcessingEngineStartFailure);
+				throw new ObmeRixException(Resources.ProcessingEngineStartFailure);
 			}
 			Instance = this;
 
@@ -309,7 +311,7 @@ namespace BelraVex.ObmeRix
 		{
 			if (_progressDialog != null && !_progressDialog.IsDisposed && _progressDialog.Visible)
 			{
-				if (analysisStage != AnalysisStage.AfterAnalysis)
+				if (analysisStage != AnalysisStage.Analysis)
 				{
 					Interlocked.Exchange(ref filesProcessed, 0);
 				}
@@ -486,7 +488,7 @@ namespace BelraVex.ObmeRix
 						FalseAlarmMark = false,
 						Level = 3,
 						AnalyzerType = default(EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType),
-						ProjectNames = new SortedSet<string>()
+						ProjectNames = new List<string>()
 					});
 				}
 			}
@@ -495,7 +497,7 @@ namespace BelraVex.ObmeRix
 			// set so that waiting callers see the run as stopped.
 			if (Utility.IsUnrealEngineSolution())
 			{
-				Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+				Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
 				StopAnalysis();
 				return;
 			}
@@ -824,7 +826,7 @@ namespace BelraVex.ObmeRix
 					try
 					{
 						var projectGroupFileName = PluginInstance.GetProjectGroupFilename();
-						serviceSession.Execute(projectFilesMap, platform, configuration, projectGroupFileName, tokenSource.Token, false, incrementalAnalysisMode, intermodularAnalysisCpp, analyzeModifiedFiles );
+						serviceSession.Execute(projectFilesMap, platform, configuration, projectGroupFileName, tokenSource.Token, false, incrementalAnalysisMode);
 					}
 					catch (Exception ex)
 					{
@@ -946,7 +948,7 @@ namespace BelraVex.ObmeRix
 
 					string analysisMessage;
 
-					if(data.AnalysisStage == AnalysisStage.BeforeAnalysis || data.AnalysisStage == AnalysisStage.AfterAnalysis)
+					if(data.AnalysisStage == AnalysisStage.Analysis)
 					{
 						analysisMessage = string.Format(Resources.AnalysisStarted, filesProcessed, totalFilesCount);
 					}
@@ -1021,7 +1023,7 @@ namespace BelraVex.ObmeRix
 					// exercise error handling.
 					if (Utility.GUITestMode && ei.FileName.ToUpper().Contains("200DF32A-B2EC-435E-924F-39357D073364"))
 					{
-						throw new EVBENORStudioException("crash for testing purpose");
+						throw new ObmeRixException("crash for testing purpose");
 					}
 
 					foreach (var projectName in ei.ProjectNames)
@@ -1150,7 +1152,7 @@ namespace BelraVex.ObmeRix
 				}
 
 				return new ProgressData(DateTime.Now, filesCount,
-					isIntermodularAnalysisCpp ? AnalysisStage.PrepareAnalysis : AnalysisStage.BeforeAnalysis);
+					isIntermodularAnalysisCpp ? AnalysisStage.Intermodular : AnalysisStage.Analysis);
 			});
 		}
 
@@ -1423,7 +1425,7 @@ namespace BelraVex.ObmeRix
 		private void StartUnparsedOutput(List<string> logsPathList)
 		{
 
-			using (var pStarted = new ProcessingStarted(isIncremental: false))
+			using (var pStarted = new ProcessingStarted(IsIncremental: false))
 			{
 				DynamicErrorListControl.Instance.ClearErrorList();
 				if (logsPathList.Count >= 1)
@@ -1460,7 +1462,7 @@ namespace BelraVex.ObmeRix
 		{
 			try
 			{
-				using (new ProcessingStarted(isIncremental: false))
+				using (new ProcessingStarted(IsIncremental: false))
 				{
 					var filePath = (string)((object[])param)[0];
 					DynamicErrorListControl.Instance.ClearErrorList();
@@ -1785,7 +1787,7 @@ namespace BelraVex.ObmeRix
 				DynamicErrorListControl.Instance.UnchekedBestWarnings(false);
 				Utility.RunCommandInThreadWithParam(!isUnparsedLog ?
 					new ParameterizedThreadStart(DynamicErrorListControl.Instance.LoadPLog) :
-					new ParameterizedThreadStart(LoadUnparsedLog), filePath);
+					new ParameterizedThreadStart(LoadUnparsedLog), filePath, false);
 			}
 			catch (Exception ex)
 			{
@@ -1819,7 +1821,7 @@ namespace BelraVex.ObmeRix
 			if (DynamicErrorListControl.Instance == null || !DynamicErrorListControl.Instance.LogModified)
 				return true;
 
-			if (SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.Never)
+			if (SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.No)
 				return true;
 
 			if (!Instance.CurrentLogIsIncremental)
@@ -1828,7 +1830,7 @@ namespace BelraVex.ObmeRix
 				{
 					// With AlwaysSaveReports, processing saves to the current file without asking,
 					// but loading still asks.
-					if (mode != LogModificationCheckType.OnLoad && !String.IsNullOrEmpty(DynamicErrorListControl.Instance.CurrentLogFile) && SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.AlwaysSaveReports)
+					if (mode != LogModificationCheckType.OnLoad && !String.IsNullOrEmpty(DynamicErrorListControl.Instance.CurrentLogFile) && SettingsManager.Instance.Settings.SaveModifiedLog == SaveModifiedLogStates.Yes)
 					{
 						SaveCurrentLog();
 						return true;
