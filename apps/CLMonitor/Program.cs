@@ -68,7 +68,7 @@ namespace BelraVex.ObmeRix.CLMonitoring
             var host = new ServiceHost(new CLMonitoringService(monitoring));
             host.AddServiceEndpoint(typeof(ICLMonitoringContract), PipeCredentials.CreateBinding(), PipeCredentials.Address);
             host.Open();
-            Console.WriteLine("Monitoring started: " + PipeCredentials.Address);
+            monitoring.MonitoringStarted += (sender, e) => Console.WriteLine("Monitoring started: " + PipeCredentials.Address);
 
             if (!options.Attached)
             {

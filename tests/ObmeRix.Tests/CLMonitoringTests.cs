@@ -11,8 +11,16 @@ using Xunit;
 
 namespace ObmeRix.Tests
 {
-    public class CLMonitoringTests
+    public class CLMonitoringTests : IDisposable
     {
+        private readonly List<string> _projectDirs = new List<string>();
+
+        public void Dispose()
+        {
+            foreach (string dir in _projectDirs)
+                Directory.Delete(dir, true);
+        }
+
         private class Callback : ICLMonitoringContractCallback
         {
             public readonly List<PreprocessedFileInfo> Files = new List<PreprocessedFileInfo>();
@@ -27,10 +35,11 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>A small C project in a fresh (lower-case) temp folder.</summary>
-        private static string MakeCProject()
+        private string MakeCProject()
         {
             string dir = Path.Combine(Path.GetTempPath(), "clmon" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
+            _projectDirs.Add(dir);
             // Enough functions that gcc runs for a while, so the monitor sees it even on a busy machine.
             var filler = new System.Text.StringBuilder();
             for (int i = 0; i < 3000; i++)
@@ -91,7 +100,8 @@ namespace ObmeRix.Tests
             try
             {
                 Assert.True(started.Wait(TimeSpan.FromSeconds(60)), "CLMonitor did not start");
-                Thread.Sleep(1000);
+                // Its first pass reads every process already running; the build comes after it.
+                Thread.Sleep(3000);
                 Run("gcc", "-c -DLEVEL=2 main.c -o main.o", dir);
                 Run("gcc", "-c util.c -o util.o", dir);
                 Thread.Sleep(1000);
