@@ -11,6 +11,24 @@ namespace BelraVex.ObmeRix
     internal static class Utils
     {
         /// <summary>
+        /// Caps the requested thread count for licences other than Enterprise at
+        /// LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount, and says so in message (empty when
+        /// the count stays as it is).
+        /// </summary>
+        internal static int AdjustMaxThreadCountForLicenseType(int requestedThreadCount,
+            LicenseInfoExtensions.LicenseTypes licenseType, out string message)
+        {
+            message = string.Empty;
+            if (licenseType != LicenseInfoExtensions.LicenseTypes.EnterpriseLicense &&
+                requestedThreadCount > LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount)
+            {
+                message = string.Format(Resources.MaxThreadsNonEnterprise, 16, LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount);
+                return LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount;
+            }
+            return requestedThreadCount;
+        }
+
+        /// <summary>
         /// Builds MSBuild global properties; blank or whitespace arguments are left out rather than
         /// added as empty values.
         /// </summary>
