@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.PlogConverter
@@ -59,7 +58,7 @@ namespace BelraVex.PlogConverter
             {
                 if (levelMap != null && levelMap.Count > 0)
                 {
-                    if (!levelMap.TryGetValue(error.ErrorInfo.AnalyzerType, out var levels) || !levels.Contains((uint)error.ErrorInfo.Level))
+                    if (!levelMap.TryGetValue(error.ErrorInfo.AnalyzerType, out var levels) || !levels.Contains(error.ErrorInfo.Level))
                         return false;
                 }
 
