@@ -82,8 +82,13 @@ namespace BelraVex.ObmeRix.Standalone
                 toolStripMenuItemNavigatePrevious,
                 toolStripMenuItemNavigateNext);
 
+            // Compiler monitoring: the client shows its dialog (start monitoring, or analyze a dump).
+            var toolsMenu = new ToolStripMenuItem("&Tools", null,
+                new ToolStripMenuItem("&Analyze Your Files (C and C++)...", null,
+                    (sender, e) => StandaloneTool.instance.MonitoringClient.InitializeMonitoring(Font)));
+
             menuStrip = new MenuStrip();
-            menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, viewMenu });
+            menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, viewMenu, toolsMenu });
             MainMenuStrip = menuStrip;
 
             statusFile = new ToolStripStatusLabel("Ready") { Spring = true, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
@@ -110,14 +115,21 @@ namespace BelraVex.ObmeRix.Standalone
             RecentFilesMenu.LoadFromFileStorage();
 
             outputWindow = new OutputToolwindow();
+            // A report that the output window has loaded goes to the recent files.
+            UI.DynamicErrorList.DynamicErrorListControl.Instance.LogLoaded += (sender, e) =>
+            {
+                if (InvokeRequired)
+                    BeginInvoke(new Action<string>(RecentFilesMenu.AddFile), e.LogPath);
+                else
+                    RecentFilesMenu.AddFile(e.LogPath);
+            };
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             ShowStartPage();
-            outputWindow.Show(dockPanel, DockState.DockBottom);
-            DynamicErrorListControlLogLoaded();
+            outputWindow.Show(dockPanel);
         }
 
         protected override void OnShown(EventArgs e)
@@ -129,22 +141,10 @@ namespace BelraVex.ObmeRix.Standalone
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            // As the plug-ins do on shutdown: a report changed since it was opened may be saved.
+            ProcessingEngine.Instance.LogModificationCheck(ProcessingEngine.LogModificationCheckType.OnShutwown);
             RecentFilesMenu.SaveToFileStorage();
             base.OnFormClosed(e);
-        }
-
-        /// <summary>
-        /// A report that the output window has loaded goes to the recent files.
-        /// </summary>
-        void DynamicErrorListControlLogLoaded()
-        {
-            UI.DynamicErrorList.DynamicErrorListControl.Instance.LogLoaded += (sender, e) =>
-            {
-                if (InvokeRequired)
-                    BeginInvoke(new Action<string>(RecentFilesMenu.AddFile), e.LogPath);
-                else
-                    RecentFilesMenu.AddFile(e.LogPath);
-            };
         }
 
         void ShowStartPage()

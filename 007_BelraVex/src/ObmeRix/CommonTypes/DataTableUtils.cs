@@ -123,7 +123,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             }
         }
 
-        public static void SetPrimaryKey(DataTable table)
+        public static void SetPrimaryKey(this DataTable table)
         {
             table.PrimaryKey = PrimaryKeyColumns.Select(index => table.Columns[(int)index]).ToArray();
         }
@@ -148,7 +148,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// is not added again: its project names join those of the row. Returns whether a row was
         /// added.
         /// </summary>
-        public static bool AppendErrorInfoToDataTable(DataTable table, ErrorInfo errorInfo, uint[] suppressFilesHashCodes = null)
+        public static bool AppendErrorInfoToDataTable(this DataTable table, ErrorInfo errorInfo, uint[] suppressFilesHashCodes = null)
         {
             if (table.PrimaryKey.Length > 0)
             {
@@ -252,7 +252,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             return errorInfo;
         }
 
-        public static List<ErrorInfo> TransformTableToList(DataTable table, bool excludeFalseAlarms = false)
+        public static List<ErrorInfo> TransformTableToList(this DataTable table, bool excludeFalseAlarms = false)
         {
             var result = new List<ErrorInfo>(table.Rows.Count);
             foreach (DataRow row in table.Rows)

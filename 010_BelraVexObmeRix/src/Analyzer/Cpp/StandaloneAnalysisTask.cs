@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelraVex.ObmeRix.Cpp;
-using BelraVex.ObmeRix.DependencyManagement;
 using BelraVex.ObmeRix.CommonTypes;
 using System.IO;
 using System.Text;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Microsoft.Build.Framework;
-using BelraVex.ObmeRix.CommonTypes.LicenseInfo;
-using BelraVex.ObmeRix.IntegrationHelpers;
+using static BelraVex.ObmeRix.CommonTypes.LicenseInfo;
 using Environment = System.Environment;
 
 namespace BelraVex.ObmeRix.Analyzer.Cpp

@@ -3,12 +3,6 @@ using System.Drawing;
 using Color = System.Drawing.Color;
 using System.Windows.Forms;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
-<<<<<<< HEAD
-using BelraVex.ObmeRix.VSIXExtension;
-using BelraVex.ObmeRix.VSIXExtension.Constants;
-using BelraVex.ObmeRix.VSIXExtension.VS;
-=======
->>>>>>> reportwindow
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using System.Windows.Input;
 using Keyboard = System.Windows.Input.Keyboard;
@@ -43,7 +37,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             var colorForeground = button.ForeColor;
             // Level buttons blink in their own bar color at alpha 191; other items use the theme's
             // pressed-button color, so the value set just above is always replaced.
-            highlightColor = (button is ToolStripMessageLevelButton) ? Color.FromArgb(191, (button as ToolStripMessageLevelButton).BarColor) : ColorThemeManager.Manager.GetColorForComponent(PVSColorIndexes.ToolStripPressedButtonBackground).Value;
+            highlightColor = (button is ToolStripMessageLevelButton) ? Color.FromArgb(191, (button as ToolStripMessageLevelButton).BarColor) : ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.ToolStripPressedButtonBackground).Value;
 
             var isHighlited = false;
             var counter = 0;

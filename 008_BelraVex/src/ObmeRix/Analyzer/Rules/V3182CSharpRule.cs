@@ -10,8 +10,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -103,7 +103,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     node: node,
                     message: AnalyzerResources.V3182Message,
                     verboseMessage: string.Format(AnalyzerResources.V3182MessageVerbose, node.GetNormalizedText()),
-                    verboseMessageFormat: AnalyzerResources.V3182MessageVerbose
+                    verboseMessageTemplate: AnalyzerResources.V3182MessageVerbose
                 );
                 _alreadyProcessedNodes.Add(node);
             }

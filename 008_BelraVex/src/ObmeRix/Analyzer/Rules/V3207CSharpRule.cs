@@ -2,7 +2,6 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Constants;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
@@ -10,6 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Rules.Singled;
 using BelraVex.ObmeRix.Analyzer.Utils;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -38,7 +38,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     string.Format(AnalyzerResources.V3207MessageVerbose,
                         left.GetNormalizedText(),
                         right.GetNormalizedText()),
-                    additionalMessage: AnalyzerResources.V3207MessageVerbose);
+                    verboseMessageTemplate: AnalyzerResources.V3207MessageVerbose);
             }
         }
 

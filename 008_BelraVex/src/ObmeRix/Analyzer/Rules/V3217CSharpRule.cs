@@ -11,8 +11,8 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Rules.Base.Interfaces.Syntax;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -132,7 +132,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     results.AppendError(
                         ruleInfo: this,
                         node: node,
-                        defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                        message: string.Format(AnalyzerResources.V3217Message, overflowType),
                         verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                         level: 3,
                                         verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
@@ -201,7 +201,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                                 cwe: cwe,
@@ -377,7 +377,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217MessageTaint, overflowTypeForMessage),
+                    message: string.Format(AnalyzerResources.V3217MessageTaint, overflowTypeForMessage),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageTaintVerbose, overflowTypeForMessage, node.GetNormalizedText(), taintedNode.GetNormalizedText()),
                                 level: _taintErrorLevel,
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageTaintVerbose,
@@ -415,7 +415,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                                 cwe: cwe,
@@ -438,7 +438,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 level: 3,
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
@@ -477,7 +477,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 results.AppendError(
                     ruleInfo: this,
                     node: node,
-                    defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowType),
+                    message: string.Format(AnalyzerResources.V3217Message, overflowType),
                     verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowType, node.GetNormalizedText()),
                                 verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                                         cwe: cwe,

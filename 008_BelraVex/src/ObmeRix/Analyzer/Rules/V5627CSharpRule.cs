@@ -10,8 +10,8 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
-using EvbenorReportsLibrary.AnalyzerReport.Enums;
 
+using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     /// <summary>
@@ -82,8 +82,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 verboseMessage: messageInfo.VerboseMessage,
                 level: level,
                 cwe: cwe,
-                verboseMessageFormat: messageInfo.VerboseMessageFormat,
-                tags: new[] { "SEC-TAINT" });
+                verboseMessageTemplate: messageInfo.VerboseMessageFormat,
+                sastMetrics: new[] { "SEC-TAINT" });
 
         protected override MessageInfo CreateBasicMessageInfo(string infectorStr, uint cweId)
             => new MessageInfo(
