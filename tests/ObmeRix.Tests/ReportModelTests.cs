@@ -95,7 +95,7 @@ namespace ObmeRix.Tests
         private static void AssertSameWarnings(IEnumerable<ErrorInfo> expected, IEnumerable<ErrorInfo> actual)
         {
             string Describe(ErrorInfo e) => string.Join("|", e.ErrorCode, e.Message, e.FileName, e.LineNumber, e.Level,
-                e.AnalyzerType, e.CodePrev, e.CodeCurrent, e.CodeNext, e.FalseAlarmMark, e.CweId, e.SastId,
+                e.AnalyzerType, e.CodePrev, e.CodeCurrent, e.CodeNext, e.FalseAlarmMark, e.FavIcon, e.CweId, e.SastId,
                 e.GetProjectsString(), string.Join(";", e.Positions.Select(p => p.FilePath + ":" + p.LineNumber)));
 
             Assert.Equal(expected.Select(Describe).OrderBy(s => s), actual.Select(Describe).OrderBy(s => s));
@@ -108,6 +108,7 @@ namespace ObmeRix.Tests
             warnings[0].FalseAlarmMark = true;
             warnings[0].CweId = 476;
             warnings[2].SastId = "OWASP-5.3.4";
+            warnings[2].FavIcon = true;
             warnings[1].Positions.Add(new SourceFilePosition("/src/util.h", 3));
 
             // Open a report, then save it both ways, as the report window's "save" does.

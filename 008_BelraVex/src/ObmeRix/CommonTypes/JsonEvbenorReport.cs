@@ -59,6 +59,7 @@ namespace BelraVex.ObmeRix.CommonTypes {
                 this.Level = errorInfo.Level;
                 this.Message = errorInfo.Message;
                 this.FalseAlarm = errorInfo.FalseAlarmMark;
+                this.Favorite = errorInfo.FavIcon;
                 // The first position is the primary location and is the only one carrying
                 // navigation data.
                 this.Positions.Add(new Positions(errorInfo.FileName.Trim(), errorInfo.LineNumber,
@@ -85,6 +86,7 @@ namespace BelraVex.ObmeRix.CommonTypes {
                     Level = warning.Level,
                     Message = warning.Message,
                     FalseAlarmMark = warning.FalseAlarm,
+                    FavIcon = warning.Favorite,
                     FileName = warning.Positions.Count() > 0 && warning.Positions[0] != null && warning.Positions[0].File != null ? warning.Positions[0].File : String.Empty
                 };
 
