@@ -156,8 +156,9 @@ namespace ObmeRix.Tests
         {
             var warnings = Warnings();
             string suppressFile = Path.Combine(_dir, "App" + extension);
-            // The host the report window runs in: it says whether suppress files are sorted.
-            ProcessingEngine.PluginInstance = Mock.Of<IObmeRixPlugin>(host => host.GetIsDisableSuppressFileSorting() == false);
+            // The host the report window runs in (it says whether suppress files are sorted), when
+            // no host (the Standalone viewer's) is registered yet.
+            ProcessingEngine.PluginInstance ??= Mock.Of<IObmeRixPlugin>(host => host.GetIsDisableSuppressFileSorting() == false);
 
             // Suppress two warnings into the project's suppress file, as the report window does.
             using (var messageBase = new SynchronousEVBENORMessageBase())
