@@ -1719,13 +1719,13 @@ namespace BelraVex.ObmeRix
 					condition = 
 						(DynamicErrorListControl.Instance.Plog.RenewMessageIsPresent &&
 						SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Valid) ||
-						DynamicErrorListControl.Instance.Plog.StartingEvbenorCSharpAnalyzerSubprocessMessageIsPresent;
+						DynamicErrorListControl.Instance.Plog.StartingPvsCSharpAnalyzerSubprocessMessageIsPresent;
 					break;
 				case 2:
 					condition =
 						(DynamicErrorListControl.Instance.Plog.RenewMessageIsPresent &&
 						SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Valid) &&
-						DynamicErrorListControl.Instance.Plog.StartingEvbenorCSharpAnalyzerSubprocessMessageIsPresent;
+						DynamicErrorListControl.Instance.Plog.StartingPvsCSharpAnalyzerSubprocessMessageIsPresent;
 					break;
 				default:
 					condition = false;
