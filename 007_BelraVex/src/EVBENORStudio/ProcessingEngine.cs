@@ -26,8 +26,6 @@ using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
 using EvbenorReportsLibrary.AnalyzerReport;
-using EvbenorReportsLibrary.AnalyzerReport.Errors;
-using EvbenorReportsLibrary.Infrastructure;
 using Utils = BelraVex.ObmeRix.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
 
