@@ -1,6 +1,6 @@
 namespace BelraVex.ObmeRix {
     // The members the 002 copy of Resources.Designer.cs holds and the built (007) copy lacks, and
-    // the message-budget and task texts the report window reads, which no copy holds.
+    // the message-budget, task and statistics texts the report window reads, which no copy holds.
     internal partial class Resources {
         internal static string AboutEVBENORStudio {
             get {
@@ -157,6 +157,18 @@ namespace BelraVex.ObmeRix {
         internal static string TaskAlreadyExist {
             get {
                 return ResourceManager.GetString("TaskAlreadyExist", resourceCulture);
+            }
+        }
+
+        internal static string StatisticsSelectSomething {
+            get {
+                return ResourceManager.GetString("StatisticsSelectSomething", resourceCulture);
+            }
+        }
+
+        internal static string StatisticsExcelNotFound {
+            get {
+                return ResourceManager.GetString("StatisticsExcelNotFound", resourceCulture);
             }
         }
     }
