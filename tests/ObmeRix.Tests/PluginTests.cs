@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using BelraVex.ObmeRix.Reminder;
 using Xunit;
 
@@ -7,17 +8,18 @@ namespace ObmeRix.Tests
     public class PluginTests
     {
         [Fact]
-        public void ReminderDismissedForGoodStaysDismissedForThatMessageOnly()
+        public void ReminderDismissedForGoodStaysDismissedForThatTipOnly()
         {
-            string message = "Tip " + Guid.NewGuid();
-            using (var first = new ReminderDialog(message, "Read more here.", "here", "https://127.0.0.1/tip", true))
+            string reference = "Read more about the tip " + Guid.NewGuid() + " here.";
+            using (var tip = new Bitmap(8, 8))
+            using (var first = new ReminderDialog(tip, reference, "here", "https://127.0.0.1/tip", true))
             {
                 Assert.False(first.DontShowAgain);
                 first.DisableNotification();
             }
 
-            using (var again = new ReminderDialog(message, "Read more here.", "here", "https://127.0.0.1/tip", true))
-            using (var other = new ReminderDialog(message + " (other)", "Read more here."))
+            using (var again = new ReminderDialog(null, reference, "here", "https://127.0.0.1/tip", true))
+            using (var other = new ReminderDialog(null, reference + " (other)"))
             {
                 Assert.True(again.DontShowAgain);
                 Assert.False(other.DontShowAgain);

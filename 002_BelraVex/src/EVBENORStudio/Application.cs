@@ -860,10 +860,10 @@ namespace BelraVex.ObmeRix
                                 Utility.CommonUIInvoke(DynamicErrorListControl.Instance, captionTitle);
 
                                 DynamicErrorListControl.Instance.ClearErrorList();
-                                // FileSetOnly is the default depth, so the depth is set only when
-                                // it differs.
+                                // Preserve_Current_Levels keeps the levels as they are, so the
+                                // depth is set only for the other values.
                                 if (SettingsManager.Instance.Settings.IncrementalDepthLevel !=
-                                    IncrementalLevel.FileSetOnly)
+                                    IncrementalDepthLevels.Preserve_Current_Levels)
                                     DynamicErrorListControl.Instance.SetIncrementalAnalysisDepth(
                                         SettingsManager.Instance.Settings.IncrementalDepthLevel
                                     );

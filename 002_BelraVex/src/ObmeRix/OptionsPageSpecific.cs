@@ -7,6 +7,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 using System.IO;
 
 using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.CommonTypes;
 using System.ComponentModel.Design;
 
 namespace BelraVex.ObmeRix

@@ -575,7 +575,7 @@ namespace BelraVex.ObmeRix
 			{
 				if (ObmeRix.DTE.MainWindow != null)
 				{
-					return new NativeWindowWrapper(new IntPtr(ObmeRix.DTE.MainWindow.HWnd));
+					return new NativeWindowWrapper(ObmeRix.DTE.MainWindow.HWnd);
 				}
 			}
 			catch (Exception)
@@ -769,7 +769,7 @@ namespace BelraVex.ObmeRix
 			if (ObmeRix.UIShell != null &&
 				ObmeRix.UIShell.EnableModeless(0) == Microsoft.VisualStudio.VSConstants.S_OK)
 			{
-				frm.ShowDialog(new NativeWindowWrapper(new IntPtr(ObmeRix.DTE.MainWindow.HWnd)));
+				frm.ShowDialog(new NativeWindowWrapper(ObmeRix.DTE.MainWindow.HWnd));
 				ObmeRix.UIShell.EnableModeless(1);
 			}
 			else
@@ -1575,7 +1575,7 @@ namespace BelraVex.ObmeRix
 		internal void ProcessSolution(object sender, EventArgs e)
 		{
 			var filePath = this.GetParamFromEventArgs(e);
-			ObmeRix.AppInstance.ProcessSolution(filePath);
+			ObmeRix.AppInstance.ProcessSolution(filePath, false);
 		}
 
 		private void ProcessCurrentProject(object sender, EventArgs e)

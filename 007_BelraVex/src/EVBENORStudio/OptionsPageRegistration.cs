@@ -148,7 +148,7 @@ namespace BelraVex.ObmeRix
                         // LicenseTypes member. First throws if no attribute is returned.
                         return ReflectionUtils
                             .GetAttributes<DescriptionAttribute, LicenseInfoExtensions.LicenseTypes>
-                            ((SettingsManager.Instance.LicenseInfo.LicenseType).ToString())
+                            (SettingsManager.Instance.LicenseInfo.LicenseType)
                             .First()
                             .Description;
                     case LicenseInfo.RegistrationStates.Invalid:

@@ -8,19 +8,19 @@ using BelraVex.ObmeRix.CommonTypes;
 namespace BelraVex.ObmeRix.Reminder
 {
     /// <summary>
-    /// A tip shown once in a while: the message, a line of reference text whose linkText part
-    /// opens url, and a "Don't show again" box. The choice is kept per message (under the user's
-    /// registry key of the product), so DontShowAgain is known as soon as the dialog is built,
-    /// before it is shown.
+    /// A tip shown once in a while: the tip's picture (messageText, one of the *Tip images of the
+    /// resources), a line of reference text whose linkText part opens url, and a "Don't show
+    /// again" box. The choice is kept per reference text (under the user's registry key of the
+    /// product), so DontShowAgain is known as soon as the dialog is built, before it is shown.
     /// </summary>
     public class ReminderDialog : Form
     {
         private readonly string _valueName;
         private readonly CheckBox _dontShowAgainBox;
 
-        public ReminderDialog(string messageText, string referenceText, string linkText = null, string url = null, bool isForVsix = false)
+        public ReminderDialog(Image messageText, string referenceText, string linkText = null, string url = null, bool isForVsix = false)
         {
-            _valueName = (messageText ?? string.Empty).GetMD5();
+            _valueName = (referenceText ?? string.Empty).GetMD5();
 
             Text = EnvironmentUtils.GetAppName();
             FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -41,7 +41,10 @@ namespace BelraVex.ObmeRix.Reminder
                 MaximumSize = new Size(480, 0)
             };
 
-            panel.Controls.Add(new Label { Text = messageText ?? string.Empty, AutoSize = true, MaximumSize = new Size(460, 0), Font = new Font(Font, FontStyle.Bold) });
+            if (messageText != null)
+            {
+                panel.Controls.Add(new PictureBox { Image = messageText, SizeMode = PictureBoxSizeMode.AutoSize });
+            }
 
             var reference = new LinkLabel { Text = referenceText ?? string.Empty, AutoSize = true, MaximumSize = new Size(460, 0) };
             int linkStart = string.IsNullOrEmpty(linkText) || string.IsNullOrEmpty(url) ? -1 : reference.Text.IndexOf(linkText, StringComparison.Ordinal);
@@ -76,12 +79,12 @@ namespace BelraVex.ObmeRix.Reminder
         private static string RemindersKey => EnvironmentUtils.GetUserLevelRegistryPath() + @"\Reminders";
 
         /// <summary>
-        /// The user has asked not to see this message again.
+        /// The user has asked not to see this tip again.
         /// </summary>
         public bool DontShowAgain { get; private set; }
 
         /// <summary>
-        /// Keeps this message from being shown again.
+        /// Keeps this tip from being shown again.
         /// </summary>
         public void DisableNotification()
         {
