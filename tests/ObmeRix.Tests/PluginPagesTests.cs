@@ -94,5 +94,16 @@ namespace ObmeRix.Tests
                 BelraVex.ObmeRix.ObmeRix.MCS = before;
             }
         }
+
+        [Fact]
+        public void PackageKnowsItsOwnLoadByTheGuidItIsRegisteredUnder()
+        {
+            // OnPackageLoaded sets up the report window only when the loaded package's guid is
+            // GuidList.guidObmeRixPkg.
+            Guid listed = (Guid)typeof(CommandManager).Assembly.GetType("BelraVex.ObmeRix.GuidList")
+                .GetField("guidObmeRixPkg", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+
+            Assert.Equal(typeof(BelraVex.ObmeRix.ObmeRix).GUID, listed);
+        }
     }
 }
