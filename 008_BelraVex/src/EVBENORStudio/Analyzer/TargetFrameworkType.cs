@@ -3,7 +3,7 @@ namespace BelraVex.ObmeRix.Analyzer
     /// <summary>
     /// Target framework family of a .NET project.
     /// </summary>
-    internal enum TargetFrameworkType
+    public enum TargetFrameworkType
     {
         Unknown,
         NETFramework,

@@ -5,7 +5,6 @@ using System.Threading;
 
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.CommonTypes.Exceptions;
 
 using Microsoft.CodeAnalysis;
 

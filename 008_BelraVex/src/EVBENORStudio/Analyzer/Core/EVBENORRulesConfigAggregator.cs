@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CredentialManagement;
 
 namespace BelraVex.ObmeRix.Analyzer.Core
 {

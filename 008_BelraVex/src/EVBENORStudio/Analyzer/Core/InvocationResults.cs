@@ -7,14 +7,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.ClassesDatabase;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.CriticalErrors;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.Values;
-using BelraVex.ObmeRix.LanguageBridge.SyntaxUtils;
-using BelraVex.ObmeRix.Logging;
-using BelraVex.ObmeRix.StringExtensions;
+using static BelraVex.ObmeRix.StringExtensions;
 
 namespace BelraVex.ObmeRix.Analyzer.Core
 {

@@ -3,20 +3,9 @@ using System.Linq;
 using System.Threading;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.VisualBasic;
-using BelraVex.ObmeRix.Analyzer.ProjectTypes;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.ClassesDatabase;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Menu;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.CriticalErrors;
-using BelraVex.ObmeRix.LanguageBridge.DataTypes.CodeModel.Tokens.TokenValues.Values;
-using BelraVex.ObmeRix.LanguageBridge.SyntaxUtils;
-using BelraVex.ObmeRix.Logging;
 using static BelraVex.ObmeRix.Analyzer.AnalyzerActions;
-using BelraVex.ObmeRix.Analyzer.AnalyzerManagment;
 
 namespace BelraVex.ObmeRix.Analyzer.Core
 {

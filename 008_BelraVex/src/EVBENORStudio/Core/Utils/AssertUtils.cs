@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System;
 
 namespace BelraVex.ObmeRix.Core.Utils;
 

@@ -6,6 +6,8 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using System;
+using System.Collections.Generic;
 
 namespace BelraVex.ObmeRix.Core.Utils;
 

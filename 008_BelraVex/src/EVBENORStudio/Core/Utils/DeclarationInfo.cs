@@ -1,5 +1,7 @@
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using Microsoft.CodeAnalysis;
+using System;
+using System.Collections.Generic;
 
 namespace BelraVex.ObmeRix.Core.Utils;
 

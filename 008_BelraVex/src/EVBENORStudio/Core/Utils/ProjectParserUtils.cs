@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using EVBENORLogger = BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 
 using SpecificPathUtils = BelraVex.ObmeRix.CommonTypes.SpecificCompilation.PathUtilsSpecific;

@@ -10,6 +10,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         OwnerNotNull,
         Invocation,
         Explicit,
-        Throw
+        Throw,
+        Nonexplicit,
+        ConstantIsNull
     }
 }

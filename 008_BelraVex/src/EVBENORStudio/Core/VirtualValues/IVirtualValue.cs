@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.CodeAnalysis;
 
-using BelraVex.ObmeRix.CSharp.VirtualMachine.Annotation;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {
@@ -40,6 +39,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             ContractType contractType = ContractType.Explicit);
 
         void AppendOrigin(SyntaxNode originatingNode, OriginType originType);
+        void AppendAnnotations(IEnumerable<IVariableAnnotation> annotations);
         void AppendUtilizationEvent(SyntaxNode newOriginatingNode, VariableAnnotation<UtilizationEventType> oldAnnotation);
         void AppendUtilizationEvent(VariableAnnotation<UtilizationEventType> annotation);
         void ExcludeConstant(IVirtualValue constant);

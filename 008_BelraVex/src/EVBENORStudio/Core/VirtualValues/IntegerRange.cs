@@ -1,7 +1,6 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.ObmeRix.Analyzer.Core.FutureValuesEvaluation;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using System;
 using System.Numerics;

@@ -612,6 +612,23 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             }
         }
 
+        /// <summary>
+
+        /// Adds annotations made elsewhere (the relations a value takes over from another one).
+
+        /// </summary>
+
+        public void AppendAnnotations(IEnumerable<IVariableAnnotation> annotations)
+
+        {
+
+            _annotations ??= new HashSet<IVariableAnnotation>();
+
+            _annotations.UnionWith(annotations);
+
+        }
+
+
         public void AppendOrigin(SyntaxNode originatingNode, OriginType originType)
         {
             if (_annotations == null)

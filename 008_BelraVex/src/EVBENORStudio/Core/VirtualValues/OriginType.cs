@@ -17,6 +17,17 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         AsCast,
         TaintedObject,
         BoolToReferenceRelation,
-        SensitiveData
+        SensitiveData,
+        BoolToVariableRelation,
+        ReferenceToVariableRelation,
+        IntegersRelation,
+        AssignedValToConditionRelation,
+        RelationOfRefsAnnotation,
+        Value,
+        ConcatenationWithoutSeparator,
+        VulnerableRegexPattern,
+        UnityObjectDestroyAnnotation,
+        TaintedDataSource,
+        SensitiveDataSource
     }
 }

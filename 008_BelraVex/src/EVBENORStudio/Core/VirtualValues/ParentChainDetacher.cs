@@ -1,4 +1,6 @@
 using BelraVex.ObmeRix.Analyzer.Core;
+using System;
+using System.Collections.Generic;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues;
 
@@ -219,6 +221,11 @@ public static partial class ParentChainDetacher
 
         return stub;
     }
+
+    /// <summary>
+    /// Marks the stand-in parents made here, so a detached chain is not detached twice.
+    /// </summary>
+    private interface IParentStub;
 
     private sealed class BooleanParentStub() : BooleanVirtualValue(annotations: null), IParentStub;
 

@@ -308,6 +308,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// For an origin, the site is the originating node itself and there is no value at site.
         /// </summary>
+        /// <summary>
+        /// Adds annotations made elsewhere (the relations a value takes over from another one).
+        /// </summary>
+        public void AppendAnnotations(IEnumerable<IVariableAnnotation> annotations)
+        {
+            _annotations ??= new HashSet<IVariableAnnotation>();
+            _annotations.UnionWith(annotations);
+        }
+
         public void AppendOrigin(SyntaxNode originatingNode, OriginType originType)
         {
             _annotations ??= new();

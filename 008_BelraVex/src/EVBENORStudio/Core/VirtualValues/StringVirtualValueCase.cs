@@ -1,7 +1,5 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using BelraVex.ObmeRix.CSharp.VirtualMachine.Annotation;
-using BelraVex.ObmeRix.CSharp.VirtualMachine.Values;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

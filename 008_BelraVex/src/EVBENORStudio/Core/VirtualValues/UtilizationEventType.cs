@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 
-using BelraVex.ObmeRix.CSharp.VirtualMachine.Annotation;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

@@ -1,4 +1,3 @@
-using BelraVex.ObmeRix.Analyzer.Core.SequencePoints;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using System.Threading;
 

@@ -8,7 +8,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
     /// Compares pairs of a value list and an optional member-containing value; both null, or both
     /// with zero members, count as equal members.
     /// </summary>
-    public class VirtualValuesComparer : IEqualityComparer<(IList<IVirtualValue>, MemberContainingValue)>
+    public class VirtualValuesComparer : IEqualityComparer<(IList<IVirtualValue> VirtualValues, MemberContainingValue MembersValues)>
     {
         private VirtualValuesComparer()
         {

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.ObmeRix.Analysis.VirtualValues;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using Microsoft.CodeAnalysis.Text;
 using BelraVex.ObmeRix.Analyzer.Core;
@@ -12,7 +11,6 @@ using System.Numerics;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {
-	using static VirtualValuesOperatorsUtils;
 
 	public partial class VirtualValuesEvaluator : CSharpSyntaxWalker
 	{

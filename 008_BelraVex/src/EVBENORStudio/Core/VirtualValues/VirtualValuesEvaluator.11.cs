@@ -8,17 +8,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Core.AnnotationsUtils.VarCoverage;
-using BelraVex.ObmeRix.Analyzer.Core.Differential;
-using BelraVex.ObmeRix.Analyzer.Core.GraphBuilder;
-using BelraVex.ObmeRix.Analyzer.Core.GraphBuilder.CFG;
-using BelraVex.ObmeRix.Analyzer.Core.ProjectModel.Solution;
-using BelraVex.ObmeRix.Analyzer.Core.Span;
-using BelraVex.ObmeRix.Analyzer.Core.SyntheticMethodCreator;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Analyzer.Interprocedural;
-using BelraVex.ObmeRix.Core.ExternalSemantics;
-using BelraVex.ObmeRix.Core.ExternalSemantics.CBan;
 
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;

@@ -4,14 +4,8 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using EVBENORStudio.OpenSource.Classes;
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Core.Types;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Core.VirtualValues.Utils;
-using BelraVex.ObmeRix.Core.VirtualValues.Variables;
-using BelraVex.ObmeRix.Core.VirtualValues.VirtualValues;
-using BelraVex.ObmeRix.Core.VirtualValues.VirtualValues.Utils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

@@ -195,7 +195,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             // A declaration pattern narrows the type. Under negation the value is marked as some
             // other type instead of the target type.
             if (node.Pattern is DeclarationPatternSyntax declarationPattern && referenceValue != null)
-                referenceValue.AppendTypeAnd(Model, declarationPattern.Designation, IsNegated(node) ? ObjectTypeInfo.Other : ObjectTypeInfo.Target);
+                referenceValue.AppendTypeAnd(Model, declarationPattern.Designation, IsNegated(node) ? ObjectTypeInfo.NotType : ObjectTypeInfo.IsType);
 
             ProcessVariablesConnectedWithAs(patternVariableList, node);
 

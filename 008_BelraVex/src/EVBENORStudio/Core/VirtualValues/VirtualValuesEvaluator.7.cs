@@ -5,9 +5,6 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Core.VirtualValues.Extensions;
-using BelraVex.ObmeRix.Core.VirtualValues.Utils;
-using SyntaxNodeExtensions = BelraVex.ObmeRix.Core.VirtualValues.Extensions.SyntaxNodeExtensions;
 using TypeUtils = BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues {

@@ -6,11 +6,8 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Core.Analysis.Interprocedural.Annotations;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
-using BelraVex.ObmeRix.Analyzer.Core.Extensions;
-using BelraVex.ObmeRix.Extensions;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

@@ -7,7 +7,6 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Core.VirtualValues.Utils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues {
   public partial class VirtualValuesEvaluator : CSharpSyntaxWalker {

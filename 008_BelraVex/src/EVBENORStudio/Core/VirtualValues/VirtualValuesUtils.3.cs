@@ -1,10 +1,8 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.ObmeRix.Analyzer.Analysis.VirtualMachine;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Core.EnumerableExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -323,7 +321,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
                 preAssignmentCallback.Invoke();
 
-                if (refenceVirtualValueToSet.State == VirtualState.Undefined &&
+                if (refenceVirtualValueToSet.State == VirtualState.Unknown &&
                     typeAssignment.IsNullable() &&
                     !typeValueToSet.IsReferenceTypeOrNullable())
                 {

@@ -9,9 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using BelraVex.ObmeRix.Helpers;
-using BelraVex.ObmeRix.Core.Contracts;
-using BelraVex.ObmeRix.Contracts;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

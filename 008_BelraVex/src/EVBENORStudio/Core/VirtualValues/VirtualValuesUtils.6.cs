@@ -629,7 +629,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				// state is set and the type is nonzero; otherwise ConstantIsNull is used.
 				var.Value.ExcludeConstant(
 					var.Value.ContractExpression,
-					var.Value.State != VirtualState.NotSet && var.Value.ContractType != 0
+					var.Value.State != VirtualState.Unknown && var.Value.ContractType != 0
 					? var.Value.ContractType
 					: ContractType.ConstantIsNull);
 				// An existing contract expression is never overwritten.

@@ -1,6 +1,5 @@
 using System.Xml;
 
-using BelraVex.ObmeRix.CSharp.VirtualMachine;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

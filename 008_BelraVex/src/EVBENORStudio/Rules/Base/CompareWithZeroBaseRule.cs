@@ -9,7 +9,7 @@ using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using AnalyzeInfo = BelraVex.ObmeRix.Analyzer.AnalyzeInfo;
+using BelraVex.ObmeRix.Analyzer.Core;
 
 namespace BelraVex.ObmeRix.Rules.Base
 {

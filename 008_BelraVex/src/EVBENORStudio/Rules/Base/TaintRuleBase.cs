@@ -32,7 +32,7 @@ namespace BelraVex.ObmeRix.Rules.Base
 			CSharpPropertyAnnotation annotation
 		);
 
-		protected abstract VirtualValues.UtilizationEventType GetAttackTargetUtilizationEventType();
+		protected abstract UtilizationEventType GetAttackTargetUtilizationEventType();
 
 		protected abstract bool IsArgAttackTarget(
 			CSharpMethodArgumentAnnotation annotation

@@ -266,5 +266,38 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             // it.
             return restAnnots.Append(copiedTypeAnnotaion).ToList();
         }
+
+        public static void AppendAnnotations(this IVirtualValue value, IVariableAnnotation annotation) =>
+            value.AppendAnnotations(new[] { annotation });
+
+        public static void AddVariableAnnotation(this IVirtualValue value, IVariableAnnotation annotation) =>
+            value.AppendAnnotations(new[] { annotation });
+
+        /// <summary>
+        /// The annotations of the given kind the value carries, only those made at the site when
+        /// a site is given.
+        /// </summary>
+        public static IEnumerable<VariableAnnotation<T>> FindAnnotations<T>(this IVirtualValue value, T type, SyntaxNode site = null) where T : Enum =>
+            value.Annotations.OfType<VariableAnnotation<T>>()
+                 .Where(annotation => Equals(annotation.Type, type) && (site is null || annotation.Site == site));
+
+        public static VariableAnnotation<T> FindAnnotation<T>(this IVirtualValue value, T type, SyntaxNode site = null) where T : Enum =>
+            value.FindAnnotations(type, site).FirstOrDefault();
+
+        public static bool ContainsAnnotation<T>(this IVirtualValue value, T type) where T : Enum =>
+            value.FindAnnotations(type).Any();
+
+        /// <summary>
+        /// Whether the value, or a value it was made from (its parents), came from the parameter.
+        /// </summary>
+        public static bool IsConnectedWithParameter(this IVirtualValue value, SyntaxNode parameterNode)
+        {
+            for (var current = value; current != null; current = current.Parent)
+            {
+                if (current.FindAnnotations(OriginType.Parameter).Any(annotation => annotation.OriginatingNode == parameterNode))
+                    return true;
+            }
+            return false;
+        }
     }
 }

@@ -133,6 +133,23 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 _annotations.Add(anno);
         }
 
+        /// <summary>
+
+        /// Adds annotations made elsewhere (the relations a value takes over from another one).
+
+        /// </summary>
+
+        public void AppendAnnotations(IEnumerable<IVariableAnnotation> annotations)
+
+        {
+
+            _annotations ??= new HashSet<IVariableAnnotation>();
+
+            _annotations.UnionWith(annotations);
+
+        }
+
+
         public void AppendOrigin(SyntaxNode originatingNode, OriginType originType)
         {
             _annotations ??= new();

@@ -248,6 +248,23 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             CheckExcludeAnnotation(OriginType.AsCast, this, constRefValue, this);
         }
 
+        /// <summary>
+
+        /// Adds annotations made elsewhere (the relations a value takes over from another one).
+
+        /// </summary>
+
+        public void AppendAnnotations(IEnumerable<IVariableAnnotation> annotations)
+
+        {
+
+            _annotations ??= new HashSet<IVariableAnnotation>();
+
+            _annotations.UnionWith(annotations);
+
+        }
+
+
         public void AppendOrigin(SyntaxNode originatingNode, OriginType originType)
         {
             if (this._annotations == null)

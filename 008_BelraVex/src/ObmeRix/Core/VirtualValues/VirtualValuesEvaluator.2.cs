@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Analyzer.Utils;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using EVBENOR_Studio_Cmd.CompilerService;
-using EVBENOR_Studio_Cmd.CompilerService.OutputData;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
-using EVBENOR_Studio_Cmd.CompilerService.Utils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

@@ -6,13 +6,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Annotations;
-using BelraVex.ObmeRix.Analyzer.Core.Dfa;
-using BelraVex.ObmeRix.Analyzer.Core.Helpers;
-using BelraVex.ObmeRix.Analyzer.Core.Settings;
-using BelraVex.ObmeRix.Analyzer.Core.SyntaxAware;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Core.Diagnostics;
-using BelraVex.ObmeRix.Core.SyntaxAware;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {

@@ -8,7 +8,6 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Core.VirtualValues.Annotations;
 using BelraVex.ObmeRix.Core.Utils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues

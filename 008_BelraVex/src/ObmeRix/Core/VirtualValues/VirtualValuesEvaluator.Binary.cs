@@ -570,7 +570,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
 						refVariable.Value.AppendTypeAnd(Model,
 							asExprNode.Right,
-							isNegated ? ObjectTypeInfo.Class | ObjectTypeInfo.Null : ObjectTypeInfo.Unknown);
+							isNegated ? ObjectTypeInfo.PossibleNot : ObjectTypeInfo.Unknown);
 						refVariable.Value.Assigned = true;
 						resultVariables.Add(refVariable);
 					}

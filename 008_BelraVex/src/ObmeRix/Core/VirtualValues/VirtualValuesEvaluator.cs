@@ -449,7 +449,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                             refValueNew.ExcludeConstant(null, ContractType.Explicit);
                             refValueNew.SetContract(GetContractExpression(), ContractType.Explicit);
                         }
-                        refValueNew.AppendTypeAnd(Model, node.Right, negated ? ObjectTypeInfo.Not : ObjectTypeInfo.Is);
+                        refValueNew.AppendTypeAnd(Model, node.Right, negated ? ObjectTypeInfo.NotType : ObjectTypeInfo.IsType);
                         listVirtualVariables.Add(new ReferenceVariable(refVar.Node, refVar.Owner, refValueNew, refVar.IsConstant));
                     }
                 }

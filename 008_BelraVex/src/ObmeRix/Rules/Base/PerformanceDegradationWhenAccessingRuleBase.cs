@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.CSharp.Utils;
 using SyntaxNodeExtensions =
   BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeExtensions;
 

@@ -1,5 +1,4 @@
 using BelraVex.ObmeRix.Analyzer.Core.Annotations;
-using BelraVex.ObmeRix.Analyzer.Core.AnnotationSchema;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 
 using Microsoft.CodeAnalysis;
 
-using EVBENOR_Studio_Cmd;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {

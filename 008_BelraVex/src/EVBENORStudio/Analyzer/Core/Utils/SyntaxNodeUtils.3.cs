@@ -289,6 +289,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return (source & husk) == husk;
         }
 
+        private static bool AreEqual(this NodesComparrisonOptions source, NodesComparrisonOptions husk)
+        {
+            return (source & husk) == husk;
+        }
+
         /// <summary>
         /// Splits a name into runs of lowercase/uppercase letters, digits or other symbols, keeping
         /// only the kinds that options select. A lowercase letter never starts a new word, but an

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.CodeAnalysis;
-using EVBENOR_Studio_Cmd;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {

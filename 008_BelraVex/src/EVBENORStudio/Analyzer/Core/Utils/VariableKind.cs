@@ -1,5 +1,5 @@
 using System;
-using BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
+using static BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {

@@ -6,11 +6,8 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Annotations;
 using BelraVex.ObmeRix.Core;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.Extensions;
-using SemanticModelExtensions = BelraVex.ObmeRix.Extensions.SemanticModelExtensions;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 {

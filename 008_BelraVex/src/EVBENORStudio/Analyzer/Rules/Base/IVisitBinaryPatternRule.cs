@@ -3,14 +3,12 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
-using BelraVex.ObmeRix.Analyzer.Configuration;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Annotations;
-using BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
+using static BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules;
-using BelraVex.ObmeRix.Analyzer.Rules.CSharp.V3022;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules.Base

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using BelraVex.ObmeRix.Analyzer.Core.Fake;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {

@@ -6,11 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using Json.Schema;
 using Microsoft.CodeAnalysis;
 using Newtonsoft.Json;
-using EVBENOR_Studio_Cmd.Experimental;
-using EVBENOR_Studio_Cmd.UnitTests;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 {

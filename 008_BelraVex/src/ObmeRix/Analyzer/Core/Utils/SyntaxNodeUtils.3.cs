@@ -5,8 +5,6 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.ObmeRix.Analyzer.Core.Extensions;
-using BelraVex.ObmeRix.Analyzer.Core.Utils.DfaUtils;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 {

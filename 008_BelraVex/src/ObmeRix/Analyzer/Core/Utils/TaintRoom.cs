@@ -11,7 +11,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.Extensions.Logger;
 
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Utils;

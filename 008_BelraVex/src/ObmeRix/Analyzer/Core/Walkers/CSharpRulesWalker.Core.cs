@@ -184,8 +184,6 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
             visitInfo.VirtualValues = containers?.Item1;
             if (node.IsKind(SyntaxKind.IfStatement))
                 visitInfo.WhenFalseVirtualValues = containers?.Item2?.FirstOrDefault();
-            if (node.IsKind(SyntaxKind.SwitchStatement))
-                visitInfo.CaseContainers = new Dictionary<SyntaxNode, VirtualValuesContainer>();
 
             VisitInfoContainer.Add(visitInfo);
             try
@@ -211,7 +209,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
         /// </summary>
         protected virtual VisitInfo CreateVisitInfo(SyntaxNode node, VisibleVariablesContainer visibleVariablesContainer)
         {
-            return new VisitInfo(VisitInfoContainer, Model, node, visibleVariablesContainer, DummyVisitor);
+            return node.Kind() switch
+            {
+                SyntaxKind.IfStatement => new IfVisitInfo(VisitInfoContainer, Model, node, visibleVariablesContainer, DummyVisitor),
+                SyntaxKind.SwitchStatement => new SwitchVisitInfo(VisitInfoContainer, Model, node, visibleVariablesContainer, DummyVisitor),
+                SyntaxKind.TryStatement => new TryVisitInfo(VisitInfoContainer, Model, node, restoreFromNode: null,
+                    usePreviousContainerForFlowWithoutExceptions: false, startExecutionNodes: null, resetAssignedVarsInFinally: true,
+                    visibleVariablesContainer, DummyVisitor),
+                _ => new VisitInfo(VisitInfoContainer, Model, node, visibleVariablesContainer, DummyVisitor)
+            };
         }
 
         /// <summary>

@@ -1,0 +1,9 @@
+namespace BelraVex.ObmeRix.Analyzer.Core
+{
+    public class VariableValueInfo
+    {
+    }
+    public class VariableInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BelraVex.ObmeRix.Core.VirtualValues
+{
+    public class InvocationVirtualValuesEvaluator
+    {
+    }
+}
