@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
+using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Standalone;
 
 namespace BelraVex.ObmeRix.DependencyManagement

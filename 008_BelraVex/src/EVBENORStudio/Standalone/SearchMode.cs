@@ -6,6 +6,10 @@ namespace BelraVex.ObmeRix.Standalone
 		/// Default is first and is also default(SearchMode).
 		/// </summary>
 		Default,
+		/// <summary>
+		/// Plain substring match, with no word boundaries.
+		/// </summary>
+		Substring,
 		WholeWord,
 		CppSymbol,
 		CppDefinition,
