@@ -7,6 +7,8 @@ namespace BelraVex.ObmeRix
 	{
 		public const string Credentials = "credentials";
 
+		public const string Suppression = "suppression";
+
 		/// <summary>
 		/// Collects the value of every public const string field, so adding a new verb name as a
 		/// const here includes it automatically; IsLiteral with !IsInitOnly keeps static readonly

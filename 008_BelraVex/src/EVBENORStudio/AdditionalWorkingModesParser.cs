@@ -6,17 +6,12 @@ namespace BelraVex.ObmeRix
 	sealed class AdditionalWorkingModesParser
 	{
 		/// <summary>
-		/// Sharing one mutually exclusive set means only one additional working mode verb can be
-		/// given per invocation.
+		/// The verbs (their name and help text stand on the verb classes, as the parser reads them).
 		/// </summary>
-		[VerbOption(
-			AdditionalWorkingModesArgumentNames.Credentials,
-			HelpText = "Allows entering license information",
-			MutuallyExclusiveSet = MutuallyExclusiveSets.Main
-		)]
+		internal static readonly System.Type[] Verbs = { typeof(CredentialsArguments), typeof(SuppressionArguments) };
+
 		public CredentialsArguments Credentials { get; set; }
 
-		[HelpVerbOption]
 		public string GetUsage(string verb)
 		{
 			// Returns an empty string, so help requested for a verb prints no text from this
@@ -31,7 +26,7 @@ namespace BelraVex.ObmeRix
 		internal static string GetOptionsDescriprion()
 		{
 			var helpText = new HelpText();
-			helpText.AddOptions(new AdditionalWorkingModesParser());
+			helpText.AddVerbs(Verbs);
 
 			return helpText.ToString();
 		}

@@ -58,16 +58,16 @@ namespace BelraVex.ObmeRix
 		[Option('s', "settings", Required = false, HelpText = "Path to the EVBENOR-Studio settings file.")]
 		public string SettingsPath { get; set; }
 
-		[Option('r', "progress", Required = false, DefaultValue = false, HelpText = "Log progress to stdout.")]
+		[Option('r', "progress", Required = false, Default = false, HelpText = "Log progress to stdout.")]
 		public bool Progress { get; set; }
 
-		[Option('a', "suppressAll", Required = false, DefaultValue = SuppressAllSwitches.NoSuppression, HelpText = "Add all non-suppressed messages to suppress files of corresponding projects or a specified suppress file (through the '-u' flag). Possible parameters are: [AnalyzeAndSuppress] - run analysis and suppress all newly found messages afterwards. The output log file will contain only newly found (for current analysis run) issues. [SuppressOnly] - suppress messages in existing report file without starting analysis. Use '-o' parameter to specify the input report (.plog, .json or unparsed output). [FilterFromSuppress] - filter messages in existing report file without starting analysis. Use the '-o' option to specify the input report (.plog, .json or unparsed output).")]
+		[Option('a', "suppressAll", Required = false, Default = SuppressAllSwitches.NoSuppression, HelpText = "Add all non-suppressed messages to suppress files of corresponding projects or a specified suppress file (through the '-u' flag). Possible parameters are: [AnalyzeAndSuppress] - run analysis and suppress all newly found messages afterwards. The output log file will contain only newly found (for current analysis run) issues. [SuppressOnly] - suppress messages in existing report file without starting analysis. Use '-o' parameter to specify the input report (.plog, .json or unparsed output). [FilterFromSuppress] - filter messages in existing report file without starting analysis. Use the '-o' option to specify the input report (.plog, .json or unparsed output).")]
 		public SuppressAllSwitches SuppressAllMessages { get; set; }
 
 		[Option('e', "sourceTreeRoot", Required = false, HelpText = "The root of a source tree. EVBENOR-Studio will use this value to generate relative paths in its messages. Setting this option will override the SourceTreeRoot value in EVBENOR-Studio settings.")]
 		public string SourceTreeRoot { get; set; }
 
-		[Option('i', "incremental", Required = false, DefaultValue = IncrementalAnalysisMode.NoIncrementalAnalysis, HelpText = "Use incremental analysis mode. Possible parameters are: [Scan] - scan dependencies to determine source files for incremental analysis (analysis will not be started, should be used before building the target). Information from previous scans will be discarded; [AppendScan] - scan and accumulate information about source files for the analysis with previous scans; [Analyze] - run the incremental analysis on the target (should be used after running the Analyzer with '-i Scan'); [ScanAndAnalyze] - scan dependencies to determine source files for incremental analysis and run the analysis (should be used before building the target)")]
+		[Option('i', "incremental", Required = false, Default = IncrementalAnalysisMode.NoIncrementalAnalysis, HelpText = "Use incremental analysis mode. Possible parameters are: [Scan] - scan dependencies to determine source files for incremental analysis (analysis will not be started, should be used before building the target). Information from previous scans will be discarded; [AppendScan] - scan and accumulate information about source files for the analysis with previous scans; [Analyze] - run the incremental analysis on the target (should be used after running the Analyzer with '-i Scan'); [ScanAndAnalyze] - scan dependencies to determine source files for incremental analysis and run the analysis (should be used before building the target)")]
 		public IncrementalAnalysisMode IncrementalAnalysisMode { get; set; }
 
 		/// <summary>
@@ -75,26 +75,31 @@ namespace BelraVex.ObmeRix
 		/// semicolons; each item has the form Name=Value, e.g. "WarningLevel=2|OutDir=bin\\Debug"
 		/// gives two items.
 		/// </summary>
-		[OptionList('m', "msBuildProperties", Required = false, Separator = '|', HelpText = "Set or override the specified MSBuild project-level properties. Use a vertical bar (|) to separate multiple properties: --msBuildProperties WarningLevel=2|OutDir=bin\\Debug")]
 		public List<string> MSBuildProperties { get; set; }
+
+		/// <summary>
+		/// The parser fills sequence options through an interface type; this hands its values on as MSBuildProperties.
+		/// </summary>
+		[Option('m', "msBuildProperties", Required = false, Separator = '|', HelpText = "Set or override the specified MSBuild project-level properties. Use a vertical bar (|) to separate multiple properties: --msBuildProperties WarningLevel=2|OutDir=bin\\Debug")]
+		public IEnumerable<string> MSBuildPropertiesOption { get => MSBuildProperties; set => MSBuildProperties = value?.ToList(); }
 
 		/// <summary>
 		/// Split on ';', so "DEF1;DEF2" becomes the two defines DEF1 and DEF2.
 		/// </summary>
-		[OptionList('x', "excludeDefines", Required = false, Separator = ';', HelpText = "A list of defines which will be excluded from analyzed projects (C# projects only). Use a semicolon to separate multiple defines: --excludeDefines \"DEF1;DEF2\"")]
+		[Option('x', "excludeDefines", Required = false, Separator = ';', HelpText = "A list of defines which will be excluded from analyzed projects (C# projects only). Use a semicolon to separate multiple defines: --excludeDefines \"DEF1;DEF2\"")]
 		public IEnumerable<string> ExcludeDefines { get; set; }
 
-		[OptionList('d', "appendDefines", Required = false, Separator = ';', HelpText = "A list of defines which will be appended to analyzed projects (C# projects only). Use a semicolon to separate multiple defines: --appendDefines \"DEF1;DEF2\"")]
+		[Option('d', "appendDefines", Required = false, Separator = ';', HelpText = "A list of defines which will be appended to analyzed projects (C# projects only). Use a semicolon to separate multiple defines: --appendDefines \"DEF1;DEF2\"")]
 		public IEnumerable<string> AppendDefines { get; set; }
 
 		/// <summary>
 		/// Select and exclude lists are both split on ';' and hold project names taken from the
 		/// analysis target.
 		/// </summary>
-		[OptionList('S', "selectProjects", Required = false, Separator = ';', HelpText = "Allows to specify for analysis individual projects from analyzer's target.")]
+		[Option('S', "selectProjects", Required = false, Separator = ';', HelpText = "Allows to specify for analysis individual projects from analyzer's target.")]
 		public IEnumerable<string> SelectedProjects { get; set; }
 
-		[OptionList('E', "excludeProjects", Required = false, Separator = ';', HelpText = "Allows to exclude from analysis individual projects from analyzer's target.")]
+		[Option('E', "excludeProjects", Required = false, Separator = ';', HelpText = "Allows to exclude from analysis individual projects from analyzer's target.")]
 		public IEnumerable<string> ExcludedProjects { get; set; }
 
 		[Option('C', "rulesConfig", Required = false, HelpText = "Path to the diagnostic configuration file (.pvsconfig)")]
@@ -120,7 +125,7 @@ namespace BelraVex.ObmeRix
 		[Option("benchmark", Required = false, HelpText = "Internal use only.")]
 		public bool Benchmark { get; set; }
 
-		[Option('q', "sonarqubedata", Required = false, DefaultValue = false, HelpText = "Internal use only.")]
+		[Option('q', "sonarqubedata", Required = false, Default = false, HelpText = "Internal use only.")]
 		public bool SonarQubeData { get; set; }
 
 		[Option("logCompilerErrors", Required = false, HelpText = "Internal use only.")]
@@ -140,10 +145,67 @@ namespace BelraVex.ObmeRix
 		/// not conflict.
 		/// </summary>
 		[Option('u', "useSuppressFile", Required = false, HelpText = "Path to suppress file to use.")]
-		public string SuppressFilePath { get; set; }
+		public IList<string> SuppressFilePath { get; set; }
 
 		[Option('h', "disableLicenseExpirationCheck", Required = false, HelpText = "Resets return code and disables license expiration warning when the license is about to expire.")]
 		public bool DisableLicenseExpirationCheck { get; set; }
+
+		[Option('F', "analyzeModifiedFiles", Required = false, HelpText = "Analyze only the files that were modified since the dependency cache was saved; the cache is updated after the analysis.")]
+		public bool AnalyzeModifiedFiles { get; set; }
+
+		[Option('G', "regenerateDependencyCache", Required = false, HelpText = "Regenerate the dependency caches of the target's projects and run the analysis.")]
+		public bool RegenerateDependencyCache { get; set; }
+
+		[Option('W', "regenerateDependencyCacheWithoutAnalysis", Required = false, HelpText = "Regenerate the dependency caches of the target's projects without running the analysis.")]
+		public bool RegenerateDependencyCacheWithoutAnalysis { get; set; }
+
+		[Option("intermodular", Required = false, HelpText = "Run the intermodular analysis of C and C++ projects.")]
+		public bool IntermodularAnalysisCpp { get; set; }
+
+		[Option("analyzeProjectReferences", Required = false, HelpText = "Analyze the projects the target (.csproj) references as well.")]
+		public bool AnalyzeProjectReferences { get; set; }
+
+		[Option(SuppressionModeArgumentsNames.FailLogsFilesDirectory, Required = false, HelpText = SuppressionModeArgumentsNames.FailLogsFilesDirectoryHelpText)]
+		public string FailLogsFilesDirectory { get; set; }
+
+		[Option("logAnalyzerPerformance", Required = false, HelpText = "Path to a CSV file to which the analysis time and memory usage of each source file are written.")]
+		public string LogAnalyzerPerformance { get; set; }
+
+		[Option("createBinaryLogs", Required = false, HelpText = "Write MSBuild binary logs of the project evaluations.")]
+		public bool CreateBinaryLogs { get; set; }
+
+		[Option("enableLogging", Required = false, HelpText = LoggingSystemNamesDescriptions.EnableLoggingDescription)]
+		public string EnableLogging { get; set; }
+
+		[Option("loggingCategories", Required = false, HelpText = LoggingSystemNamesDescriptions.LoggingCategoriesDescription)]
+		public IEnumerable<string> LoggingCategories { get; set; }
+
+		[Option("loggingOptions", Required = false, HelpText = LoggingSystemNamesDescriptions.LoggingOptionsDescription)]
+		public IEnumerable<string> LoggingOptions { get; set; }
+
+		[Option("redirectOutputToLog", Required = false, HelpText = InternalHelpText)]
+		public bool RedirectOutputToLog { get; set; }
+
+		[Option("disableDiag", Required = false, HelpText = InternalHelpText)]
+		public bool DisableDiag { get; set; }
+
+		/// <summary>
+		/// Values given without an option name; the runner rejects them.
+		/// </summary>
+		[Value(0, Hidden = true)]
+		public IList<string> UnboundedValues { get; set; } = new List<string>();
+
+		/// <summary>
+		/// The parser leaves a sequence option that is not given as an empty list; the runner reads
+		/// an option that is not given as null.
+		/// </summary>
+		public void ResolveAliases()
+		{
+			SelectedProjects = SelectedProjects?.Any() == true ? SelectedProjects : null;
+			ExcludedProjects = ExcludedProjects?.Any() == true ? ExcludedProjects : null;
+			LoggingCategories = LoggingCategories?.Any() == true ? LoggingCategories : null;
+			LoggingOptions = LoggingOptions?.Any() == true ? LoggingOptions : null;
+		}
 
 		protected override string GetUtilityReturnValuesDescription()
 		{

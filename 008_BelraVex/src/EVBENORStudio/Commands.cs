@@ -1,5 +1,4 @@
 using CommandLine;
-using BelraVex.ObmeRix.Analyzer.Core.EVBENORRulesConfig;
 
 namespace BelraVex.ObmeRix
 {

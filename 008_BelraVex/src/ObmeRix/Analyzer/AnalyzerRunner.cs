@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Suppression;
-using BelraVex.ObmeRix_Cmd.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -504,7 +503,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     throw new CommandlineArgumentException<AnalysisRunState>(Resources.ErrorIntermodularModWithCheckListFiles,
                         AnalysisRunState.IncorrectArguments);
 
-                if (analyzerArguments.IncrementalAnalysisMode != SetIncrementalAnalysisMode.off)
+                if (analyzerArguments.IncrementalAnalysisMode != IncrementalAnalysisMode.NoIncrementalAnalysis)
                     throw new CommandlineArgumentException<AnalysisRunState>(Resources.ErrorIntermodularModWithIncrementalAnalysis,
                         AnalysisRunState.IncorrectArguments);
             }
@@ -580,9 +579,9 @@ namespace BelraVex.ObmeRix.Analyzer
             if (analyzeModifiedFiles)
                 dependencyCacheMode = DependencyCacheMode.AnanlyzeChangedFiles;
 
-            if (!string.IsNullOrWhiteSpace(analyzerArguments.PVSRulesConfigPath))
+            if (!string.IsNullOrWhiteSpace(analyzerArguments.EVBENORRulesConfigPath))
             {
-                var pvsConfigFilePath = PathUtils.NormalizePath(analyzerArguments.PVSRulesConfigPath);
+                var pvsConfigFilePath = PathUtils.NormalizePath(analyzerArguments.EVBENORRulesConfigPath);
                 // A directory path is accepted as a rules config location. GetAttributes throws if
                 // the path does not exist at all, and that exception reaches the general catch in
                 // Run.
@@ -590,7 +589,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     && !File.GetAttributes(pvsConfigFilePath).HasFlag(FileAttributes.Directory)))
                 {
                     throw new CommandlineArgumentException<AnalysisRunState>(String.Format(AnalyzerResources.SpecifiedRuleConfigFileDoesntExist,
-                        analyzerArguments.PVSRulesConfigPath), AnalysisRunState.FileNotFound);
+                        analyzerArguments.EVBENORRulesConfigPath), AnalysisRunState.FileNotFound);
                 }
             }
 
@@ -654,7 +653,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     restrictionMessage = String.Format(AnalyzerResources.SourceFilterAvailableForEnterpriseLicenseOnly, "sourceFiles");
                 }
-                else if (analyzerArguments.IncrementalAnalysisMode != SetIncrementalAnalysisMode.off)
+                else if (analyzerArguments.IncrementalAnalysisMode != IncrementalAnalysisMode.NoIncrementalAnalysis)
                 {
                     restrictionMessage = String.Format(AnalyzerResources.IncrementalAnalysisModeLicenseRestriction, "incremental");
                 }
@@ -1281,12 +1280,12 @@ namespace BelraVex.ObmeRix.Analyzer
         {
             var parser = new CommandLine.Parser((parsingSettings) =>
             {
-                parsingSettings.HelpWriter = Console.Error;
-                // This parser is strict: case-sensitive, rejecting unknown arguments and enforcing
-                // mutually exclusive options. It differs from ParseArguments below.
+                // The verbs' help (GetUsage(verb)) is empty, so nothing is written.
+                parsingSettings.HelpWriter = null;
+                // This parser is strict: case-sensitive and rejecting unknown arguments. It
+                // differs from ParseArguments below.
                 parsingSettings.CaseSensitive = true;
                 parsingSettings.IgnoreUnknownArguments = false;
-                parsingSettings.MutuallyExclusive = true;
             });
 
             var specialModeExitCode = 0;
@@ -1296,8 +1295,8 @@ namespace BelraVex.ObmeRix.Analyzer
             var isVerboseModeExecuted = true;
             using (parser)
             {
-                parser.ParseArgumentsStrict(args, new AdditionalWorkingModesParser(),
-                    (argName, argInstance) =>
+                var verbResult = parser.ParseArguments(args, AdditionalWorkingModesParser.Verbs);
+                ((Action<string, object>)((argName, argInstance) =>
                     {
                         switch (argName)
                         {
@@ -1311,8 +1310,7 @@ namespace BelraVex.ObmeRix.Analyzer
                                 isVerboseModeExecuted = false;
                                 break;
                         }
-                    },
-                    () => { });
+                    }))(args.FirstOrDefault(), (verbResult as CommandLine.Parsed<object>)?.Value);
             }
 
             exitCode = specialModeExitCode;
@@ -1924,7 +1922,7 @@ namespace BelraVex.ObmeRix.Analyzer
             ValidatePathArgument(analyzerArguments.SettingsPath, "settings", onFailureRunState);
             ValidatePathArgument(analyzerArguments.PlogPath, "output", onFailureRunState);
             ValidatePathArgument(analyzerArguments.SourceTreeRoot, "sourceTreeRoot", onFailureRunState);
-            ValidatePathArgument(analyzerArguments.PVSRulesConfigPath, "rulesConfig", onFailureRunState);
+            ValidatePathArgument(analyzerArguments.EVBENORRulesConfigPath, "rulesConfig", onFailureRunState);
             ValidatePathArgument(analyzerArguments.SourceFilesPath, "sourceFiles", onFailureRunState);
             ValidatePathArgument(analyzerArguments.SuppressFilePath, "useSuppressFile", onFailureRunState);
             ValidatePathArgument(analyzerArguments.FailLogsFilesDirectory, "failLogsFilesDirectory", onFailureRunState);
@@ -1994,19 +1992,19 @@ namespace BelraVex.ObmeRix.Analyzer
             ValidatePathArgument(suppressionArguments.LogForModifiedFiles, "logModifiedFiles", onFailureRunState);
             ValidatePathArgument(suppressionArguments.SuppressFilePattern, "suppressFilePattern", onFailureRunState, true);
 
-            if (suppressionArguments.Groups != null && suppressionArguments.Groups.All(string.IsNullOrWhiteSpace))
+            if (suppressionArguments.Groups?.Any() == true && suppressionArguments.Groups.All(string.IsNullOrWhiteSpace))
             {
                 throw new CommandlineArgumentException<TRunState>(String.Format(AnalyzerResources.ErrorMessageCmdOptionPassedWithoutArguments,
                     "groups"), onFailureRunState);
             }
 
-            if (suppressionArguments.ErrorCodes != null && suppressionArguments.ErrorCodes.All(string.IsNullOrWhiteSpace))
+            if (suppressionArguments.ErrorCodes?.Any() == true && suppressionArguments.ErrorCodes.All(string.IsNullOrWhiteSpace))
             {
                 throw new CommandlineArgumentException<TRunState>(String.Format(AnalyzerResources.ErrorMessageCmdOptionPassedWithoutArguments,
                     "errorCodes"), onFailureRunState);
             }
 
-            if (suppressionArguments.Files != null)
+            if (suppressionArguments.Files?.Any() == true)
             {
                 if (suppressionArguments.Files.All(string.IsNullOrWhiteSpace))
                 {
@@ -2262,11 +2260,12 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 parsingSettings.HelpWriter = Console.Error;
                 parsingSettings.IgnoreUnknownArguments = false;
+                parsingSettings.AutoVersion = false;
             });
 
             using (parser)
             {
-                parser.ParseArgumentsStrict(args, arguments, () =>
+                parser.ParseArguments(() => arguments, args).WithNotParsed(_ =>
                 {
                     throw new CommandlineArgumentException<TRunState>(
                         args.Length == 1 && args[0] == "--help" ||

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 using CommandLine;
 using CommandLine.Text;
-using BelraVex.UserConfig;
 
 namespace BelraVex.ObmeRix.CommonTypes {
     /// <summary>
@@ -21,13 +20,13 @@ namespace BelraVex.ObmeRix.CommonTypes {
 
         protected abstract string GetUtilityReturnValuesDescription();
 
-        [HelpOption]
         public string GetUsage() {
             var usageText = new StringBuilder();
-            var helpText = HelpText.AutoBuild(this);
+            using var parser = new Parser(settings => settings.HelpWriter = null);
+            var helpText = HelpText.AutoBuild(parser.ParseArguments<object>(() => Activator.CreateInstance(GetType()), new[] { "--help" }), h => h, e => e);
             helpText.Heading = EnvironmentUtils.GetEVBENORToolHeading(Assembly.GetEntryAssembly());
 
-            helpText.AddPreOptionsLine(Environment.NewLine + Resources.AboutObmeRix);
+            helpText.AddPreOptionsLine(Environment.NewLine + Resources.AboutEVBENORStudio);
 
             var preOptionsLine = GetPreOptionsLine();
             if (!string.IsNullOrWhiteSpace(preOptionsLine)) {
