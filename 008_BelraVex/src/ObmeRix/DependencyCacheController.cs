@@ -37,7 +37,7 @@ namespace BelraVex.ObmeRix
                 var dependencyCacheFound = currentProjectDependencyCache.TryLoad();
                 if (!dependencyCacheFound)
                 {
-                    PVSLogger.LogInfo(AnalyzerResources.WarningMessageSourceFilesCacheGenerationRequiered, projectBox.Name);
+                    EVBENORLogger.LogInfo(AnalyzerResources.WarningMessageSourceFilesCacheGenerationRequiered, projectBox.Name);
                     // Saving right away means the cache file exists before the absolute-path
                     // validation that follows.
                     currentProjectDependencyCache.Save();
@@ -47,7 +47,7 @@ namespace BelraVex.ObmeRix
                 var validationResult = currentProjectDependencyCache.ValidateAbsoluteFilePath();
                 if (validationResult == DependencyCache.ValidationResult.AbsFilesFromDepCacheNotFound)
                 {
-                    PVSLogger.LogUniqueError(string.Format(AnalyzerResources.ErrorAbsFilesFromDepCacheNotFound, currentProjectDependencyCache.DependencyCacheFilePath));
+                    EVBENORLogger.LogUniqueError(string.Format(AnalyzerResources.ErrorAbsFilesFromDepCacheNotFound, currentProjectDependencyCache.DependencyCacheFilePath));
                 }
 
                 projectsDependencyCaches[projectBox] = currentProjectDependencyCache;
@@ -59,7 +59,7 @@ namespace BelraVex.ObmeRix
         }
         public void NotifiyFound(string language)
         {
-            PVSLogger.LogInfo(_isModifiedAndWarningsContainingFiles ?
+            EVBENORLogger.LogInfo(_isModifiedAndWarningsContainingFiles ?
                 AnalyzerResources.ModifiedAndWarningsContainingFilesNotFound : AnalyzerResources.ModifiedFilesNotFound,
                 language);
         }

@@ -78,10 +78,10 @@ namespace BelraVex.ObmeRix
             Add(rawLogFilePath, l);
             mainLogger = l;
 
-            // Mirrors PVSLogger output into the main log file. Deinit unregisters and disposes
+            // Mirrors EVBENORLogger output into the main log file. Deinit unregisters and disposes
             // this writer, so both steps stay paired.
             PVSLoggerAdditionalWriter = new LoggingSystem.LoggerToTextWriter(l);
-            PVSLogger.AddAdditionalWriter(PVSLoggerAdditionalWriter);
+            EVBENORLogger.AddAdditionalWriter(PVSLoggerAdditionalWriter);
         }
 
         public static void Deinit()
@@ -91,9 +91,9 @@ namespace BelraVex.ObmeRix
                 return;
             }
 
-            // The writer is detached before it is disposed so PVSLogger does not write to a
+            // The writer is detached before it is disposed so EVBENORLogger does not write to a
             // disposed writer.
-            PVSLogger.RemoveAdditionalWriter(PVSLoggerAdditionalWriter);
+            EVBENORLogger.RemoveAdditionalWriter(PVSLoggerAdditionalWriter);
 
             PVSLoggerAdditionalWriter.Dispose();
             PVSLoggerAdditionalWriter = null;

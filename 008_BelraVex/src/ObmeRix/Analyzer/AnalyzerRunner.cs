@@ -22,7 +22,7 @@ using System.Diagnostics;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Cpp;
 using LoggingSystem;
-using static BelraVex.ObmeRix.CommonTypes.PVSLogger;
+using static BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 using PvsTimer = BelraVex.ObmeRix.CommonTypes.Timer;
 using BelraVex.ObmeRix.CommonTypes.FileNameMatchers;
 
@@ -65,7 +65,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 if (!string.IsNullOrWhiteSpace(ex.Message))
                 {
-                    PVSLogger.LogError(ex.Message);
+                    EVBENORLogger.LogError(ex.Message);
                 }
                 return (int)ex.ExitCode;
             }
@@ -77,7 +77,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 var ex = tie.InnerException as InvalidOperationException;
                 if (ex != null && ex.Message.Contains("FIPS"))
                 {
-                    PVSLogger.LogError(String.Format(Resources.EnabledFIPSSecurityPolicy, ex.Message));
+                    EVBENORLogger.LogError(String.Format(Resources.EnabledFIPSSecurityPolicy, ex.Message));
                 }
                 else
                 {
@@ -106,16 +106,16 @@ namespace BelraVex.ObmeRix.Analyzer
                 // SDK check is second, and the plain exception is logged only if neither applies.
                 if (MSBuildUtils.TryGetVCPathExceptionMessage(out message))
                 {
-                    PVSLogger.LogError(message);
+                    EVBENORLogger.LogError(message);
                 }
                 else if (NETCoreEvaluationEnvironment.IsUnsupportedSDKEvaluationException(ex, out var sdkVersion))
                 {
-                    PVSLogger.LogError(string.Format(BelraVex.ObmeRix.Analyzer.AnalyzerResources.DontSupportNETSDK,
+                    EVBENORLogger.LogError(string.Format(BelraVex.ObmeRix.Analyzer.AnalyzerResources.DontSupportNETSDK,
                         sdkVersion, 10u));
                 }
                 else
                 {
-                    PVSLogger.LogError(ex, !isDefaultException);
+                    EVBENORLogger.LogError(ex, !isDefaultException);
                 }
                 // Only project-file and VCTargets path errors map to InvalidSolutionOrProject.
                 // Every other exception maps to GeneralException.
@@ -162,14 +162,14 @@ namespace BelraVex.ObmeRix.Analyzer
             if (analyzerArguments.EnableLogging == null &&
                 analyzerArguments.LoggingCategories != null)
             {
-                PVSLogger.LogError("Logging categories are set while logging path is not. Either delete categories flag or enable logging.");
+                EVBENORLogger.LogError("Logging categories are set while logging path is not. Either delete categories flag or enable logging.");
                 return (int)AnalysisRunState.IncorrectArguments;
             }
 
             if (analyzerArguments.EnableLogging == null &&
                 analyzerArguments.LoggingOptions != null)
             {
-                PVSLogger.LogError("Logging options are set while logging path is not. Either delete options flag or enable logging.");
+                EVBENORLogger.LogError("Logging options are set while logging path is not. Either delete options flag or enable logging.");
                 return (int)AnalysisRunState.IncorrectArguments;
             }
 
@@ -187,7 +187,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
                 catch (Exception e)
                 {
-                    PVSLogger.LogError(e.Message);
+                    EVBENORLogger.LogError(e.Message);
                     return (int)AnalysisRunState.IncorrectArguments;
                 }
             }
@@ -315,16 +315,16 @@ namespace BelraVex.ObmeRix.Analyzer
                     var diagResult = ProcessRunner.Run (diagCollectorPath, diagCollectorArguments.ToString (), Directory.GetCurrentDirectory());
                     if (diagResult == null)
                     {
-                        PVSLogger.LogError($"Could not start'{diagCollectorPath}' with {Environment.NewLine}arguments: '{diagCollectorArguments.ToString ()}' and {Environment.NewLine}working directory: '{Directory.GetCurrentDirectory()}'");
+                        EVBENORLogger.LogError($"Could not start'{diagCollectorPath}' with {Environment.NewLine}arguments: '{diagCollectorArguments.ToString ()}' and {Environment.NewLine}working directory: '{Directory.GetCurrentDirectory()}'");
                     }
                     else if (diagResult.ExitCode != 0)
                     {
-                        PVSLogger.LogError($"Cannot save a diagnostic log file to {diagLogPath}.{Environment.NewLine}" +
+                        EVBENORLogger.LogError($"Cannot save a diagnostic log file to {diagLogPath}.{Environment.NewLine}" +
                             $"pvs-diag-collector failed with error code {diagResult.ExitCode} and following output: {Environment.NewLine}{diagResult.Output}.");
                     }
                     else
                     {
-                        PVSLogger.LogInfo($"Diagnostic log file is saved to: {diagLogPath}");
+                        EVBENORLogger.LogInfo($"Diagnostic log file is saved to: {diagLogPath}");
                     }
                 }
 
@@ -346,7 +346,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             // This adds a static handler on every call. Run is expected to be called once per
             // process.
-            VSSearchUtils.ExceptionOccured += (sender, e) => { PVSLogger.LogError(e.EventData.Message); };
+            VSSearchUtils.ExceptionOccured += (sender, e) => { EVBENORLogger.LogError(e.EventData.Message); };
         }
 
         private static AnalysisRunState DoRun(string[] args, string licFilePath)
@@ -357,7 +357,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // ParseAnalyzerArguments has already ensured that it was the only argument.
             if (analyzerArguments.GetVersion)
             {
-                PVSLogger.LogInfo("{0}", "8.01.113020.77");
+                EVBENORLogger.LogInfo("{0}", "8.01.113020.77");
                 return AnalysisRunState.Success;
             }
 
@@ -373,10 +373,10 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
 
                 var logPath = logPerformance.GetLogFilePath();
-                PVSLogger.LogInfo(String.Format(AnalyzerResources.PathInformationToLogsWithMemoryAndTime, logPath));
+                EVBENORLogger.LogInfo(String.Format(AnalyzerResources.PathInformationToLogsWithMemoryAndTime, logPath));
                 if(!logPerformance.TryLogMessageToFile("File path,Analysis time (h:mm:ss),Memory usage (MB)", out string logPerformanceError))
                 {
-                    PVSLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPath, logPerformanceError);
+                    EVBENORLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPath, logPerformanceError);
                     return AnalysisRunState.IncorrectArguments;
                 }
             }
@@ -386,7 +386,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // the run is finished so the reader can stop.
             if (writeToStdout)
             {
-                StdoutCommunication.ProcessCancelAnalysisMarkerInStdIn(CancellationTokenSource, () => _analysisIsFinished, (e) => PVSLogger.LogError(e));
+                StdoutCommunication.ProcessCancelAnalysisMarkerInStdIn(CancellationTokenSource, () => _analysisIsFinished, (e) => EVBENORLogger.LogError(e));
             }
 
             // Solution-parse mode returns before license and settings processing, so it needs
@@ -404,7 +404,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 SettingsSpecific.OnSettingsContainsNonValidLicense += (object sender, SettingsUtils.SettingsContainsNonValidLicenseEventArgs e) =>
                 {
                     settingsContainsNonValidLicenseMessage = String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath);
-                    PVSLogger.LogInfo(settingsContainsNonValidLicenseMessage);
+                    EVBENORLogger.LogInfo(settingsContainsNonValidLicenseMessage);
                 };
             }
 
@@ -433,7 +433,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // return.
             if (!isUnrealEngineSolution && Utils.IsUnrealEngineProject(targetPath))
             {
-                PVSLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
+                EVBENORLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
                 return AnalysisRunState.InvalidSolutionOrProject;
             }
 
@@ -443,7 +443,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 case AnalyzerArguments.SuppressAllSwitches.AnalyzeAndSuppress:
                     if (isUnrealEngineSolution)
                     {
-                        PVSLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
+                        EVBENORLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
                         return AnalysisRunState.InvalidSolutionOrProject;
                     }
                     break;
@@ -479,7 +479,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                     analyzerArguments.SuppressFilePath = new List<string> { anyFirstInMultiFilesLogMode };
 
-                    PVSLogger.LogInfo(Resources.SuppressionModeNotSupportMoreOneFiles, anyFirstInMultiFilesLogMode);
+                    EVBENORLogger.LogInfo(Resources.SuppressionModeNotSupportMoreOneFiles, anyFirstInMultiFilesLogMode);
                 }
                 // Missing suppress files are an error except in SuppressOnly mode, where they may
                 // be created.
@@ -619,7 +619,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // returns.
             IncrementalAnalysisManager.ErrorOnProjectProcessing += (s, e) =>
             {
-                PVSLogger.LogError(e.ErrorMessage);
+                EVBENORLogger.LogError(e.ErrorMessage);
                 runState |= AnalysisRunState.InvalidSolutionOrProject;
             };
 
@@ -659,7 +659,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
                 else if (analyzerArguments.SonarQubeData)
                 {
-                    PVSLogger.LogError(CppAnalyzerResources.SonarQubeModeAvailableForEnterpriseLicenseOnly);
+                    EVBENORLogger.LogError(CppAnalyzerResources.SonarQubeModeAvailableForEnterpriseLicenseOnly);
                     analyzerArguments.SonarQubeData = false;
                 }
                 else if (analyzeModifiedFiles)
@@ -669,7 +669,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 if (restrictionMessage != null)
                 {
-                    PVSLogger.LogError(restrictionMessage);
+                    EVBENORLogger.LogError(restrictionMessage);
                     return runState | AnalysisRunState.IncorrectLicense;
                 }
             }
@@ -705,12 +705,12 @@ namespace BelraVex.ObmeRix.Analyzer
                 targetName = Path.GetFileNameWithoutExtension(targetPath);
             }
 
-            PVSLogger.LogInfo($"Using {options.AnalyzerThreadsCount} {(options.AnalyzerThreadsCount > 1 ? "threads" : "thread")} for analysis.");
+            EVBENORLogger.LogInfo($"Using {options.AnalyzerThreadsCount} {(options.AnalyzerThreadsCount > 1 ? "threads" : "thread")} for analysis.");
 
             var targetFileExtension = Path.GetExtension(targetPath);
             if (options.AnalyzeProjectReferences && targetFileExtension.ToLower() != ".csproj")
             {
-                PVSLogger.LogError(AnalyzerResources.UseSlnAndAnalyzeProjectReferencesFlag, targetPath);
+                EVBENORLogger.LogError(AnalyzerResources.UseSlnAndAnalyzeProjectReferencesFlag, targetPath);
                 return AnalysisRunState.IncorrectArguments;
             }
 
@@ -801,7 +801,7 @@ namespace BelraVex.ObmeRix.Analyzer
             var exitCode = (AnalysisRunState)parserExitCode;
             if (exitCode != AnalysisRunState.Success)
             {
-                PVSLogger.LogError(AnalyzerResources.ErrorMessageParserIncremental,
+                EVBENORLogger.LogError(AnalyzerResources.ErrorMessageParserIncremental,
                     exitCode.GetAttributes<DescriptionAttribute, AnalysisRunState>().First().Description.TrimEnd(';') + ".");
                 runState |= exitCode;
                 if (!modifiedFiles.Any())
@@ -811,7 +811,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 if (!modifiedFiles.Any())
                 {
-                    PVSLogger.LogInfo(AnalyzerResources.InfoAllFilesUpToDate);
+                    EVBENORLogger.LogInfo(AnalyzerResources.InfoAllFilesUpToDate);
                     return runState;
                 }
             }
@@ -859,7 +859,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             if (isSpecifiedPVSstVersion)
             {
-                PVSLogger.LogInfo(String.Format(Resources.NumberOfFilesMayIncreaseDuringAnalysisWhenUsePVS_VERSION, "PVS_VERSION", shortVersionFromPvsRuleConfig, exceptionMessage));
+                EVBENORLogger.LogInfo(String.Format(Resources.NumberOfFilesMayIncreaseDuringAnalysisWhenUsePVS_VERSION, "PVS_VERSION", shortVersionFromPvsRuleConfig, exceptionMessage));
             }
 
             using (var solutionParser = new SolutionParser(_settings, options, CancellationTokenSource.Token, progressReporter, LicenseStatus,
@@ -868,7 +868,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 IReadOnlyCollection<IProjectBox> projects = new List<IProjectBox>();
                 List<string> pathsToProjectsOfSolution = new List<string>();
 
-                PVSLogger.LogInfo(Resources.StaringParsing);
+                EVBENORLogger.LogInfo(Resources.StaringParsing);
 
                 if (!isUnrealEngineSolution)
                 {
@@ -896,7 +896,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 if (intermodularAnalysisCpp)
                 {
-                    PVSLogger.LogInfo(Resources.IntermodularAnalysisEnable);
+                    EVBENORLogger.LogInfo(Resources.IntermodularAnalysisEnable);
                 }
 
                 var projectBoxesWithTasks = projects.OfType<IProjectBoxWithTasks>();
@@ -955,7 +955,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     if (!CancellationTokenSource.Token.IsCancellationRequested)
                     {
-                        PVSLogger.LogError(AnalyzerResources.ErrorMessageNoProjectsInConfiguration);
+                        EVBENORLogger.LogError(AnalyzerResources.ErrorMessageNoProjectsInConfiguration);
                         // The missing-projects error changes runState only if nothing else has
                         // already failed, and it is skipped after cancellation.
                         if (runState == AnalysisRunState.Success)
@@ -967,7 +967,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 if (MSBuildUtils.TryGetVCPathExceptionMessage(out var errorMessage))
                 {
-                    PVSLogger.LogError(errorMessage);
+                    EVBENORLogger.LogError(errorMessage);
                 }
 
                 if (solutionParser.HasTarget)
@@ -1072,13 +1072,13 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     if (solutionParser.AnalyzerOptions.UseSolutionDirAsSourceTreeRoot || _settings.UseSolutionDirAsSourceTreeRoot)
                     {
-                        PVSLogger.LogUniqueError(AnalyzerResources.OverlappingUseSolutionDirAsSourceTreeRootWithCMDArgument);
+                        EVBENORLogger.LogUniqueError(AnalyzerResources.OverlappingUseSolutionDirAsSourceTreeRootWithCMDArgument);
                     }
                 }
 
                 if (!string.IsNullOrEmpty(analyzerArguments.DependencyCacheSourcesRoot) && solutionParser.AnalyzerOptions.UseSolutionDirAsDepCacheSourceTreeRoot)
                 {
-                    PVSLogger.LogUniqueError(String.Format(AnalyzerResources.OverlappingUseSolutionDirAsDepCacheSourceTreeRootWithCMDArgument,
+                    EVBENORLogger.LogUniqueError(String.Format(AnalyzerResources.OverlappingUseSolutionDirAsDepCacheSourceTreeRootWithCMDArgument,
                         "//V_SOLUTION_DIR_AS_SOURCE_TREE_ROOT", "dependencyCacheSourcesRoot", 'R'));
                 }
 
@@ -1093,7 +1093,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     }
                     else
                     {
-                        PVSLogger.LogUniqueError(Resources.AutosarAndMISRACpp2023);
+                        EVBENORLogger.LogUniqueError(Resources.AutosarAndMISRACpp2023);
                     }
                     // The combination of AUTOSAR with MISRA C++ 2023 is rejected after parsing. In
                     // stdout mode it is reported as a V020 entry so that clients see it in the
@@ -1107,19 +1107,19 @@ namespace BelraVex.ObmeRix.Analyzer
 				// DependencyCache is constructed below or inside the analyzers.
 				DependencyCache.RootPathUnresolved += (object sender, DependencyCache.RootPathUnresolvedEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.WarningMessageCacheWithoutRootPath, ((DependencyCache)sender).ProjectFileName, "dependencyCacheSourcesRoot"));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.WarningMessageCacheWithoutRootPath, ((DependencyCache)sender).ProjectFileName, "dependencyCacheSourcesRoot"));
 				};
 				DependencyCache.LoadError += (object sender, DependencyCache.LoadErrorEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphLoadError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphLoadError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 				DependencyCache.SaveError += (object sender, DependencyCache.SaveErrorEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphSaveError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphSaveError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 				DependencyCache.MakeHashError += (object sender, DependencyCache.MakeHashErrorEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.WarningMessageCouldNotMakeHash, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.WarningMessageCouldNotMakeHash, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 
                 if (dependencyCacheMode == Core.DependencyCacheMode.AnanlyzeChangedFiles || dependencyCacheMode == Core.DependencyCacheMode.AnalyzeSourceFiles)
@@ -1135,12 +1135,12 @@ namespace BelraVex.ObmeRix.Analyzer
                         switch (validationResult)
                         {
                             case DependencyCache.ValidationResult.DepCacheSourceRootNotSpecified:
-                                PVSLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotSpecified,
+                                EVBENORLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotSpecified,
                                     "dependencyCacheSourcesRoot", 'R'));
                                 break;
 
                             case DependencyCache.ValidationResult.DepCacheSourceRootNotCorrect:
-                                PVSLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotCorrect,
+                                EVBENORLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotCorrect,
                                     "dependencyCacheSourcesRoot", 'R'));
                                 break;
                         }
@@ -1155,7 +1155,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     }
                 }
 
-                PVSLogger.LogInfo("Starting analysis.");
+                EVBENORLogger.LogInfo("Starting analysis.");
                 var intermodularAnalysisSourceFilesCount = 0;
 
                 if (isCppProjects)
@@ -1217,7 +1217,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     // returns before the report is written or suppress files are saved.
                     if (intermodularAnalysisSourceFilesCount == 0)
                     {
-                        PVSLogger.LogInfo(AnalyzerResources.ErrorMessageAllFilesFilteredOut);
+                        EVBENORLogger.LogInfo(AnalyzerResources.ErrorMessageAllFilesFilteredOut);
                         return runState;
                     }
                 }
@@ -1236,7 +1236,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     analyzerArguments.SuppressAllMessages == AnalyzerArguments.SuppressAllSwitches.AnalyzeAndSuppress,
                     options);
 
-                PVSLogger.LogInfo(Resources.AnalyzerReportSavedToFile, PathUtils.NormalizePath(plogPath));
+                EVBENORLogger.LogInfo(Resources.AnalyzerReportSavedToFile, PathUtils.NormalizePath(plogPath));
             }
 
             // This is saved even in stdout mode, so suppression marks made during analysis are
@@ -1267,7 +1267,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
         private static void PrintMassageAboutBinaryLogs()
         {
-            PVSLogger.LogInfo(AnalyzerResources.MSBuildBinaryLogsGenerated + ": '" + MSBuildUtils.DirectoryForBinaryLogs + "'");
+            EVBENORLogger.LogInfo(AnalyzerResources.MSBuildBinaryLogsGenerated + ": '" + MSBuildUtils.DirectoryForBinaryLogs + "'");
         }
 
         private static string GetTempLicensePath()
@@ -1327,7 +1327,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     SettingsSpecific.OnSettingsContainsNonValidLicense += (object sender, SettingsUtils.SettingsContainsNonValidLicenseEventArgs e) =>
                     {
-                        PVSLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
+                        EVBENORLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
                     };
                 }
 
@@ -1383,25 +1383,25 @@ namespace BelraVex.ObmeRix.Analyzer
                     List<string> incorrectArguments;
                     if (TryGetExtraUserNameArguments(out incorrectArguments, args))
                     {
-                        PVSLogger.LogError(string.Format(incorrectArguments.Count > 1 ? AnalyzerResources.InvalidCommandLineArguments
+                        EVBENORLogger.LogError(string.Format(incorrectArguments.Count > 1 ? AnalyzerResources.InvalidCommandLineArguments
                                                          : AnalyzerResources.InvalidCommandLineArgument,
                                                          string.Join(", ", incorrectArguments)));
                     }
                     else
                     {
-                        PVSLogger.LogError(AnalyzerResources.CredentialsWerentSave);
+                        EVBENORLogger.LogError(AnalyzerResources.CredentialsWerentSave);
                     }
                 }
                 else
                 {
                     SettingsUtils.SaveSettings(settingsPath, settings);
-                    PVSLogger.LogInfo(string.Format(AnalyzerResources.LicenseInformationSuccessfullyWrittenToFile, settingsPath));
+                    EVBENORLogger.LogInfo(string.Format(AnalyzerResources.LicenseInformationSuccessfullyWrittenToFile, settingsPath));
                 }
             }
             catch (CommandlineArgumentException<CredentialsRunState> ex)
             {
                 runState = ex.ExitCode;
-                PVSLogger.LogError(ex.Message);
+                EVBENORLogger.LogError(ex.Message);
                 return runState;
             }
             catch (TargetInvocationException tie)
@@ -1409,7 +1409,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 var ex = tie.InnerException as InvalidOperationException;
                 if (ex != null && ex.Message.Contains("FIPS"))
                 {
-                    PVSLogger.LogError(Resources.EnabledFIPSSecurityPolicy, ex.Message);
+                    EVBENORLogger.LogError(Resources.EnabledFIPSSecurityPolicy, ex.Message);
                 }
                 else
                 {
@@ -1424,7 +1424,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 // Only an exact type match counts as expected, so subclasses are logged as
                 // unexpected.
                 var isDefaultException = defaultExceptionTypes.Any(expectedExType => expectedExType == ex.GetType());
-                PVSLogger.LogError(ex, !isDefaultException);
+                EVBENORLogger.LogError(ex, !isDefaultException);
             }
 
             return runState;
@@ -1467,13 +1467,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "markAsPrimary", 'M',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "markAsPrimary", 'M',
 						suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
                     break;
@@ -1490,13 +1490,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "suppressFilePattern", 'P',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "suppressFilePattern", 'P',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
                     break;
@@ -1514,13 +1514,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "groups", 'g',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "groups", 'g',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
 						
@@ -1528,13 +1528,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "errorCodes", 'E',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "errorCodes", 'E',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
 
@@ -1542,13 +1542,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "files", 'f',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "files", 'f',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
                     break;
@@ -1562,13 +1562,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "analyzerReport", 'R',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "analyzerReport", 'R',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
 							
@@ -1587,7 +1587,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // are not parsed below.
             if (Utils.IsUnrealEngineProject(suppressionParameters.Target))
             {
-                PVSLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
+                EVBENORLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
                 return AnalysisRunState.InvalidSolutionOrProject;
             }
 
@@ -1595,7 +1595,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 SettingsSpecific.OnSettingsContainsNonValidLicense += (object sender, SettingsUtils.SettingsContainsNonValidLicenseEventArgs e) =>
                 {
-                    PVSLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
+                    EVBENORLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
                 };
             }
 
@@ -1637,7 +1637,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // Suppression mode requires an enterprise license.
             if (LicenseStatus.LicenseType != LicenseInfoExtensions.LicenseTypes.EnterpriseLicense)
             {
-                PVSLogger.LogError(Resources.SuppressionModeNonEnterpriseLicenseRestrictionMessage, "suppression");
+                EVBENORLogger.LogError(Resources.SuppressionModeNonEnterpriseLicenseRestrictionMessage, "suppression");
                 return runState | AnalysisRunState.IncorrectLicense;
             }
 
@@ -1703,7 +1703,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
 							_plog.WritePlog(filteredReportPath, target, targetDirPath, false, options);
 
-                            PVSLogger.LogInfo(AnalyzerResources.FilteringResultIsWrittenToFile, filteredReportPath);
+                            EVBENORLogger.LogInfo(AnalyzerResources.FilteringResultIsWrittenToFile, filteredReportPath);
                         }
 
                         break;
@@ -1712,7 +1712,7 @@ namespace BelraVex.ObmeRix.Analyzer
                         runState |= SuppressionBaseHelper.UpdateSuppressMessages(plogPath, suppressionParameters.Progress, isUnrealEngineSolution, evaluationProjects, target,
                             _settings, solutionParser.AnalyzerOptions.FailLogsFilesDirectory, out modifiedSuppressFiles);
 
-                        PVSLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesUpdated : Resources.ErrorUpdateSuppressFiles);
+                        EVBENORLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesUpdated : Resources.ErrorUpdateSuppressFiles);
 
                             break;
 
@@ -1720,18 +1720,18 @@ namespace BelraVex.ObmeRix.Analyzer
                         runState |= SuppressionBaseHelper.GetCountSuppressedMessages(plogPath, suppressionParameters.Progress, isUnrealEngineSolution, evaluationProjects, target,
                             _settings, solutionParser.AnalyzerOptions.FailLogsFilesDirectory, out var suppressedDiagsCount, out var suppressionDiagsFromReportCount);
 
-                        PVSLogger.LogInfo(Resources.TotalNumberSuppressedMessages, suppressedDiagsCount);
+                        EVBENORLogger.LogInfo(Resources.TotalNumberSuppressedMessages, suppressedDiagsCount);
 
                         if (!string.IsNullOrWhiteSpace(plogPath))
                         {
-                            PVSLogger.LogInfo(Resources.TotalNumberSuppressedMessagesInLog, suppressionDiagsFromReportCount);
+                            EVBENORLogger.LogInfo(Resources.TotalNumberSuppressedMessagesInLog, suppressionDiagsFromReportCount);
                         }
                         break;
 
 					case SuppressionArguments.SuppresionMode.SortSuppressedMessages:
 						runState |= SuppressionBaseHelper.SortSuppressedMessages(isUnrealEngineSolution, suppressionParameters.Progress, evaluationProjects, target);
 
-						PVSLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesSort : Resources.ErrorUpdateSuppressFiles);
+						EVBENORLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesSort : Resources.ErrorUpdateSuppressFiles);
 						break;
 
 				}
@@ -1802,7 +1802,7 @@ namespace BelraVex.ObmeRix.Analyzer
 				}
 				catch (Exception ex)
 				{
-					PVSLogger.LogError(ex, false);
+					EVBENORLogger.LogError(ex, false);
 				}
 			}
 		}
@@ -1826,7 +1826,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             if (ex != null)
             {
-                PVSLogger.LogError(ex, messagePrefix);
+                EVBENORLogger.LogError(ex, messagePrefix);
             }
         }
 
@@ -1857,7 +1857,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     SettingsUtils.SaveSettings(settingsPath, new ApplicationSettings(EnvironmentUtils.GetShortCurrentVersion()));
                 }
 
-                PVSLogger.LogInfo(Resources.SettingsUsingDefaultFile, settingsPath);
+                EVBENORLogger.LogInfo(Resources.SettingsUsingDefaultFile, settingsPath);
             }
 
             // Loading settings to object.
@@ -2155,7 +2155,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // console.
             if (analyzerArguments.ParseProjectsMode || analyzerArguments.ParseSolutionMode)
             {
-                PVSLogger.SilentMode = true;
+                EVBENORLogger.SilentMode = true;
             }
 
             // A target is required unless a pipe name selects service mode.
@@ -2167,7 +2167,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             if (string.IsNullOrWhiteSpace(analyzerArguments.PipeName) && !analyzerArguments.WriteToStdout)
             {
-                PVSLogger.LogInfo(CommandLine.Text.HeadingInfo.Default.ToString() + Environment.NewLine + CommandLine.Text.CopyrightInfo.Default.ToString());
+                EVBENORLogger.LogInfo(CommandLine.Text.HeadingInfo.Default.ToString() + Environment.NewLine + CommandLine.Text.CopyrightInfo.Default.ToString());
 
                 if (analyzerArguments.SuppressAllMessages == AnalyzerArguments.SuppressAllSwitches.SuppressOnly &&
                     string.IsNullOrWhiteSpace(analyzerArguments.PlogPath))
@@ -2336,7 +2336,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 if (redirectOutputToLog)
                 {
-                    copyOfErrorInfos.AddRange(PVSLogger.RedirectedMessages);
+                    copyOfErrorInfos.AddRange(EVBENORLogger.RedirectedMessages);
                 }
 
                 plog.EnqueueErrors(eventArgs?.ProjectPath ?? string.Empty, eventArgs?.ProjectName ?? string.Empty, copyOfErrorInfos, eventArgs?.GlobalMSBuildProjectProperties);
