@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Suppression;
-using BelraVex.ObmeRix_Cmd.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -23,7 +22,7 @@ using System.Diagnostics;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Cpp;
 using LoggingSystem;
-using static BelraVex.ObmeRix.CommonTypes.PVSLogger;
+using static BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 using PvsTimer = BelraVex.ObmeRix.CommonTypes.Timer;
 using BelraVex.ObmeRix.CommonTypes.FileNameMatchers;
 
@@ -66,7 +65,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 if (!string.IsNullOrWhiteSpace(ex.Message))
                 {
-                    PVSLogger.LogError(ex.Message);
+                    EVBENORLogger.LogError(ex.Message);
                 }
                 return (int)ex.ExitCode;
             }
@@ -78,7 +77,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 var ex = tie.InnerException as InvalidOperationException;
                 if (ex != null && ex.Message.Contains("FIPS"))
                 {
-                    PVSLogger.LogError(String.Format(Resources.EnabledFIPSSecurityPolicy, ex.Message));
+                    EVBENORLogger.LogError(String.Format(Resources.EnabledFIPSSecurityPolicy, ex.Message));
                 }
                 else
                 {
@@ -107,16 +106,16 @@ namespace BelraVex.ObmeRix.Analyzer
                 // SDK check is second, and the plain exception is logged only if neither applies.
                 if (MSBuildUtils.TryGetVCPathExceptionMessage(out message))
                 {
-                    PVSLogger.LogError(message);
+                    EVBENORLogger.LogError(message);
                 }
                 else if (NETCoreEvaluationEnvironment.IsUnsupportedSDKEvaluationException(ex, out var sdkVersion))
                 {
-                    PVSLogger.LogError(string.Format(BelraVex.ObmeRix.Analyzer.AnalyzerResources.DontSupportNETSDK,
+                    EVBENORLogger.LogError(string.Format(BelraVex.ObmeRix.Analyzer.AnalyzerResources.DontSupportNETSDK,
                         sdkVersion, 10u));
                 }
                 else
                 {
-                    PVSLogger.LogError(ex, !isDefaultException);
+                    EVBENORLogger.LogError(ex, !isDefaultException);
                 }
                 // Only project-file and VCTargets path errors map to InvalidSolutionOrProject.
                 // Every other exception maps to GeneralException.
@@ -163,14 +162,14 @@ namespace BelraVex.ObmeRix.Analyzer
             if (analyzerArguments.EnableLogging == null &&
                 analyzerArguments.LoggingCategories != null)
             {
-                PVSLogger.LogError("Logging categories are set while logging path is not. Either delete categories flag or enable logging.");
+                EVBENORLogger.LogError("Logging categories are set while logging path is not. Either delete categories flag or enable logging.");
                 return (int)AnalysisRunState.IncorrectArguments;
             }
 
             if (analyzerArguments.EnableLogging == null &&
                 analyzerArguments.LoggingOptions != null)
             {
-                PVSLogger.LogError("Logging options are set while logging path is not. Either delete options flag or enable logging.");
+                EVBENORLogger.LogError("Logging options are set while logging path is not. Either delete options flag or enable logging.");
                 return (int)AnalysisRunState.IncorrectArguments;
             }
 
@@ -188,7 +187,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
                 catch (Exception e)
                 {
-                    PVSLogger.LogError(e.Message);
+                    EVBENORLogger.LogError(e.Message);
                     return (int)AnalysisRunState.IncorrectArguments;
                 }
             }
@@ -316,16 +315,16 @@ namespace BelraVex.ObmeRix.Analyzer
                     var diagResult = ProcessRunner.Run (diagCollectorPath, diagCollectorArguments.ToString (), Directory.GetCurrentDirectory());
                     if (diagResult == null)
                     {
-                        PVSLogger.LogError($"Could not start'{diagCollectorPath}' with {Environment.NewLine}arguments: '{diagCollectorArguments.ToString ()}' and {Environment.NewLine}working directory: '{Directory.GetCurrentDirectory()}'");
+                        EVBENORLogger.LogError($"Could not start'{diagCollectorPath}' with {Environment.NewLine}arguments: '{diagCollectorArguments.ToString ()}' and {Environment.NewLine}working directory: '{Directory.GetCurrentDirectory()}'");
                     }
                     else if (diagResult.ExitCode != 0)
                     {
-                        PVSLogger.LogError($"Cannot save a diagnostic log file to {diagLogPath}.{Environment.NewLine}" +
+                        EVBENORLogger.LogError($"Cannot save a diagnostic log file to {diagLogPath}.{Environment.NewLine}" +
                             $"pvs-diag-collector failed with error code {diagResult.ExitCode} and following output: {Environment.NewLine}{diagResult.Output}.");
                     }
                     else
                     {
-                        PVSLogger.LogInfo($"Diagnostic log file is saved to: {diagLogPath}");
+                        EVBENORLogger.LogInfo($"Diagnostic log file is saved to: {diagLogPath}");
                     }
                 }
 
@@ -347,7 +346,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             // This adds a static handler on every call. Run is expected to be called once per
             // process.
-            VSSearchUtils.ExceptionOccured += (sender, e) => { PVSLogger.LogError(e.EventData.Message); };
+            VSSearchUtils.ExceptionOccured += (sender, e) => { EVBENORLogger.LogError(e.EventData.Message); };
         }
 
         private static AnalysisRunState DoRun(string[] args, string licFilePath)
@@ -358,7 +357,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // ParseAnalyzerArguments has already ensured that it was the only argument.
             if (analyzerArguments.GetVersion)
             {
-                PVSLogger.LogInfo("{0}", "8.01.113020.77");
+                EVBENORLogger.LogInfo("{0}", "8.01.113020.77");
                 return AnalysisRunState.Success;
             }
 
@@ -374,10 +373,10 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
 
                 var logPath = logPerformance.GetLogFilePath();
-                PVSLogger.LogInfo(String.Format(AnalyzerResources.PathInformationToLogsWithMemoryAndTime, logPath));
+                EVBENORLogger.LogInfo(String.Format(AnalyzerResources.PathInformationToLogsWithMemoryAndTime, logPath));
                 if(!logPerformance.TryLogMessageToFile("File path,Analysis time (h:mm:ss),Memory usage (MB)", out string logPerformanceError))
                 {
-                    PVSLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPath, logPerformanceError);
+                    EVBENORLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPath, logPerformanceError);
                     return AnalysisRunState.IncorrectArguments;
                 }
             }
@@ -387,7 +386,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // the run is finished so the reader can stop.
             if (writeToStdout)
             {
-                StdoutCommunication.ProcessCancelAnalysisMarkerInStdIn(CancellationTokenSource, () => _analysisIsFinished, (e) => PVSLogger.LogError(e));
+                StdoutCommunication.ProcessCancelAnalysisMarkerInStdIn(CancellationTokenSource, () => _analysisIsFinished, (e) => EVBENORLogger.LogError(e));
             }
 
             // Solution-parse mode returns before license and settings processing, so it needs
@@ -405,7 +404,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 SettingsSpecific.OnSettingsContainsNonValidLicense += (object sender, SettingsUtils.SettingsContainsNonValidLicenseEventArgs e) =>
                 {
                     settingsContainsNonValidLicenseMessage = String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath);
-                    PVSLogger.LogInfo(settingsContainsNonValidLicenseMessage);
+                    EVBENORLogger.LogInfo(settingsContainsNonValidLicenseMessage);
                 };
             }
 
@@ -434,7 +433,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // return.
             if (!isUnrealEngineSolution && Utils.IsUnrealEngineProject(targetPath))
             {
-                PVSLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
+                EVBENORLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
                 return AnalysisRunState.InvalidSolutionOrProject;
             }
 
@@ -444,7 +443,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 case AnalyzerArguments.SuppressAllSwitches.AnalyzeAndSuppress:
                     if (isUnrealEngineSolution)
                     {
-                        PVSLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
+                        EVBENORLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
                         return AnalysisRunState.InvalidSolutionOrProject;
                     }
                     break;
@@ -480,7 +479,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                     analyzerArguments.SuppressFilePath = new List<string> { anyFirstInMultiFilesLogMode };
 
-                    PVSLogger.LogInfo(Resources.SuppressionModeNotSupportMoreOneFiles, anyFirstInMultiFilesLogMode);
+                    EVBENORLogger.LogInfo(Resources.SuppressionModeNotSupportMoreOneFiles, anyFirstInMultiFilesLogMode);
                 }
                 // Missing suppress files are an error except in SuppressOnly mode, where they may
                 // be created.
@@ -504,7 +503,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     throw new CommandlineArgumentException<AnalysisRunState>(Resources.ErrorIntermodularModWithCheckListFiles,
                         AnalysisRunState.IncorrectArguments);
 
-                if (analyzerArguments.IncrementalAnalysisMode != SetIncrementalAnalysisMode.off)
+                if (analyzerArguments.IncrementalAnalysisMode != IncrementalAnalysisMode.NoIncrementalAnalysis)
                     throw new CommandlineArgumentException<AnalysisRunState>(Resources.ErrorIntermodularModWithIncrementalAnalysis,
                         AnalysisRunState.IncorrectArguments);
             }
@@ -580,9 +579,9 @@ namespace BelraVex.ObmeRix.Analyzer
             if (analyzeModifiedFiles)
                 dependencyCacheMode = DependencyCacheMode.AnanlyzeChangedFiles;
 
-            if (!string.IsNullOrWhiteSpace(analyzerArguments.PVSRulesConfigPath))
+            if (!string.IsNullOrWhiteSpace(analyzerArguments.EVBENORRulesConfigPath))
             {
-                var pvsConfigFilePath = PathUtils.NormalizePath(analyzerArguments.PVSRulesConfigPath);
+                var pvsConfigFilePath = PathUtils.NormalizePath(analyzerArguments.EVBENORRulesConfigPath);
                 // A directory path is accepted as a rules config location. GetAttributes throws if
                 // the path does not exist at all, and that exception reaches the general catch in
                 // Run.
@@ -590,7 +589,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     && !File.GetAttributes(pvsConfigFilePath).HasFlag(FileAttributes.Directory)))
                 {
                     throw new CommandlineArgumentException<AnalysisRunState>(String.Format(AnalyzerResources.SpecifiedRuleConfigFileDoesntExist,
-                        analyzerArguments.PVSRulesConfigPath), AnalysisRunState.FileNotFound);
+                        analyzerArguments.EVBENORRulesConfigPath), AnalysisRunState.FileNotFound);
                 }
             }
 
@@ -620,7 +619,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // returns.
             IncrementalAnalysisManager.ErrorOnProjectProcessing += (s, e) =>
             {
-                PVSLogger.LogError(e.ErrorMessage);
+                EVBENORLogger.LogError(e.ErrorMessage);
                 runState |= AnalysisRunState.InvalidSolutionOrProject;
             };
 
@@ -654,13 +653,13 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     restrictionMessage = String.Format(AnalyzerResources.SourceFilterAvailableForEnterpriseLicenseOnly, "sourceFiles");
                 }
-                else if (analyzerArguments.IncrementalAnalysisMode != SetIncrementalAnalysisMode.off)
+                else if (analyzerArguments.IncrementalAnalysisMode != IncrementalAnalysisMode.NoIncrementalAnalysis)
                 {
                     restrictionMessage = String.Format(AnalyzerResources.IncrementalAnalysisModeLicenseRestriction, "incremental");
                 }
                 else if (analyzerArguments.SonarQubeData)
                 {
-                    PVSLogger.LogError(CppAnalyzerResources.SonarQubeModeAvailableForEnterpriseLicenseOnly);
+                    EVBENORLogger.LogError(CppAnalyzerResources.SonarQubeModeAvailableForEnterpriseLicenseOnly);
                     analyzerArguments.SonarQubeData = false;
                 }
                 else if (analyzeModifiedFiles)
@@ -670,7 +669,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 if (restrictionMessage != null)
                 {
-                    PVSLogger.LogError(restrictionMessage);
+                    EVBENORLogger.LogError(restrictionMessage);
                     return runState | AnalysisRunState.IncorrectLicense;
                 }
             }
@@ -706,12 +705,12 @@ namespace BelraVex.ObmeRix.Analyzer
                 targetName = Path.GetFileNameWithoutExtension(targetPath);
             }
 
-            PVSLogger.LogInfo($"Using {options.AnalyzerThreadsCount} {(options.AnalyzerThreadsCount > 1 ? "threads" : "thread")} for analysis.");
+            EVBENORLogger.LogInfo($"Using {options.AnalyzerThreadsCount} {(options.AnalyzerThreadsCount > 1 ? "threads" : "thread")} for analysis.");
 
             var targetFileExtension = Path.GetExtension(targetPath);
             if (options.AnalyzeProjectReferences && targetFileExtension.ToLower() != ".csproj")
             {
-                PVSLogger.LogError(AnalyzerResources.UseSlnAndAnalyzeProjectReferencesFlag, targetPath);
+                EVBENORLogger.LogError(AnalyzerResources.UseSlnAndAnalyzeProjectReferencesFlag, targetPath);
                 return AnalysisRunState.IncorrectArguments;
             }
 
@@ -802,7 +801,7 @@ namespace BelraVex.ObmeRix.Analyzer
             var exitCode = (AnalysisRunState)parserExitCode;
             if (exitCode != AnalysisRunState.Success)
             {
-                PVSLogger.LogError(AnalyzerResources.ErrorMessageParserIncremental,
+                EVBENORLogger.LogError(AnalyzerResources.ErrorMessageParserIncremental,
                     exitCode.GetAttributes<DescriptionAttribute, AnalysisRunState>().First().Description.TrimEnd(';') + ".");
                 runState |= exitCode;
                 if (!modifiedFiles.Any())
@@ -812,7 +811,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 if (!modifiedFiles.Any())
                 {
-                    PVSLogger.LogInfo(AnalyzerResources.InfoAllFilesUpToDate);
+                    EVBENORLogger.LogInfo(AnalyzerResources.InfoAllFilesUpToDate);
                     return runState;
                 }
             }
@@ -860,7 +859,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             if (isSpecifiedPVSstVersion)
             {
-                PVSLogger.LogInfo(String.Format(Resources.NumberOfFilesMayIncreaseDuringAnalysisWhenUsePVS_VERSION, "PVS_VERSION", shortVersionFromPvsRuleConfig, exceptionMessage));
+                EVBENORLogger.LogInfo(String.Format(Resources.NumberOfFilesMayIncreaseDuringAnalysisWhenUsePVS_VERSION, "PVS_VERSION", shortVersionFromPvsRuleConfig, exceptionMessage));
             }
 
             using (var solutionParser = new SolutionParser(_settings, options, CancellationTokenSource.Token, progressReporter, LicenseStatus,
@@ -869,7 +868,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 IReadOnlyCollection<IProjectBox> projects = new List<IProjectBox>();
                 List<string> pathsToProjectsOfSolution = new List<string>();
 
-                PVSLogger.LogInfo(Resources.StaringParsing);
+                EVBENORLogger.LogInfo(Resources.StaringParsing);
 
                 if (!isUnrealEngineSolution)
                 {
@@ -897,7 +896,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 if (intermodularAnalysisCpp)
                 {
-                    PVSLogger.LogInfo(Resources.IntermodularAnalysisEnable);
+                    EVBENORLogger.LogInfo(Resources.IntermodularAnalysisEnable);
                 }
 
                 var projectBoxesWithTasks = projects.OfType<IProjectBoxWithTasks>();
@@ -956,7 +955,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     if (!CancellationTokenSource.Token.IsCancellationRequested)
                     {
-                        PVSLogger.LogError(AnalyzerResources.ErrorMessageNoProjectsInConfiguration);
+                        EVBENORLogger.LogError(AnalyzerResources.ErrorMessageNoProjectsInConfiguration);
                         // The missing-projects error changes runState only if nothing else has
                         // already failed, and it is skipped after cancellation.
                         if (runState == AnalysisRunState.Success)
@@ -968,7 +967,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 if (MSBuildUtils.TryGetVCPathExceptionMessage(out var errorMessage))
                 {
-                    PVSLogger.LogError(errorMessage);
+                    EVBENORLogger.LogError(errorMessage);
                 }
 
                 if (solutionParser.HasTarget)
@@ -1073,13 +1072,13 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     if (solutionParser.AnalyzerOptions.UseSolutionDirAsSourceTreeRoot || _settings.UseSolutionDirAsSourceTreeRoot)
                     {
-                        PVSLogger.LogUniqueError(AnalyzerResources.OverlappingUseSolutionDirAsSourceTreeRootWithCMDArgument);
+                        EVBENORLogger.LogUniqueError(AnalyzerResources.OverlappingUseSolutionDirAsSourceTreeRootWithCMDArgument);
                     }
                 }
 
                 if (!string.IsNullOrEmpty(analyzerArguments.DependencyCacheSourcesRoot) && solutionParser.AnalyzerOptions.UseSolutionDirAsDepCacheSourceTreeRoot)
                 {
-                    PVSLogger.LogUniqueError(String.Format(AnalyzerResources.OverlappingUseSolutionDirAsDepCacheSourceTreeRootWithCMDArgument,
+                    EVBENORLogger.LogUniqueError(String.Format(AnalyzerResources.OverlappingUseSolutionDirAsDepCacheSourceTreeRootWithCMDArgument,
                         "//V_SOLUTION_DIR_AS_SOURCE_TREE_ROOT", "dependencyCacheSourcesRoot", 'R'));
                 }
 
@@ -1094,7 +1093,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     }
                     else
                     {
-                        PVSLogger.LogUniqueError(Resources.AutosarAndMISRACpp2023);
+                        EVBENORLogger.LogUniqueError(Resources.AutosarAndMISRACpp2023);
                     }
                     // The combination of AUTOSAR with MISRA C++ 2023 is rejected after parsing. In
                     // stdout mode it is reported as a V020 entry so that clients see it in the
@@ -1108,19 +1107,19 @@ namespace BelraVex.ObmeRix.Analyzer
 				// DependencyCache is constructed below or inside the analyzers.
 				DependencyCache.RootPathUnresolved += (object sender, DependencyCache.RootPathUnresolvedEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.WarningMessageCacheWithoutRootPath, ((DependencyCache)sender).ProjectFileName, "dependencyCacheSourcesRoot"));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.WarningMessageCacheWithoutRootPath, ((DependencyCache)sender).ProjectFileName, "dependencyCacheSourcesRoot"));
 				};
 				DependencyCache.LoadError += (object sender, DependencyCache.LoadErrorEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphLoadError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphLoadError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 				DependencyCache.SaveError += (object sender, DependencyCache.SaveErrorEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphSaveError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.ErrorMessageDepGraphSaveError, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 				DependencyCache.MakeHashError += (object sender, DependencyCache.MakeHashErrorEventArgs e) =>
 				{
-					PVSLogger.LogError(string.Format(AnalyzerResources.WarningMessageCouldNotMakeHash, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
+					EVBENORLogger.LogError(string.Format(AnalyzerResources.WarningMessageCouldNotMakeHash, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 
                 if (dependencyCacheMode == Core.DependencyCacheMode.AnanlyzeChangedFiles || dependencyCacheMode == Core.DependencyCacheMode.AnalyzeSourceFiles)
@@ -1136,12 +1135,12 @@ namespace BelraVex.ObmeRix.Analyzer
                         switch (validationResult)
                         {
                             case DependencyCache.ValidationResult.DepCacheSourceRootNotSpecified:
-                                PVSLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotSpecified,
+                                EVBENORLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotSpecified,
                                     "dependencyCacheSourcesRoot", 'R'));
                                 break;
 
                             case DependencyCache.ValidationResult.DepCacheSourceRootNotCorrect:
-                                PVSLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotCorrect,
+                                EVBENORLogger.LogUniqueError(String.Format(AnalyzerResources.ErrorDepCacheSourceRootNotCorrect,
                                     "dependencyCacheSourcesRoot", 'R'));
                                 break;
                         }
@@ -1156,7 +1155,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     }
                 }
 
-                PVSLogger.LogInfo("Starting analysis.");
+                EVBENORLogger.LogInfo("Starting analysis.");
                 var intermodularAnalysisSourceFilesCount = 0;
 
                 if (isCppProjects)
@@ -1218,7 +1217,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     // returns before the report is written or suppress files are saved.
                     if (intermodularAnalysisSourceFilesCount == 0)
                     {
-                        PVSLogger.LogInfo(AnalyzerResources.ErrorMessageAllFilesFilteredOut);
+                        EVBENORLogger.LogInfo(AnalyzerResources.ErrorMessageAllFilesFilteredOut);
                         return runState;
                     }
                 }
@@ -1237,7 +1236,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     analyzerArguments.SuppressAllMessages == AnalyzerArguments.SuppressAllSwitches.AnalyzeAndSuppress,
                     options);
 
-                PVSLogger.LogInfo(Resources.AnalyzerReportSavedToFile, PathUtils.NormalizePath(plogPath));
+                EVBENORLogger.LogInfo(Resources.AnalyzerReportSavedToFile, PathUtils.NormalizePath(plogPath));
             }
 
             // This is saved even in stdout mode, so suppression marks made during analysis are
@@ -1268,7 +1267,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
         private static void PrintMassageAboutBinaryLogs()
         {
-            PVSLogger.LogInfo(AnalyzerResources.MSBuildBinaryLogsGenerated + ": '" + MSBuildUtils.DirectoryForBinaryLogs + "'");
+            EVBENORLogger.LogInfo(AnalyzerResources.MSBuildBinaryLogsGenerated + ": '" + MSBuildUtils.DirectoryForBinaryLogs + "'");
         }
 
         private static string GetTempLicensePath()
@@ -1281,12 +1280,12 @@ namespace BelraVex.ObmeRix.Analyzer
         {
             var parser = new CommandLine.Parser((parsingSettings) =>
             {
-                parsingSettings.HelpWriter = Console.Error;
-                // This parser is strict: case-sensitive, rejecting unknown arguments and enforcing
-                // mutually exclusive options. It differs from ParseArguments below.
+                // The verbs' help (GetUsage(verb)) is empty, so nothing is written.
+                parsingSettings.HelpWriter = null;
+                // This parser is strict: case-sensitive and rejecting unknown arguments. It
+                // differs from ParseArguments below.
                 parsingSettings.CaseSensitive = true;
                 parsingSettings.IgnoreUnknownArguments = false;
-                parsingSettings.MutuallyExclusive = true;
             });
 
             var specialModeExitCode = 0;
@@ -1296,8 +1295,8 @@ namespace BelraVex.ObmeRix.Analyzer
             var isVerboseModeExecuted = true;
             using (parser)
             {
-                parser.ParseArgumentsStrict(args, new AdditionalWorkingModesParser(),
-                    (argName, argInstance) =>
+                var verbResult = parser.ParseArguments(args, AdditionalWorkingModesParser.Verbs);
+                ((Action<string, object>)((argName, argInstance) =>
                     {
                         switch (argName)
                         {
@@ -1311,8 +1310,7 @@ namespace BelraVex.ObmeRix.Analyzer
                                 isVerboseModeExecuted = false;
                                 break;
                         }
-                    },
-                    () => { });
+                    }))(args.FirstOrDefault(), (verbResult as CommandLine.Parsed<object>)?.Value);
             }
 
             exitCode = specialModeExitCode;
@@ -1329,7 +1327,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     SettingsSpecific.OnSettingsContainsNonValidLicense += (object sender, SettingsUtils.SettingsContainsNonValidLicenseEventArgs e) =>
                     {
-                        PVSLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
+                        EVBENORLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
                     };
                 }
 
@@ -1385,25 +1383,25 @@ namespace BelraVex.ObmeRix.Analyzer
                     List<string> incorrectArguments;
                     if (TryGetExtraUserNameArguments(out incorrectArguments, args))
                     {
-                        PVSLogger.LogError(string.Format(incorrectArguments.Count > 1 ? AnalyzerResources.InvalidCommandLineArguments
+                        EVBENORLogger.LogError(string.Format(incorrectArguments.Count > 1 ? AnalyzerResources.InvalidCommandLineArguments
                                                          : AnalyzerResources.InvalidCommandLineArgument,
                                                          string.Join(", ", incorrectArguments)));
                     }
                     else
                     {
-                        PVSLogger.LogError(AnalyzerResources.CredentialsWerentSave);
+                        EVBENORLogger.LogError(AnalyzerResources.CredentialsWerentSave);
                     }
                 }
                 else
                 {
                     SettingsUtils.SaveSettings(settingsPath, settings);
-                    PVSLogger.LogInfo(string.Format(AnalyzerResources.LicenseInformationSuccessfullyWrittenToFile, settingsPath));
+                    EVBENORLogger.LogInfo(string.Format(AnalyzerResources.LicenseInformationSuccessfullyWrittenToFile, settingsPath));
                 }
             }
             catch (CommandlineArgumentException<CredentialsRunState> ex)
             {
                 runState = ex.ExitCode;
-                PVSLogger.LogError(ex.Message);
+                EVBENORLogger.LogError(ex.Message);
                 return runState;
             }
             catch (TargetInvocationException tie)
@@ -1411,7 +1409,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 var ex = tie.InnerException as InvalidOperationException;
                 if (ex != null && ex.Message.Contains("FIPS"))
                 {
-                    PVSLogger.LogError(Resources.EnabledFIPSSecurityPolicy, ex.Message);
+                    EVBENORLogger.LogError(Resources.EnabledFIPSSecurityPolicy, ex.Message);
                 }
                 else
                 {
@@ -1426,7 +1424,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 // Only an exact type match counts as expected, so subclasses are logged as
                 // unexpected.
                 var isDefaultException = defaultExceptionTypes.Any(expectedExType => expectedExType == ex.GetType());
-                PVSLogger.LogError(ex, !isDefaultException);
+                EVBENORLogger.LogError(ex, !isDefaultException);
             }
 
             return runState;
@@ -1469,13 +1467,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "markAsPrimary", 'M',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "markAsPrimary", 'M',
 						suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
                     break;
@@ -1492,13 +1490,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "suppressFilePattern", 'P',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "suppressFilePattern", 'P',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
                     break;
@@ -1516,13 +1514,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "groups", 'g',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "groups", 'g',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
 						
@@ -1530,13 +1528,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "errorCodes", 'E',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "errorCodes", 'E',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
 
@@ -1544,13 +1542,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "files", 'f',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "files", 'f',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
                     break;
@@ -1564,13 +1562,13 @@ namespace BelraVex.ObmeRix.Analyzer
 					{
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
-						PVSLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "analyzerReport", 'R',
+						EVBENORLogger.LogInfo(Resources.SuppressionFilterArgumentWillBeIgnored, "analyzerReport", 'R',
                         suppressionArguments.Mode);
 						if (separateLoggedInfoWithNewLine)
 						{
-							PVSLogger.LogInfoNewLine();
+							EVBENORLogger.LogInfoNewLine();
 						}
 					}
 							
@@ -1589,7 +1587,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // are not parsed below.
             if (Utils.IsUnrealEngineProject(suppressionParameters.Target))
             {
-                PVSLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
+                EVBENORLogger.LogInfo(Utils.GetObmeRixNotSuppportAnalysisUEProjectsCmdMessage());
                 return AnalysisRunState.InvalidSolutionOrProject;
             }
 
@@ -1597,7 +1595,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 SettingsSpecific.OnSettingsContainsNonValidLicense += (object sender, SettingsUtils.SettingsContainsNonValidLicenseEventArgs e) =>
                 {
-                    PVSLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
+                    EVBENORLogger.LogInfo(String.Format(AnalyzerResources.InfoSpecifiedSettingsContainsNonValidLicenseData, e.SpecifiedSettingsPath, e.DefaultSettingsPath));
                 };
             }
 
@@ -1639,7 +1637,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // Suppression mode requires an enterprise license.
             if (LicenseStatus.LicenseType != LicenseInfoExtensions.LicenseTypes.EnterpriseLicense)
             {
-                PVSLogger.LogError(Resources.SuppressionModeNonEnterpriseLicenseRestrictionMessage, "suppression");
+                EVBENORLogger.LogError(Resources.SuppressionModeNonEnterpriseLicenseRestrictionMessage, "suppression");
                 return runState | AnalysisRunState.IncorrectLicense;
             }
 
@@ -1705,7 +1703,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
 							_plog.WritePlog(filteredReportPath, target, targetDirPath, false, options);
 
-                            PVSLogger.LogInfo(AnalyzerResources.FilteringResultIsWrittenToFile, filteredReportPath);
+                            EVBENORLogger.LogInfo(AnalyzerResources.FilteringResultIsWrittenToFile, filteredReportPath);
                         }
 
                         break;
@@ -1714,7 +1712,7 @@ namespace BelraVex.ObmeRix.Analyzer
                         runState |= SuppressionBaseHelper.UpdateSuppressMessages(plogPath, suppressionParameters.Progress, isUnrealEngineSolution, evaluationProjects, target,
                             _settings, solutionParser.AnalyzerOptions.FailLogsFilesDirectory, out modifiedSuppressFiles);
 
-                        PVSLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesUpdated : Resources.ErrorUpdateSuppressFiles);
+                        EVBENORLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesUpdated : Resources.ErrorUpdateSuppressFiles);
 
                             break;
 
@@ -1722,18 +1720,18 @@ namespace BelraVex.ObmeRix.Analyzer
                         runState |= SuppressionBaseHelper.GetCountSuppressedMessages(plogPath, suppressionParameters.Progress, isUnrealEngineSolution, evaluationProjects, target,
                             _settings, solutionParser.AnalyzerOptions.FailLogsFilesDirectory, out var suppressedDiagsCount, out var suppressionDiagsFromReportCount);
 
-                        PVSLogger.LogInfo(Resources.TotalNumberSuppressedMessages, suppressedDiagsCount);
+                        EVBENORLogger.LogInfo(Resources.TotalNumberSuppressedMessages, suppressedDiagsCount);
 
                         if (!string.IsNullOrWhiteSpace(plogPath))
                         {
-                            PVSLogger.LogInfo(Resources.TotalNumberSuppressedMessagesInLog, suppressionDiagsFromReportCount);
+                            EVBENORLogger.LogInfo(Resources.TotalNumberSuppressedMessagesInLog, suppressionDiagsFromReportCount);
                         }
                         break;
 
 					case SuppressionArguments.SuppresionMode.SortSuppressedMessages:
 						runState |= SuppressionBaseHelper.SortSuppressedMessages(isUnrealEngineSolution, suppressionParameters.Progress, evaluationProjects, target);
 
-						PVSLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesSort : Resources.ErrorUpdateSuppressFiles);
+						EVBENORLogger.LogInfo(runState == AnalysisRunState.Success ? Resources.AllSuppressFilesSort : Resources.ErrorUpdateSuppressFiles);
 						break;
 
 				}
@@ -1804,7 +1802,7 @@ namespace BelraVex.ObmeRix.Analyzer
 				}
 				catch (Exception ex)
 				{
-					PVSLogger.LogError(ex, false);
+					EVBENORLogger.LogError(ex, false);
 				}
 			}
 		}
@@ -1828,7 +1826,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             if (ex != null)
             {
-                PVSLogger.LogError(ex, messagePrefix);
+                EVBENORLogger.LogError(ex, messagePrefix);
             }
         }
 
@@ -1859,7 +1857,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     SettingsUtils.SaveSettings(settingsPath, new ApplicationSettings(EnvironmentUtils.GetShortCurrentVersion()));
                 }
 
-                PVSLogger.LogInfo(Resources.SettingsUsingDefaultFile, settingsPath);
+                EVBENORLogger.LogInfo(Resources.SettingsUsingDefaultFile, settingsPath);
             }
 
             // Loading settings to object.
@@ -1924,7 +1922,7 @@ namespace BelraVex.ObmeRix.Analyzer
             ValidatePathArgument(analyzerArguments.SettingsPath, "settings", onFailureRunState);
             ValidatePathArgument(analyzerArguments.PlogPath, "output", onFailureRunState);
             ValidatePathArgument(analyzerArguments.SourceTreeRoot, "sourceTreeRoot", onFailureRunState);
-            ValidatePathArgument(analyzerArguments.PVSRulesConfigPath, "rulesConfig", onFailureRunState);
+            ValidatePathArgument(analyzerArguments.EVBENORRulesConfigPath, "rulesConfig", onFailureRunState);
             ValidatePathArgument(analyzerArguments.SourceFilesPath, "sourceFiles", onFailureRunState);
             ValidatePathArgument(analyzerArguments.SuppressFilePath, "useSuppressFile", onFailureRunState);
             ValidatePathArgument(analyzerArguments.FailLogsFilesDirectory, "failLogsFilesDirectory", onFailureRunState);
@@ -1994,19 +1992,19 @@ namespace BelraVex.ObmeRix.Analyzer
             ValidatePathArgument(suppressionArguments.LogForModifiedFiles, "logModifiedFiles", onFailureRunState);
             ValidatePathArgument(suppressionArguments.SuppressFilePattern, "suppressFilePattern", onFailureRunState, true);
 
-            if (suppressionArguments.Groups != null && suppressionArguments.Groups.All(string.IsNullOrWhiteSpace))
+            if (suppressionArguments.Groups?.Any() == true && suppressionArguments.Groups.All(string.IsNullOrWhiteSpace))
             {
                 throw new CommandlineArgumentException<TRunState>(String.Format(AnalyzerResources.ErrorMessageCmdOptionPassedWithoutArguments,
                     "groups"), onFailureRunState);
             }
 
-            if (suppressionArguments.ErrorCodes != null && suppressionArguments.ErrorCodes.All(string.IsNullOrWhiteSpace))
+            if (suppressionArguments.ErrorCodes?.Any() == true && suppressionArguments.ErrorCodes.All(string.IsNullOrWhiteSpace))
             {
                 throw new CommandlineArgumentException<TRunState>(String.Format(AnalyzerResources.ErrorMessageCmdOptionPassedWithoutArguments,
                     "errorCodes"), onFailureRunState);
             }
 
-            if (suppressionArguments.Files != null)
+            if (suppressionArguments.Files?.Any() == true)
             {
                 if (suppressionArguments.Files.All(string.IsNullOrWhiteSpace))
                 {
@@ -2157,7 +2155,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // console.
             if (analyzerArguments.ParseProjectsMode || analyzerArguments.ParseSolutionMode)
             {
-                PVSLogger.SilentMode = true;
+                EVBENORLogger.SilentMode = true;
             }
 
             // A target is required unless a pipe name selects service mode.
@@ -2169,7 +2167,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             if (string.IsNullOrWhiteSpace(analyzerArguments.PipeName) && !analyzerArguments.WriteToStdout)
             {
-                PVSLogger.LogInfo(CommandLine.Text.HeadingInfo.Default.ToString() + Environment.NewLine + CommandLine.Text.CopyrightInfo.Default.ToString());
+                EVBENORLogger.LogInfo(CommandLine.Text.HeadingInfo.Default.ToString() + Environment.NewLine + CommandLine.Text.CopyrightInfo.Default.ToString());
 
                 if (analyzerArguments.SuppressAllMessages == AnalyzerArguments.SuppressAllSwitches.SuppressOnly &&
                     string.IsNullOrWhiteSpace(analyzerArguments.PlogPath))
@@ -2262,11 +2260,12 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 parsingSettings.HelpWriter = Console.Error;
                 parsingSettings.IgnoreUnknownArguments = false;
+                parsingSettings.AutoVersion = false;
             });
 
             using (parser)
             {
-                parser.ParseArgumentsStrict(args, arguments, () =>
+                parser.ParseArguments(() => arguments, args).WithNotParsed(_ =>
                 {
                     throw new CommandlineArgumentException<TRunState>(
                         args.Length == 1 && args[0] == "--help" ||
@@ -2337,7 +2336,7 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 if (redirectOutputToLog)
                 {
-                    copyOfErrorInfos.AddRange(PVSLogger.RedirectedMessages);
+                    copyOfErrorInfos.AddRange(EVBENORLogger.RedirectedMessages);
                 }
 
                 plog.EnqueueErrors(eventArgs?.ProjectPath ?? string.Empty, eventArgs?.ProjectName ?? string.Empty, copyOfErrorInfos, eventArgs?.GlobalMSBuildProjectProperties);
