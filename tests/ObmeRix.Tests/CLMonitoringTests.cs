@@ -165,6 +165,11 @@ namespace ObmeRix.Tests
             Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
             Assert.Contains("-E", main.PreprocessorCommandLine);
             Assert.DoesNotContain("main.o", main.PreprocessorCommandLine);
+
+            // The analysis takes each job as a C++ analysis item, as the monitoring client hands them on.
+            var item = new CLMonitoringProjectItem(main, precompiledHeaderIncludes, true);
+            Assert.Equal("C", item.Language);
+            Assert.Equal(PreprocessorEnum.gcc, item.Preprocessor);
         }
 
         /// <summary>

@@ -107,13 +107,18 @@ namespace BelraVex.ObmeRix.CLMonitoringHelper
                 Thread.Sleep(2);
             // A child that a compiler has forked may exec another program (cc1, as) while it is
             // read: the image is read before and after, and all is read again when they differ.
-            do
+            // Just after an exec the new program's arguments may not be readable yet (an empty
+            // command line): they are read again for up to 100 ms.
+            for (int attempt = 0; ; attempt++)
             {
                 imageName = ReadLink(ProcPath(pid, "exe"));
                 currentDirectory = ReadLink(ProcPath(pid, "cwd"));
                 args = ReadNullSeparated(ProcPath(pid, "cmdline"));
                 environment = ReadNullSeparated(ProcPath(pid, "environ"));
-            } while (imageName != ReadLink(ProcPath(pid, "exe")));
+                if (imageName == ReadLink(ProcPath(pid, "exe")) && (args.Length > 0 || imageName.Length == 0 || attempt >= 50))
+                    break;
+                Thread.Sleep(2);
+            }
             userName = GetUserName(pid);
             commandLine = String.Join(" ", args.Select(QuoteArgument));
 
