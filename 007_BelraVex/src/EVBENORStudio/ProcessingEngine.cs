@@ -836,7 +836,7 @@ namespace BelraVex.ObmeRix
 				threadServiceSession.Start();
 
 				var disableSynchroniezeSuppressFilesFromEvbenorConfigOrFromSettingsXml =
-					EVBENORRulesConfigUtils.GetDisableSynchronizeSuppressFiles(PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings);
+					PVSRulesConfigUtils.GetDisableSynchronizeSuppressFiles(PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings);
 
 				Action messagesProcessingAction = () =>
 				{
