@@ -29,6 +29,22 @@ namespace BelraVex.ObmeRix
         }
 
         /// <summary>
+        /// Says so in message when the thread count is above the count recommended for this
+        /// machine (EnvironmentUtilsSpecific.RecommendedThreadCount).
+        /// </summary>
+        internal static bool TryGetMessageThreadCountMoreThanRecomended(int threadCount, out string message)
+        {
+            message = string.Empty;
+            if (threadCount <= CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.RecommendedThreadCount)
+            {
+                return false;
+            }
+
+            message = string.Format(Resources.RecommendThreadCount, CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.RecommendedThreadCount, threadCount);
+            return true;
+        }
+
+        /// <summary>
         /// Builds MSBuild global properties; blank or whitespace arguments are left out rather than
         /// added as empty values.
         /// </summary>
