@@ -85,5 +85,14 @@ namespace BelraVex.ObmeRix
 
             return newValue;
         }
+
+        /// <summary>
+        /// Lets a pair be taken apart in a foreach (the framework holds no such method).
+        /// </summary>
+        public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
+        {
+            key = pair.Key;
+            value = pair.Value;
+        }
     }
 }

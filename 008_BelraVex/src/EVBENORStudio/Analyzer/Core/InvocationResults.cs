@@ -254,6 +254,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core
     /// </summary>
     public Dictionary<ISymbol, List<IVirtualValue>> InstanceMemberValues { get; set; }
 
+    /// <summary>
+    ///   Outer values for each boolean value the method returns, when it returns only constants
+    /// </summary>
+    public Dictionary<bool, VirtualValuesContainer> ContainersForUniqueReturnBoolValues { get; set; }
+
 
     /// <inheritdoc/>
     public override bool Equals(object obj)

@@ -73,14 +73,14 @@ namespace BelraVex.ObmeRix.Core.Utils
                 var reference = VirtualValuesUtils.GetReferenceVirtualValue(model, container, caller, token: token);
                 // A traced reference decides the answer on its own: the caller's declaration is
                 // consulted only when the reference value is unknown (State None).
-                if (reference.State != VariableState.None)
+                if (reference.State != VirtualState.Unknown)
                 {
                     // Only the first annotation of origin type VulnerableRegexPattern is used. The
                     // stored pattern strings are reported as they are, without running
                     // IsUnsafeRegex on them again.
                     var annRegex = reference.Annotations.OfType<VariableAnnotation<OriginType>>()
                         .FirstOrDefault(ann => ann.Type == OriginType.VulnerableRegexPattern);
-                    if (!(annRegex?.ValueAtSite is StringVirtualValue strValue) || strValue.State == VariableState.None)
+                    if (!(annRegex?.ValueAtSite is StringVirtualValue strValue) || strValue.State == VirtualState.Unknown)
                     {
                         return false;
                     }
@@ -156,7 +156,7 @@ namespace BelraVex.ObmeRix.Core.Utils
                 var regexValue = VirtualValuesUtils.GetStringVirtualValue(model, container, regexArg, token: token);
                 // When the value cannot be traced, the declaration of the argument expression is
                 // inspected instead, the same way the non-static path does it.
-                if (regexValue.State == VariableState.None)
+                if (regexValue.State == VirtualState.Unknown)
                 {
                     if (IsDefaultValueVulnerable(regexArg, model, out unsafeRegexes))
                     {

@@ -75,5 +75,31 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
             return true;
         }
+
+        /// <summary>
+        /// Compares values by identity, for sets and maps of the value objects themselves (a
+        /// value's own Equals compares what it holds).
+        /// </summary>
+        public static readonly System.Collections.Generic.IEqualityComparer<IVirtualValue> ValueReferenceComparer = new ReferenceComparer();
+
+        private sealed class ReferenceComparer : System.Collections.Generic.IEqualityComparer<IVirtualValue>
+        {
+            public bool Equals(IVirtualValue x, IVirtualValue y) => ReferenceEquals(x, y);
+
+            public int GetHashCode(IVirtualValue obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+        }
+
+        /// <summary>
+        /// Whether the value or one of the values it was made from knows something.
+        /// </summary>
+        public static bool HasNonDefaultValueInParentChain(IVirtualValue value)
+        {
+            for (var current = value; current != null; current = current.Parent)
+            {
+                if (!current.IsDefault)
+                    return true;
+            }
+            return false;
+        }
     }
 }

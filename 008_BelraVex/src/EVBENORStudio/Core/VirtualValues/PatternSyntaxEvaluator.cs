@@ -372,7 +372,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
               && nodeSymbol.NullableAnnotation is not NullableAnnotation.Annotated)
           {
             // Here false stands for the null state.
-            refVar.Value.SetConstant(false);
+            refVar.Value.SetConstant();
           }
           if (!SyntaxNodeUtils.IsLeftPartOfConditionalAccess(refVar.Node))
           {
@@ -466,7 +466,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         {
           if (!VirtualValuesUtils.CheckConditionalAccessMergeException(referenceVar, _model))
           {
-            referenceVar.Value.SetConstant(false);
+            referenceVar.Value.SetConstant();
             referenceVar.Value.SetContract(_contractExpression);
           }
         }
@@ -491,7 +491,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             if (variable is ReferenceVariable refVar
                 && !VirtualValuesUtils.CheckConditionalAccessMergeException(refVar, _model))
             {
-              refVar.Value.SetConstant(false);
+              refVar.Value.SetConstant();
               refVar.Value.SetContract(_contractExpression);
             }
           }

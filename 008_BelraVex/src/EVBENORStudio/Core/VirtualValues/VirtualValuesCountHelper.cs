@@ -49,7 +49,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 			if (!(node.ArgumentList is null)) {
 				if (node.ArgumentList.Arguments.Count > 0) {
 					if (node.ArgumentList.Arguments.Count == 1) {
-						ReferenceVirtualValue countVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, node.ArgumentList.Arguments[index: 0].Expression, omitCount: false);
+						ReferenceVirtualValue countVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, node.ArgumentList.Arguments[index: 0].Expression);
 						virtualValue.Count.CopyFrom(countVirtualValue.Count);
 					}
 					else {
@@ -79,7 +79,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 						// initializer length (2) is used.
 						if (!size.IsKind(SyntaxKind.OmittedArraySizeExpression)) {
 							IntegerVirtualValue sizeVirtualValue = VirtualValuesUtils.GetIntegerVirtualValue
-								(model, container, size, omitCount : false);
+								(model, container, size);
 							virtualValue.Count.CopyFrom(sizeVirtualValue);
 							return;
 						}
@@ -180,14 +180,14 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 			var countUnitVirtualValue = new IntegerVirtualValue(SpecialType.System_Int64);
 			// This constant 1 is the unit used for single-element Add, Insert, Remove and
 			// RemoveAt.
-			countUnitVirtualValue.SetConstant(BigInteger.One, parentNode: null, contractType: ContractType.Explicit);
+			countUnitVirtualValue.SetConstant(BigInteger.One, contractExpression: null, contractType: ContractType.Explicit);
 
 			if (IsIList(model, containingType)) {
-				var parentVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, methodAccess.Expression, omitCount: false);
+				var parentVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, methodAccess.Expression);
 				var methodName = methodAccess.Name.Identifier.Text;
 				if (methodName == nameof(List<object>.Clear)) {
 					// Clear is exact, so the count is set to the constant 0, not reset to unknown.
-					parentVirtualValue.Count.SetConstant(BigInteger.Zero, parentNode: null, contractType: ContractType.Explicit);
+					parentVirtualValue.Count.SetConstant(BigInteger.Zero, contractExpression: null, contractType: ContractType.Explicit);
 					parentVirtualValue.Assigned = true;
 				}
 				if (methodName == nameof(List<object>.Add) || methodName == nameof(List<object>.Insert)) {
@@ -214,7 +214,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 					}
 					else {
 						if (invocation.ArgumentList.Arguments.Count == 1) {
-							var incrementVV = VirtualValuesUtils.GetReferenceVirtualValue(model, container, invocation.ArgumentList.Arguments[index: 0].Expression, omitCount: false);
+							var incrementVV = VirtualValuesUtils.GetReferenceVirtualValue(model, container, invocation.ArgumentList.Arguments[index: 0].Expression);
 							parentVirtualValue.Count.CopyFrom(parentVirtualValue.Count + incrementVV.Count);
 						}
 					}
@@ -227,7 +227,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 					else {
 						if (invocation.ArgumentList.Arguments.Count == 2) {
 							// For InsertRange, the collection is the second argument, at index 1.
-							var incrementVV = VirtualValuesUtils.GetReferenceVirtualValue(model, container, invocation.ArgumentList.Arguments[index: 1].Expression, omitCount: false);
+							var incrementVV = VirtualValuesUtils.GetReferenceVirtualValue(model, container, invocation.ArgumentList.Arguments[index: 1].Expression);
 							parentVirtualValue.Count.CopyFrom(parentVirtualValue.Count + incrementVV.Count);
 						}
 					}
@@ -267,7 +267,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 					}
 					else {
 						if (invocation.ArgumentList.Arguments.Count == 2) {
-							var removedCountVirtualValue = VirtualValuesUtils.GetIntegerVirtualValue(model, container, invocation.ArgumentList.Arguments[index: 1].Expression, omitCount: false);
+							var removedCountVirtualValue = VirtualValuesUtils.GetIntegerVirtualValue(model, container, invocation.ArgumentList.Arguments[index: 1].Expression);
 							// When the removed amount is undefined, the result can be anything
 							// down to zero.
 							if (!removedCountVirtualValue.Undefined()) {
@@ -317,7 +317,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 				foreach (var node in expressions) {
 					var type = model.GetSymbol(node).GetTypeSymbol();
 					if (IsIList(model, type)) {
-						var parentVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, node, omitCount: false);
+						var parentVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, node);
 						parentVirtualValue.Count.ResetToDefault();
 						parentVirtualValue.Assigned = true;
 					}
@@ -336,7 +336,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 			}
 			var containingType = model.GetSymbol(methodAccess.Expression).GetTypeSymbol();
 			if (IsIList(model, containingType)) {
-				var parentVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, methodAccess.Expression, omitCount: false);
+				var parentVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, methodAccess.Expression);
 				var methodName = methodAccess.Name.Identifier.Text;
 				if (methodName == nameof(List<object>.Clear)) {
 					parentVirtualValue.Count.ResetToDefault();

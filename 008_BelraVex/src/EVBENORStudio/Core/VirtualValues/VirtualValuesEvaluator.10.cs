@@ -55,7 +55,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 								var secondArg = Model.GetTypeSymbol(args[1].Expression);
 								// Matches the new string(char, int) overload: the first argument
 								// is the character, the second the repeat count.
-								if (firstArg?.SpecialType == SpecialType.System_Char && (secondArg?.SpecialType).IsIntegerType())
+								if (firstArg?.SpecialType == SpecialType.System_Char && (secondArg?.SpecialType ?? SpecialType.None).IsIntegerType())
 								{
 									IVirtualVariable varSize = GetVirtualVariables(args[0].Expression).FirstOrDefault();
 									IVirtualVariable varCount = GetVirtualVariables(args[1].Expression).FirstOrDefault();
@@ -92,9 +92,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 													// length. Type info appended earlier is not carried
 													// over.
 													virtualValue =
-														new ReferenceVirtualValue(works: false,
-															contract: GetContractExpression(null),
-															strSizeValue: intValue);
+														new ReferenceVirtualValue(isNull: false,
+															contractExpression: GetContractExpression(null),
+															count: intValue);
 												}
 											}
 										}

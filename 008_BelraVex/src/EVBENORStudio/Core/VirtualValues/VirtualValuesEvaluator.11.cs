@@ -34,7 +34,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
             // made and the out value stays null.
             if (operandReferenceVariable != null && !anotherOperandIsComplexExpression) {
                 if (operand is MemberAccessExpressionSyntax accessExpression &&
-                    IsNullableMember(Model, accessExpression, "HasValue")) {
+                    TypeUtils.IsNullableMember(Model, accessExpression, "HasValue")) {
                     // For "x.HasValue == true" the operand is known not null on the matching
                     // branch; the literal is the only thing that decides it, so any other operand
                     // leaves the value unset.
@@ -77,7 +77,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
                             newOperandReferenceVirtualValue = new ReferenceVirtualValue(
                                 VirtualState.NullCondition,
                                 NullState.Unknown,
-                                @checked: ContractType.Explicit);
+                                contractType: ContractType.Explicit);
                             newOperandReferenceVirtualValue.Count.CopyFrom(
                                 operandReferenceVariable.Value.Count);
                             return;
@@ -122,7 +122,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
                     result = new ReferenceVirtualValue(
                         VirtualState.NullCondition,
                         NullState.Unknown,
-                        @checked: ContractType.Explicit);
+                        contractType: ContractType.Explicit);
                 } else if (anotherSideReferenceVariable.Value.IsNull == false) {
                     result = new ReferenceVirtualValue(
                         false,

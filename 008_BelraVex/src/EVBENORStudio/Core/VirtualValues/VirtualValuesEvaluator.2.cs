@@ -434,7 +434,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 									UtilizationEventType.Dereference))
 							{
 								isNullableVariable.Value.ResetToDefault(
-									ignoreConstant: true, ignoreWritability: true, resetLastNullCheckAndAccessNodesInCaseOfnull: true, calledOutsideEvaluator: true);
+									preserveAssignments: true, preserveCount: true, preserveLastNullCheck: false, preserveAnnotations: true);
 							}
 						}
 					}

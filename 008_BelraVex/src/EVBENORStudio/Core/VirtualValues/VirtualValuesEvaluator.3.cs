@@ -54,7 +54,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             if (isConst)
             {
                 if (constVars == null || constVars.Count == 0)
-                    Results.Add(expression, new List<IVirtualVariable> { new DummyVariable(expression, null, new DummyVirtualValue(), canBeConst: true) });
+                    Results.Add(expression, new List<IVirtualVariable> { new DummyVariable(expression, null, new DummyVirtualValue(), isConstant: true) });
                 else
                     Results.Add(expression, constVars);
                 return true;

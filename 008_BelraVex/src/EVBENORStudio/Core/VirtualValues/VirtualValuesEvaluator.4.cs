@@ -175,7 +175,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             {
                 new StringVariable(node, null, stringValue),
             };
-            virtualVariables.Add(new ReferenceVariable(node, value:referenceValue));
+            virtualVariables.Add(new ReferenceVariable(node, null, referenceValue));
             
             // An earlier visit may already have stored a result for this node. Add would throw on
             // a duplicate key.
@@ -396,7 +396,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             // Only properties declared in source have a body to analyze across procedures.
             if (symbol != null && symbol.Kind == SymbolKind.Property && symbol.DeclaringSyntaxReferences.Any())
             {
-                ProcessInterproceduralNode(node, node);
+                ProcessInterproceduralNode(node, node, null);
             }
 
             CheckStopNode(node, true);
@@ -474,7 +474,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
                 // A dummy variable is stored so the node always has a result.
                 if (resultList.Count == 0)
-                    resultList.Add(new DummyVariable(node, value: new DummyVirtualValue()));
+                    resultList.Add(new DummyVariable(node, null, new DummyVirtualValue()));
 
                 Results.Add(node, resultList);
                 return;
@@ -485,7 +485,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             var memberSymbol = Model.GetSymbol(node.Name);
             if (memberSymbol != null && memberSymbol.Kind == SymbolKind.Property && memberSymbol.DeclaringSyntaxReferences.Any())
             {
-                ProcessInterproceduralNode(node, node);
+                ProcessInterproceduralNode(node, node, null);
             }
 
             var variableList = GetVirtualVariables(node, out var constantExists, true, true, false);

@@ -88,7 +88,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     {
                         var rvv = new ReferenceVirtualValue(NullState.Unknown, expr);
                         rvv.AppendTaintAnnotation(taintSource, SanitizationType.None);
-                        list.Add(new ReferenceVariable(expr, value: rvv));
+                        list.Add(new ReferenceVariable(expr, null, rvv));
                     }
 
                     // An empty list is never recorded, so an absent key still means "no result" to
@@ -339,7 +339,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             {
                 var referenceVirtualValue = new ReferenceVirtualValue(NullState.Unknown, expr);
                 referenceVirtualValue.AppendOrigin(expr, OriginType.SensitiveData);
-                virtualVariables.Add(new ReferenceVariable(expr, value: referenceVirtualValue));
+                virtualVariables.Add(new ReferenceVariable(expr, null, referenceVirtualValue));
                 Results.Add(expr, virtualVariables);
             }
 

@@ -5,6 +5,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
+using BelraVex.ObmeRix.Analyzer.Core;
 using TypeUtils = BelraVex.ObmeRix.Analyzer.Core.Utils.TypeUtils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues {

@@ -313,7 +313,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             referenceValue.CopyFrom(referenceVariable.Value);
             // The result of the call is treated as non-null, since it was produced by a member
             // call on the receiver.
-            referenceValue.ExcludeConstant(null);
+            referenceValue.ExcludeConstant(contractExpression: null);
             results.Add(new ReferenceVariable(node, memberNode, referenceValue, referenceVariable.IsConstant));
           }
 

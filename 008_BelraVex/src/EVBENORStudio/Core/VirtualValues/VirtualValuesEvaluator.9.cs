@@ -37,7 +37,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 // The walk stops at an argument list, a conditional expression or a non-async
                 // invocation, so only an await that directly consumes this async call's result is
                 // taken; an await of an enclosing synchronous call is not.
-                var container = originalNode.Parent.FirstAncestorOrSelf<SyntaxNode>(
+                var container = originalNode.Parent.FirstAncestorOrSelf(
                         anc => anc is AwaitExpressionSyntax,
                         anc => anc is ArgumentListSyntax == false &&
                                anc is ConditionalExpressionSyntax == false &&
@@ -51,14 +51,14 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
                 // Only reached when no await was found directly above; a conditional between the
                 // call and the await blocked the first walk.
-                var conditionalContainer = originalNode.Parent.FirstAncestorOrSelf<SyntaxNode>(
+                var conditionalContainer = originalNode.Parent.FirstAncestorOrSelf(
                         anc => anc is ConditionalExpressionSyntax,
                         anc => anc is ArgumentListSyntax == false)
                     as ConditionalExpressionSyntax;
 
                 if (conditionalContainer is not null)
                 {
-                    var awaitSyntax = conditionalContainer.FirstAncestorOrSelf<SyntaxNode>(
+                    var awaitSyntax = conditionalContainer.FirstAncestorOrSelf(
                         anc => anc is AwaitExpressionSyntax,
                         anc => anc is ArgumentListSyntax == false);
 
@@ -244,7 +244,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                         symbol,
                         allMergedVars
                             .Where(var => VirtualValuesUtils.AreNodesEqual(Model, var.GetNode(), mergedVariable.GetNode()))
-                            .Select(var => var.GetValue().Clone(deep: true))
+                            .Select(var => var.GetValue().Clone(preserveAssignments: true))
                             .ToList());
                 }
             }

@@ -368,7 +368,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             // new possibilities.
             if (anc != null && assignmentInBinaryExpressionIsConstantEvaluated == null)
             {
-                VirtualValuesUtils.MergeVirtualValuesContainers(Model, container, sourceContainer);
+                VirtualValuesUtils.MergeVirtualValuesContainers(Model, container, sourceContainer, initializeWithDefault: false);
             }
 
             // For "x ?? (x = ...)" with an unknown left side: if the right branch leaves x

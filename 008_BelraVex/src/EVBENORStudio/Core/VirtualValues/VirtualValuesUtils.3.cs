@@ -328,7 +328,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     // it means nullable value type is assigned
                     // we create new handmade not nullable refenceVirtualValue, so that we can
                     // properly create virtual value in VirtualState.Default
-                    refenceVirtualValueToSet = new ReferenceVirtualValue(referenceIsNotNull: false,
+                    refenceVirtualValueToSet = new ReferenceVirtualValue(isNull: false,
                                                                     contractExpression: refenceVirtualValueToSet.ContractExpression,
                                                                     contractType: refenceVirtualValueToSet.ContractType);
                 }
@@ -449,7 +449,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     // and then as a result it will have needed annotations.
                     // Please note that we will mark an object not string if it has a property marked as sink
 
-                    AppendUtilizationToValue<ReferenceVirtualValue>(model, container, node.Right, cancellationToken, UtilizationEventType.LDAPInjectionTarget, node);
+                    AppendUtilizationEventForValue<ReferenceVirtualValue>(model, container, node.Right, cancellationToken, UtilizationEventType.LDAPInjectionTarget, node);
                 }
 
                 if (annotation.UsedAsSessionExpirationTime)
@@ -462,14 +462,14 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     {
                         if (valueToCheck.GetMinBound() < 0 || valueToCheck.GetMaxBound() > 119)
                         {
-                            AppendUtilizationToValue<IntegerVirtualValue>(model, container, node.Right, cancellationToken, UtilizationEventType.UsedAsSessionExpirationTime, node);
+                            AppendUtilizationEventForValue<IntegerVirtualValue>(model, container, node.Right, cancellationToken, UtilizationEventType.UsedAsSessionExpirationTime, node);
                         }
                     }
                 }
 
                 if (annotation.ConfigurationAttackTarget)
                 {
-                    AppendUtilizationToValue<ReferenceVirtualValue>(model, container, node.Right, cancellationToken, UtilizationEventType.ConfigurationAttackTarget, node);
+                    AppendUtilizationEventForValue<ReferenceVirtualValue>(model, container, node.Right, cancellationToken, UtilizationEventType.ConfigurationAttackTarget, node);
                 }
             }
         }

@@ -168,7 +168,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 nodesComparrisonOptions,
                 comparisonStopNodes1,
                 comparisonStopNodes2,
-                checkStopNodes: false);
+                appendResultToCache: false);
 
             // The comparer signals when its result depends on something other than the two nodes.
             // Such results are not cached, because a later query could need a different answer.

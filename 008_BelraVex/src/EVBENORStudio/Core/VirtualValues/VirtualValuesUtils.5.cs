@@ -35,7 +35,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     var value = new IntegerVirtualValue(spec);
                     // A constant that cannot be turned into an integer is recorded as 0 rather
                     // than left unknown.
-                    value.SetConstant(constVal.Value.ConvertToInteger() ?? 0, ContractType: ContractType.Explicit);
+                    value.SetConstant(constVal.Value.ConvertToInteger() ?? 0, contractType: ContractType.Explicit);
                     return value;
                 }
             }
@@ -194,14 +194,14 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 if (expression.SkipSuppressNullable().IsKind(SyntaxKind.NullLiteralExpression))
                 {
                     var value = new StringVirtualValue();
-                    value.AppendConstant(null, ContractType: ContractType.Explicit);
+                    value.AppendConstant(null, contractType: ContractType.Explicit);
                     return value;
                 }
                 // Non-string constants reach the final return and give null.
                 if (model.GetTypeSymbol(expression).GetSpecialType() == SpecialType.System_String)
                 {
                     var value = new StringVirtualValue();
-                    value.AppendConstant((string)constVal.Value, ContractType: ContractType.Explicit);
+                    value.AppendConstant((string)constVal.Value, contractType: ContractType.Explicit);
                     return value;
                 }
             }
@@ -325,13 +325,13 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 // assigned it.
                 if (constVal.Value == null)
                 {
-                    return new ReferenceVirtualValue(true, assignedNode: expression, ContractType: ContractType.Explicit);
+                    return new ReferenceVirtualValue(true, contractExpression: expression, contractType: ContractType.Explicit);
                 }
 
                 // Constants of value types are never null.
                 if (type is { IsValueType: true })
                 {
-                    return new ReferenceVirtualValue(false, ContractType: ContractType.Explicit);
+                    return new ReferenceVirtualValue(false, contractType: ContractType.Explicit);
                 }
 
                 // A string constant is not null, and its Count becomes the exact string length,
@@ -340,8 +340,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 {
                     var stringVal = constVal.Value as string;
                     var countValue = new IntegerVirtualValue(SpecialType.System_Int64);
-                    countValue.SetConstant(stringVal?.Length ?? 0, ContractType: ContractType.Explicit);
-                    var value = new ReferenceVirtualValue(false, ContractType: ContractType.Explicit);
+                    countValue.SetConstant(stringVal?.Length ?? 0, contractType: ContractType.Explicit);
+                    var value = new ReferenceVirtualValue(false, contractType: ContractType.Explicit);
                     value.Count.CopyFrom(countValue);
                     return value;
                 }
@@ -350,7 +350,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 // already returned above, so in practice this yields not-null.
                 if (type.IsReferenceTypeOrNullable())
                 {
-                    return new ReferenceVirtualValue(constVal.Value == null, ContractType: ContractType.Explicit);
+                    return new ReferenceVirtualValue(constVal.Value == null, contractType: ContractType.Explicit);
                 }
             }
             else
@@ -363,7 +363,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     // not-null value straight away and the evaluator is never run for them.
                     if (!type.IsReferenceTypeOrNullable() && (spec == SpecialType.System_Boolean || spec.IsIntegerType()))
                     {
-                        return new ReferenceVirtualValue(false, ContractType: ContractType.Explicit);
+                        return new ReferenceVirtualValue(false, contractType: ContractType.Explicit);
                     }
 
                     fullExpression = GetFullExpression(expression, descendOutOfInvocation, descendOutOfAssignment);
@@ -542,8 +542,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                         // preserveToContainerLastChecks is set, the existing last checks in the
                         // target are cleared.
                         SetLastOfNodes(toRVar, GetLastOfNodes(toRVar.Value.LastAccessNode, fromRVar.Value.LastAccessNode),
-                            GetLastOfNodes(toRVar.Value.LastNullCheck, fromRVar.Value.LastNullCheck), reAssigned: fromRVar.Value.ReAssigned,
-                            clearFrom: !preserveToContainerLastChecks);
+                            GetLastOfNodes(toRVar.Value.LastNullCheck, fromRVar.Value.LastNullCheck), setToNullCondition: fromRVar.Value.ReAssigned,
+                            rewriteCondition: !preserveToContainerLastChecks);
                     }
                 }
             }
@@ -572,7 +572,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     {
                         if (!copyAssignedOnly || fromVar.GetValue().Assigned)
                         {
-                            toVar.GetValue().CopyFrom(fromVar.GetValue(), copyAssignments, withLastAccessNode: true);
+                            toVar.GetValue().CopyFrom(fromVar.GetValue(), copyAssignments, true);
                             toVar.GetValue().Parent = fromVar.GetValue(); // just for proper finding links in the parent's path
                         }
                     }
@@ -610,7 +610,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             foreach (var curContainer in containers)
             {
                 MergeVirtualValuesContainers(model, curContainer, container, isFirst ? false : initializeWithDefault, mergeAssigned,
-                    withLastChecks: true, ensureVariables: ensureVariables);
+                    ensureVariables: ensureVariables);
                 isFirst = false;
             }
 

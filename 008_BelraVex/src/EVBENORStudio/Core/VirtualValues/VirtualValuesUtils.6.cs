@@ -471,12 +471,12 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 			void ensureVariablesOfKind<T1, T2>(
 							IEnumerable<T1> variables,
 							Func<T2> newVirtVal = null)
-				where T1 : VirtualVariable<T2>
+				where T1 : IVirtualVariable
 				where T2 : IVirtualValue
 			{
 				foreach (var variable in variables)
 				{
-					if (variable.VariableSymbol is IParameterSymbol par)
+					if (model.GetSymbol(variable.GetNode()) is IParameterSymbol par)
 					{
 						MethodDeclarationSyntax method;
 						if (par.ContainingSymbol is IMethodSymbol parentMethodSymbol)
@@ -514,12 +514,12 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 					}
 					else
 					{
-						var declaringReferences = variable.VariableSymbol.DeclaringSyntaxReferences;
+						var declaringReferences = model.GetSymbol(variable.GetNode())?.DeclaringSyntaxReferences ?? System.Collections.Immutable.ImmutableArray<SyntaxReference>.Empty;
 						foreach (var syntaxReference in declaringReferences)
 						{
 							var syntax = syntaxReference.GetSyntax();
 							// Declarations outside the container's syntax tree are ignored.
-							if (syntax?.SyntaxTree != null && syntax.SyntaxTree == container.RootNode.SyntaxTree)
+							if (syntax?.SyntaxTree != null && syntax.SyntaxTree == variable.GetNode().SyntaxTree)
 							{
 								if (FindMatchingVariable(
 										variable,

@@ -61,7 +61,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 
 			if (!shouldResetValue) {
 				List<SyntaxNode> tempNodesVisited;
-				var body = GetBodyForExpression(model, invocation, analyzeNestingLambda: false, out tempNodesVisited, out var modifiers, out _);
+				var body = GetBodyForExpression(model, invocation, false, out tempNodesVisited, out var modifiers, out _);
 
 				// The callee body is not walked when it is missing, has more than 50 invocations,
 				// is declared unsafe, or contains #if directives, because its effects cannot be

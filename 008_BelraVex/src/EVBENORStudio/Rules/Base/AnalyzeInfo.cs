@@ -10,5 +10,7 @@ namespace BelraVex.ObmeRix.Rules.Base
         ZeroInRangeCase,
         InterProcMethod,
         InterProcProp,
+        V3022_StatementA_should_be_checked_for_statementB_on_null,
+        V3022_StatementA_fails_to_check_condition_statementB_on_null,
     }
 }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using BelraVex.ObmeRix.Core.VirtualValues;
 using Microsoft.CodeAnalysis;
 
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
@@ -42,6 +45,57 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
             _ = _cacheTypeSymbols.TryAdd(node, typeSymbol);
             return typeSymbol;
+        }
+
+        /// <summary>
+        /// Adds the type and each of its base types, nearest first.
+        /// </summary>
+        private static void GetAllTypeSymbols(List<ITypeSymbol> result, ITypeSymbol typeSymbol)
+        {
+            for (var current = typeSymbol; current != null; current = current.BaseType)
+                result.Add(current);
+        }
+
+        /// <summary>
+        /// The declaration of the symbol in the analyzed sources (for a generic instance, its
+        /// definition), or null when it is declared only in metadata.
+        /// </summary>
+        public ISymbol GetSourceDefinitionSymbol(ISymbol symbol)
+        {
+            var definition = symbol?.OriginalDefinition;
+            return definition != null && definition.DeclaringSyntaxReferences.Length > 0 ? definition : null;
+        }
+
+        /// <summary>
+        /// Whether the declaration gives no value (a local without initializer, a parameter without
+        /// default): the variable made for it then knows nothing and counts as not assigned.
+        /// </summary>
+        public bool IsDeclarationWithoutInitialization(SyntaxNode declaration, out IVirtualVariable newVar)
+        {
+            var withoutValue = declaration switch
+            {
+                Microsoft.CodeAnalysis.CSharp.Syntax.VariableDeclaratorSyntax declarator => declarator.Initializer == null,
+                Microsoft.CodeAnalysis.CSharp.Syntax.ParameterSyntax parameter => parameter.Default == null,
+                _ => false
+            };
+            newVar = VirtualValuesUtils.CreateVariablesForNode(declaration, this).FirstOrDefault();
+            if (newVar != null)
+                newVar.GetValue().Assigned = !withoutValue;
+            return withoutValue;
+        }
+
+        /// <summary>
+        /// A value that knows nothing of its own takes what the container knows of the expression
+        /// it was made by (its contract expression).
+        /// </summary>
+        public void FillContractExpressionVirtualValue(ReferenceVirtualValue value, VirtualValuesContainer container)
+        {
+            if (value.State != VirtualState.Unknown
+                || !(value.ContractExpression is Microsoft.CodeAnalysis.CSharp.Syntax.ExpressionSyntax expression))
+                return;
+            var known = VirtualValuesUtils.GetReferenceVirtualValue(this, container, expression, false);
+            if (known != null && known.State != VirtualState.Unknown)
+                value.CopyFrom(known, preserveAssignments: false, preserveAnnotations: true);
         }
     }
 }

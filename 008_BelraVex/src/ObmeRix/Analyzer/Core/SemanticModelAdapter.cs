@@ -953,7 +953,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         {
             if (_model.SyntaxTree != node.SyntaxTree)
             {
-                return _cachesContainer.GetModel(node.SyntaxTree, createNewIfAbsent: false)?._model;
+                return _cachesContainer.GetModel(node.SyntaxTree)?._model;
             }
             return _model;
         }
@@ -962,7 +962,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         {
             if (_model.SyntaxTree != node.SyntaxTree)
             {
-                return _cachesContainer.GetModel(node.SyntaxTree, createNewIfAbsent: false);
+                return _cachesContainer.GetModel(node.SyntaxTree);
             }
             return this;
         }
@@ -975,7 +975,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         {
             if (_model.SyntaxTree != node.SyntaxTree)
             {
-                model = _cachesContainer.GetModel(node.SyntaxTree, createNewIfAbsent: false);
+                model = _cachesContainer.GetModel(node.SyntaxTree);
                 return false;
             }
 
@@ -1011,7 +1011,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
         public void AddEvaluatedExpression(ExpressionSyntax expression, VirtualValuesContainer container, bool? value)
         {
-            _ = EvaluatedExpressions.GetOrAdd((expression, container.GetInternedContainer(VirtualValuesInternTable, highFrequency: true)), value);
+            _ = EvaluatedExpressions.GetOrAdd((expression, container.GetInternedContainer(VirtualValuesInternTable, skipDefaultValues: true)), value);
         }
 
         public bool GetLoopContainer(StatementSyntax loopStatement, IList<IVirtualValue> parentValues, bool isInsideIncrementor, out VirtualValuesContainer container)

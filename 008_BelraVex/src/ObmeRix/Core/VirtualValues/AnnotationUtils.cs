@@ -287,6 +287,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         public static bool ContainsAnnotation<T>(this IVirtualValue value, T type) where T : Enum =>
             value.FindAnnotations(type).Any();
 
+        public static bool ContainsAnnotation<T>(this IVirtualValue value, T type, SyntaxNode site) where T : Enum =>
+            value.FindAnnotations(type, site).Any();
+
         /// <summary>
         /// Whether the value, or a value it was made from (its parents), came from the parameter.
         /// </summary>

@@ -139,9 +139,18 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 AnnotationUtils.RemoveAnnotations(_annotations, type);
         }
 
-        public IVirtualValue Clone() => Clone(true);
+        IVirtualValue IVirtualValue.Clone() => Clone();
 
-        public IVirtualValue Clone(bool preserveAssignments)
+        IVirtualValue IVirtualValue.Clone(bool preserveAssignments) => Clone(preserveAssignments);
+
+        public DummyVirtualValue Clone() => Clone(true);
+
+        /// <summary>
+        /// A new value that knows nothing, as this one (the contract and annotations are not kept).
+        /// </summary>
+        public DummyVirtualValue CopyAsDefault() => new DummyVirtualValue();
+
+        public DummyVirtualValue Clone(bool preserveAssignments)
         {
             var clone = new DummyVirtualValue();
             clone.CopyFrom(this, preserveAssignments, true);

@@ -58,7 +58,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
         public ContractType ContractType { get; private set; }
 
-        public IReadOnlyCollection<IVariableAnnotation> Annotations => this._annotations ?? Array.Empty<IVariableAnnotation>();
+        public IReadOnlyCollection<IVariableAnnotation> Annotations => (IReadOnlyCollection<IVariableAnnotation>)this._annotations ?? Array.Empty<IVariableAnnotation>();
 
         public SyntaxNode LastAccessNode
         {
@@ -81,6 +81,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             get => this._reAssigned;
             set => this._reAssigned = value;
         }
+
+        /// <summary>
+        /// The count as it is held, without the clamping and widening the Count getter applies.
+        /// </summary>
+        public IntegerVirtualValue CountWithoutNormalization => this._count;
 
         public IntegerVirtualValue Count
         {
@@ -1053,7 +1058,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             // null state here. The count is compared without directions.
             return State == other.State
                 && IsNull == other.IsNull
-                && Count.Equals(other.Count, compareDirections: false, scaleDirections: false)
+                && Count.Equals(other.Count, valueOnly: false, compareUtilization: false)
                 && MembersEquals(other)
                 && AnnotationUtils.AreAnnotationsEqual(_annotations, other._annotations, compareUtilization);
         }

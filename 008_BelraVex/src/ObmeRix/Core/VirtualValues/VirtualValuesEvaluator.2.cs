@@ -208,7 +208,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             if (listNode != null && node.ArgumentList?.Arguments.Any() == false)
             {
                 var listReferenceV = Container.ReferenceVariables.FirstOrDefault(x =>
-                    AreNodesTheSameVariable(Model, x.Node, listNode, NodesComparrisonOptions.CompareByValueAlways, null, null, true))?.Value;
+                    SyntaxNodeUtils.AreNodesTheSameVariable(Model, x.Node, listNode, NodesComparrisonOptions.CompareByValueAlways, null, null, true))?.Value;
                 var checkedContainerNonZeroSize = listReferenceV?.Count;
                 if (checkedContainerNonZeroSize != null)
                 {

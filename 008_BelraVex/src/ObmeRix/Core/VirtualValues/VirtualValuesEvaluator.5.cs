@@ -207,7 +207,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                                         SyntaxNodeUtils.NodesComparrisonOptions.CompareLiteralByValue |
                                         SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueRest |
                                         SyntaxNodeUtils.NodesComparrisonOptions.IgnoreMethodOwner,
-                                        updateReferences: true));
+                                        appendResultToCache: true));
                         }
 
                         if (param != null)
@@ -239,7 +239,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                         SyntaxNodeUtils.NodesComparrisonOptions.CompareLiteralByValue |
                         SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueRest |
                         SyntaxNodeUtils.NodesComparrisonOptions.IgnoreMethodOwner,
-                        updateReferences: true)))
+                        appendResultToCache: true)))
                     {
                         continue;
                     }

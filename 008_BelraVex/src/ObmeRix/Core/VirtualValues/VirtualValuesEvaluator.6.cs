@@ -150,7 +150,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				// For a property setter, the single argument is the right side of the enclosing
 				// assignment. Parentheses around the target are skipped.
 				var valueExpr = ((AssignmentExpressionSyntax) node.ParentSkippingParenthesized()).Right;
-				result.Add((GetVirtualVariables(valueExpr, isSetter: true).SelectOrNull(variable => variable.GetValue().Clone()) ?? new List<IVirtualValue>(), null, valueExpr));
+				result.Add((GetVirtualVariables(valueExpr).SelectOrNull(variable => variable.GetValue().Clone()) ?? new List<IVirtualValue>(), null, valueExpr));
 			}
 
 			// A value passed into a call counts as explicitly given, whatever its contract was

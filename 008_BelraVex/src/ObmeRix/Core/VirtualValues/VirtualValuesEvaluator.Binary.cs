@@ -49,9 +49,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				rvvV.SetContract(GetContractExpression(rvvV), ContractType.Expression);
 
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Left,
-					GetVirtualVariables(node.Right, compatibleVariablesProcess: true, needFilter: true), lvv, lvvV));
+					GetVirtualVariables(node.Right, calculateFromParentExpression: true, checkResults: true), lvv, lvvV));
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Right,
-					GetVirtualVariables(node.Left, compatibleVariablesProcess: true, needFilter: true), rvv, rvvV));
+					GetVirtualVariables(node.Left, calculateFromParentExpression: true, checkResults: true), rvv, rvvV));
 			}
 
 			var lrv = left as ReferenceVariable;
@@ -85,9 +85,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				rvvIv.SetContract(GetContractExpression(rvvIv), ContractType.Expression);
 
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Left,
-					GetVirtualVariables(node.Right, compatibleVariablesProcess: true, needFilter: true), lvv, lvvIv));
+					GetVirtualVariables(node.Right, calculateFromParentExpression: true, checkResults: true), lvv, lvvIv));
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Right,
-					GetVirtualVariables(node.Left, compatibleVariablesProcess: true, needFilter: true), rvv, rvvIv));
+					GetVirtualVariables(node.Left, calculateFromParentExpression: true, checkResults: true), rvv, rvvIv));
 			}
 
 			var lrv = left as ReferenceVariable;
@@ -118,9 +118,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				rvvIv.SetContract(GetContractExpression(rvvIv), ContractType.Expression);
 
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Left,
-					GetVirtualVariables(node.Right, compatibleVariablesProcess: true, needFilter: true), lvv, lvvIv));
+					GetVirtualVariables(node.Right, calculateFromParentExpression: true, checkResults: true), lvv, lvvIv));
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Right,
-					GetVirtualVariables(node.Left, compatibleVariablesProcess: true, needFilter: true), rvv, rvvIv));
+					GetVirtualVariables(node.Left, calculateFromParentExpression: true, checkResults: true), rvv, rvvIv));
 			}
 
 			var lrv = left as ReferenceVariable;
@@ -151,9 +151,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				rvvIv.SetContract(GetContractExpression(rvvIv), ContractType.Expression);
 
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Left,
-					GetVirtualVariables(node.Right, compatibleVariablesProcess: true, needFilter: true), lvv, lvvIv));
+					GetVirtualVariables(node.Right, calculateFromParentExpression: true, checkResults: true), lvv, lvvIv));
 				listVirtualVariables.Add(CreateVariableWithOptionalAnnotations(node.Right,
-					GetVirtualVariables(node.Left, compatibleVariablesProcess: true, needFilter: true), rvv, rvvIv));
+					GetVirtualVariables(node.Left, calculateFromParentExpression: true, checkResults: true), rvv, rvvIv));
 			}
 
 			var lrv = left as ReferenceVariable;
@@ -187,11 +187,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
 			var leftReferenceVariable = leftVariable as ReferenceVariable;
 			ReferenceVirtualValue virtualValueForLeftVariable;
-			Process(leftReferenceVariable, leftIsComplex, rightIsComplex, node.Left, node.Right, rightVariable, out virtualValueForLeftVariable);
+			CreateAssociationBetweenNullCheckOperation(leftReferenceVariable, leftIsComplex, rightIsComplex, node.Left, node.Right, rightVariable, out virtualValueForLeftVariable);
 
 			var rightReferenceVariable = rightVariable as ReferenceVariable;
 			ReferenceVirtualValue virtualValueForRightVariable;
-			Process(rightReferenceVariable, rightIsComplex, leftIsComplex, node.Right, node.Left, leftVariable, out virtualValueForRightVariable);
+			CreateAssociationBetweenNullCheckOperation(rightReferenceVariable, rightIsComplex, leftIsComplex, node.Right, node.Left, leftVariable, out virtualValueForRightVariable);
 
 			// Value intersection is only done when both sides are simple; for complex sides only
 			// the results from Process are kept.
@@ -239,9 +239,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 					rvvV.SetContract(GetContractExpression(rvvV), ContractType.Expression);
 
 					resultVariables.Add(CreateVariableWithOptionalAnnotations(node.Left,
-						GetVirtualVariables(node.Right, compatibleVariablesProcess: true, needFilter: true), lnVar, lvvV));
+						GetVirtualVariables(node.Right, calculateFromParentExpression: true, checkResults: true), lnVar, lvvV));
 					resultVariables.Add(CreateVariableWithOptionalAnnotations(node.Right,
-						GetVirtualVariables(node.Left, compatibleVariablesProcess: true, needFilter: true), rnVar, rvvV));
+						GetVirtualVariables(node.Left, calculateFromParentExpression: true, checkResults: true), rnVar, rvvV));
 
 					return;
 				}
@@ -269,10 +269,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				if (leftReferenceVariable != null && rightReferenceVariable != null)
 				{
 					bool madeChanges;
-					virtualValueForLeftVariable = ApplyExpression(leftReferenceVariable, rightReferenceVariable, virtualValueForLeftVariable, out madeChanges);
+					virtualValueForLeftVariable = CalculateVirtualValueForNullCheckOperation(leftReferenceVariable, rightReferenceVariable, virtualValueForLeftVariable, out madeChanges);
 
 					bool madeChanges2;
-					virtualValueForRightVariable = ApplyExpression(rightReferenceVariable, leftReferenceVariable, virtualValueForRightVariable, out madeChanges2);
+					virtualValueForRightVariable = CalculateVirtualValueForNullCheckOperation(rightReferenceVariable, leftReferenceVariable, virtualValueForRightVariable, out madeChanges2);
 
 					// The flags cross over: the left value takes a fresh contract only when the
 					// right side's ApplyExpression changed nothing, and the reverse holds for the
@@ -344,7 +344,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				// right operand gives nothing to exclude from the left.
 				if (!rightIsComplex)
 				{
-					var virtualValue = leftReferenceVariable.Value.Clone(cloneInfo: false);
+					var virtualValue = leftReferenceVariable.Value.Clone(preserveAssignments: false);
 					virtualValue.ExcludeConstant(rightReferenceVariable.Value, GetContractExpression(null), ContractType.Expression);
 
 					// A left value that is still a null condition is replaced outright: comparing
@@ -371,7 +371,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				}
 				if (!leftIsComplex)
 				{
-					var virtualValue = rightReferenceVariable.Value.Clone(cloneInfo: false);
+					var virtualValue = rightReferenceVariable.Value.Clone(preserveAssignments: false);
 					virtualValue.ExcludeConstant(leftReferenceVariable.Value, GetContractExpression(null), ContractType.Expression);
 
 					if (rightReferenceVariable.Value.State == VirtualState.NullCondition &&
@@ -503,9 +503,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				rvvV.SetContract(GetContractExpression(rvvV), ContractType.Expression);
 
 				resultVariables.Add(CreateVariableWithOptionalAnnotations(node.Left,
-					GetVirtualVariables(node.Right, compatibleVariablesProcess: true, needFilter: true), lnVar, lvvV));
+					GetVirtualVariables(node.Right, calculateFromParentExpression: true, checkResults: true), lnVar, lvvV));
 				resultVariables.Add(CreateVariableWithOptionalAnnotations(node.Right,
-					GetVirtualVariables(node.Left, compatibleVariablesProcess: true, needFilter: true), rnVar, rvvV));
+					GetVirtualVariables(node.Left, calculateFromParentExpression: true, checkResults: true), rnVar, rvvV));
 
 				return;
 			}

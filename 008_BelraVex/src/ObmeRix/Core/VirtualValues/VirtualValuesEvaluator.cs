@@ -135,7 +135,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 }
                 // Called for every non-constant right variable. For a merged one, the recorded
                 // partner is used, not the new clone.
-                SetIntermediateVariables(setIntermediateVariableFor, node);
+                SetIntermediateVariables(setIntermediateVariableFor, node, false);
             }
         }
 
@@ -334,8 +334,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     node.Left,
                     null,
                     new ReferenceVirtualValue(
-                        isImplicit: false,
-                        lastAccessNode: node.Right.SkipParenthesize(),
+                        isNull: false,
+                        contractExpression: node.Right.SkipParenthesize(),
                         contractType: ContractType.Throw));
 
                 if (Root == node)
@@ -360,8 +360,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             if (rightReferenceVariables.Any() && rightReferenceVariables.All(var => var.Value.IsNull == false))
             {
                 resultVariables.Add(new ReferenceVariable(node, null, new ReferenceVirtualValue(
-                    isImplicit: false,
-                    lastAccessNode: node.Right,
+                    isNull: false,
+                    contractExpression: node.Right,
                     contractType: ContractType.Explicit)));
             }
         }

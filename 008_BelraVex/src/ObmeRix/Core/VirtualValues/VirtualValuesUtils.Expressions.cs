@@ -3,6 +3,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {
@@ -39,6 +40,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// </summary>
         public static bool IsVolatile(SemanticModelAdapter model, ExpressionSyntax expression) =>
             model.GetSymbol(expression) is IFieldSymbol { IsVolatile: true };
+
+        public static bool IsVolatile(this ExpressionSyntax expression, SemanticModelAdapter model) =>
+            IsVolatile(model, expression);
 
         /// <summary>
         /// The outermost expression the node is evaluated in (a whole condition, the right side of
@@ -86,6 +90,25 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                                  && SymbolEqualityComparer.Default.Equals(model.GetSymbol(argument.Expression), symbol));
             if (changedByCall)
                 variable.GetValue().ResetToDefault();
+        }
+
+        /// <summary>
+        /// `a?.b == null` holds also when `a` is not null (b may be null), so a null found for the
+        /// conditional access does not make `a` null (see https://github.com/dotnet/roslyn/issues/43382):
+        /// true when the variable is what a `?.` giving a reference or nullable value tests.
+        /// </summary>
+        public static bool CheckConditionalAccessMergeException(ReferenceVariable referenceVariable, SemanticModelAdapter model)
+        {
+            var root = referenceVariable.Node;
+            var parent = root.Parent;
+            while (parent.IsKind(SyntaxKind.SimpleMemberAccessExpression))
+            {
+                root = parent;
+                parent = parent.Parent;
+            }
+            return parent is ConditionalAccessExpressionSyntax conditionalAccess
+                   && root == conditionalAccess.Expression
+                   && model.GetTypeSymbol(conditionalAccess.WhenNotNull).IsReferenceTypeOrNullable();
         }
     }
 }

@@ -259,7 +259,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                             if (findMemberOptions.AreEqual(FindMemberOptions.AllMembers)) return true;
                             // The kind is taken from the outermost member access, so in "a.b.c"
                             // the symbol of the whole chain decides.
-                            ExpressionSyntax memberNode = e.GetUpperDescendantByAccess();
+                            ExpressionSyntax memberNode = e.GetUpperDescendantByAccess() as ExpressionSyntax;
                             ISymbol memberSymbol = model.GetSymbol(memberNode);
                             if (memberSymbol == null) return false;
 
@@ -556,7 +556,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             {
                 Model = model;
                 MainNode = main;
-                IsMemberThisClass = (MainNode as ExpressionSyntax)?.IsMemberThisClass(Model) == true;
+                IsMemberThisClass = (MainNode as ExpressionSyntax)?.IsMemberThisClass(Model, false) == true;
                 FirstNode = firstNode;
                 LastNode = lastNode;
                 KeyNodes = keyNodes;

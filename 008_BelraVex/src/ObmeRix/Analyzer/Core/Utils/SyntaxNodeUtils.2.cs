@@ -86,7 +86,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                 // "f.g.h"; a field that is only the name of an access on another receiver is
                 // skipped over. If no such access exists, the result is null.
                 var expr = field
-                    .FirstAncestorOrSelf<SyntaxNode>(x =>
+                    .FirstAncestorOrSelf(x =>
                         x is MemberAccessExpressionSyntax memberAccess
                         && !(x.Parent is MemberAccessExpressionSyntax)
                         && (memberAccess.Name != field

@@ -269,7 +269,7 @@ internal static class TaintRoom
 
                     // new T { ... } with no argument list gives null here. An empty list lets the
                     // argument scan run harmlessly.
-                    AppendInfectorCandidatesFromArgs(creationArgAnnotations, args ?? Array.Empty<ArgumentSyntax>(), infectorCandidates);
+                    AppendInfectorCandidatesFromArgs(creationArgAnnotations, (IEnumerable<ArgumentSyntax>)args ?? Array.Empty<ArgumentSyntax>(), infectorCandidates);
                 }
             }
         }

@@ -49,7 +49,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// <param name="type">Minimum and maximum values of this type</param>
         /// <param name="minValue">Minimum value </param>
         /// <param name="maxValue">Maximum value</param>
-        public static void GetMinAndMaxValues(SpecialType type, out BigInteger minValue, out BigInteger maxValue)
+        public static void GetMinAndMaxValues(this SpecialType type, out BigInteger minValue, out BigInteger maxValue)
         {
             // Known integer kinds get their exact range; everything else gets the Int64 range,
             // e.g. System_Double yields -9223372036854775808 to 9223372036854775807.

@@ -1,0 +1,40 @@
+namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
+{
+    /// <summary>
+    /// The annotations of library methods the analyzer knows: what a call of each does (returns
+    /// the same value again, changes no state, never returns, synchronizes threads, disposes)
+    /// and what it expects of its arguments.
+    /// </summary>
+    internal static partial class CSharpMethodAnnotationList
+    {
+        private static void Initialize()
+        {
+            // Pure functions of their arguments.
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn, "System", "Math", "Abs");
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn, "System", "Math", "Max");
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn, "System", "Math", "Min");
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn, "System", "String", "IsNullOrEmpty");
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn, "System", "String", "IsNullOrWhiteSpace");
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn, "System", "String", "Concat");
+            Add(MethodFlags.IsReentrant | MethodFlags.UseReturn | MethodFlags.IsFormat, "System", "String", "Format",
+                AddArg(ArgFlags.Format), AddArg(ArgFlags.Params));
+
+            // Calls after which the code does not go on.
+            Add(MethodFlags.ControlNotReturned | MethodFlags.IsHaltMethod, "System", "Environment", "Exit");
+            Add(MethodFlags.ControlNotReturned | MethodFlags.IsHaltMethod, "System", "Environment", "FailFast");
+
+            // Thread synchronization: what other threads change becomes visible.
+            Add(MethodFlags.ThreadSync, "System.Threading", "Monitor", "Enter");
+            Add(MethodFlags.ThreadSync, "System.Threading", "Monitor", "Exit");
+            Add(MethodFlags.ThreadSync, "System.Threading", "Thread", "Sleep");
+
+            Add(MethodFlags.Disposing, "System", "IDisposable", "Dispose");
+
+            Add(MethodFlags.IsAssertTrue, "System.Diagnostics", "Debug", "Assert", AddArg(ArgFlags.AssertCondition), IgnoreNextArgs());
+
+            // File paths.
+            Add(MethodFlags.None, "System.IO", "File", "ReadAllText", AddArg(ArgFlags.FilePath));
+            Add(MethodFlags.None, "System.IO", "File", "ReadAllLines", AddArg(ArgFlags.FilePath));
+        }
+    }
+}
