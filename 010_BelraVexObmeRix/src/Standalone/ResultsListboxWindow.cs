@@ -46,7 +46,7 @@ namespace BelraVex.ObmeRix.Standalone
         {
             this.DockAreas = DockAreas.DockBottom | DockAreas.DockTop | DockAreas.DockLeft | DockAreas.DockRight | DockAreas.Float;
             this.ShowHint = DockState.DockBottom;
-            this.Icon = Icon.FromHandle(Standalone.Resources.icoZoom.GetHicon());
+            this.Icon = Icon.FromHandle(Resources.icoZoom.GetHicon());
 
             ResultsListbox.DisplayMember = @"DisplayResult";
             ResultsListbox.DataSource = results;

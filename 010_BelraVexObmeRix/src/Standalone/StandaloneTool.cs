@@ -285,7 +285,7 @@ namespace BelraVex.ObmeRix.Standalone
 
 		public string GetKeyBindingsForCommand(ObmeRixGLobalCommands Command)
 		{
-			if (Command == ObmeRixGLobalCommands.Navigate_Next)
+			if (Command == ObmeRixGLobalCommands.AnalyzerOutputNavigateToNext)
 				return ParentMDIForm.toolStripMenuItemNavigateNext.ShortcutKeyDisplayString;
 			else if (Command == ObmeRixGLobalCommands.AnalyzerOutputNavigateToPrevious)
 				return ParentMDIForm.toolStripMenuItemNavigatePrevious.ShortcutKeyDisplayString;
@@ -849,6 +849,58 @@ namespace BelraVex.ObmeRix.Standalone
 
         public void InitializeErrorListWindow()
         {
+        }
+
+        /// <summary>
+        /// The standalone viewer has no IDE colour theme, so the report window keeps its own colours.
+        /// </summary>
+        public System.Collections.Hashtable GetControlColors(out bool result)
+        {
+            result = false;
+            return null;
+        }
+
+        /// <summary>
+        /// No solution is open in the standalone viewer, so the source tree root is never its directory.
+        /// </summary>
+        public bool IsUseSolutionDirAsSourceTreeRoot()
+        {
+            return false;
+        }
+
+        public bool GetIsDisableSuppressFileSorting()
+        {
+            return false;
+        }
+
+        public bool GetEnableFalseAlarmsWithHash()
+        {
+            return false;
+        }
+
+        public bool HasUseEvbenorStudioInstalledVersion()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Every project of a report opened here shares the one suppress file the viewer was given.
+        /// </summary>
+        public IEnumerable<string> GetAllSuppressPaths(string projectName)
+        {
+            return GetSuppressFilePathsForProject(projectName);
+        }
+
+        public void SetError(ErrorInfo ei) { }
+
+        public bool IsFalseAlarmSuppressUndesirable(ErrorInfo ei)
+        {
+            return ei.FalseAlarmMark;
+        }
+
+        public bool IsSuppressed(ErrorInfo ei)
+        {
+            return ei.IsRetired;
         }
     }
 }

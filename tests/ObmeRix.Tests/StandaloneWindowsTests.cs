@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BelraVex.ObmeRix.Mru;
+using BelraVex.ObmeRix.Standalone;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The Standalone's code search and recent files, through the classes the editor and the main
+    /// window use. (The editor, go-to, zoom and options jobs are in StandaloneEditorTests.cs, which
+    /// waits for the report window's cycle.)
+    /// </summary>
+    public class StandaloneWindowsTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "sawindows" + Guid.NewGuid().ToString("N"));
+
+        public StandaloneWindowsTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        static readonly Type DependencyManagerType =
+            typeof(CodeSearchUtils).Assembly.GetType("BelraVex.ObmeRix.DependencyManagement.DependencyManager");
+
+        static object DependencyManager
+        {
+            get { return DependencyManagerType.GetProperty("Instance").GetValue(null); }
+        }
+
+        /// <summary>
+        /// The .dpn file beside a report is read as the report window reads it; the dependencies go to
+        /// the DependencyManager, and the editor's find references and find definitions search them.
+        /// </summary>
+        string WriteDependencies(params string[] files)
+        {
+            var dependencies = new List<KeyValuePair<long, HashSet<string>>>
+            {
+                new KeyValuePair<long, HashSet<string>>(1, new HashSet<string>(files))
+            };
+            string dpn = Path.Combine(_dir, "report.dpn");
+            using (var stream = File.Create(dpn))
+                ProtoBuf.Serializer.Serialize(stream, dependencies);
+            using (var stream = File.OpenRead(dpn))
+                DependencyManagerType.GetProperty("Dependencies").SetValue(DependencyManager,
+                    ProtoBuf.Serializer.Deserialize<IEnumerable<KeyValuePair<long, HashSet<string>>>>(stream));
+            return dpn;
+        }
+
+        bool Search(string method, string file, string symbol, SynchronizedBindingList<FindResult> results)
+        {
+            return (bool)DependencyManagerType.GetMethod(method).Invoke(DependencyManager,
+                new object[] { file, symbol, results, CancellationToken.None });
+        }
+
+        [Fact]
+        public void FindReferencesAndDefinitionsListThePlacesOfTheDependencyFile()
+        {
+            string main = Path.Combine(_dir, "main.cpp");
+            string header = Path.Combine(_dir, "counter.h");
+            File.WriteAllLines(main, new[] { "#include \"counter.h\"", "int main() {", "\treturn counter_value + my_counter_value;", "}" });
+            File.WriteAllLines(header, new[] { "struct counter_value_holder;", "#define counter_value 3" });
+            WriteDependencies(main, header);
+
+            var references = new SynchronizedBindingList<FindResult>();
+            Assert.True(Search("FindAllReferences", main, "counter_value", references));
+            Assert.Equal(new[] { main + "(3): return counter_value + my_counter_value;", header + "(2): #define counter_value 3" },
+                references.Select(r => r.DisplayResult).OrderBy(r => r.Contains(".h(")).ToArray());
+            Assert.Equal(8, references.Single(r => r.Filename == main).StartingColumn);
+
+            var definitions = new SynchronizedBindingList<FindResult>();
+            Assert.True(Search("FindDefinitions", main, "counter_value", definitions));
+            Assert.Equal(header, definitions.Single().Filename);
+            Assert.Equal(1, definitions.Single().StartingLine);
+        }
+
+        /// <summary>
+        /// A file that has no part in the dependency data is not searched: the editor then tells the
+        /// user so.
+        /// </summary>
+        [Fact]
+        public void FindReferencesInAFileOutsideTheDependencyFileFindsNothing()
+        {
+            string main = Path.Combine(_dir, "main.cpp");
+            string other = Path.Combine(_dir, "other.cpp");
+            File.WriteAllText(main, "int counter;\n");
+            File.WriteAllText(other, "int counter;\n");
+            WriteDependencies(main);
+
+            var results = new SynchronizedBindingList<FindResult>();
+            Assert.False(Search("FindAllReferences", other, "counter", results));
+            Assert.Empty(results);
+        }
+
+        /// <summary>
+        /// The recent-files menu as the main window keeps it: a report opened is listed first, and is
+        /// listed again by the menu of the next run.
+        /// </summary>
+        [Fact]
+        public void RecentFilesPersistAcrossRuns()
+        {
+            var storage = new FileInfo(Path.Combine(_dir, "settings", "RecentFilesStandalone.mru"));
+            string first = Path.Combine(_dir, "first.plog"), second = Path.Combine(_dir, "second.plog");
+
+            var menu = new MruStripMenu(new ToolStripMruRootItem(new ToolStripMenuItem("Recent Files")), (n, f) => { },
+                storage, 10, new ToolStripMruMenuItemFactory());
+            menu.LoadFromFileStorage();
+            menu.AddFile(first);
+            menu.AddFile(second);
+            menu.AddFile(first);
+            menu.SaveToFileStorage();
+
+            var rootItem = new ToolStripMenuItem("Recent Files");
+            string clicked = null;
+            var nextRun = new MruStripMenu(new ToolStripMruRootItem(rootItem), (n, f) => clicked = f,
+                storage, 10, new ToolStripMruMenuItemFactory());
+            nextRun.LoadFromFileStorage();
+
+            Assert.Equal(new[] { "1 " + first, "2 " + second }, rootItem.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+            rootItem.DropDownItems[1].PerformClick();
+            Assert.Equal(second, clicked);
+        }
+    }
+}
