@@ -26,8 +26,6 @@ using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
 using EvbenorReportsLibrary.AnalyzerReport;
-using EvbenorReportsLibrary.AnalyzerReport.Errors;
-using EvbenorReportsLibrary.Infrastructure;
 using Utils = BelraVex.ObmeRix.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
 
@@ -1719,13 +1717,13 @@ namespace BelraVex.ObmeRix
 					condition = 
 						(DynamicErrorListControl.Instance.Plog.RenewMessageIsPresent &&
 						SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Valid) ||
-						DynamicErrorListControl.Instance.Plog.StartingEvbenorCSharpAnalyzerSubprocessMessageIsPresent;
+						DynamicErrorListControl.Instance.Plog.StartingPvsCSharpAnalyzerSubprocessMessageIsPresent;
 					break;
 				case 2:
 					condition =
 						(DynamicErrorListControl.Instance.Plog.RenewMessageIsPresent &&
 						SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Valid) &&
-						DynamicErrorListControl.Instance.Plog.StartingEvbenorCSharpAnalyzerSubprocessMessageIsPresent;
+						DynamicErrorListControl.Instance.Plog.StartingPvsCSharpAnalyzerSubprocessMessageIsPresent;
 					break;
 				default:
 					condition = false;

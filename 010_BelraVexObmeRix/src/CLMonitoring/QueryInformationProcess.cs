@@ -100,9 +100,10 @@ namespace BelraVex.ObmeRix.CLMonitoringHelper
             uint pid = (uint)ptrProcessInformation.ToInt64();
             string[] args, environment;
             // A process that another has just forked runs its parent's image until it execs the
-            // program it starts: up to 100 ms are waited for that.
+            // program it starts (which takes longer on a busy machine): up to a second is waited
+            // for that.
             string parentImage = ReadLink(ProcPath(GetParentProcessId(pid), "exe"));
-            for (int wait = 0; wait < 50 && parentImage.Length > 0 && ReadLink(ProcPath(pid, "exe")) == parentImage; wait++)
+            for (int wait = 0; wait < 500 && parentImage.Length > 0 && ReadLink(ProcPath(pid, "exe")) == parentImage; wait++)
                 Thread.Sleep(2);
             // A child that a compiler has forked may exec another program (cc1, as) while it is
             // read: the image is read before and after, and all is read again when they differ.
