@@ -15,5 +15,6 @@ namespace BelraVex.ObmeRix
         public virtual void Transform(EnvironmentEvent e) {}
         public virtual void Transform(ProjectEvaluationContextEvent e) {}
         public virtual void Transform(CppPreprocessingBeginEvent e) {}
+        public virtual void Transform(IBackendEvent e) {}
     }
 }
