@@ -3,7 +3,6 @@ using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
 using BelraVex.ObmeRix.Cpp.Helpers;
 using Newtonsoft.Json;
-using BelraVex.CompileCheckWrapper;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
@@ -24,7 +23,6 @@ using BelraVex.ObmeRix.Cpp;
 using LoggingSystem;
 using static BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 using PvsTimer = BelraVex.ObmeRix.CommonTypes.Timer;
-using BelraVex.ObmeRix.CommonTypes.FileNameMatchers;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer
