@@ -12,6 +12,7 @@ using BelraVex.ObmeRix.Analyzer;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Cpp;
+using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 
 namespace BelraVex.ObmeRix
 {

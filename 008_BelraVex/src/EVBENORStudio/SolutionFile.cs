@@ -2,13 +2,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 
-namespace BelraVex.ObmeRix
+namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
     /// A solution file as the analyzer reads it: its path and the files listed in its
     /// "SolutionItems" sections, as full paths.
     /// </summary>
-    public class SolutionFile
+    public partial class SolutionFile
     {
         public string Path { get; }
 
