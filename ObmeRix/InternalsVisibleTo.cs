@@ -1,0 +1,4 @@
+// The analyzer command line's exe (its Main calls the internal AnalyzerRunner) and the tests see
+// the library's internal classes.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ObmeRix_Cmd")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ObmeRix.Tests")]
