@@ -18,6 +18,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using BelraVex.BlameNotifier.BlameFormats;
+using Utils = BelraVex.PlogConverter.Utils;
 
 namespace BelraVex.BlameNotifier
 {

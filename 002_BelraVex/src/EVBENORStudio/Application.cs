@@ -274,7 +274,7 @@ namespace BelraVex.ObmeRix
             }
             if (Utility.IsUnrealEngineSolution())
             {
-                Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+                Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
                 return;
             }
             if (EnvironmentUtils.HasFIPSException)
@@ -298,7 +298,7 @@ namespace BelraVex.ObmeRix
                     new ParameterizedThreadStart(ProcessSolutionInternal),
                     param,
                     IncrementalBuild,
-                    ApartmentState.STA
+                    ApState: ApartmentState.STA
                 );
             }
             else
@@ -321,7 +321,7 @@ namespace BelraVex.ObmeRix
                         new ParameterizedThreadStart(ProcessSolutionInternal),
                         param,
                         IncrementalBuild,
-                        ApartmentState.STA
+                        ApState: ApartmentState.STA
                     );
                 }
                 
@@ -638,7 +638,7 @@ namespace BelraVex.ObmeRix
 
             if (Utility.IsUnrealEngineSolution())
             {
-                Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+                Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
                 return;
             }
 
@@ -683,7 +683,7 @@ namespace BelraVex.ObmeRix
 
             if (Utility.IsUnrealEngineSolution())
             {
-                Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+                Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
                 return;
             }
 
@@ -1366,7 +1366,7 @@ namespace BelraVex.ObmeRix
 
             if (Utility.IsUnrealEngineSolution())
             {
-                Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+                Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
                 return;
             }
 
@@ -1398,7 +1398,7 @@ namespace BelraVex.ObmeRix
 
             if (Utility.IsUnrealEngineSolution())
             {
-                Utility.ShowEVBENORStudioPluginNotSuppportAnalysisUEProjectsMessage();
+                Utility.ShowPVSStudioPluginNotSuppportAnalysisUEProjectsMessage();
                 return;
             }
 
@@ -1934,7 +1934,7 @@ namespace BelraVex.ObmeRix
                             }
                             break;
                         default:
-                            throw new EVBENORStudioException("Incorrect hierarchy item type.");
+                            throw new ObmeRixException("Incorrect hierarchy item type.");
                     }
                 }
 
@@ -2580,7 +2580,7 @@ namespace BelraVex.ObmeRix
             ep2.CharRight(ep2.LineLength);
 
             string line = ep.GetText((object)ep.LineLength);
-            string modLine = DynamicErrorListControl.Instance.ProcessLineForFalseAlarmMark(line, ei, enableMark);
+            string modLine = DynamicErrorListControl.ProcessLineForFalseAlarmMark(line, ei, enableMark);
 
             try
             {
@@ -2630,7 +2630,7 @@ namespace BelraVex.ObmeRix
         /// Rewrites the file on disk with the marked line. It reads with the system default ANSI
         /// encoding and writes back with the same encoding and WriteLine endings. A read-only file
         /// is cleared only after the user agrees. All failures are rethrown as
-        /// EVBENORStudioException with the file name appended.
+        /// ObmeRixException with the file name appended.
         /// </summary>
         private bool EditFileWithoutIDE(ErrorInfo ei, bool enableMark)
         {
@@ -2669,10 +2669,10 @@ namespace BelraVex.ObmeRix
                 // throw as well.
                 if (ei.LineNumber > strings.Count)
                 {
-                    throw new EVBENORStudioException("Message line number exceeds number of lines in corresponding file");
+                    throw new ObmeRixException("Message line number exceeds number of lines in corresponding file");
                 }
 
-                strings[(int)ei.LineNumber - 1] = DynamicErrorListControl.Instance.ProcessLineForFalseAlarmMark(strings[(int)ei.LineNumber - 1], ei, enableMark);
+                strings[(int)ei.LineNumber - 1] = DynamicErrorListControl.ProcessLineForFalseAlarmMark(strings[(int)ei.LineNumber - 1], ei, enableMark);
 
                 string tempFile = fileName;
 
@@ -2688,7 +2688,7 @@ namespace BelraVex.ObmeRix
             {
                 string msg = e.Message;
                 msg += Environment.NewLine + "Filename: " + fileName;
-                throw new EVBENORStudioException(msg);
+                throw new ObmeRixException(msg);
             }
 
             return true;

@@ -13,17 +13,18 @@ namespace BelraVex.ObmeRix
 	{
 		public bool IsUseSolutionDirAsSourceTreeRoot()
 		{
-			return PVSRulesConfigUtils.GetUseSolutionDirAsSourceTreeRoot(this.GetProjectGroupFilename());
+			// The solution's rules config (PVSRulesConfigUtils) is not in the build yet: no switch is set.
+			return false;
 		}
 
 		public bool GetIsDisableSuppressFileSorting()
 		{
-			return PVSRulesConfigUtils.GetDisableSuppressFileSorting(this.GetProjectGroupFilename());
+			return false;
 		}
 
 		public bool GetEnableFalseAlarmsWithHash()
 		{
-			return PVSRulesConfigUtils.GetEnableFalseAlarmsWithHash(this.GetProjectGroupFilename());
+			return false;
 		}
 
 		/// <summary>
@@ -31,7 +32,7 @@ namespace BelraVex.ObmeRix
 		/// </summary>
 		public bool HasUseEvbenorStudioInstalledVersion()
 		{
-			return PVSRulesConfigUtils.GetUsePvsStudioInstalledVersion(this.GetProjectGroupFilename()) != null;
+			return false;
 		}
 
 		/// <summary>

@@ -2664,7 +2664,7 @@ namespace BelraVex.ObmeRix
 						var fileLogPath = match.Value.Substring(match.Value.IndexOf("to") + "to".Length).Trim();
 						if (File.Exists(fileLogPath))
 						{
-							ProcessingEngine.Instance.LoadUnparsedLogForUEProject(fileLogPath);
+							ProcessingEngine.Instance.LoadUnparsedLogForUEProject(new List<string> { fileLogPath });
 
 							if (!ProcessingEngine.EVBENORWindowIsVisible)
 							{

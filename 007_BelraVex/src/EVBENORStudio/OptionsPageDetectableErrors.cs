@@ -76,7 +76,7 @@ namespace BelraVex.ObmeRix
             if (ProcessingStarted.IsRunning)
                 return;
 
-            SettingsManager.Instance.Save(filterProject: "");
+            SettingsManager.Instance.Save();
         }
     }
 }

@@ -97,9 +97,8 @@ namespace BelraVex.ObmeRix
 
         protected override void OnApply(PageApplyEventArgs e)
         {
-            // Apply writes every shared setting at once; the empty filterProject argument is
-            // passed the same way by every page.
-            SettingsManager.Instance.Save(filterProject: "");
+            // Apply writes every shared setting at once, to the default settings file.
+            SettingsManager.Instance.Save();
         }
     }
 }

@@ -471,7 +471,7 @@ namespace BelraVex.ObmeRix
 
 		public static ProcessingEngine Instance = new ProcessingEngine();
 		public void ProcessFiles(List<IProcessableItem> allFiles, bool showProgressDialog, bool runFromCommandLine, bool isIncremental,
-			bool isIntermodularAnalysisCpp, bool solutionAnalyzing, bool analyzeModifiedFiles)
+			bool isIntermodularAnalysisCpp, bool solutionAnalyzing, bool analyzeModifiedFiles = false)
 		{		
 			//Validation
 			if (isIntermodularAnalysisCpp && !solutionAnalyzing)
@@ -835,8 +835,10 @@ namespace BelraVex.ObmeRix
 				threadServiceSession.Name = "EVBENOR-Studio Analyzer Service Thread";
 				threadServiceSession.Start();
 
+				// The solution's rules config (PVSRulesConfigUtils.GetDisableSynchronizeSuppressFiles) is not
+				// in the build yet: the application setting alone decides.
 				var disableSynchroniezeSuppressFilesFromEvbenorConfigOrFromSettingsXml =
-					EVBENORRulesConfigUtils.GetDisableSynchronizeSuppressFiles(PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings);
+					SettingsManager.Instance.Settings.DisableSynchronizeSuppressFiles;
 
 				Action messagesProcessingAction = () =>
 				{

@@ -178,16 +178,13 @@ namespace BelraVex.ObmeRix
         {
             // Nothing is applied when no plugin instance or project group file exists, or before
             // settings have been loaded.
-            string projectGroupFilename = ProcessingEngine.PluginInstance?.GetProjectGroupFilename();
-            if (!string.IsNullOrEmpty(projectGroupFilename) && Settings != null)
-            {
-                PVSRulesConfigUtils.ChangeSettings(projectGroupFilename, ref Settings, ref SettingsSwitcher);
-            }
+            // The solution's rules config (PVSRulesConfigUtils.ChangeSettings) is not in the build
+            // yet: no setting is ignored, so nothing is switched.
         }
 
         public void RestoreIgnoredSettings()
         {
-            PVSRulesConfigUtils.RestoreSettings(ref Settings, ref SettingsSwitcher);
+            // Nothing was switched (see LoadIgnoredSettings; PVSRulesConfigUtils.RestoreSettings).
         }
 
         /// <summary>

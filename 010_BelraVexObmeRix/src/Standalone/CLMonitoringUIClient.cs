@@ -94,7 +94,7 @@ namespace BelraVex.ObmeRix.Standalone
 			ProcessingEngine.Instance.FinishProgressDialog();
 
 			StandaloneTool.instance.SetSuppressFilePath(suppressFilePath);
-			StandaloneTool.instance.SetPvsConfigPath(pvsConfigPath);
+			StandaloneTool.instance.SetEvbenorConfigPath(pvsConfigPath);
 
 			try
 			{
@@ -175,7 +175,7 @@ namespace BelraVex.ObmeRix.Standalone
 			CurrentStatus = MonitoringStatus.Monitoring;
 
 			StandaloneTool.instance.SetSuppressFilePath(suppressFilePath);
-			StandaloneTool.instance.SetPvsConfigPath(pvsConfigPath);
+			StandaloneTool.instance.SetEvbenorConfigPath(pvsConfigPath);
 
 			StandaloneTool.ParentMDIForm.DisplayContiniousProgressAction(true, ResourcesIndependent.ProgressMonitoring);
 
@@ -198,7 +198,7 @@ namespace BelraVex.ObmeRix.Standalone
 				NativeMethods.ShowWindowAsync(ProcessingEngine.PluginInstance.GetParent().Handle, NativeMethods.SW_RESTORE);
 			}
 
-			ProcessingEngine.PluginInstance.BringPVSToolWindowToFront();
+			ProcessingEngine.PluginInstance.BringEVBENORToolWindowToFront();
 			if (CurrentStatus == MonitoringStatus.Monitoring)
 			{
 				Thread thread = new Thread(this.StopMonitoringAndRunAnalysis);

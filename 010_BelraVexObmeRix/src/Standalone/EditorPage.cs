@@ -177,7 +177,7 @@ namespace BelraVex.ObmeRix.Standalone
                     // encoding.
                     this.originalEncoding = detectedEncoding;
                 }
-                else if (!ObmeRix.Unicode.Utf8Checker.IsUtf8(bytes, bytes.Length))
+                else if (!BelraVex.ObmeRix.Unicode.Utf8Checker.IsUtf8(bytes, bytes.Length))
                 {
                     this.editor.Text = Encoding.Unicode.GetString(
                             Encoding.Convert(Encoding.Default, Encoding.Unicode, bytes));

@@ -664,7 +664,7 @@ namespace BelraVex.ObmeRix.Standalone
 			var editor = page.Editor;
 			var nativeString = GetCurrentLineText(editor);
 
-			var replacementString = DynamicErrorListControl.Instance.ProcessLineForFalseAlarmMark(nativeString, ei, enableMark);
+			var replacementString = DynamicErrorListControl.ProcessLineForFalseAlarmMark(nativeString, ei, enableMark);
 
 			var line = editor.Lines[editor.CurrentLine];
 			// Selection runs from just before the line end back to the line start, so the last

@@ -28,8 +28,8 @@ namespace BelraVex.ObmeRix.UI
             _monitoringClient = monitoringclient;
 
             // Only the first suppress file path returned for the default no-project ID is preset.
-            suppressFilePathTextBox.Text = StandaloneTool.instance.GetSuppressFilePathsForProject(Resources.NoProjectNameID).First();
-            pvsconfigFilePathTextBox.Text = StandaloneTool.instance.GetPvsConfigPath();
+            suppressFilePathTextBox.Text = StandaloneTool.instance.GetSuppressFilePathsForProject(BelraVex.ObmeRix.Resources.NoProjectNameID).First();
+            pvsconfigFilePathTextBox.Text = StandaloneTool.instance.GetEvbenorConfigPath();
 
             var preprocessors = new StringBuilder();
             // Only enum members carrying a Description attribute are listed as bullet lines after
@@ -50,7 +50,7 @@ namespace BelraVex.ObmeRix.UI
             dumpFileDescriptionTextBlock.Text = ResourcesIndependent.MonitoringOptionsDumpFileDescription;
             wrapCompilersDescriptionTextBlock.Text = ResourcesIndependent.MonitoringOptionsWrapCompilersDescription;
 
-            Icon = Imaging.CreateBitmapSourceFromHIcon(Resources.Package.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            Icon = Imaging.CreateBitmapSourceFromHIcon(BelraVex.ObmeRix.Resources.Package.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             new ControlStyleUtils.WPFFontSettings().SetFontSettingsForWindow(this);
             startButton.Content = ResourcesIndependent.ButtonContentStartMonitoring;
         }

@@ -39,7 +39,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// <typeparam name="TInstance">The type with member.</typeparam>
         /// <param name="enumMember">Enum member name.</param>
         /// <returns>Collection of instances of an attribute type.</returns>
-        public static IEnumerable<TAttribute> GetAttributes<TAttribute, TInstance>(Enum enumMember)
+        public static IEnumerable<TAttribute> GetAttributes<TAttribute, TInstance>(this Enum enumMember)
             where TAttribute : Attribute
             where TInstance : struct, IConvertible
         {

@@ -164,14 +164,14 @@ namespace BelraVex.ObmeRix.UI
 
         private void SuppressMessages(IList<KeyValuePair<string, ErrorInfo>> sortedRows, string questionMessage, bool hasSpecialDiagnosticWithoutPositions)
         {
-            if (!EVBENOROutputWindow.NeedAddRowsToSuppressMessage(sortedRows, questionMessage, hasSpecialDiagnosticWithoutPositions))
+            if (!EVBENOROutputWindow.NeedAddRowsToSuppressMessage(sortedRows, questionMessage, hasSpecialDiagnosticWithoutPositions, out bool markAllSuppressFilesAsPrimary))
             {
                 return;
             }
 
             {
                 var progressDialog = new ProgressDialog(sortedRows.Count, Resources.RetireProgress, "messages");
-                progressDialog.PerformProgressAction(EVBENOROutputWindow.AddMessagesToBase, sortedRows, this);
+                progressDialog.PerformProgressAction(EVBENOROutputWindow.AddMessagesToBase, new object[] { sortedRows, markAllSuppressFilesAsPrimary }, this);
             }
             ProcessingEngine.RetiredMessageBase.SaveAllProjects();
 
@@ -181,11 +181,10 @@ namespace BelraVex.ObmeRix.UI
 
                 ProgressDialog.UninterruptableProgressAction progressAction = (_) =>
                 {
-                    EVBENOROutputWindow.SetRetiredInPlog(
+                    EVBENOROutputWindow.UpdateRetiredInPlog(
                         sortedRows
                         .Select(sortedMessage => sortedMessage.Value)
                         .Where(message => message.IsRetired),
-                        true,
                         out errorsListBoxInSuppressFiles);
                 };
 

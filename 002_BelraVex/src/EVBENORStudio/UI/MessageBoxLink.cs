@@ -24,7 +24,7 @@ namespace BelraVex.ObmeRix.UI
             : this(message, url, message.IndexOf(urlWord), urlWord.Length)
         {}
 
-        private MessageBoxLink(string message, string url = "", int urlStartPosiotion = 0, int urlLenght = 0)
+        public MessageBoxLink(string message, string url = "", int urlStartPosiotion = 0, int urlLenght = 0)
         {
             InitializeComponent();
             linkLabelInformation.Text = message;

@@ -13,6 +13,7 @@ namespace BelraVex.ObmeRix.UI
     public class ProgressDialog : SystemDefaultStyleForm
     {
         public delegate bool ProgressAction(ProgressDialog dialog, object param);
+        public delegate void UninterruptableProgressAction(object param);
 
         private readonly ProgressBar _progressBar;
         private readonly Label _label;
@@ -93,7 +94,7 @@ namespace BelraVex.ObmeRix.UI
         }
 
         /// <summary>Runs an action that cannot be cancelled, the same way.</summary>
-        public void PerformUninterruptableProgressAction(Action<object> action, object param, IWin32Window owner = null)
+        public void PerformUninterruptableProgressAction(UninterruptableProgressAction action, object param, IWin32Window owner = null)
         {
             _buttonCancel.Visible = false;
             Run(() => action(param), owner);

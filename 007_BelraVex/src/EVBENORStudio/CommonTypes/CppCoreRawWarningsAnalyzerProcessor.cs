@@ -281,8 +281,8 @@ namespace BelraVex.ObmeRix.CommonTypes
                 Positions = positions,
                 CweId = cweId,
                 SastId = sastId,
-                ProjectNames = projectNames,
-                AnalyzedSourceFiles = analyzedSourceFiles
+                ProjectNames = projectNames.ToList(),
+                AnalyzedSourceFiles = analyzedSourceFiles.ToList()
             };
         }
 

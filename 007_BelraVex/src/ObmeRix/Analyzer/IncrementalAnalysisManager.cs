@@ -14,7 +14,7 @@ namespace BelraVex.ObmeRix.Analyzer
     using BelraVex.ObmeRix.CommonTypes;
     using BelraVex.ObmeRix.UI;
     using BelraVex.ObmeRix.UI.DynamicErrorList;
-    using BelraVex.ObmeRix.UI.NotificationAndAttentionLampService;
+    using Resources = BelraVex.ObmeRix.Resources;
 
     /// <summary>
     /// Finds the changed source files of a C++ or C# project, or of every project in a solution,
@@ -68,7 +68,7 @@ namespace BelraVex.ObmeRix.Analyzer
             // case-sensitive elsewhere.
             var result = new Dictionary<string, IEnumerable<string>>(EnvironmentUtils.OSDependentPathComparer);
             parseSolutionExternalExitCode = 0;
-            if (mode == IncrementalAnalysisMode.Off)
+            if (mode == IncrementalAnalysisMode.NoIncrementalAnalysis)
             {
                 return result;
             }
@@ -237,7 +237,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                     // The error list is cleared first, so only this message is shown.
                     DynamicErrorListControl.Instance.ClearErrorList();
-                    DynamicErrorListControl.Instance.AppendErrorToErrorList(new ErrorInfo { Level = Severity.High, Message = errorMessage });
+                    DynamicErrorListControl.Instance.AppendErrorToErrorList(new ErrorInfo { Level = (uint)MessageLevel.Level1, Message = errorMessage });
                     break;
                 }
             }
@@ -467,7 +467,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             var fromCache = false;
 
-            return ProjectEvaluationCache.GetResultForProject(projectPath, msbuildPropsdict, out fromCache, IncrementalAnalysisManager.LocalProjectCollection, suppressErrors: false);
+            return ProjectEvaluationCache.GetResultForProject(projectPath, msbuildPropsdict, out fromCache, IncrementalAnalysisManager.LocalProjectCollection);
         }
 
         /// <summary>

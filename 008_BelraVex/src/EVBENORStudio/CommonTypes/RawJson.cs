@@ -160,7 +160,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             /// Read-only properties are filled by Json.NET through the constructor, matching the
             /// "file" and "lines" parameter names.
             /// </summary>
-            [JsonProperty("file")] public string FilePath { get; }
+            [JsonProperty("file")] public string FilePath { get; private set; }
             [JsonProperty("lines")] public List<int> Lines { get; }
 
             public CompactPosition(string filePath, IEnumerable<int> lines)
@@ -169,6 +169,16 @@ namespace BelraVex.ObmeRix.CommonTypes
                 // Copies the input so later changes to the source sequence do not affect this
                 // position.
                 Lines = new List<int>(lines);
+            }
+
+            /// <summary>
+            /// Drops the characters a path may not hold (the raw core output can carry them), as
+            /// the raw-output reader (CppCoreRawWarningsAnalyzerProcessor) asks before it reads the path.
+            /// </summary>
+            public void RemoveInvalidCharactersInPath()
+            {
+                if (FilePath != null)
+                    FilePath = new string(FilePath.Where(c => !Path.GetInvalidPathChars().Contains(c)).ToArray());
             }
         }
 

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BelraVex.ObmeRix.Analyzer.Cpp;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.CommonTypes.Configuration;
 using BelraVex.ObmeRix.Cpp.Helpers;
 
 namespace BelraVex.ObmeRix.Analyzer.Integration
@@ -80,9 +79,9 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 		{
 			get
 			{
-				// Blocks until Execute has counted the files and left the None state. It returns
+				// Blocks until Execute has counted the files and left the NotStarted state. It returns
 				// immediately once Execute has started.
-				while (Status == SessionStatus.None)
+				while (Status == SessionStatus.NotStarted)
 				{
 					Thread.Sleep(100);
 				}
@@ -377,7 +376,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 					case CppAnalysisRunMode.SecondRun:
 						// The second run reuses the preprocessed file from the first run, so it is
 						// skipped when preprocessing failed or when no preprocessor applies.
-						if (task.CLMonitoringItem.PreprocessedInfo.preprocessor != CLMonitoringPreprocessor.DotNotUse
+						if (task.CLMonitoringItem.PreprocessedInfo.preprocessor != CLMonitoringPreprocessor.Undetermined
                             && task.SuccessfulPreprocessorRun)
 						{
 							RunAnalysis(task, analysisMode, cancellationToken, obfuscateResults, licFilePath, pvsRulesConfigPaths,

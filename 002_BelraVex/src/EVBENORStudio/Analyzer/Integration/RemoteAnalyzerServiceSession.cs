@@ -77,7 +77,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
             try
             {
                 if(_status != SessionStatus.NotStarted)
-                    throw new EVBENORStudioException("Session was already started.");
+                    throw new ObmeRixException("Session was already started.");
 
                 _status = SessionStatus.Starting;
 
