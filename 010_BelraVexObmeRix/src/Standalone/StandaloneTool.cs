@@ -42,7 +42,10 @@ namespace BelraVex.ObmeRix.Standalone
         private string _suppressFilePath = string.Empty;
         private string _evbenorConfigPath = string.Empty;
 
-		public CLMonitoringUIClient MonitoringClient = new CLMonitoringUIClient();
+		// Made on first use: the client holds its WPF dialogs, and a runtime without WPF (Mono) cannot
+		// load it, so making it with the tool would stop the viewer from starting.
+		private CLMonitoringUIClient _monitoringClient;
+		public CLMonitoringUIClient MonitoringClient => _monitoringClient ?? (_monitoringClient = new CLMonitoringUIClient());
 
         public Dictionary<string, DockContent> OpenedTabs
         {
