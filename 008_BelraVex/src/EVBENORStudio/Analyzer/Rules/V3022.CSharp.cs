@@ -7,7 +7,6 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Analyzer.Core.Utils.FormatUtils;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.CommonTypes;
@@ -613,7 +612,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 // false is enough.
                 if (typeKind == SpecialType.System_Boolean)
                 {
-                    var booleanVV = VirtualValuesUtils.GetBooleanVirtualValue(model, virtualValuesContainer, identifier, fullEvaluation: false);
+                    var booleanVV = VirtualValuesUtils.GetBooleanVirtualValue(model, virtualValuesContainer, identifier, analyzeFullExpression: false);
                     if (booleanVV.Assigned == false)
                     {
                         return true;
@@ -622,7 +621,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 if (TypeUtils.IsIntegerType(typeKind))
                 {
-                    var integerVV = VirtualValuesUtils.GetIntegerVirtualValue(model, virtualValuesContainer, identifier, fullEvaluation: false);
+                    var integerVV = VirtualValuesUtils.GetIntegerVirtualValue(model, virtualValuesContainer, identifier, analyzeFullExpression: false);
                     if (integerVV.Assigned == false)
                     {
                         return true;
@@ -631,7 +630,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 if (typeKind == SpecialType.System_String)
                 {
-                    var stringVV = VirtualValuesUtils.GetStringVirtualValue(model, virtualValuesContainer, identifier, fullEvaluation: false);
+                    var stringVV = VirtualValuesUtils.GetStringVirtualValue(model, virtualValuesContainer, identifier, analyzeFullExpression: false);
                     if (stringVV.Assigned == false)
                     {
                         return true;

@@ -13,7 +13,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Analyzer.Rules.Extensions;
 using BelraVex.ObmeRix.CommonTypes;
 using CommonSourceFilePosition = BelraVex.ObmeRix.CommonTypes.SourceFilePosition;
 using AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType;

@@ -9,7 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.Extension;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3066CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionRule,

@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.Extension;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3067CSharpRule : ISingleErrorCodeRule, IVisitIfStatementRule {

@@ -8,11 +8,9 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelraVex.ObmeRix.Analyzer.Resources;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Standalone;
-using BelraVex.ObmeRix.Standalone.Core;
 using String = System.String;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

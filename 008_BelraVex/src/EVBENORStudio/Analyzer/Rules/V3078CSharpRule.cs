@@ -8,7 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelraVex.ObmeRix.Analyzer.Resources;
 using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

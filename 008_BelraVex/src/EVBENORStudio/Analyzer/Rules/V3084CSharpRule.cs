@@ -4,13 +4,9 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Core.Attributes;
-using BelraVex.ObmeRix.Analyzer.Core.Helpers;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Options.Attributes;
-using BelraVex.ObmeRix.Options.Rules;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {

@@ -1,8 +1,6 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Analyzer.Resources;
-using BelraVex.ObmeRix.Analyzer.Core.Helpers;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.Analyzer.Extensions;
 using BelraVex.ObmeRix.Rules.Base;
 using OWASP = BelraVex.ObmeRix.Analyzer.Rules.Base;
 using static BelraVex.ObmeRix.CommonTypes;

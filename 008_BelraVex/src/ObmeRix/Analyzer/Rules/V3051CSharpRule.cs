@@ -8,7 +8,6 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
     using BelraVex.ObmeRix.Analyzer.Core;
     using BelraVex.ObmeRix.Analyzer.Core.Utils;
     using BelraVex.ObmeRix.Analyzer.Core.Walkers;
-    using BelraVex.ObmeRix.Analyzer.Core.Utils.CSharp;
     using BelraVex.ObmeRix.Analyzer.Rules.Base;
     using BelraVex.ObmeRix.CommonTypes;
 

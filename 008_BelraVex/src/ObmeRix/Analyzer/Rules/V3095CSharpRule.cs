@@ -9,7 +9,6 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
-using BelraVex.ObmeRix.Analyzer.Resources;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
@@ -52,7 +51,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 model,
                 visitInfoContainer,
                 expression,
-                equivalentsAllowed: true);
+                descendOutOfInvocation: true);
 
             return container.LastAccessNode;
         }

@@ -11,10 +11,8 @@ using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Analyzer.Core.Attributes;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.Analyzer.Core.CSharp;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {

@@ -7,7 +7,6 @@ using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.Analyzer.Diagnostics;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules {
 	public class V3133CSharpRule : ISingleErrorCodeRule, IVisitAssignmentExpressionRule {

@@ -6,7 +6,6 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.CommonTypes;
 using SyntaxKind = Microsoft.CodeAnalysis.CSharp.SyntaxKind;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
-using BelraVex.ObmeRix.Analyzer.Diagnostics;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules {

@@ -9,8 +9,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.Analyzer.AbstractClasses;
-using BelraVex.ObmeRix.Analyzer.SemanticModelProvider;
 using BelraVex.ObmeRix.CommonTypes;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeUtils;
 using static BelraVex.ObmeRix.Analyzer.Core.Utils.ExpressionSyntaxExtensions;

@@ -8,8 +8,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.Analyzer.AbstractClasses;
-using BelraVex.ObmeRix.Analyzer.SemanticModelProvider;
 using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

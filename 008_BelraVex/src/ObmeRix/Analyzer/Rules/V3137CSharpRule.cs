@@ -8,9 +8,7 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Analyzer.Rules.Base.CPP;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.LinqExtensions;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {

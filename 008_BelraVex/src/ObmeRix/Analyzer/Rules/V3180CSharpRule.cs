@@ -1,6 +1,5 @@
 using System;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using BelraVex.ObmeRix.Analyzer.Common;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;

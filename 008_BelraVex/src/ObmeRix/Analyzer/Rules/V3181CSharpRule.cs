@@ -2,18 +2,12 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
-using ObmeRix.Infrastructure.Utils.Csharp;
-using ObmeRix.Infrastructure.Utils.Collections;
-using BelraVex.ObmeRix.Analyzer.Context.Analyzer;
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Core.Extensions;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Core.Utils.Collections.Extensions;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using System.Collections.Generic;
-using BelraVex.ObmeRix.Analyzer.Core.Json;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {

@@ -5,9 +5,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Linq;
 using System.Collections.Generic;
 
-using ObmeRix.CSharpLanguageHelper;
 
-using EvbenorReportsLibrary.AnalyzerReport.Base;
 
 using BelraVex.ObmeRix.Core.VirtualValues;
 

@@ -5,12 +5,8 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Linq;
 using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis.Diagnostics;
-using BelraVex.ObmeRix.Analyzer.Core.Constants;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
-using BelraVex.ObmeRix.Analyzer.ResourceAnalysis;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Analyzer.Rules.Ranged;
-using BelraVex.ObmeRix.Analyzer.Rules.Singled;
 using BelraVex.ObmeRix.Core.VirtualValues;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;

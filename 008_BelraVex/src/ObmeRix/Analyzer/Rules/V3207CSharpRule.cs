@@ -3,11 +3,8 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Core.Constants;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
-using BelraVex.ObmeRix.Analyzer.Rules.Singled;
-using BelraVex.ObmeRix.Analyzer.Utils;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules

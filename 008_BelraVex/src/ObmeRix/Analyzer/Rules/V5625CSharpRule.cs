@@ -10,7 +10,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.SCA.Common;
-using BelraVex.ObmeRix.SCA.Common.InfoTypes;
 using System.Text.RegularExpressions;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules

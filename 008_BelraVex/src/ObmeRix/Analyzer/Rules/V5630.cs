@@ -15,7 +15,6 @@ using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core.VirtualValues;
-using BelraVex.ObmeRix.Helpers;
 using BelraVex.ObmeRix.Rules.Base;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 

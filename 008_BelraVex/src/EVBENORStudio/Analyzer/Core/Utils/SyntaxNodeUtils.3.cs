@@ -429,7 +429,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         }
 
         /// <summary>Get list of expression of arguments for method invocation, object creation </summary>
-        public static List<ExpressionSyntax> GetArgumentExpressions(this ExpressionSyntax invocationNode, SemanticModelAdapter model, bool addCallerArgForExtensionMethods)
+        public static List<ExpressionSyntax> GetArgumentExpressions(this ExpressionSyntax invocationNode, SemanticModelAdapter model, bool addCallerArgForExtensionMethods = true)
         {
             List<ExpressionSyntax> exprs = new List<ExpressionSyntax>();
 
