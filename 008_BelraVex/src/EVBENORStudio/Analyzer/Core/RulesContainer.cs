@@ -43,7 +43,13 @@ namespace BelraVex.ObmeRix.Analyzer.Core {
 				var typeRuleBase = typeof(IRule);
 				var anotherType = new[] { typeRuleBase, typeof(ISingleErrorCodeRule), typeof(IAliasedRule) };
 
-				var intrefaces = typeRuleBase.Assembly.GetTypes()
+				// Under Mono the few types that stand on WPF cannot be loaded; the rule interfaces
+				// are among the types that can.
+				Type[] types;
+				try { types = typeRuleBase.Assembly.GetTypes(); }
+				catch( ReflectionTypeLoadException e ) { types = e.Types.Where(t => t != null).ToArray(); }
+
+				var intrefaces = types
 							.Where(t => t.IsInterface && typeRuleBase.IsAssignableFrom(t))
 							.Except(anotherType);
 

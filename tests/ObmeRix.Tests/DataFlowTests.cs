@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using BelraVex.ObmeRix.CommonTypes;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.Text;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The C# analysis behind the licence check: a source is compiled in a Roslyn workspace and its
+    /// tree walked by the rules walker, as CSharpAnalysisUnit joins them once the licence is checked.
+    /// </summary>
+    public class DataFlowTests
+    {
+        private static (SemanticModelAdapter Model, AnalyzerOptions Options, AnalysisResults Results) Prepare(string source)
+        {
+            // The caches take only the documents whose file is on disk.
+            var path = Path.Combine(Path.GetTempPath(), "DataFlowSample" + Guid.NewGuid().ToString("N") + ".cs");
+            File.WriteAllText(path, source);
+            var workspace = new AdhocWorkspace();
+            var project = workspace.AddProject("Sample", LanguageNames.CSharp)
+                .WithCompilationOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
+                .WithMetadataReferences(new[]
+                {
+                    MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
+                    MetadataReference.CreateFromFile(typeof(Enumerable).Assembly.Location)
+                });
+            var document = project.AddDocument("Sample.cs", SourceText.From(source), filePath: path);
+            var compilation = document.Project.GetCompilationAsync().Result;
+            var caches = new SemanticModelCachesContainer(compilation, new[] { document }, CancellationToken.None);
+            var model = caches.GetModelForCurrentProject(path);
+            var options = new AnalyzerOptions();
+            var results = new AnalysisResults(new SourceFileInfo("Sample", path, source.Split('\n'), null), options,
+                CancellationToken.None, false, null);
+            return (model, options, results);
+        }
+
+        /// <summary>
+        /// The rules as the unit builds them: the container of the rule types, then the rules made
+        /// from it for the configuration (none here).
+        /// </summary>
+        private static RulesContainer Rules(params Type[] rules) =>
+            new RulesContainer(rules).GetOriginalRulesContainer(new Dictionary<string, Dictionary<string, bool>>());
+
+        private static List<ErrorInfo> Analyze(string source, params Type[] rules)
+        {
+            var (model, options, results) = Prepare(source);
+            using (var walker = new CSharpRulesWalker(model, model.SyntaxTree, options, Rules(rules), results, CancellationToken.None))
+                Assert.True(walker.WalkFullTree());
+            return results.ListErrorInfo;
+        }
+
+        private const string IdenticalOperands = @"
+class C
+{
+    bool M(int a, int b) { return a == a; }
+}";
+
+        private const string DifferentOperands = @"
+class C
+{
+    bool M(int a, int b) { return a == b; }
+}";
+
+        [Fact]
+        public void IdenticalSubExpressionsAreReportedOnlyWhereTheyAre()
+        {
+            Assert.Equal(new[] { "V3001" }, Analyze(IdenticalOperands, typeof(V3001CSharpRule)).Select(error => error.ErrorCode));
+            Assert.Empty(Analyze(DifferentOperands, typeof(V3001CSharpRule)));
+        }
+
+        /// <summary>
+        /// The `//vv:` markers of the project's test walker: each names a variable and the contract
+        /// its value must have at that point of the flow.
+        /// </summary>
+        [Fact]
+        public void VirtualValueMarkersHold()
+        {
+            const string source = @"
+class C
+{
+    int M(int p)
+    {
+        int a = 5;
+        int b = a + 1; //vv:a>ctr:Explicit
+        return b;
+    }
+}";
+            var (model, options, results) = Prepare(source);
+            VirtualValueTestWalker.Asserts.Value.Clear();
+            using (var walker = new VirtualValueTestWalker(model, model.SyntaxTree, options, Rules(), results, CancellationToken.None))
+                walker.WalkFullTree();
+            Assert.Empty(VirtualValueTestWalker.Asserts.Value);
+        }
+    }
+}
