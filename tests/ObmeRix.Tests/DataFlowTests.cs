@@ -78,6 +78,41 @@ class C
             Assert.Empty(Analyze(DifferentOperands, typeof(V3001CSharpRule)));
         }
 
+        private const string AlwaysTrueAfterAssignment = @"
+class C
+{
+    int M(int b)
+    {
+        int a = 5;
+        if (a > 3)
+            return b;
+        return 0;
+    }
+}";
+
+        private const string UnknownAfterAssignment = @"
+class C
+{
+    int M(int b)
+    {
+        int a = b;
+        if (a > 3)
+            return b;
+        return 0;
+    }
+}";
+
+        /// <summary>
+        /// The value of `a` comes from the data flow: known to be 5 after its assignment, so the
+        /// condition is always true; taken from a parameter, it is not known.
+        /// </summary>
+        [Fact]
+        public void ConditionKnownFromAnAssignmentIsReported()
+        {
+            Assert.Contains(Analyze(AlwaysTrueAfterAssignment, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
+            Assert.DoesNotContain(Analyze(UnknownAfterAssignment, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
+        }
+
         /// <summary>
         /// The `//vv:` markers of the project's test walker: each names a variable and the contract
         /// its value must have at that point of the flow.

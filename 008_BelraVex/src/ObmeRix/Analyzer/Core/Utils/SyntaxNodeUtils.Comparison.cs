@@ -37,14 +37,28 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             if (constant1.HasValue || constant2.HasValue)
                 return constant1.HasValue && constant2.HasValue && Equals(constant1.Value, constant2.Value);
 
+            // A declaration (`int a = 5`, a parameter) and a name that reads it are the same variable.
+            ISymbol Declared(SyntaxNode node) =>
+                node is VariableDeclaratorSyntax || node is ParameterSyntax || node is SingleVariableDesignationSyntax
+                    ? model.GetDeclaredSymbol(node)
+                    : null;
+            var declared1 = Declared(val1);
+            var declared2 = Declared(val2);
+            if (declared1 != null || declared2 != null)
+            {
+                var symbol1 = declared1 ?? (val1 is IdentifierNameSyntax ? model.GetSymbol(val1) : null);
+                var symbol2 = declared2 ?? (val2 is IdentifierNameSyntax ? model.GetSymbol(val2) : null);
+                return symbol1 != null && SymbolEqualityComparer.Default.Equals(symbol1, symbol2);
+            }
+
             if (val1.RawKind != val2.RawKind)
                 return false;
 
             switch (val1)
             {
                 case IdentifierNameSyntax identifier1:
-                    var symbol1 = model.GetSymbol(identifier1);
-                    return symbol1 != null && SymbolEqualityComparer.Default.Equals(symbol1, model.GetSymbol(val2));
+                    var identifierSymbol = model.GetSymbol(identifier1);
+                    return identifierSymbol != null && SymbolEqualityComparer.Default.Equals(identifierSymbol, model.GetSymbol(val2));
                 case ThisExpressionSyntax:
                 case BaseExpressionSyntax:
                     return true;
