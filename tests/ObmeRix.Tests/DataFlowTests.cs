@@ -113,6 +113,41 @@ class C
             Assert.DoesNotContain(Analyze(UnknownAfterAssignment, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
         }
 
+        private const string UsedBeforeNullCheck = @"
+class C
+{
+    int M(string s)
+    {
+        int n = s.Length;
+        if (s == null)
+            return 0;
+        return n;
+    }
+}";
+
+        private const string CheckedBeforeUse = @"
+class C
+{
+    int M(string s)
+    {
+        if (s == null)
+            return 0;
+        int n = s.Length;
+        return n;
+    }
+}";
+
+        /// <summary>
+        /// `s` is dereferenced and only then checked against null: the check comes too late. With
+        /// the check first, the flow after it knows `s` is not null.
+        /// </summary>
+        [Fact]
+        public void DereferenceBeforeANullCheckIsReported()
+        {
+            Assert.Contains(Analyze(UsedBeforeNullCheck, typeof(V3095CSharpRule)), error => error.ErrorCode == "V3095");
+            Assert.DoesNotContain(Analyze(CheckedBeforeUse, typeof(V3095CSharpRule)), error => error.ErrorCode == "V3095");
+        }
+
         /// <summary>
         /// The `//vv:` markers of the project's test walker: each names a variable and the contract
         /// its value must have at that point of the flow.

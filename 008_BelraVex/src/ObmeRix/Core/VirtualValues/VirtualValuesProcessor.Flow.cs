@@ -361,8 +361,21 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         public void AfterProcessExpressionStatement(ExpressionStatementSyntax node) =>
             ProcessIncrementAndDecrement(node.Expression);
 
-        public void AfterProcessElementAccessExpression(ElementAccessExpressionSyntax node) =>
-            SetOutOfBoundsIndexAnnotation(node.Expression, VirtualValuesFinder.GetVirtualValuesContainer(node), node.ArgumentList);
+        /// <summary>
+        /// The collection is dereferenced here (its last access), and the index is used as one.
+        /// </summary>
+        public void AfterProcessElementAccessExpression(ElementAccessExpressionSyntax node)
+        {
+            var container = VirtualValuesFinder.GetVirtualValuesContainer(node);
+            VirtualValuesUtils.SetLastAccessNode(Model, node, container, true, CancellationToken);
+            SetOutOfBoundsIndexAnnotation(node.Expression, container, node.ArgumentList);
+        }
+
+        /// <summary>
+        /// The object a member is read through is dereferenced here: its last access.
+        /// </summary>
+        public void AfterProcessMemberAccessExpression(MemberAccessExpressionSyntax node) =>
+            VirtualValuesUtils.SetLastAccessNode(Model, node, VirtualValuesFinder.GetVirtualValuesContainer(node), true, CancellationToken);
 
         /// <summary>
         /// `i++`, `--i` and the like: the variable takes its value plus or minus one.

@@ -488,7 +488,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
         {
             CommonVisit(typeof(IVisitMemberAccessExpressionRule), node,
                 (rule, visitInfo) => (rule as IVisitMemberAccessExpressionRule).VisitMemberAccessExpression(Model, visitInfo, node, Result),
-                () => BaseVisitMemberAccessExpression(node));
+                () => BaseVisitMemberAccessExpression(node),
+                () => Tuple.Create<VirtualValuesContainer, List<VirtualValuesContainer>>(null, null),
+                containers => VirtualValuesProcessor.AfterProcessMemberAccessExpression(node));
         }
 
         public override void VisitMethodDeclaration(MethodDeclarationSyntax node)
