@@ -70,7 +70,19 @@ namespace BelraVex.ObmeRix.Standalone
             openMenuItem = new ToolStripMenuItem("&Open...", null, openMenuItem_Click, Keys.Control | Keys.O);
             recentFilesMenuItem = new ToolStripMenuItem("Recent &Files");
             var exitMenuItem = new ToolStripMenuItem("E&xit", null, (sender, e) => Close());
-            fileMenu = new ToolStripMenuItem("&File", null, openMenuItem, recentFilesMenuItem, new ToolStripSeparator(), exitMenuItem);
+            // The active editor tab's save, find/replace, go-to and zoom (EditorPage, Editor).
+            var saveMenuItem = new ToolStripMenuItem("&Save", null, (sender, e) => WithActiveEditor(page => page.Save()), Keys.Control | Keys.S);
+            var saveAsMenuItem = new ToolStripMenuItem("Save &As...", null, (sender, e) => WithActiveEditor(page => page.SaveAs()));
+            fileMenu = new ToolStripMenuItem("&File", null, openMenuItem, recentFilesMenuItem, new ToolStripSeparator(),
+                saveMenuItem, saveAsMenuItem, new ToolStripSeparator(), exitMenuItem);
+            var editMenu = new ToolStripMenuItem("&Edit", null,
+                new ToolStripMenuItem("&Find...", null, (sender, e) => WithActiveEditor(page => page.Editor.FindReplace.Value.ShowFind()), Keys.Control | Keys.F),
+                new ToolStripMenuItem("&Replace...", null, (sender, e) => WithActiveEditor(page => page.Editor.FindReplace.Value.ShowReplace()), Keys.Control | Keys.H),
+                new ToolStripMenuItem("&Go To Line...", null, (sender, e) => WithActiveEditor(page => page.Editor.GoTo.Value.ShowGoToDialog()), Keys.Control | Keys.G),
+                new ToolStripSeparator(),
+                new ToolStripMenuItem("Zoom &In", null, (sender, e) => WithActiveEditor(page => page.zoomIn()), Keys.Control | Keys.Add),
+                new ToolStripMenuItem("Zoom &Out", null, (sender, e) => WithActiveEditor(page => page.zoomOut()), Keys.Control | Keys.Subtract),
+                new ToolStripMenuItem("Reset &Zoom", null, (sender, e) => WithActiveEditor(page => page.zoomReset()), Keys.Control | Keys.D0));
 
             toolStripMenuItemNavigatePrevious = new ToolStripMenuItem("Navigate &Backward", null, toolStripMenuItemNavigatePrevious_Click,
                 Keys.Control | Keys.OemMinus) { ShortcutKeyDisplayString = "Ctrl+-", Enabled = false };
@@ -86,10 +98,12 @@ namespace BelraVex.ObmeRix.Standalone
             // Compiler monitoring: the client shows its dialog (start monitoring, or analyze a dump).
             var toolsMenu = new ToolStripMenuItem("&Tools", null,
                 new ToolStripMenuItem("&Analyze Your Files (C and C++)...", null,
-                    (sender, e) => StandaloneTool.instance.MonitoringClient.InitializeMonitoring(Font)));
+                    (sender, e) => StandaloneTool.instance.MonitoringClient.InitializeMonitoring(Font)),
+                new ToolStripSeparator(),
+                new ToolStripMenuItem("&Options...", null, (sender, e) => StandaloneTool.instance.OpenEVBENOROptionsWindow()));
 
             menuStrip = new MenuStrip();
-            menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, viewMenu, toolsMenu });
+            menuStrip.Items.AddRange(new ToolStripItem[] { fileMenu, editMenu, viewMenu, toolsMenu });
             MainMenuStrip = menuStrip;
 
             statusFile = new ToolStripStatusLabel("Ready") { Spring = true, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
@@ -104,6 +118,7 @@ namespace BelraVex.ObmeRix.Standalone
                 { statusFile, StripProgressLeftFiller, StripStatusLabel, StripProgressBar, statusCancel, statusZoom });
 
             dockPanel = new DockPanel { Dock = DockStyle.Fill, Theme = new VS2015LightTheme() };
+            dockPanel.ActiveDocumentChanged += (sender, e) => UpdateZoomStatus();
 
             // The docking panel is added first so that the menu and status strips keep their edges.
             Controls.Add(dockPanel);
@@ -157,7 +172,28 @@ namespace BelraVex.ObmeRix.Standalone
 
         public void addTab(DockContent page)
         {
+            var editorPage = page as EditorPage;
+            if (editorPage != null)
+                editorPage.Editor.ZoomChanged += (sender, e) => UpdateZoomStatus();
             page.Show(dockPanel, DockState.Document);
+        }
+
+        void WithActiveEditor(Action<EditorPage> action)
+        {
+            var page = ActiveDocument as EditorPage;
+            if (page != null)
+                action(page);
+        }
+
+        /// <summary>
+        /// The zoom of the active editor tab (points added to its font); hidden for other tabs.
+        /// </summary>
+        void UpdateZoomStatus()
+        {
+            var page = ActiveDocument as EditorPage;
+            statusZoom.Visible = page != null;
+            if (page != null)
+                statusZoom.Text = "Zoom " + (page.Editor.Zoom > 0 ? "+" : "") + page.Editor.Zoom;
         }
 
         void openMenuItem_Click(object sender, EventArgs e)

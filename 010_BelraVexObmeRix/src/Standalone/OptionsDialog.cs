@@ -1,13 +1,18 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Standalone
 {
 	/// <summary>
-	/// The viewer's options: the option pages it opens (Don't Check Files, Registration) in a list, the
-	/// chosen page's own control beside it. OK writes the settings (Settings.xml); Cancel or closing
-	/// reloads them, dropping what was changed, as the pages do when Visual Studio closes them.
+	/// The viewer's options over SettingsManager's settings: the pages StandaloneTool opens (Don't
+	/// Check Files, Registration) in a list, the chosen one beside it. OK takes the pages' values into
+	/// the settings and writes them (Settings.xml); Cancel leaves the settings as they were.
+	/// The plug-in's option pages are Visual Studio dialog pages, which need its shell (WPF, ole32),
+	/// so the viewer has its own pages over the same settings, with the same rules.
 	/// </summary>
 	public class OptionsDialog : Form
 	{
@@ -16,11 +21,14 @@ namespace BelraVex.ObmeRix.Standalone
 		/// </summary>
 		public static OptionsDialog instance;
 
-		readonly OptionsPageDontCheckFiles dontCheckFilesPage = new OptionsPageDontCheckFiles();
-		readonly OptionsPageRegistration registrationPage = new OptionsPageRegistration();
 		readonly ListBox pagesList = new ListBox { Dock = DockStyle.Left, Width = 170, IntegralHeight = false };
-		readonly Panel pageHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(6) };
-		bool applied;
+		readonly Panel pageHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(8) };
+		readonly Panel dontCheckFilesPage = new Panel { Dock = DockStyle.Fill, Text = "Don't Check Files" };
+		readonly Panel registrationPage = new Panel { Dock = DockStyle.Fill, Text = "Registration" };
+		readonly TextBox fileMasks = new TextBox { Name = "fileMasks", Multiline = true, ScrollBars = ScrollBars.Vertical, Width = 500, Height = 150, Top = 22 };
+		readonly TextBox pathMasks = new TextBox { Name = "pathMasks", Multiline = true, ScrollBars = ScrollBars.Vertical, Width = 500, Height = 150, Top = 200 };
+		readonly TextBox userName = new TextBox { Name = "userName", Width = 380, Left = 100, Top = 4 };
+		readonly TextBox licenseKey = new TextBox { Name = "licenseKey", Width = 380, Left = 100, Top = 32 };
 
 		public OptionsDialog()
 		{
@@ -29,7 +37,14 @@ namespace BelraVex.ObmeRix.Standalone
 			StartPosition = FormStartPosition.CenterParent;
 			ShowInTaskbar = false;
 			MinimizeBox = false;
-			ClientSize = new Size(720, 480);
+			ClientSize = new Size(720, 440);
+
+			dontCheckFilesPage.Controls.AddRange(new Control[] {
+				new Label { Text = "File name masks (one a line), e.g. *_generated.cpp:", AutoSize = true, Top = 4 }, fileMasks,
+				new Label { Text = "Path masks (one a line), e.g. *\\thirdparty\\*:", AutoSize = true, Top = 182 }, pathMasks });
+			registrationPage.Controls.AddRange(new Control[] {
+				new Label { Text = "Name:", AutoSize = true, Top = 7 }, userName,
+				new Label { Text = "License key:", AutoSize = true, Top = 35 }, licenseKey });
 
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 36 };
 			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
@@ -40,18 +55,15 @@ namespace BelraVex.ObmeRix.Standalone
 			AcceptButton = ok;
 			CancelButton = cancel;
 
+			pagesList.DisplayMember = "Text";
 			pagesList.Items.Add(dontCheckFilesPage);
 			pagesList.Items.Add(registrationPage);
 			pagesList.SelectedIndexChanged += (sender, e) => ShowSelectedPage();
+			pagesList.SelectedIndex = 0;
 
 			Controls.Add(pageHost);
 			Controls.Add(pagesList);
 			Controls.Add(buttons);
-		}
-
-		public OptionsPage SelectedPage
-		{
-			get { return pagesList.SelectedItem as OptionsPage; }
 		}
 
 		public void ShowDontCheckFilesPage()
@@ -64,45 +76,54 @@ namespace BelraVex.ObmeRix.Standalone
 			pagesList.SelectedItem = registrationPage;
 		}
 
-		protected override void OnShown(EventArgs e)
-		{
-			base.OnShown(e);
-			applied = false;
-			if (pagesList.SelectedIndex < 0)
-				pagesList.SelectedIndex = 0;
-			ShowSelectedPage();
-		}
-
 		void ShowSelectedPage()
 		{
-			if (!Visible || SelectedPage == null)
-				return;
 			pageHost.Controls.Clear();
-			var filler = SelectedPage.Filler;
-			filler.Dock = DockStyle.Fill;
-			pageHost.Controls.Add(filler);
+			var page = pagesList.SelectedItem as Control;
+			if (page != null)
+				pageHost.Controls.Add(page);
+		}
+
+		/// <summary>
+		/// Each time the dialog opens, the pages show the settings as they are.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			var settings = SettingsManager.Instance.Settings;
+			fileMasks.Lines = settings.FileMasks ?? new string[0];
+			pathMasks.Lines = settings.PathMasks ?? new string[0];
+			userName.Text = settings.UserName;
+			licenseKey.Text = settings.SerialNumber;
 		}
 
 		void ok_Click(object sender, EventArgs e)
 		{
 			try
 			{
+				var settings = SettingsManager.Instance.Settings;
+				// As the plug-in's page keeps them: only the file-name part of a file mask, and no
+				// empty masks; a mask that names only folders is dropped with a notice.
+				var masks = fileMasks.Lines.Where(mask => !string.IsNullOrWhiteSpace(mask)).Select(mask => mask.Trim()).ToList();
+				var fileNames = masks.Select(Path.GetFileName).Where(name => !string.IsNullOrEmpty(name)).ToArray();
+				if (fileNames.Length < masks.Count)
+					Utility.InformationMessage(Resources.FileMasksContainsDirs);
+				settings.FileMasks = fileNames;
+				settings.PathMasks = pathMasks.Lines.Where(mask => !string.IsNullOrWhiteSpace(mask)).Select(mask => mask.Trim()).ToArray();
+				settings.UserName = userName.Text.ExtendedTrim();
+				settings.SerialNumber = licenseKey.Text.ExtendedTrim();
+
 				SettingsManager.Instance.Save("");
-				applied = true;
 				DialogResult = DialogResult.OK;
+			}
+			catch (ArgumentException)
+			{
+				Utility.ErrorMessage(Resources.IncorrectPathChars, EnvironmentUtils.GetAppName());
 			}
 			catch (Exception ex)
 			{
-				Utility.ErrorMessage(ex.Message, CommonTypes.EnvironmentUtils.GetAppName());
+				Utility.ErrorMessage(ex.Message, EnvironmentUtils.GetAppName());
 			}
-		}
-
-		protected override void OnFormClosed(FormClosedEventArgs e)
-		{
-			base.OnFormClosed(e);
-			pageHost.Controls.Clear();
-			if (!applied)
-				SettingsManager.Instance.Load("");
 		}
 	}
 }

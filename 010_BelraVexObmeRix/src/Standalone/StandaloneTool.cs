@@ -861,26 +861,27 @@ namespace BelraVex.ObmeRix.Standalone
         }
 
         /// <summary>
-        /// No solution is open in the standalone viewer, so the source tree root is never its directory.
+        /// The rules-config switches of the project group, read as the package reads them; the viewer
+        /// opens no project group, so none is found and each is off.
         /// </summary>
         public bool IsUseSolutionDirAsSourceTreeRoot()
         {
-            return false;
+            return PVSRulesConfigUtils.GetUseSolutionDirAsSourceTreeRoot(GetProjectGroupFilename());
         }
 
         public bool GetIsDisableSuppressFileSorting()
         {
-            return false;
+            return PVSRulesConfigUtils.GetDisableSuppressFileSorting(GetProjectGroupFilename());
         }
 
         public bool GetEnableFalseAlarmsWithHash()
         {
-            return false;
+            return PVSRulesConfigUtils.GetEnableFalseAlarmsWithHash(GetProjectGroupFilename());
         }
 
         public bool HasUseEvbenorStudioInstalledVersion()
         {
-            return false;
+            return PVSRulesConfigUtils.GetUsePvsStudioInstalledVersion(GetProjectGroupFilename()) != null;
         }
 
         /// <summary>
@@ -893,14 +894,20 @@ namespace BelraVex.ObmeRix.Standalone
 
         public void SetError(ErrorInfo ei) { }
 
+        /// <summary>
+        /// A message marked as a false alarm is hidden already; suppressing it as well is not wanted.
+        /// </summary>
         public bool IsFalseAlarmSuppressUndesirable(ErrorInfo ei)
         {
-            return ei.FalseAlarmMark;
+            return ei != null && ei.FalseAlarmMark;
         }
 
+        /// <summary>
+        /// The message stands in a suppress file the viewer has loaded.
+        /// </summary>
         public bool IsSuppressed(ErrorInfo ei)
         {
-            return ei.IsRetired;
+            return ProcessingEngine.RetiredMessageBase.GetSuppressFilesForMessageFromInterProjectCache(ei).Any();
         }
     }
 }

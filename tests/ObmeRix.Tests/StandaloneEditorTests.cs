@@ -1,0 +1,188 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Action = System.Action;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.Standalone;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The Standalone's editor and options, through the main window as the program runs them: a file
+    /// opened at a warning's line, the found place of a search result, the navigation history and the
+    /// zoom of the Edit menu, and the options dialog writing Settings.xml.
+    /// </summary>
+    public class StandaloneEditorTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "saeditor" + Guid.NewGuid().ToString("N"));
+
+        public StandaloneEditorTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        /// <summary>Runs the main window on a UI thread, does the steps once it is shown, then closes it.</summary>
+        static void WithMainWindow(Action<FormMain> steps)
+        {
+            Exception error = null;
+            var ui = new Thread(() =>
+            {
+                try
+                {
+                    var form = new FormMain(null);
+                    form.Shown += (sender, e) => form.BeginInvoke(new Action(() =>
+                    {
+                        try
+                        {
+                            steps(form);
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                        }
+                        form.Close();
+                    }));
+                    System.Windows.Forms.Application.Run(form);
+                }
+                catch (Exception ex)
+                {
+                    error = error ?? ex;
+                }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            if (!ui.Join(TimeSpan.FromMinutes(1)))
+                throw new TimeoutException("the main window did not finish the steps");
+            if (error != null)
+                throw new Exception("On the UI thread: " + error, error);
+        }
+
+        static ToolStripMenuItem MenuItem(FormMain form, string menu, string item)
+        {
+            var top = form.MainMenuStrip.Items.Cast<ToolStripItem>().OfType<ToolStripMenuItem>().Single(i => i.Text == menu);
+            return top.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == item);
+        }
+
+        string WriteSource()
+        {
+            string source = Path.Combine(_dir, "main.cpp");
+            File.WriteAllText(source, "int main()\n{\n\tint counter = 0;\n\treturn counter;\n}\n");
+            return source;
+        }
+
+        /// <summary>
+        /// A warning's file opens in an editor tab at its line, holding the file's text; it goes to the
+        /// recent files and the navigation history.
+        /// </summary>
+        [Fact]
+        public void EditorOpensTheFileAtTheLine()
+        {
+            string source = WriteSource();
+            WithMainWindow(form =>
+            {
+                Assert.True(StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 3, 1));
+
+                var page = Assert.IsType<EditorPage>(form.ActiveDocument);
+                Assert.Equal(source, page.Filename);
+                Assert.Equal(File.ReadAllText(source), page.Editor.Text);
+                Assert.Equal(3, page.Editor.CurrentLine);
+                Assert.Equal("\treturn counter;", StandaloneTool.instance.GetCurrentLineText(page.Editor));
+                Assert.False(page.Modified);
+                Assert.Equal(Path.GetFullPath(source), form.RecentFilesMenu.RootMenuItem.First().Filename);
+                Assert.Equal(Tuple.Create(source, 3), form.NavigationHistory.GetCurrent());
+            });
+        }
+
+        /// <summary>
+        /// A search result selects the symbol found on its line; navigating backward goes to the line
+        /// opened before; the Edit menu's zoom changes the editor's and the status bar's zoom.
+        /// </summary>
+        [Fact]
+        public void SearchResultNavigationAndZoomMoveTheEditor()
+        {
+            string source = WriteSource();
+            WithMainWindow(form =>
+            {
+                StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 0, 0);
+                var page = (EditorPage)form.ActiveDocument;
+                // As the editor's find references shows it once a result comes in.
+                var results = new ResultsListboxWindow("Results: 'counter'");
+                results.Results.Add(new FindResult(source, "return counter;", 3, 8, 15, "counter"));
+                results.Show(page.DockPanel);
+                results.SelectedIndex = 0;
+                results.ShowSelected();
+
+                Assert.Equal("counter", page.Editor.SelectedText);
+                Assert.Equal(3, page.Editor.CurrentLine);
+
+                form.toolStripMenuItemNavigatePrevious.PerformClick();
+                Assert.Equal(0, page.Editor.CurrentLine);
+
+                MenuItem(form, "&Edit", "Zoom &In").PerformClick();
+                MenuItem(form, "&Edit", "Zoom &In").PerformClick();
+                Assert.Equal(2, page.Editor.Zoom);
+                Assert.Equal("Zoom +2", form.statusZoom.Text);
+                MenuItem(form, "&Edit", "Reset &Zoom").PerformClick();
+                Assert.Equal(0, page.Editor.Zoom);
+            });
+        }
+
+        /// <summary>
+        /// A line number past the end of the file (a warning on a line since deleted) opens the file at
+        /// its last line instead of failing.
+        /// </summary>
+        [Fact]
+        public void LinePastTheEndOpensAtTheLastLine()
+        {
+            string source = WriteSource();
+            WithMainWindow(form =>
+            {
+                Assert.True(StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 40, 0));
+                var page = (EditorPage)form.ActiveDocument;
+                Assert.Equal(page.Editor.Lines.Count - 1, page.Editor.CurrentLine);
+            });
+        }
+
+        /// <summary>
+        /// The options dialog's OK writes the changed setting to Settings.xml; the settings read back
+        /// from it hold the change.
+        /// </summary>
+        [Fact]
+        public void OptionsDialogSavesASettingThatIsReadBack()
+        {
+            string[] before = SettingsManager.Instance.Settings.FileMasks;
+            try
+            {
+                WithMainWindow(form =>
+                {
+                    var dialog = OptionsDialog.instance;
+                    dialog.Shown += (sender, e) => dialog.BeginInvoke(new Action(() =>
+                    {
+                        dialog.Controls.Find("fileMasks", true).Single().Text = "generated_*.cpp\r\nsrc/";
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    }));
+                    StandaloneTool.instance.OpenDontCheckFilesPage();
+                    Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                });
+
+                SettingsManager.Instance.Settings.FileMasks = new string[0];
+                SettingsManager.Instance.Load("");
+                Assert.Equal(new[] { "generated_*.cpp" }, SettingsManager.Instance.Settings.FileMasks);
+            }
+            finally
+            {
+                SettingsManager.Instance.Settings.FileMasks = before;
+                SettingsManager.Instance.Save("");
+            }
+        }
+    }
+}
