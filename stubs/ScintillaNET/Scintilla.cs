@@ -468,7 +468,10 @@ namespace ScintillaNET
 
         void ApplyZoom()
         {
+            // Mono's text box takes a one-line height when its font changes; a multi-line box keeps its size.
+            var size = Size;
             base.Font = new Font(_baseFont.FontFamily, Math.Max(2f, _baseFont.Size + _zoom), _baseFont.Style, _baseFont.Unit);
+            Size = size;
         }
 
         #endregion

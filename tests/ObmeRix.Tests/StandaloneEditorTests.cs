@@ -114,8 +114,14 @@ namespace ObmeRix.Tests
             {
                 StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 0, 0);
                 var page = (EditorPage)form.ActiveDocument;
-                // As the editor's find references shows it once a result comes in.
+                // As the editor's find references shows it once a result comes in. The list raises its
+                // events on the context it is made on; Mono's Windows Forms context sends to the first UI
+                // thread of the process (another test's, gone), so here the list is made on this thread
+                // without one.
+                var context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
                 var results = new ResultsListboxWindow("Results: 'counter'");
+                SynchronizationContext.SetSynchronizationContext(context);
                 results.Results.Add(new FindResult(source, "return counter;", 3, 8, 15, "counter"));
                 results.Show(page.DockPanel);
                 results.SelectedIndex = 0;
