@@ -896,14 +896,20 @@ namespace BelraVex.ObmeRix.Standalone
 
         public void SetError(ErrorInfo ei) { }
 
+        /// <summary>
+        /// A message marked as a false alarm is hidden already; suppressing it as well is not wanted.
+        /// </summary>
         public bool IsFalseAlarmSuppressUndesirable(ErrorInfo ei)
         {
-            return ei.FalseAlarmMark;
+            return ei != null && ei.FalseAlarmMark;
         }
 
+        /// <summary>
+        /// The message stands in a suppress file the viewer has loaded.
+        /// </summary>
         public bool IsSuppressed(ErrorInfo ei)
         {
-            return ei.IsRetired;
+            return ProcessingEngine.RetiredMessageBase.GetSuppressFilesForMessageFromInterProjectCache(ei).Any();
         }
     }
 }
