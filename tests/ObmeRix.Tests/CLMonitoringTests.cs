@@ -11,8 +11,16 @@ using Xunit;
 
 namespace ObmeRix.Tests
 {
-    public class CLMonitoringTests
+    public class CLMonitoringTests : IDisposable
     {
+        private readonly List<string> _projectDirs = new List<string>();
+
+        public void Dispose()
+        {
+            foreach (string dir in _projectDirs)
+                Directory.Delete(dir, true);
+        }
+
         private class Callback : ICLMonitoringContractCallback
         {
             public readonly List<PreprocessedFileInfo> Files = new List<PreprocessedFileInfo>();
@@ -27,10 +35,11 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>A small C project in a fresh (lower-case) temp folder.</summary>
-        private static string MakeCProject()
+        private string MakeCProject()
         {
             string dir = Path.Combine(Path.GetTempPath(), "clmon" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
+            _projectDirs.Add(dir);
             // Enough functions that gcc runs for a while, so the monitor sees it even on a busy machine.
             var filler = new System.Text.StringBuilder();
             for (int i = 0; i < 3000; i++)
@@ -61,6 +70,14 @@ namespace ObmeRix.Tests
             string dir = MakeCProject();
             string dump = Path.Combine(dir, "compilationdump.gz");
             string monitorExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CLMonitor.exe");
+            // Other test runs on this machine may trace at the same time: this one gets a port of
+            // its own, through the monitor's setting.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            string tcpRoot = "net.tcp://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            File.WriteAllText(monitorExe + ".config", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><appSettings>" +
+                "<add key=\"" + PipeCredentials.TcpRootSetting + "\" value=\"" + tcpRoot + "\" /></appSettings></configuration>\n");
             var started = new ManualResetEventSlim();
             var output = new List<string>();
             var monitor = new Process
@@ -83,29 +100,31 @@ namespace ObmeRix.Tests
             try
             {
                 Assert.True(started.Wait(TimeSpan.FromSeconds(60)), "CLMonitor did not start");
-                Thread.Sleep(1000);
+                // Its first pass reads every process already running; the build comes after it.
+                Thread.Sleep(3000);
                 Run("gcc", "-c -DLEVEL=2 main.c -o main.o", dir);
                 Run("gcc", "-c util.c -o util.o", dir);
                 Thread.Sleep(1000);
 
                 var callback = new Callback();
                 var factory = new DuplexChannelFactory<ICLMonitoringContract>(callback, PipeCredentials.CreateBinding(),
-                    new EndpointAddress(PipeCredentials.Address));
+                    new EndpointAddress(tcpRoot + PipeCredentials.PipeName));
                 factory.CreateChannel().StopMonitoring(dump);
                 Assert.True(callback.Done.Wait(TimeSpan.FromSeconds(120)), "no result came back");
                 factory.Close();
                 Assert.True(monitor.WaitForExit(30000));
 
                 lock (output) Assert.Contains(output, line => line.StartsWith("Compiler invocations detected: "));
-                var main = callback.Files.Single(f => Path.GetFileName(f.SourceFileName) == "main.c");
-                Assert.Single(callback.Files, f => Path.GetFileName(f.SourceFileName) == "util.c");
+                // Compilers that run elsewhere on the machine meanwhile are seen too.
+                var main = callback.Files.Single(f => f.SourceFileName == Path.Combine(dir, "main.c"));
+                Assert.Single(callback.Files, f => f.SourceFileName == Path.Combine(dir, "util.c"));
                 Assert.Equal(dir, main.WorkingDir);
                 Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
                 Assert.Equal(CLMonitoringPreprocessor.GCC, main.preprocessor);
 
                 // The dump holds each call as it was seen (a call may be seen twice), and only gcc's.
-                var invocations = ClMonitoring.ReadCompilationDump(dump);
-                Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c -DLEVEL=2 main.c -o main.o") && i.CurrentDirectory == dir);
+                var invocations = ClMonitoring.ReadCompilationDump(dump).Where(i => i.CurrentDirectory == dir).ToList();
+                Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c -DLEVEL=2 main.c -o main.o"));
                 Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c util.c -o util.o"));
                 Assert.All(invocations, i => Assert.Equal(CLMonitoringPreprocessor.GCC, i.Preprocessor));
                 Assert.All(invocations, i => Assert.Matches("gcc -c ", i.CommandLine));

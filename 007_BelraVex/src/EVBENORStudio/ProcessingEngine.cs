@@ -26,8 +26,6 @@ using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
 using EvbenorReportsLibrary.AnalyzerReport;
-using EvbenorReportsLibrary.AnalyzerReport.Errors;
-using EvbenorReportsLibrary.Infrastructure;
 using Utils = BelraVex.ObmeRix.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
 
@@ -838,7 +836,7 @@ namespace BelraVex.ObmeRix
 				threadServiceSession.Start();
 
 				var disableSynchroniezeSuppressFilesFromEvbenorConfigOrFromSettingsXml =
-					EVBENORRulesConfigUtils.GetDisableSynchronizeSuppressFiles(PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings);
+					PVSRulesConfigUtils.GetDisableSynchronizeSuppressFiles(PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings);
 
 				Action messagesProcessingAction = () =>
 				{
@@ -1719,13 +1717,13 @@ namespace BelraVex.ObmeRix
 					condition = 
 						(DynamicErrorListControl.Instance.Plog.RenewMessageIsPresent &&
 						SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Valid) ||
-						DynamicErrorListControl.Instance.Plog.StartingEvbenorCSharpAnalyzerSubprocessMessageIsPresent;
+						DynamicErrorListControl.Instance.Plog.StartingPvsCSharpAnalyzerSubprocessMessageIsPresent;
 					break;
 				case 2:
 					condition =
 						(DynamicErrorListControl.Instance.Plog.RenewMessageIsPresent &&
 						SettingsManager.Instance.LicenseInfo.RegistrationState == LicenseInfo.RegistrationStates.Valid) &&
-						DynamicErrorListControl.Instance.Plog.StartingEvbenorCSharpAnalyzerSubprocessMessageIsPresent;
+						DynamicErrorListControl.Instance.Plog.StartingPvsCSharpAnalyzerSubprocessMessageIsPresent;
 					break;
 				default:
 					condition = false;
