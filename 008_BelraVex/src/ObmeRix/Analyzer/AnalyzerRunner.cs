@@ -3,6 +3,7 @@ using Microsoft.Build.Evaluation;
 using Microsoft.Build.Exceptions;
 using BelraVex.ObmeRix.Cpp.Helpers;
 using Newtonsoft.Json;
+using CommandLine;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
@@ -108,7 +109,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
                 else if (NETCoreEvaluationEnvironment.IsUnsupportedSDKEvaluationException(ex, out var sdkVersion))
                 {
-                    EVBENORLogger.LogError(string.Format(BelraVex.ObmeRix.Analyzer.AnalyzerResources.DontSupportNETSDK,
+                    EVBENORLogger.LogError(string.Format(AnalyzerResources.DontSupportNETSDK,
                         sdkVersion, 10u));
                 }
                 else
@@ -800,7 +801,7 @@ namespace BelraVex.ObmeRix.Analyzer
             if (exitCode != AnalysisRunState.Success)
             {
                 EVBENORLogger.LogError(AnalyzerResources.ErrorMessageParserIncremental,
-                    exitCode.GetAttributes<DescriptionAttribute, AnalysisRunState>().First().Description.TrimEnd(';') + ".");
+                    ReflectionUtils.GetAttributes<DescriptionAttribute, AnalysisRunState>(exitCode).First().Description.TrimEnd(';') + ".");
                 runState |= exitCode;
                 if (!modifiedFiles.Any())
                     return runState;
@@ -1374,7 +1375,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                 // An invalid license is never saved. If values follow the user-name argument, they
                 // are reported as the likely cause.
-                if (licenseType == LicenseInfoExtensions.LicenseTypes.None)
+                if (licenseType == LicenseInfoExtensions.LicenseTypes.UnknownLicenseType)
                 {
                     runState = CredentialsRunState.IncorrectLicenseInfo;
 
@@ -2192,13 +2193,13 @@ namespace BelraVex.ObmeRix.Analyzer
                 }
                 else
                 {
-                    var format = LogRenderType.JsonReport;
+                    var format = LogRenderType.JSON;
                     // The default report path is the target's directory and base name plus the
                     // JSON render type's extension. Example: with the target "src/App.sln", the
                     // report becomes "src/App" plus that extension.
                     analyzerArguments.PlogPath = Path.Combine(Path.GetDirectoryName(analyzerArguments.FilePath) ?? string.Empty,
                         Path.GetFileNameWithoutExtension(analyzerArguments.FilePath)
-                        + format.GetAttributes<DescriptionAttribute, LogRenderType>().First().Description);
+                        + ReflectionUtils.GetAttributes<DescriptionAttribute, LogRenderType>(format).First().Description);
                 }
             }
 
