@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using BelraVex.ObmeRix.CommonTypes;
 using static BelraVex.ObmeRix.CommonTypes.EnvironmentUtils;
 
 namespace BelraVex.ObmeRix
