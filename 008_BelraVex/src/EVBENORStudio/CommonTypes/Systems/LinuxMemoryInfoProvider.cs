@@ -4,8 +4,8 @@ namespace BelraVex.ObmeRix.CommonTypes.Systems
     {
         public ulong GetPhysicalRAM()
         {
-            long pages = LinuxNativeMethods.sysconf(_SC.PHYS_PAGES);
-            long pageSize = LinuxNativeMethods.sysconf(_SC.PAGE_SIZE);
+            long pages = LinuxNativeMethods.sysconf(LinuxNativeMethods._SC_PHYS_PAGES);
+            long pageSize = LinuxNativeMethods.sysconf(LinuxNativeMethods._SC_PAGESIZE);
 
             // sysconf returns -1 on error, so zero or negative values count as failure.
             if (pages <= 0L || pageSize <= 0L)
@@ -39,7 +39,7 @@ namespace BelraVex.ObmeRix.CommonTypes.Systems
 
         public ulong GetPeakRAMConsumption()
         {
-            if (LinuxNativeMethods.getrusage(RUsageWho.RUSAGE_SELF, out var usage) != 0)
+            if (LinuxNativeMethods.getrusage(LinuxNativeMethods.RUSAGE_SELF, out var usage) != 0)
             {
                 return 0UL;
             }
