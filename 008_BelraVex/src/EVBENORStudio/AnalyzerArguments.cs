@@ -14,7 +14,7 @@ namespace BelraVex.ObmeRix
 	/// Arguments of the main analysis mode; every option is optional, so checking which
 	/// combinations make sense happens elsewhere.
 	/// </summary>
-	sealed class AnalyzerArguments : CommandLineArguments<AnalysisRunState>
+	public sealed class AnalyzerArguments : CommandLineArguments<AnalysisRunState>
 	{
 		/// <summary>
 		/// The numeric values are explicit; NoSuppression is 0, so it is also the default enum

@@ -839,7 +839,7 @@ namespace BelraVex.ObmeRix.Analyzer
             }
 
             // The second flag tells the reporter whether a dependency cache is in use.
-            var progressReporter = new ProgressReporter(options.DisplayProgress, dependencyCacheMode == Analyzer.Core.DependencyCacheMode.NotUseCache, writeToStdout);
+            var progressReporter = new ProgressReporter(options.DisplayProgress, dependencyCacheMode == DependencyCacheMode.NotUseCache, writeToStdout);
             progressReporter.UnitExecuted += (sender, eventArgs) =>
             {
                 // Solution-level errors are drained into each unit's batch. That way they are
@@ -917,7 +917,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     // in that case the analyzer receives the filters directly.
                     var localSourceFilesFilters = sourceFilesFilters.Copy();
 
-                    if (dependencyCacheMode == Analyzer.Core.DependencyCacheMode.NotUseCache)
+                    if (dependencyCacheMode == DependencyCacheMode.NotUseCache)
                     {
                         ApplySourceFileFilters(localSourceFilesFilters, cppProjects);
                     }
@@ -1121,7 +1121,7 @@ namespace BelraVex.ObmeRix.Analyzer
 					EVBENORLogger.LogError(string.Format(AnalyzerResources.WarningMessageCouldNotMakeHash, ((DependencyCache)sender).ProjectFileName, Environment.NewLine + e.Message));
 				};
 
-                if (dependencyCacheMode == Core.DependencyCacheMode.AnanlyzeChangedFiles || dependencyCacheMode == Core.DependencyCacheMode.AnalyzeSourceFiles)
+                if (dependencyCacheMode == DependencyCacheMode.AnanlyzeChangedFiles || dependencyCacheMode == DependencyCacheMode.AnalyzeSourceFiles)
                 {
                     foreach (var project in projectBoxesWithTasks)
                     {
