@@ -8,7 +8,7 @@ namespace BelraVex.ObmeRix
     /// A loaded C# project: its Roslyn project, its MSBuild evaluation (null when the project was
     /// not evaluated through MSBuild), its target framework and the source files still to analyze.
     /// </summary>
-    public class DotNetProjectBox : IProjectBox
+    public class DotNetProjectBox : IProjectBoxWithTasks
     {
         private readonly List<IAnalysisTask> _tasks = new List<IAnalysisTask>();
 
