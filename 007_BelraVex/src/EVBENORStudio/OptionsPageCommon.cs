@@ -145,7 +145,7 @@ namespace BelraVex.ObmeRix
 
         protected override void OnApply(PageApplyEventArgs e)
         {
-            SettingsManager.Instance.Save(filterProject: "");
+            SettingsManager.Instance.Save();
         }
     }
 }
