@@ -1,4 +1,5 @@
-using BelraVex.ObmeRix.Analyzer.Core.PVSRulesConfig;
+using BelraVex.ObmeRix.Analyzer;
+using static BelraVex.ObmeRix.Analyzer.Core.PVSRulesConfig;
 
 /// <summary>
 /// Captures result of any parsing on the config string.

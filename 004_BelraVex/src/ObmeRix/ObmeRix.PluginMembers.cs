@@ -7,24 +7,23 @@ namespace BelraVex.ObmeRix
 	/// <summary>
 	/// The IObmeRixPlugin members the report window, ProcessingEngine and the report model call and
 	/// the package did not hold: the solution's rules-config switches, read from the solution's
-	/// configuration files, and the suppress-file questions about one message.
+	/// configuration files through PVSRulesConfigUtils, and the suppress-file questions about one message.
 	/// </summary>
 	public sealed partial class ObmeRix
 	{
 		public bool IsUseSolutionDirAsSourceTreeRoot()
 		{
-			// The solution's rules config (PVSRulesConfigUtils) is not in the build yet: no switch is set.
-			return false;
+			return PVSRulesConfigUtils.GetUseSolutionDirAsSourceTreeRoot(GetProjectGroupFilename());
 		}
 
 		public bool GetIsDisableSuppressFileSorting()
 		{
-			return false;
+			return PVSRulesConfigUtils.GetDisableSuppressFileSorting(GetProjectGroupFilename());
 		}
 
 		public bool GetEnableFalseAlarmsWithHash()
 		{
-			return false;
+			return PVSRulesConfigUtils.GetEnableFalseAlarmsWithHash(GetProjectGroupFilename());
 		}
 
 		/// <summary>
@@ -32,7 +31,7 @@ namespace BelraVex.ObmeRix
 		/// </summary>
 		public bool HasUseEvbenorStudioInstalledVersion()
 		{
-			return false;
+			return PVSRulesConfigUtils.GetUsePvsStudioInstalledVersion(GetProjectGroupFilename()) != null;
 		}
 
 		/// <summary>

@@ -835,10 +835,8 @@ namespace BelraVex.ObmeRix
 				threadServiceSession.Name = "EVBENOR-Studio Analyzer Service Thread";
 				threadServiceSession.Start();
 
-				// The solution's rules config (PVSRulesConfigUtils.GetDisableSynchronizeSuppressFiles) is not
-				// in the build yet: the application setting alone decides.
 				var disableSynchroniezeSuppressFilesFromEvbenorConfigOrFromSettingsXml =
-					SettingsManager.Instance.Settings.DisableSynchronizeSuppressFiles;
+					PVSRulesConfigUtils.GetDisableSynchronizeSuppressFiles(PluginInstance.GetProjectGroupFilename(), SettingsManager.Instance.Settings);
 
 				Action messagesProcessingAction = () =>
 				{

@@ -178,13 +178,16 @@ namespace BelraVex.ObmeRix
         {
             // Nothing is applied when no plugin instance or project group file exists, or before
             // settings have been loaded.
-            // The solution's rules config (PVSRulesConfigUtils.ChangeSettings) is not in the build
-            // yet: no setting is ignored, so nothing is switched.
+            string projectGroupFilename = ProcessingEngine.PluginInstance?.GetProjectGroupFilename();
+            if (!string.IsNullOrEmpty(projectGroupFilename) && Settings != null)
+            {
+                PVSRulesConfigUtils.ChangeSettings(projectGroupFilename, ref Settings, ref SettingsSwitcher);
+            }
         }
 
         public void RestoreIgnoredSettings()
         {
-            // Nothing was switched (see LoadIgnoredSettings; PVSRulesConfigUtils.RestoreSettings).
+            PVSRulesConfigUtils.RestoreSettings(ref Settings, ref SettingsSwitcher);
         }
 
         /// <summary>

@@ -600,7 +600,7 @@ namespace BelraVex.ObmeRix.Analyzer
 				// An unsupported language yields an item that carries the error message and a null
 				// path.
 				if (!supportedLanguages.Contains(analyzerLanguage)) {
-					string errorMessage = string.Format (PVSStudio.Resources.UnsupportedUserAnnotationLanguage,
+					string errorMessage = string.Format (Resources.UnsupportedUserAnnotationLanguage,
 						string.Join(", ", supportedLanguages.Select(supportedLanguage=>$"'{supportedLanguage}'")),
 						analyzerLanguage, rawInfo.FilePath, rawInfo.LineNumber);
 
@@ -625,7 +625,7 @@ namespace BelraVex.ObmeRix.Analyzer
 							new UserAnnotationsItem (
 								pathToAnnotations,
 								_context.ConfigType,
-								string.Format (PVSStudio.Resources.InvalidPathToUserAnnotationFile, pathToAnnotations));
+								string.Format (Resources.InvalidPathToUserAnnotationFile, pathToAnnotations));
 					} else {
 						annotationsItem = new UserAnnotationsItem (pathToAnnotations, _context.ConfigType);
 					}
@@ -633,7 +633,7 @@ namespace BelraVex.ObmeRix.Analyzer
 					annotationsItem = new UserAnnotationsItem (
 						pathToAnnotations,
 						_context.ConfigType,
-						string.Format (PVSStudio.Resources.ErrorReceivingPathUserAnnotations,
+						string.Format (Resources.ErrorReceivingPathUserAnnotations,
 							pathToAnnotations,
 							exc.Message));
 				}
@@ -731,12 +731,12 @@ namespace BelraVex.ObmeRix.Analyzer
 				// Accepted only when the config type is NotDefined. Every other type logs an error
 				// and yields nothing.
 				if (_context.ConfigType != PVSRulesConfig.PVSConfigType.NotDefined) {
-					PVSLogger.LogUniqueError($"Property {IncludeAliasItem.ItemName} can be defined in project level .pvsconfig only. See {rawInfo.FilePath}:{rawInfo.LineNumber}.");
+					EVBENORLogger.LogUniqueError($"Property {IncludeAliasItem.ItemName} can be defined in project level .pvsconfig only. See {rawInfo.FilePath}:{rawInfo.LineNumber}.");
 					yield break;
 				}
 				var match = Regex.Match(rawInfo.Line, "^//V_INCLUDE_ALIAS\\s+source:\\s*\"(?<source>[^\"]*)\"\\s*,\\s*include-original:\\s*\"(?<includeOriginal>[^\"]*)\"\\s*,\\s*include-alias:\\s*\"(?<includeAlias>[^\"]*)\".*$");
 				if (!match.Success) {
-					PVSLogger.LogUniqueError($"Wrong syntax for {IncludeAliasItem.ItemName} property in '{rawInfo.Line}' at {rawInfo.FilePath}:{rawInfo.LineNumber}.");
+					EVBENORLogger.LogUniqueError($"Wrong syntax for {IncludeAliasItem.ItemName} property in '{rawInfo.Line}' at {rawInfo.FilePath}:{rawInfo.LineNumber}.");
 					yield break;
 				}
 				string source = match.Groups ["source"].Value;
@@ -747,7 +747,7 @@ namespace BelraVex.ObmeRix.Analyzer
 			}
 
 			// Reached only when no branch above matched. The line produces no item.
-			PVSLogger.LogUniqueError($"Encountered unrecognized flag at {rawInfo.FilePath}:{rawInfo.LineNumber}. It was ignored.");
+			EVBENORLogger.LogUniqueError($"Encountered unrecognized flag at {rawInfo.FilePath}:{rawInfo.LineNumber}. It was ignored.");
 		}
 
 		/// <summary>
@@ -773,7 +773,7 @@ namespace BelraVex.ObmeRix.Analyzer
 		static void LogConfigTypeDoesntSupportItem(PVSRulesConfig.PVSConfigType configType, string itemName, string filePath)
 		{
 			var typeName = PVSRulesConfig.GetConfigTypeName(configType);
-			PVSLogger.LogUniqueError(
+			EVBENORLogger.LogUniqueError(
 				string.Format(
 					BelraVex.ObmeRix.Resources.PvsConfigItemIsNotSupported, itemName, typeName, filePath));
 		}

@@ -12,6 +12,6 @@ namespace BelraVex.ObmeRix.Analyzer
         internal UInt32 Priority { get; set; }
         internal bool IsIgnoreGlobalConfig { get; set; }
 
-        internal EVBENORRulesConfig.EVBENORConfigType ConfigType { get; set; }
+        internal PVSRulesConfig.PVSConfigType ConfigType { get; set; }
     }
 }

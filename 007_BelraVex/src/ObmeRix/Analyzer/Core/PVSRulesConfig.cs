@@ -4,9 +4,9 @@ using System.Linq;
 using System.IO;
 using System.Collections;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
+using AnalyzerLanguage = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerLanguage;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
-using BelraVex.ObmeRix.Preprocessing;
 
 namespace BelraVex.ObmeRix.Analyzer.Core
 {
@@ -48,7 +48,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             ProjectLevel,
             SolutionLevel,
             PassedViaCommandLine,
-            Global
+            Global,
+            NotDefined
         }
 
         private static Dictionary<PVSConfigType, string> _configTypeNames = new Dictionary<PVSConfigType, string>
@@ -57,6 +58,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             [PVSConfigType.SolutionLevel] = "solution-level",
             [PVSConfigType.PassedViaCommandLine] = "explicitly passed",
             [PVSConfigType.Global] = "global",
+            [PVSConfigType.NotDefined] = "not defined",
         };
 
         public static string overridingPvsConfigDefaultName => "overridingPvsConfig.pvsconfig";
@@ -76,6 +78,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                 .Cast<AnalyzerType>()
                 .Select(at => Tuple.Create(ReflectionUtils.GetAttributes<PVSConfigGroupAttribute, AnalyzerType>(at).SingleOrDefault()?.GroupName, at))
                 .Where(pair => !string.IsNullOrEmpty(pair.Item1))
+                .Distinct() // a value with two names is listed twice
                 .ToDictionary(pair => pair.Item1, pair => pair.Item2);
         /// <summary>
         /// Group names joined with '|' to form an alternation, e.g. "A|B".
@@ -105,8 +108,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                 {
                     // Only the language derived from the rule code is used here; the returned
                     // analyzer type is ignored.
-                    CommonTypes.AnalyzerTypeUtils.GetAnalyzerType(ruleActivationState.RuleCode, out AnalyzerLanguage valFromRuleCode);
-                    if (language != valFromRuleCode)
+                    CommonTypes.AnalyzerTypeUtils.GetAnalyzerType(ruleActivationState.RuleCode, out CommonTypes.AnalyzerLanguage valFromRuleCode);
+                    if (language != (AnalyzerLanguage)valFromRuleCode)
                     {
                         continue;
                     }
@@ -138,11 +141,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             // result stays false whenever no state relates to the rule, and the method then
             // returns false.
             result = false;
-            AnalyzerType analyzerType = CommonTypes.AnalyzerTypeUtils.GetAnalyzerType(ruleCode, out AnalyzerLanguage ruleLanguage);
+            AnalyzerType analyzerType = CommonTypes.AnalyzerTypeUtils.GetAnalyzerType(ruleCode, out CommonTypes.AnalyzerLanguage ruleLanguage);
 
             foreach (var activationState in GetActivationStates())
             {
-                if(activationState.IsRelatedToRule(ruleCode, analyzerType, ruleLanguage, level, message))
+                if(activationState.IsRelatedToRule(ruleCode, analyzerType, (AnalyzerLanguage)ruleLanguage, level, message))
                 {
                     result = activationState.IsActive;
                     return true;
@@ -645,7 +648,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                 catch (Exception ex)
                 {
 
-                    PVSLogger.LogError(Resources.ErrorParseFileFilter + Environment.NewLine + ex.Message, filePath);
+                    EVBENORLogger.LogError(Resources.ErrorParseFileFilter + Environment.NewLine + ex.Message, filePath);
                 }
 
                 // The path is recorded even when parsing threw, so a failing file still appears in
@@ -820,7 +823,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         private static IEnumerable<string> GetPvsConfigsFromSolutionItems(IList<string> solutionItems)
         {
             return solutionItems
-                .Where(pathToFile => Path.GetExtension(pathToFile) == Resources.ExtensionPVSStudioСonfig);
+                .Where(pathToFile => Path.GetExtension(pathToFile) == Resources.ExtensionObmeRixСonfig);
         }
 
         internal class PVSRulesConfigAggregator
@@ -863,7 +866,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
             internal PVSRulesConfigAggregator AddSolutionPVSRulesConfigs(string pathSolutionFile)
             {
-                var paths = Utils.GetSolutionDirectories(pathSolutionFile);
+                var paths = BelraVex.ObmeRix.Utils.GetSolutionDirectories(pathSolutionFile);
 
                 return AddNewRulesConfig(PVSRulesConfig.GetRulesConfig(GetPvsConfigsFromSolutionItems(paths), PVSConfigType.SolutionLevel, null));
             }

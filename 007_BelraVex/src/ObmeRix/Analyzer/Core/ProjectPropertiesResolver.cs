@@ -54,7 +54,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 			// LogUniqueError is used so that the same missing placeholders in the same file are
 			// not reported repeatedly.
 			if (badPlaceholders.Any())
-				PVSLogger.LogUniqueError($"No values ​​were found for the placeholders {string.Join(", ", badPlaceholders)} in the '{processingResult.RawInfo.FilePath}' file.");
+				EVBENORLogger.LogUniqueError($"No values ​​were found for the placeholders {string.Join(", ", badPlaceholders)} in the '{processingResult.RawInfo.FilePath}' file.");
 			return resolvedItemValue;
 		}
 		#endregion

@@ -1,5 +1,3 @@
-using BelraVex.ObmeRix.ExternalFormatHelpers;
-
 namespace BelraVex.ObmeRix.Analyzer.Core
 {
     public class UserAnnotationsItem : ConfigItemBase

@@ -50,6 +50,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		/// value.
 		/// </summary>
 		public const uint PriorityMaxValue = uint.MaxValue;
+		protected const string SwitchLineStart = "//";
 		public string RuleCode { get; protected set; } = string.Empty;
 		RawInfo IProcessingResult.RawInfo { get; set; }
 		public uint Priority { get; set; } = PriorityMaxValue;

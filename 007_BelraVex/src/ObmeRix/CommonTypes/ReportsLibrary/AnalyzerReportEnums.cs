@@ -8,14 +8,14 @@ namespace EvbenorReportsLibrary.AnalyzerReport.Enums
     {
         Transient = -1,
         Unknown = 0,
-        Viva64 = 1,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("64")] Viva64 = 1,
         VivaMP = 2,
-        General = 4,
-        Optimization = 5,
-        CustomerSpecific = 6,
-        MISRA = 7,
-        AUTOSAR = 8,
-        OWASP = 9,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("GA")] General = 4,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("OP")] Optimization = 5,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("CS")] CustomerSpecific = 6,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("MISRA")] MISRA = 7,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("AUTOSAR")] AUTOSAR = 8,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("OWASP")] OWASP = 9,
 
         Predefined = 10,
         Custom = 11,
@@ -40,12 +40,12 @@ namespace EvbenorReportsLibrary.AnalyzerReport.Enums
         ApplicationLogic = 33,
         ObmeRix = 34,
 
-        // The C++ analysis groups of the rules configuration.
-        Ga = General,
-        OP = Optimization,
-        X64 = Viva64,
-        Cs = CustomerSpecific,
-        Misra = MISRA,
+        // The C++ analysis groups of the rules configuration (//-V::GA), named on both names of a value.
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("GA")] Ga = General,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("OP")] OP = Optimization,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("64")] X64 = Viva64,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("CS")] Cs = CustomerSpecific,
+        [BelraVex.ObmeRix.CommonTypes.PVSConfigGroup("MISRA")] Misra = MISRA,
     }
 
     /// <summary>
