@@ -7,10 +7,16 @@ using Xunit;
 
 namespace ObmeRix.Tests
 {
+    // The parser reports lines it ignores through EVBENORLogger, whose extra writers the analyzer's
+    // logging tests add and remove: not run beside them.
+    [CollectionDefinition("RulesConfig", DisableParallelization = true)]
+    public class RulesConfigCollection { }
+
     /// <summary>
     /// The solution's rules config: a .evbenorconfig file the .sln lists among its solution items, read
     /// through PVSRulesConfigUtils as the plug-in and ProcessingEngine read it.
     /// </summary>
+    [Collection("RulesConfig")]
     public class RulesConfigTests
     {
         private static string MakeSolution(params string[] configLines)
