@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes;
 using LoggingSystem;
 using Xunit;
 
@@ -38,6 +40,28 @@ namespace ObmeRix.Tests
             Assert.Contains("suppression", usage);
             Assert.DoesNotContain("--pipe", usage);
             Assert.DoesNotContain("Internal use only", usage);
+        }
+
+        [Fact]
+        public void LicenceCheckRefusesARunWithoutALicence()
+        {
+            // As AnalyzerRunner checks it: the licence of the loaded settings, reloaded, then checked.
+            var license = new LicenseInfo();
+            license.Reload(new ApplicationSettings(), null, null, false);
+
+            var output = new StringWriter();
+            var console = Console.Error;
+            Console.SetError(output);
+            try
+            {
+                Assert.False(LicenseUtils.CheckLicense(license, false, out bool isGrayZone, false));
+                Assert.False(isGrayZone);
+            }
+            finally
+            {
+                Console.SetError(console);
+            }
+            Assert.Contains(Resources.LicenseInfoNotFound, output.ToString());
         }
 
         [Fact]
