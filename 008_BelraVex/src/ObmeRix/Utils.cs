@@ -11,6 +11,40 @@ namespace BelraVex.ObmeRix
     internal static class Utils
     {
         /// <summary>
+        /// Caps the requested thread count for licences other than Enterprise at
+        /// LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount, and says so in message (empty when
+        /// the count stays as it is).
+        /// </summary>
+        internal static int AdjustMaxThreadCountForLicenseType(int requestedThreadCount,
+            LicenseInfoExtensions.LicenseTypes licenseType, out string message)
+        {
+            message = string.Empty;
+            if (licenseType != LicenseInfoExtensions.LicenseTypes.EnterpriseLicense &&
+                requestedThreadCount > LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount)
+            {
+                message = string.Format(Resources.MaxThreadsNonEnterprise, 16, LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount);
+                return LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount;
+            }
+            return requestedThreadCount;
+        }
+
+        /// <summary>
+        /// Says so in message when the thread count is above the count recommended for this
+        /// machine (EnvironmentUtilsSpecific.RecommendedThreadCount).
+        /// </summary>
+        internal static bool TryGetMessageThreadCountMoreThanRecomended(int threadCount, out string message)
+        {
+            message = string.Empty;
+            if (threadCount <= CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.RecommendedThreadCount)
+            {
+                return false;
+            }
+
+            message = string.Format(Resources.RecommendThreadCount, CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.RecommendedThreadCount, threadCount);
+            return true;
+        }
+
+        /// <summary>
         /// Builds MSBuild global properties; blank or whitespace arguments are left out rather than
         /// added as empty values.
         /// </summary>

@@ -1,5 +1,3 @@
-using PlogConverter;
-using EVBENORProject.Common.VS;
 using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.UI;
@@ -15,7 +13,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using WeifenLuo.WinFormsUI.Docking;
-using ObmeRix_Cmd;
 
 namespace BelraVex.ObmeRix.Standalone
 {
@@ -288,7 +285,7 @@ namespace BelraVex.ObmeRix.Standalone
 
 		public string GetKeyBindingsForCommand(ObmeRixGLobalCommands Command)
 		{
-			if (Command == ObmeRixGLobalCommands.Navigate_Next)
+			if (Command == ObmeRixGLobalCommands.AnalyzerOutputNavigateToNext)
 				return ParentMDIForm.toolStripMenuItemNavigateNext.ShortcutKeyDisplayString;
 			else if (Command == ObmeRixGLobalCommands.AnalyzerOutputNavigateToPrevious)
 				return ParentMDIForm.toolStripMenuItemNavigatePrevious.ShortcutKeyDisplayString;
@@ -667,7 +664,7 @@ namespace BelraVex.ObmeRix.Standalone
 			var editor = page.Editor;
 			var nativeString = GetCurrentLineText(editor);
 
-			var replacementString = DynamicErrorListControl.Instance.ProcessLineForFalseAlarmMark(nativeString, ei, enableMark);
+			var replacementString = DynamicErrorListControl.ProcessLineForFalseAlarmMark(nativeString, ei, enableMark);
 
 			var line = editor.Lines[editor.CurrentLine];
 			// Selection runs from just before the line end back to the line start, so the last
@@ -852,6 +849,58 @@ namespace BelraVex.ObmeRix.Standalone
 
         public void InitializeErrorListWindow()
         {
+        }
+
+        /// <summary>
+        /// The standalone viewer has no IDE colour theme, so the report window keeps its own colours.
+        /// </summary>
+        public System.Collections.Hashtable GetControlColors(out bool result)
+        {
+            result = false;
+            return null;
+        }
+
+        /// <summary>
+        /// No solution is open in the standalone viewer, so the source tree root is never its directory.
+        /// </summary>
+        public bool IsUseSolutionDirAsSourceTreeRoot()
+        {
+            return false;
+        }
+
+        public bool GetIsDisableSuppressFileSorting()
+        {
+            return false;
+        }
+
+        public bool GetEnableFalseAlarmsWithHash()
+        {
+            return false;
+        }
+
+        public bool HasUseEvbenorStudioInstalledVersion()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Every project of a report opened here shares the one suppress file the viewer was given.
+        /// </summary>
+        public IEnumerable<string> GetAllSuppressPaths(string projectName)
+        {
+            return GetSuppressFilePathsForProject(projectName);
+        }
+
+        public void SetError(ErrorInfo ei) { }
+
+        public bool IsFalseAlarmSuppressUndesirable(ErrorInfo ei)
+        {
+            return ei.FalseAlarmMark;
+        }
+
+        public bool IsSuppressed(ErrorInfo ei)
+        {
+            return ei.IsRetired;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 						// (checked or not) and its file is a solution-level suppress file. Every
 						// other case removes retired messages per associated project.
 						if (commands.Count() == 1 && solutionSuppressPaths.Any(solutionSuppressPath => string.Equals(solutionSuppressPath, suppressPath.SuppressFileLocation, EnvironmentUtils.OSDependentPathComparisonOption))) {
-							_plogController.MoveAllRetiredRows(returnRowsStatus: false, updateUI: true);
+							_plogController.MoveAllRetiredRows(useSuppressedTable: false, resetSuppressedMessages: true);
 							dialog.PerformProgress(1);
 							// Progress has already been advanced for this item, so skip the shared
 							// PerformProgress below.
@@ -243,23 +243,23 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 				return;
 			}
 			switch (DepthLevel) {
-				case IncrementalDepthLevels.NoAnalysis:
+				case IncrementalDepthLevels.Preserve_Current_Levels:
 					// NoAnalysis, and any unknown value, leaves the buttons as they are and skips
 					// the refresh.
 					return;
-				case IncrementalDepthLevels.Level1:
+				case IncrementalDepthLevels.Show_Level1_Only:
 					toolstrip_L1Warnings.Checked = true;
 					toolstrip_L2Warnings.Checked = false;
 					toolstrip_L3Warnings.Checked = false;
 					ToolStrip_Errors.Checked = false;
 					break;
-				case IncrementalDepthLevels.Level2:
+				case IncrementalDepthLevels.Show_Level1_and_Level2:
 					toolstrip_L1Warnings.Checked = true;
 					toolstrip_L2Warnings.Checked = true;
 					toolstrip_L3Warnings.Checked = false;
 					ToolStrip_Errors.Checked = false;
 					break;
-				case IncrementalDepthLevels.Level3:
+				case IncrementalDepthLevels.Show_All_Levels:
 					toolstrip_L1Warnings.Checked = true;
 					toolstrip_L2Warnings.Checked = true;
 					toolstrip_L3Warnings.Checked = true;
@@ -489,7 +489,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 				ProcessingEngine.PluginInstance.GetProjectGroupFilename(),
 				SettingsManager.Instance.Settings,
 				ProcessingEngine.PluginInstance.IsUseSolutionDirAsSourceTreeRoot(),
-				showInformationalMessage: false);
+				isExplicitlySetSourceTreeRoot: false);
 			bool hasSourceTreeRootForRelativeConsideration = !string.IsNullOrEmpty(relativePathsRoot);
 
 			for (int i = 0; i < SettingsManager.Instance.Settings.PathMasks.Length; i++) {
