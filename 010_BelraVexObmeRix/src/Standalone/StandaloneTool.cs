@@ -42,7 +42,10 @@ namespace BelraVex.ObmeRix.Standalone
         private string _suppressFilePath = string.Empty;
         private string _evbenorConfigPath = string.Empty;
 
-		public CLMonitoringUIClient MonitoringClient = new CLMonitoringUIClient();
+		// Made on first use: the client holds its WPF dialogs, and a runtime without WPF (Mono) cannot
+		// load it, so making it with the tool would stop the viewer from starting.
+		private CLMonitoringUIClient _monitoringClient;
+		public CLMonitoringUIClient MonitoringClient => _monitoringClient ?? (_monitoringClient = new CLMonitoringUIClient());
 
         public Dictionary<string, DockContent> OpenedTabs
         {
@@ -664,7 +667,7 @@ namespace BelraVex.ObmeRix.Standalone
 			var editor = page.Editor;
 			var nativeString = GetCurrentLineText(editor);
 
-			var replacementString = DynamicErrorListControl.Instance.ProcessLineForFalseAlarmMark(nativeString, ei, enableMark);
+			var replacementString = DynamicErrorListControl.ProcessLineForFalseAlarmMark(nativeString, ei, enableMark);
 
 			var line = editor.Lines[editor.CurrentLine];
 			// Selection runs from just before the line end back to the line start, so the last
@@ -861,27 +864,27 @@ namespace BelraVex.ObmeRix.Standalone
         }
 
         /// <summary>
-        /// The rules-config switches of the project group, read as the package reads them; the viewer
-        /// opens no project group, so none is found and each is off.
+        /// The rules-config switches of a project group's configuration: the viewer opens no project
+        /// group, so each is off.
         /// </summary>
         public bool IsUseSolutionDirAsSourceTreeRoot()
         {
-            return PVSRulesConfigUtils.GetUseSolutionDirAsSourceTreeRoot(GetProjectGroupFilename());
+            return false;
         }
 
         public bool GetIsDisableSuppressFileSorting()
         {
-            return PVSRulesConfigUtils.GetDisableSuppressFileSorting(GetProjectGroupFilename());
+            return false;
         }
 
         public bool GetEnableFalseAlarmsWithHash()
         {
-            return PVSRulesConfigUtils.GetEnableFalseAlarmsWithHash(GetProjectGroupFilename());
+            return false;
         }
 
         public bool HasUseEvbenorStudioInstalledVersion()
         {
-            return PVSRulesConfigUtils.GetUsePvsStudioInstalledVersion(GetProjectGroupFilename()) != null;
+            return false;
         }
 
         /// <summary>
