@@ -864,8 +864,7 @@ namespace BelraVex.ObmeRix.Standalone
         }
 
         /// <summary>
-        /// The rules-config switches of a project group's configuration: the viewer opens no project
-        /// group, so each is off.
+        /// No solution is open in the standalone viewer, so the source tree root is never its directory.
         /// </summary>
         public bool IsUseSolutionDirAsSourceTreeRoot()
         {
