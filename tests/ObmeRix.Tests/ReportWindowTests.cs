@@ -166,7 +166,7 @@ namespace ObmeRix.Tests
                     {
                         form = new FormMain(plog);
                         ProcessingEngine.Instance.RunFromCommandLine = true;
-                        DynamicErrorListControl.Instance.LogLoaded += (sender, e) => form.BeginInvoke(new Action(() =>
+                        DynamicErrorListControl.Instance.LogLoaded += (sender, e) => form.BeginInvoke(new System.Action(() =>
                         {
                             try
                             {

@@ -19,7 +19,15 @@ namespace BelraVex.ObmeRix
     [Guid(GuidList.guidPageDontCheckFiles)]
     public class OptionsPageDontCheckFiles : WPFHostOptionsPage
     {
-        private DontCheckFilesControl _wpfControl;
+        // The WPF control is held in a class of its own, so that the page's fields name no WPF type:
+        // Mono, which has no WPF, then loads the page and its settings.
+        private sealed class WpfControlHolder { internal DontCheckFilesControl Control; }
+        private WpfControlHolder _wpfControlHolder;
+        private DontCheckFilesControl _wpfControl
+        {
+            get => _wpfControlHolder?.Control;
+            set => (_wpfControlHolder ?? (_wpfControlHolder = new WpfControlHolder())).Control = value;
+        }
 
         protected override System.Windows.Controls.ContentControl WPFControl
         {

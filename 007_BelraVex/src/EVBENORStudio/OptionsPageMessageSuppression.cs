@@ -17,7 +17,15 @@ namespace BelraVex.ObmeRix
     [Guid("3ef67034-f4b4-4cd5-ac1e-20ae4df4523d")]
     public class OptionsPageMessageSuppression : WPFHostOptionsPage
     {
-        private KeywordMessageFilteringControl _wpfControl;
+        // The WPF control is held in a class of its own, so that the page's fields name no WPF type:
+        // Mono, which has no WPF, then loads the page and its settings.
+        private sealed class WpfControlHolder { internal KeywordMessageFilteringControl Control; }
+        private WpfControlHolder _wpfControlHolder;
+        private KeywordMessageFilteringControl _wpfControl
+        {
+            get => _wpfControlHolder?.Control;
+            set => (_wpfControlHolder ?? (_wpfControlHolder = new WpfControlHolder())).Control = value;
+        }
 
         protected override System.Windows.Controls.ContentControl WPFControl
         {

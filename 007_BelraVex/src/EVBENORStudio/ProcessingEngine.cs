@@ -79,7 +79,15 @@ namespace BelraVex.ObmeRix
 		ManualResetEvent initEvent, initEvent_PrDlg;
 		private ExecutionDlg _progressDialog;
 		private ProjectsProgress _projectProgressDialog;
-		private Window _vsWnd;
+		// The WPF window is held in a class of its own, so that the engine's own fields name no WPF
+		// type: Mono, which has no WPF, then loads the engine (the Standalone viewer runs it).
+		private sealed class VsWindowHolder { internal Window Window; }
+		private VsWindowHolder _vsWndHolder;
+		private Window _vsWnd
+		{
+			get => _vsWndHolder?.Window;
+			set => (_vsWndHolder ?? (_vsWndHolder = new VsWindowHolder())).Window = value;
+		}
 
 		private static volatile bool _EVBENORWindowIsVisible = false;
 		public static volatile bool HasNewMessages = false;

@@ -16,7 +16,15 @@ namespace BelraVex.ObmeRix
     {
         private readonly object _locker = new object();
 
-        private ElementHost _wpfHost = null;
+        // The WPF host is held in a class of its own, so that the page's fields name no WPF type:
+        // Mono, which has no WPF, then loads the page and its settings.
+        private sealed class WpfHostHolder { internal ElementHost Host; }
+        private WpfHostHolder _wpfHostHolder;
+        private ElementHost _wpfHost
+        {
+            get => _wpfHostHolder?.Host;
+            set => (_wpfHostHolder ?? (_wpfHostHolder = new WpfHostHolder())).Host = value;
+        }
 
         protected abstract ContentControl WPFControl { get; }
 

@@ -104,8 +104,20 @@ namespace BelraVex.ObmeRix
         public static bool IsProcessOpen(string name)
         {
             foreach (Process clsProcess in Process.GetProcesses())
-                if (clsProcess.ProcessName.Contains(name) && GetProcessOwner(clsProcess.Id).ToLower().Contains(Environment.UserName.ToLower()))
+            {
+                string processName;
+                try
+                {
+                    processName = clsProcess.ProcessName;
+                }
+                catch (InvalidOperationException)
+                {
+                    // The process exited after the list was taken.
+                    continue;
+                }
+                if (processName.Contains(name) && GetProcessOwner(clsProcess.Id).ToLower().Contains(Environment.UserName.ToLower()))
                     return true;
+            }
             return false;
         }
 

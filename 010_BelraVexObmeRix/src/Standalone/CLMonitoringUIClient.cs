@@ -17,7 +17,16 @@ namespace BelraVex.ObmeRix.Standalone
 	{
 		public volatile MonitoringStatus CurrentStatus;
 		Process MonitoringServer;
-		UI.MonitoringWidgetWPFDialog widget;
+		// The WPF windows are held in a class of their own, so that the client's fields name no WPF
+		// type: Mono, which has no WPF, then loads the client (StandaloneTool creates one).
+		sealed class WpfWindows { internal UI.MonitoringWidgetWPFDialog Widget; internal UI.ClMonitoringWPFDialog MainDialog; }
+		WpfWindows _wpfWindowsCreated;
+		WpfWindows _wpfWindows => _wpfWindowsCreated ?? (_wpfWindowsCreated = new WpfWindows());
+		UI.MonitoringWidgetWPFDialog widget
+		{
+			get => _wpfWindowsCreated?.Widget;
+			set => _wpfWindows.Widget = value;
+		}
 
 		private volatile List<PreprocessedFileInfo> PreprocessingList;
 
@@ -27,7 +36,11 @@ namespace BelraVex.ObmeRix.Standalone
 
 		public System.Drawing.Font font;
 
-		public UI.ClMonitoringWPFDialog MainDialog;
+		public UI.ClMonitoringWPFDialog MainDialog
+		{
+			get => _wpfWindowsCreated?.MainDialog;
+			set => _wpfWindows.MainDialog = value;
+		}
 
 		public void InitializeMonitoring(System.Drawing.Font font)
 		{

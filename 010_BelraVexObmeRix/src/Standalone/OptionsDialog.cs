@@ -16,8 +16,8 @@ namespace BelraVex.ObmeRix.Standalone
 		/// </summary>
 		public static OptionsDialog instance;
 
-		readonly OptionsPageDontCheckFiles dontCheckFilesPage = new OptionsPageDontCheckFiles();
-		readonly OptionsPageRegistration registrationPage = new OptionsPageRegistration();
+		readonly OptionsPage dontCheckFilesPage = CreatePage(NewDontCheckFilesPage);
+		readonly OptionsPage registrationPage = CreatePage(NewRegistrationPage);
 		readonly ListBox pagesList = new ListBox { Dock = DockStyle.Left, Width = 170, IntegralHeight = false };
 		readonly Panel pageHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(6) };
 		bool applied;
@@ -40,14 +40,39 @@ namespace BelraVex.ObmeRix.Standalone
 			AcceptButton = ok;
 			CancelButton = cancel;
 
-			pagesList.Items.Add(dontCheckFilesPage);
-			pagesList.Items.Add(registrationPage);
+			if (dontCheckFilesPage != null)
+				pagesList.Items.Add(dontCheckFilesPage);
+			if (registrationPage != null)
+				pagesList.Items.Add(registrationPage);
 			pagesList.SelectedIndexChanged += (sender, e) => ShowSelectedPage();
 
 			Controls.Add(pageHost);
 			Controls.Add(pagesList);
 			Controls.Add(buttons);
 		}
+
+		/// <summary>
+		/// The option pages are Visual Studio dialog pages (the Don't Check Files page also shows a WPF
+		/// control): where there is neither (Mono) a page does not load or construct, and the dialog
+		/// goes without it.
+		/// </summary>
+		static OptionsPage CreatePage(Func<OptionsPage> create)
+		{
+			try
+			{
+				return create();
+			}
+			catch (Exception ex) when (ex is TypeLoadException || ex is DllNotFoundException)
+			{
+				return null;
+			}
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		static OptionsPage NewDontCheckFilesPage() => new OptionsPageDontCheckFiles();
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		static OptionsPage NewRegistrationPage() => new OptionsPageRegistration();
 
 		public OptionsPage SelectedPage
 		{
