@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Core.Walkers;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using BelraVex.ObmeRix.CommonTypes;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.Text;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The C# analysis behind the licence check: a source is compiled in a Roslyn workspace and its
+    /// tree walked by the rules walker, as CSharpAnalysisUnit joins them once the licence is checked.
+    /// </summary>
+    public class DataFlowTests
+    {
+        private static (SemanticModelAdapter Model, AnalyzerOptions Options, AnalysisResults Results) Prepare(string source)
+        {
+            // The caches take only the documents whose file is on disk.
+            var path = Path.Combine(Path.GetTempPath(), "DataFlowSample" + Guid.NewGuid().ToString("N") + ".cs");
+            File.WriteAllText(path, source);
+            var workspace = new AdhocWorkspace();
+            var project = workspace.AddProject("Sample", LanguageNames.CSharp)
+                .WithCompilationOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
+                .WithMetadataReferences(new[]
+                {
+                    MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
+                    MetadataReference.CreateFromFile(typeof(Enumerable).Assembly.Location)
+                });
+            var document = project.AddDocument("Sample.cs", SourceText.From(source), filePath: path);
+            var compilation = document.Project.GetCompilationAsync().Result;
+            var caches = new SemanticModelCachesContainer(compilation, new[] { document }, CancellationToken.None);
+            var model = caches.GetModelForCurrentProject(path);
+            var options = new AnalyzerOptions();
+            var results = new AnalysisResults(new SourceFileInfo("Sample", path, source.Split('\n'), null), options,
+                CancellationToken.None, false, null);
+            return (model, options, results);
+        }
+
+        /// <summary>
+        /// The rules as the unit builds them: the container of the rule types, then the rules made
+        /// from it for the configuration (none here).
+        /// </summary>
+        private static RulesContainer Rules(params Type[] rules) =>
+            new RulesContainer(rules).GetOriginalRulesContainer(new Dictionary<string, Dictionary<string, bool>>());
+
+        private static List<ErrorInfo> Analyze(string source, params Type[] rules)
+        {
+            var (model, options, results) = Prepare(source);
+            using (var walker = new CSharpRulesWalker(model, model.SyntaxTree, options, Rules(rules), results, CancellationToken.None))
+                Assert.True(walker.WalkFullTree());
+            return results.ListErrorInfo;
+        }
+
+        private const string IdenticalOperands = @"
+class C
+{
+    bool M(int a, int b) { return a == a; }
+}";
+
+        private const string DifferentOperands = @"
+class C
+{
+    bool M(int a, int b) { return a == b; }
+}";
+
+        [Fact]
+        public void IdenticalSubExpressionsAreReportedOnlyWhereTheyAre()
+        {
+            Assert.Equal(new[] { "V3001" }, Analyze(IdenticalOperands, typeof(V3001CSharpRule)).Select(error => error.ErrorCode));
+            Assert.Empty(Analyze(DifferentOperands, typeof(V3001CSharpRule)));
+        }
+
+        private const string AlwaysTrueAfterAssignment = @"
+class C
+{
+    int M(int b)
+    {
+        int a = 5;
+        if (a > 3)
+            return b;
+        return 0;
+    }
+}";
+
+        private const string UnknownAfterAssignment = @"
+class C
+{
+    int M(int b)
+    {
+        int a = b;
+        if (a > 3)
+            return b;
+        return 0;
+    }
+}";
+
+        /// <summary>
+        /// The value of `a` comes from the data flow: known to be 5 after its assignment, so the
+        /// condition is always true; taken from a parameter, it is not known.
+        /// </summary>
+        [Fact]
+        public void ConditionKnownFromAnAssignmentIsReported()
+        {
+            Assert.Contains(Analyze(AlwaysTrueAfterAssignment, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
+            Assert.DoesNotContain(Analyze(UnknownAfterAssignment, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
+        }
+
+        private const string UsedBeforeNullCheck = @"
+class C
+{
+    int M(string s)
+    {
+        int n = s.Length;
+        if (s == null)
+            return 0;
+        return n;
+    }
+}";
+
+        private const string CheckedBeforeUse = @"
+class C
+{
+    int M(string s)
+    {
+        if (s == null)
+            return 0;
+        int n = s.Length;
+        return n;
+    }
+}";
+
+        /// <summary>
+        /// `s` is dereferenced and only then checked against null: the check comes too late. With
+        /// the check first, the flow after it knows `s` is not null.
+        /// </summary>
+        [Fact]
+        public void DereferenceBeforeANullCheckIsReported()
+        {
+            Assert.Contains(Analyze(UsedBeforeNullCheck, typeof(V3095CSharpRule)), error => error.ErrorCode == "V3095");
+            Assert.DoesNotContain(Analyze(CheckedBeforeUse, typeof(V3095CSharpRule)), error => error.ErrorCode == "V3095");
+        }
+
+        /// <summary>
+        /// The `//vv:` markers of the project's test walker: each names a variable and the contract
+        /// its value must have at that point of the flow.
+        /// </summary>
+        [Fact]
+        public void VirtualValueMarkersHold()
+        {
+            const string source = @"
+class C
+{
+    int M(int p)
+    {
+        int a = 5;
+        int b = a + 1; //vv:a>ctr:Explicit
+        return b;
+    }
+}";
+            var (model, options, results) = Prepare(source);
+            VirtualValueTestWalker.Asserts.Value.Clear();
+            using (var walker = new VirtualValueTestWalker(model, model.SyntaxTree, options, Rules(), results, CancellationToken.None))
+                walker.WalkFullTree();
+            Assert.Empty(VirtualValueTestWalker.Asserts.Value);
+        }
+    }
+}
