@@ -80,5 +80,23 @@ namespace ObmeRix.Tests
             var settings = new ApplicationSettings { DisableSynchronizeSuppressFiles = true };
             Assert.False(PVSRulesConfigUtils.GetDisableSynchronizeSuppressFiles(sln, settings));
         }
+
+        [Fact]
+        public void SolutionConfigThatIgnoresApplicationSettingsSwapsThemUntilRestored()
+        {
+            string sln = MakeSolution("//V_IGNORE_GLOBAL_SETTINGS ON");
+            var userSettings = new ApplicationSettings { DisableSynchronizeSuppressFiles = true, UserName = "user" };
+            ApplicationSettings settings = userSettings;
+            SettingsSwitcher switcher = null;
+
+            // As SettingsManager.LoadIgnoredSettings/RestoreIgnoredSettings call it.
+            PVSRulesConfigUtils.ChangeSettings(sln, ref settings, ref switcher);
+            Assert.NotSame(userSettings, settings);
+            Assert.False(settings.DisableSynchronizeSuppressFiles);
+            Assert.Equal("user", settings.UserName);
+
+            PVSRulesConfigUtils.RestoreSettings(ref settings, ref switcher);
+            Assert.Same(userSettings, settings);
+        }
     }
 }
