@@ -864,26 +864,27 @@ namespace BelraVex.ObmeRix.Standalone
         }
 
         /// <summary>
-        /// No solution is open in the standalone viewer, so the source tree root is never its directory.
+        /// The rules-config switches of the project group, read as the package reads them; the viewer
+        /// opens no project group, so none is found and each is off.
         /// </summary>
         public bool IsUseSolutionDirAsSourceTreeRoot()
         {
-            return false;
+            return PVSRulesConfigUtils.GetUseSolutionDirAsSourceTreeRoot(GetProjectGroupFilename());
         }
 
         public bool GetIsDisableSuppressFileSorting()
         {
-            return false;
+            return PVSRulesConfigUtils.GetDisableSuppressFileSorting(GetProjectGroupFilename());
         }
 
         public bool GetEnableFalseAlarmsWithHash()
         {
-            return false;
+            return PVSRulesConfigUtils.GetEnableFalseAlarmsWithHash(GetProjectGroupFilename());
         }
 
         public bool HasUseEvbenorStudioInstalledVersion()
         {
-            return false;
+            return PVSRulesConfigUtils.GetUsePvsStudioInstalledVersion(GetProjectGroupFilename()) != null;
         }
 
         /// <summary>
