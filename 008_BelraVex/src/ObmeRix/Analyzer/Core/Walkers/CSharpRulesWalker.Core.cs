@@ -30,7 +30,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
         private static Stack<CSharpRulesWalker> _currentThreadWalkers => _threadWalkers ??= new Stack<CSharpRulesWalker>();
 
         private readonly CancellationTokenSource _timeoutCancellationTokenSource;
-        private readonly Timer _timeoutTimer;
+        private readonly System.Threading.Timer _timeoutTimer;
         private bool _disposed;
 
         public SemanticModelAdapter Model { get; }
@@ -96,7 +96,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
             if (timeout > TimeSpan.Zero)
             {
                 _timeoutCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                _timeoutTimer = new Timer(_ => _timeoutCancellationTokenSource.Cancel(), null, timeout, System.Threading.Timeout.InfiniteTimeSpan);
+                _timeoutTimer = new System.Threading.Timer(_ => _timeoutCancellationTokenSource.Cancel(), null, timeout, System.Threading.Timeout.InfiniteTimeSpan);
                 TimeoutAndGlobalCancellationToken = _timeoutCancellationTokenSource.Token;
             }
             else
