@@ -109,7 +109,7 @@ namespace BelraVex.ObmeRix
             // Only the user's MSBuild properties are passed here, to look for an explicit
             // TargetFramework; per-project configuration and platform are added in
             // UpdateProjectsCache.
-            var globalPropsdictionary = Utils.GetGlobalProperties(string.Empty, string.Empty, string.Empty, string.Empty, msBuildProperties);
+            var globalPropsdictionary = Utils.GetGlobalProperties(string.Empty, string.Empty, string.Empty, string.Empty, msBuildProperties: msBuildProperties);
             ResolveTargetFrameworksInternal(globalPropsdictionary, projectTFsCacheInitilizer, cancellationToken);
         }
 
@@ -203,7 +203,7 @@ namespace BelraVex.ObmeRix
             // with a slash.
             var solutionPath = solutionDir + Path.DirectorySeparatorChar;
 
-            var globalPropsdictionary = Utils.GetGlobalProperties(configuration, platform, solutionPath, string.Empty, msBuildProperties);
+            var globalPropsdictionary = Utils.GetGlobalProperties(configuration, platform, solutionPath, string.Empty, msBuildProperties: msBuildProperties);
 
             UpdateProjectsCache(projPathToTFSMap, projectInSolution.AbsolutePath, globalPropsdictionary, projectCollection);
         }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 
 using Microsoft.CodeAnalysis;
+using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer {
   /// <summary>
