@@ -104,7 +104,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         visitInfo,
                         node,
                         argument,
-                        string.Format(AnalyzerResources.V3025MessageInterproc, ((ulong)i + 1UL).GetOrdinal(), argument.GetNormalizedText(), node.GetTokenName())
+                        string.Format(AnalyzerResources.V3025MessageInterproc, EnvironmentUtils.GetOrdinal((ulong)i + 1UL), argument.GetNormalizedText(), node.GetTokenName())
                     );
                 }
                 return;
@@ -319,7 +319,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 {
                     // The short message names arguments by ordinal position; the verbose one below
                     // uses their source text.
-                    args.Append(((ulong)formatArgumentsList[i].Item1).GetOrdinal() + ", ");
+                    args.Append(EnvironmentUtils.GetOrdinal((ulong)formatArgumentsList[i].Item1) + ", ");
                 }
 
                 res += ' ' + string.Format(AnalyzerResources.V3025FormatArgs, args.ToString().TrimEnd(' ', ','));

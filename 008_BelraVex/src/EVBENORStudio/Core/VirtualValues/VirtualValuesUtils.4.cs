@@ -363,6 +363,22 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         }
 
         /// <summary>
+        /// The values an argument of a call has at that call, with the annotations they carry
+        /// (what the callee and earlier calls recorded on them). The values are evaluated anew on
+        /// each call, so no interprocedural cache is read whether or not it is to be ignored.
+        /// </summary>
+        public static IReadOnlyCollection<IVirtualValue> GetAnnotatedValuesFromArgument(SemanticModelAdapter model,
+            VirtualValuesContainer container, ExpressionSyntax invocation, ExpressionSyntax argument,
+            CancellationToken cancellationToken, bool ignoreInterproceduralCaches = false)
+        {
+            var type = model.GetTypeSymbol(argument);
+            if (type is null || container is null)
+                return Array.Empty<IVirtualValue>();
+
+            return GetVirtualValues(model, container, argument, type, true, cancellationToken);
+        }
+
+        /// <summary>
         /// A type can fall into more than one category; string, for example, is also a reference
         /// type. In that case several values are returned, in the order boolean, integer, string,
         /// reference.

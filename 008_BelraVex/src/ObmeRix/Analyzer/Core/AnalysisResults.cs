@@ -195,6 +195,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         }
 
         /// <summary>
+        /// The node and the site where the annotation on its value was recorded.
+        /// </summary>
+        public static IEnumerable<SourceFilePosition> GetPositionsOfNodes<T>(SyntaxNode node, BelraVex.ObmeRix.Core.VirtualValues.VariableAnnotation<T> annotation)
+            where T : Enum
+        {
+            return GetPositionsOfNodes(node, annotation?.Site);
+        }
+
+        /// <summary>
         /// The file and first line of each node, in the order of the nodes.
         /// </summary>
         public static IEnumerable<SourceFilePosition> GetPositionsOfNodes(IEnumerable<SyntaxNode> nodes)

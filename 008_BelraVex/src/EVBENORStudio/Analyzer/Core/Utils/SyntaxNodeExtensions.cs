@@ -366,6 +366,16 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
+        /// <summary>
+        /// The return type of the method the call binds to; null for a void method or a call that
+        /// does not bind.
+        /// </summary>
+        public static ITypeSymbol GetReturnType(this InvocationExpressionSyntax node, SemanticModelAdapter model)
+        {
+            var method = model.GetSymbol(node) as IMethodSymbol;
+            return method is null || method.ReturnsVoid ? null : method.ReturnType;
+        }
+
         public static bool IsSubclassOf(this SyntaxNode node, SemanticModelAdapter model,
             string namespaceName, string className)
         {
