@@ -52,6 +52,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             Project = project;
         }
 
+        /// <summary>
+        /// The files of the project under analysis (its tasks), or this file alone when no project
+        /// is given.
+        /// </summary>
+        public IEnumerable<string> EnumeratePathsOfAnalysedFiles()
+        {
+            return Project?.Tasks.Select(task => task.SourceFilePath) ?? new[] { FilePath };
+        }
+
         #region Warnings of the rules
 
         public void AppendError(IRuleInfo ruleInfo, SyntaxNode node, string message, string verboseMessage = "", uint? level = null, uint? cwe = null, string verboseMessageTemplate = null, IEnumerable<string> sastMetrics = null)

@@ -269,7 +269,7 @@ internal static class TaintRoom
 
                     // new T { ... } with no argument list gives null here. An empty list lets the
                     // argument scan run harmlessly.
-                    AppendInfectorCandidatesFromArgs(creationArgAnnotations, (IEnumerable<ArgumentSyntax>)args ?? Array.Empty<ArgumentSyntax>(), infectorCandidates);
+                    AppendInfectorCandidatesFromArgs(creationArgAnnotations, (IReadOnlyList<ArgumentSyntax>)args ?? Array.Empty<ArgumentSyntax>(), infectorCandidates);
                 }
             }
         }
@@ -280,8 +280,7 @@ internal static class TaintRoom
         foreach (var infectorCandidate in infectorCandidates)
         {
             // The only place where we need a taint info for external args of methods.
-            var taintInfo = VirtualValuesUtils.GetReferenceVirtualValue(model, container, infectorCandidate,
-                    findExternalTaintInfo: true);
+            var taintInfo = VirtualValuesUtils.GetReferenceVirtualValue(model, container, infectorCandidate);
 
             if (infectionChecker(taintInfo))
             {
