@@ -52,6 +52,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             Project = project;
         }
 
+        /// <summary>
+        /// The files of the project under analysis (its tasks), or this file alone when no project
+        /// is given.
+        /// </summary>
+        public IEnumerable<string> EnumeratePathsOfAnalysedFiles()
+        {
+            return Project?.Tasks.Select(task => task.SourceFilePath) ?? new[] { FilePath };
+        }
+
         #region Warnings of the rules
 
         public void AppendError(IRuleInfo ruleInfo, SyntaxNode node, string message, string verboseMessage = "", uint? level = null, uint? cwe = null, string verboseMessageTemplate = null, IEnumerable<string> sastMetrics = null)
@@ -192,6 +201,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         public static IEnumerable<SourceFilePosition> GetPositionsOfNodes(params SyntaxNode[] nodes)
         {
             return GetPositionsOfNodes((IEnumerable<SyntaxNode>)nodes);
+        }
+
+        /// <summary>
+        /// The node and the site where the annotation on its value was recorded.
+        /// </summary>
+        public static IEnumerable<SourceFilePosition> GetPositionsOfNodes<T>(SyntaxNode node, BelraVex.ObmeRix.Core.VirtualValues.VariableAnnotation<T> annotation)
+            where T : Enum
+        {
+            return GetPositionsOfNodes(node, annotation?.Site);
         }
 
         /// <summary>
