@@ -854,10 +854,14 @@ namespace BelraVex.ObmeRix.Standalone
         /// <summary>
         /// The standalone viewer has no IDE colour theme, so the report window keeps its own colours.
         /// </summary>
+        /// <summary>
+        /// The viewer has no IDE colour theme: an empty table, so the colour manager gives its
+        /// defaults.
+        /// </summary>
         public System.Collections.Hashtable GetControlColors(out bool result)
         {
             result = false;
-            return null;
+            return new System.Collections.Hashtable();
         }
 
         /// <summary>
