@@ -93,7 +93,9 @@ namespace BelraVex.ObmeRix
 			IsRunning = true;
 			IsRunningAndIncremental = IsIncremental;
 			ProjectItemsHaveBeenChanged = false;
-			CoRegisterMessageFilter( this, out oldFilter );
+			// The COM message filter (ole32) is Windows' own; elsewhere there is none to register.
+			if( CommonTypes.EnvironmentUtils.IsWindows )
+				CoRegisterMessageFilter( this, out oldFilter );
 
 			ProcessingEngine.PluginInstance.EnableCommands( !IsRunning );
 		}
@@ -113,7 +115,8 @@ namespace BelraVex.ObmeRix
 				return;
 			}
 			IMessageFilter f;
-			CoRegisterMessageFilter( oldFilter, out f );
+			if( CommonTypes.EnvironmentUtils.IsWindows )
+				CoRegisterMessageFilter( oldFilter, out f );
 			if( DynamicErrorListControl.Instance != null )
 				DynamicErrorListControl.Instance.DumpTestData();
 
