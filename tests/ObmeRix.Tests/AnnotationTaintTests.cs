@@ -21,6 +21,8 @@ namespace ObmeRix.Tests
     /// </summary>
     public class AnnotationTaintTests
     {
+        private static readonly string FrameworkDirectory = Path.GetDirectoryName(typeof(object).Assembly.Location);
+
         private static List<ErrorInfo> Analyze(string source, params Type[] rules)
         {
             // The caches take only the documents whose file is on disk.
@@ -28,7 +30,8 @@ namespace ObmeRix.Tests
             File.WriteAllText(path, source);
             var project = new AdhocWorkspace().AddProject("Sample", LanguageNames.CSharp)
                 .WithCompilationOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
-                .WithMetadataReferences(new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) });
+                .WithMetadataReferences(new[] { "mscorlib.dll", "System.dll", "System.Data.dll", "System.Web.dll" }
+                    .Select(name => MetadataReference.CreateFromFile(Path.Combine(FrameworkDirectory, name))));
             var document = project.AddDocument("Sample.cs", SourceText.From(source), filePath: path);
             var compilation = document.Project.GetCompilationAsync().Result;
             var model = new SemanticModelCachesContainer(compilation, new[] { document }, CancellationToken.None)
@@ -61,6 +64,37 @@ class C
 }";
             Assert.Equal(new[] { "V3025" }, Analyze(missing, typeof(V3025CSharpRule)).Select(error => error.ErrorCode));
             Assert.Empty(Analyze(matching, typeof(V3025CSharpRule)));
+        }
+
+        /// <summary>
+        /// A web form's text box is annotated as a source of user data and the command's text
+        /// as a target of SQL injection: the data reaching the text is reported, once; passed as a
+        /// parameter, it is not.
+        /// </summary>
+        [Fact]
+        public void UserInputReachingTheCommandTextIsReported()
+        {
+            const string concatenated = @"
+class C
+{
+    void M(System.Web.UI.WebControls.TextBox textBox, System.Data.SqlClient.SqlCommand command)
+    {
+        string id = textBox.Text;
+        command.CommandText = ""SELECT * FROM Users WHERE Id = '"" + id + ""'"";
+    }
+}";
+            const string parameterized = @"
+class C
+{
+    void M(System.Web.UI.WebControls.TextBox textBox, System.Data.SqlClient.SqlCommand command)
+    {
+        string id = textBox.Text;
+        command.CommandText = ""SELECT * FROM Users WHERE Id = @id"";
+        command.Parameters.AddWithValue(""@id"", id);
+    }
+}";
+            Assert.Equal(new[] { "V5608" }, Analyze(concatenated, typeof(V5608CSharpRule)).Select(error => error.ErrorCode));
+            Assert.Empty(Analyze(parameterized, typeof(V5608CSharpRule)));
         }
     }
 }

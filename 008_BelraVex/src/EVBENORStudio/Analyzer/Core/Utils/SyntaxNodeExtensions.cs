@@ -311,16 +311,12 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                         x is MethodDeclarationSyntax || x is PropertyDeclarationSyntax || x is EventDeclarationSyntax)
                 .SelectMany(
                     content => {
-                        // dynamic is used because the five declaration types share AttributeLists
-                        // with no common static type that exposes it. Any other type would fail at
-                        // run time, so the Where filter above must stay in step with this.
-                        dynamic dContent = content;
-
+                        // The five declaration types take their AttributeLists from
+                        // MemberDeclarationSyntax, so the Where filter above must stay in step with this.
                         var attrs = new List<AttributeSyntax>();
 
-                        if (dContent.AttributeLists != null)
-                            foreach (var list in dContent.AttributeLists)
-                                attrs.AddRange(list.Attributes);
+                        foreach (var list in ((MemberDeclarationSyntax)content).AttributeLists)
+                            attrs.AddRange(list.Attributes);
 
                         return attrs;
                     });
