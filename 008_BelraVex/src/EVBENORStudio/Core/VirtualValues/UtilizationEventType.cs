@@ -63,5 +63,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         OpenRedirectTarget,
         [TaintAnalysisAnnotation]
         ConfigurationAttackTarget,
+        [TaintAnalysisAnnotation]
+        CookieInjectionTarget,
     }
 }

@@ -41,14 +41,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 		/// value.
 		/// </summary>
 		public static readonly  string errorCode = "V5630";
-		public string ErrorCode { get { return errorCode; } }
-        public uint Level => 1;
+		public override string ErrorCode { get { return errorCode; } }
+        public override uint Level => 1;
         /// <summary>
         /// Weakness identifier 113 is reported for every finding, whatever the infector or
         /// data-flow path.
         /// </summary>
-        public uint CWEId => 113u;
-		public AnalyzerType AnalyzerType => AnalyzerType.SecurityTaint;
+        public override uint CWEId => 113u;
+		public override AnalyzerType AnalyzerType => AnalyzerType.SecurityTaint;
 		/// <summary>
 		/// Security category built from the three numeric parts passed to GetOWASPId (5, 1, 3).
 		/// </summary>

@@ -51,5 +51,6 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		OpenRedirectValidation = 1L << 36,
 		ConfigurationAttackTarget = 1L << 37,
 		ConfigurationAttackValidation = 1L << 38,
+		CookieInjectionTarget = 1L << 39,
 	}
 }

@@ -60,6 +60,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
     internal bool OpenRedirectTaget => AreEqualFlags(PropertyFlags.OpenRedirectTaget);
 
     internal bool ConfigurationAttackTarget => AreEqualFlags(PropertyFlags.ConfigurationAttackTarget);
+    internal bool CookieInjectionTarget => AreEqualFlags(PropertyFlags.CookieInjectionTarget);
 
     public Tuple<long, bool> MinValue { get; }
 

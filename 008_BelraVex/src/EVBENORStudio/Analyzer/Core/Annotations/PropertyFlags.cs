@@ -36,5 +36,6 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		XPathInjectionTarget = 1 << 21,
 		OpenRedirectTaget = 1 << 22,
 		ConfigurationAttackTarget = 1 << 23,
+		CookieInjectionTarget = 1 << 24,
 	}
 }

@@ -67,6 +67,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         internal bool XPathInjectionTarget => AreEqualFlags(ArgFlags.XPathInjectionTarget);
         internal bool OpenRedirectTarget => AreEqualFlags(ArgFlags.OpenRedirectTarget);
         internal bool ConfigurationAttackTarget => AreEqualFlags(ArgFlags.ConfigurationAttackTarget);
+        internal bool CookieInjectionTarget => AreEqualFlags(ArgFlags.CookieInjectionTarget);
 
         /// <summary>
         /// Copies flags, names and group from an existing annotation and only sets the position, so
