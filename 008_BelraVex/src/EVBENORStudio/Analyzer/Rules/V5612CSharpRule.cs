@@ -144,7 +144,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         new[] { invocationArg, valueAtSite.Site },
                         string.Format(AnalyzerResources.V5612MessageInterproceduralProperty, protocols),
                         string.Format(AnalyzerResources.V5612MessageInterproceduralPropertyVerbose, invocationArg.GetNormalizedText(), protocols),
-                        message_verbose: AnalyzerResources.V5612MessageInterproceduralPropertyVerbose);
+                        verboseMessageTemplate: AnalyzerResources.V5612MessageInterproceduralPropertyVerbose);
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         string.Format(AnalyzerResources.V5612MessageInterprocedural, argIndex, protocols),
                         string.Format(AnalyzerResources.V5612MessageInterproceduralVerbose, argIndex,
                             invocationArg.GetNormalizedText(), protocols),
-                        message_verbose: AnalyzerResources.V5612MessageInterproceduralVerbose);
+                        verboseMessageTemplate: AnalyzerResources.V5612MessageInterproceduralVerbose);
                 }
             }
         }
