@@ -6,7 +6,6 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.Resources.Licensing;
 using System;
 using System.IO;
 using System.Linq;

@@ -70,8 +70,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			if (exprType1 != exprType2 ||
 			    exprType1 != exprType3 ||
 			    exprType1 == ExpressionType.Other ||
-			    !(CompareExpressions(model, left, otherOperand, NodesComparrisonOptions.CompareByValueAlways) ||
-			      CompareExpressions(model, right, otherOperand, NodesComparrisonOptions.CompareByValueAlways)))
+			    !(SyntaxNodeUtils.CompareExpressions(model, left, otherOperand, NodesComparrisonOptions.CompareByValueAlways) ||
+			      SyntaxNodeUtils.CompareExpressions(model, right, otherOperand, NodesComparrisonOptions.CompareByValueAlways)))
 			{
 				return;
 			}

@@ -268,7 +268,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			// value) does not count: it is taken out of both the comparer count and the total.
 			if (_targetExprWithComparerAndItemTypes.ContainsKey(node))
 			{
-				var vvValues = VirtualValuesFinder.Create(model, visitInfo, node).GetVirtualValuesContainer(node);
+				var vvValues = VirtualValuesFinder.Create(model, visitInfo.ParentContainer, node, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken).GetVirtualValuesContainer(node);
 				foreach (var arg in arguments)
 				{
 					var argType = model.GetTypeSymbol(arg);

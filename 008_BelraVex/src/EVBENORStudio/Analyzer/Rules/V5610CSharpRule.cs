@@ -3,7 +3,7 @@ using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Core.VirtualValues;
 using BelraVex.ObmeRix.Rules.Base;
 using OWASP = BelraVex.ObmeRix.Analyzer.Rules.Base;
-using static BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.CommonTypes;
 using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis;
@@ -30,7 +30,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// Every path reports the same CWE, so the infector, model and interprocedural context are
         /// ignored; all overloads receive this fixed value as cwe.
         /// </summary>
-        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode proc1RootBlock, SyntaxNode proc2RootBlock, int paramIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
+        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
         {
             return CWEId;
         }

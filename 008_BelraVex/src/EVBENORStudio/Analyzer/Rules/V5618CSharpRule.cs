@@ -44,7 +44,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         protected override uint GetCWEId(
             ExpressionSyntax infector,
             SemanticModelAdapter model,
-            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo = default,
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default,
             ExpressionSyntax previousInfector = null) => CWEId;
 
         protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cwe)
@@ -109,7 +109,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             SemanticModelAdapter model,
             VisitInfoContainer container,
             AnalysisResults results,
-            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo)
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
             // A value whose taint source is a parameter of the method is not reported by this
             // rule. Every other source goes on to the base class checks.

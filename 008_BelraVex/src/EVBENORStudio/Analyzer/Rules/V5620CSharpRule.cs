@@ -39,7 +39,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         protected override uint GetCWEId(
             ExpressionSyntax infector,
             SemanticModelAdapter model,
-            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo = default,
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default,
             ExpressionSyntax previousInfector = null) => CWEId;
 
         protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cwe)

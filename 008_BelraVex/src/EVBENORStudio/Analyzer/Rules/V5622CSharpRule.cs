@@ -83,7 +83,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// <summary>
         /// Every finding of this rule carries the same CWE, whatever the infector or call context.
         /// </summary>
-        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode outer, SyntaxNode inner, int line) interprocInfo = default, ExpressionSyntax previousInfector = null)
+        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
         {
             return CWEId;
         }

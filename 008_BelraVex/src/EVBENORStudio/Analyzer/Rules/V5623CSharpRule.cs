@@ -24,7 +24,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// <summary>
         /// The CWE is fixed for this rule and ignores the infector and interprocedural context.
         /// </summary>
-        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode outer, SyntaxNode inner, int line) interprocInfo = default, ExpressionSyntax previousInfector = null)
+        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
         {
             return CWEId;
         }

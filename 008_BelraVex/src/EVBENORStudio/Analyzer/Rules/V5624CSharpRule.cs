@@ -30,7 +30,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// <summary>
         /// The CWE stays the same for every finding, whatever the infector or call context.
         /// </summary>
-        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode outer, SyntaxNode inner, int line) interprocInfo = default, ExpressionSyntax previousInfector = null)
+        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
         {
             return CWEId;
         }
@@ -129,7 +129,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// <summary>
         /// Taint that starts at a method parameter is handled here before the base checks run.
         /// </summary>
-        protected override bool CheckExceptionsBeforeAppendError(ExpressionSyntax infector, SyntaxNode infectionSource, SemanticModelAdapter model, VisitInfoContainer container, AnalysisResults results, (SyntaxNode outer, SyntaxNode inner, int line) interprocInfo)
+        protected override bool CheckExceptionsBeforeAppendError(ExpressionSyntax infector, SyntaxNode infectionSource, SemanticModelAdapter model, VisitInfoContainer container, AnalysisResults results, (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
             // A parameter source returns true at once and skips the base class checks.
             if (infectionSource.IsKind(SyntaxKind.Parameter))

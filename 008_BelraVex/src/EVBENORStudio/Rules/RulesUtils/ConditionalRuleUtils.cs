@@ -42,7 +42,7 @@ namespace BelraVex.ObmeRix.Rules.RulesUtils
 					// constant counts.
 					if (r != null)
 					{
-						var valuesFinder = Create(t, r, otherExpression);
+						var valuesFinder = Create(t, r, otherExpression, r.Walker.TimeoutAndGlobalCancellationToken);
 						var possibleVirtualValues = GetVirtualValues(
 							t,
 							valuesFinder.GetVirtualValuesContainer(otherExpression),
@@ -56,10 +56,10 @@ namespace BelraVex.ObmeRix.Rules.RulesUtils
 							if (val.ContractType == ContractType.Expression &&
 								val.ContractExpression.DescendantNodes().Any(node =>
 								node is ExpressionSyntax exp &&
-								CompareExpressions(t, exp, otherExpression, NodesComparrisonOptions.CompareByValueAlways)) &&
+								SyntaxNodeUtils.CompareExpressions(t, exp, otherExpression, NodesComparrisonOptions.CompareByValueAlways)) &&
 								val.ContractExpression.DescendantNodes().Any(node =>
 								node is ExpressionSyntax k &&
-								CompareExpressions(t, k, expressionToConstCheck, NodesComparrisonOptions.CompareByValueAlways))
+								SyntaxNodeUtils.CompareExpressions(t, k, expressionToConstCheck, NodesComparrisonOptions.CompareByValueAlways))
 								)
 							{
 								return false;
@@ -164,13 +164,13 @@ namespace BelraVex.ObmeRix.Rules.RulesUtils
 					// Default case: try any virtual value (integer value is a priority)
 					if (operandType.SpecialType.IsIntegerType() || operandType.TypeKind == TypeKind.Enum)
 					{
-						var integerVirtValue = GetIntegerVirtualValue(model, container, operand);
+						var integerVirtValue = VirtualValuesUtils.GetIntegerVirtualValue(model, container, operand);
 
 						if (integerVirtValue is not null)
 							originNode = integerVirtValue.ContractExpression;
 					}
 
-					originNode ??= GetReferenceVirtualValue(model, container, operand)?.ContractExpression;
+					originNode ??= VirtualValuesUtils.GetReferenceVirtualValue(model, container, operand)?.ContractExpression;
 
 					if (originNode is ExpressionSyntax entryExpression)
 					{
@@ -187,8 +187,8 @@ namespace BelraVex.ObmeRix.Rules.RulesUtils
 								// Check if the current virtual value was obtained during the comparison inside the condition
 								var fromCurrentCondition = entryEqualsExpressions.Where(
 										expr =>
-										AreNodesTheSameVariable(model, operand, expr.Left, NodesComparrisonOptions.CompareByValueAlways) ||
-										AreNodesTheSameVariable(model, operand, expr.Right, NodesComparrisonOptions.CompareByValueAlways));
+										SyntaxNodeUtils.AreNodesTheSameVariable(model, operand, expr.Left, NodesComparrisonOptions.CompareByValueAlways) ||
+										SyntaxNodeUtils.AreNodesTheSameVariable(model, operand, expr.Right, NodesComparrisonOptions.CompareByValueAlways));
 
 								// virtual value formed by condition
 								if (fromCurrentCondition.Any())
