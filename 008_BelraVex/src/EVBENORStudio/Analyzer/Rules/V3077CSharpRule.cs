@@ -126,7 +126,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // report, since the omission then looks intended.
             if (accessor.DescendantTrivia().Any(x=>
                 (x.IsKind(SyntaxKind.SingleLineCommentTrivia) || x.IsKind(SyntaxKind.MultiLineCommentTrivia)) && 
-                (x.ToString().IndexOfWholeWord("value", StringComparison.InvariantCulture, SearchMode.WholeWord) != NoIntFound)))
+                (CodeSearchUtils.IndexOfWholeWord(x.ToString(), "value", StringComparison.InvariantCulture, SearchMode.WholeWord) != NoIntFound)))
                 return false;
 
             // Conditional compilation inside the body may hide a use of value, so such bodies are

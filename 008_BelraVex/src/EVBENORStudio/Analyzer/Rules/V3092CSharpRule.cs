@@ -98,7 +98,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         return null;
       List<ExpressionSyntax> cheksNodes = new List<ExpressionSyntax>();
       List<ExpressionSyntax> nonCheksNodes = new List<ExpressionSyntax>();
-      SyntaxNodeUtils.ParseBooleanBinaryExpression(model, cheksNodes, nonCheksNodes, (ExpressionSyntax) nodeBox.Expression, nodeBox.Expression.OperatorToken);
+      SyntaxNodeUtils.ParseBooleanBinaryExpression(model, cheksNodes, nonCheksNodes, nodeBox.Expression, nodeBox.Expression.OperatorToken);
       foreach (ExpressionSyntax expressionSyntax in cheksNodes)
       {
         V3092CSharpRule.ValueBox vb = new V3092CSharpRule.ValueBox();

@@ -79,7 +79,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			if (GetObjectDataUtils.IsOnlyThrowStatementAtBody(node))
 				return false;
 
-			if (!ImplementISerializable(includeBaseTypes: true))
+			if (!ImplementISerializable(viewAllHierarcy: true))
 				return false;
 
 			errorNodes = GetDeclsNonSerializedAtGetObjectData(model, node);

@@ -113,7 +113,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 if (ancestor is IfStatementSyntax || ancestor is ConditionalExpressionSyntax)
                 {
-                    container = (ancestor as IfStatementSyntax)?.Statement ?? (ancestor as ConditionalExpressionSyntax)?.WhenTrue;
+                    container = (SyntaxNode)(ancestor as IfStatementSyntax)?.Statement ?? (ancestor as ConditionalExpressionSyntax)?.WhenTrue;
                     condition = (ancestor as IfStatementSyntax)?.Condition ?? (ancestor as ConditionalExpressionSyntax)?.Condition;
 
                     // The cast must sit in the true branch (the if's Statement or the

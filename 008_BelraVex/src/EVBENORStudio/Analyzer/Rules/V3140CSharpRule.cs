@@ -291,7 +291,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                         if (inExpressions)
                         {
-                            result.AddRange(varInfo.Node.DescendantNodesAndSelf().OfType<IdentifierNameSyntax>());
+                            result.AddRange(varInfo.EnvironmentNode.DescendantNodesAndSelf().OfType<IdentifierNameSyntax>());
                         }
                     }
                 }

@@ -240,7 +240,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 this,
                 AnalysisResults.GetPositionsOfNodes(arg, annotation),
                 message, formattedVerboseMessage, errorNumber,
-                verboseMessage: verboseMessage
+                verboseMessageTemplate: verboseMessage
             );
         }
     }

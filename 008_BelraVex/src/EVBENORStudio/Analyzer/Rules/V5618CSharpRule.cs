@@ -48,14 +48,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             ExpressionSyntax previousInfector = null) => CWEId;
 
         protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cwe)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618Message,
-                                             verboseMessage: AnalyzerResources.V5618MessageVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618Message,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageVerbose,
                                              infectorStr);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithInfector(
             string methodKindStr, string indexNumberAsString, string infectorStr, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5618MessageInterproceduralVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageInterproceduralVerbose,
                                              methodKindStr, indexNumberAsString, infectorStr);
 
         /// <summary>
@@ -64,14 +64,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithoutInfector(
             string methodKindStr, string indexNumberAsString, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5618MessageInterprocedural,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageInterprocedural,
                                              methodKindStr, indexNumberAsString);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithInfector(
             ExpressionSyntax property, string infectorStr) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterproceduralProperty,
-                                             verboseMessage: AnalyzerResources.V5618MessageInterproceduralPropertyVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterproceduralProperty,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageInterproceduralPropertyVerbose,
                                              infectorStr);
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithoutInfector(
             ExpressionSyntax property) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterproceduralProperty);
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterproceduralProperty);
 
         protected override UtilizationEventType GetAttackTargetUtilizationEventType() =>
             UtilizationEventType.SSRFTarget;

@@ -31,14 +31,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             => new[] { AnalysisResults.GetOWASPId(7, 3, 1) };
 
         protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5619Message,
-                                             verboseMessage: AnalyzerResources.V5619MessageVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5619Message,
+                                             verboseMessageFormat: AnalyzerResources.V5619MessageVerbose,
                                              infectorStr);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithInfector(
             string methodKindStr, string indexNumberAsString, string infectorStr, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5619MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5619MessageInterproceduralVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5619MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5619MessageInterproceduralVerbose,
                                              methodKindStr, indexNumberAsString, infectorStr);
 
         /// <summary>
@@ -47,14 +47,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithoutInfector(
             string methodKindStr, string indexNumberAsString, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5619MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5619MessageInterprocedural,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5619MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5619MessageInterprocedural,
                                              methodKindStr, indexNumberAsString);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithInfector(
             ExpressionSyntax property, string infectorStr) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5619MessageInterproceduralProperty,
-                                             verboseMessage: AnalyzerResources.V5619MessageInterproceduralPropertyVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5619MessageInterproceduralProperty,
+                                             verboseMessageFormat: AnalyzerResources.V5619MessageInterproceduralPropertyVerbose,
                                              infectorStr);
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithoutInfector(
             ExpressionSyntax property) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5619MessageInterproceduralProperty);
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5619MessageInterproceduralProperty);
 
         protected override UtilizationEventType GetAttackTargetUtilizationEventType() =>
             UtilizationEventType.UsedForLogMessage;

@@ -43,8 +43,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             ExpressionSyntax previousInfector = null) => CWEId;
 
         protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cwe)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5620Message,
-                                             verboseMessage: AnalyzerResources.V5620MessageVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5620Message,
+                                             verboseMessageFormat: AnalyzerResources.V5620MessageVerbose,
                                              infectorStr);
 
         protected override string GetFormatMessageForVariable(uint cweId)
@@ -55,8 +55,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithInfector(
             string methodKindStr, string indexNumberAsString, string infectorStr, uint cwe)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5620MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5620MessageInterproceduralVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5620MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5620MessageInterproceduralVerbose,
                                              methodKindStr, indexNumberAsString, infectorStr);
 
         /// <summary>
@@ -65,14 +65,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithoutInfector(
             string methodKindStr, string indexNumberAsString, uint cwe)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5620MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5620MessageInterprocedural,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5620MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5620MessageInterprocedural,
                                              methodKindStr, indexNumberAsString);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithInfector(
             ExpressionSyntax property, string infectorStr)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5620MessageInterproceduralProperty,
-                                             verboseMessage: AnalyzerResources.V5620MessageInterproceduralPropertyVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5620MessageInterproceduralProperty,
+                                             verboseMessageFormat: AnalyzerResources.V5620MessageInterproceduralPropertyVerbose,
                                              infectorStr);
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithoutInfector(
             ExpressionSyntax property)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5620MessageInterproceduralProperty);
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5620MessageInterproceduralProperty);
 
         protected override UtilizationEventType GetAttackTargetUtilizationEventType() => 
             UtilizationEventType.LDAPInjectionTarget;

@@ -67,7 +67,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
     /// Where the value of a variable at one place of a member body comes from: the node itself
     /// (EnvironmentNode: the use, or the value assigned) and the assignments that can reach it.
     /// </summary>
-    public class VariableValueInfo
+    public partial class VariableValueInfo
     {
         private readonly SemanticModelAdapter _model;
 

@@ -93,7 +93,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base
       // The walk stops at the first base type implementing ISerializable or at Object, so that
       // type and everything above it contribute no members.
       if (typeSmb == null ||
-          SerializationUtils.IsImplementInterface(typeSmb, SerializationMembersUtils.ISerializableName) ||
+          SerializationUtils.IsImplementInterface(typeSmb, SerializationMembersUtils.ISerializableName, true) ||
           typeSmb.FullName().Equals(SerializationMembersUtils.ObjectName))
       {
         return;
