@@ -131,7 +131,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 .GroupBy(
                     node => node,
                     node => node,
-                    new EqualityNodeComparer(model))
+                    new SyntaxNodeUtils.EqualityNodeComparer(model))
                 .Select(group => group.Key);
 
             // Any call in the inner body not proven to leave state unchanged counts as a possible
@@ -213,7 +213,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                        descendant => new
                        {
                            descendant,
-                           actualVar = descendant.GetLowestDescendantByAccess(lookDown: false)
+                           actualVar = descendant.GetLowestDescendantByAccess(processInvocations: false)
                        })
                    .Select(
                        a => new
@@ -284,8 +284,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                             capturedVar,
                             actualVar,
                             SyntaxNodeUtils.UsageAnalysisOptions.WriteValue | SyntaxNodeUtils.UsageAnalysisOptions.IncludingLastLine, 
-                            SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways, 
-                            includeWritesByUnknown: false) != true)
+                            SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways) != true)
                     {
                         return true;
                     }

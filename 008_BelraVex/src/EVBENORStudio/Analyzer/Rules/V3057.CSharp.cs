@@ -231,7 +231,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             {
                 // The string value is computed for every annotated argument, including numeric
                 // ones, and the checks below use only what applies to them.
-                var value = VirtualValuesUtils.GetStringVirtualValue(model, visitInfo.ParentContainer, argumentExpressionList[i], useConstHandler: true);
+                var value = VirtualValuesUtils.GetStringVirtualValue(model, visitInfo.ParentContainer, argumentExpressionList[i]);
 
                 if (annotationArguments[i].FilePath)
                 {
@@ -323,7 +323,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         private bool PassingInvalidValue(SemanticModelAdapter model, ExpressionSyntax expr, VisitInfo visitInfo, ref string resvalue, ref uint level, Func<BigInteger, BigInteger, bool> @operator)
         {
-            var integerValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, expr, useConstHandler: true);
+            var integerValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, expr);
             // An undefined or empty integer value gives no known minimum, so nothing is reported.
             if (integerValue.Undefined() || integerValue.Empty())
                 return false;
@@ -368,7 +368,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         {
             var result = false;
 
-            var stringValue = VirtualValuesUtils.GetStringVirtualValue(model, visitInfo.ParentContainer, expr, useConstHandler: true);
+            var stringValue = VirtualValuesUtils.GetStringVirtualValue(model, visitInfo.ParentContainer, expr);
 
             result = GetRegexInvalidPattern(stringValue);
 

@@ -147,7 +147,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             var loopIniters = GetLoopInitVars(model, node);
             var loopCounters = GetLoopCounters(model, node);
 
-            var comparer = new EqualityNodeComparer(model);
+            var comparer = new SyntaxNodeUtils.EqualityNodeComparer(model);
             // Every variable initialized in the header must also be changed by an incrementor; a
             // declared but never incremented variable ends the check without a report.
             foreach (var initer in loopIniters)
@@ -185,7 +185,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         private List<SyntaxNode> GetLoopCounters(SemanticModelAdapter model, ForStatementSyntax node)
         {
-            var comparer = new EqualityNodeComparer(model);
+            var comparer = new SyntaxNodeUtils.EqualityNodeComparer(model);
             List<SyntaxNode> loopCounters = new List<SyntaxNode>();
 
             // Only "i++", "++i" and assignments such as "i += 2" on a plain identifier count as

@@ -183,7 +183,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // An argument whose value is still in its initial state is reported only when it
             // contains a call, since only a call result can bring in the default-null origin at
             // that point.
-            if (VirtualValuesUtils.GetReferenceVirtualValue(model, finder.GetVirtualValuesContainer(invocation), argument).ContractType == VirtualValueProcessingState.Initial)
+            if (VirtualValuesUtils.GetReferenceVirtualValue(model, finder.GetVirtualValuesContainer(invocation), argument).ContractType == ContractType.Undefined)
             {
                 if(!argument.DescendantNodesAndSelf().Any(x => x is InvocationExpressionSyntax))
                 {

@@ -531,7 +531,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // Operator precedence groups the two name checks first: the event must be
             // OutputDataReceived or ErrorDataReceived and be declared on Process or a subclass.
             if (symbol.Name != "OutputDataReceived" && symbol.Name != "ErrorDataReceived" ||
-                !(symbol.ContainingType?.IsSubclassOf(model, typeof(System.Diagnostics.Process), true) ?? false))
+                !(symbol.ContainingType?.IsSubclassOf(model, typeof(System.Diagnostics.Process)) ?? false))
                 return;
             // Only subscription with += registers a handler; removal or plain assignment is
             // ignored.

@@ -357,7 +357,8 @@ namespace BelraVex.ObmeRix.Core.Utils
 
                 // Arguments are sorted by position so that index 0 is the format string. Named
                 // arguments are excluded, so the positional order matches the item numbers.
-                var formatArgs = SyntaxNodeUtils.GetArgumentExpressions(node, model, namedArguments: false)
+                var formatArgs = SyntaxNodeUtils.GetArgumentExpressions(node, model)
+                    .Where(arg => !(arg.Parent is ArgumentSyntax { NameColon: not null }))
                     .OrderBy(arg => arg.SpanStart)
                     .ToList();
 

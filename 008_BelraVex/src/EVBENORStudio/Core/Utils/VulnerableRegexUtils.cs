@@ -70,7 +70,7 @@ namespace BelraVex.ObmeRix.Core.Utils
             var caller = invocation.GetCaller();
             if (caller != null)
             {
-                var reference = VirtualValuesUtils.GetReferenceVirtualValue(model, container, caller, token: token);
+                var reference = VirtualValuesUtils.GetReferenceVirtualValue(model, container, caller, cancellationToken: token);
                 // A traced reference decides the answer on its own: the caller's declaration is
                 // consulted only when the reference value is unknown (State None).
                 if (reference.State != VirtualState.Unknown)
@@ -153,7 +153,7 @@ namespace BelraVex.ObmeRix.Core.Utils
                 }
 
                 var regexArg = arguments[argumentIndex];
-                var regexValue = VirtualValuesUtils.GetStringVirtualValue(model, container, regexArg, token: token);
+                var regexValue = VirtualValuesUtils.GetStringVirtualValue(model, container, regexArg, cancellationToken: token);
                 // When the value cannot be traced, the declaration of the argument expression is
                 // inspected instead, the same way the non-static path does it.
                 if (regexValue.State == VirtualState.Unknown)

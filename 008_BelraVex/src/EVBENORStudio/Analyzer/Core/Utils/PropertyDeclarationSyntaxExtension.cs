@@ -11,7 +11,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         /// </summary>
         public static VariableDeclaratorSyntax GetDependentVariable(this PropertyDeclarationSyntax property, SemanticModelAdapter model)
         {
-            SyntaxNodeUtils.IsTrivialProperty(model, property, out SyntaxNode variable);
+            TypeUtils.IsTrivialProperty(model, model.GetDeclaredSymbol(property) as IPropertySymbol, out SyntaxNode variable);
             return variable as VariableDeclaratorSyntax;
         }
     }

@@ -12,7 +12,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
     /// <summary>
     /// Provide information about type symbols simple and complex types and it characteristics 
     /// </summary>
-    public static class TypeUtils
+    public static partial class TypeUtils
     {
         /// <summary>
         /// Inclusive bounds per integer SpecialType, held as BigInteger so UInt64.MaxValue and
