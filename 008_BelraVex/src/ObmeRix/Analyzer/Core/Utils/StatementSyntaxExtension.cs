@@ -6,17 +6,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
     internal static class StatementSyntaxExtension
     {
         /// <summary>
-        /// Whether every path through the statement leaves the method (by return or throw): a block
-        /// does once one of its statements does, an if only when both of its branches do, a try when
-        /// its block and every catch do.
+        /// Whether every path through the statement leaves the method by a return or a throw:
+        /// an if counts only with an else, and a block once one of its statements always leaves.
         /// </summary>
-        public static bool AlwaysReturn(this StatementSyntax statement)
+        public static bool AlwaysReturn(StatementSyntax statement)
         {
             switch (statement)
             {
                 case ReturnStatementSyntax _:
                 case ThrowStatementSyntax _:
-                case ExpressionStatementSyntax { Expression: ThrowExpressionSyntax }:
                     return true;
                 case BlockSyntax block:
                     return block.Statements.Any(AlwaysReturn);
@@ -24,9 +22,6 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                     return ifStatement.Else != null
                         && AlwaysReturn(ifStatement.Statement)
                         && AlwaysReturn(ifStatement.Else.Statement);
-                case TryStatementSyntax tryStatement:
-                    return AlwaysReturn(tryStatement.Finally?.Block)
-                        || AlwaysReturn(tryStatement.Block) && tryStatement.Catches.All(catchClause => AlwaysReturn(catchClause.Block));
                 default:
                     return false;
             }
