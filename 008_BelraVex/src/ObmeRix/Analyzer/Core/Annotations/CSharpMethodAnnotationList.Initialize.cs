@@ -35,6 +35,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             // File paths.
             Add(MethodFlags.None, "System.IO", "File", "ReadAllText", AddArg(ArgFlags.FilePath));
             Add(MethodFlags.None, "System.IO", "File", "ReadAllLines", AddArg(ArgFlags.FilePath));
+
+            // Calls that give the default value (null for a reference) when nothing matches.
+            Add(AddReturn(ReturnFlags.CanReturnDefaultNullValue), MethodFlags.UseReturn, "System.Linq", "Enumerable", "FirstOrDefault");
+            Add(AddReturn(ReturnFlags.CanReturnDefaultNullValue), MethodFlags.UseReturn, "System.Linq", "Enumerable", "LastOrDefault");
+            Add(AddReturn(ReturnFlags.CanReturnDefaultNullValue), MethodFlags.UseReturn, "System.Linq", "Enumerable", "SingleOrDefault");
         }
     }
 }
