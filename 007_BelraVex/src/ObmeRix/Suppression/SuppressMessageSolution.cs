@@ -341,7 +341,8 @@ namespace BelraVex.ObmeRix.Suppression
 
         public static bool GetDisableSuppressFileSorting()
         {
-            return ProcessingEngine.PluginInstance.GetIsDisableSuppressFileSorting();
+            // The command line has no plug-in: it sets the rules config's value on SuppressionBaseHelper.
+            return ProcessingEngine.PluginInstance?.GetIsDisableSuppressFileSorting() ?? Analyzer.SuppressionBaseHelper.IsDisableSuppressFileSorting;
         }
 
     }
