@@ -6,7 +6,9 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CLMonitoring;
+using BelraVex.ObmeRix.CommonTypes;
 using Xunit;
 
 namespace ObmeRix.Tests
@@ -34,10 +36,10 @@ namespace ObmeRix.Tests
             }
         }
 
-        /// <summary>A small C project in a fresh (lower-case) temp folder.</summary>
+        /// <summary>A small C project in a fresh temp folder (its name in mixed case, as paths keep their case here).</summary>
         private string MakeCProject()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "clmon" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string dir = Path.Combine(Path.GetTempPath(), "CLMon" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
             _projectDirs.Add(dir);
             // Enough functions that gcc runs for a while, so the monitor sees it even on a busy machine.
@@ -137,10 +139,12 @@ namespace ObmeRix.Tests
 
         /// <summary>
         /// Analyze from dump: a saved compilation dump is read back and turned into one
-        /// preprocessing job per source file, with gcc's version and the -E command line.
+        /// preprocessing job per source file, with gcc's version and the -E command line; the
+        /// analysis preprocesses them with gcc and stops where the analyzer core, which checks the
+        /// licence, is started: the core is not here.
         /// </summary>
         [Fact]
-        public void DumpIsReadBackIntoPreprocessingJobs()
+        public void DumpIsReadBackAndAnalysisStopsAtTheCore()
         {
             string dir = MakeCProject();
             string dump = Path.Combine(dir, "dump.gz");
@@ -170,6 +174,28 @@ namespace ObmeRix.Tests
             var item = new CLMonitoringProjectItem(main, precompiledHeaderIncludes, true);
             Assert.Equal("C", item.Language);
             Assert.Equal(PreprocessorEnum.gcc, item.Preprocessor);
+
+            // The Standalone's analysis session, without a licence entered (none can be here).
+            var settings = new ApplicationSettings { RemoveIntermediateFiles = false };
+            var licence = new LicenseInfo();
+            licence.Reload(settings);
+            var session = new StandaloneServiceSession(settings, licence, null);
+            var items = new Dictionary<string, IEnumerable<IIndividualFileItem>>
+            {
+                { dir, jobs.Select(j => (IIndividualFileItem)new CLMonitoringProjectItem(j, precompiledHeaderIncludes, false)).ToList() }
+            };
+            var stop = Assert.Throws<AggregateException>(() =>
+                session.Execute(items, null, null, null, CancellationToken.None, false, false));
+            Assert.All(stop.InnerExceptions, e => Assert.IsType<System.ComponentModel.Win32Exception>(e));
+            Assert.All(stop.InnerExceptions, e => Assert.Contains(EnvironmentUtils.GetEVBENORStudioExePath(settings), e.Message));
+
+            // gcc preprocessed both files where the dump names them, and the core's configuration
+            // was written, with no licence file in it.
+            Assert.Contains("int twice(int x) { return f0(x) + x; }", File.ReadAllText(jobs.Single(j => j.SourceFileName.EndsWith("util.c")).PreprocessedFileName));
+            Assert.Contains("int main(void)", File.ReadAllText(main.PreprocessedFileName));
+            string cfg = File.ReadAllText(Directory.GetFiles(dir, "main.c*.cfg").Single());
+            Assert.Contains("preprocessor= gcc", cfg);
+            Assert.DoesNotContain("lic-file", cfg);
         }
 
         /// <summary>

@@ -211,9 +211,9 @@ namespace BelraVex.ObmeRix
                     clangPath = "x64";
                 }
                 clangInfo.PreprocessorImageLine = Path.Combine(EnvironmentUtils.GetModuleDirectory(), clangPath, "clang.exe");
-                batfilenname = WritePreprocessorBatFile(clangInfo, true);
+                batfilenname = WritePreprocessorBatFile(clangInfo, out string callArguments, true);
                 task.PreprocessorCmdFile = batfilenname;
-                retCode = RunPreprocessor(clangInfo, out preprocessorErrorOutput, batfilenname);
+                retCode = RunPreprocessor(clangInfo, out preprocessorErrorOutput, batfilenname, callArguments, task);
 
                 if (retCode != 0 || !File.Exists(currentPreprocessedInfo.PreprocessedFileName))
                 {
@@ -230,9 +230,9 @@ namespace BelraVex.ObmeRix
             }
             if (shouldExecuteAdditionalCommands)
             {
-                batfilenname = WritePreprocessorBatFile(currentPreprocessedInfo);
+                batfilenname = WritePreprocessorBatFile(currentPreprocessedInfo, out string callArguments);
                 task.PreprocessorCmdFile = batfilenname;
-                retCode = RunPreprocessor(currentPreprocessedInfo, out preprocessorErrorOutput, batfilenname);
+                retCode = RunPreprocessor(currentPreprocessedInfo, out preprocessorErrorOutput, batfilenname, callArguments, task);
             }
 
             if (retCode == 0 && File.Exists(currentPreprocessedInfo.PreprocessedFileName))
@@ -247,9 +247,10 @@ namespace BelraVex.ObmeRix
 
         /// <summary>
         /// Writes a .bat file that restores the captured environment and calls the compiler with
-        /// its arguments read from a .rsp response file; returns the .bat path.
+        /// its arguments read from a .rsp response file; returns the .bat path and the arguments
+        /// its call gives the compiler.
         /// </summary>
-        private string WritePreprocessorBatFile(PreprocessedFileInfo target, bool isClangCl = false)
+        private string WritePreprocessorBatFile(PreprocessedFileInfo target, out string callArguments, bool isClangCl = false)
         {
             if (isClangCl && target.preprocessor != CLMonitoringPreprocessor.CL)
                 throw new ArgumentException("clang-cl mode should only be used with CL preprocessor target.");
@@ -257,7 +258,8 @@ namespace BelraVex.ObmeRix
             const string targetBatFileNameTemplate = "{0}.CLMonitoring.bat";
             string targetFileName = PathUtils.GetFilenameWithoutEVBENORStudioExtension(target.PreprocessedFileName) +
                                     Path.GetExtension(target.SourceFileName) + "_" + target.preprocessor.ToString() + "_" + target.OwnerPID;
-            var targetBatFile = outputDir + string.Format(targetBatFileNameTemplate, targetFileName);
+            // The working directory read on Windows ends with a separator, elsewhere it may not.
+            var targetBatFile = Path.Combine(outputDir, string.Format(targetBatFileNameTemplate, targetFileName));
             var targetCmdLineFile = targetBatFile + ".rsp";
 
             var fileLines = new List<string>();
@@ -300,8 +302,9 @@ namespace BelraVex.ObmeRix
             // When the output was moved to temp, the .rsp has to be given by full path; otherwise
             // the bare name resolves against the working directory.
             var shouldRedirectOutput = !string.Equals(outputDir, target.WorkingDir, StringComparison.OrdinalIgnoreCase);
-            fileLines.Add(@"@call """ + preprocessorImage + @"""" + (isClangCl ? " --driver-mode=cl" : string.Empty) + @" " + additionalCommandArg + @""""
-                + (shouldRedirectOutput ? targetCmdLineFile : Path.GetFileName(targetCmdLineFile)) + @""" 2>&1");
+            callArguments = (isClangCl ? "--driver-mode=cl " : string.Empty) + additionalCommandArg + @""""
+                + (shouldRedirectOutput ? targetCmdLineFile : Path.GetFileName(targetCmdLineFile)) + @"""";
+            fileLines.Add(@"@call """ + preprocessorImage + @""" " + callArguments + " 2>&1");
 
             File.WriteAllLines(targetBatFile, fileLines.ToArray(), _currentSystemConsoleEncoding);
 
@@ -319,8 +322,16 @@ namespace BelraVex.ObmeRix
         /// Runs preprocessing.cmd with the .bat path and code page, and returns the exit code and
         /// the captured stdout.
         /// </summary>
-        private int RunPreprocessor(PreprocessedFileInfo info, out string output, string batfilename)
+        private int RunPreprocessor(PreprocessedFileInfo info, out string output, string batfilename, string callArguments, CppAnalysisTask task)
         {
+            // preprocessing.cmd runs under cmd, which only Windows has: elsewhere the .bat's call
+            // runs directly, in the environment the .bat sets, with both of its streams (2>&1).
+            if (!EnvironmentUtils.IsWindows)
+            {
+                return ProcessHelper.RunProcessWithArgs(info.PreprocessorImageLine, callArguments, info.WorkingDir,
+                    info.Environment, task, out output, out bool hasExited).Value;
+            }
+
             Process proc = new Process();
 
             string fileName = EnvironmentUtils.GetModuleDirectory() + Path.DirectorySeparatorChar + @"preprocessing.cmd";

@@ -168,7 +168,8 @@ namespace BelraVex.ObmeRix.CLMonitoring
 
 			result = CppAnalysisTask.GetUniquePreprocessedFile(currentDirectory + Path.GetFileName(result), sourceName, currentDirectory);
 
-			return result.ToLower();
+			// Lower case only where paths ignore case: elsewhere it names another folder and file.
+			return EnvironmentUtils.IsWindows ? result.ToLower() : result;
 		}
 
 		private bool isAsmSourceExtension(string argument)
