@@ -44,18 +44,18 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         protected override uint GetCWEId(
             ExpressionSyntax infector,
             SemanticModelAdapter model,
-            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo = default,
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default,
             ExpressionSyntax previousInfector = null) => CWEId;
 
         protected override TaintRuleBase.MessageInfo CreateBasicMessageInfo(string infectorStr, uint cwe)
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618Message,
-                                             verboseMessage: AnalyzerResources.V5618MessageVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618Message,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageVerbose,
                                              infectorStr);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithInfector(
             string methodKindStr, string indexNumberAsString, string infectorStr, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5618MessageInterproceduralVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageInterproceduralVerbose,
                                              methodKindStr, indexNumberAsString, infectorStr);
 
         /// <summary>
@@ -64,14 +64,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralMessageInfoWithoutInfector(
             string methodKindStr, string indexNumberAsString, uint cweId) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterprocedural,
-                                             verboseMessage: AnalyzerResources.V5618MessageInterprocedural,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterprocedural,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageInterprocedural,
                                              methodKindStr, indexNumberAsString);
 
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithInfector(
             ExpressionSyntax property, string infectorStr) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterproceduralProperty,
-                                             verboseMessage: AnalyzerResources.V5618MessageInterproceduralPropertyVerbose,
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterproceduralProperty,
+                                             verboseMessageFormat: AnalyzerResources.V5618MessageInterproceduralPropertyVerbose,
                                              infectorStr);
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         protected override TaintRuleBase.MessageInfo CreateInterproceduralPropertyMessageInfoWithoutInfector(
             ExpressionSyntax property) 
-            => new TaintRuleBase.MessageInfo(message: AnalyzerResources.V5618MessageInterproceduralProperty);
+            => new TaintRuleBase.MessageInfo(messageFormat: AnalyzerResources.V5618MessageInterproceduralProperty);
 
         protected override UtilizationEventType GetAttackTargetUtilizationEventType() =>
             UtilizationEventType.SSRFTarget;
@@ -109,7 +109,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             SemanticModelAdapter model,
             VisitInfoContainer container,
             AnalysisResults results,
-            (SyntaxNode Invocation, SyntaxNode ArgExpr, int ArgIndex) interprocInfo)
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
             // A value whose taint source is a parameter of the method is not reported by this
             // rule. Every other source goes on to the base class checks.
