@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BelraVex.ObmeRix.CommonTypes;
 using EVBENORLogger = BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 
 using SpecificPathUtils = BelraVex.ObmeRix.CommonTypes.SpecificCompilation.PathUtilsSpecific;
