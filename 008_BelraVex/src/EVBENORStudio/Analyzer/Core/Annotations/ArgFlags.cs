@@ -52,5 +52,20 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		ConfigurationAttackTarget = 1L << 37,
 		ConfigurationAttackValidation = 1L << 38,
 		CookieInjectionTarget = 1L << 39,
+		// The flags the user annotations name.
+		None = 0,
+		AnnotationsTransferToReturnValue = 1L << 40,
+		CommandInjectionValidation = 1L << 41,
+		InsecureDeserializationValidation = 1L << 42,
+		LogInjectionTarget = 1L << 43,
+		LogInjectionValidation = 1L << 44,
+		NoSQLInjectionTarget = 1L << 45,
+		NoSQLInjectionValidation = 1L << 46,
+		NotNullAfterMethodCall = 1L << 47,
+		ReDoSTarget = 1L << 48,
+		ReDosValidation = 1L << 49,
+		XPathInjectionValidation = 1L << 50,
+		ZipSlipTarget = 1L << 51,
+		ZipSlipValidation = 1L << 52,
 	}
 }

@@ -33,5 +33,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		IsHaltMethod = 1 << 19,
 		IsUnspecifiedValidation = 1 << 20,
 		CallerIsXMLParser = 1 << 21,
+		// The flag the user annotations name.
+		EmptyCollectionException = 1 << 22,
 	}
 }

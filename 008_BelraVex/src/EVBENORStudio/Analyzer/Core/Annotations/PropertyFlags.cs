@@ -37,5 +37,13 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		OpenRedirectTaget = 1 << 22,
 		ConfigurationAttackTarget = 1 << 23,
 		CookieInjectionTarget = 1 << 24,
+		// The flags the user annotations name.
+		AnnotationsTransferToCallerAtAssigning = 1 << 25,
+		FilePath = 1 << 26,
+		LogInjectionTarget = 1 << 27,
+		NoSqlInjectionTarget = 1 << 28,
+		ReDoSTarget = 1 << 29,
+		TransferAnnotationsDependsOnCaller = 1 << 30,
+		ZipSlipTarget = 1 << 3,
 	}
 }

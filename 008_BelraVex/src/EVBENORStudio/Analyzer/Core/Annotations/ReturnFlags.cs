@@ -18,5 +18,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		TaintedDataSource = 1 << 5,
 		ArgsDependentTaintStatus = 1 << 6,
 		MayContainSensitiveData = 1 << 7,
+		// The flags the user annotations name.
+		AnnotationsTransferDependsOnCaller = 1 << 8,
+		FilePath = 1 << 9,
 	}
 }

@@ -79,6 +79,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             ArgumentIndex = argumentIndex;
         }
 
+        /// <summary>
+        /// The annotation of the parameter at the given position (as the user annotations build it).
+        /// </summary>
+        public CSharpMethodArgumentAnnotation(int argumentIndex, ArgFlags annotation, string namespaceName, string className)
+        : this(annotation, namespaceName, className)
+        {
+            ArgumentIndex = argumentIndex;
+        }
+
         public CSharpMethodArgumentAnnotation(ArgFlags annotation,
             string namespaceName,
             string className,

@@ -35,7 +35,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             ReturnFlags annotation,
             string namespaceName,
             string className,
-            Tuple<long, bool> minValue)
+            Tuple<long, bool> minValue = null)
         {
             Annotation = annotation;
             NamespaceName = namespaceName;

@@ -5,6 +5,7 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Json.Schema;
 using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis;
 using Newtonsoft.Json;
@@ -78,9 +79,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             { AnnotationAttribute.CommandInjectionTarget, PropertyFlags.CommandInjectionTarget },
             { AnnotationAttribute.SsrfTarget, PropertyFlags.SSRFTarget },
             { AnnotationAttribute.LogInjectionTarget, PropertyFlags.LogInjectionTarget },
-            { AnnotationAttribute.LdapiInjectionTarget, PropertyFlags.LdapInjectionTarget },
+            { AnnotationAttribute.LdapiInjectionTarget, PropertyFlags.LdapInjectionTaget },
             { AnnotationAttribute.XpathInjectionTarget, PropertyFlags.XPathInjectionTarget },
-            { AnnotationAttribute.OpenRedirectTarget, PropertyFlags.OpenRedirectTarget },
+            { AnnotationAttribute.OpenRedirectTarget, PropertyFlags.OpenRedirectTaget },
             { AnnotationAttribute.ConfigurationAttackTarget, PropertyFlags.ConfigurationAttackTarget },
             { AnnotationAttribute.NosqlInjectionTarget, PropertyFlags.NoSqlInjectionTarget },
             { AnnotationAttribute.RedosTarget, PropertyFlags.ReDoSTarget },
