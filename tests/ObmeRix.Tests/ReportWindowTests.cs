@@ -1,10 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Reflection;
 using System.Windows.Forms;
-using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Standalone;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
@@ -14,75 +14,157 @@ namespace ObmeRix.Tests
 {
     /// <summary>
     /// The report window as the Standalone viewer shows it: FormMain opens a small report, and the
-    /// tests act on the control the way a user does (tool-strip buttons, the grid, the context
-    /// menu, Save), then check the rows, the source file, the suppress file and the saved report.
+    /// tests act on the control the way a user does (tool-strip buttons, the quick filter, the grid,
+    /// the context menu, Save), then check the rows, the source file, the suppress file and the
+    /// saved report.
     /// </summary>
+    [Collection("Standalone main window")]
     public class ReportWindowTests
     {
+        /// <summary>
+        /// The grid lists the report's warnings; a row's message, file and line cells hold their text,
+        /// drawn in a colour other than the cell's background.
+        /// </summary>
         [Fact]
-        public void LoadedReportListsItsWarnings()
+        public void LoadedReportListsItsWarningsReadably()
         {
             int rows = 0;
-            WithReport((control, grid, src) => rows = control.VisibleRowsCount);
+            string message = null, file = null, line = null;
+            bool readable = false;
+            WithReport((form, control, grid, src) =>
+            {
+                rows = control.VisibleRowsCount;
+                int row = GridRowOf(grid, "V547");
+                message = CellText(grid, row, "Message");
+                file = CellText(grid, row, "ShortFile");
+                line = CellText(grid, row, "Line");
+                var cell = grid.Columns.First(c => c.PropertyColumn?.Name == "Message").GetDataCell(row);
+                readable = cell.View.ForeColor.ToArgb() != cell.View.BackColor.ToArgb();
+            });
             Assert.Equal(3, rows);
+            Assert.Equal("Expression is always true.", message);
+            Assert.Equal("main.cpp", file);
+            Assert.Equal("20", line);
+            Assert.True(readable);
         }
 
+        /// <summary>
+        /// The level 2 button hides the level 2 warning; a quick-filter text (entered with Return)
+        /// leaves the warnings whose message holds it.
+        /// </summary>
         [Fact]
-        public void LevelButtonHidesTheWarningsOfItsLevel()
+        public void LevelButtonAndQuickFilterLeaveTheMatchingWarnings()
         {
-            int before = 0, after = 0;
-            WithReport((control, grid, src) =>
+            int afterLevel = 0;
+            string[] afterText = null;
+            WithReport((form, control, grid, src) =>
             {
-                before = control.VisibleRowsCount;
                 control.toolstrip_L2Warnings.PerformClick();
-                after = control.VisibleRowsCount;
+                afterLevel = control.VisibleRowsCount;
+                control.toolstrip_L2Warnings.PerformClick();
+
+                var filters = (ToolStrip)control.Controls.Find("FiltersToolStrip", true).First();
+                var box = (ToolStripTextBox)filters.Items.Find("QF_Messages", true).First();
+                box.Text = "null";
+                typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+                afterText = Codes(grid);
             });
-            Assert.Equal(3, before);
-            Assert.Equal(2, after);
+            Assert.Equal(2, afterLevel);
+            Assert.Equal(new[] { "V522" }, afterText);
         }
 
+        /// <summary>Sorting by the Line column orders the rows by line, then back the other way.</summary>
         [Fact]
-        public void HeaderSortOrdersTheRowsByLine()
+        public void SortingByTheLineColumnOrdersTheRows()
         {
-            int[] lines = null;
-            WithReport((control, grid, src) =>
+            int[] ascending = null, descending = null;
+            WithReport((form, control, grid, src) =>
             {
-                int lineColumn = GridColumnIndexes.Line;
-                grid.SortRangeRows(new SourceGrid.Range(1, 0, grid.Rows.Count - 1, grid.Columns.Count - 1), lineColumn, false);
-                lines = Enumerable.Range(1, grid.Rows.Count - 1)
-                    .Select(r => (int)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.Line]).ToArray();
+                var range = new SourceGrid.Range(1, 0, grid.Rows.Count - 1, grid.Columns.Count - 1);
+                grid.SortRangeRows(range, GridColumnIndexes.Line, true);
+                ascending = Lines(grid);
+                grid.SortRangeRows(range, GridColumnIndexes.Line, false);
+                descending = Lines(grid);
             });
-            Assert.Equal(new[] { 30, 20, 10 }, lines);
+            Assert.Equal(new[] { 10, 20, 30 }, ascending);
+            Assert.Equal(new[] { 30, 20, 10 }, descending);
         }
 
+        /// <summary>
+        /// A double-click on a warning has the viewer (the plug-in interface) open its file in an
+        /// editor tab at its line.
+        /// </summary>
+        [Fact]
+        public void DoubleClickOpensTheWarningsFileAtItsLine()
+        {
+            string opened = null;
+            int caretLine = -1;
+            WithReport((form, control, grid, src) =>
+            {
+                SelectWarning(grid, "V547");
+                typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 100, 30, 0) });
+                var page = form.ActiveDocument as EditorPage;
+                opened = page?.Filename;
+                caretLine = page?.Editor.CurrentLine ?? -1;
+            });
+            Assert.NotNull(opened);
+            Assert.EndsWith("main.cpp", opened);
+            Assert.Equal(19, caretLine);
+        }
+
+        /// <summary>
+        /// Marking a warning as a false alarm puts the //-V mark at the end of its line; saved, the
+        /// source file holds it.
+        /// </summary>
         [Fact]
         public void MarkingAFalseAlarmWritesTheMarkIntoTheSource()
         {
             string[] source = null;
-            WithReport((control, grid, src) =>
+            var dialogs = WithReport((form, control, grid, src) =>
             {
                 SelectWarning(grid, "V501");
                 Click(control, "markSelectedErrorsAsFalseAlarmsToolStripMenuItem");
+                // The mark goes into the file's editor tab; File > Save writes it.
+                var file = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "&File");
+                file.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "&Save").PerformClick();
                 source = File.ReadAllLines(src);
             });
             Assert.EndsWith("//-V501", source[9]);
+            Assert.DoesNotContain("//-V", source[19]);
+            // The report changed: closing the viewer asks whether to save it.
+            Assert.Equal(new[] { BelraVex.ObmeRix.UI.DynamicErrorList.Resources.SaveModifiedLog }, dialogs);
         }
 
+        /// <summary>
+        /// With the suppress file the viewer was given (as its analysis dialog hands it on),
+        /// suppressing a warning writes it into that file and hides it from the list.
+        /// </summary>
         [Fact]
         public void SuppressingAWarningWritesTheSuppressFileAndHidesIt()
         {
-            int after = 0;
-            string[] suppressFiles = null;
-            WithReport((control, grid, src) =>
+            string[] after = null;
+            string suppressed = null;
+            WithReport((form, control, grid, src) =>
             {
-                SelectWarning(grid, "V547");
-                Click(control, "addSelectedMessagesToSuppressionBaseToolStripMenuItem");
-                after = control.VisibleRowsCount;
-                suppressFiles = Directory.GetFiles(Path.GetDirectoryName(src), "*.suppress.json", SearchOption.AllDirectories);
+                string suppressFile = Path.Combine(Path.GetDirectoryName(src), "App.suppress.json");
+                StandaloneTool.instance.SetSuppressFilePath(suppressFile);
+                try
+                {
+                    SelectWarning(grid, "V547");
+                    Click(control, "addSelectedMessagesToSuppressionBaseToolStripMenuItem");
+                }
+                finally
+                {
+                    StandaloneTool.instance.SetSuppressFilePath(string.Empty);
+                }
+                after = Codes(grid);
+                suppressed = File.Exists(suppressFile) ? File.ReadAllText(suppressFile) : null;
             });
-            Assert.Equal(2, after);
-            Assert.NotEmpty(suppressFiles);
-            Assert.Contains("V547", File.ReadAllText(suppressFiles[0]));
+            Assert.Equal(new[] { "V501", "V522" }, after.OrderBy(c => c));
+            Assert.Contains("V547", suppressed);
+            Assert.DoesNotContain("V501", suppressed);
         }
 
         [Fact]
@@ -92,13 +174,19 @@ namespace ObmeRix.Tests
             try
             {
                 bool result = false;
-                WithReport((control, grid, src) => result = control.SaveXMLLog(saved));
+                WithReport((form, control, grid, src) => result = control.SaveXMLLog(saved));
                 Assert.True(result);
                 var read = new DataSet();
                 read.ReadXml(saved);
-                var codes = read.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>())
-                    .Where(r => r.Table.Columns.Contains("ErrorCode")).Select(r => (string)r["ErrorCode"]).OrderBy(c => c);
-                Assert.Equal(new[] { "V501", "V522", "V547" }, codes);
+                var warnings = read.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>())
+                    .Where(r => r.Table.Columns.Contains("ErrorCode"))
+                    .Select(r => r["ErrorCode"] + " " + r["Line"] + " " + r["Message"]).OrderBy(w => w);
+                Assert.Equal(new[]
+                {
+                    "V501 10 Identical sub-expressions.",
+                    "V522 30 Possible null dereference.",
+                    "V547 20 Expression is always true."
+                }, warnings);
             }
             finally
             {
@@ -106,31 +194,49 @@ namespace ObmeRix.Tests
             }
         }
 
+        /// <summary>
+        /// A report file that does not exist is refused with a message, and the list stays as it was.
+        /// </summary>
         [Fact]
-        public void AReportThatDoesNotExistLeavesTheListAsItWas()
+        public void AReportThatDoesNotExistIsRefusedAndTheListStaysAsItWas()
         {
             int after = -1;
-            WithReport((control, grid, src) =>
+            var dialogs = WithReport((form, control, grid, src) =>
             {
                 control.LoadPLog(new object[] { Path.Combine(Path.GetTempPath(), "no-such-report.plog") });
                 after = control.VisibleRowsCount;
             });
             Assert.Equal(3, after);
+            Assert.Equal(new[] { string.Format(BelraVex.ObmeRix.UI.DynamicErrorList.Resources.FIleDoesNotExist, Path.Combine(Path.GetTempPath(), "no-such-report.plog")) }, dialogs);
         }
+
+        static int GridRowOf(EVBENORDataGrid grid, string code)
+        {
+            for (int r = 1; r < grid.Rows.Count; r++)
+                if ((string)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.ErrorCode] == code)
+                    return r;
+            throw new InvalidOperationException(code + " is not listed");
+        }
+
+        static string CellText(EVBENORDataGrid grid, int row, string property)
+        {
+            int column = grid.Columns.First(c => c.PropertyColumn?.Name == property).Index;
+            var cell = grid.Columns[column].GetDataCell(row);
+            return new SourceGrid.CellContext(grid, new SourceGrid.Position(row, column), cell).DisplayText;
+        }
+
+        static string[] Codes(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
+            .Select(r => (string)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.ErrorCode]).ToArray();
+
+        static int[] Lines(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
+            .Select(r => (int)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.Line]).ToArray();
 
         static void SelectWarning(EVBENORDataGrid grid, string code)
         {
-            for (int r = 1; r < grid.Rows.Count; r++)
-            {
-                if ((string)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.ErrorCode] == code)
-                {
-                    grid.Selection.ResetSelection(false);
-                    grid.Selection.FocusRow(r);
-                    grid.Selection.SelectRow(r, true);
-                    return;
-                }
-            }
-            throw new InvalidOperationException(code + " is not listed");
+            int r = GridRowOf(grid, code);
+            grid.Selection.ResetSelection(false);
+            grid.Selection.FocusRow(r);
+            grid.Selection.SelectRow(r, true);
         }
 
         static void Click(DynamicErrorListControl control, string menuItemName)
@@ -139,85 +245,49 @@ namespace ObmeRix.Tests
             item.PerformClick();
         }
 
+        /// <summary>A warning with its position and the hashes of its line and the lines around it, as the analyzer writes it.</summary>
+        static ErrorInfo Warning(string code, string message, string file, int line, uint level)
+        {
+            string[] source = File.ReadAllLines(file);
+            var warning = new ErrorInfo(message, file, "App")
+            {
+                ErrorCode = code, LineNumber = line, Level = level,
+                CodePrev = ErrorInfo.GetHashCodeEVBENOR(source[line - 2]),
+                CodeCurrent = ErrorInfo.GetHashCodeEVBENOR(source[line - 1]),
+                CodeNext = ErrorInfo.GetHashCodeEVBENOR(source[line])
+            };
+            warning.Positions.Add(new SourceFilePosition(file, line));
+            return warning;
+        }
+
         /// <summary>
         /// Writes a source file and a report of three warnings on it (levels 1, 2 and 1; lines 10,
         /// 20 and 30), starts the viewer with the report and runs the action on the UI thread once
-        /// the report is listed. Messages go to the log (command-line mode), not to dialogs.
+        /// the report is listed.
         /// </summary>
-        static void WithReport(Action<DynamicErrorListControl, EVBENORDataGrid, string> action)
+        static List<string> WithReport(Action<FormMain, DynamicErrorListControl, EVBENORDataGrid, string> action)
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             string src = Path.Combine(dir, "main.cpp");
             string plog = Path.Combine(dir, "report.plog");
             File.WriteAllLines(src, Enumerable.Range(1, 40).Select(i => "int x" + i + " = " + i + ";"));
-            WriteReport(plog,
-                new ErrorInfo("Identical sub-expressions.", src, "App") { ErrorCode = "V501", LineNumber = 10, Level = 1 },
-                new ErrorInfo("Expression is always true.", src, "App") { ErrorCode = "V547", LineNumber = 20, Level = 2 },
-                new ErrorInfo("Possible null dereference.", src, "App") { ErrorCode = "V522", LineNumber = 30, Level = 1 });
-
-            Exception error = null;
+            StandaloneTests.WriteReport(plog,
+                Warning("V501", "Identical sub-expressions.", src, 10, 1),
+                Warning("V547", "Expression is always true.", src, 20, 2),
+                Warning("V522", "Possible null dereference.", src, 30, 1));
             try
             {
-                var ui = new Thread(() =>
+                return StandaloneTests.RunViewer(plog, form =>
                 {
-                    FormMain form = null;
-                    try
-                    {
-                        form = new FormMain(plog);
-                        ProcessingEngine.Instance.RunFromCommandLine = true;
-                        DynamicErrorListControl.Instance.LogLoaded += (sender, e) => form.BeginInvoke(new System.Action(() =>
-                        {
-                            try
-                            {
-                                var control = DynamicErrorListControl.Instance;
-                                var grid = (EVBENORDataGrid)control.Controls.Find("EVBENORErrorList", true).First();
-                                action(control, grid, src);
-                            }
-                            catch (Exception e2)
-                            {
-                                error = e2;
-                            }
-                            form.Close();
-                        }));
-                        var timeout = new System.Windows.Forms.Timer { Interval = 60000 };
-                        timeout.Tick += (sender, e) => { error = new TimeoutException("the report was not listed"); form.Close(); };
-                        timeout.Start();
-                        System.Windows.Forms.Application.Run(form);
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
+                    var control = DynamicErrorListControl.Instance;
+                    var grid = (EVBENORDataGrid)control.Controls.Find("EVBENORErrorList", true).First();
+                    action(form, control, grid, src);
                 });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
-                ui.Join();
             }
             finally
             {
                 Directory.Delete(dir, true);
-            }
-            Assert.Null(error);
-        }
-
-        static void WriteReport(string path, params ErrorInfo[] warnings)
-        {
-            using (var messages = new DataTable())
-            using (var meta = new DataTable())
-            using (var dataSet = new DataSet())
-            {
-                DataTableUtils.CreateEVBENORDataTable(messages, meta, messages.DefaultView);
-                foreach (var warning in warnings)
-                    DataTableUtils.AppendErrorInfoToDataTable(messages, warning);
-                var metaRow = meta.NewRow();
-                metaRow[DataTableUtils.ReportHeaderSolutionPath] = "app.sln";
-                metaRow[DataTableUtils.ReportHeaderPlogVersion] = DataTableUtils.CurrentPlogVersion;
-                meta.Rows.Add(metaRow);
-                dataSet.Tables.Add(meta);
-                dataSet.Tables.Add(messages);
-                dataSet.WriteXml(path, XmlWriteMode.WriteSchema);
-                dataSet.Tables.Clear();
             }
         }
     }

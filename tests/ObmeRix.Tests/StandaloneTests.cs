@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Standalone;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
@@ -9,6 +13,15 @@ using Xunit;
 
 namespace ObmeRix.Tests
 {
+    /// <summary>
+    /// The tests that start the viewer's main window. The program has one FormMain at a time, which
+    /// StandaloneTool.ParentMDIForm and DynamicErrorListControl.Instance name: these tests run one
+    /// after another, apart from the others.
+    /// </summary>
+    [CollectionDefinition("Standalone main window", DisableParallelization = true)]
+    public class StandaloneMainWindowCollection { }
+
+    [Collection("Standalone main window")]
     public class StandaloneTests
     {
         /// <summary>
@@ -19,50 +32,101 @@ namespace ObmeRix.Tests
         public void FormMainStartsWithTheReportOfItsCommandLineAndShowsItsWarnings()
         {
             string plog = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".plog");
-            FormMain form = null;
+            FormMain shown = null;
             int shownWarnings = -1;
-            Exception error = null;
             try
             {
                 WriteReport(plog,
                     new ErrorInfo("Possible null dereference.", @"C:\src\main.cpp", "App") { ErrorCode = "V522", LineNumber = 12, Level = 1 },
                     new ErrorInfo("Expression is always true.", @"C:\src\util.cpp", "App") { ErrorCode = "V547", LineNumber = 40, Level = 2 });
 
-                var ui = new Thread(() =>
+                RunViewer(plog, form =>
                 {
-                    try
-                    {
-                        form = new FormMain(plog);
-                        DynamicErrorListControl.Instance.LogLoaded += (sender, e) => form.BeginInvoke(new Action(() =>
-                        {
-                            shownWarnings = DynamicErrorListControl.Instance.VisibleRowsCount;
-                            form.Close();
-                        }));
-                        var timeout = new System.Windows.Forms.Timer { Interval = 60000 };
-                        timeout.Tick += (sender, e) => form.Close();
-                        timeout.Start();
-                        System.Windows.Forms.Application.Run(form);
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
+                    shown = form;
+                    shownWarnings = DynamicErrorListControl.Instance.VisibleRowsCount;
                 });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
-                ui.Join();
             }
             finally
             {
                 File.Delete(plog);
             }
 
-            Assert.Null(error);
-            Assert.Same(form, StandaloneTool.ParentMDIForm);
+            Assert.Same(shown, StandaloneTool.ParentMDIForm);
             Assert.Equal(2, shownWarnings);
         }
 
-        static void WriteReport(string path, params ErrorInfo[] warnings)
+        /// <summary>
+        /// Starts the viewer as StandaloneMain does with the report on its command line and runs the
+        /// steps on the UI thread once the report is loaded and listed, then closes the window. The
+        /// message boxes it shows meanwhile are answered No (OK where that is the only button), as a
+        /// user would; their texts are returned.
+        /// </summary>
+        internal static List<string> RunViewer(string plog, Action<FormMain> steps)
+        {
+            Exception error = null;
+            var dialogs = new List<string>();
+            var ui = new Thread(() =>
+            {
+                try
+                {
+                    var form = new FormMain(plog);
+                    var answer = new System.Windows.Forms.Timer { Interval = 200 };
+                    answer.Tick += (sender, e) =>
+                    {
+                        foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                        {
+                            var text = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                            dialogs.Add(text?.GetValue(dialog) as string ?? dialog.Text);
+                            dialog.DialogResult = DialogResult.No;
+                        }
+                    };
+                    answer.Start();
+                    DynamicErrorListControl.Instance.LogLoaded += (sender, e) =>
+                    {
+                        // Raised on the loading thread before it refreshes the list: the steps
+                        // run once that thread has ended.
+                        var loader = Thread.CurrentThread;
+                        ThreadPool.QueueUserWorkItem(state =>
+                        {
+                            loader.Join();
+                            form.BeginInvoke(new Action(() =>
+                            {
+                                try
+                                {
+                                    steps(form);
+                                }
+                                catch (Exception e2)
+                                {
+                                    error = e2;
+                                }
+                                form.Close();
+                            }));
+                        });
+                    };
+                    var timeout = new System.Windows.Forms.Timer { Interval = 60000 };
+                    timeout.Tick += (sender, e) => { error = new TimeoutException("the report was not listed"); form.Close(); };
+                    timeout.Start();
+                    System.Windows.Forms.Application.Run(form);
+                    timeout.Dispose();
+                    answer.Dispose();
+                }
+                catch (Exception e)
+                {
+                    error = error ?? e;
+                }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            if (!ui.Join(TimeSpan.FromMinutes(2)))
+                throw new TimeoutException("the viewer did not close");
+            if (error != null)
+                throw new Exception("On the UI thread: " + error, error);
+            return dialogs;
+        }
+
+        /// <summary>A .plog as the analyzer writes it: the metadata (no solution named) and the warnings.</summary>
+        internal static void WriteReport(string path, params ErrorInfo[] warnings)
         {
             using (var messages = new DataTable())
             using (var meta = new DataTable())
@@ -72,7 +136,6 @@ namespace ObmeRix.Tests
                 foreach (var warning in warnings)
                     DataTableUtils.AppendErrorInfoToDataTable(messages, warning);
                 var metaRow = meta.NewRow();
-                metaRow[DataTableUtils.ReportHeaderSolutionPath] = "app.sln";
                 metaRow[DataTableUtils.ReportHeaderPlogVersion] = DataTableUtils.CurrentPlogVersion;
                 meta.Rows.Add(metaRow);
                 dataSet.Tables.Add(meta);

@@ -855,16 +855,54 @@ namespace BelraVex.ObmeRix.Standalone
         }
 
         /// <summary>
-        /// The standalone viewer has no IDE colour theme, so the report window keeps its own colours.
-        /// </summary>
-        /// <summary>
-        /// The viewer has no IDE colour theme: an empty table, so the colour manager gives its
-        /// defaults.
+        /// The viewer has no IDE colour theme: the report window gets the system's window, control and
+        /// tool-strip colours in its place (the colour manager's defaults are gray for text and
+        /// background alike, which leaves the grid's text unreadable).
         /// </summary>
         public System.Collections.Hashtable GetControlColors(out bool result)
         {
-            result = false;
-            return new System.Collections.Hashtable();
+            var colors = new System.Collections.Hashtable
+            {
+                { EVBENORColorIndexes.GridHeaderBackground, System.Drawing.SystemColors.Control },
+                { EVBENORColorIndexes.GridHeaderText, System.Drawing.SystemColors.ControlText },
+                { EVBENORColorIndexes.GridBackground, System.Drawing.SystemColors.Window },
+                { EVBENORColorIndexes.GridText, System.Drawing.SystemColors.WindowText },
+                { EVBENORColorIndexes.GridTextSelected, System.Drawing.SystemColors.HighlightText },
+                { EVBENORColorIndexes.GridLink, System.Drawing.SystemColors.HotTrack },
+                { EVBENORColorIndexes.GridSelection, System.Drawing.SystemColors.Highlight },
+                { EVBENORColorIndexes.RetiredMessageText, System.Drawing.SystemColors.GrayText },
+                { EVBENORColorIndexes.ToolStripCheckedButtonBackground, ProfessionalColors.ButtonCheckedHighlight },
+                { EVBENORColorIndexes.ToolStripHoveredButtonBackground, ProfessionalColors.ButtonSelectedHighlight },
+                { EVBENORColorIndexes.ToolStripHoveredCheckedButtonBackground, ProfessionalColors.ButtonSelectedGradientMiddle },
+                { EVBENORColorIndexes.ToolStripPressedButtonBackground, ProfessionalColors.ButtonPressedHighlight },
+                { EVBENORColorIndexes.ToolStripPressedButtonText, System.Drawing.SystemColors.ControlText },
+                { EVBENORColorIndexes.ToolStripPressedButtonBorder, ProfessionalColors.ButtonPressedBorder },
+                { EVBENORColorIndexes.ToolStripUnPressedButtonText, System.Drawing.SystemColors.ControlText },
+                { EVBENORColorIndexes.ToolStripBackgroundGradientBegin, ProfessionalColors.ToolStripGradientBegin },
+                { EVBENORColorIndexes.ToolStripBackgroundGradientMiddle, ProfessionalColors.ToolStripGradientMiddle },
+                { EVBENORColorIndexes.ToolStripBackgroundGradientEnd, ProfessionalColors.ToolStripGradientEnd },
+                { EVBENORColorIndexes.ToolStripSeparatorHighlight, ProfessionalColors.SeparatorLight },
+                { EVBENORColorIndexes.ToolStripSeparatorBackground, ProfessionalColors.SeparatorDark },
+                { EVBENORColorIndexes.SearchFieldBackground, System.Drawing.SystemColors.Window },
+                { EVBENORColorIndexes.SearchFieldText, System.Drawing.SystemColors.WindowText },
+                { EVBENORColorIndexes.SearchFieldDefaultText, System.Drawing.SystemColors.GrayText },
+                { EVBENORColorIndexes.ToolWindowBackgroundCommon, System.Drawing.SystemColors.Control },
+                { EVBENORColorIndexes.PropertyGridBorder, System.Drawing.SystemColors.ControlDark },
+                { EVBENORColorIndexes.PropertyGridTextBold, System.Drawing.SystemColors.ControlText },
+                { EVBENORColorIndexes.PropertyGridText, System.Drawing.SystemColors.ControlText },
+                { EVBENORColorIndexes.PropertyComboBoxBackground, System.Drawing.SystemColors.Window },
+                { EVBENORColorIndexes.PropertyComboBoxText, System.Drawing.SystemColors.WindowText },
+                { EVBENORColorIndexes.MenuBackgroundGradientBegin, ProfessionalColors.ToolStripDropDownBackground },
+                { EVBENORColorIndexes.MenuBackgroundGradientEnd, ProfessionalColors.ToolStripDropDownBackground },
+                { EVBENORColorIndexes.MenuSubmenuGlyph, System.Drawing.SystemColors.ControlText },
+                { EVBENORColorIndexes.MenuSeparatorBackground, ProfessionalColors.SeparatorDark },
+                { EVBENORColorIndexes.MenuText, System.Drawing.SystemColors.MenuText },
+                { EVBENORColorIndexes.MenuMouseOverColorMain, ProfessionalColors.MenuItemSelected },
+                { EVBENORColorIndexes.MenuMouseOverColor1, ProfessionalColors.MenuItemSelectedGradientBegin },
+                { EVBENORColorIndexes.MenuMouseOverColor2, ProfessionalColors.MenuItemSelectedGradientEnd },
+            };
+            result = true;
+            return colors;
         }
 
         /// <summary>

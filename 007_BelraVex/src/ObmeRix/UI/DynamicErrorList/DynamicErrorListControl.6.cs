@@ -337,7 +337,9 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           if (!relatedPositionsExist || nextPosition.LineNumber - 1 == lineNumber) // if its main position (which is strong yellow) of message and see other (related (which is highlighted with light yellow)) positions is done, then go to main position
           {
             int lineToGo;
-            var result = SearchForLine(lineStartPos, lineEndPos, lengthLinePart, out lineToGo);
+            // Columns 10, 11 and 12 hold the hashes of the previous line, the warning's line and the
+            // next line; SearchForLine takes the warning's line first.
+            var result = SearchForLine(lineEndPos, lineStartPos, lengthLinePart, out lineToGo);
             if (result == true && lineToGo > 0)
             {
               // If the text was found on another line, every highlighted line is moved by the same
