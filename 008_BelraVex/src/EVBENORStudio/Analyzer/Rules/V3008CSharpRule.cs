@@ -547,7 +547,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			// pending non-local writes are dropped.
 			var expressionRemoveAssignmentMember = node.Left.SkipParenthesize();
 			if (model.TryGetSymbol(expressionRemoveAssignmentMember, out IPropertySymbol propertySymbol) &&
-				expressionRemoveAssignmentMember.IsMemberThisClass(model) &&
+				expressionRemoveAssignmentMember.IsMemberThisClass(model, false) &&
 				TypeUtils.IsTrivialProperty(model, propertySymbol) == false)
 			{
 				RemoveAssignmentGlobalIdentifier(model, visitInfo, info);

@@ -105,12 +105,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 if (errNode.Key.GetLineNumber() - node.GetLineNumber() > 30)
                 {
                     results.AppendError(this, new List<SyntaxNode>() { errNode.Key, node },
-                        String.Format(Analyzer.Properties.AnalyzerResources.V3020Message, errNode.Value));
+                        String.Format(AnalyzerResources.V3020Message, errNode.Value));
                 }
                 else
                 {
                     results.AppendError(this, errNode.Key,
-                        String.Format(Analyzer.Properties.AnalyzerResources.V3020Message, errNode.Value));
+                        String.Format(AnalyzerResources.V3020Message, errNode.Value));
                 }
             }
         }

@@ -59,7 +59,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // is tested, never its inner parts a second time.
             var badMembers = node.DescendantNodes(n => !(n is MemberAccessExpressionSyntax))
                                  .Where(desc => desc is IdentifierNameSyntax || desc is MemberAccessExpressionSyntax)
-                                 .Where(desc => ((ExpressionSyntax)desc).IsMemberThisClass(model) && !IsInsideLambda(desc))
+                                 .Where(desc => ((ExpressionSyntax)desc).IsMemberThisClass(model, false) && !IsInsideLambda(desc))
                                  .Select(desc => new { desc, symbol = model.GetSymbol(desc) })
                                  .Where(a =>
                                  {

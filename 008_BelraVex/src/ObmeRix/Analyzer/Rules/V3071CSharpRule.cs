@@ -55,7 +55,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             {
                 // IgnoreVolatile lets the comparison treat the returned expression and the using
                 // value as one variable regardless of volatile access.
-                if (usingValues.Any(av => model.AreNodesTheSameVariable(returnStatement.Expression.RetrieveExpression(), av, SyntaxNodeUtils.NodesComparrisonOptions.IgnoreVolatile)))
+                if (usingValues.Any(av => model.AreNodesTheSameVariable(returnStatement.Expression.RetrieveExpression(WrappingExpressions.Cast | WrappingExpressions.CastAs | WrappingExpressions.Parenthesize), av, SyntaxNodeUtils.NodesComparrisonOptions.IgnoreVolatile)))
                     return returnStatement;
             }
 

@@ -355,12 +355,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         {
             if (expression is AssignmentExpressionSyntax assignmentItem)
             {
-                return assignmentItem.Right.RetrieveExpression();
+                return assignmentItem.Right.RetrieveExpression(WrappingExpressions.Cast | WrappingExpressions.CastAs | WrappingExpressions.Parenthesize);
             }
             else if (expression is VariableDeclaratorSyntax variableDeclarator)
             {
                 var initializerNode = variableDeclarator.Initializer;
-                return initializerNode?.Value.RetrieveExpression();
+                return initializerNode?.Value.RetrieveExpression(WrappingExpressions.Cast | WrappingExpressions.CastAs | WrappingExpressions.Parenthesize);
             }
 
             return null;

@@ -53,8 +53,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             if (ApplyRuleV3094(model, node))
                 results.AppendError(this, new[] { node.Identifier.GetLineNumber() }
-                                        , Resources.AnalyzerResources.V3094Message
-                                        , string.Format(Resources.AnalyzerResources.V3094VerboseMessage, node.Identifier.ValueText)
+                                        , AnalyzerResources.V3094Message
+                                        , string.Format(AnalyzerResources.V3094VerboseMessage, node.Identifier.ValueText)
                                         , null, null, "");
         }
 

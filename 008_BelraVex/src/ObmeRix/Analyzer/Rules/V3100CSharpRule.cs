@@ -219,7 +219,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             public List<ExpressionSyntax> ChangedVariables { get; set; }
 
             public BlockVirtualValuesEvaluatorForV3100(V3100CSharpRule currentRule, VisitInfo visitInfo, List<ExpressionSyntax> interestedNode, List<ExpressionSyntax> changedVariables, BlockSyntax block)
-                : base(visitInfo.Model, block)
+                : base(visitInfo.Model, block, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken)
             {
                 this.CurrentRule = currentRule;
                 this.VisitInfo = visitInfo;

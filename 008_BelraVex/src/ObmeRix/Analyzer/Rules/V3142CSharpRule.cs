@@ -94,7 +94,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 results.AppendError(this, statement, AnalyzerResources.V3142Message, level: level);
                 // Marks the container so later blocks in it do not report again.
-                visitInfo.Tag.Set(this);
+                visitInfo.Tag.Set(this, true);
                 return;
             }
         }

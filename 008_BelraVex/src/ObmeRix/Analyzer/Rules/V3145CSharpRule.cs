@@ -136,7 +136,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         private uint CheckIsAliveOrder(ExpressionSyntax isAliveCheck, SyntaxNode weakSite)
         {
             uint warningLevel = Level;
-            warningLevel.IncreaseWarningLevel();
+            SyntaxNodeUtils.IncreaseWarningLevel(ref warningLevel);
             // The climb stops at member and lambda boundaries, so a declaration outside the
             // current body is never picked.
             SyntaxNode currentBlock = weakSite.FirstAncestorOrSelf(x => x is VariableDeclarationSyntax 

@@ -13,9 +13,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
     /// </summary>
     internal static class ChangedVariablesCollector
     {
-        public static List<SyntaxNode> Collect(SemanticModelAdapter model, SyntaxNode node, bool includeRefAndOutArguments, bool localsOnly)
+        public static List<ExpressionSyntax> Collect(SemanticModelAdapter model, SyntaxNode node, bool includeRefAndOutArguments, bool localsOnly)
         {
-            var changed = new List<SyntaxNode>();
+            var changed = new List<ExpressionSyntax>();
             foreach (var part in node.DescendantNodesAndSelf(descendant => !(descendant is AnonymousFunctionExpressionSyntax)))
             {
                 ExpressionSyntax target = part switch

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.Text;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The rules as the command line runs them behind the licence check: every rule class of the
+    /// library in one RulesContainer (as the project parser builds it), a CSharpAnalysisUnit per
+    /// source file, executed.
+    /// </summary>
+    public class RulesTests
+    {
+        private static readonly Lazy<RulesContainer> AllRules = new Lazy<RulesContainer>(() =>
+        {
+            Type[] types;
+            try { types = typeof(IRule).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            // Under Mono the few types that stand on WPF cannot be loaded; no rule is among them.
+            return new RulesContainer(types.Where(t =>
+            {
+                try { return t.IsClass && typeof(IRule).IsAssignableFrom(t); }
+                catch (TypeLoadException) { return false; }
+            }).ToList(), false, true);
+        });
+
+        private static List<ErrorInfo> Analyze(string source)
+        {
+            // The caches and the unit read the document's file from disk.
+            var path = Path.Combine(Path.GetTempPath(), "RulesSample" + Guid.NewGuid().ToString("N") + ".cs");
+            File.WriteAllText(path, source);
+            try
+            {
+                var project = new AdhocWorkspace().AddProject("Sample", LanguageNames.CSharp)
+                    .WithCompilationOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
+                    .WithMetadataReferences(new[]
+                    {
+                        MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
+                        MetadataReference.CreateFromFile(typeof(Enumerable).Assembly.Location)
+                    });
+                var document = project.AddDocument("Sample.cs", SourceText.From(source), filePath: path);
+                var compilation = document.Project.GetCompilationAsync().Result;
+                var caches = new SemanticModelCachesContainer(compilation, new[] { document }, CancellationToken.None);
+                var unit = new CSharpAnalysisUnit(new AnalyzerOptions(), new DotNetProjectBox(document.Project, null, null, null),
+                    compilation, document, new ApplicationSettings(), caches, AllRules.Value, new LicenseInfo());
+                unit.Execute(CancellationToken.None, false);
+                Assert.True(unit.Successed);
+                return unit.AnalysisResults.ListErrorInfo;
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        private static string[] Codes(string source) => Analyze(source).Select(error => error.ErrorCode).Distinct().ToArray();
+
+        private const string Clean = @"
+enum Color { Red, Green, Blue }
+
+class C
+{
+    int M(int a, int b, Color color)
+    {
+        int x = a;
+        if (a == b)
+            x = b + 1;
+        switch (color)
+        {
+            case Color.Red: x++; break;
+            case Color.Green: x--; break;
+            case Color.Blue: x = 0; break;
+        }
+        return x;
+    }
+}";
+
+        [Fact]
+        public void EveryRuleRunsOnACleanSourceAndReportsNothing()
+        {
+            Assert.Empty(Analyze(Clean));
+        }
+
+        [Fact]
+        public void IdenticalOperandsAreReported()
+        {
+            Assert.Contains("V3001", Codes(Clean.Replace("a == b", "a == a")));
+        }
+
+        [Fact]
+        public void AnAssignmentOverwrittenBeforeUseIsReported()
+        {
+            Assert.Contains("V3008", Codes(Clean.Replace("int x = a;", "int x; x = a; x = b;")));
+        }
+
+        [Fact]
+        public void ASwitchOverAnEnumMissingACaseIsReported()
+        {
+            Assert.Contains("V3002", Codes(Clean.Replace("case Color.Blue: x = 0; break;", "")));
+        }
+    }
+}
