@@ -54,7 +54,7 @@ public class V3201CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionR
 
 	private string[] _ignoreIfReceiverNameContainsThese = [ "reader"];
 
-	public void VisitBlock(SemanticModelAdapter model, Walkers.VisitInfo visitInfo, BlockSyntax node, AnalysisResults results)
+	public void VisitBlock(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo, BlockSyntax node, AnalysisResults results)
 	{
 		// Only the outermost body of a member is tracked; nested blocks such as lambdas keep the
 		// outer state until it is reset.
@@ -81,7 +81,7 @@ public class V3201CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionR
 	 Dictionary<ReturnValueKind, float> _unusedRatioForFile = new();
     private int _numOfStatementsInFuncBlock = -1;
 
-    public void VisitCompilationUnit(SemanticModelAdapter model, Walkers.VisitInfo visitInfo, CompilationUnitSyntax node, AnalysisResults results)
+    public void VisitCompilationUnit(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo, CompilationUnitSyntax node, AnalysisResults results)
 	{
 		// Both caches are keyed by symbols and syntax nodes of one file, so they are cleared for
 		// each new file.
@@ -219,7 +219,7 @@ public class V3201CSharpRule : ISingleErrorCodeRule, IVisitInvocationExpressionR
 		}
 	}
 
-	public void VisitInvocationExpression(SemanticModelAdapter model, Walkers.VisitInfo visitInfo, InvocationExpressionSyntax node, AnalysisResults results)
+	public void VisitInvocationExpression(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo, InvocationExpressionSyntax node, AnalysisResults results)
 	{
 		// Bodies with five or fewer statements are skipped; -1 means no body is being tracked.
 		if (_numOfStatementsInFuncBlock >= 0 && _numOfStatementsInFuncBlock <= MIN_NUM_OF_STATEMENTS_IN_FUNC_BLOCK)

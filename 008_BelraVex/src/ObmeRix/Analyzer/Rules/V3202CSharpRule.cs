@@ -23,19 +23,19 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public uint CWEId => 561;
         public AnalyzerType AnalyzerType => AnalyzerType.CSharp;
 
-        public void VisitSwitchStatement(SemanticModelAdapter model, Walkers.VisitInfo visitInfo, SwitchStatementSyntax node, AnalysisResults results)
+        public void VisitSwitchStatement(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo, SwitchStatementSyntax node, AnalysisResults results)
         {
             ApplyRule(model, visitInfo, node, results, node.Expression);
         }
 
-        public void VisitSwitchExpression(SemanticModelAdapter model, Walkers.VisitInfo visitInfo, SwitchExpressionSyntax node, AnalysisResults results)
+        public void VisitSwitchExpression(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo, SwitchExpressionSyntax node, AnalysisResults results)
         {
             ApplyRule(model, visitInfo, node, results, node.GoverningExpression);
         }
 
         private void ApplyRule(
             SemanticModelAdapter model,
-            Walkers.VisitInfo visitInfo,
+            Core.Walkers.VisitInfo visitInfo,
             CSharpSyntaxNode node,
             AnalysisResults results,
             ExpressionSyntax expression
@@ -107,7 +107,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public List<SyntaxNode> GetTargetArmCollection(
             SemanticModelAdapter model,
-            Walkers.VisitInfo visitInfo,
+            Core.Walkers.VisitInfo visitInfo,
             SwitchExpressionSyntax node,
             IVirtualValue expressionVirtualValue)
         {
@@ -133,7 +133,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public List<SyntaxNode> GetTargetSectionCollection(
             SemanticModelAdapter model,
-            Walkers.VisitInfo visitInfo,
+            Core.Walkers.VisitInfo visitInfo,
             SwitchStatementSyntax node,
             IVirtualValue expressionVirtualValue)
         {
@@ -186,7 +186,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         public bool IsValueUnreachable(
             SemanticModelAdapter model, 
-            Walkers.VisitInfo visitInfo, 
+            Core.Walkers.VisitInfo visitInfo, 
             IVirtualValue masterExpressionVirtualValue, 
             ExpressionSyntax slaveExpressionValue)
         {
@@ -275,7 +275,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         private IVirtualValue GetVirtualValue(
             SemanticModelAdapter model, 
-            Walkers.VisitInfo visitInfo, 
+            Core.Walkers.VisitInfo visitInfo, 
             ExpressionSyntax expression, 
             TypeKind virtualValueType) => virtualValueType switch
             {

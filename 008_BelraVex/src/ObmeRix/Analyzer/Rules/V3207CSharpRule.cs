@@ -22,7 +22,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public void VisitIsPatternExpression(
             SemanticModelAdapter model, 
-            Walkers.VisitInfo visitInfo, 
+            Core.Walkers.VisitInfo visitInfo, 
             IsPatternExpressionSyntax node,
             AnalysisResults results)
         {

@@ -56,8 +56,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     {
                         ITypeSymbol arg = methSymbol.TypeArguments.First();
 
-                        // included: true lets Component itself pass as well as its subclasses.
-                        if (arg.IsSubclassOf(model, "UnityEngine", "Component", included: true))
+                        // Component itself passes as well as its subclasses.
+                        if (arg.IsSubclassOf(model, "UnityEngine", "Component"))
                         {
                             return;
                         }

@@ -104,9 +104,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 return false;
             if (secondType is null)
                 return false;
-            // Matches the (object sender, EventArgs-derived e) shape; the final true argument
-            // appears to allow EventArgs itself as well.
-            return secondType.IsSubclassOf(model, "System", "EventArgs", true);
+            // Matches the (object sender, EventArgs-derived e) shape; EventArgs itself passes as
+            // well.
+            return secondType.IsSubclassOf(model, "System", "EventArgs");
         }
 
         private static bool IsThrownException(SemanticModelAdapter model, ThrowStatementSyntax throwStmt)

@@ -35,7 +35,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 		/// Always returns CWE 22, whichever infector or interprocedural path is passed.
 		/// </summary>
 		protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model,
-			(SyntaxNode Operation, SyntaxNode Invocation, int Index) interprocInfo = default,
+			(SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default,
 			ExpressionSyntax previousInfector = null)
 		{
 			return CWEId;

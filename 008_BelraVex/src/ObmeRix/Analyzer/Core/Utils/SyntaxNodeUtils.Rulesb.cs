@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace BelraVex.ObmeRix.Analyzer.Core.Utils
@@ -19,6 +23,67 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                 return null;
 
             return annotation.IsReturnsNewValue && !annotation.IsReturnsInternal;
+        }
+
+        /// <summary>
+        /// The line breaks between the node and the token before it: the one ending that token's
+        /// line and the blank lines before the node. 0 when the node starts on the same line.
+        /// </summary>
+        public static int GetEndOfLineTriviaCount(this SyntaxNode node)
+        {
+            var firstToken = node.GetFirstToken();
+            return firstToken.GetPreviousToken().TrailingTrivia.Concat(firstToken.LeadingTrivia)
+                             .Count(trivia => trivia.IsKind(SyntaxKind.EndOfLineTrivia));
+        }
+
+        /// <summary>
+        /// The words of an identifier: split at underscores and where the case turns upward
+        /// ("fooBar" gives foo, Bar; "HTTPServer" gives HTTP, Server); digits form their own
+        /// parts, or are dropped when ignoreNumbers is set.
+        /// </summary>
+        public static List<string> GetNameParts(this string name, bool ignoreNumbers)
+        {
+            var parts = new List<string>();
+            var current = new StringBuilder();
+
+            void Flush()
+            {
+                if (current.Length > 0)
+                    parts.Add(current.ToString());
+                current.Clear();
+            }
+
+            for (int i = 0; i < name.Length; i++)
+            {
+                char c = name[i];
+                if (!char.IsLetterOrDigit(c))
+                {
+                    Flush();
+                    continue;
+                }
+
+                if (char.IsDigit(c))
+                {
+                    if (current.Length > 0 && !char.IsDigit(current[current.Length - 1]))
+                        Flush();
+                    if (!ignoreNumbers)
+                        current.Append(c);
+                    continue;
+                }
+
+                if (current.Length > 0)
+                {
+                    char previous = current[current.Length - 1];
+                    bool nextIsLower = i + 1 < name.Length && char.IsLower(name[i + 1]);
+                    if (char.IsDigit(previous)
+                        || char.IsUpper(c) && (char.IsLower(previous) || char.IsUpper(previous) && nextIsLower))
+                        Flush();
+                }
+                current.Append(c);
+            }
+            Flush();
+
+            return parts;
         }
     }
 }

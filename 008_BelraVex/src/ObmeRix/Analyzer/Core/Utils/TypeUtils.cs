@@ -695,6 +695,21 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             return false;
         }
 
+        /// <summary>
+        /// Whether the type named by its full name is the type itself or one of its base classes.
+        /// </summary>
+        public static bool IsEqualOrBaseType(string fullTypeName, ITypeSymbol type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                if (t.ToDisplayString() == fullTypeName)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public static bool IsTypeObject(this ITypeSymbol type) => type.SpecialType == SpecialType.System_Object;
         public static bool IsAccessibleFromExternalAssemblies(this ITypeSymbol type)
         {

@@ -222,7 +222,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base
             // A bare method group has no type but resolves to a method symbol, so it is treated as
             // a callback.
             if (type == null
-                && model.GetSymbol(defaultValueParameter)?.Kind == SymbolKindEx.Method)
+                && model.GetSymbol(defaultValueParameter)?.Kind == SymbolKind.Method)
             {
                 return null; // пропускаем делегаты
             }
