@@ -111,5 +111,41 @@ class C
         {
             Assert.Contains("V3002", Codes(Clean.Replace("case Color.Blue: x = 0; break;", "")));
         }
+
+        private const string Iteration = @"
+using System.Collections.Generic;
+using System.Linq;
+
+class C
+{
+    int M(List<int> items, List<int> other, List<object> objects)
+    {
+        foreach (var item in items)
+            if (item > 0)
+                other.Remove(item);
+        return objects.OfType<string>().Count();
+    }
+}";
+
+        /// <summary>
+        /// A collection changed by a call on it while a foreach walks it; a collection filtered by
+        /// a type its items can never have.
+        /// </summary>
+        [Fact]
+        public void CollectionsMisusedWhileIteratedOrFilteredAreReported()
+        {
+            Assert.Empty(Analyze(Iteration));
+            Assert.Contains("V3221", Codes(Iteration.Replace("other.Remove(item)", "items.Remove(item)")));
+            Assert.Contains("V3194", Codes(Iteration.Replace("objects.OfType<string>()", "items.OfType<string>()")));
+        }
+
+        /// <summary>
+        /// The body of an if set apart from its condition by blank lines reads as unrelated to it.
+        /// </summary>
+        [Fact]
+        public void AnIfBodySetApartFromItsConditionIsReported()
+        {
+            Assert.Contains("V3183", Codes(Clean.Replace("if (a == b)", "if (a == b)\n\n")));
+        }
     }
 }

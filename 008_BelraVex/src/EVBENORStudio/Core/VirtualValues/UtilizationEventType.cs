@@ -23,6 +23,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         NotNullArgumentExpected,
         AwaitedOnNullOrPotentialNull,
         NegativeSizeArrayCreation,
+        ModifyingCollectionDuringIteration,
         /// <summary>
         /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
         /// carry no attribute.

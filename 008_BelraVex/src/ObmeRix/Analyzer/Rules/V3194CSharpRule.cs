@@ -106,7 +106,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			// The receiver text is trimmed of dots so that a conditional access such as "items?."
 			// is shown without its leading or trailing dot.
-			results.AppendError(this, maybeNameNode, AnalyzerResources.V3194Message, string.Format(AnalyzerResources.V3194MessageVerbose, typeForCollectionItemNode.ToString().Trim('.'), typeForOfType), verboseMessageFormatString: AnalyzerResources.V3194MessageVerbose);
+			results.AppendError(this, maybeNameNode, AnalyzerResources.V3194Message, string.Format(AnalyzerResources.V3194MessageVerbose, typeForCollectionItemNode.ToString().Trim('.'), typeForOfType), verboseMessageTemplate: AnalyzerResources.V3194MessageVerbose);
 		}
 
 		/// <summary>

@@ -85,5 +85,101 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 
             return parts;
         }
+    
+        /// <summary>
+        /// Splits a member access into what is accessed and the member's name: `a.b` and `a?.b`
+        /// give a and b. Unless doNotDive is set, parentheses around the expression are skipped
+        /// first.
+        /// </summary>
+        public static bool TryExplodeAccessExpression(this SyntaxNode expression, out ExpressionSyntax accessed,
+                                                      out SimpleNameSyntax name, bool doNotDive = false)
+        {
+            if (!doNotDive && expression is ExpressionSyntax wrapped)
+                expression = wrapped.SkipParenthesize();
+
+            switch (expression)
+            {
+                case MemberAccessExpressionSyntax memberAccess:
+                    accessed = memberAccess.Expression;
+                    name = memberAccess.Name;
+                    return true;
+                case ConditionalAccessExpressionSyntax conditionalAccess
+                    when conditionalAccess.WhenNotNull is MemberBindingExpressionSyntax memberBinding:
+                    accessed = conditionalAccess.Expression;
+                    name = memberBinding.Name;
+                    return true;
+                default:
+                    accessed = null;
+                    name = null;
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Each argument of the call with the parameter it is passed to, in the order written:
+        /// by its name when it names one, else by its position (the rest of the arguments go to a
+        /// params parameter). False when the call resolves to no method.
+        /// </summary>
+        public static bool TryGetArgumentParametersMapping(this SemanticModelAdapter model, SyntaxNode call,
+                                                           BaseArgumentListSyntax argumentList,
+                                                           out List<(IParameterSymbol parameter, ExpressionSyntax expression)> mapping,
+                                                           out IMethodSymbol method)
+        {
+            mapping = new List<(IParameterSymbol parameter, ExpressionSyntax expression)>();
+            method = model.GetSymbol(call) as IMethodSymbol;
+            if (method == null || argumentList == null)
+                return false;
+
+            var parameters = method.Parameters;
+            for (int i = 0; i < argumentList.Arguments.Count; i++)
+            {
+                var argument = argumentList.Arguments[i];
+                IParameterSymbol parameter;
+                if (argument.NameColon != null)
+                    parameter = parameters.FirstOrDefault(p => p.Name == argument.NameColon.Name.Identifier.ValueText);
+                else if (i < parameters.Length)
+                    parameter = parameters[i];
+                else
+                    parameter = parameters.LastOrDefault(p => p.IsParams);
+
+                if (parameter == null)
+                    return false;
+                mapping.Add((parameter, argument.Expression));
+            }
+
+            return true;
+        }
+    
+        /// <summary>
+        /// The type, its base types and every interface it implements.
+        /// </summary>
+        public static IEnumerable<ITypeSymbol> GetAllBaseTypesInterfacesAndSelf(this ITypeSymbol typeSymbol)
+        {
+            return typeSymbol.GetAllBaseTypesAndSelf().Concat(typeSymbol.AllInterfaces);
+        }
+
+        private static readonly HashSet<string> CollectionModifyingMethods = new HashSet<string>
+        {
+            "Add", "AddRange", "AddFirst", "AddLast", "Clear", "Insert", "InsertRange", "Remove", "RemoveAll",
+            "RemoveAt", "RemoveRange", "RemoveFirst", "RemoveLast", "Reverse", "Sort", "Push", "Pop", "Enqueue",
+            "Dequeue", "UnionWith", "IntersectWith", "ExceptWith", "SymmetricExceptWith"
+        };
+
+        /// <summary>
+        /// Whether the call changes the collection it is made on (an Add, Remove, Clear, Insert,
+        /// Sort, … of a type that implements ICollection or ICollection&lt;T&gt;), so that an
+        /// enumeration running over that collection breaks.
+        /// </summary>
+        public static bool IsMethodModifyingCollection(this SemanticModelAdapter model, InvocationExpressionSyntax invocation)
+        {
+            if (!(model.GetSymbol(invocation) is IMethodSymbol method) || method.IsStatic
+                || !CollectionModifyingMethods.Contains(method.Name))
+                return false;
+
+            var type = method.ReceiverType ?? method.ContainingType;
+            return type != null && type.GetAllBaseTypesInterfacesAndSelf().Any(t =>
+                t.ToDisplayString() == "System.Collections.ICollection"
+                || t.OriginalDefinition.ToDisplayString() == "System.Collections.Generic.ICollection<T>");
+        }
     }
 }
