@@ -71,7 +71,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 SeparatedSyntaxList<ArgumentSyntax>? arguments1;
                 // On success arguments1 holds the registration call's arguments, so indexes 1 and
                 // 3 below assume that call shape.
-                if (DependencyPropertyCSharpRuleBase.FindDependencyPropertyMethods(model, declarationSyntax, out left, out right, out arguments1))
+                if (FindDependencyPropertyMethods(model, declarationSyntax, out left, out right, out arguments1))
                 {
                     IPropertySymbol symbol = model.GetSymbol((SyntaxNode)declarationSyntax) as IPropertySymbol;
                     if (symbol != null)

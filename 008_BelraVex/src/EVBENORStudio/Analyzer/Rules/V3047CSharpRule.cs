@@ -64,7 +64,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             {
                 // A declarator without a recognised registration initializer yields no value and
                 // is skipped.
-                SeparatedSyntaxList<ArgumentSyntax>? initializerExpression = DependencyPropertyCSharpRuleBase.GetInitializerExpression(model, declaratorSyntax);
+                SeparatedSyntaxList<ArgumentSyntax>? initializerExpression = GetInitializerExpression(model, declaratorSyntax);
                 if (initializerExpression.HasValue)
                 {
                     TypeOfExpressionSyntax expressionSyntax = (initializerExpression.Value[2].Expression.SkipParenthesize() as TypeOfExpressionSyntax);
