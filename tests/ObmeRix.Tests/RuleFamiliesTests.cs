@@ -158,5 +158,33 @@ class C
             Assert.Equal(new[] { "V3204" }, Codes(source, typeof(V3204CSharpRule)));
             Assert.Empty(Codes(source.Replace("byte", "int"), typeof(V3204CSharpRule)));
         }
+
+        /// <summary>
+        /// A list that a process's output handler fills (List.Add is annotated as adding to its
+        /// caller) is copied (ToArray, a snapshot) while the handler may still run: after a wait
+        /// with a timeout it is reported; after a wait without one, the handlers have finished.
+        /// </summary>
+        [Fact]
+        public void OutputCollectedByAHandlerReadBeforeItEndsIsReported()
+        {
+            const string source = @"
+using System.Collections.Generic;
+using System.Diagnostics;
+class C
+{
+    string[] M()
+    {
+        var output = new List<string>();
+        var process = new Process();
+        process.OutputDataReceived += (s, e) => output.Add(e.Data);
+        process.Start();
+        process.BeginOutputReadLine();
+        process.WaitForExit(1000);
+        return output.ToArray();
+    }
+}";
+            Assert.Equal(new[] { "V3193" }, Codes(source, typeof(V3193CSharpRule)));
+            Assert.Empty(Codes(source.Replace("process.WaitForExit(1000);", "process.WaitForExit();"), typeof(V3193CSharpRule)));
+        }
     }
 }

@@ -67,5 +67,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		XPathInjectionValidation = 1L << 50,
 		ZipSlipTarget = 1L << 51,
 		ZipSlipValidation = 1L << 52,
+		// The call copies the data the object passed here holds at that moment.
+		TargetObjectForSnapshot = 1L << 53,
 	}
 }

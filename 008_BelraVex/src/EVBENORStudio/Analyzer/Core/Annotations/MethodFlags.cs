@@ -35,5 +35,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		CallerIsXMLParser = 1 << 21,
 		// The flag the user annotations name.
 		EmptyCollectionException = 1 << 22,
+		// The call adds data to the object it is called on (a collection's Add).
+		AddsDataToCaller = 1 << 23,
+		// The call copies the data the object holds at that moment (ToArray, ToList).
+		CreatesInternalDataSnapshot = 1 << 24,
 	}
 }

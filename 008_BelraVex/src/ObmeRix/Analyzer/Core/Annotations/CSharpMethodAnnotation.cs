@@ -59,6 +59,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         public bool IsHaltMethod => AreEqualFlags(MethodFlags.IsHaltMethod);
         public bool IsUnspecifiedValidation => AreEqualFlags(MethodFlags.IsUnspecifiedValidation);
         public bool CallerIsXMLParser => AreEqualFlags(MethodFlags.CallerIsXMLParser);
+        public bool AddsDataToCaller => AreEqualFlags(MethodFlags.AddsDataToCaller);
+        public bool CreatesInternalDataSnapshot => AreEqualFlags(MethodFlags.CreatesInternalDataSnapshot);
 
         public CSharpMethodAnnotation(CSharpMethodReturnTypeAnnotation returnType,
             MethodFlags methodAnnotationFlags,

@@ -40,6 +40,14 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             Add(AddReturn(ReturnFlags.CanReturnDefaultNullValue), MethodFlags.UseReturn, "System.Linq", "Enumerable", "FirstOrDefault");
             Add(AddReturn(ReturnFlags.CanReturnDefaultNullValue), MethodFlags.UseReturn, "System.Linq", "Enumerable", "LastOrDefault");
             Add(AddReturn(ReturnFlags.CanReturnDefaultNullValue), MethodFlags.UseReturn, "System.Linq", "Enumerable", "SingleOrDefault");
+
+            // Calls that add data to a collection, and calls that copy what it holds at that moment.
+            Add(MethodFlags.AddsDataToCaller | MethodFlags.ArgIndifferent, "System.Collections.Generic", "List", "Add");
+            Add(MethodFlags.AddsDataToCaller | MethodFlags.ArgIndifferent, "System.Text", "StringBuilder", "Append");
+            Add(MethodFlags.AddsDataToCaller | MethodFlags.ArgIndifferent, "System.Text", "StringBuilder", "AppendLine");
+            Add(MethodFlags.CreatesInternalDataSnapshot | MethodFlags.UseReturn, "System.Collections.Generic", "List", "ToArray");
+            Add(MethodFlags.CreatesInternalDataSnapshot | MethodFlags.UseReturn, "System.Text", "StringBuilder", "ToString");
+            Add(MethodFlags.UseReturn, "System", "String", "Join", AddArg(ArgFlags.Skip), AddArg(ArgFlags.TargetObjectForSnapshot));
         }
     }
 }

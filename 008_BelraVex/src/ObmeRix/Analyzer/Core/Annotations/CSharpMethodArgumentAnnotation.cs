@@ -68,6 +68,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         internal bool OpenRedirectTarget => AreEqualFlags(ArgFlags.OpenRedirectTarget);
         internal bool ConfigurationAttackTarget => AreEqualFlags(ArgFlags.ConfigurationAttackTarget);
         internal bool CookieInjectionTarget => AreEqualFlags(ArgFlags.CookieInjectionTarget);
+        internal bool TargetObjectForSnapshot => AreEqualFlags(ArgFlags.TargetObjectForSnapshot);
 
         /// <summary>
         /// Copies flags, names and group from an existing annotation and only sets the position, so
