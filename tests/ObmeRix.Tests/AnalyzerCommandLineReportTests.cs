@@ -20,8 +20,8 @@ namespace ObmeRix.Tests
 {
     /// <summary>
     /// The command line's analysis behind the licence check, as AnalyzerRunner joins it: each source
-    /// of a project is a CSharpAnalysisUnit (with every rule of the library), executed as
-    /// DotNetAnalyzer executes it; the progress reporter hands each unit's warnings to the runner's
+    /// of a project is a CSharpAnalysisUnit (with every rule of the library) of its project box,
+    /// run by DotNetAnalyzer; the progress reporter hands each unit's warnings to the runner's
     /// handler, which marks them against the project's suppress files and queues them to the
     /// report; the report writer (Plog.Create by the output's extension) writes them.
     /// </summary>
@@ -98,14 +98,12 @@ class Clean
                 plog.EnqueueErrors(e.ProjectPath, e.ProjectName, errors, e.GlobalMSBuildProjectProperties);
             };
 
-            foreach (var document in project.Documents)
-            {
-                var unit = new CSharpAnalysisUnit(options, projectBox, compilation, document, settings, caches, rules, new LicenseInfo());
-                unit.Execute(CancellationToken.None, false);
-                Assert.True(unit.Successed, document.Name);
-                progressReporter.OnUnitExecuted(unit.SourceFilePath, unit.ProjectPath, unit.ProjectName,
-                    unit.AnalysisResults.ListErrorInfo.ToList(), unit.Properties);
-            }
+            var license = new LicenseInfo();
+            projectBox.Tasks = project.Documents
+                .Select(document => (BaseAnalysisUnit)new CSharpAnalysisUnit(options, projectBox, compilation, document, settings, caches, rules, license))
+                .ToList();
+            using (var analyzer = new DotNetAnalyzer(settings, options, CancellationToken.None, license, progressReporter, false))
+                Assert.Equal(AnalysisRunState.Success, analyzer.AnalyzeProjects(new List<DotNetProjectBox> { projectBox }, AnalysisRunState.Success));
 
             plog.WritePlog(reportPath, string.Empty, string.Empty, suppressAll);
             SuppressionBaseHelper.SaveAllChanges();

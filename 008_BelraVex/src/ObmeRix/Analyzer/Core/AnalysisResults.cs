@@ -42,6 +42,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
         public List<ErrorInfo> ListErrorInfo { get; } = new List<ErrorInfo>();
 
+        /// <summary>
+        /// With benchmarks on: the time each rule (by its error code) took on this file.
+        /// </summary>
+        public Dictionary<string, System.Diagnostics.Stopwatch> DiagnosticsElapsedTime { get; } = new Dictionary<string, System.Diagnostics.Stopwatch>();
+
         public AnalysisResults(SourceFileInfo sourceFileInfo, AnalyzerOptions options, CancellationToken cancellationToken, bool obfuscateResults, IProjectBox project)
         {
             _sourceFileInfo = sourceFileInfo;
@@ -252,6 +257,39 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         public static string GetOWASPId(OWASP.Version version, OWASP.Group group, int number)
         {
             return string.Format("OWASP-{0}-{1}-{2}", version, group, number);
+        }
+
+        #endregion
+
+        #region Errors of the whole project
+
+        /// <summary>
+        /// Chooses between the warning kept under a key and a new one: returns the one to keep and
+        /// its priority.
+        /// </summary>
+        public delegate ErrorInfo ProjectLevelErrorUpdater(ErrorInfo existingError, int existingPriority, ErrorInfo newError, int newPriority, out int updatedPriority);
+
+        /// <summary>
+        /// A warning about the whole project, kept once per key on the project (a C# project box)
+        /// until all its units have run; a second one under the same key goes through updateError.
+        /// </summary>
+        public void AddOrUpdateUniqueProjectLevelError(string key, string errorCode, AnalyzerType analyzerType, uint level, string message,
+            ProjectLevelErrorUpdater updateError, int priority)
+        {
+            if (!(Project is DotNetProjectBox project))
+                return;
+
+            var newError = new ErrorInfo(message, project.Path ?? string.Empty, project.Name)
+            {
+                ErrorCode = errorCode,
+                Level = level,
+                AnalyzerType = analyzerType
+            };
+            project.ProjectLevelErrors.AddOrUpdate(key, (newError, priority), (existingKey, existing) =>
+            {
+                var error = updateError(existing.Error, existing.Priority, newError, priority, out int updatedPriority);
+                return (error, updatedPriority);
+            });
         }
 
         #endregion

@@ -235,6 +235,16 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
 
             foreach (var rule in rules)
             {
+                // With benchmarks on, each rule's time is summed per file (DotNetAnalyzer prints
+                // the totals).
+                System.Diagnostics.Stopwatch stopwatch = null;
+                if (Options.DisplayBenchmarks)
+                {
+                    var ruleKey = (rule as IRuleInfo)?.ErrorCode ?? rule.GetType().Name;
+                    if (!Result.DiagnosticsElapsedTime.TryGetValue(ruleKey, out stopwatch))
+                        Result.DiagnosticsElapsedTime[ruleKey] = stopwatch = new System.Diagnostics.Stopwatch();
+                    stopwatch.Start();
+                }
                 try
                 {
                     actionVisitRule(rule, visitInfo);
@@ -247,6 +257,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
                 {
                     EVBENORLogger.LogError(e, string.Format("{0} at {1}({2})",
                         (rule as IRuleInfo)?.ErrorCode ?? rule.GetType().Name, FullTree?.FilePath, node.GetLocation().GetLineSpan().StartLinePosition.Line + 1));
+                }
+                finally
+                {
+                    stopwatch?.Stop();
                 }
             }
         }
