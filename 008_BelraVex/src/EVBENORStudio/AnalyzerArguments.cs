@@ -162,6 +162,12 @@ namespace BelraVex.ObmeRix
 		[Option("intermodular", Required = false, HelpText = "Run the intermodular analysis of C and C++ projects.")]
 		public bool IntermodularAnalysisCpp { get; set; }
 
+		[Option("misraCVersion", Required = false, HelpText = "The MISRA C edition the MISRA rules check against: 2012 or 2023.")]
+		public MisraCVersion MisraCVersion { get; set; }
+
+		[Option("misraCppVersion", Required = false, HelpText = "The MISRA C++ edition the MISRA rules check against: 2008 or 2023.")]
+		public MisraCppVersion MisraCppVersion { get; set; }
+
 		[Option("analyzeProjectReferences", Required = false, HelpText = "Analyze the projects the target (.csproj) references as well.")]
 		public bool AnalyzeProjectReferences { get; set; }
 

@@ -10,7 +10,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 	/// Immutable set of run options; changing rules goes through WithEVBENORRulesConfig, which
 	/// builds a new instance rather than mutating this one.
 	/// </summary>
-	public class AnalyzerOptions
+	public partial class AnalyzerOptions
 	{
 		public string TargetConfiguration { get; }
 		public string TargetPlatform { get; }
