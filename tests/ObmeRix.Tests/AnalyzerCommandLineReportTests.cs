@@ -59,7 +59,10 @@ class Clean
     }
 }";
 
-        private string Analyze(string reportName, bool suppressAll, params (string Name, string Source)[] sources)
+        private string Analyze(string reportName, bool suppressAll, params (string Name, string Source)[] sources) =>
+            Analyze(reportName, suppressAll, null, sources);
+
+        private string Analyze(string reportName, bool suppressAll, LoggerToFile logPerformance, params (string Name, string Source)[] sources)
         {
             var projectPath = Path.Combine(_dir, "App.csproj");
             var workspace = new AdhocWorkspace();
@@ -103,7 +106,7 @@ class Clean
                 .Select(document => (BaseAnalysisUnit)new CSharpAnalysisUnit(options, projectBox, compilation, document, settings, caches, rules, license))
                 .ToList();
             using (var analyzer = new DotNetAnalyzer(settings, options, CancellationToken.None, license, progressReporter, false))
-                Assert.Equal(AnalysisRunState.Success, analyzer.AnalyzeProjects(new List<DotNetProjectBox> { projectBox }, AnalysisRunState.Success));
+                Assert.Equal(AnalysisRunState.Success, analyzer.AnalyzeProjects(new List<DotNetProjectBox> { projectBox }, AnalysisRunState.Success, logPerformance));
 
             plog.WritePlog(reportPath, string.Empty, string.Empty, suppressAll);
             SuppressionBaseHelper.SaveAllChanges();
@@ -125,11 +128,16 @@ class Clean
         [Fact]
         public void ReportHoldsTheWarningsOfEachSourceAndNoneOfACleanOne()
         {
-            var report = Analyze("App.plog", false, ("A.cs", IdenticalOperands), ("Clean.cs", Clean));
+            // --logAnalyzerPerformance: a row per analyzed file.
+            var performanceLog = Path.Combine(_dir, "performance.csv");
+            string report;
+            using (var logPerformance = new LoggerToFile(performanceLog, out _))
+                report = Analyze("App.plog", false, logPerformance, ("A.cs", IdenticalOperands), ("Clean.cs", Clean));
 
             var warnings = PlogWarnings(report);
             Assert.Contains(("A.cs", "V3001"), warnings);
             Assert.DoesNotContain(warnings, warning => warning.File == "Clean.cs");
+            Assert.Equal(2, File.ReadAllLines(performanceLog).Count(line => line.Contains(_dir)));
         }
 
         [Fact]

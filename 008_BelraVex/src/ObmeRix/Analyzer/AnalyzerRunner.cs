@@ -945,7 +945,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     _plog.StopWatcher();
                     var solutionPathForParseProjects = isTargetPathSolution ? targetPath : null;
                     runState |= StandaloneSolutionParser.ParseProjects(evaluationProjects, solutionPathForParseProjects, options.TargetConfiguration,
-                        options.TargetPlatform, pathsToProjectsOfSolution);
+                        options.TargetPlatform);
                     return runState;
                 }
 
@@ -1177,7 +1177,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 if (isCsharpProjectsCurrentPvs)
                 {
                     TriggerOnAnalysisStartedIfNotCalled(progressReporter, projectBoxesWithTasks, analysisStage);
-                    var csAnalyzer = new DotNetAnalyzer(_settings, solutionParser.AnalyzerOptions, CancellationTokenSource.Token, LicenseStatus, progressReporter, true, null, dependencyCacheMode);
+                    var csAnalyzer = new DotNetAnalyzer(_settings, solutionParser.AnalyzerOptions, CancellationTokenSource.Token, LicenseStatus, progressReporter, true);
                     using (csAnalyzer)
                     {
                         runState |= csAnalyzer.AnalyzeProjects(csharpProjects, runState, logPerformance);
@@ -1232,8 +1232,7 @@ namespace BelraVex.ObmeRix.Analyzer
                 runState |= _plog.WritePlog(plogPath,
                     targetPath,
                     targetSubDirPath,
-                    analyzerArguments.SuppressAllMessages == AnalyzerArguments.SuppressAllSwitches.AnalyzeAndSuppress,
-                    options);
+                    analyzerArguments.SuppressAllMessages == AnalyzerArguments.SuppressAllSwitches.AnalyzeAndSuppress);
 
                 EVBENORLogger.LogInfo(Resources.AnalyzerReportSavedToFile, PathUtils.NormalizePath(plogPath));
             }
@@ -1700,7 +1699,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
                             var filteredReportPath = SuppressionBaseHelper.GetFilteredReportPath(plogPath);
 
-							_plog.WritePlog(filteredReportPath, target, targetDirPath, false, options);
+							_plog.WritePlog(filteredReportPath, target, targetDirPath, false);
 
                             EVBENORLogger.LogInfo(AnalyzerResources.FilteringResultIsWrittenToFile, filteredReportPath);
                         }
@@ -1808,7 +1807,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
         private static void ApplySourceFileFilters(SourceFilesFilters sourceFilesFilters, IEnumerable<IProjectBoxWithTasks> projects)
         {
-            sourceFilesFilters.Filter(projects);
+            sourceFilesFilters.Filter(projects, false);
         }
 
         private static void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)

@@ -46,8 +46,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		/// <summary>
 		/// Runs every analysis unit of every project on at most Settings.ThreadCount threads,
 		/// blocks until all finish, then adds FilesFail to the state if any unit did not succeed.
+		/// With a performance log, each file's analysis time and the memory in use go to it.
 		/// </summary>
-		public AnalysisRunState AnalyzeProjects(List<DotNetProjectBox> projects, AnalysisRunState analysisRunState)
+		public AnalysisRunState AnalyzeProjects(List<DotNetProjectBox> projects, AnalysisRunState analysisRunState, LoggerToFile logPerformance = null)
 		{
 			LimitedConcurrencyLevelTaskScheduler lcts = new LimitedConcurrencyLevelTaskScheduler(Settings.ThreadCount, CancellationToken);
 			TaskFactory taskFactory = new TaskFactory(lcts);
@@ -65,7 +66,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 				foreach (var document in project.Tasks)
 				{
 					tasks[taskIndex++] = taskFactory.StartNew(
-						() => this.ExecuteAnalysisUnit(document, this.CancellationToken)
+						() => this.ExecuteAnalysisUnit(document, this.CancellationToken, logPerformance)
 					);
 				}
 			}
@@ -124,7 +125,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		/// Exceptions are logged and not rethrown, so one failing file never faults its task or
 		/// stops the others.
 		/// </summary>
-		private void ExecuteAnalysisUnit(BaseAnalysisUnit analysisUnit, CancellationToken cancellationToken)
+		private void ExecuteAnalysisUnit(BaseAnalysisUnit analysisUnit, CancellationToken cancellationToken, LoggerToFile logPerformance)
 		{
 			try
 			{
@@ -133,8 +134,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 					return;
 				}
 
+				var stopwatch = System.Diagnostics.Stopwatch.StartNew();
 				// Results are hidden only when trial hiding is on and the license is not valid.
 				analysisUnit.Execute(cancellationToken, LicenseStatus.RegistrationState != LicenseInfo.RegistrationStates.Valid && this.ObfuscateResultsInTrial);
+				// A row as the runner's header names the columns: file, time (h:mm:ss), memory (MB).
+				if (logPerformance != null && !logPerformance.TryLogMessageToFile(string.Format("{0},{1:h\\:mm\\:ss},{2}", analysisUnit.SourceFilePath,
+					stopwatch.Elapsed, System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 / (1024 * 1024)), out string logPerformanceError))
+				{
+					EVBENORLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPerformance.GetLogFilePath(), logPerformanceError);
+				}
 				ProgressReporter.OnUnitExecuted(analysisUnit.SourceFilePath, analysisUnit.ProjectPath, analysisUnit.ProjectName, analysisUnit.AnalysisResults.ListErrorInfo.ToList(), analysisUnit.Properties);
 
 				if (analysisUnit.AnalysisResults.ListErrorInfo.Any())
