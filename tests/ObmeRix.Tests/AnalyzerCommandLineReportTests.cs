@@ -141,6 +141,40 @@ class Clean
         }
 
         [Fact]
+        public void OptionsTakeTheSolutionsRulesConfigWithTheCommandLinesMergedLast()
+        {
+            var failLogs = Path.Combine(_dir, "FailLogs");
+            File.WriteAllText(Path.Combine(_dir, "App.evbenorconfig"), "//V_ANALYSIS_THREADS 50%\n//V_FAIL_LOGS_FILES_DIRECTORY " + failLogs + "\n");
+            var solution = Path.Combine(_dir, "App.sln");
+            File.WriteAllText(solution, string.Join(Environment.NewLine,
+                "Microsoft Visual Studio Solution File, Format Version 12.00",
+                "Project(\"{2150E333-8FDC-42A3-9474-1A3956D46DE8}\") = \"Items\", \"Items\", \"{22222222-3333-4444-5555-666666666666}\"",
+                "\tProjectSection(SolutionItems) = preProject",
+                "\t\tApp.evbenorconfig = App.evbenorconfig",
+                "\tEndProjectSection",
+                "EndProject", ""));
+            var refused = new List<string>();
+            var factory = new AnalyzerOptionsFactory(refused.Add);
+
+            var options = factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false);
+            Assert.Equal((int)Math.Ceiling(Environment.ProcessorCount * 0.5), options.AnalyzerThreadsCount);
+            Assert.Equal(failLogs, options.FailLogsFilesDirectory);
+            Assert.Empty(refused);
+
+            // A count of threads is refused in a solution's config, taken from --rulesConfig.
+            var cliConfig = Path.Combine(_dir, "Cli.evbenorconfig");
+            File.WriteAllText(cliConfig, "//V_ANALYSIS_THREADS 3\n");
+            var fromCli = factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false,
+                analyzerArguments: new AnalyzerArguments { EVBENORRulesConfigPath = cliConfig });
+            Assert.Equal(3, fromCli.AnalyzerThreadsCount);
+            Assert.Equal(failLogs, fromCli.FailLogsFilesDirectory);
+
+            File.WriteAllText(Path.Combine(_dir, "App.evbenorconfig"), "//V_ANALYSIS_THREADS 3\n");
+            Assert.Equal(new ApplicationSettings().ThreadCount, factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false).AnalyzerThreadsCount);
+            Assert.Contains(refused, message => message.Contains("V_ANALYSIS_THREADS"));
+        }
+
+        [Fact]
         public void SuppressAllWritesTheWarningsToTheProjectsSuppressFileAndTheNextRunRetiresThem()
         {
             var first = Analyze("First.json", true, ("A.cs", IdenticalOperands));

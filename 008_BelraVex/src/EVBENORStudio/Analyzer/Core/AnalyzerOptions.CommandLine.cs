@@ -87,8 +87,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 			FailLogsFilesDirectory = !string.IsNullOrWhiteSpace(failLogsFilesDirectory)
 				? failLogsFilesDirectory
 				: rulesConfig.GetFailLogsFilesDirectory().LastOrDefault()?.FailLogsFilesDirectory;
-			var threadsFromConfig = rulesConfig.GetAnalysisThreads().Where(item => string.IsNullOrEmpty(item.ErrorMessage)).LastOrDefault()?.Value ?? 0;
-			AnalyzerThreadsCount = threadsFromConfig > 0 ? (int)threadsFromConfig : Math.Max(1, settings.ThreadCount);
+			var threadsFromConfig = rulesConfig.GetAnalysisThreads().Where(item => string.IsNullOrEmpty(item.ErrorMessage)).LastOrDefault()?.GetThreadCount(Environment.ProcessorCount) ?? 0;
+			AnalyzerThreadsCount = threadsFromConfig > 0 ? threadsFromConfig : Math.Max(1, settings.ThreadCount);
 			IntermodularAnalysisCpp = intermodularAnalysisCpp;
 			AnalyzeModifiedFiles = analyzeModifiedFiles;
 			LogAnalyzerPerformance = logAnalyzerPerformance;
