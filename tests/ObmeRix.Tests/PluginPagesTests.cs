@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
-using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using BelraVex.ObmeRix;
 using Microsoft.VisualStudio.Shell;
 using Xunit;
@@ -10,67 +10,90 @@ using Xunit;
 namespace ObmeRix.Tests
 {
     /// <summary>
-    /// The plug-in's classes that run without Visual Studio's shell: built once the package and its
-    /// option pages are in the library (see the Part 3e group of ObmeRix/ObmeRix.csproj).
+    /// The plug-in's option pages and command table, which run without Visual Studio's shell.
+    /// A DialogPage's constructor asks the shell's task context (ThreadHelper, which needs WPF) and
+    /// cannot run under Mono, so the pages are made here without their constructor: their settings
+    /// logic is in their properties and OnApply, as the Tools > Options dialog calls them. The pages
+    /// that host WPF controls (detectable errors, keyword filtering, files to skip) name WPF types in
+    /// their members, so Mono does not load them at all; the property-grid pages are tested.
     /// </summary>
+    [Collection("Plugin host")]
     public class PluginPagesTests
     {
+        private static T PageWithoutShell<T>() where T : DialogPage
+        {
+            var page = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            // Its Dispose locks a field that only the constructor sets.
+            GC.SuppressFinalize(page);
+            return page;
+        }
+
+        private static void Apply(DialogPage page)
+        {
+            MethodInfo onApply = page.GetType().GetMethod("OnApply", BindingFlags.NonPublic | BindingFlags.Instance);
+            onApply.Invoke(page, new[] { Activator.CreateInstance(onApply.GetParameters()[0].ParameterType, true) });
+        }
+
         [Fact]
         public void OptionPageSettingsReachSettingsXmlAndComeBack()
         {
-            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            string path = SettingsManager.Instance.FileName;
+            byte[] saved = File.Exists(path) ? File.ReadAllBytes(path) : null;
             ApplicationSettings before = SettingsManager.Instance.Settings;
             try
             {
-                var cpp = new OptionsPageDetectableErrorsCpp();
-                cpp.V501 = false;
-                cpp.V502 = true;
-                cpp.DisableGAAnalysis = true;
-                var filtering = new OptionsPageMessageSuppression();
-                filtering.Filters = new[] { "generated", "", "third-party" };
+                var page = PageWithoutShell<OptionsPageSpecific>();
+                bool noNoise = !page.NoNoise, falseAlarms = !page.DisplayFalseAlarms;
+                page.NoNoise = noNoise;
+                page.DisplayFalseAlarms = falseAlarms;
 
-                SettingsManager.Instance.Save(path);
+                // OK/Apply in the options dialog writes Settings.xml through SettingsManager.
+                Apply(page);
                 SettingsManager.Instance.Settings = new ApplicationSettings();
-                SettingsManager.Instance.Load(path);
+                SettingsManager.Instance.Load();
 
-                var reread = new OptionsPageDetectableErrorsCpp();
-                Assert.False(reread.V501);
-                Assert.True(reread.V502);
-                Assert.True(reread.DisableGAAnalysis);
-                Assert.Equal(new[] { "generated", "third-party" }, new OptionsPageMessageSuppression().Filters);
+                var reread = PageWithoutShell<OptionsPageSpecific>();
+                Assert.Equal(noNoise, reread.NoNoise);
+                Assert.Equal(falseAlarms, reread.DisplayFalseAlarms);
             }
             finally
             {
+                if (saved != null)
+                    File.WriteAllBytes(path, saved);
                 SettingsManager.Instance.Settings = before;
-                File.Delete(path);
             }
         }
 
         [Fact]
-        public void SwitchingADiagnosticBackOnLeavesTheOthersDisabled()
+        public void IntermodularAnalysisIsRefusedWhileIncrementalAnalysisIsOn()
         {
             ApplicationSettings before = SettingsManager.Instance.Settings;
+            bool wasCommandLine = ProcessingEngine.Instance.RunFromCommandLine;
+            // The refusal's warning goes to the log, not to a modal box.
+            ProcessingEngine.Instance.RunFromCommandLine = true;
             try
             {
-                SettingsManager.Instance.Settings = new ApplicationSettings { DisableDetectableErrors = "V501 V5010 " };
-                var cpp = new OptionsPageDetectableErrorsCpp();
+                SettingsManager.Instance.Settings = new ApplicationSettings { IncrementalAnalysis = true };
+                var page = PageWithoutShell<OptionsPageSpecific>();
 
-                cpp.V501 = true;
+                page.IntermodularAnalysisCpp = true;
+                Assert.False(page.IntermodularAnalysisCpp);
 
-                Assert.True(cpp.V501);
-                Assert.Equal("V5010 ", SettingsManager.Instance.Settings.DisableDetectableErrors);
+                SettingsManager.Instance.Settings.IncrementalAnalysis = false;
+                page.IntermodularAnalysisCpp = true;
+                Assert.True(page.IntermodularAnalysisCpp);
             }
             finally
             {
                 SettingsManager.Instance.Settings = before;
+                ProcessingEngine.Instance.RunFromCommandLine = wasCommandLine;
             }
         }
 
         [Fact]
         public void CommandManagerSwitchesTheCommandsOfItsTableOnly()
         {
-            Guid commandSet = (Guid)typeof(CommandManager).Assembly.GetType("BelraVex.ObmeRix.GuidList")
-                .GetField("guidObmeRixCmdSet", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+            Guid commandSet = GuidList.guidObmeRixCmdSet;
             var service = new OleMenuCommandService(new ServiceContainer());
             var checkSolution = new MenuCommand((s, e) => { }, new CommandID(commandSet, 259));
             var showWindow = new MenuCommand((s, e) => { }, new CommandID(commandSet, 304));
@@ -100,10 +123,7 @@ namespace ObmeRix.Tests
         {
             // OnPackageLoaded sets up the report window only when the loaded package's guid is
             // GuidList.guidObmeRixPkg.
-            Guid listed = (Guid)typeof(CommandManager).Assembly.GetType("BelraVex.ObmeRix.GuidList")
-                .GetField("guidObmeRixPkg", BindingFlags.Public | BindingFlags.Static).GetValue(null);
-
-            Assert.Equal(typeof(BelraVex.ObmeRix.ObmeRix).GUID, listed);
+            Assert.Equal(typeof(BelraVex.ObmeRix.ObmeRix).GUID, GuidList.guidObmeRixPkg);
         }
     }
 }

@@ -669,7 +669,7 @@ namespace BelraVex.ObmeRix
             // In command-line mode every message except one starting with the license-expired text
             // goes to the exceptions log instead of a dialog, and the caller receives the default
             // answer from GetDialogResult.
-            if (ProcessingEngine.Instance.RunFromCommandLine && !msg.StartsWith(ResourcesAdapter.Get("LicenseExpired")))
+            if (ProcessingEngine.Instance.RunFromCommandLine && !msg.StartsWith(Resources.LicenseExpired))
             {
                 AppendTextFileWithExceptions(ExceptionsLogName, msg);
                 return GetDialogResult(buttons);

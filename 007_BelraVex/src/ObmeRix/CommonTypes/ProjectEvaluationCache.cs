@@ -357,7 +357,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
 			argument += "--parseProjectsMode";
 
-			var info = new ProcessStartInfo(Path.Combine(EnvironmentUtilsSpecific.GetModuleDirectory(null), "PVS-Studio_Cmd.exe"))
+			var info = new ProcessStartInfo(Path.Combine(EnvironmentUtilsSpecific.GetModuleDirectory(null), EnvironmentUtilsSpecific.EVBENORStudioCmdName))
 			{
 				Arguments = argument,
 				UseShellExecute = false,
@@ -443,7 +443,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
 			argument += "--parseSolutionMode";
 
-			var info = new ProcessStartInfo(Path.Combine(EnvironmentUtilsSpecific.GetModuleDirectory(null), "PVS-Studio_Cmd.exe"))
+			var info = new ProcessStartInfo(Path.Combine(EnvironmentUtilsSpecific.GetModuleDirectory(null), EnvironmentUtilsSpecific.EVBENORStudioCmdName))
 			{
 				Arguments = argument,
 				UseShellExecute = false,

@@ -206,7 +206,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
             string configuration,
             string solutionName)
         {
-            var psi = new ProcessStartInfo(Path.Combine(EnvironmentUtils.GetModuleDirectory(), "EVBENOR-Studio_Cmd.exe"));
+            var psi = new ProcessStartInfo(Path.Combine(EnvironmentUtils.GetModuleDirectory(), CommonTypes.SpecificCompilation.EnvironmentUtilsSpecific.EVBENORStudioCmdName));
 
             // Every value is quoted and escaped, so paths with spaces or quotes arrive as single
             // arguments.
