@@ -50,6 +50,35 @@ class A
     }
 }";
 
+        private const string OverwrittenAssignment = @"
+class B
+{
+    int M(int a, int b)
+    {
+        int x;
+        x = a;
+        x = b;
+        return x;
+    }
+}";
+
+        private const string MissingEnumCase = @"
+enum Color { Red, Green, Blue }
+
+class S
+{
+    int M(Color color)
+    {
+        int x = 0;
+        switch (color)
+        {
+            case Color.Red: x++; break;
+            case Color.Green: x--; break;
+        }
+        return x;
+    }
+}";
+
         private const string Clean = @"
 class Clean
 {
@@ -132,12 +161,15 @@ class Clean
             var performanceLog = Path.Combine(_dir, "performance.csv");
             string report;
             using (var logPerformance = new LoggerToFile(performanceLog, out _))
-                report = Analyze("App.plog", false, logPerformance, ("A.cs", IdenticalOperands), ("Clean.cs", Clean));
+                report = Analyze("App.plog", false, logPerformance, ("A.cs", IdenticalOperands), ("B.cs", OverwrittenAssignment),
+                    ("S.cs", MissingEnumCase), ("Clean.cs", Clean));
 
             var warnings = PlogWarnings(report);
             Assert.Contains(("A.cs", "V3001"), warnings);
+            Assert.Contains(("B.cs", "V3008"), warnings);
+            Assert.Contains(("S.cs", "V3002"), warnings);
             Assert.DoesNotContain(warnings, warning => warning.File == "Clean.cs");
-            Assert.Equal(2, File.ReadAllLines(performanceLog).Count(line => line.Contains(_dir)));
+            Assert.Equal(4, File.ReadAllLines(performanceLog).Count(line => line.Contains(_dir)));
         }
 
         [Fact]

@@ -14,6 +14,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
 		private readonly IActivityStateToken _activityStateToken;
 
+		private readonly object _logPerformanceLock = new object();
+
 		private string ToolsVersion { get; set; }
 
 		private ApplicationSettings Settings { get; }
@@ -138,10 +140,17 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 				// Results are hidden only when trial hiding is on and the license is not valid.
 				analysisUnit.Execute(cancellationToken, LicenseStatus.RegistrationState != LicenseInfo.RegistrationStates.Valid && this.ObfuscateResultsInTrial);
 				// A row as the runner's header names the columns: file, time (h:mm:ss), memory (MB).
-				if (logPerformance != null && !logPerformance.TryLogMessageToFile(string.Format("{0},{1:h\\:mm\\:ss},{2}", analysisUnit.SourceFilePath,
-					stopwatch.Elapsed, System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 / (1024 * 1024)), out string logPerformanceError))
+				// The units run on several threads and the log's writer is not thread-safe.
+				if (logPerformance != null)
 				{
-					EVBENORLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPerformance.GetLogFilePath(), logPerformanceError);
+					lock (_logPerformanceLock)
+					{
+						if (!logPerformance.TryLogMessageToFile(string.Format("{0},{1:h\\:mm\\:ss},{2}", analysisUnit.SourceFilePath,
+							stopwatch.Elapsed, System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 / (1024 * 1024)), out string logPerformanceError))
+						{
+							EVBENORLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPerformance.GetLogFilePath(), logPerformanceError);
+						}
+					}
 				}
 				ProgressReporter.OnUnitExecuted(analysisUnit.SourceFilePath, analysisUnit.ProjectPath, analysisUnit.ProjectName, analysisUnit.AnalysisResults.ListErrorInfo.ToList(), analysisUnit.Properties);
 
