@@ -206,6 +206,52 @@ class Clean
             Assert.Contains(refused, message => message.Contains("V_ANALYSIS_THREADS"));
         }
 
+        /// <summary>
+        /// --parseSolution (what the viewer and the plug-in start the command line with): each C#
+        /// project built in the configuration, one line "path|platform|configuration|guid".
+        /// </summary>
+        [Fact]
+        public void ParseSolutionModeListsTheProjectsOfTheConfiguration()
+        {
+            var solution = Path.Combine(_dir, "App.sln");
+            File.WriteAllText(solution, string.Join(Environment.NewLine,
+                "Microsoft Visual Studio Solution File, Format Version 12.00",
+                "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"App\", \"App.csproj\", \"{11111111-2222-3333-4444-555555555555}\"",
+                "EndProject",
+                "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Skipped\", \"Skipped.csproj\", \"{77777777-2222-3333-4444-555555555555}\"",
+                "EndProject",
+                "Global",
+                "\tGlobalSection(SolutionConfigurationPlatforms) = preSolution",
+                "\t\tDebug|Any CPU = Debug|Any CPU",
+                "\tEndGlobalSection",
+                "\tGlobalSection(ProjectConfigurationPlatforms) = postSolution",
+                "\t\t{11111111-2222-3333-4444-555555555555}.Debug|Any CPU.ActiveCfg = Debug|Any CPU",
+                "\t\t{11111111-2222-3333-4444-555555555555}.Debug|Any CPU.Build.0 = Debug|Any CPU",
+                "\t\t{77777777-2222-3333-4444-555555555555}.Debug|Any CPU.ActiveCfg = Debug|Any CPU",
+                "\tEndGlobalSection",
+                "EndGlobal", ""));
+
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            AnalysisRunState parsed, wrongConfiguration, wrongExtension;
+            try
+            {
+                parsed = StandaloneSolutionParser.ParseSolution(solution, "Any CPU", "Debug");
+                wrongConfiguration = StandaloneSolutionParser.ParseSolution(solution, "Any CPU", "Release");
+                wrongExtension = StandaloneSolutionParser.ParseSolution(Path.ChangeExtension(solution, ".csproj"), null, null);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(AnalysisRunState.Success, parsed);
+            Assert.Equal(Path.Combine(_dir, "App.csproj") + "|AnyCPU|Debug|{11111111-2222-3333-4444-555555555555}" + Environment.NewLine, output.ToString());
+            Assert.Equal(AnalysisRunState.InvalidSolutionOrProject, wrongConfiguration);
+            Assert.Equal(AnalysisRunState.IncorrectExtension, wrongExtension);
+        }
+
         [Fact]
         public void SuppressAllWritesTheWarningsToTheProjectsSuppressFileAndTheNextRunRetiresThem()
         {
