@@ -52,6 +52,58 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// The recent-reports list as the package builds it (PerformInitialize): each report is an OLE
+        /// command of its own from id 8192 on, beside the hidden anchor command; clicking one hands
+        /// its report to the package's handler, which opens it.
+        /// </summary>
+        [Fact]
+        public void RecentReportCommandsFollowTheListAsItChanges()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "plugin-mru-" + Path.GetRandomFileName(), "RecentLogsVS.mru");
+            var service = new Microsoft.VisualStudio.Shell.OleMenuCommandService(new System.ComponentModel.Design.ServiceContainer());
+            var anchor = new Microsoft.VisualStudio.Shell.OleMenuCommand(null, new System.ComponentModel.Design.CommandID(GuidList.guidObmeRixCmdSet, 4357)) { Visible = false };
+            service.AddCommand(anchor);
+            var factory = new BelraVex.ObmeRix.Mru.OleMruMenuItemFactory(service, 8192);
+            string opened = null;
+            var recent = new BelraVex.ObmeRix.Mru.MruStripMenu(new BelraVex.ObmeRix.Mru.OleMruRootItem(anchor, service, factory),
+                (number, file) => opened = file, new FileInfo(storage), 10, factory);
+            Func<int, Microsoft.VisualStudio.Shell.OleMenuCommand> command =
+                id => (Microsoft.VisualStudio.Shell.OleMenuCommand)service.FindCommand(new System.ComponentModel.Design.CommandID(GuidList.guidObmeRixCmdSet, id));
+            string a = Path.GetFullPath("/reports/a.plog"), b = Path.GetFullPath("/reports/b.plog"), c = Path.GetFullPath("/reports/c.json");
+            try
+            {
+                recent.AddFile(a);
+                recent.AddFile(b);
+                recent.AddFile(c);
+                recent.AddFile(a);
+
+                Assert.Equal("1 " + a, command(8192).Text);
+                command(8193).Invoke();
+                Assert.Equal(c, opened);
+
+                // A report that is gone is dropped (MruItemClickedEventHandler): the others move up
+                // and the last command is hidden.
+                recent.RemoveFile(1);
+                command(8193).Invoke();
+                Assert.Equal(b, opened);
+                Assert.Equal("2 " + b, command(8193).Text);
+                Assert.False(command(8194).Visible);
+
+                // Kept at shutdown, listed again at the next start.
+                recent.SaveToFileStorage();
+                var next = new BelraVex.ObmeRix.Mru.MruStripMenu(new BelraVex.ObmeRix.Mru.OleMruRootItem(anchor, service, factory),
+                    (number, file) => opened = file, new FileInfo(storage), 10, factory);
+                next.LoadFromFileStorage();
+                Assert.Equal(new[] { a, b }, next.RootMenuItem.Select(item => item.Filename));
+            }
+            finally
+            {
+                if (Directory.Exists(Path.GetDirectoryName(storage)))
+                    Directory.Delete(Path.GetDirectoryName(storage), true);
+            }
+        }
+
+        /// <summary>
         /// The analyze commands end in RemoteAnalyzerServiceSession.Execute, which starts the analyzer
         /// command line with the arguments PrepareAnalyzerProcess writes: they are parsed here by the
         /// command line's own arguments class, as strictly as its runner parses them.
