@@ -117,7 +117,7 @@ namespace ObmeRix.Tests
             File.WriteAllText(solution, string.Empty);
             try
             {
-                StartInfo start = Prepare("3f2a-pipe", "x64", "Release", solution);
+                StartInfo start = Prepare("3f2a-pipe", "x64", "Release", solution, intermodular: true, modifiedFiles: true);
                 Assert.Equal(EnvironmentUtilsSpecific.EVBENORStudioCmdName, Path.GetFileName(start.FileName));
                 AnalyzerArguments parsed = ParseAsTheCommandLine(start.Arguments);
                 Assert.Equal("3f2a-pipe", parsed.PipeName);
@@ -125,12 +125,16 @@ namespace ObmeRix.Tests
                 Assert.Equal("x64", parsed.Platform);
                 Assert.Equal("Release", parsed.Configuration);
                 Assert.Equal(solution, parsed.FilePath);
+                Assert.True(parsed.IntermodularAnalysisCpp);
+                Assert.True(parsed.AnalyzeModifiedFiles);
 
                 // A solution that is not on disk is not passed as the target, nor are empty values.
-                parsed = ParseAsTheCommandLine(Prepare("p", "", null, Path.Combine(dir, "gone.sln")).Arguments);
+                parsed = ParseAsTheCommandLine(Prepare("p", "", null, Path.Combine(dir, "gone.sln"), false, false).Arguments);
                 Assert.Null(parsed.FilePath);
                 Assert.Null(parsed.Platform);
                 Assert.Null(parsed.Configuration);
+                Assert.False(parsed.IntermodularAnalysisCpp);
+                Assert.False(parsed.AnalyzeModifiedFiles);
             }
             finally
             {
@@ -143,12 +147,12 @@ namespace ObmeRix.Tests
             public string FileName, Arguments;
         }
 
-        private static StartInfo Prepare(string pipe, string platform, string configuration, string solution)
+        private static StartInfo Prepare(string pipe, string platform, string configuration, string solution, bool intermodular, bool modifiedFiles)
         {
             using (var session = new RemoteAnalyzerServiceSession())
             using (var process = (Process)typeof(RemoteAnalyzerServiceSession)
                 .GetMethod("PrepareAnalyzerProcess", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(session, new object[] { pipe, platform, configuration, solution }))
+                .Invoke(session, new object[] { pipe, platform, configuration, solution, intermodular, modifiedFiles }))
             {
                 return new StartInfo { FileName = process.StartInfo.FileName, Arguments = process.StartInfo.Arguments };
             }

@@ -19,7 +19,7 @@ namespace BelraVex.ObmeRix
     #endregion
 
     // Cpp and Csharp: the language of the analysis stage, as the progress dialog labels it.
-    public enum AnalysisStage { Intermodular, Analysis, Cpp, Csharp }
+    public enum AnalysisStage { Intermodular, Analysis, Cpp, Csharp, Licensing }
 
     /// <summary>
     /// Values are in seconds, e.g. After_10_minutes = 10 * 60 = 600. No_timeout is 999999 seconds,

@@ -832,7 +832,7 @@ namespace BelraVex.ObmeRix
 					try
 					{
 						var projectGroupFileName = PluginInstance.GetProjectGroupFilename();
-						serviceSession.Execute(projectFilesMap, platform, configuration, projectGroupFileName, tokenSource.Token, false, incrementalAnalysisMode);
+						serviceSession.Execute(projectFilesMap, platform, configuration, projectGroupFileName, tokenSource.Token, false, incrementalAnalysisMode, intermodularAnalysisCpp, analyzeModifiedFiles);
 					}
 					catch (Exception ex)
 					{

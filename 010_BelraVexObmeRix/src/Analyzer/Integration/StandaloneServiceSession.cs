@@ -101,7 +101,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 		/// </summary>
 		public void Execute(IDictionary<string, IEnumerable<IIndividualFileItem>> projectFilesMap,
 			string platform, string configuration, string solutionName, CancellationToken cancellationToken,
-			bool obfuscateResult, bool incrementalAnalysisMode)
+			bool obfuscateResult, bool incrementalAnalysisMode, bool intermodularAnalysisCpp = false, bool analyzeModifiedFiles = false)
 		{
 			var projectsAllFiles = projectFilesMap
 				.SelectMany(project => project.Value)

@@ -6,6 +6,8 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
     public enum SessionStatus
     {
         NotStarted,
+        // The name the plug-in's session reads for a session not yet executed.
+        Created = NotStarted,
         Starting,
         Running,
         Finished

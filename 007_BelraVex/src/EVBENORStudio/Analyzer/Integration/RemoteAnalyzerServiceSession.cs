@@ -94,7 +94,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
                 // to Running to Finished, and the finally block always leaves it at Finished, even
                 // after an early return or an exception.
                 if (_status != SessionStatus.Created)
-                    throw new EVBENORStudioException("Session was already started.");
+                    throw new ObmeRixException("Session was already started.");
 
                 _status = SessionStatus.Starting;
 
@@ -244,7 +244,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
         private Process PrepareAnalyzerProcess(string pipeName, string platform, string configuration, 
                                                string solutionName, bool intermodularAnalysisCpp, bool analyzeModofiedFilesMode)
         {
-            var procStartInfo = new ProcessStartInfo(Path.Combine(EnvironmentUtilsSpecific.GetModuleDirectory(), "EVBENOR-Studio_Cmd.exe"))
+            var procStartInfo = new ProcessStartInfo(Path.Combine(EnvironmentUtilsSpecific.GetModuleDirectory(), EnvironmentUtilsSpecific.EVBENORStudioCmdName))
                                     {
                                         Arguments = "--pipe " + pipeName + string.Format( " --settings \"{0}\"", SettingsManager.Instance.FileName ),
                                     };
