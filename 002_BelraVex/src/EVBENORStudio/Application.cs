@@ -466,9 +466,9 @@ namespace BelraVex.ObmeRix
                         PreprocessorEnum preprocessor = GetCurrentPreprocessor();
                         bool UseClangToBuild = false;
 
-                        // VisualCPPAfterClang is split into preprocessing with Clang plus a
-                        // UseClangToBuild flag for the engine. The same mapping appears in every
-                        // entry point.
+                        // VisualCPPAfterClang is preprocessed with Clang. The same mapping appears in
+                        // every entry point; ProcessingEngine.ProcessFiles takes no flag for it (its
+                        // fifth argument is the intermodular C++ analysis switch).
                         if (preprocessor == PreprocessorEnum.VisualCPPAfterClang) {
                             UseClangToBuild = true;
                             preprocessor = PreprocessorEnum.Clang;
@@ -477,7 +477,7 @@ namespace BelraVex.ObmeRix
                         // addAsProjects is true here because the solution walk returns one file
                         // per project. Each file is therefore turned into a whole-project item.
                         List<IProcessableItem> Sources = CreateSpecificProjectItems(files, preprocessor, true);
-                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, ProcessingEngine.Instance.RunFromCommandLine, IncrementalBuild, UseClangToBuild, true);
+                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, ProcessingEngine.Instance.RunFromCommandLine, IncrementalBuild, SettingsManager.Instance.Settings.IntermodularAnalysisCpp, true);
                     }
                 }
             }
@@ -876,7 +876,7 @@ namespace BelraVex.ObmeRix
 
                             if (Sources.Count > 0)
                             {
-                                ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, true, UseClangToBuild, false);
+                                ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, true, false, false);
                             }
                         }
                     }
@@ -1166,7 +1166,7 @@ namespace BelraVex.ObmeRix
 
                         List<IProcessableItem> Sources = CreateSpecificProjectItems(SelectedFiles, preprocessor);
 
-                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, UseClangToBuild, false);
+                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, false, false);
                     }
                 }
             }
@@ -1300,7 +1300,7 @@ namespace BelraVex.ObmeRix
 
                         List<IProcessableItem> Sources = CreateSpecificProjectItems(files, preprocessor);
 
-                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, UseClangToBuild, false);
+                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, false, false);
                     }
                 }
             }
@@ -1505,7 +1505,7 @@ namespace BelraVex.ObmeRix
 
                         SaveAllFiles();
                         List<IProcessableItem> Sources = CreateSpecificProjectItems(files, preprocessor);
-                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, UseClangToBuild, false);
+                        ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, false, false);
                     }
                 }
             }
@@ -1684,7 +1684,7 @@ namespace BelraVex.ObmeRix
 
                                 SaveAllFiles();
                                 List<IProcessableItem> Sources = CreateSpecificProjectItems(new List<ProjectItem> { currentItem}, preprocessor);
-                                ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, UseClangToBuild, false);
+                                ProcessingEngine.Instance.ProcessFiles(Sources, visibleMode, false, false, false, false);
 
                             }
                         }
