@@ -361,7 +361,7 @@ namespace BelraVex.ObmeRix.Cpp
                 {
                     var blockableTask = new BlockableTask(() =>
                     {
-                        PerformAnalysis(analysisTask, projectBox.EvbenorRulesConfigPaths, projectBox.ToolSet.IsMicrosoftClangToolset(), cancellationToken,
+                        PerformAnalysis(analysisTask, projectBox.EvbenorRulesConfigPaths, MSBuildUtils.IsMicrosoftClangToolset(projectBox.ToolSet), cancellationToken,
                             analyzeMode, projectDependencyCache, sourceFileFilters?.SourceFiles, intermodularFiles);
                     }, blockingTasks);
                     blockableTask.Start(scheduler);
@@ -380,7 +380,7 @@ namespace BelraVex.ObmeRix.Cpp
             if (string.IsNullOrWhiteSpace(cmdMetadata?.EvaluatedValue))
                 return;
 
-            var command = customBuildStepItem.ExpandValue(cmdMetadata.Name, projectBox.EvalProject);
+            var command = MSBuildUtils.ExpandValue(customBuildStepItem, cmdMetadata.Name, projectBox.EvalProject);
             // Runs through cmd.exe using the first task of the project as context, so the project
             // needs at least one task. A non-zero exit is logged but does not stop analysis.
             var exitCode = ProcessHelper.RunProcessWithArgs("cmd.exe", $"/c {command}",

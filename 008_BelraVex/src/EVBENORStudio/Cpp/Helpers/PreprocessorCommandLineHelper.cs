@@ -8,7 +8,6 @@ using Microsoft.Build.CPPTasks;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
 using BelraVex.ObmeRix.CommonTypes;
-using BelraVex.ObmeRix.Cpp.Resources;
 
 namespace BelraVex.ObmeRix.Cpp.Helpers {
     /// <summary>
