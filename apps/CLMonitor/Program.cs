@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using BelraVex.ObmeRix.Analyzer.Integration;
+using BelraVex.ObmeRix.CommonTypes;
 using CommandLine;
 
 namespace BelraVex.ObmeRix.CLMonitoring
@@ -18,6 +22,25 @@ namespace BelraVex.ObmeRix.CLMonitoring
 
         [Option('k', "keepIntermediateFiles", HelpText = "Keeps the intermediate files and logs every captured process.")]
         public bool KeepIntermediateFiles { get; set; }
+    }
+
+    [Verb("analyzeFromDump", HelpText = "Analyzes the compiler runs of a compilation dump (a trace stopped with a dump path writes one): prints each file's progress and the messages found.")]
+    internal class AnalyzeFromDumpOptions
+    {
+        [Value(0, MetaName = "dump", Required = true, HelpText = "The compilation dump (gzip; a name ending in .xml is read as plain XML).")]
+        public string DumpPath { get; set; }
+
+        [Option('s', "settings", HelpText = "The Settings.xml to analyze with (by default the user's).")]
+        public string SettingsPath { get; set; }
+
+        [Option('c', "rulesConfig", HelpText = "A rules config (.evbenorconfig) for the analysis.")]
+        public string RulesConfigPath { get; set; }
+
+        [Option('p', "preprocessOnly", HelpText = "Only preprocesses the files, and keeps the preprocessed files.")]
+        public bool PreprocessOnly { get; set; }
+
+        [Option('t', "timeTracking", HelpText = "Writes the time each file and folder took to <path>.FileStats.csv and <path>.DirStats.csv.")]
+        public string TimeTrackingPath { get; set; }
     }
 
     /// <summary>
@@ -47,8 +70,68 @@ namespace BelraVex.ObmeRix.CLMonitoring
     {
         private static int Main(string[] args)
         {
-            return Parser.Default.ParseArguments(args, typeof(TraceOptions))
-                .MapResult((TraceOptions options) => Trace(options), errors => 1);
+            return Parser.Default.ParseArguments(args, typeof(TraceOptions), typeof(AnalyzeFromDumpOptions))
+                .MapResult((TraceOptions options) => Trace(options),
+                    (AnalyzeFromDumpOptions options) => AnalyzeFromDump(options), errors => 1);
+        }
+
+        /// <summary>
+        /// What the Standalone's "analyze from dump" does, on the command line: the dump's compiler
+        /// runs become preprocessing jobs, which the analysis session runs with progress on standard
+        /// output (ExecuteFromCmdClient).
+        /// </summary>
+        private static int AnalyzeFromDump(AnalyzeFromDumpOptions options)
+        {
+            List<ClMonitoring.CompilerProcessInfo> invocations;
+            try
+            {
+                invocations = ClMonitoring.ReadCompilationDump(options.DumpPath);
+            }
+            catch (Exception e) when (e is InvalidDataException || e is IOException || e is InvalidOperationException)
+            {
+                // The errors the monitoring client refuses a dump with (Mono reports bad gzip data
+                // as IOException).
+                Console.Error.WriteLine(Resources.DumpReadingError + ": " + (e.InnerException ?? e).Message);
+                return 1;
+            }
+            ClMonitoring.ParsePreprocessorInfo(invocations, e => Console.Error.WriteLine(e.Message),
+                out List<PreprocessedFileInfo> preprocessingList, out Dictionary<string, List<string>> precompiledIncludeDirs);
+
+            var settings = new ApplicationSettings();
+            string settingsPath = options.SettingsPath ?? EnvironmentUtils.GetDefaultSettingsPath();
+            if (options.SettingsPath != null || File.Exists(settingsPath))
+                SettingsUtils.LoadSettings(settingsPath, ref settings);
+            var license = new LicenseInfo();
+            license.Reload(settings);
+
+            var items = preprocessingList.Select(info => (IIndividualFileItem)new CLMonitoringProjectItem(info, precompiledIncludeDirs,
+                settings.RemoveIntermediateFiles)).ToList();
+            var session = new StandaloneServiceSession(settings, license, options.RulesConfigPath);
+            session.ErrorEncountered += (sender, e) => Console.Error.WriteLine(e.ErrorMessage);
+            session.FileAnalyzed += (sender, e) =>
+            {
+                foreach (ErrorInfo message in e.Messages)
+                    Console.WriteLine(message);
+            };
+            try
+            {
+                session.ExecuteFromCmdClient(new Dictionary<string, IEnumerable<IIndividualFileItem>> { { options.DumpPath, items } },
+                    false, options.PreprocessOnly, options.TimeTrackingPath != null);
+            }
+            catch (AggregateException e)
+            {
+                // A file's run that failed (e.g. the analyzer core that could not be started),
+                // which the Standalone reports as an error.
+                foreach (Exception error in e.InnerExceptions)
+                    Console.Error.WriteLine(error.Message);
+                return 1;
+            }
+            finally
+            {
+                if (options.TimeTrackingPath != null)
+                    new TimeTracking().Write(options.TimeTrackingPath, session._dataForTimeTracking);
+            }
+            return 0;
         }
 
         private static int Trace(TraceOptions options)

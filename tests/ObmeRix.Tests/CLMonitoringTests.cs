@@ -52,6 +52,23 @@ namespace ObmeRix.Tests
             return dir;
         }
 
+        /// <summary>Runs CLMonitor to its end: its exit code, standard output and standard error.</summary>
+        private static (int ExitCode, string Output, string Error) RunMonitor(string args)
+        {
+            string monitorExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CLMonitor.exe");
+            var info = new ProcessStartInfo("mono", "\"" + monitorExe + "\" " + args)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (var process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output, error.Result);
+            }
+        }
+
         private static void Run(string file, string args, string dir)
         {
             var info = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false };
@@ -130,6 +147,18 @@ namespace ObmeRix.Tests
                 Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c util.c -o util.o"));
                 Assert.All(invocations, i => Assert.Equal(CLMonitoringPreprocessor.GCC, i.Preprocessor));
                 Assert.All(invocations, i => Assert.Matches("gcc -c ", i.CommandLine));
+
+                // Analyze from dump on the command line, with this build's calls only: each file is
+                // preprocessed, and the analysis stops where the analyzer core, which checks the
+                // licence, is started (it is not here).
+                string ownDump = Path.Combine(dir, "own.gz");
+                ClMonitoring.WriteCompilationDump(ownDump, invocations);
+                var analysis = RunMonitor("analyzeFromDump \"" + ownDump + "\"");
+                Assert.Equal(1, analysis.ExitCode);
+                Assert.Contains("2/2 [Analysis failed] ", analysis.Output);
+                Assert.Contains("[Analysis failed] " + Path.Combine(dir, "main.c"), analysis.Output);
+                Assert.Contains("[Analysis failed] " + Path.Combine(dir, "util.c"), analysis.Output);
+                Assert.Contains(EnvironmentUtils.GetEVBENORStudioExePath(new ApplicationSettings()), analysis.Error);
             }
             finally
             {
@@ -212,6 +241,12 @@ namespace ObmeRix.Tests
             string xml = Path.Combine(dir, "other.xml");
             File.WriteAllText(xml, "<Settings><UserName>x</UserName></Settings>");
             Assert.Throws<InvalidOperationException>(() => ClMonitoring.ReadCompilationDump(xml));
+
+            // The command line refuses it the same way, before any analysis.
+            var analysis = RunMonitor("analyzeFromDump \"" + Path.Combine(dir, "main.c") + "\"");
+            Assert.Equal(1, analysis.ExitCode);
+            Assert.StartsWith(Resources.DumpReadingError + ": ", analysis.Error);
+            Assert.Equal("", analysis.Output);
         }
     }
 }
