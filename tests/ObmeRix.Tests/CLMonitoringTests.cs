@@ -177,9 +177,7 @@ namespace ObmeRix.Tests
         {
             string dir = MakeCProject();
             string dump = Path.Combine(dir, "dump.gz");
-            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
-            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
-                environment[(string)variable.Key] = (string)variable.Value;
+            var environment = CurrentEnvironment();
             ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
             {
                 new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c -DLEVEL=2 main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, environment),
@@ -225,6 +223,44 @@ namespace ObmeRix.Tests
             string cfg = File.ReadAllText(Directory.GetFiles(dir, "main.c*.cfg").Single());
             Assert.Contains("preprocessor= gcc", cfg);
             Assert.DoesNotContain("lic-file", cfg);
+        }
+
+        /// <summary>
+        /// A file the compiler cannot preprocess (its header is gone) is reported as V008 on that
+        /// source file, and its analysis is not started.
+        /// </summary>
+        [Fact]
+        public void FileThatDoesNotPreprocessIsReportedAsV008()
+        {
+            string dir = MakeCProject();
+            File.Delete(Path.Combine(dir, "util.h"));
+            var errors = new List<Exception>();
+            ClMonitoring.ParsePreprocessorInfo(new List<ClMonitoring.CompilerProcessInfo>
+                {
+                    new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, CurrentEnvironment())
+                }, errors.Add, out List<PreprocessedFileInfo> jobs, out Dictionary<string, List<string>> precompiledHeaderIncludes);
+            Assert.Empty(errors);
+
+            var settings = new ApplicationSettings { RemoveIntermediateFiles = false };
+            var session = new StandaloneServiceSession(settings, new LicenseInfo(), null);
+            var messages = new List<ErrorInfo>();
+            session.FileAnalyzed += (sender, e) => messages.AddRange(e.Messages);
+            session.Execute(new Dictionary<string, IEnumerable<IIndividualFileItem>>
+                {
+                    { dir, jobs.Select(j => (IIndividualFileItem)new CLMonitoringProjectItem(j, precompiledHeaderIncludes, false)).ToList() }
+                }, null, null, null, CancellationToken.None, false, false);
+
+            var v008 = Assert.Single(messages, m => m.ErrorCode == "V008");
+            Assert.Equal(Path.Combine(dir, "main.c"), v008.FileName);
+            Assert.Empty(Directory.GetFiles(dir, "*.cfg"));
+        }
+
+        private static BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string> CurrentEnvironment()
+        {
+            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
+            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
+                environment[(string)variable.Key] = (string)variable.Value;
+            return environment;
         }
 
         /// <summary>

@@ -542,7 +542,8 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 				new ErrorInfo
 				{
 					TrialMode = false,
-					FileName = task.SourceFilePath.Replace("/", "\\"),
+					// Backslashes are the separator on Windows only: elsewhere they name another file.
+					FileName = EnvironmentUtils.IsWindows ? task.SourceFilePath.Replace("/", "\\") : task.SourceFilePath,
 					ErrorCode = "V008",
 					Message = String.Format(Resources.V008ErrorMessage, task.SourceFilePath),
 					FalseAlarmMark = false,

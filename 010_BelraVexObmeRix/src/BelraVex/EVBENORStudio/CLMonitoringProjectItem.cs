@@ -329,7 +329,7 @@ namespace BelraVex.ObmeRix
             if (!EnvironmentUtils.IsWindows)
             {
                 return ProcessHelper.RunProcessWithArgs(info.PreprocessorImageLine, callArguments, info.WorkingDir,
-                    info.Environment, task, out output, out bool hasExited).Value;
+                    info.Environment, task, out output, out _).Value;
             }
 
             Process proc = new Process();
