@@ -81,7 +81,8 @@ namespace ObmeRix.Tests
 
         /// <summary>
         /// Traces a real gcc build with the CLMonitor program, stops it through the contract the
-        /// way the Standalone client does, and reads the compilation dump it wrote back.
+        /// way the Standalone client does, reads the compilation dump it wrote back and analyzes
+        /// it with CLMonitor's analyzeFromDump.
         /// </summary>
         [Fact]
         public void TraceOfGccBuildYieldsItsInvocationsAndDump()
