@@ -101,11 +101,9 @@ namespace BelraVex.ObmeRix.CLMonitoring
             string settingsPath = options.SettingsPath ?? EnvironmentUtils.GetDefaultSettingsPath();
             if (options.SettingsPath != null || File.Exists(settingsPath))
                 SettingsUtils.LoadSettings(settingsPath, ref settings);
-            var license = new LicenseInfo();
-            license.Reload(settings);
-
             var items = preprocessingList.Select(info => (IIndividualFileItem)new CLMonitoringProjectItem(info, precompiledIncludeDirs,
                 settings.RemoveIntermediateFiles)).ToList();
+            var license = new LicenseInfo();
             var session = new StandaloneServiceSession(settings, license, options.RulesConfigPath);
             session.ErrorEncountered += (sender, e) => Console.Error.WriteLine(e.ErrorMessage);
             session.FileAnalyzed += (sender, e) =>
@@ -115,14 +113,17 @@ namespace BelraVex.ObmeRix.CLMonitoring
             };
             try
             {
+                // With a licence entered, the analyzer core is asked about it first.
+                license.Reload(settings);
                 session.ExecuteFromCmdClient(new Dictionary<string, IEnumerable<IIndividualFileItem>> { { options.DumpPath, items } },
                     false, options.PreprocessOnly, options.TimeTrackingPath != null);
             }
-            catch (AggregateException e)
+            catch (Exception e) when (e is AggregateException || e is System.ComponentModel.Win32Exception)
             {
-                // A file's run that failed (e.g. the analyzer core that could not be started),
-                // which the Standalone reports as an error.
-                foreach (Exception error in e.InnerExceptions)
+                // The analyzer core that could not be started (for the licence, or for a file's
+                // analysis), or another file's run that failed: the Standalone reports these as
+                // errors too.
+                foreach (Exception error in (e as AggregateException)?.InnerExceptions ?? (IEnumerable<Exception>)new[] { e })
                     Console.Error.WriteLine(error.Message);
                 return 1;
             }

@@ -256,6 +256,31 @@ namespace ObmeRix.Tests
             Assert.Empty(Directory.GetFiles(dir, "*.cfg"));
         }
 
+        /// <summary>
+        /// With a licence entered in the settings, analyzeFromDump asks the analyzer core about it
+        /// before any file is analyzed; the core is not here, so the run stops there.
+        /// </summary>
+        [Fact]
+        public void AnalysisWithALicenceEnteredStopsAtTheLicenceCheck()
+        {
+            string dir = MakeCProject();
+            string dump = Path.Combine(dir, "dump.gz");
+            ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
+            {
+                new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, CurrentEnvironment())
+            });
+            string settingsPath = Path.Combine(dir, "Settings.xml");
+            using (var stream = File.Create(settingsPath))
+                new System.Xml.Serialization.XmlSerializer(typeof(ApplicationSettings)).Serialize(stream,
+                    new ApplicationSettings { UserName = "user", SerialNumber = "0000-0000-0000-0000", AutoSettingsImport = false });
+
+            var analysis = RunMonitor("analyzeFromDump \"" + dump + "\" -s \"" + settingsPath + "\"");
+            Assert.Equal(1, analysis.ExitCode);
+            Assert.Equal("", analysis.Output);
+            Assert.Contains("--checkreg", analysis.Error);
+            Assert.Empty(Directory.GetFiles(dir, "*.i"));
+        }
+
         private static BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string> CurrentEnvironment()
         {
             var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
