@@ -167,31 +167,66 @@ namespace ObmeRix.Tests
             Assert.DoesNotContain("V501", suppressed);
         }
 
-        [Fact]
-        public void SavedReportReadsBackEqual()
+        /// <summary>
+        /// The report saved as a .plog or a .json holds the same warnings: opened again in the
+        /// viewer, it lists them as before.
+        /// </summary>
+        [Theory]
+        [InlineData(".plog")]
+        [InlineData(".json")]
+        public void SavedReportReadsBackEqual(string extension)
         {
-            string saved = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".plog");
+            string saved = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
             try
             {
                 bool result = false;
-                WithReport((form, control, grid, src) => result = control.SaveXMLLog(saved));
+                string[] before = null, after = null;
+                WithReport((form, control, grid, src) =>
+                {
+                    before = Warnings(grid);
+                    result = control.SaveXMLLog(saved);
+                    control.LoadPLog(new object[] { saved });
+                    after = Warnings(grid);
+                });
                 Assert.True(result);
-                var read = new DataSet();
-                read.ReadXml(saved);
-                var warnings = read.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>())
-                    .Where(r => r.Table.Columns.Contains("ErrorCode"))
-                    .Select(r => r["ErrorCode"] + " " + r["Line"] + " " + r["Message"]).OrderBy(w => w);
                 Assert.Equal(new[]
                 {
                     "V501 10 Identical sub-expressions.",
                     "V522 30 Possible null dereference.",
                     "V547 20 Expression is always true."
-                }, warnings);
+                }, before);
+                Assert.Equal(before, after);
             }
             finally
             {
                 File.Delete(saved);
             }
+        }
+
+        /// <summary>
+        /// Next and previous message walk the list, each opening the selected warning's file at its
+        /// line.
+        /// </summary>
+        [Fact]
+        public void NextAndPreviousMessageSelectAndOpenTheWarnings()
+        {
+            var selected = new System.Collections.Generic.List<string>();
+            int caretLine = -1;
+            WithReport((form, control, grid, src) =>
+            {
+                var strip = (ToolStrip)control.Controls.Find("EVBENORToolStrip", true).First();
+                var next = strip.Items.Find("toolStripButton_NextMsg", true).First();
+                var previous = strip.Items.Find("toolStripButton_PrevMsg", true).First();
+                foreach (var button in new[] { next, next, previous })
+                {
+                    button.PerformClick();
+                    var row = (DataRowView)grid.SelectedDataRows.Single();
+                    selected.Add((string)row[(int)ColumnIndex.ErrorCode]);
+                }
+                caretLine = (form.ActiveDocument as EditorPage)?.Editor.CurrentLine ?? -1;
+            });
+            Assert.Equal(new[] { "V501", "V547", "V501" }, selected);
+            Assert.Equal(9, caretLine);
         }
 
         /// <summary>
@@ -227,6 +262,11 @@ namespace ObmeRix.Tests
 
         static string[] Codes(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
             .Select(r => (string)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.ErrorCode]).ToArray();
+
+        static string[] Warnings(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
+            .Select(r => (DataRowView)grid.Rows.IndexToDataSourceRow(r))
+            .Select(w => w[(int)ColumnIndex.ErrorCode] + " " + w[(int)ColumnIndex.Line] + " " + w[(int)ColumnIndex.Message])
+            .OrderBy(w => w).ToArray();
 
         static int[] Lines(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
             .Select(r => (int)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.Line]).ToArray();

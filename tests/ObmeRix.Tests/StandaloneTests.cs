@@ -81,10 +81,14 @@ namespace ObmeRix.Tests
                         }
                     };
                     answer.Start();
+                    bool started = false;
                     DynamicErrorListControl.Instance.LogLoaded += (sender, e) =>
                     {
                         // Raised on the loading thread before it refreshes the list: the steps
-                        // run once that thread has ended.
+                        // run once that thread has ended (once: they may load reports too).
+                        if (started)
+                            return;
+                        started = true;
                         var loader = Thread.CurrentThread;
                         ThreadPool.QueueUserWorkItem(state =>
                         {
