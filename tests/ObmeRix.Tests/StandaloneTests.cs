@@ -56,6 +56,61 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// A report listed in File > Recent Files opens in the output window when its entry is
+        /// clicked; one that is gone is refused and dropped from the list.
+        /// </summary>
+        [Fact]
+        public void RecentFilesMenuOpensAReportAndDropsOneThatIsGone()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            string first = Path.Combine(dir, "first.plog"), second = Path.Combine(dir, "second.plog");
+            string gone = Path.Combine(dir, "gone.plog");
+            int listed = -1;
+            bool goneListed = true;
+            List<string> dialogs;
+            try
+            {
+                WriteReport(first, new ErrorInfo("Possible null dereference.", @"C:\src\main.cpp", "App") { ErrorCode = "V522", LineNumber = 12, Level = 1 });
+                WriteReport(second,
+                    new ErrorInfo("Expression is always true.", @"C:\src\util.cpp", "App") { ErrorCode = "V547", LineNumber = 40, Level = 2 },
+                    new ErrorInfo("Identical sub-expressions.", @"C:\src\util.cpp", "App") { ErrorCode = "V501", LineNumber = 44, Level = 1 },
+                    new ErrorInfo("Variable assigned to itself.", @"C:\src\util.cpp", "App") { ErrorCode = "V570", LineNumber = 50, Level = 1 });
+
+                dialogs = RunViewer(first, form =>
+                {
+                    // As earlier runs of the viewer left them.
+                    form.RecentFilesMenu.AddFile(second);
+                    form.RecentFilesMenu.AddFile(gone);
+                    var recent = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "&File")
+                        .DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Recent &Files");
+
+                    Thread loader = null;
+                    DynamicErrorListControl.Instance.LogLoaded += (sender, e) => loader = Thread.CurrentThread;
+                    recent.DropDownItems.OfType<BelraVex.ObmeRix.Mru.ToolStripMruMenuItem>().Single(i => i.Filename == Path.GetFullPath(second)).PerformClick();
+                    var waited = System.Diagnostics.Stopwatch.StartNew();
+                    while ((loader == null || loader.IsAlive) && waited.Elapsed < TimeSpan.FromSeconds(30))
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+                    listed = DynamicErrorListControl.Instance.VisibleRowsCount;
+
+                    recent.DropDownItems.OfType<BelraVex.ObmeRix.Mru.ToolStripMruMenuItem>().Single(i => i.Filename == Path.GetFullPath(gone)).PerformClick();
+                    goneListed = recent.DropDownItems.OfType<BelraVex.ObmeRix.Mru.ToolStripMruMenuItem>().Any(i => i.Filename == Path.GetFullPath(gone));
+                });
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+
+            Assert.Equal(3, listed);
+            Assert.False(goneListed);
+            Assert.Equal(new[] { string.Format(BelraVex.ObmeRix.UI.DynamicErrorList.Resources.FIleDoesNotExist, gone) }, dialogs);
+        }
+
+        /// <summary>
         /// Starts the viewer as StandaloneMain does with the report on its command line and runs the
         /// steps on the UI thread once the report is loaded and listed, then closes the window. The
         /// message boxes it shows meanwhile are answered No (OK where that is the only button), as a
