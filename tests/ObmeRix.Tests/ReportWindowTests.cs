@@ -137,6 +137,39 @@ namespace ObmeRix.Tests
             Assert.Equal(new[] { BelraVex.ObmeRix.UI.DynamicErrorList.Resources.SaveModifiedLog }, dialogs);
         }
 
+        /// <summary>Mark as important sets the selected warning's star; the same item again clears it.</summary>
+        [Fact]
+        public void MarkAsImportantTogglesTheSelectedWarningsStar()
+        {
+            bool marked = false, unmarked = true, othersMarked = true;
+            WithReport((form, control, grid, src) =>
+            {
+                SelectWarning(grid, "V547");
+                Click(control, "markSelecledMessagesAsImportantToolStripMenuItem");
+                marked = Important(grid, "V547");
+                othersMarked = Important(grid, "V501") || Important(grid, "V522");
+                Click(control, "markSelecledMessagesAsImportantToolStripMenuItem");
+                unmarked = Important(grid, "V547");
+            });
+            Assert.True(marked);
+            Assert.False(othersMarked);
+            Assert.False(unmarked);
+        }
+
+        /// <summary>Copy puts the selected warning on the clipboard: code, message, file and line.</summary>
+        [Fact]
+        public void CopyPutsTheSelectedWarningOnTheClipboard()
+        {
+            string copied = null;
+            WithReport((form, control, grid, src) =>
+            {
+                SelectWarning(grid, "V547");
+                Click(control, "copyToolStripMenuItem");
+                copied = Clipboard.GetText();
+            });
+            Assert.Equal("V547 Expression is always true. main.cpp 20", copied.TrimEnd());
+        }
+
         /// <summary>
         /// With the suppress file the viewer was given (as its analysis dialog hands it on),
         /// suppressing a warning writes it into that file and hides it from the list.
@@ -259,6 +292,9 @@ namespace ObmeRix.Tests
             var cell = grid.Columns[column].GetDataCell(row);
             return new SourceGrid.CellContext(grid, new SourceGrid.Position(row, column), cell).DisplayText;
         }
+
+        static bool Important(EVBENORDataGrid grid, string code) =>
+            (bool)((DataRowView)grid.Rows.IndexToDataSourceRow(GridRowOf(grid, code)))[(int)ColumnIndex.FavIcon];
 
         static string[] Codes(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
             .Select(r => (string)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.ErrorCode]).ToArray();
