@@ -49,19 +49,25 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// The level 2 button hides the level 2 warning; a quick-filter text (entered with Return)
-        /// leaves the warnings whose message holds it.
+        /// The level 2 button hides the level 2 warning; the General analysis button hides the
+        /// warnings of that group; a quick-filter text (entered with Return) leaves the warnings
+        /// whose message holds it.
         /// </summary>
         [Fact]
-        public void LevelButtonAndQuickFilterLeaveTheMatchingWarnings()
+        public void LevelGroupAndQuickFiltersLeaveTheMatchingWarnings()
         {
-            int afterLevel = 0;
+            int afterLevel = 0, afterGroup = -1;
             string[] afterText = null;
             WithReport((form, control, grid, src) =>
             {
                 control.toolstrip_L2Warnings.PerformClick();
                 afterLevel = control.VisibleRowsCount;
                 control.toolstrip_L2Warnings.PerformClick();
+
+                var general = ((ToolStrip)control.Controls.Find("EVBENORToolStrip", true).First()).Items.Find("toolStripButton_Gen", true).First();
+                general.PerformClick();
+                afterGroup = control.VisibleRowsCount;
+                general.PerformClick();
 
                 var filters = (ToolStrip)control.Controls.Find("FiltersToolStrip", true).First();
                 var box = (ToolStripTextBox)filters.Items.Find("QF_Messages", true).First();
@@ -71,6 +77,7 @@ namespace ObmeRix.Tests
                 afterText = Codes(grid);
             });
             Assert.Equal(2, afterLevel);
+            Assert.Equal(0, afterGroup);
             Assert.Equal(new[] { "V522" }, afterText);
         }
 
@@ -327,7 +334,7 @@ namespace ObmeRix.Tests
             string[] source = File.ReadAllLines(file);
             var warning = new ErrorInfo(message, file, "App")
             {
-                ErrorCode = code, LineNumber = line, Level = level,
+                ErrorCode = code, LineNumber = line, Level = level, AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General,
                 CodePrev = ErrorInfo.GetHashCodeEVBENOR(source[line - 2]),
                 CodeCurrent = ErrorInfo.GetHashCodeEVBENOR(source[line - 1]),
                 CodeNext = ErrorInfo.GetHashCodeEVBENOR(source[line])
