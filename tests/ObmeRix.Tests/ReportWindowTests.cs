@@ -208,6 +208,44 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// A suppressed warning, shown again with Show Suppressed Messages and removed from the
+        /// suppress file, is taken out of that file and stays listed once the suppressed ones are
+        /// hidden again.
+        /// </summary>
+        [Fact]
+        public void UnsuppressingAWarningRemovesItFromTheSuppressFile()
+        {
+            string[] shown = null, after = null;
+            string suppressed = null;
+            WithReport((form, control, grid, src) =>
+            {
+                string suppressFile = Path.Combine(Path.GetDirectoryName(src), "App.suppress.json");
+                StandaloneTool.instance.SetSuppressFilePath(suppressFile);
+                try
+                {
+                    SelectWarning(grid, "V547");
+                    Click(control, "addSelectedMessagesToSuppressionBaseToolStripMenuItem");
+                    var showSuppressed = ((ToolStrip)control.Controls.Find("AdditionalActionsToolStrip", true).First())
+                        .Items.Find("toolStripButtonShowRetiredMessages", true).First();
+                    showSuppressed.PerformClick();
+                    shown = Codes(grid);
+                    SelectWarning(grid, "V547");
+                    Click(control, "removeFromRetiredMessagesToolStripMenuItem");
+                    showSuppressed.PerformClick();
+                }
+                finally
+                {
+                    StandaloneTool.instance.SetSuppressFilePath(string.Empty);
+                }
+                after = Codes(grid);
+                suppressed = File.ReadAllText(suppressFile);
+            });
+            Assert.Contains("V547", shown);
+            Assert.Equal(new[] { "V501", "V522", "V547" }, after.OrderBy(c => c));
+            Assert.DoesNotContain("V547", suppressed);
+        }
+
+        /// <summary>
         /// The report saved as a .plog or a .json holds the same warnings: opened again in the
         /// viewer, it lists them as before.
         /// </summary>
