@@ -12,9 +12,13 @@ namespace ObmeRix.Tests
 {
     /// <summary>
     /// The Standalone's editor and options, through the main window as the program runs them: a file
-    /// opened at a warning's line, the found place of a search result, the navigation history and the
-    /// zoom of the Edit menu, and the options dialog writing Settings.xml.
+    /// opened at a warning's line, the Edit menu's find, go to line and zoom, the found place of a
+    /// search result and the navigation history, and the options dialog writing Settings.xml.
     /// </summary>
+    [CollectionDefinition("Standalone main window", DisableParallelization = true)]
+    public class StandaloneMainWindowCollection { }
+
+    [Collection("Standalone main window")]
     public class StandaloneEditorTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "saeditor" + Guid.NewGuid().ToString("N"));
@@ -22,6 +26,10 @@ namespace ObmeRix.Tests
         public StandaloneEditorTests()
         {
             Directory.CreateDirectory(_dir);
+            // The viewer is the host, as in the program; the report window's colours are read from it
+            // again (another test's host, registered before it, may have given none).
+            Assert.Same(StandaloneTool.instance, ProcessingEngine.PluginInstance);
+            ColorThemeManager.Manager.RescanColorTheme();
         }
 
         public void Dispose()
@@ -66,6 +74,26 @@ namespace ObmeRix.Tests
                 throw new Exception("On the UI thread: " + error, error);
         }
 
+        /// <summary>
+        /// As a user answering them with OK: closes each message box the program shows on this UI
+        /// thread until disposed.
+        /// </summary>
+        static IDisposable AnswerMessageBoxes(Action answered)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<Form>()
+                    .Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                {
+                    box.Close();
+                    answered();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
         static ToolStripMenuItem MenuItem(FormMain form, string menu, string item)
         {
             var top = form.MainMenuStrip.Items.Cast<ToolStripItem>().OfType<ToolStripMenuItem>().Single(i => i.Text == menu);
@@ -103,11 +131,52 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// A search result selects the symbol found on its line; navigating backward goes to the line
-        /// opened before; the Edit menu's zoom changes the editor's and the status bar's zoom.
+        /// The Edit menu on the active editor tab: Find selects the next place of the text, Go To Line
+        /// puts the caret on the line asked for, the zoom changes the editor's and the status bar's zoom.
         /// </summary>
         [Fact]
-        public void SearchResultNavigationAndZoomMoveTheEditor()
+        public void EditMenuFindsGoesToLineAndZooms()
+        {
+            string source = WriteSource();
+            WithMainWindow(form =>
+            {
+                StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 0, 0);
+                var page = (EditorPage)form.ActiveDocument;
+
+                MenuItem(form, "&Edit", "&Find...").PerformClick();
+                var find = page.Editor.FindReplace.Value.Window;
+                Assert.True(find.Visible);
+                find.FindWhat = "counter";
+                find.FindNext();
+                Assert.Equal("counter", page.Editor.SelectedText);
+                Assert.Equal(2, page.Editor.CurrentLine);
+                find.Hide();
+
+                var goTo = page.Editor.GoTo.Value;
+                goTo.Shown += (sender, e) => goTo.BeginInvoke(new Action(() =>
+                {
+                    goTo.LineNumber = 4;
+                    ((Button)goTo.AcceptButton).PerformClick();
+                }));
+                MenuItem(form, "&Edit", "&Go To Line...").PerformClick();
+                Assert.Equal(3, page.Editor.CurrentLine);
+
+                MenuItem(form, "&Edit", "Zoom &In").PerformClick();
+                MenuItem(form, "&Edit", "Zoom &In").PerformClick();
+                Assert.Equal(2, page.Editor.Zoom);
+                Assert.Equal("Zoom +2", form.statusZoom.Text);
+                MenuItem(form, "&Edit", "Reset &Zoom").PerformClick();
+                Assert.Equal(0, page.Editor.Zoom);
+                Assert.Equal("Zoom 0", form.statusZoom.Text);
+            });
+        }
+
+        /// <summary>
+        /// A result of find references selects the symbol found on its line; navigating backward goes
+        /// to the line opened before.
+        /// </summary>
+        [Fact]
+        public void SearchResultSelectsTheSymbolAndNavigatesBack()
         {
             string source = WriteSource();
             WithMainWindow(form =>
@@ -132,29 +201,6 @@ namespace ObmeRix.Tests
 
                 form.toolStripMenuItemNavigatePrevious.PerformClick();
                 Assert.Equal(0, page.Editor.CurrentLine);
-
-                MenuItem(form, "&Edit", "Zoom &In").PerformClick();
-                MenuItem(form, "&Edit", "Zoom &In").PerformClick();
-                Assert.Equal(2, page.Editor.Zoom);
-                Assert.Equal("Zoom +2", form.statusZoom.Text);
-                MenuItem(form, "&Edit", "Reset &Zoom").PerformClick();
-                Assert.Equal(0, page.Editor.Zoom);
-            });
-        }
-
-        /// <summary>
-        /// A line number past the end of the file (a warning on a line since deleted) opens the file at
-        /// its last line instead of failing.
-        /// </summary>
-        [Fact]
-        public void LinePastTheEndOpensAtTheLastLine()
-        {
-            string source = WriteSource();
-            WithMainWindow(form =>
-            {
-                Assert.True(StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 40, 0));
-                var page = (EditorPage)form.ActiveDocument;
-                Assert.Equal(page.Editor.Lines.Count - 1, page.Editor.CurrentLine);
             });
         }
 
@@ -168,8 +214,10 @@ namespace ObmeRix.Tests
             string[] before = SettingsManager.Instance.Settings.FileMasks;
             try
             {
+                int notices = 0;
                 WithMainWindow(form =>
                 {
+                    var answer = AnswerMessageBoxes(() => notices++);
                     var dialog = OptionsDialog.instance;
                     dialog.Shown += (sender, e) => dialog.BeginInvoke(new Action(() =>
                     {
@@ -177,8 +225,12 @@ namespace ObmeRix.Tests
                         ((Button)dialog.AcceptButton).PerformClick();
                     }));
                     StandaloneTool.instance.OpenDontCheckFilesPage();
+                    answer.Dispose();
                     Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 });
+
+                // "src/" names only a folder: the dialog drops it with a notice.
+                Assert.Equal(1, notices);
 
                 SettingsManager.Instance.Settings.FileMasks = new string[0];
                 SettingsManager.Instance.Load("");

@@ -342,6 +342,10 @@ namespace BelraVex.ObmeRix.Standalone
             // The tab title keeps a trailing "*" only while Modified is true; the handler depends
             // on the setter raising the event only when the value actually changes.
             ModifiedChanged += new EventHandler(OnModifiedChanged);
+            // The editor leaves the bookmark menu's moves to its page: from the caret on, wrapping
+            // round at either end of the file.
+            editor.NextBookmarkClick += (sender, e) => { if (!editor.NextMarker()) editor.NextMarker(true); };
+            editor.PreviousBookmarkClick += (sender, e) => { if (!editor.PreviousMarker()) editor.PreviousMarker(true); };
 
             this.Icon = CSrcIcon;
             editor.Dock = DockStyle.Fill;

@@ -82,6 +82,30 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                         _previousGlobalFilterState = log;
                     }
 
+                    // The dependency file (read as the 010 copy of this method reads it) is optional; a
+                    // failure reading it is reported but does not stop the report from loading.
+                    try
+                    {
+                        // It sits next to the report with the same base name: run.plog gives run.dpn.
+                        var dependencies_file_path = Path.GetDirectoryName(fileName) +
+                                             Path.DirectorySeparatorChar +
+                                             Path.GetFileNameWithoutExtension(fileName) + ".dpn";
+                        if (File.Exists(dependencies_file_path))
+                        {
+                            using (var openStream = new FileStream(dependencies_file_path, FileMode.Open, FileAccess.Read))
+                            {
+                                var dependencies = ProtoBuf.Serializer.Deserialize<IEnumerable<KeyValuePair<long, HashSet<string>>>>(openStream);
+                                // A null result leaves the existing dependencies in place.
+                                if (dependencies != null)
+                                    DependencyManagement.DependencyManager.Instance.Dependencies = dependencies;
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Utility.ErrorMessage(e.Message, EnvironmentUtils.GetAppName());
+                    }
+
                     // Checks whether the report's stored project path matches what is open. With
                     // no solution open, it offers to open that path in the IDE. With a solution
                     // open, it only informs the user about the mismatch.
