@@ -50,6 +50,17 @@ namespace ScintillaNET
             _baseFont = base.Font;
         }
 
+        /// <summary>
+        /// As in ScintillaNET, a context menu strip the program sets is the one a right click shows (the
+        /// text box's own menu would come first).
+        /// </summary>
+        protected override void OnContextMenuStripChanged(EventArgs e)
+        {
+            base.OnContextMenuStripChanged(e);
+            if (ContextMenuStrip != null)
+                ContextMenu = null;
+        }
+
         public event EventHandler<UpdateUIEventArgs> UpdateUI;
         /// <summary>The text box draws no margins, so no margin is clicked.</summary>
         public event EventHandler<MarginClickEventArgs> MarginClick;

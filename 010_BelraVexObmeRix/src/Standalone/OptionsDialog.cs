@@ -25,8 +25,8 @@ namespace BelraVex.ObmeRix.Standalone
 		readonly Panel pageHost = new Panel { Dock = DockStyle.Fill, Padding = new Padding(8) };
 		readonly Panel dontCheckFilesPage = new Panel { Dock = DockStyle.Fill, Text = "Don't Check Files" };
 		readonly Panel registrationPage = new Panel { Dock = DockStyle.Fill, Text = "Registration" };
-		readonly TextBox fileMasks = new TextBox { Name = "fileMasks", Multiline = true, ScrollBars = ScrollBars.Vertical, Width = 500, Height = 150, Top = 22 };
-		readonly TextBox pathMasks = new TextBox { Name = "pathMasks", Multiline = true, ScrollBars = ScrollBars.Vertical, Width = 500, Height = 150, Top = 200 };
+		readonly TextBox fileMasks = new TextBox { Name = "fileMasks", Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical, Width = 500, Height = 150, Top = 22 };
+		readonly TextBox pathMasks = new TextBox { Name = "pathMasks", Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical, Width = 500, Height = 150, Top = 200 };
 		readonly TextBox userName = new TextBox { Name = "userName", Width = 380, Left = 100, Top = 4 };
 		readonly TextBox licenseKey = new TextBox { Name = "licenseKey", Width = 380, Left = 100, Top = 32 };
 
