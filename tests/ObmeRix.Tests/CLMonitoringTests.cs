@@ -6,7 +6,9 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.Analyzer.Integration;
 using BelraVex.ObmeRix.CLMonitoring;
+using BelraVex.ObmeRix.CommonTypes;
 using Xunit;
 
 namespace ObmeRix.Tests
@@ -34,10 +36,10 @@ namespace ObmeRix.Tests
             }
         }
 
-        /// <summary>A small C project in a fresh (lower-case) temp folder.</summary>
+        /// <summary>A small C project in a fresh temp folder (its name in mixed case, as paths keep their case here).</summary>
         private string MakeCProject()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "clmon" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string dir = Path.Combine(Path.GetTempPath(), "CLMon" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
             _projectDirs.Add(dir);
             // Enough functions that gcc runs for a while, so the monitor sees it even on a busy machine.
@@ -48,6 +50,23 @@ namespace ObmeRix.Tests
             File.WriteAllText(Path.Combine(dir, "util.c"), "#include \"util.h\"\n" + filler + "int twice(int x) { return f0(x) + x; }\n");
             File.WriteAllText(Path.Combine(dir, "main.c"), "#include \"util.h\"\n" + filler + "int main(void) { return twice(21) - f0(42); }\n");
             return dir;
+        }
+
+        /// <summary>Runs CLMonitor to its end: its exit code, standard output and standard error.</summary>
+        private static (int ExitCode, string Output, string Error) RunMonitor(string args)
+        {
+            string monitorExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CLMonitor.exe");
+            var info = new ProcessStartInfo("mono", "\"" + monitorExe + "\" " + args)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (var process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output, error.Result);
+            }
         }
 
         private static void Run(string file, string args, string dir)
@@ -62,7 +81,8 @@ namespace ObmeRix.Tests
 
         /// <summary>
         /// Traces a real gcc build with the CLMonitor program, stops it through the contract the
-        /// way the Standalone client does, and reads the compilation dump it wrote back.
+        /// way the Standalone client does, reads the compilation dump it wrote back and analyzes
+        /// it with CLMonitor's analyzeFromDump.
         /// </summary>
         [Fact]
         public void TraceOfGccBuildYieldsItsInvocationsAndDump()
@@ -128,6 +148,18 @@ namespace ObmeRix.Tests
                 Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c util.c -o util.o"));
                 Assert.All(invocations, i => Assert.Equal(CLMonitoringPreprocessor.GCC, i.Preprocessor));
                 Assert.All(invocations, i => Assert.Matches("gcc -c ", i.CommandLine));
+
+                // Analyze from dump on the command line, with this build's calls only: each file is
+                // preprocessed, and the analysis stops where the analyzer core, which checks the
+                // licence, is started (it is not here).
+                string ownDump = Path.Combine(dir, "own.gz");
+                ClMonitoring.WriteCompilationDump(ownDump, invocations);
+                var analysis = RunMonitor("analyzeFromDump \"" + ownDump + "\"");
+                Assert.Equal(1, analysis.ExitCode);
+                Assert.Contains("2/2 [Analysis failed] ", analysis.Output);
+                Assert.Contains("[Analysis failed] " + Path.Combine(dir, "main.c"), analysis.Output);
+                Assert.Contains("[Analysis failed] " + Path.Combine(dir, "util.c"), analysis.Output);
+                Assert.Contains(EnvironmentUtils.GetEVBENORStudioExePath(new ApplicationSettings()), analysis.Error);
             }
             finally
             {
@@ -137,16 +169,16 @@ namespace ObmeRix.Tests
 
         /// <summary>
         /// Analyze from dump: a saved compilation dump is read back and turned into one
-        /// preprocessing job per source file, with gcc's version and the -E command line.
+        /// preprocessing job per source file, with gcc's version and the -E command line; the
+        /// analysis preprocesses them with gcc and stops where the analyzer core, which checks the
+        /// licence, is started: the core is not here.
         /// </summary>
         [Fact]
-        public void DumpIsReadBackIntoPreprocessingJobs()
+        public void DumpIsReadBackAndAnalysisStopsAtTheCore()
         {
             string dir = MakeCProject();
             string dump = Path.Combine(dir, "dump.gz");
-            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
-            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
-                environment[(string)variable.Key] = (string)variable.Value;
+            var environment = CurrentEnvironment();
             ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
             {
                 new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c -DLEVEL=2 main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, environment),
@@ -170,6 +202,91 @@ namespace ObmeRix.Tests
             var item = new CLMonitoringProjectItem(main, precompiledHeaderIncludes, true);
             Assert.Equal("C", item.Language);
             Assert.Equal(PreprocessorEnum.gcc, item.Preprocessor);
+
+            // The Standalone's analysis session, without a licence entered (none can be here).
+            var settings = new ApplicationSettings { RemoveIntermediateFiles = false };
+            var licence = new LicenseInfo();
+            licence.Reload(settings);
+            var session = new StandaloneServiceSession(settings, licence, null);
+            var items = new Dictionary<string, IEnumerable<IIndividualFileItem>>
+            {
+                { dir, jobs.Select(j => (IIndividualFileItem)new CLMonitoringProjectItem(j, precompiledHeaderIncludes, false)).ToList() }
+            };
+            var stop = Assert.Throws<AggregateException>(() =>
+                session.Execute(items, null, null, null, CancellationToken.None, false, false));
+            Assert.All(stop.InnerExceptions, e => Assert.IsType<System.ComponentModel.Win32Exception>(e));
+            Assert.All(stop.InnerExceptions, e => Assert.Contains(EnvironmentUtils.GetEVBENORStudioExePath(settings), e.Message));
+
+            // gcc preprocessed both files where the dump names them, and the core's configuration
+            // was written, with no licence file in it.
+            Assert.Contains("int twice(int x) { return f0(x) + x; }", File.ReadAllText(jobs.Single(j => j.SourceFileName.EndsWith("util.c")).PreprocessedFileName));
+            Assert.Contains("int main(void)", File.ReadAllText(main.PreprocessedFileName));
+            string cfg = File.ReadAllText(Directory.GetFiles(dir, "main.c*.cfg").Single());
+            Assert.Contains("preprocessor= gcc", cfg);
+            Assert.DoesNotContain("lic-file", cfg);
+        }
+
+        /// <summary>
+        /// A file the compiler cannot preprocess (its header is gone) is reported as V008 on that
+        /// source file, and its analysis is not started.
+        /// </summary>
+        [Fact]
+        public void FileThatDoesNotPreprocessIsReportedAsV008()
+        {
+            string dir = MakeCProject();
+            File.Delete(Path.Combine(dir, "util.h"));
+            var errors = new List<Exception>();
+            ClMonitoring.ParsePreprocessorInfo(new List<ClMonitoring.CompilerProcessInfo>
+                {
+                    new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, CurrentEnvironment())
+                }, errors.Add, out List<PreprocessedFileInfo> jobs, out Dictionary<string, List<string>> precompiledHeaderIncludes);
+            Assert.Empty(errors);
+
+            var settings = new ApplicationSettings { RemoveIntermediateFiles = false };
+            var session = new StandaloneServiceSession(settings, new LicenseInfo(), null);
+            var messages = new List<ErrorInfo>();
+            session.FileAnalyzed += (sender, e) => messages.AddRange(e.Messages);
+            session.Execute(new Dictionary<string, IEnumerable<IIndividualFileItem>>
+                {
+                    { dir, jobs.Select(j => (IIndividualFileItem)new CLMonitoringProjectItem(j, precompiledHeaderIncludes, false)).ToList() }
+                }, null, null, null, CancellationToken.None, false, false);
+
+            var v008 = Assert.Single(messages, m => m.ErrorCode == "V008");
+            Assert.Equal(Path.Combine(dir, "main.c"), v008.FileName);
+            Assert.Empty(Directory.GetFiles(dir, "*.cfg"));
+        }
+
+        /// <summary>
+        /// With a licence entered in the settings, analyzeFromDump asks the analyzer core about it
+        /// before any file is analyzed; the core is not here, so the run stops there.
+        /// </summary>
+        [Fact]
+        public void AnalysisWithALicenceEnteredStopsAtTheLicenceCheck()
+        {
+            string dir = MakeCProject();
+            string dump = Path.Combine(dir, "dump.gz");
+            ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
+            {
+                new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, CurrentEnvironment())
+            });
+            string settingsPath = Path.Combine(dir, "Settings.xml");
+            using (var stream = File.Create(settingsPath))
+                new System.Xml.Serialization.XmlSerializer(typeof(ApplicationSettings)).Serialize(stream,
+                    new ApplicationSettings { UserName = "user", SerialNumber = "0000-0000-0000-0000", AutoSettingsImport = false });
+
+            var analysis = RunMonitor("analyzeFromDump \"" + dump + "\" -s \"" + settingsPath + "\"");
+            Assert.Equal(1, analysis.ExitCode);
+            Assert.Equal("", analysis.Output);
+            Assert.Contains("--checkreg", analysis.Error);
+            Assert.Empty(Directory.GetFiles(dir, "*.i"));
+        }
+
+        private static BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string> CurrentEnvironment()
+        {
+            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
+            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
+                environment[(string)variable.Key] = (string)variable.Value;
+            return environment;
         }
 
         /// <summary>
@@ -186,6 +303,12 @@ namespace ObmeRix.Tests
             string xml = Path.Combine(dir, "other.xml");
             File.WriteAllText(xml, "<Settings><UserName>x</UserName></Settings>");
             Assert.Throws<InvalidOperationException>(() => ClMonitoring.ReadCompilationDump(xml));
+
+            // The command line refuses it the same way, before any analysis.
+            var analysis = RunMonitor("analyzeFromDump \"" + Path.Combine(dir, "main.c") + "\"");
+            Assert.Equal(1, analysis.ExitCode);
+            Assert.StartsWith(Resources.DumpReadingError + ": ", analysis.Error);
+            Assert.Equal("", analysis.Output);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
     /// <summary>
     /// Provide information about type symbols simple and complex types and it characteristics 
     /// </summary>
-    public static class TypeUtils
+    public static partial class TypeUtils
     {
         /// <summary>
         /// Inclusive bounds per integer SpecialType, held as BigInteger so UInt64.MaxValue and
@@ -688,6 +688,21 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             for (var t = type2; t != null; t = t.BaseType)
             {
                 if (type1.EqualsSymbol(t))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Whether the type named by its full name is the type itself or one of its base classes.
+        /// </summary>
+        public static bool IsEqualOrBaseType(string fullTypeName, ITypeSymbol type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                if (t.ToDisplayString() == fullTypeName)
                 {
                     return true;
                 }
