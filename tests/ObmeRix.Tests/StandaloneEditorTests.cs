@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -6,6 +7,7 @@ using System.Windows.Forms;
 using Action = System.Action;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.Standalone;
+using BelraVex.ObmeRix.UI.DynamicErrorList;
 using Xunit;
 
 namespace ObmeRix.Tests
@@ -13,11 +15,9 @@ namespace ObmeRix.Tests
     /// <summary>
     /// The Standalone's editor and options, through the main window as the program runs them: a file
     /// opened at a warning's line, the Edit menu's find, go to line and zoom, the found place of a
-    /// search result and the navigation history, and the options dialog writing Settings.xml.
+    /// search result and the navigation history, find references over the .dpn beside a report, and
+    /// the options dialog writing Settings.xml.
     /// </summary>
-    [CollectionDefinition("Standalone main window", DisableParallelization = true)]
-    public class StandaloneMainWindowCollection { }
-
     [Collection("Standalone main window")]
     public class StandaloneEditorTests : IDisposable
     {
@@ -202,6 +202,37 @@ namespace ObmeRix.Tests
                 form.toolStripMenuItemNavigatePrevious.PerformClick();
                 Assert.Equal(0, page.Editor.CurrentLine);
             });
+        }
+
+        /// <summary>
+        /// The output window loading a report reads the .dpn beside it: find references then lists the
+        /// places of a symbol in each file the .dpn names, find definitions its definition.
+        /// </summary>
+        [Fact]
+        public void FindReferencesSearchTheFilesOfTheReportsDependencyFile()
+        {
+            string main = Path.Combine(_dir, "main.cpp"), header = Path.Combine(_dir, "counter.h");
+            File.WriteAllLines(main, new[] { "#include \"counter.h\"", "int main() {", "\treturn counter_value + my_counter_value;", "}" });
+            File.WriteAllLines(header, new[] { "struct counter_value_holder;", "#define counter_value 3" });
+            string report = Path.Combine(_dir, "report.json");
+            File.WriteAllText(report, "{ \"version\": 2, \"warnings\": [ { \"code\": \"V547\", \"level\": 2, \"message\": \"Expression is always true.\", " +
+                "\"positions\": [ { \"file\": \"" + main + "\", \"line\": 3 } ] } ] }");
+            using (var stream = File.Create(Path.Combine(_dir, "report.dpn")))
+                ProtoBuf.Serializer.Serialize(stream, new List<KeyValuePair<long, HashSet<string>>>
+                    { new KeyValuePair<long, HashSet<string>>(1, new HashSet<string> { main, header }) });
+
+            WithMainWindow(form => DynamicErrorListControl.Instance.LoadPLog(new object[] { report }));
+
+            var references = new SynchronizedBindingList<FindResult>();
+            Assert.True(StandaloneWindowsTests.Search("FindAllReferences", main, "counter_value", references));
+            Assert.Equal(new[] { main + "(3): return counter_value + my_counter_value;", header + "(2): #define counter_value 3" },
+                references.Select(r => r.DisplayResult).OrderBy(r => r.Contains(".h(")).ToArray());
+            Assert.Equal(8, references.Single(r => r.Filename == main).StartingColumn);
+
+            var definitions = new SynchronizedBindingList<FindResult>();
+            Assert.True(StandaloneWindowsTests.Search("FindDefinitions", main, "counter_value", definitions));
+            Assert.Equal(header, definitions.Single().Filename);
+            Assert.Equal(1, definitions.Single().StartingLine);
         }
 
         /// <summary>

@@ -13,8 +13,8 @@ namespace ObmeRix.Tests
 {
     /// <summary>
     /// The Standalone's code search and recent files, through the classes the editor and the main
-    /// window use. (The editor, go-to, zoom and options jobs are in StandaloneEditorTests.cs, which
-    /// waits for the report window's cycle.)
+    /// window use. (The editor, find references from a report's .dpn, go-to, zoom and options jobs are
+    /// in StandaloneEditorTests.cs.)
     /// </summary>
     public class StandaloneWindowsTests : IDisposable
     {
@@ -39,8 +39,9 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// The .dpn file beside a report is read as the report window reads it; the dependencies go to
-        /// the DependencyManager, and the editor's find references and find definitions search them.
+        /// Dependencies as the report window reads them from the .dpn beside a report (see
+        /// StandaloneEditorTests for the whole path): they go to the DependencyManager, which the
+        /// editor's find references and find definitions search.
         /// </summary>
         string WriteDependencies(params string[] files)
         {
@@ -57,31 +58,10 @@ namespace ObmeRix.Tests
             return dpn;
         }
 
-        bool Search(string method, string file, string symbol, SynchronizedBindingList<FindResult> results)
+        internal static bool Search(string method, string file, string symbol, SynchronizedBindingList<FindResult> results)
         {
             return (bool)DependencyManagerType.GetMethod(method).Invoke(DependencyManager,
                 new object[] { file, symbol, results, CancellationToken.None });
-        }
-
-        [Fact]
-        public void FindReferencesAndDefinitionsListThePlacesOfTheDependencyFile()
-        {
-            string main = Path.Combine(_dir, "main.cpp");
-            string header = Path.Combine(_dir, "counter.h");
-            File.WriteAllLines(main, new[] { "#include \"counter.h\"", "int main() {", "\treturn counter_value + my_counter_value;", "}" });
-            File.WriteAllLines(header, new[] { "struct counter_value_holder;", "#define counter_value 3" });
-            WriteDependencies(main, header);
-
-            var references = new SynchronizedBindingList<FindResult>();
-            Assert.True(Search("FindAllReferences", main, "counter_value", references));
-            Assert.Equal(new[] { main + "(3): return counter_value + my_counter_value;", header + "(2): #define counter_value 3" },
-                references.Select(r => r.DisplayResult).OrderBy(r => r.Contains(".h(")).ToArray());
-            Assert.Equal(8, references.Single(r => r.Filename == main).StartingColumn);
-
-            var definitions = new SynchronizedBindingList<FindResult>();
-            Assert.True(Search("FindDefinitions", main, "counter_value", definitions));
-            Assert.Equal(header, definitions.Single().Filename);
-            Assert.Equal(1, definitions.Single().StartingLine);
         }
 
         /// <summary>
