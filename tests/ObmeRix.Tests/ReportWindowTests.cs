@@ -49,19 +49,25 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// The level 2 button hides the level 2 warning; a quick-filter text (entered with Return)
-        /// leaves the warnings whose message holds it.
+        /// The level 2 button hides the level 2 warning; the General analysis button hides the
+        /// warnings of that group; a quick-filter text (entered with Return) leaves the warnings
+        /// whose message holds it.
         /// </summary>
         [Fact]
-        public void LevelButtonAndQuickFilterLeaveTheMatchingWarnings()
+        public void LevelGroupAndQuickFiltersLeaveTheMatchingWarnings()
         {
-            int afterLevel = 0;
+            int afterLevel = 0, afterGroup = -1;
             string[] afterText = null;
             WithReport((form, control, grid, src) =>
             {
                 control.toolstrip_L2Warnings.PerformClick();
                 afterLevel = control.VisibleRowsCount;
                 control.toolstrip_L2Warnings.PerformClick();
+
+                var general = ((ToolStrip)control.Controls.Find("EVBENORToolStrip", true).First()).Items.Find("toolStripButton_Gen", true).First();
+                general.PerformClick();
+                afterGroup = control.VisibleRowsCount;
+                general.PerformClick();
 
                 var filters = (ToolStrip)control.Controls.Find("FiltersToolStrip", true).First();
                 var box = (ToolStripTextBox)filters.Items.Find("QF_Messages", true).First();
@@ -71,6 +77,7 @@ namespace ObmeRix.Tests
                 afterText = Codes(grid);
             });
             Assert.Equal(2, afterLevel);
+            Assert.Equal(0, afterGroup);
             Assert.Equal(new[] { "V522" }, afterText);
         }
 
@@ -137,6 +144,39 @@ namespace ObmeRix.Tests
             Assert.Equal(new[] { BelraVex.ObmeRix.UI.DynamicErrorList.Resources.SaveModifiedLog }, dialogs);
         }
 
+        /// <summary>Mark as important sets the selected warning's star; the same item again clears it.</summary>
+        [Fact]
+        public void MarkAsImportantTogglesTheSelectedWarningsStar()
+        {
+            bool marked = false, unmarked = true, othersMarked = true;
+            WithReport((form, control, grid, src) =>
+            {
+                SelectWarning(grid, "V547");
+                Click(control, "markSelecledMessagesAsImportantToolStripMenuItem");
+                marked = Important(grid, "V547");
+                othersMarked = Important(grid, "V501") || Important(grid, "V522");
+                Click(control, "markSelecledMessagesAsImportantToolStripMenuItem");
+                unmarked = Important(grid, "V547");
+            });
+            Assert.True(marked);
+            Assert.False(othersMarked);
+            Assert.False(unmarked);
+        }
+
+        /// <summary>Copy puts the selected warning on the clipboard: code, message, file and line.</summary>
+        [Fact]
+        public void CopyPutsTheSelectedWarningOnTheClipboard()
+        {
+            string copied = null;
+            WithReport((form, control, grid, src) =>
+            {
+                SelectWarning(grid, "V547");
+                Click(control, "copyToolStripMenuItem");
+                copied = Clipboard.GetText();
+            });
+            Assert.Equal("V547 Expression is always true. main.cpp 20", copied.TrimEnd());
+        }
+
         /// <summary>
         /// With the suppress file the viewer was given (as its analysis dialog hands it on),
         /// suppressing a warning writes it into that file and hides it from the list.
@@ -167,31 +207,104 @@ namespace ObmeRix.Tests
             Assert.DoesNotContain("V501", suppressed);
         }
 
+        /// <summary>
+        /// A suppressed warning, shown again with Show Suppressed Messages and removed from the
+        /// suppress file, is taken out of that file and stays listed once the suppressed ones are
+        /// hidden again.
+        /// </summary>
         [Fact]
-        public void SavedReportReadsBackEqual()
+        public void UnsuppressingAWarningRemovesItFromTheSuppressFile()
         {
-            string saved = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".plog");
+            string[] shown = null, after = null;
+            string suppressed = null;
+            WithReport((form, control, grid, src) =>
+            {
+                string suppressFile = Path.Combine(Path.GetDirectoryName(src), "App.suppress.json");
+                StandaloneTool.instance.SetSuppressFilePath(suppressFile);
+                try
+                {
+                    SelectWarning(grid, "V547");
+                    Click(control, "addSelectedMessagesToSuppressionBaseToolStripMenuItem");
+                    var showSuppressed = ((ToolStrip)control.Controls.Find("AdditionalActionsToolStrip", true).First())
+                        .Items.Find("toolStripButtonShowRetiredMessages", true).First();
+                    showSuppressed.PerformClick();
+                    shown = Codes(grid);
+                    SelectWarning(grid, "V547");
+                    Click(control, "removeFromRetiredMessagesToolStripMenuItem");
+                    showSuppressed.PerformClick();
+                }
+                finally
+                {
+                    StandaloneTool.instance.SetSuppressFilePath(string.Empty);
+                }
+                after = Codes(grid);
+                suppressed = File.ReadAllText(suppressFile);
+            });
+            Assert.Contains("V547", shown);
+            Assert.Equal(new[] { "V501", "V522", "V547" }, after.OrderBy(c => c));
+            Assert.DoesNotContain("V547", suppressed);
+        }
+
+        /// <summary>
+        /// The report saved as a .plog or a .json holds the same warnings: opened again in the
+        /// viewer, it lists them as before.
+        /// </summary>
+        [Theory]
+        [InlineData(".plog")]
+        [InlineData(".json")]
+        public void SavedReportReadsBackEqual(string extension)
+        {
+            string saved = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
             try
             {
                 bool result = false;
-                WithReport((form, control, grid, src) => result = control.SaveXMLLog(saved));
+                string[] before = null, after = null;
+                WithReport((form, control, grid, src) =>
+                {
+                    before = Warnings(grid);
+                    result = control.SaveXMLLog(saved);
+                    control.LoadPLog(new object[] { saved });
+                    after = Warnings(grid);
+                });
                 Assert.True(result);
-                var read = new DataSet();
-                read.ReadXml(saved);
-                var warnings = read.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>())
-                    .Where(r => r.Table.Columns.Contains("ErrorCode"))
-                    .Select(r => r["ErrorCode"] + " " + r["Line"] + " " + r["Message"]).OrderBy(w => w);
                 Assert.Equal(new[]
                 {
                     "V501 10 Identical sub-expressions.",
                     "V522 30 Possible null dereference.",
                     "V547 20 Expression is always true."
-                }, warnings);
+                }, before);
+                Assert.Equal(before, after);
             }
             finally
             {
                 File.Delete(saved);
             }
+        }
+
+        /// <summary>
+        /// Next and previous message walk the list, each opening the selected warning's file at its
+        /// line.
+        /// </summary>
+        [Fact]
+        public void NextAndPreviousMessageSelectAndOpenTheWarnings()
+        {
+            var selected = new System.Collections.Generic.List<string>();
+            int caretLine = -1;
+            WithReport((form, control, grid, src) =>
+            {
+                var strip = (ToolStrip)control.Controls.Find("EVBENORToolStrip", true).First();
+                var next = strip.Items.Find("toolStripButton_NextMsg", true).First();
+                var previous = strip.Items.Find("toolStripButton_PrevMsg", true).First();
+                foreach (var button in new[] { next, next, previous })
+                {
+                    button.PerformClick();
+                    var row = (DataRowView)grid.SelectedDataRows.Single();
+                    selected.Add((string)row[(int)ColumnIndex.ErrorCode]);
+                }
+                caretLine = (form.ActiveDocument as EditorPage)?.Editor.CurrentLine ?? -1;
+            });
+            Assert.Equal(new[] { "V501", "V547", "V501" }, selected);
+            Assert.Equal(9, caretLine);
         }
 
         /// <summary>
@@ -225,8 +338,16 @@ namespace ObmeRix.Tests
             return new SourceGrid.CellContext(grid, new SourceGrid.Position(row, column), cell).DisplayText;
         }
 
+        static bool Important(EVBENORDataGrid grid, string code) =>
+            (bool)((DataRowView)grid.Rows.IndexToDataSourceRow(GridRowOf(grid, code)))[(int)ColumnIndex.FavIcon];
+
         static string[] Codes(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
             .Select(r => (string)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.ErrorCode]).ToArray();
+
+        static string[] Warnings(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
+            .Select(r => (DataRowView)grid.Rows.IndexToDataSourceRow(r))
+            .Select(w => w[(int)ColumnIndex.ErrorCode] + " " + w[(int)ColumnIndex.Line] + " " + w[(int)ColumnIndex.Message])
+            .OrderBy(w => w).ToArray();
 
         static int[] Lines(EVBENORDataGrid grid) => Enumerable.Range(1, grid.Rows.Count - 1)
             .Select(r => (int)((DataRowView)grid.Rows.IndexToDataSourceRow(r))[(int)ColumnIndex.Line]).ToArray();
@@ -251,7 +372,7 @@ namespace ObmeRix.Tests
             string[] source = File.ReadAllLines(file);
             var warning = new ErrorInfo(message, file, "App")
             {
-                ErrorCode = code, LineNumber = line, Level = level,
+                ErrorCode = code, LineNumber = line, Level = level, AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General,
                 CodePrev = ErrorInfo.GetHashCodeEVBENOR(source[line - 2]),
                 CodeCurrent = ErrorInfo.GetHashCodeEVBENOR(source[line - 1]),
                 CodeNext = ErrorInfo.GetHashCodeEVBENOR(source[line])
