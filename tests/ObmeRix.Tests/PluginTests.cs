@@ -52,6 +52,58 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// The recent-reports list as the package builds it (PerformInitialize): each report is an OLE
+        /// command of its own from id 8192 on, beside the hidden anchor command; clicking one hands
+        /// its report to the package's handler, which opens it.
+        /// </summary>
+        [Fact]
+        public void RecentReportCommandsFollowTheListAsItChanges()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "plugin-mru-" + Path.GetRandomFileName(), "RecentLogsVS.mru");
+            var service = new Microsoft.VisualStudio.Shell.OleMenuCommandService(new System.ComponentModel.Design.ServiceContainer());
+            var anchor = new Microsoft.VisualStudio.Shell.OleMenuCommand(null, new System.ComponentModel.Design.CommandID(GuidList.guidObmeRixCmdSet, 4357)) { Visible = false };
+            service.AddCommand(anchor);
+            var factory = new BelraVex.ObmeRix.Mru.OleMruMenuItemFactory(service, 8192);
+            string opened = null;
+            var recent = new BelraVex.ObmeRix.Mru.MruStripMenu(new BelraVex.ObmeRix.Mru.OleMruRootItem(anchor, service, factory),
+                (number, file) => opened = file, new FileInfo(storage), 10, factory);
+            Func<int, Microsoft.VisualStudio.Shell.OleMenuCommand> command =
+                id => (Microsoft.VisualStudio.Shell.OleMenuCommand)service.FindCommand(new System.ComponentModel.Design.CommandID(GuidList.guidObmeRixCmdSet, id));
+            string a = Path.GetFullPath("/reports/a.plog"), b = Path.GetFullPath("/reports/b.plog"), c = Path.GetFullPath("/reports/c.json");
+            try
+            {
+                recent.AddFile(a);
+                recent.AddFile(b);
+                recent.AddFile(c);
+                recent.AddFile(a);
+
+                Assert.Equal("1 " + a, command(8192).Text);
+                command(8193).Invoke();
+                Assert.Equal(c, opened);
+
+                // A report that is gone is dropped (MruItemClickedEventHandler): the others move up
+                // and the last command is hidden.
+                recent.RemoveFile(1);
+                command(8193).Invoke();
+                Assert.Equal(b, opened);
+                Assert.Equal("2 " + b, command(8193).Text);
+                Assert.False(command(8194).Visible);
+
+                // Kept at shutdown, listed again at the next start.
+                recent.SaveToFileStorage();
+                var next = new BelraVex.ObmeRix.Mru.MruStripMenu(new BelraVex.ObmeRix.Mru.OleMruRootItem(anchor, service, factory),
+                    (number, file) => opened = file, new FileInfo(storage), 10, factory);
+                next.LoadFromFileStorage();
+                Assert.Equal(new[] { a, b }, next.RootMenuItem.Select(item => item.Filename));
+            }
+            finally
+            {
+                if (Directory.Exists(Path.GetDirectoryName(storage)))
+                    Directory.Delete(Path.GetDirectoryName(storage), true);
+            }
+        }
+
+        /// <summary>
         /// The analyze commands end in RemoteAnalyzerServiceSession.Execute, which starts the analyzer
         /// command line with the arguments PrepareAnalyzerProcess writes: they are parsed here by the
         /// command line's own arguments class, as strictly as its runner parses them.
@@ -65,7 +117,7 @@ namespace ObmeRix.Tests
             File.WriteAllText(solution, string.Empty);
             try
             {
-                StartInfo start = Prepare("3f2a-pipe", "x64", "Release", solution);
+                StartInfo start = Prepare("3f2a-pipe", "x64", "Release", solution, intermodular: true, modifiedFiles: true);
                 Assert.Equal(EnvironmentUtilsSpecific.EVBENORStudioCmdName, Path.GetFileName(start.FileName));
                 AnalyzerArguments parsed = ParseAsTheCommandLine(start.Arguments);
                 Assert.Equal("3f2a-pipe", parsed.PipeName);
@@ -73,12 +125,16 @@ namespace ObmeRix.Tests
                 Assert.Equal("x64", parsed.Platform);
                 Assert.Equal("Release", parsed.Configuration);
                 Assert.Equal(solution, parsed.FilePath);
+                Assert.True(parsed.IntermodularAnalysisCpp);
+                Assert.True(parsed.AnalyzeModifiedFiles);
 
                 // A solution that is not on disk is not passed as the target, nor are empty values.
-                parsed = ParseAsTheCommandLine(Prepare("p", "", null, Path.Combine(dir, "gone.sln")).Arguments);
+                parsed = ParseAsTheCommandLine(Prepare("p", "", null, Path.Combine(dir, "gone.sln"), false, false).Arguments);
                 Assert.Null(parsed.FilePath);
                 Assert.Null(parsed.Platform);
                 Assert.Null(parsed.Configuration);
+                Assert.False(parsed.IntermodularAnalysisCpp);
+                Assert.False(parsed.AnalyzeModifiedFiles);
             }
             finally
             {
@@ -91,12 +147,12 @@ namespace ObmeRix.Tests
             public string FileName, Arguments;
         }
 
-        private static StartInfo Prepare(string pipe, string platform, string configuration, string solution)
+        private static StartInfo Prepare(string pipe, string platform, string configuration, string solution, bool intermodular, bool modifiedFiles)
         {
             using (var session = new RemoteAnalyzerServiceSession())
             using (var process = (Process)typeof(RemoteAnalyzerServiceSession)
                 .GetMethod("PrepareAnalyzerProcess", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(session, new object[] { pipe, platform, configuration, solution }))
+                .Invoke(session, new object[] { pipe, platform, configuration, solution, intermodular, modifiedFiles }))
             {
                 return new StartInfo { FileName = process.StartInfo.FileName, Arguments = process.StartInfo.Arguments };
             }

@@ -101,7 +101,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 		/// </summary>
 		public void Execute(IDictionary<string, IEnumerable<IIndividualFileItem>> projectFilesMap,
 			string platform, string configuration, string solutionName, CancellationToken cancellationToken,
-			bool obfuscateResult, bool incrementalAnalysisMode)
+			bool obfuscateResult, bool incrementalAnalysisMode, bool intermodularAnalysisCpp = false, bool analyzeModifiedFiles = false)
 		{
 			var projectsAllFiles = projectFilesMap
 				.SelectMany(project => project.Value)
@@ -542,7 +542,8 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 				new ErrorInfo
 				{
 					TrialMode = false,
-					FileName = task.SourceFilePath.Replace("/", "\\"),
+					// Backslashes are the separator on Windows only: elsewhere they name another file.
+					FileName = EnvironmentUtils.IsWindows ? task.SourceFilePath.Replace("/", "\\") : task.SourceFilePath,
 					ErrorCode = "V008",
 					Message = String.Format(Resources.V008ErrorMessage, task.SourceFilePath),
 					FalseAlarmMark = false,
