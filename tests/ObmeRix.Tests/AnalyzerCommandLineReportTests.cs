@@ -20,8 +20,8 @@ namespace ObmeRix.Tests
 {
     /// <summary>
     /// The command line's analysis behind the licence check, as AnalyzerRunner joins it: each source
-    /// of a project is a CSharpAnalysisUnit (with every rule of the library), executed as
-    /// DotNetAnalyzer executes it; the progress reporter hands each unit's warnings to the runner's
+    /// of a project is a CSharpAnalysisUnit (with every rule of the library) of its project box,
+    /// run by DotNetAnalyzer; the progress reporter hands each unit's warnings to the runner's
     /// handler, which marks them against the project's suppress files and queues them to the
     /// report; the report writer (Plog.Create by the output's extension) writes them.
     /// </summary>
@@ -50,6 +50,35 @@ class A
     }
 }";
 
+        private const string OverwrittenAssignment = @"
+class B
+{
+    int M(int a, int b)
+    {
+        int x;
+        x = a;
+        x = b;
+        return x;
+    }
+}";
+
+        private const string MissingEnumCase = @"
+enum Color { Red, Green, Blue }
+
+class S
+{
+    int M(Color color)
+    {
+        int x = 0;
+        switch (color)
+        {
+            case Color.Red: x++; break;
+            case Color.Green: x--; break;
+        }
+        return x;
+    }
+}";
+
         private const string Clean = @"
 class Clean
 {
@@ -59,7 +88,10 @@ class Clean
     }
 }";
 
-        private string Analyze(string reportName, bool suppressAll, params (string Name, string Source)[] sources)
+        private string Analyze(string reportName, bool suppressAll, params (string Name, string Source)[] sources) =>
+            Analyze(reportName, suppressAll, null, sources);
+
+        private string Analyze(string reportName, bool suppressAll, LoggerToFile logPerformance, params (string Name, string Source)[] sources)
         {
             var projectPath = Path.Combine(_dir, "App.csproj");
             var workspace = new AdhocWorkspace();
@@ -98,14 +130,12 @@ class Clean
                 plog.EnqueueErrors(e.ProjectPath, e.ProjectName, errors, e.GlobalMSBuildProjectProperties);
             };
 
-            foreach (var document in project.Documents)
-            {
-                var unit = new CSharpAnalysisUnit(options, projectBox, compilation, document, settings, caches, rules, new LicenseInfo());
-                unit.Execute(CancellationToken.None, false);
-                Assert.True(unit.Successed, document.Name);
-                progressReporter.OnUnitExecuted(unit.SourceFilePath, unit.ProjectPath, unit.ProjectName,
-                    unit.AnalysisResults.ListErrorInfo.ToList(), unit.Properties);
-            }
+            var license = new LicenseInfo();
+            projectBox.Tasks = project.Documents
+                .Select(document => (BaseAnalysisUnit)new CSharpAnalysisUnit(options, projectBox, compilation, document, settings, caches, rules, license))
+                .ToList();
+            using (var analyzer = new DotNetAnalyzer(settings, options, CancellationToken.None, license, progressReporter, false))
+                Assert.Equal(AnalysisRunState.Success, analyzer.AnalyzeProjects(new List<DotNetProjectBox> { projectBox }, AnalysisRunState.Success, logPerformance));
 
             plog.WritePlog(reportPath, string.Empty, string.Empty, suppressAll);
             SuppressionBaseHelper.SaveAllChanges();
@@ -127,11 +157,99 @@ class Clean
         [Fact]
         public void ReportHoldsTheWarningsOfEachSourceAndNoneOfACleanOne()
         {
-            var report = Analyze("App.plog", false, ("A.cs", IdenticalOperands), ("Clean.cs", Clean));
+            // --logAnalyzerPerformance: a row per analyzed file.
+            var performanceLog = Path.Combine(_dir, "performance.csv");
+            string report;
+            using (var logPerformance = new LoggerToFile(performanceLog, out _))
+                report = Analyze("App.plog", false, logPerformance, ("A.cs", IdenticalOperands), ("B.cs", OverwrittenAssignment),
+                    ("S.cs", MissingEnumCase), ("Clean.cs", Clean));
 
             var warnings = PlogWarnings(report);
             Assert.Contains(("A.cs", "V3001"), warnings);
+            Assert.Contains(("B.cs", "V3008"), warnings);
+            Assert.Contains(("S.cs", "V3002"), warnings);
             Assert.DoesNotContain(warnings, warning => warning.File == "Clean.cs");
+            Assert.Equal(4, File.ReadAllLines(performanceLog).Count(line => line.Contains(_dir)));
+        }
+
+        [Fact]
+        public void OptionsTakeTheSolutionsRulesConfigWithTheCommandLinesMergedLast()
+        {
+            var failLogs = Path.Combine(_dir, "FailLogs");
+            File.WriteAllText(Path.Combine(_dir, "App.evbenorconfig"), "//V_ANALYSIS_THREADS 50%\n//V_FAIL_LOGS_FILES_DIRECTORY " + failLogs + "\n");
+            var solution = Path.Combine(_dir, "App.sln");
+            File.WriteAllText(solution, string.Join(Environment.NewLine,
+                "Microsoft Visual Studio Solution File, Format Version 12.00",
+                "Project(\"{2150E333-8FDC-42A3-9474-1A3956D46DE8}\") = \"Items\", \"Items\", \"{22222222-3333-4444-5555-666666666666}\"",
+                "\tProjectSection(SolutionItems) = preProject",
+                "\t\tApp.evbenorconfig = App.evbenorconfig",
+                "\tEndProjectSection",
+                "EndProject", ""));
+            var refused = new List<string>();
+            var factory = new AnalyzerOptionsFactory(refused.Add);
+
+            var options = factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false);
+            Assert.Equal((int)Math.Ceiling(Environment.ProcessorCount * 0.5), options.AnalyzerThreadsCount);
+            Assert.Equal(failLogs, options.FailLogsFilesDirectory);
+            Assert.Empty(refused);
+
+            // A count of threads is refused in a solution's config, taken from --rulesConfig.
+            var cliConfig = Path.Combine(_dir, "Cli.evbenorconfig");
+            File.WriteAllText(cliConfig, "//V_ANALYSIS_THREADS 3\n");
+            var fromCli = factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false,
+                analyzerArguments: new AnalyzerArguments { EVBENORRulesConfigPath = cliConfig });
+            Assert.Equal(3, fromCli.AnalyzerThreadsCount);
+            Assert.Equal(failLogs, fromCli.FailLogsFilesDirectory);
+
+            File.WriteAllText(Path.Combine(_dir, "App.evbenorconfig"), "//V_ANALYSIS_THREADS 3\n");
+            Assert.Equal(new ApplicationSettings().ThreadCount, factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false).AnalyzerThreadsCount);
+            Assert.Contains(refused, message => message.Contains("V_ANALYSIS_THREADS"));
+        }
+
+        /// <summary>
+        /// --parseSolution (what the viewer and the plug-in start the command line with): each C#
+        /// project built in the configuration, one line "path|platform|configuration|guid".
+        /// </summary>
+        [Fact]
+        public void ParseSolutionModeListsTheProjectsOfTheConfiguration()
+        {
+            var solution = Path.Combine(_dir, "App.sln");
+            File.WriteAllText(solution, string.Join(Environment.NewLine,
+                "Microsoft Visual Studio Solution File, Format Version 12.00",
+                "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"App\", \"App.csproj\", \"{11111111-2222-3333-4444-555555555555}\"",
+                "EndProject",
+                "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Skipped\", \"Skipped.csproj\", \"{77777777-2222-3333-4444-555555555555}\"",
+                "EndProject",
+                "Global",
+                "\tGlobalSection(SolutionConfigurationPlatforms) = preSolution",
+                "\t\tDebug|Any CPU = Debug|Any CPU",
+                "\tEndGlobalSection",
+                "\tGlobalSection(ProjectConfigurationPlatforms) = postSolution",
+                "\t\t{11111111-2222-3333-4444-555555555555}.Debug|Any CPU.ActiveCfg = Debug|Any CPU",
+                "\t\t{11111111-2222-3333-4444-555555555555}.Debug|Any CPU.Build.0 = Debug|Any CPU",
+                "\t\t{77777777-2222-3333-4444-555555555555}.Debug|Any CPU.ActiveCfg = Debug|Any CPU",
+                "\tEndGlobalSection",
+                "EndGlobal", ""));
+
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            AnalysisRunState parsed, wrongConfiguration, wrongExtension;
+            try
+            {
+                parsed = StandaloneSolutionParser.ParseSolution(solution, "Any CPU", "Debug");
+                wrongConfiguration = StandaloneSolutionParser.ParseSolution(solution, "Any CPU", "Release");
+                wrongExtension = StandaloneSolutionParser.ParseSolution(Path.ChangeExtension(solution, ".csproj"), null, null);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(AnalysisRunState.Success, parsed);
+            Assert.Equal(Path.Combine(_dir, "App.csproj") + "|AnyCPU|Debug|{11111111-2222-3333-4444-555555555555}" + Environment.NewLine, output.ToString());
+            Assert.Equal(AnalysisRunState.InvalidSolutionOrProject, wrongConfiguration);
+            Assert.Equal(AnalysisRunState.IncorrectExtension, wrongExtension);
         }
 
         [Fact]

@@ -52,6 +52,23 @@ namespace ObmeRix.Tests
             return dir;
         }
 
+        /// <summary>Runs CLMonitor to its end: its exit code, standard output and standard error.</summary>
+        private static (int ExitCode, string Output, string Error) RunMonitor(string args)
+        {
+            string monitorExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CLMonitor.exe");
+            var info = new ProcessStartInfo("mono", "\"" + monitorExe + "\" " + args)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (var process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (process.ExitCode, output, error.Result);
+            }
+        }
+
         private static void Run(string file, string args, string dir)
         {
             var info = new ProcessStartInfo(file, args) { WorkingDirectory = dir, UseShellExecute = false };
@@ -64,7 +81,8 @@ namespace ObmeRix.Tests
 
         /// <summary>
         /// Traces a real gcc build with the CLMonitor program, stops it through the contract the
-        /// way the Standalone client does, and reads the compilation dump it wrote back.
+        /// way the Standalone client does, reads the compilation dump it wrote back and analyzes
+        /// it with CLMonitor's analyzeFromDump.
         /// </summary>
         [Fact]
         public void TraceOfGccBuildYieldsItsInvocationsAndDump()
@@ -130,6 +148,18 @@ namespace ObmeRix.Tests
                 Assert.Contains(invocations, i => i.CommandLine.EndsWith("gcc -c util.c -o util.o"));
                 Assert.All(invocations, i => Assert.Equal(CLMonitoringPreprocessor.GCC, i.Preprocessor));
                 Assert.All(invocations, i => Assert.Matches("gcc -c ", i.CommandLine));
+
+                // Analyze from dump on the command line, with this build's calls only: each file is
+                // preprocessed, and the analysis stops where the analyzer core, which checks the
+                // licence, is started (it is not here).
+                string ownDump = Path.Combine(dir, "own.gz");
+                ClMonitoring.WriteCompilationDump(ownDump, invocations);
+                var analysis = RunMonitor("analyzeFromDump \"" + ownDump + "\"");
+                Assert.Equal(1, analysis.ExitCode);
+                Assert.Contains("2/2 [Analysis failed] ", analysis.Output);
+                Assert.Contains("[Analysis failed] " + Path.Combine(dir, "main.c"), analysis.Output);
+                Assert.Contains("[Analysis failed] " + Path.Combine(dir, "util.c"), analysis.Output);
+                Assert.Contains(EnvironmentUtils.GetEVBENORStudioExePath(new ApplicationSettings()), analysis.Error);
             }
             finally
             {
@@ -148,9 +178,7 @@ namespace ObmeRix.Tests
         {
             string dir = MakeCProject();
             string dump = Path.Combine(dir, "dump.gz");
-            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
-            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
-                environment[(string)variable.Key] = (string)variable.Value;
+            var environment = CurrentEnvironment();
             ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
             {
                 new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c -DLEVEL=2 main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, environment),
@@ -199,6 +227,69 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// A file the compiler cannot preprocess (its header is gone) is reported as V008 on that
+        /// source file, and its analysis is not started.
+        /// </summary>
+        [Fact]
+        public void FileThatDoesNotPreprocessIsReportedAsV008()
+        {
+            string dir = MakeCProject();
+            File.Delete(Path.Combine(dir, "util.h"));
+            var errors = new List<Exception>();
+            ClMonitoring.ParsePreprocessorInfo(new List<ClMonitoring.CompilerProcessInfo>
+                {
+                    new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, CurrentEnvironment())
+                }, errors.Add, out List<PreprocessedFileInfo> jobs, out Dictionary<string, List<string>> precompiledHeaderIncludes);
+            Assert.Empty(errors);
+
+            var settings = new ApplicationSettings { RemoveIntermediateFiles = false };
+            var session = new StandaloneServiceSession(settings, new LicenseInfo(), null);
+            var messages = new List<ErrorInfo>();
+            session.FileAnalyzed += (sender, e) => messages.AddRange(e.Messages);
+            session.Execute(new Dictionary<string, IEnumerable<IIndividualFileItem>>
+                {
+                    { dir, jobs.Select(j => (IIndividualFileItem)new CLMonitoringProjectItem(j, precompiledHeaderIncludes, false)).ToList() }
+                }, null, null, null, CancellationToken.None, false, false);
+
+            var v008 = Assert.Single(messages, m => m.ErrorCode == "V008");
+            Assert.Equal(Path.Combine(dir, "main.c"), v008.FileName);
+            Assert.Empty(Directory.GetFiles(dir, "*.cfg"));
+        }
+
+        /// <summary>
+        /// With a licence entered in the settings, analyzeFromDump asks the analyzer core about it
+        /// before any file is analyzed; the core is not here, so the run stops there.
+        /// </summary>
+        [Fact]
+        public void AnalysisWithALicenceEnteredStopsAtTheLicenceCheck()
+        {
+            string dir = MakeCProject();
+            string dump = Path.Combine(dir, "dump.gz");
+            ClMonitoring.WriteCompilationDump(dump, new List<ClMonitoring.CompilerProcessInfo>
+            {
+                new ClMonitoring.CompilerProcessInfo(100, dir, "/usr/bin/gcc -c main.c -o main.o", "/usr/bin/gcc", CLMonitoringPreprocessor.GCC, CurrentEnvironment())
+            });
+            string settingsPath = Path.Combine(dir, "Settings.xml");
+            using (var stream = File.Create(settingsPath))
+                new System.Xml.Serialization.XmlSerializer(typeof(ApplicationSettings)).Serialize(stream,
+                    new ApplicationSettings { UserName = "user", SerialNumber = "0000-0000-0000-0000", AutoSettingsImport = false });
+
+            var analysis = RunMonitor("analyzeFromDump \"" + dump + "\" -s \"" + settingsPath + "\"");
+            Assert.Equal(1, analysis.ExitCode);
+            Assert.Equal("", analysis.Output);
+            Assert.Contains("--checkreg", analysis.Error);
+            Assert.Empty(Directory.GetFiles(dir, "*.i"));
+        }
+
+        private static BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string> CurrentEnvironment()
+        {
+            var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();
+            foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
+                environment[(string)variable.Key] = (string)variable.Value;
+            return environment;
+        }
+
+        /// <summary>
         /// A file that is no dump is refused with the errors the monitoring client turns into its
         /// "dump reading error" warning: a gzip error, or an XML document of another kind.
         /// </summary>
@@ -212,6 +303,12 @@ namespace ObmeRix.Tests
             string xml = Path.Combine(dir, "other.xml");
             File.WriteAllText(xml, "<Settings><UserName>x</UserName></Settings>");
             Assert.Throws<InvalidOperationException>(() => ClMonitoring.ReadCompilationDump(xml));
+
+            // The command line refuses it the same way, before any analysis.
+            var analysis = RunMonitor("analyzeFromDump \"" + Path.Combine(dir, "main.c") + "\"");
+            Assert.Equal(1, analysis.ExitCode);
+            Assert.StartsWith(Resources.DumpReadingError + ": ", analysis.Error);
+            Assert.Equal("", analysis.Output);
         }
     }
 }

@@ -87,35 +87,6 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         }
     
         /// <summary>
-        /// Splits a member access into what is accessed and the member's name: `a.b` and `a?.b`
-        /// give a and b. Unless doNotDive is set, parentheses around the expression are skipped
-        /// first.
-        /// </summary>
-        public static bool TryExplodeAccessExpression(this SyntaxNode expression, out ExpressionSyntax accessed,
-                                                      out SimpleNameSyntax name, bool doNotDive = false)
-        {
-            if (!doNotDive && expression is ExpressionSyntax wrapped)
-                expression = wrapped.SkipParenthesize();
-
-            switch (expression)
-            {
-                case MemberAccessExpressionSyntax memberAccess:
-                    accessed = memberAccess.Expression;
-                    name = memberAccess.Name;
-                    return true;
-                case ConditionalAccessExpressionSyntax conditionalAccess
-                    when conditionalAccess.WhenNotNull is MemberBindingExpressionSyntax memberBinding:
-                    accessed = conditionalAccess.Expression;
-                    name = memberBinding.Name;
-                    return true;
-                default:
-                    accessed = null;
-                    name = null;
-                    return false;
-            }
-        }
-
-        /// <summary>
         /// Each argument of the call with the parameter it is passed to, in the order written:
         /// by its name when it names one, else by its position (the rest of the arguments go to a
         /// params parameter). False when the call resolves to no method.
