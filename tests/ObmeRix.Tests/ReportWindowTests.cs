@@ -308,6 +308,41 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// Navigate to ID asks for a warning's ID and selects that warning; an ID no warning has is
+        /// refused with a message.
+        /// </summary>
+        [Fact]
+        public void NavigateToIDSelectsTheWarningOfThatID()
+        {
+            string selected = null;
+            var dialogs = WithReport((form, control, grid, src) =>
+            {
+                int id = (int)((DataRowView)grid.Rows.IndexToDataSourceRow(GridRowOf(grid, "V522")))[(int)ColumnIndex.Order];
+                foreach (int asked in new[] { id, 1000 })
+                {
+                    // As a user types the ID into the dialog and presses OK.
+                    var answer = new System.Windows.Forms.Timer { Interval = 50 };
+                    answer.Tick += (sender, e) =>
+                    {
+                        var dialog = Application.OpenForms.OfType<BelraVex.ObmeRix.UI.NavigateToIDWindow>().FirstOrDefault();
+                        if (dialog == null)
+                            return;
+                        answer.Stop();
+                        dialog.Controls.Find("textBox_ID", true).First().Text = asked.ToString();
+                        ((Button)dialog.Controls.Find("button_ok", true).First()).PerformClick();
+                    };
+                    answer.Start();
+                    Click(control, "navigateToIDToolStripMenuItem");
+                    answer.Dispose();
+                    if (asked == id)
+                        selected = (string)((DataRowView)grid.SelectedDataRows.Single())[(int)ColumnIndex.ErrorCode];
+                }
+            });
+            Assert.Equal("V522", selected);
+            Assert.Equal(new[] { string.Format(BelraVex.ObmeRix.UI.DynamicErrorList.Resources.IDNotFound, 1000) }, dialogs);
+        }
+
+        /// <summary>
         /// A report file that does not exist is refused with a message, and the list stays as it was.
         /// </summary>
         [Fact]
@@ -366,13 +401,13 @@ namespace ObmeRix.Tests
             item.PerformClick();
         }
 
-        /// <summary>A warning with its position and the hashes of its line and the lines around it, as the analyzer writes it.</summary>
-        static ErrorInfo Warning(string code, string message, string file, int line, uint level)
+        /// <summary>A warning with its ID, position and the hashes of its line and the lines around it, as the analyzer writes it.</summary>
+        static ErrorInfo Warning(int id, string code, string message, string file, int line, uint level)
         {
             string[] source = File.ReadAllLines(file);
             var warning = new ErrorInfo(message, file, "App")
             {
-                ErrorCode = code, LineNumber = line, Level = level, AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General,
+                DefaultOrder = id, ErrorCode = code, LineNumber = line, Level = level, AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General,
                 CodePrev = ErrorInfo.GetHashCodeEVBENOR(source[line - 2]),
                 CodeCurrent = ErrorInfo.GetHashCodeEVBENOR(source[line - 1]),
                 CodeNext = ErrorInfo.GetHashCodeEVBENOR(source[line])
@@ -394,9 +429,9 @@ namespace ObmeRix.Tests
             string plog = Path.Combine(dir, "report.plog");
             File.WriteAllLines(src, Enumerable.Range(1, 40).Select(i => "int x" + i + " = " + i + ";"));
             StandaloneTests.WriteReport(plog,
-                Warning("V501", "Identical sub-expressions.", src, 10, 1),
-                Warning("V547", "Expression is always true.", src, 20, 2),
-                Warning("V522", "Possible null dereference.", src, 30, 1));
+                Warning(1, "V501", "Identical sub-expressions.", src, 10, 1),
+                Warning(2, "V547", "Expression is always true.", src, 20, 2),
+                Warning(3, "V522", "Possible null dereference.", src, 30, 1));
             try
             {
                 return StandaloneTests.RunViewer(plog, form =>

@@ -114,7 +114,7 @@ namespace ObmeRix.Tests
         /// Starts the viewer as StandaloneMain does with the report on its command line and runs the
         /// steps on the UI thread once the report is loaded and listed, then closes the window. The
         /// message boxes it shows meanwhile are answered No (OK where that is the only button), as a
-        /// user would; their texts are returned.
+        /// user would; their texts (or, for other dialogs, their type names) are returned.
         /// </summary>
         internal static List<string> RunViewer(string plog, Action<FormMain> steps)
         {
@@ -128,10 +128,13 @@ namespace ObmeRix.Tests
                     var answer = new System.Windows.Forms.Timer { Interval = 200 };
                     answer.Tick += (sender, e) =>
                     {
-                        foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                        // The navigate-to-ID dialog is the steps' own to fill in.
+                        foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>()
+                            .Where(f => f.Modal && !(f is BelraVex.ObmeRix.UI.NavigateToIDWindow)).ToArray())
                         {
+                            // Mono's message box form keeps its text here; other dialogs are named by their type.
                             var text = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                            dialogs.Add(text?.GetValue(dialog) as string ?? dialog.Text);
+                            dialogs.Add(text?.GetValue(dialog) as string ?? dialog.GetType().Name);
                             dialog.DialogResult = DialogResult.No;
                         }
                     };
