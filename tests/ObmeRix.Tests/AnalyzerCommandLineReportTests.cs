@@ -18,6 +18,9 @@ using Xunit;
 
 namespace ObmeRix.Tests
 {
+    [CollectionDefinition("Command line run", DisableParallelization = true)]
+    public class CommandLineRunCollection { }
+
     /// <summary>
     /// The command line's analysis behind the licence check, as AnalyzerRunner joins it: each source
     /// of a project is a CSharpAnalysisUnit (with every rule of the library) of its project box,
@@ -25,6 +28,11 @@ namespace ObmeRix.Tests
     /// handler, which marks them against the project's suppress files and queues them to the
     /// report; the report writer (Plog.Create by the output's extension) writes them.
     /// </summary>
+    /// <remarks>
+    /// Run apart from the other tests: the rules configs (the global one is read once per process)
+    /// and the run's suppress-file base are static, and DotNetAnalyzer runs on every processor.
+    /// </remarks>
+    [Collection("Command line run")]
     public class AnalyzerCommandLineReportTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "AnalyzerCommandLineReportTests", Guid.NewGuid().ToString("N"));
