@@ -105,7 +105,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			// collection callers could be the following expressions:
 			// Array, ToArray, ToList, ToHashSet, Clone, etc
 			// so we ignore them
-			if (caller is InvocationExpressionSyntax callerInvocation && SyntaxNodeUtils.IsReturnNewValueMethod(model, callerInvocation, default, AnalyzerType.CSharp) is true)
+			if (caller is InvocationExpressionSyntax callerInvocation && model.IsReturnsNewValueMethod(callerInvocation) is true)
 			{
 				locations.Add(node.ArgumentList);
 				isCorrect = true;
@@ -128,7 +128,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 									model,
 									caller,
 									GetFullVarExpression(usage),
-									compareOptions: V3229CSharpRule._compareOptions)
+									options: V3229CSharpRule._compareOptions)
 					)
 					{
 						continue;

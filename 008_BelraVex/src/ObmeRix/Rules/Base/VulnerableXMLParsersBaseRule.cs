@@ -206,12 +206,12 @@ namespace BelraVex.ObmeRix.Rules.Base
                         out var sourceInfo))
                     {
                         taintedData = argument;
-                        var possibleTaintAnnot = sourceInfo.Source?.GetTaintAnnotation();
+                        var possibleTaintAnnot = sourceInfo.ArgValue?.GetTaintAnnotation();
 
                         if (IsTaintAnnotationSuitable(possibleTaintAnnot))
                         {
                             taintSourceNode = possibleTaintAnnot.Site;
-                            taintedAccessNode = sourceInfo.AccessedData.Site;
+                            taintedAccessNode = sourceInfo.ArgTaintAnnotation.Site;
 
                             taintedDataArgIndex = i;
                             TaintRoom.IsParamBasedWarnMayBeReduced(taintSourceNode, invocation, model, results);
@@ -250,12 +250,12 @@ namespace BelraVex.ObmeRix.Rules.Base
                         out var sourceInfo))
                     {
                         taintedData = argument;
-                        var possibleTaintAnnot = sourceInfo.Source?.GetTaintAnnotation();
+                        var possibleTaintAnnot = sourceInfo.ArgValue?.GetTaintAnnotation();
 
                         if (IsTaintAnnotationSuitable(possibleTaintAnnot))
                         {
                             taintSourceNode = possibleTaintAnnot.Site;
-                            taintedAccessNode = sourceInfo.AccessedData.Site;
+                            taintedAccessNode = sourceInfo.ArgTaintAnnotation.Site;
 
                             taintedDataArgIndex = i;
                             var isMayBeReduced = TaintRoom.IsParamBasedWarnMayBeReduced(

@@ -26,6 +26,18 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         }
 
         /// <summary>
+        /// Whether the called method changes what lies outside the object it is called on (its
+        /// annotation says so); null when the call resolves to no method.
+        /// </summary>
+        public static bool? IsExternalModificationMethod(this SemanticModelAdapter model, InvocationExpressionSyntax invocation)
+        {
+            if (!(model.GetSymbol(invocation) is IMethodSymbol))
+                return null;
+
+            return model.CheckMethodAnnotation(invocation, annotation => annotation.IsExternalModification);
+        }
+
+        /// <summary>
         /// The line breaks between the node and the token before it: the one ending that token's
         /// line and the blank lines before the node. 0 when the node starts on the same line.
         /// </summary>
