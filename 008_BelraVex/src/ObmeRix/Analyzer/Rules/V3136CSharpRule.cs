@@ -91,9 +91,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 }
                 else{
                     var boolvalue = VirtualValuesUtils.GetBooleanVirtualValue(model, visitInfo.ParentContainer, node, true);
-                    // Any boolean state other than Both means the expression is fixed to one
-                    // value.
-                    if (boolvalue.State != VirtualValue.BooleanState.Both)
+                    // A boolean value that is known (not Unknown, where it may be either) means
+                    // the expression is fixed to one value.
+                    if (boolvalue.State != VirtualState.Unknown)
                     {
                         return true;
                     }
