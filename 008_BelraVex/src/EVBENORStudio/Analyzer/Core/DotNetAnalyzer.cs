@@ -14,6 +14,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
 		private readonly IActivityStateToken _activityStateToken;
 
+		private readonly object _logPerformanceLock = new object();
+
 		private string ToolsVersion { get; set; }
 
 		private ApplicationSettings Settings { get; }
@@ -46,8 +48,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		/// <summary>
 		/// Runs every analysis unit of every project on at most Settings.ThreadCount threads,
 		/// blocks until all finish, then adds FilesFail to the state if any unit did not succeed.
+		/// With a performance log, each file's analysis time and the memory in use go to it.
 		/// </summary>
-		public AnalysisRunState AnalyzeProjects(List<DotNetProjectBox> projects, AnalysisRunState analysisRunState)
+		public AnalysisRunState AnalyzeProjects(List<DotNetProjectBox> projects, AnalysisRunState analysisRunState, LoggerToFile logPerformance = null)
 		{
 			LimitedConcurrencyLevelTaskScheduler lcts = new LimitedConcurrencyLevelTaskScheduler(Settings.ThreadCount, CancellationToken);
 			TaskFactory taskFactory = new TaskFactory(lcts);
@@ -65,7 +68,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 				foreach (var document in project.Tasks)
 				{
 					tasks[taskIndex++] = taskFactory.StartNew(
-						() => this.ExecuteAnalysisUnit(document, this.CancellationToken)
+						() => this.ExecuteAnalysisUnit(document, this.CancellationToken, logPerformance)
 					);
 				}
 			}
@@ -124,7 +127,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		/// Exceptions are logged and not rethrown, so one failing file never faults its task or
 		/// stops the others.
 		/// </summary>
-		private void ExecuteAnalysisUnit(BaseAnalysisUnit analysisUnit, CancellationToken cancellationToken)
+		private void ExecuteAnalysisUnit(BaseAnalysisUnit analysisUnit, CancellationToken cancellationToken, LoggerToFile logPerformance)
 		{
 			try
 			{
@@ -133,8 +136,22 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 					return;
 				}
 
+				var stopwatch = System.Diagnostics.Stopwatch.StartNew();
 				// Results are hidden only when trial hiding is on and the license is not valid.
 				analysisUnit.Execute(cancellationToken, LicenseStatus.RegistrationState != LicenseInfo.RegistrationStates.Valid && this.ObfuscateResultsInTrial);
+				// A row as the runner's header names the columns: file, time (h:mm:ss), memory (MB).
+				// The units run on several threads and the log's writer is not thread-safe.
+				if (logPerformance != null)
+				{
+					lock (_logPerformanceLock)
+					{
+						if (!logPerformance.TryLogMessageToFile(string.Format("{0},{1:h\\:mm\\:ss},{2}", analysisUnit.SourceFilePath,
+							stopwatch.Elapsed, System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 / (1024 * 1024)), out string logPerformanceError))
+						{
+							EVBENORLogger.LogError(AnalyzerResources.ErrorWritingPerformanceInformation, logPerformance.GetLogFilePath(), logPerformanceError);
+						}
+					}
+				}
 				ProgressReporter.OnUnitExecuted(analysisUnit.SourceFilePath, analysisUnit.ProjectPath, analysisUnit.ProjectName, analysisUnit.AnalysisResults.ListErrorInfo.ToList(), analysisUnit.Properties);
 
 				if (analysisUnit.AnalysisResults.ListErrorInfo.Any())
