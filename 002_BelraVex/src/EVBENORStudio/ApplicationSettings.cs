@@ -154,7 +154,18 @@ namespace BelraVex.ObmeRix
     /// <summary>
     /// At least one thread even if the reported processor count is below one.
     /// </summary>
-    public int ThreadCount = Math.Max( 1, Environment.ProcessorCount );
+    public int ThreadCount = Math.Max( 1, _recommendedThreadCount );
+
+    /// <summary>
+    /// The process-wide default of ThreadCount: the processor count, or the count the command line sets
+    /// (InitRecommendedThreadCount) before any settings are made or loaded.
+    /// </summary>
+    private static int _recommendedThreadCount = Environment.ProcessorCount;
+
+    public static void InitRecommendedThreadCount(uint recommendedThreadCount)
+    {
+      _recommendedThreadCount = (int)recommendedThreadCount;
+    }
     public bool CheckForNewVersions = true;
     public string TypesForNonLargeArrays = string.Empty;
     public string SourceTreeRoot =string.Empty;

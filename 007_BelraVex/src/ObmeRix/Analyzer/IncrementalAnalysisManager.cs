@@ -36,6 +36,11 @@ namespace BelraVex.ObmeRix.Analyzer
         /// costly.
         /// </summary>
         private static readonly XmlSerializer Serializer =  new XmlSerializer(typeof(IncrementalAnalysisData));
+        /// <summary>
+        /// Filled by AppendFilesToMap during GetModifiedFiles and read by DeleteTemporaryFiles.
+        /// </summary>
+        private static Dictionary<string, ProjectConfiguration> _localProjectToConfigurationMap =
+            new Dictionary<string, ProjectConfiguration>(EnvironmentUtils.OSDependentPathComparer);
         internal static event EventHandler<IncrementalAnalysisProjectProcessingErrorEventArgs> ErrorOnProjectProcessing;
 
         private static void OnProjectProcessingError(string errorMessage, string projectName)
@@ -68,6 +73,9 @@ namespace BelraVex.ObmeRix.Analyzer
             // case-sensitive elsewhere.
             var result = new Dictionary<string, IEnumerable<string>>(EnvironmentUtils.OSDependentPathComparer);
             parseSolutionExternalExitCode = 0;
+            // Reset on every call so DeleteTemporaryFiles only cleans configurations touched by
+            // the latest call.
+            _localProjectToConfigurationMap = new Dictionary<string, ProjectConfiguration>(EnvironmentUtils.OSDependentPathComparer);
             if (mode == IncrementalAnalysisMode.NoIncrementalAnalysis)
             {
                 return result;
@@ -245,6 +253,56 @@ namespace BelraVex.ObmeRix.Analyzer
             return result;
         }
 
+        /// <summary>
+        /// Removes the configurations recorded by the last GetModifiedFiles call from each saved
+        /// file, deleting the file once no configuration is left. Any error for one project is
+        /// ignored so the rest are still processed.
+        /// </summary>
+        public static void DeleteTemporaryFiles()
+        {
+            foreach (var projectInfo in _localProjectToConfigurationMap)
+            {
+                try
+                {
+                    var targetDir = Path.Combine(Path.GetDirectoryName(projectInfo.Key), DefaultIntermediateFilesDir);
+                    var projectFileNameHash = GetProjectFileNameHash(projectInfo.Key);
+                    var pathToIncrementalData = Path.Combine(targetDir, projectFileNameHash);
+
+                    if (!File.Exists(pathToIncrementalData))
+                    {
+                        continue;
+                    }
+
+                    var incrementalData = GetIncrementalAnalysisDataFromFile(targetDir, projectFileNameHash);
+
+                    // remove current configuration from serialized incremental analysis data
+                    incrementalData?.ProjectConfigurations.RemoveAll(x =>
+                        string.Equals(x.Platform, projectInfo.Value.Platform, StringComparison.OrdinalIgnoreCase) &&
+                        string.Equals(x.Configuration, projectInfo.Value.Configuration, StringComparison.OrdinalIgnoreCase));
+
+                    if (incrementalData == null)
+                    {
+                        continue;
+                    }
+
+                    if (!incrementalData.ProjectConfigurations.Any())
+                    {
+                        File.Delete(pathToIncrementalData);
+                        continue;
+                    }
+
+                    using (var file = new StreamWriter(pathToIncrementalData))
+                    {
+                        Serializer.Serialize(file, incrementalData);
+                    }
+                }
+                catch
+                {
+                    // skip
+                }
+            }
+        }
+
         private static void AppendFilesToMap(string targetPath, ProjectConfiguration projectConfiguration, Dictionary<string, IEnumerable<string>> projectsToFilesMap)
         {
             // Keys are normalized so that equivalent spellings of one path collide. A path that
@@ -262,6 +320,11 @@ namespace BelraVex.ObmeRix.Analyzer
                 && (projectConfiguration.Files.Any()))
             {
                 projectsToFilesMap.Add(targetPath, projectConfiguration.Files);
+            }
+
+            if (!_localProjectToConfigurationMap.ContainsKey(targetPath) && projectConfiguration != null && projectConfiguration.Files.Any())
+            {
+                _localProjectToConfigurationMap.Add(targetPath, projectConfiguration);
             }
         }
 

@@ -72,6 +72,12 @@ namespace BelraVex.ObmeRix.Analyzer
         /// </summary>
         [System.ComponentModel.Description("Indicates that analyzer license will expire in less than a month. This is an information exit status, you can ignore it and continue using the analyzer with the current license;")]
         LicenseRenewal = 1 << 10,
+
+        [System.ComponentModel.Description("The report was filtered by the suppress files and written;")]
+        FilteredSuccess = 1 << 11,
+
+        [System.ComponentModel.Description("The report's messages were written to the suppress files (suppress-only mode);")]
+        SuppressOnly = 1 << 12,
     }
 
     /// <summary>

@@ -20,6 +20,31 @@ namespace BelraVex.ObmeRix.CommonTypes
             new ConcurrentDictionary<ProjectCollection, object>();
 
         /// <summary>
+        /// The message of a VC path (VCTargetsPath) failure met while evaluating a C++ project, which the
+        /// command line reports in place of the exception's own text; null while none is pending.
+        /// </summary>
+        private static string _vcPathExceptionMessage;
+
+        /// <summary>
+        /// Where the MSBuild binary logs of the project evaluations go (--createBinaryLogs).
+        /// </summary>
+        internal static string DirectoryForBinaryLogs => Path.Combine(Path.GetTempPath(), "EVBENOR-Studio", "BinaryLogs");
+
+        internal static bool TryGetVCPathExceptionMessage(out string message)
+        {
+            message = _vcPathExceptionMessage;
+            return !string.IsNullOrEmpty(message);
+        }
+
+        /// <summary>
+        /// Drops the per-collection locks, so the collections the runner unloads can be collected.
+        /// </summary>
+        internal static void ClearProjectCollectionLockMap()
+        {
+            _projectCollectionLockMap.Clear();
+        }
+
+        /// <summary>
         /// Keys are the numbers found in solution headers: older files give a year such as 2010,
         /// newer ones a major version such as 16.
         /// </summary>

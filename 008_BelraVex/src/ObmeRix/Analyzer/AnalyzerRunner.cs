@@ -1063,9 +1063,9 @@ namespace BelraVex.ObmeRix.Analyzer
                     }
                 }
 
-                // C++ intermodular analysis starts with a preanalysis stage. Everything else
+                // C++ intermodular analysis starts with its preanalysis stage (Intermodular). Everything else
                 // starts directly at Analysis.
-                var analysisStage = intermodularAnalysisCpp && isCppProjects ? AnalysisStage.Preanalysis : AnalysisStage.Analysis;
+                var analysisStage = intermodularAnalysisCpp && isCppProjects ? AnalysisStage.Intermodular : AnalysisStage.Analysis;
 
                 if (solutionParser.AnalyzerOptions.IgnoreSolutionDirectoryAsSourceTreeRoot)
                 {
