@@ -40,6 +40,12 @@ namespace BelraVex.ObmeRix
             public ConcurrentDictionary<string, byte> Dependencies { get; set; }
 
             /// <summary>
+            /// The MD5 of the source file's content when the cache was saved with hashes appended; null otherwise.
+            /// </summary>
+            [JsonProperty("Hash", NullValueHandling = NullValueHandling.Ignore)]
+            public string Hash { get; set; }
+
+            /// <summary>
             /// Duplicates are dropped with the same comparer before the dictionary is built.
             /// Otherwise paths equal under that comparer would make the dictionary constructor
             /// throw.
@@ -104,9 +110,29 @@ namespace BelraVex.ObmeRix
             }
         }
 
+        public class MakeHashErrorEventArgs : DependencyCacheEventArgs
+        {
+            public MakeHashErrorEventArgs(string message) : base(message)
+            {
+            }
+        }
+
+        /// <summary>
+        /// What ValidateFilePath finds of the paths the cache is kept against.
+        /// </summary>
+        public enum ValidationResult
+        {
+            Success,
+            /// <summary>The saved cache holds paths relative to a sources root, and none is given.</summary>
+            DepCacheSourceRootNotSpecified,
+            /// <summary>The sources root given is no existing directory.</summary>
+            DepCacheSourceRootNotCorrect
+        }
+
         public delegate void RootPathUnresolvedHandler(object sender, RootPathUnresolvedEventArgs e);
         public delegate void LoadErrorHandler(object sender, LoadErrorEventArgs e);
         public delegate void SaveErrorHandler(object sender, SaveErrorEventArgs e);
+        public delegate void MakeHashErrorHandler(object sender, MakeHashErrorEventArgs e);
         /// <summary>
         /// The events are static, so every handler sees events from all cache instances. The sender
         /// tells the instances apart.
@@ -114,6 +140,7 @@ namespace BelraVex.ObmeRix
         public static event RootPathUnresolvedHandler RootPathUnresolved;
         public static event LoadErrorHandler LoadError;
         public static event SaveErrorHandler SaveError;
+        public static event MakeHashErrorHandler MakeHashError;
 
         private void OnRootPathUnresolved()
         {
@@ -128,6 +155,11 @@ namespace BelraVex.ObmeRix
         private void OnSaveError(string message)
         {
             SaveError?.Invoke(this, new SaveErrorEventArgs(message));
+        }
+
+        private void OnMakeHashError(string message)
+        {
+            MakeHashError?.Invoke(this, new MakeHashErrorEventArgs(message));
         }
 
         private ConcurrentDictionary<string, DependencyData> _records = new ConcurrentDictionary<string, DependencyData>(OSDependentPathComparer);
@@ -166,6 +198,73 @@ namespace BelraVex.ObmeRix
                  dependencyCacheSourcesRoot)
         { }
 
+        private readonly IList<string> _sourceFiles = new List<string>();
+        private readonly bool _appendHashToCache;
+
+        /// <summary>
+        /// The cache of a project's source files, as the command line keeps it: with
+        /// <paramref name="appendHashToCache"/> each source file's record is saved with the hash of its content.
+        /// <paramref name="trackPropertyHashes"/> and <paramref name="isUpdateDepCache"/> are taken as the callers
+        /// hand them; no member reads them yet.
+        /// </summary>
+        public DependencyCache(string projectFilePath, IList<string> sourceFiles, string dependencyCacheRoot, string dependencyCacheSourcesRoot,
+                               bool appendHashToCache, bool trackPropertyHashes, bool isUpdateDepCache) :
+            this(projectFilePath, dependencyCacheRoot, dependencyCacheSourcesRoot)
+        {
+            _sourceFiles = sourceFiles ?? new List<string>();
+            _appendHashToCache = appendHashToCache;
+        }
+
+        /// <summary>
+        /// Checks the sources root against the cache before a run: a saved cache with relative paths needs one, and a
+        /// given one must be an existing directory.
+        /// </summary>
+        public ValidationResult ValidateFilePath()
+        {
+            if (string.IsNullOrWhiteSpace(_dependencyCacheSourcesRoot))
+            {
+                try
+                {
+                    if (File.Exists(DependencyCacheFilePath) && File.ReadAllText(DependencyCacheFilePath).Contains(RelativePathMarker))
+                    {
+                        return ValidationResult.DepCacheSourceRootNotSpecified;
+                    }
+                }
+                catch (IOException e)
+                {
+                    OnLoadError(e.Message);
+                }
+
+                return ValidationResult.Success;
+            }
+
+            return Directory.Exists(_dependencyCacheSourcesRoot) ? ValidationResult.Success : ValidationResult.DepCacheSourceRootNotCorrect;
+        }
+
+        private void AppendHashes()
+        {
+            foreach (var sourceFile in _sourceFiles)
+            {
+                if (!_records.TryGetValue(sourceFile, out DependencyData data))
+                {
+                    continue;
+                }
+
+                try
+                {
+                    using (var md5 = System.Security.Cryptography.MD5.Create())
+                    using (var stream = File.OpenRead(sourceFile))
+                    {
+                        data.Hash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    OnMakeHashError(e.Message);
+                }
+            }
+        }
+
         public void AddDependencies(string normalizedSourceFilePath, IEnumerable<string> normalizedDependencies)
         {
             // Replaces any earlier record for the same source file rather than merging with it.
@@ -184,6 +283,11 @@ namespace BelraVex.ObmeRix
         /// </summary>
         public void Save()
         {
+            if (_appendHashToCache)
+            {
+                AppendHashes();
+            }
+
             try
             {
                 Directory.CreateDirectory(_dependencyCacheDir);
