@@ -8,7 +8,7 @@ using Xunit;
 namespace ObmeRix.Tests
 {
     /// <summary>
-    /// The C# analyzer's command line (ObmeRix_Cmd.exe under mono): arguments, settings, licence.
+    /// The C# analyzer's command line (EVBENOR-Studio_Cmd.exe under mono): arguments, settings, licence.
     /// </summary>
     public class AnalyzerCommandLineTests : IDisposable
     {
@@ -27,7 +27,7 @@ namespace ObmeRix.Tests
         [Fact]
         public void StartPrintsUsageOnWrongArgumentsAndRefusesWithoutLicence()
         {
-            var wrong = TestPrograms.Run("ObmeRix_Cmd.exe", "--no-such-option");
+            var wrong = TestPrograms.Run("EVBENOR-Studio_Cmd.exe", "--no-such-option");
             Assert.Equal((int)AnalysisRunState.IncorrectArguments, wrong.ExitCode);
             Assert.Contains("--target", wrong.Output);
             Assert.Contains(AnalyzerResources.ErrorMessageIncorrectArguments, wrong.Output);
@@ -52,7 +52,7 @@ namespace ObmeRix.Tests
             var settings = Path.Combine(_dir, "Settings.xml");
             SettingsUtils.SaveSettings(settings, new ApplicationSettings());
 
-            var start = TestPrograms.Run("ObmeRix_Cmd.exe", $"-t \"{solution}\" -s \"{settings}\" -o \"{Path.Combine(_dir, "App.json")}\"");
+            var start = TestPrograms.Run("EVBENOR-Studio_Cmd.exe", $"-t \"{solution}\" -s \"{settings}\" -o \"{Path.Combine(_dir, "App.json")}\"");
             Assert.True((start.ExitCode & (int)AnalysisRunState.IncorrectLicense) != 0, start.Output);
             Assert.Contains(Resources.LicenseInfoNotFound, start.Output);
             Assert.False(File.Exists(Path.Combine(_dir, "App.json")));
@@ -62,7 +62,7 @@ namespace ObmeRix.Tests
         public void MissingSolutionIsRefusedAsFileNotFound()
         {
             var missing = Path.Combine(_dir, "Missing.sln");
-            var run = TestPrograms.Run("ObmeRix_Cmd.exe", $"-t \"{missing}\"");
+            var run = TestPrograms.Run("EVBENOR-Studio_Cmd.exe", $"-t \"{missing}\"");
             Assert.Equal((int)AnalysisRunState.FileNotFound, run.ExitCode);
             Assert.Contains(string.Format(AnalyzerResources.ErrorMessageCouldNotFindFileSolutionOrProject, missing), run.Output);
         }
