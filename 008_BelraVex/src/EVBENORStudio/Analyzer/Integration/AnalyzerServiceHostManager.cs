@@ -42,13 +42,13 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
         {
             _settings = settings;
 
-            TimeSpan? timeout = settings.AnalysisTimeout.GetTimeout();
+            TimeSpan? timeout = ConvertApplicationSettingsinAnalyzerOptions.GetTimeout(settings.AnalysisTimeout);
             bool preserveIntermediateFiles = !_settings.RemoveIntermediateFiles;
 
             _analyzerOptions = new AnalyzerOptions(targetConfiguration, targetPlatform, targetPath,
                                                      displayBenchmarks, logCompilerErrors, timeout, preserveIntermediateFiles,
                                                      sourceFilter: null, redistMode: false, obfuscateResults: false, msBuildProps: msBuildProps,
-                                                     IncrementalAnalysisMode.NoIncrementalAnalysis, settings.IncrementalAnalysisTimeout.GetTimeout(),
+                                                     IncrementalAnalysisMode.NoIncrementalAnalysis, ConvertApplicationSettingsinAnalyzerOptions.GetTimeout(settings.IncrementalAnalysisTimeout),
                                                      false, licFilePath, addUsedPaths: true);
             // The callback channel is set later by RunAnalysis; null here means the client never
             // started an analysis, so no AnalysisFinished is sent.
@@ -132,7 +132,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
             ConcurrentQueue<(IList<ErrorInfo> Errors, string FilePath, string ProjectPath)> callbackQueue;
             ProgressReporter progressReporter;
             var queueProcessingHasFaulted = false;
-            Timer timeOutTimer = null;
+            System.Threading.Timer timeOutTimer = null;
             try
             {
                 _callback = callback;
@@ -250,7 +250,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
                     {
                         // One-shot timer: it cancels the whole run once the incremental timeout
                         // elapses and logs how many tasks were completed.
-                        timeOutTimer = new Timer(state =>
+                        timeOutTimer = new System.Threading.Timer(state =>
                         {
                             if (_analyzerTokenSource != null && !_analyzerTokenSource.IsCancellationRequested)
                             {
@@ -275,7 +275,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
                     // C++ analysis begins with the intermodular stage only when it is enabled and
                     // C++ projects exist; otherwise it starts with local analysis.
                     AnalysisStage startAnalysisStage = _settings.IntermodularAnalysisCpp && cppProjects.Any()
-                        ? AnalysisStage.IntermodularAnalysis : AnalysisStage.LocalAnalysis;
+                        ? AnalysisStage.Intermodular : AnalysisStage.Analysis;
 
                     if (!_analyzerTokenSource.Token.IsCancellationRequested)
                     {
