@@ -153,9 +153,9 @@ namespace BelraVex.ObmeRix
             {
                 // Expected file and project errors are logged as not critical; everything else as
                 // critical.
-                var isCritical = !(ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is EVBENORStudioException);
+                var isCritical = !(ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is ObmeRixException);
                 // Errors about an unsupported SDK are not logged, but they still set
-                // ErrorOccurred.
+                // the failure state.
                 if (!NETCoreEvaluationEnvironment.IsUnsupportedSDKEvaluationException(ex))
                     EVBENORLogger.LogError(
                         ex,
@@ -163,7 +163,7 @@ namespace BelraVex.ObmeRix
                         string.Format(CppAnalyzerResources.ErrorMessageOpeningProject, filePath)
                     );
                 // Malformed project files are told apart from other failures.
-                runState = ex is InvalidProjectFileException ? AnalysisRunState.FileContainsErrors : AnalysisRunState.ErrorOccurred;
+                runState = ex is InvalidProjectFileException ? AnalysisRunState.InvalidSolutionOrProject : AnalysisRunState.GeneralException;
             }
 
             return runState;
@@ -221,7 +221,7 @@ namespace BelraVex.ObmeRix
             catch (Exception ex)
             {
                 // Unlike OpenProject, VcVarsException also counts as not critical here.
-                var isCritical = !(ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is EVBENORStudioException || ex is VcVarsException);
+                var isCritical = !(ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is ObmeRixException || ex is VcVarsException);
                 EVBENORLogger.LogError(ex,
                     isCritical,
                     string.Format(
@@ -229,7 +229,7 @@ namespace BelraVex.ObmeRix
                         string.IsNullOrWhiteSpace(projectInSolution.RelativePath) ? projectInSolution.ProjectName : projectInSolution.RelativePath
                     )
                 );
-                runState = ex is InvalidProjectFileException ? AnalysisRunState.FileContainsErrors : AnalysisRunState.ErrorOccurred;
+                runState = ex is InvalidProjectFileException ? AnalysisRunState.InvalidSolutionOrProject : AnalysisRunState.GeneralException;
                 return null;
             }
             finally

@@ -19,9 +19,7 @@ using BelraVex.ObmeRix.Analyzer.Core;
 
 using BelraVex.ObmeRix.CommonTypes;
 
-using BelraVex.ObmeRix.CommonTypes.Helpers;
 
-using BelraVex.ObmeRix.DataContracts;
 
 using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 

@@ -475,9 +475,4 @@ namespace BelraVex.ObmeRix.Cpp
 	        return result.ToString();
 	    }
     }
-
-    public class VcVarsException : Exception
-    {
-        public VcVarsException(string message) : base(message) { }
-    }
 }
