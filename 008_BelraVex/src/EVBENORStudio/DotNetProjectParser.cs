@@ -1047,7 +1047,7 @@ namespace BelraVex.ObmeRix
         {
             public bool Equals(IDictionary<string, string> x, IDictionary<string, string> y)
             {
-                return x.EqualsByContent(y);
+                return x.EqualsByContent(y, EqualityComparer<string>.Default);
             }
 
             public int GetHashCode(IDictionary<string, string> obj)
@@ -1102,8 +1102,7 @@ namespace BelraVex.ObmeRix
                 // A TargetFramework such as "netcoreapp3.1", "netstandard2.0" or "net6.0" counts
                 // as SDK style, while "net472" has no dot and stays non-SDK, so framework folders
                 // are searched for it.
-                isNetCore = Regex.IsMatch(tfProp
-                                        .ExpandValue(projectBox.EvalProject)
+                isNetCore = Regex.IsMatch(MSBuildUtils.ExpandValue(tfProp, projectBox.EvalProject)
                                         .ToLower(),
                                         @"^(netcoreapp|netstandard|net[0-9]+\.[0-9]+)");
             }
@@ -1116,7 +1115,7 @@ namespace BelraVex.ObmeRix
                 try
                 {
                     // Any malformed value is swallowed on purpose and the 2.0 default is kept.
-                    targetFramework = new Version(targetFrameworkVersion.ExpandValue(projectBox.EvalProject).Substring(1));
+                    targetFramework = new Version(MSBuildUtils.ExpandValue(targetFrameworkVersion, projectBox.EvalProject).Substring(1));
                 }
                 catch (Exception) {}
             }
@@ -1567,7 +1566,7 @@ namespace BelraVex.ObmeRix
                      .CompileItems
                      .Where(item => item
                                     .Metadata
-                                    .Any(md => md.Name.Equals("AutoGen") && md.ExpandValue(projectBox.EvalProject).Equals("True")))
+                                    .Any(md => md.Name.Equals("AutoGen") && MSBuildUtils.ExpandValue(md, projectBox.EvalProject).Equals("True")))
                      .Select(item => Path.IsPathRooted(item.EvaluatedInclude) ? item.EvaluatedInclude : Path.Combine(item.Project.DirectoryPath, item.EvaluatedInclude))
                      .Select(path =>PathUtils.NormalizePath(path)),
                  EnvironmentUtils.OSDependentPathComparer

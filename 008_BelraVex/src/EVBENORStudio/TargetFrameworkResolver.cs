@@ -249,6 +249,27 @@ namespace BelraVex.ObmeRix
             }
         }
 
+        /// <summary>
+        /// Of the frameworks a project was loaded for, the one to analyze: the preferred one when
+        /// the project has it, else the one the environment names (TargetFramework), else the
+        /// first.
+        /// </summary>
+        public static TargetFrameworkInfo ResolveTargetFramework(IEnumerable<TargetFrameworkInfo> targetFrameworks, TargetFrameworkInfo preferredTF = null)
+        {
+            if (preferredTF != null && targetFrameworks.Contains(preferredTF))
+                return preferredTF;
+
+            var environmentTF = Environment.GetEnvironmentVariable("TargetFramework");
+            if (!string.IsNullOrWhiteSpace(environmentTF))
+            {
+                var tf = new TargetFrameworkInfo(environmentTF);
+                if (targetFrameworks.Contains(tf))
+                    return tf;
+            }
+
+            return targetFrameworks.First();
+        }
+
         private static readonly char[] _tfsSeparator = { ';' };
         private readonly object _projectCollectionLocker = new object();
 

@@ -13,7 +13,7 @@ using BelraVex.ObmeRix.Analyzer;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Cpp;
-using static BelraVex.ObmeRix.Analyzer.AnalysisResults;
+using static BelraVex.ObmeRix.Analyzer.Core.AnalysisResults;
 using static BelraVex.ObmeRix.Analyzer.EVBENORLogger;
 using SolutionFile = BelraVex.ObmeRix.Analyzer.SolutionFile;
 
@@ -185,12 +185,12 @@ namespace BelraVex.ObmeRix
             catch (Exception ex)
             {
                 // Only exceptions outside this list are logged with the flag set to true.
-                bool isExpectedException = ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is EVBENORStudioException;
+                bool isExpectedException = ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is ObmeRixException;
                 LogError(ex, !isExpectedException,
                     string.Format(CppAnalyzerResources.ErrorMessageOpeningProject, filePath));
                 // A malformed project file is reported as an invalid project; every other failure
                 // counts as a loading failure.
-                runState = ex is InvalidProjectFileException ? AnalysisRunState.InvalidSolutionOrProject : AnalysisRunState.ProjectLoadingFailed;
+                runState = ex is InvalidProjectFileException ? AnalysisRunState.InvalidSolutionOrProject : AnalysisRunState.GeneralException;
             }
 
             return runState;
@@ -289,10 +289,10 @@ namespace BelraVex.ObmeRix
             }
             catch (Exception ex)
             {
-                bool isExpectedException = ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is EVBENORStudioException || ex is VcVarsException;
+                bool isExpectedException = ex is IOException || ex is InvalidProjectFileException || ex is UnauthorizedAccessException || ex is ObmeRixException || ex is VcVarsException;
                 LogError(ex, !isExpectedException,
                     string.Format(CppAnalyzerResources.ErrorMessageOpeningProject, string.IsNullOrWhiteSpace(projectInSolution.RelativePath) ? projectInSolution.ProjectName : projectInSolution.RelativePath));
-                runState = ex is InvalidProjectFileException ? AnalysisRunState.InvalidSolutionOrProject : AnalysisRunState.ProjectLoadingFailed;
+                runState = ex is InvalidProjectFileException ? AnalysisRunState.InvalidSolutionOrProject : AnalysisRunState.GeneralException;
                 return null;
             }
             finally { ProgressReporter.OnProjectOpened(); }
@@ -320,7 +320,7 @@ namespace BelraVex.ObmeRix
                     string.Format(CppAnalyzerResources.ProjectToolSetNotFound, projectPath) : 
                     string.Format(CppAnalyzerResources.ProjectToolSetNotSupported, toolsetName);
 
-                AppendSolutionError(ErrorCodes.NoErrorCode, string.Empty, msg, pBox.Name);
+                AppendSolutionError(ErrorCodes.NoErrorCode, string.Empty, msg, pBox.Name, string.Empty);
 
                 return (null, true);
             }
@@ -329,7 +329,7 @@ namespace BelraVex.ObmeRix
             // so the run state is not degraded.
             if (!MSBuildUtils.IsConfigurationTypeSupported(pBox.EvalProject, out string type))
             {
-                AppendSolutionError(ErrorCodes.NoErrorCode, ErrorCodes.Warnings.WorkingOnly_V010, string.Format(Resources.V010ErrorMessage, type), pBox.Name);
+                AppendSolutionError(ErrorCodes.NoErrorCode, ErrorCodes.Warnings.WorkingOnly_V010, string.Format(Resources.V010ErrorMessage, type), pBox.Name, string.Empty);
                 return (null, false);
             }
 
@@ -340,7 +340,7 @@ namespace BelraVex.ObmeRix
             // An empty environment means no vcvars or preprocessor was found for this toolset.
             if (string.IsNullOrWhiteSpace(VcVarsCache.GetEnvironmentVariables(pBox, MSBuildUtils.IsMicrosoftClangToolset(toolsetName))))
             {
-                AppendSolutionError(ErrorCodes.NoErrorCode, string.Empty, string.Format(CppAnalyzerResources.PreprocessorOrVcVarsNotFoundMessage, pBox.Name), pBox.Name);
+                AppendSolutionError(ErrorCodes.NoErrorCode, string.Empty, string.Format(CppAnalyzerResources.PreprocessorOrVcVarsNotFoundMessage, pBox.Name), pBox.Name, string.Empty);
                 return (null, true);
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Build.Evaluation;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 
@@ -17,6 +18,13 @@ namespace BelraVex.ObmeRix.CommonTypes
         /// Whether the compiler errors of the evaluated projects are written to the log.
         /// </summary>
         public static bool LogCompilerErrors { get; private set; }
+
+        /// <summary>
+        /// The reference assembly folders of a .NET Framework version ("4.8"), where a non-SDK
+        /// project's references are looked for.
+        /// </summary>
+        public static IEnumerable<string> GetFoldersToFindAssemblyLocation(string targetFrameworkVersion) =>
+            Microsoft.Build.Utilities.ToolLocationHelper.GetPathToReferenceAssemblies(".NETFramework", "v" + targetFrameworkVersion, string.Empty);
 
         public static void InitializeBuildToolsEnvironment(bool logCompilerErrors)
         {

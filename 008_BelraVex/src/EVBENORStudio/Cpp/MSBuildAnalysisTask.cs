@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Build.Evaluation;
 using BelraVex.ObmeRix.Cpp;
 using BelraVex.ObmeRix.Cpp.Helpers;
+using BelraVex.ObmeRix.CommonTypes;
 using PVSCMD;
 
 namespace BelraVex.ObmeRix.Cpp

@@ -9,6 +9,7 @@ using System.Linq;
 using Microsoft.Build.Evaluation;
 
 using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Cpp.Helpers;
 using BelraVex.ObmeRix.CommonTypes;
 using PVSCMD;
@@ -409,18 +410,18 @@ namespace BelraVex.ObmeRix.Cpp
                         .Equals("VCInstallDir",
                             StringComparison.OrdinalIgnoreCase))
                     , cppProjectBox.EvalProject);
-                if (string.IsNullOrWhiteSpace(vcInstallDir)) throw new EVBENORStudioException(Resources.ErrorMessageCannotObtainVCInstallDir);
-                if (Directory.Exists(vcInstallDir) == false) throw new EVBENORStudioException(string.Format(Resources.ErrorMessageVCInstallDirDoesNotExist, vcInstallDir));
+                if (string.IsNullOrWhiteSpace(vcInstallDir)) throw new ObmeRixException(Resources.ErrorMessageCannotObtainVCInstallDir);
+                if (Directory.Exists(vcInstallDir) == false) throw new ObmeRixException(string.Format(Resources.ErrorMessageVCInstallDirDoesNotExist, vcInstallDir));
 
                 var vcVarsFullPath = Directory.GetFiles(vcInstallDir, VcVarsAllFileName, SearchOption.AllDirectories);
-                if (vcVarsFullPath.Length == 0) throw new EVBENORStudioException(string.Format(CppAnalyzerResources.PreprocessorOrVcVarsNotFoundMessage, cppProjectBox.Name));
+                if (vcVarsFullPath.Length == 0) throw new ObmeRixException(string.Format(CppAnalyzerResources.PreprocessorOrVcVarsNotFoundMessage, cppProjectBox.Name));
 
                 return vcVarsFullPath.First();
             }
             else
             {
                 var executablePath = cppProjectBox.EvalProject.Properties.FirstOrDefault(p => p.Name.Equals("ExecutablePath", StringComparison.OrdinalIgnoreCase));
-                if (executablePath == null) throw new EVBENORStudioException(Resources.VcVarsNotFoundMessage + " Project executable path was not found.");
+                if (executablePath == null) throw new ObmeRixException(Resources.VcVarsNotFoundMessage + " Project executable path was not found.");
 
                 var folders = MSBuildUtils.ExpandValue(executablePath, cppProjectBox.EvalProject).Split(';');
                 foreach (string folder in folders)
@@ -441,7 +442,7 @@ namespace BelraVex.ObmeRix.Cpp
                     }
                 }
                     
-                throw new EVBENORStudioException(Resources.VcVarsNotFoundMessage);
+                throw new ObmeRixException(Resources.VcVarsNotFoundMessage);
             }
 	    }
 

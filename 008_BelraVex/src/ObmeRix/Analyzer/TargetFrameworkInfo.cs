@@ -48,6 +48,19 @@ namespace BelraVex.ObmeRix.Analyzer
             Version = TargetFrameworkVersion.Parse(Type, number);
         }
 
+        /// <summary>
+        /// The target framework a workspace project was loaded for: a multi-targeted project is
+        /// loaded once per framework, named "Name(net48)"; a project without one is Unknown.
+        /// </summary>
+        public static TargetFrameworkInfo Create(Microsoft.CodeAnalysis.Project project) =>
+            new TargetFrameworkInfo(GetMonikerFromProjectName(project.Name));
+
+        public static string GetMonikerFromProjectName(string projectName)
+        {
+            var open = projectName?.LastIndexOf('(') ?? -1;
+            return open > 0 && projectName.EndsWith(")") ? projectName.Substring(open + 1, projectName.Length - open - 2) : null;
+        }
+
         public override bool Equals(object obj) =>
             obj is TargetFrameworkInfo other && Type == other.Type && Version.Equals(other.Version);
 
