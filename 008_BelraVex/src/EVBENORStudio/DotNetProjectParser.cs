@@ -1471,10 +1471,12 @@ namespace BelraVex.ObmeRix
             try
             {
                 var iruleType = typeof(IRule);
-                // If a type in the rules assembly cannot be loaded, GetTypes throws; the error is
-                // logged and an empty rule set is used.
-                return Assembly.GetAssembly(iruleType).GetTypes()
-                    .Where(t => t.IsClass && iruleType.IsAssignableFrom(t));
+                // Under Mono the few types that stand on WPF cannot be loaded; the rules are among
+                // the types that can. Any other error is logged and an empty rule set is used.
+                Type[] types;
+                try { types = Assembly.GetAssembly(iruleType).GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                return types.Where(t => t.IsClass && iruleType.IsAssignableFrom(t));
             }
             catch (Exception e)
             {

@@ -45,7 +45,8 @@ namespace BelraVex.ObmeRix
             CancellationToken cancellationToken,
             ProgressReporter progressReporter,
             LicenseInfo licenseStatus,
-            ProjectCollection projectCollection
+            ProjectCollection projectCollection,
+            bool isSpecifiedPVSVersion = false
         )
         {
             Settings = settings;
@@ -54,7 +55,35 @@ namespace BelraVex.ObmeRix
             ProgressReporter = progressReporter;
             LicenseStatus = licenseStatus;
             ProjectCollection = projectCollection;
+            IsSpecifiedPVSVersion = isSpecifiedPVSVersion;
         }
+
+        /// <summary>
+        /// The rules config asks for another analyzer version (PVS_VERSION): the C# projects are not
+        /// parsed here, their paths are handed to that version's subprocess.
+        /// </summary>
+        private bool IsSpecifiedPVSVersion { get; }
+
+        private readonly List<string> _cSharpProjectsPathsForSubprocess = new List<string>();
+
+        public List<string> GetCSharpProjectsPathsForAnalysisForSubprocessFromPVS_VERSION() => _cSharpProjectsPathsForSubprocess;
+
+        /// <summary>
+        /// Whether a solution or project was given (not only a map of projects to files).
+        /// </summary>
+        public bool HasTarget { get; private set; }
+
+        public IEnumerable<string> PathsToProjectsOfSolution => AllProjectsInSolution.Keys;
+
+        /// <summary>
+        /// Each project of the solution (or the single project) with whether it is analyzed and its
+        /// global properties.
+        /// </summary>
+        public Dictionary<string, (bool, IDictionary<string, string>)> AllProjectsToNeedAnalyzeAndProperties =>
+            AllProjectsInSolution.ToDictionary(
+                project => project.Key,
+                project => (Projects.Any(box => PathUtils.ComparePaths(box.Path, project.Key)), project.Value),
+                EnvironmentUtils.OSDependentPathComparer);
 
         /// <summary>
         /// Entry point for one run. Picks the path by extension: a solution, a single project, or,
@@ -71,6 +100,7 @@ namespace BelraVex.ObmeRix
             // map falls through to the extension check.
             if (string.IsNullOrWhiteSpace(targetPath) && projectsToFilesMap is not null)
                 return ParseProjectsWithoutSolution(projectsToFilesMap);
+            HasTarget = !string.IsNullOrWhiteSpace(targetPath);
 
             string extension = Path.GetExtension(targetPath);
             if( extension == null )
@@ -136,6 +166,11 @@ namespace BelraVex.ObmeRix
             switch (extensionLower)
             {
                 case ".csproj":
+                    if (IsSpecifiedPVSVersion)
+                    {
+                        _cSharpProjectsPathsForSubprocess.Add(PathUtils.NormalizePath(targetPath));
+                        return resultState;
+                    }
                     DotNetProjectParser dotNetProjectParser = new DotNetProjectParser(
                         AnalyzerOptions,
                         Settings,
@@ -436,7 +471,13 @@ namespace BelraVex.ObmeRix
             {
                 // The C# parser is created only if the language is enabled in the rules and at
                 // least one C# analysis group is enabled in the settings.
-                if(!disableCSharpAnalysis && (!Settings.DisableGAAnalysisCs || !Settings.DisableOWASPAnalysisCs ))
+                if (IsSpecifiedPVSVersion)
+                {
+                    if (!disableCSharpAnalysis)
+                        _cSharpProjectsPathsForSubprocess.AddRange(projectsAndFilesToAnalyze.Keys
+                            .Where(path => string.Equals(Path.GetExtension(path), ".csproj", StringComparison.OrdinalIgnoreCase)));
+                }
+                else if(!disableCSharpAnalysis && (!Settings.DisableGAAnalysisCs || !Settings.DisableOWASPAnalysisCs ))
                 {
                     projectParsers.Add(new DotNetProjectParser(
                         AnalyzerOptions,
