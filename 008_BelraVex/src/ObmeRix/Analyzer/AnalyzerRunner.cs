@@ -879,7 +879,8 @@ namespace BelraVex.ObmeRix.Analyzer
                     {
                         if (modifiedFiles.Any())
                         {
-                            runState |= solutionParser.ParseSolution(targetPath, out projects, out targetSubDirPath, modifiedFiles);
+                            runState |= solutionParser.ParseSolution(targetPath, out var parsedProjects, out targetSubDirPath, modifiedFiles);
+                            projects = parsedProjects;
                         }
                         else if (isTargetPathSolution)
                         {
@@ -888,7 +889,8 @@ namespace BelraVex.ObmeRix.Analyzer
                     }
                     else
                     {
-                        runState |= solutionParser.ParseSolution(targetPath, out projects, out targetSubDirPath, null);
+                        runState |= solutionParser.ParseSolution(targetPath, out var parsedProjects, out targetSubDirPath, null);
+                        projects = parsedProjects;
                     }
                     pathsToProjectsOfSolution = solutionParser.PathsToProjectsOfSolution.ToList();
                 }
@@ -1661,7 +1663,8 @@ namespace BelraVex.ObmeRix.Analyzer
                 var isUnrealEngineSolution = Utils.IsUnrealEngineSolution(target);
                 if (!isUnrealEngineSolution)
                 {
-                    runState |= solutionParser.ParseSolution(target, out projects, out targetDirPath, null);
+                    runState |= solutionParser.ParseSolution(target, out var parsedProjects, out targetDirPath, null);
+                    projects = parsedProjects;
                 }
 
                 var evaluationProjects = projects.OfType<EvaluationProjectBox>().ToList();
