@@ -11,6 +11,7 @@ using BelraVex.ObmeRix.Analyzer;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Cpp.Helpers;
+using PVSCMD;
 
 namespace BelraVex.ObmeRix.Cpp
 {
