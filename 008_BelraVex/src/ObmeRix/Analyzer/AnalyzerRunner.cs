@@ -1164,7 +1164,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     // This is called before each analyzer and again after them. The reporter's
                     // flag makes sure that only the first call has an effect.
                     TriggerOnAnalysisStartedIfNotCalled(progressReporter, projectBoxesWithTasks, analysisStage);
-                    using (var analyzer = new Cpp.CppAnalyzer(shortVersionFromPvsRuleConfig, pvsInstallPath, _settings, solutionParser.AnalyzerOptions,
+                    using (var analyzer = new BelraVex.ObmeRix.Cpp.CppAnalyzer(shortVersionFromPvsRuleConfig, pvsInstallPath, _settings, solutionParser.AnalyzerOptions,
                                CancellationTokenSource.Token, LicenseStatus, progressReporter, true, null, dependencyCacheMode))
                     {
                         runState |= analyzer.AnalyzeProjects(cppProjects, runState, sourceFilesFilters, logPerformance);
