@@ -1,0 +1,35 @@
+using System.Linq;
+using BelraVex.ObmeRix;
+using BelraVex.ObmeRix.Analyzer;
+using Microsoft.CodeAnalysis;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The C# project parser's choice among the projects a workspace loads for a multi-targeted
+    /// project ("App(net48)", "App(netstandard2.0)"): the target framework preferred, else the
+    /// first. (MSBuild's project collection itself does not start under Mono: its .NET Framework
+    /// build calls Windows' GetEnvironmentStrings, so the parsers' loading is not run here.)
+    /// </summary>
+    public class ProjectParsersTests
+    {
+        [Fact]
+        public void MultiTargetedProjectResolvesToThePreferredFrameworkElseTheFirst()
+        {
+            var workspace = new AdhocWorkspace();
+            var frameworks = new[] { "App(net48)", "App(netstandard2.0)", "App" }
+                .Select(name => TargetFrameworkInfo.Create(workspace.AddProject(name, LanguageNames.CSharp)))
+                .ToList();
+
+            Assert.Equal(TargetFrameworkType.NETFramework, frameworks[0].Type);
+            Assert.Equal(TargetFrameworkType.NETStandard, frameworks[1].Type);
+            Assert.Equal(TargetFrameworkType.Unknown, frameworks[2].Type);
+
+            var tfs = frameworks.Take(2).ToList();
+            Assert.Same(tfs[0], TargetFrameworkResolver.ResolveTargetFramework(tfs));
+            Assert.Equal("netstandard2.0", TargetFrameworkResolver.ResolveTargetFramework(tfs, new TargetFrameworkInfo("netstandard2.0")).Raw);
+            Assert.Same(tfs[0], TargetFrameworkResolver.ResolveTargetFramework(tfs, new TargetFrameworkInfo("net6.0")));
+        }
+    }
+}
