@@ -10,7 +10,7 @@ namespace BelraVex.ObmeRix
     /// of its global properties, the toolset and vcvars it is preprocessed with, the rules configs
     /// it reads and its source files to analyze (one task each).
     /// </summary>
-    public class CppProjectBox : IProjectBox
+    public class CppProjectBox : IProjectBoxWithTasks
     {
         public CppProjectBox(Project evalProject, IDictionary<string, string> properties)
         {
@@ -39,6 +39,8 @@ namespace BelraVex.ObmeRix
         public List<MSBuildAnalysisTask> Tasks { get; set; } = new List<MSBuildAnalysisTask>();
 
         IEnumerable<IAnalysisTask> IProjectBox.Tasks => Tasks;
+
+        IEnumerable<IAnalysisTask> IProjectBoxWithTasks.Tasks => Tasks;
 
         public int TasksForAnalysisCount => Tasks.Count(task => task.ToBeAnalyzed);
 

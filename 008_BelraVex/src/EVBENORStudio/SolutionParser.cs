@@ -90,7 +90,7 @@ namespace BelraVex.ObmeRix
         /// with no target but a file map, the projects named in that map. The projects list always
         /// aliases the Projects property, so it fills as parsing proceeds.
         /// </summary>
-        internal AnalysisRunState ParseSolution(string targetPath, out List<IProjectBox> projects, out string toolsVersion, IDictionary<string, IEnumerable<string>> projectsToFilesMap = null)
+        internal AnalysisRunState ParseSolution(string targetPath, out IReadOnlyCollection<IProjectBox> projects, out string toolsVersion, IDictionary<string, IEnumerable<string>> projectsToFilesMap = null)
         {
             var resultState = AnalysisRunState.Success;
             projects = Projects;
