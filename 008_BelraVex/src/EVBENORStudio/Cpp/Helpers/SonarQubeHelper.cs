@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Cpp.Helpers
 {
