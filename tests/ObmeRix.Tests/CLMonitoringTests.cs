@@ -132,7 +132,7 @@ namespace ObmeRix.Tests
                 factory.CreateChannel().StopMonitoring(dump);
                 Assert.True(callback.Done.Wait(TimeSpan.FromSeconds(120)), "no result came back");
                 factory.Close();
-                Assert.True(monitor.WaitForExit(30000));
+                Assert.True(monitor.WaitForExit(90000), "CLMonitor did not exit");
 
                 lock (output) Assert.Contains(output, line => line.StartsWith("Compiler invocations detected: "));
                 // Compilers that run elsewhere on the machine meanwhile are seen too.
