@@ -37,34 +37,7 @@ namespace ObmeRix.Tests
             }).ToList(), false, true);
         });
 
-        private static List<ErrorInfo> Analyze(string source)
-        {
-            // The caches and the unit read the document's file from disk.
-            var path = Path.Combine(Path.GetTempPath(), "RulesSample" + Guid.NewGuid().ToString("N") + ".cs");
-            File.WriteAllText(path, source);
-            try
-            {
-                var project = new AdhocWorkspace().AddProject("Sample", LanguageNames.CSharp)
-                    .WithCompilationOptions(new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary))
-                    .WithMetadataReferences(new[]
-                    {
-                        MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
-                        MetadataReference.CreateFromFile(typeof(Enumerable).Assembly.Location)
-                    });
-                var document = project.AddDocument("Sample.cs", SourceText.From(source), filePath: path);
-                var compilation = document.Project.GetCompilationAsync().Result;
-                var caches = new SemanticModelCachesContainer(compilation, new[] { document }, CancellationToken.None);
-                var unit = new CSharpAnalysisUnit(new AnalyzerOptions(), new DotNetProjectBox(document.Project, null, null, null),
-                    compilation, document, new ApplicationSettings(), caches, AllRules.Value, new LicenseInfo());
-                unit.Execute(CancellationToken.None, false);
-                Assert.True(unit.Successed);
-                return unit.AnalysisResults.ListErrorInfo;
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
+        private static List<ErrorInfo> Analyze(string source) => RuleFamiliesTests.Analyze(source, AllRules.Value);
 
         private static string[] Codes(string source) => Analyze(source).Select(error => error.ErrorCode).Distinct().ToArray();
 
