@@ -38,18 +38,14 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 
         #region methods
 
-        public static AnalysisRunState RunAnalyzerService(string channelName, ApplicationSettings settings, string targetPath, string targetConfiguration, string targetPlatform, bool displayBenchmarks, bool logCompilerErrors, List<string> msBuildProps, string licFilePath)
+        public static AnalysisRunState RunAnalyzerService(string channelName, ApplicationSettings settings, string targetPath, string targetConfiguration, string targetPlatform, bool displayBenchmarks, bool logCompilerErrors, List<string> msBuildProps, string licFilePath,
+            bool displayProgress, bool intermodularAnalysisCpp, bool logAnalyzerPerformance, bool analyzeModifiedFiles, string failLogsFilesDirectory, string[] args)
         {
             _settings = settings;
 
-            TimeSpan? timeout = ConvertApplicationSettingsinAnalyzerOptions.GetTimeout(settings.AnalysisTimeout);
-            bool preserveIntermediateFiles = !_settings.RemoveIntermediateFiles;
-
-            _analyzerOptions = new AnalyzerOptions(targetConfiguration, targetPlatform, targetPath,
-                                                     displayBenchmarks, logCompilerErrors, timeout, preserveIntermediateFiles,
-                                                     sourceFilter: null, redistMode: false, obfuscateResults: false, msBuildProps: msBuildProps,
-                                                     IncrementalAnalysisMode.NoIncrementalAnalysis, ConvertApplicationSettingsinAnalyzerOptions.GetTimeout(settings.IncrementalAnalysisTimeout),
-                                                     false, licFilePath, addUsedPaths: true);
+            _analyzerOptions = new AnalyzerOptionsFactory(message => AnalysisResults.AppendSolutionError(0, string.Empty, message, string.Empty, string.Empty))
+                .Get(targetConfiguration, targetPlatform, targetPath, displayBenchmarks, logCompilerErrors, settings, licFilePath, failLogsFilesDirectory,
+                     displayProgress, intermodularAnalysisCpp, analyzeModifiedFiles, logAnalyzerPerformance: logAnalyzerPerformance, msBuildProperties: msBuildProps);
             // The callback channel is set later by RunAnalysis; null here means the client never
             // started an analysis, so no AnalysisFinished is sent.
             _callback = null;
@@ -202,7 +198,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
 
                 var licenseInfo = new LicenseInfo(Resources.comments_msg);
                 licenseInfo.Reload(_settings);
-                EntryPoint.LicenseStatus = licenseInfo;
+                AnalyzerRunner.LicenseStatus = licenseInfo;
                 // Without a valid license the method returns early; the finally block still marks
                 // the run complete so the host loop exits.
                 if (!LicenseUtils.CheckLicense(licenseInfo, false, out _, true))
@@ -269,7 +265,7 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
                 using (SolutionParser solutionParser = new SolutionParser(_settings, _analyzerOptions,
                            _analyzerTokenSource.Token, progressReporter, licenseInfo, MSBuildUtils.CreateProjectCollection()))
                 {
-                    solutionParser.ParseSolution(_targetPath, out List<IProjectBox> projects, out _, projectToFilesMap);
+                    solutionParser.ParseSolution(_targetPath, out IReadOnlyCollection<IProjectBox> projects, out _, projectToFilesMap);
 
                     List<CppProjectBox> cppProjects = projects.OfType<CppProjectBox>().ToList();
                     // C++ analysis begins with the intermodular stage only when it is enabled and
@@ -299,9 +295,9 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
                     if (cppProjects.Any())
                     {
                         using (CppAnalyzer cppAnalyzer = new CppAnalyzer(_settings, solutionParser.AnalyzerOptions,
-                                   _analyzerTokenSource.Token, licenseInfo, progressReporter, obfuscateResults, multithreadAnalysis: false, _activityStateToken))
+                                   _analyzerTokenSource.Token, licenseInfo, progressReporter, obfuscateResults, dependencyCaheFiltersMode: false, _activityStateToken))
                         {
-                            cppAnalyzer.AnalyzeProjects(cppProjects, analysisResult, toolPath: null);
+                            cppAnalyzer.AnalyzeProjects(cppProjects, analysisResult);
                         }
                     }
 
