@@ -36,6 +36,7 @@ namespace ObmeRix.Tests
     public class AnalyzerCommandLineReportTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "AnalyzerCommandLineReportTests", Guid.NewGuid().ToString("N"));
+        private AnalyzerOptions _options = new AnalyzerOptions();
 
         public AnalyzerCommandLineReportTests()
         {
@@ -125,7 +126,7 @@ class Clean
             var rules = new RulesContainer(types.Where(t => t.IsClass && t.Namespace?.StartsWith("BelraVex.ObmeRix.Analyzer.Rules") == true
                 && typeof(IRule).IsAssignableFrom(t)).ToList(), false, true);
             var settings = new ApplicationSettings();
-            var options = new AnalyzerOptions();
+            var options = _options;
 
             var reportPath = Path.Combine(_dir, reportName);
             var plog = Plog.Create(reportPath, settings, CancellationToken.None);
@@ -212,6 +213,23 @@ class Clean
             File.WriteAllText(Path.Combine(_dir, "App.evbenorconfig"), "//V_ANALYSIS_THREADS 3\n");
             Assert.Equal(new ApplicationSettings().ThreadCount, factory.Get(null, null, solution, false, false, new ApplicationSettings(), null, null, false, false, false).AnalyzerThreadsCount);
             Assert.Contains(refused, message => message.Contains("V_ANALYSIS_THREADS"));
+        }
+
+        /// <summary>
+        /// --rulesConfig disabling V3001 (beside a setting only the command line reads): the units,
+        /// given the options as the project parsers hand them on, run every rule but V3001.
+        /// </summary>
+        [Fact]
+        public void RulesConfigDisablingARuleTakesItOutOfTheAnalysis()
+        {
+            var config = Path.Combine(_dir, "Cli.evbenorconfig");
+            File.WriteAllText(config, "//V_ANALYSIS_THREADS 2\n//-V::3001\n");
+            _options = new AnalyzerOptionsFactory().Get(null, null, Path.Combine(_dir, "App.csproj"), false, false, new ApplicationSettings(), null, null,
+                false, false, false, analyzerArguments: new AnalyzerArguments { EVBENORRulesConfigPath = config }).WithEVBENORRulesConfig(null);
+
+            var warnings = PlogWarnings(Analyze("App.plog", false, ("A.cs", IdenticalOperands), ("B.cs", OverwrittenAssignment)));
+            Assert.DoesNotContain(warnings, warning => warning.Code == "V3001");
+            Assert.Contains(("B.cs", "V3008"), warnings);
         }
 
         /// <summary>

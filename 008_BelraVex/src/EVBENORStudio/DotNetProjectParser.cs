@@ -395,7 +395,7 @@ namespace BelraVex.ObmeRix
                 var analysisUnits = new List<BaseAnalysisUnit>();
                 projectBox.Tasks = analysisUnits;
 
-                var analyzerOptions = AnalyzerOptions.WithEVBENORRulesConfig(EVBENORRulesConfig.GetRulesConfig(projectBox.EvalProject));
+                var analyzerOptions = AnalyzerOptions.WithEVBENORRulesConfig(EVBENORRulesConfig.GetRulesConfig(projectBox.EvalProject)).WithProjectPVSRulesConfigs(projectBox);
 
                 // When C# is disabled in the rules config the box comes back with no analysis
                 // units.

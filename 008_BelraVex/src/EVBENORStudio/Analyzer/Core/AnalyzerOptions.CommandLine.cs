@@ -100,9 +100,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 			IgnoreSolutionDirectoryAsSourceTreeRoot = !string.IsNullOrWhiteSpace(analyzerArguments?.SourceTreeRoot);
 		}
 
-		private AnalyzerOptions(AnalyzerOptions options, PVSRulesConfig.PVSRulesConfigAggregator rulesConfigs)
+		private AnalyzerOptions(AnalyzerOptions options, PVSRulesConfig.PVSRulesConfigAggregator rulesConfigs, EVBENORRulesConfig rulesConfig = null)
 			: this(options.TargetConfiguration, options.TargetPlatform, options.TargetPath, options.DisplayBenchmarks, options.LogCompilerErrors,
-				options.Timeout, options.FileBenchmarking, options.RulesConfig, options.DisplayProgress, options.SonarQubeMode,
+				options.Timeout, options.FileBenchmarking, rulesConfig ?? options.RulesConfig, options.DisplayProgress, options.SonarQubeMode,
 				options.MSBuildProperties, options.IncrementalAnalysis, options.IncrementalAnalysisTimeout, options.EvaluationOnly,
 				options.LicFilePath, options.InitializedFromIPC, options.DefinesToAppend, options.DefinesToExclude,
 				options.SelectedProjects, options.ExcludedProjects, options.DependencyCachesRoot, options.DependencyCacheSourcesRoot,

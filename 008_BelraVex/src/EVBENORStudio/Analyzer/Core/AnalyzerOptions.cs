@@ -102,22 +102,12 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
 		/// <summary>
 		/// Returns a copy whose rules are the current rules merged with the given ones; a null
-		/// argument merges an empty config. Arguments are positional, so a new constructor
-		/// parameter must be added here in the same order.
+		/// argument merges an empty config. The copy keeps the rest of the options, the command
+		/// line's rules configs among them.
 		/// </summary>
 		public AnalyzerOptions WithEVBENORRulesConfig(EVBENORRulesConfig rulesConfig)
-		{			
-			return new AnalyzerOptions(
-				this.TargetConfiguration, this.TargetPlatform, this.TargetPath,
-				this.DisplayBenchmarks, this.LogCompilerErrors, this.Timeout, this.FileBenchmarking,
-				EVBENORRulesConfig.MergeConfig(this.RulesConfig, rulesConfig ?? new EVBENORRulesConfig()),
-				this.DisplayProgress, this.SonarQubeMode,
-				this.MSBuildProperties, this.IncrementalAnalysis, this.IncrementalAnalysisTimeout,
-				this.EvaluationOnly,
-				this.LicFilePath, this.InitializedFromIPC, this.DefinesToAppend, this.DefinesToExclude, 
-				this.SelectedProjects, this.ExcludedProjects,
-				this.DependencyCachesRoot, this.DependencyCacheSourcesRoot,
-				this.IgnoreGlobalSettings);
+		{
+			return new AnalyzerOptions(this, _rulesConfigs, EVBENORRulesConfig.MergeConfig(this.RulesConfig, rulesConfig ?? new EVBENORRulesConfig()));
 		}
 	}
 }

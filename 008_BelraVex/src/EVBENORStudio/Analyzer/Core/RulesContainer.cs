@@ -69,11 +69,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core {
 			}
 		}
 
-		public RulesContainer GetOriginalRulesContainer(EVBENORRulesConfig rulesConfig, ApplicationSettings settings) {
+		public RulesContainer GetOriginalRulesContainer(PVSRulesConfig rulesConfig, ApplicationSettings settings) {
 			return GetOriginalRulesContainerInternal(
 				rulesConfig.GetConfRule().ToDictionary(c => c.RuleCode, c => c.Config),
-				rulesConfig.GetDisabledRule().Select(asi => asi.RuleCode).ToList(),
-				rulesConfig.GetDisabledAnalyzerGroups().Select(g => g.AnalyzerGroup),
+				rulesConfig.GetRulesActivationStates().Where(asi => !asi.IsActive).Select(asi => asi.RuleCode).ToList(),
+				rulesConfig.GetGroupActivationStates().Where(g => !g.IsActive).Select(g => g.AnalyzerGroup),
 				settings
 			);
 		}

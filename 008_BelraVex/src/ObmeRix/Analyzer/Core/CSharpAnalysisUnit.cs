@@ -55,9 +55,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             // With no semantic model the rules are not walked and Successed keeps its prior value.
             if (model != null)
             {
-                // Rules come from the original container filtered by the configured rules and
-                // settings, not from RulesContainer itself.
-                var innerRulesContainer = RulesContainer.GetOriginalRulesContainer(Options.RulesConfig, Settings);
+                // Rules come from the original container filtered by the rules configs the options
+                // hold (global, solution, project, command line) and settings, not from
+                // RulesContainer itself.
+                var innerRulesContainer = RulesContainer.GetOriginalRulesContainer(Options.GetAllMergedRulesConfigs(), Settings);
                 using (var worker = new CSharpRulesWalker(
                     model, model.SyntaxTree, Options, innerRulesContainer, AnalysisResults, cancellationToken))
                 {
