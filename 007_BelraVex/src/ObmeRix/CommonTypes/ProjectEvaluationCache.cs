@@ -288,7 +288,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 		/// before a quote or the closing quote. E.g. a\"b becomes a\\\"b, and C:\dir\ becomes
 		/// C:\dir\\ so the closing quote is kept.
 		/// </summary>
-		private static string EscapeArgument(string value)
+		internal static string EscapeArgument(string value)
 		{
 			var result = new StringBuilder();
 			var backslashes = 0;

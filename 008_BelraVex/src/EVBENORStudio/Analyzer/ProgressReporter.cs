@@ -52,6 +52,7 @@ namespace BelraVex.ObmeRix.Analyzer
     public class ProgressReporter
     {
         private readonly bool _displayProgress;
+        private readonly bool _writeToStdout;
         private readonly object _stdoutLock = new object();
         private int _completeTasks;
         private int _openedProjects;
@@ -61,6 +62,7 @@ namespace BelraVex.ObmeRix.Analyzer
         public ProgressReporter(bool displayProgress, bool notUseDependencyCache = true, bool writeToStdout = false, bool webAnalyzer = false)
         {
             _displayProgress = displayProgress && !writeToStdout && !webAnalyzer;
+            _writeToStdout = writeToStdout;
         }
 
         public event EventHandler<AnalysisExecutedEventArgs> UnitExecuted;
@@ -93,7 +95,10 @@ namespace BelraVex.ObmeRix.Analyzer
             TotalTasks += additionalSourceFilesCount;
             if (_displayProgress)
                 EVBENORLogger.LogInfo("Analysis started: {0} source files.", TotalTasks);
-            Starting?.Invoke(this, new AnalysisStartedEventArgs(analysisStage, TotalTasks));
+            var startedEventArgs = new AnalysisStartedEventArgs(analysisStage, TotalTasks);
+            if (_writeToStdout)
+                WriteToStdout(startedEventArgs);
+            Starting?.Invoke(this, startedEventArgs);
         }
 
         public void OnStageChanged(AnalysisStage analysisStage)
@@ -123,11 +128,17 @@ namespace BelraVex.ObmeRix.Analyzer
         }
 
         /// <summary>
-        /// In stdout mode each message is written as one JSON line as soon as it is found.
+        /// In stdout mode each message is written as one JSON line as soon as it is found (the start,
+        /// with its stage and source-file count, likewise).
         /// </summary>
         public void WriteErrorInfoToStdout(ErrorInfo errorInfo)
         {
-            var line = JsonConvert.SerializeObject(errorInfo, Formatting.None);
+            WriteToStdout(errorInfo);
+        }
+
+        private void WriteToStdout(object message)
+        {
+            var line = JsonConvert.SerializeObject(message, Formatting.None);
             lock (_stdoutLock)
             {
                 Console.Out.WriteLine(line);
