@@ -38,7 +38,8 @@ namespace BelraVex.ObmeRix.Analyzer
                         }
                     }
                 }
-                catch (Exception e)
+                // The reader is aborted at the process's exit while it waits for a line: no error.
+                catch (Exception e) when (!(e is ThreadAbortException))
                 {
                     logError(e.Message);
                 }
