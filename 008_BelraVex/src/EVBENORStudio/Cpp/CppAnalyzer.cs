@@ -102,7 +102,7 @@ namespace BelraVex.ObmeRix.Cpp
             var threadCount = Settings.ThreadCount;
             // Non-enterprise licences are capped at EffectiveMaxNonEnterpriseThreadsCount. The
             // request is reduced, not rejected, and an error is logged.
-            if (EntryPoint.LicenseStatus.licenseType != LicenseInfoExtensions.LicenseTypes.EnterpriseLicense &&
+            if (AnalyzerRunner.LicenseStatus.licenseType != LicenseInfoExtensions.LicenseTypes.EnterpriseLicense &&
                 threadCount > LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount)
             {
                 threadCount = LicenseInfo.EffectiveMaxNonEnterpriseThreadsCount;
@@ -629,7 +629,7 @@ namespace BelraVex.ObmeRix.Cpp
                     _dependencyCacheFiltersMode);
             }
             task.ClearConsoleOutput();
-            ProcessHelper.RunEvbenorStudioExe(cfgPath, task, cancellationToken);
+            ProcessHelper.RunEvbenorStudioExe("--cfg \"" + cfgPath + "\"", task, cancellationToken);
             // A parse-only file is run a second time in full when its fresh dependencies include a
             // filtered file, so its warnings are produced; the errors from the parse-only pass are
             // prepared and dropped first.
@@ -647,7 +647,7 @@ namespace BelraVex.ObmeRix.Cpp
                         cancellationToken, ObfuscateResultsInTrial, AnalyzerOptions.LicFilePath, analyzeMode,
                         _dependencyCacheFiltersMode);
                     task.ClearConsoleOutput();
-                    ProcessHelper.RunEvbenorStudioExe(cfgPath, task, cancellationToken);
+                    ProcessHelper.RunEvbenorStudioExe("--cfg \"" + cfgPath + "\"", task, cancellationToken);
                 }
             }
             if (task.EVBENORExitCode == 0)

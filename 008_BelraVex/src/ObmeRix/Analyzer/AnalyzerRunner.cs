@@ -1164,10 +1164,11 @@ namespace BelraVex.ObmeRix.Analyzer
                     // This is called before each analyzer and again after them. The reporter's
                     // flag makes sure that only the first call has an effect.
                     TriggerOnAnalysisStartedIfNotCalled(progressReporter, projectBoxesWithTasks, analysisStage);
-                    using (var analyzer = new BelraVex.ObmeRix.Cpp.CppAnalyzer(shortVersionFromPvsRuleConfig, pvsInstallPath, _settings, solutionParser.AnalyzerOptions,
-                               CancellationTokenSource.Token, LicenseStatus, progressReporter, true, null, dependencyCacheMode))
+                    using (var analyzer = new BelraVex.ObmeRix.Cpp.CppAnalyzer(_settings, solutionParser.AnalyzerOptions,
+                               CancellationTokenSource.Token, LicenseStatus, progressReporter, true,
+                               sourceFilesFilters != null && dependencyCacheMode != DependencyCacheMode.NotUseCache))
                     {
-                        runState |= analyzer.AnalyzeProjects(cppProjects, runState, sourceFilesFilters, logPerformance);
+                        runState |= analyzer.AnalyzeProjects(cppProjects, runState, sourceFilesFilters);
 
                         if (options.SonarQubeMode)
                         {

@@ -204,13 +204,7 @@ namespace BelraVex.ObmeRix
 
                 var clangInfo = currentPreprocessedInfo.ShallowCopy();
                 clangInfo.PreprocessorCommandLine = compilerArgs;
-                var clangPath = "x86";
-                // The 64-bit clang is used only for an x64 target on a 64-bit OS.
-                if (Environment.Is64BitOperatingSystem && Platfrom == "x64")
-                {
-                    clangPath = "x64";
-                }
-                clangInfo.PreprocessorImageLine = Path.Combine(EnvironmentUtils.GetModuleDirectory(), clangPath, "clang.exe");
+                clangInfo.PreprocessorImageLine = PVSCMD.ConfigFileHelper.GetClangPath(Platfrom);
                 batfilenname = WritePreprocessorBatFile(clangInfo, out string callArguments, true);
                 task.PreprocessorCmdFile = batfilenname;
                 retCode = RunPreprocessor(clangInfo, out preprocessorErrorOutput, batfilenname, callArguments, task);

@@ -8,6 +8,7 @@ using Microsoft.Build.CPPTasks;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
 using BelraVex.ObmeRix.CommonTypes;
+using PVSCMD;
 
 namespace BelraVex.ObmeRix.Cpp.Helpers {
     /// <summary>
