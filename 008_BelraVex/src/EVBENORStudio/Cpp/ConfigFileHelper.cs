@@ -126,12 +126,14 @@ namespace PVSCMD
             lines.Add(string.Empty);
             lines.Add("platform = " + task.TargetPlatform);
             lines.Add("language = " + (isC ? "C" : "C++"));
-            // LanguageStandard(_C) values: stdcpp14, stdcpp17, stdcpp20, stdcpplatest; stdc11, stdc17.
+            // LanguageStandard(_C) values: stdcpp14, stdcpp17, stdcpp20, stdcpplatest; stdc11, stdc17,
+            // stdclatest; none (Default) gives c++14 or c99.
             var standard = GetMetadataValue(task, isC ? "LanguageStandard_C" : "LanguageStandard");
             var prefix = isC ? "stdc" : "stdcpp";
-            lines.Add("std = " + (!standard.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? (isC ? "c99" : "c++14")
-                : standard.EndsWith("latest", StringComparison.OrdinalIgnoreCase) ? "c++20"
-                : (isC ? "c" : "c++") + standard.Substring(prefix.Length)));
+            var version = standard.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? standard.Substring(prefix.Length) : string.Empty;
+            if (version.Equals("latest", StringComparison.OrdinalIgnoreCase))
+                version = "20";
+            lines.Add("std = " + (isC ? "c" : "c++") + (version.Length > 0 ? version : isC ? "99" : "14"));
             if (task.ParseOnly)
                 lines.Add("skip-analysis=yes");
             lines.Add("stage=inprogress");
