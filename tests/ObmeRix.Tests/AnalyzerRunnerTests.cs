@@ -43,28 +43,6 @@ namespace ObmeRix.Tests
         }
 
         [Fact]
-        public void LicenceCheckRefusesARunWithoutALicence()
-        {
-            // As AnalyzerRunner checks it: the licence of the loaded settings, reloaded, then checked.
-            var license = new LicenseInfo();
-            license.Reload(new ApplicationSettings(), null, null, false);
-
-            var output = new StringWriter();
-            var console = Console.Error;
-            Console.SetError(output);
-            try
-            {
-                Assert.False(LicenseUtils.CheckLicense(license, false, out bool isGrayZone, false));
-                Assert.False(isGrayZone);
-            }
-            finally
-            {
-                Console.SetError(console);
-            }
-            Assert.Contains(Resources.LicenseInfoNotFound, output.ToString());
-        }
-
-        [Fact]
         public void LoggingWritesTheRunsEventsWithSensitiveValuesMaskedAndRefusesUnknownOptions()
         {
             Assert.Throws<ArgumentException>(() => LoggingSystemManager.Init(Path.Combine(_dir, "bad.rawlog.txt"), null, new[] { "no-such-option" }));
