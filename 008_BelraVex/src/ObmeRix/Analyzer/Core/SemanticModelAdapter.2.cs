@@ -48,12 +48,14 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         }
 
         /// <summary>
-        /// Adds the type and each of its base types, nearest first.
+        /// Adds the type and each of its base types, nearest first, then all the interfaces it
+        /// implements (its callers look for IDisposable, IList, IDictionary among them).
         /// </summary>
         private static void GetAllTypeSymbols(List<ITypeSymbol> result, ITypeSymbol typeSymbol)
         {
             for (var current = typeSymbol; current != null; current = current.BaseType)
                 result.Add(current);
+            result.AddRange(typeSymbol.AllInterfaces);
         }
 
         /// <summary>

@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The dispose-function rules (on the disposable members of a class) and the rules on
+    /// frequently executed code, through the analysis unit behind the licence check.
+    /// </summary>
+    public class DisposeAndFrequentCodeRulesTests
+    {
+        private static string[] Codes(string source, params Type[] rules) =>
+            RuleFamiliesTests.Analyze(source, new RulesContainer(rules)).Select(error => error.ErrorCode).ToArray();
+
+        /// <summary>
+        /// A class holding a stream it creates: not disposable gives V3072, disposable without
+        /// releasing the stream gives V3073, a lone Dispose() gives V3074; each corrected form gives none.
+        /// </summary>
+        [Fact]
+        public void DisposableMembersLeftUnreleasedAreReported()
+        {
+            const string holder = @"
+using System.IO;
+class Holder
+{
+    private MemoryStream stream = new MemoryStream();
+    public void Close() { }
+}";
+            var rules = new[] { typeof(V3072CSharpRule), typeof(V3073CSharpRule), typeof(V3074CSharpRule) };
+            Assert.Equal(new[] { "V3072" }, Codes(holder, rules));
+            Assert.Empty(Codes(holder.Replace("public void Close() { }", "public void Close() { stream.Dispose(); }"), rules));
+
+            var disposable = holder.Replace("class Holder", "class Holder : System.IDisposable")
+                .Replace("public void Close() { }", "public void Dispose() { }");
+            Assert.Equal(new[] { "V3073" }, Codes(disposable, rules));
+            Assert.Empty(Codes(disposable.Replace("Dispose() { }", "Dispose() { stream?.Dispose(); }"), rules));
+
+            var lone = holder.Replace("public void Close() { }", "public void Dispose() { stream.Dispose(); }");
+            Assert.Equal(new[] { "V3074" }, Codes(lone, rules));
+        }
+    }
+}
