@@ -41,5 +41,29 @@ class Holder
             var lone = holder.Replace("public void Close() { }", "public void Dispose() { stream.Dispose(); }");
             Assert.Equal(new[] { "V3074" }, Codes(lone, rules));
         }
+
+        /// <summary>
+        /// Update runs every frame: a string grown in a method it calls in a loop is found in the
+        /// callee's body and gives V4002; grown in a StringBuilder, it gives none.
+        /// </summary>
+        [Fact]
+        public void StringConcatenationInACalleeOfUpdateIsReported()
+        {
+            const string source = @"
+namespace UnityEngine { public class MonoBehaviour { } }
+class Player : UnityEngine.MonoBehaviour
+{
+    private string text = """";
+    private System.Text.StringBuilder builder = new System.Text.StringBuilder();
+    void Update()
+    {
+        for (int i = 0; i < 10; i++)
+            Append();
+    }
+    void Append() { text += ""x""; }
+}";
+            Assert.Equal(new[] { "V4002" }, Codes(source, typeof(V4002CSharpRule)));
+            Assert.Empty(Codes(source.Replace("text += \"x\";", "builder.Append(\"x\");"), typeof(V4002CSharpRule)));
+        }
     }
 }

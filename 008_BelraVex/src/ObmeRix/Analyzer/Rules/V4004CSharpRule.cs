@@ -63,8 +63,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (usedSymbol != null)
                 RuleIssues.Add(new ArrayCreationAtAccessEvent(
                     site: node,
-                    frequency: EstimateFrequency(node, model),
-                    interprocSite: usedSymbol));
+                    eventFrequency: EstimateFrequency(node, model),
+                    siteSymbol: usedSymbol));
         }
 
         protected override IRuleInfo GetRuleInfo() => this;

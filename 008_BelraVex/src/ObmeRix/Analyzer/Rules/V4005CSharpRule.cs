@@ -61,8 +61,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (usedSymbol != null)
                 RuleIssues.Add(new AccessAtHeavyMemberEvent(
                     site: node,
-                    frequency: EstimateFrequency(node, model),
-                    interprocSite: usedSymbol));
+                    eventFrequency: EstimateFrequency(node, model),
+                    siteSymbol: usedSymbol));
         }
 
         protected override IRuleInfo GetRuleInfo() => this;

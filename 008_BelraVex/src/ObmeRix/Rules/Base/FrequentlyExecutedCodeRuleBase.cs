@@ -190,7 +190,7 @@ namespace BelraVex.ObmeRix.Rules.Base
 
             // Virtual values for the condition let the calculator weigh how often each branch is
             // taken.
-            VirtualValuesContainer virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo, node.Condition)
+            VirtualValuesContainer virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo.ParentContainer, node.Condition, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken)
                 .GetVirtualValuesContainer(node.Condition);
             FrequencyCalculators.Peek().OnEnteringIfStatement(node, virtualValuesContainer, model);
             visitInfo.AfterNodeVisit += AfterVisitIfStatement;
@@ -409,7 +409,7 @@ namespace BelraVex.ObmeRix.Rules.Base
                 return;
             }
 
-            if (symbol.ContainingType.IsSubclassOf(model, typeof(Exception), false))
+            if (symbol.ContainingType.IsSubclassOf(model, typeof(Exception)))
             {
                 // The after-visit handler sets the gate back to true rather than to an earlier
                 // value. This relies on the gate having been true when this point was reached.
@@ -491,7 +491,7 @@ namespace BelraVex.ObmeRix.Rules.Base
             // For `a ??= b` whose right side is judged to run rarely, the whole assignment is
             // skipped, and the derived hook is not called for it.
             if (node.IsKind(SyntaxKind.CoalesceAssignmentExpression) &&
-                CodeFrequencyUtils.IsRightPartOfCoalescingExecutedRarely(node.Left, node.Right, model, isBinary: false))
+                CodeFrequencyUtils.IsRightPartOfCoalescingExecutedRarely(node.Left, node.Right, model, checkRightPartIsAssignmentToLeftPart: false))
             {
                 _isFrequentlyExecutedCode = false;
                 visitInfo.AfterNodeVisit += SetFrequentlyExecutedCodeToTrue;
@@ -859,7 +859,7 @@ namespace BelraVex.ObmeRix.Rules.Base
 
             // The condition's virtual values are handed to the calculator before the branches are
             // visited, so sites in either branch get weighted estimates.
-            VirtualValuesContainer virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo, node.Condition)
+            VirtualValuesContainer virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo.ParentContainer, node.Condition, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken)
                 .GetVirtualValuesContainer(node.Condition);
             FrequencyCalculators.Peek().OnEnteringConditionExpression(node, virtualValuesContainer, model);
             visitInfo.AfterNodeVisit += AfterVisitConditionalExpression;
@@ -923,7 +923,7 @@ namespace BelraVex.ObmeRix.Rules.Base
         {
             if (model.TryGetSymbol(node, out ISymbol symbol) && symbol.DeclaringSyntaxReferences.Length > 0)
             {
-                VirtualValuesContainer virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo, node)
+                VirtualValuesContainer virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo.ParentContainer, node, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken)
                     .GetVirtualValuesContainer(node);
                 // Uses the walker's timeout and global cancellation token, so a slow search into
                 // callees can be cut short.
