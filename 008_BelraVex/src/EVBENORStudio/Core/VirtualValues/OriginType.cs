@@ -28,6 +28,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         VulnerableRegexPattern,
         UnityObjectDestroyAnnotation,
         TaintedDataSource,
-        SensitiveDataSource
+        SensitiveDataSource,
+        FilePath
     }
 }

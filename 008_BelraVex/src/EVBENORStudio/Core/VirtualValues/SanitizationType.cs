@@ -15,6 +15,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         LDAPI = 1 << 6,
         OpenRedirect = 1 << 7,
         ConfigurationAttack = 1 << 8,
+        ReDos = 1 << 9,
+        NoSQLInjection = 1 << 10,
+        ZipSlip = 1 << 11,
+        FormatStringInjection = 1 << 12,
 
         /// <summary>
         /// Full is 1 + 2 + 4 + 8 + 16 + 32 + 64 + 128 = 255, the bits 0 through 7.

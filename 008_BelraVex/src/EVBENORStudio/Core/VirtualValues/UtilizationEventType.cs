@@ -66,5 +66,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         ConfigurationAttackTarget,
         [TaintAnalysisAnnotation]
         CookieInjectionTarget,
+        [TaintAnalysisAnnotation]
+        ParsedByVulnerableRegex,
+        [TaintAnalysisAnnotation]
+        NoSQLInjectionTarget,
+        [TaintAnalysisAnnotation]
+        ZipSlipTarget,
     }
 }

@@ -17,7 +17,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
     /// with results hidden they are marked as such. Errors of the whole run that belong to no file
     /// (solution errors) are kept apart, for all threads, until they are retrieved.
     /// </summary>
-    public class AnalysisResults
+    public partial class AnalysisResults
     {
         /// <summary>
         /// A verbose message replaces the short one unless what is inserted into its template is

@@ -266,13 +266,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                                                              visitInfo.ParentContainer,
                                                                              left,
                                                                              visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                                                                             true,
                                                                              true);
             var virtualValueRight = VirtualValuesUtils.GetIntegerVirtualValue(model,
                                                                               visitInfo.ParentContainer,
                                                                               right,
                                                                               visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                                                                              true,
                                                                               true);
             
             var leftInts = virtualValueLeft.GetRanges();

@@ -19,7 +19,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 		public IEnumerable<string> SASTIds => new[]
 		{
 			AnalysisResults.GetOWASPId(
-				owaspVersion: OWASPVersions.V2021,
+				owaspVersion: AnalysisResults.OWASP.Version.Web2021,
 				category: OWASP2021Category.BrokenAccessControl,
 				subCategory: OWASP2021ASubCategory.PathTraversal)
 		};

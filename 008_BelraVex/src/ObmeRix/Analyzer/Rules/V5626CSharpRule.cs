@@ -21,13 +21,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
     /// </summary>
     public class V5626CSharpRule : TaintRuleBase, IRuleInfo
     {
-        public string ErrorCode => "V5626";
+        public override string ErrorCode => "V5626";
 
-        public uint Level => 1;
+        public override uint Level => 1;
 
-        public uint CWEId => 1333;
+        public override uint CWEId => 1333;
 
-        public AnalyzerType AnalyzerType => AnalyzerType.OWASP;
+        public override AnalyzerType AnalyzerType => AnalyzerType.OWASP;
 
         /// <summary>
         /// Set by the direct-call check and read when the basic and verbose messages are built. It
@@ -40,8 +40,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// </summary>
         private int _unsafeRegexesCount;
 
-        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode InterproceduralNode, 
-            SyntaxNode PreviousInterproceduralNode, int Count) interprocInfo = default, ExpressionSyntax previousInfector = null)
+        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode innerNode, 
+            SyntaxNode infectionSource, int argIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
         {
             return CWEId;
         }
@@ -121,10 +121,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             return annotation.IsSanitized(SanitizationType.ReDos);
         }
 
-        protected override bool CheckExceptionsBeforeAppendError(SyntaxNode node, ExpressionSyntax infector, SyntaxNode infectionSource,
+        protected override bool CheckExceptionsBeforeAppendError(ExpressionSyntax infector, SyntaxNode infectionSource,
             SemanticModelAdapter model, VisitInfoContainer container, AnalysisResults results,
-            (SyntaxNode InterproceduralNode, SyntaxNode PreviousInterproceduralNode, int Count) interprocInfo, uint level)
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
+            // The call whose argument the infector is.
+            var node = (infector.Parent as ArgumentSyntax)?.Parent?.Parent;
             var unsafeRegexes = new List<string>();
             if (node is InvocationExpressionSyntax invocationExpr)
             {
@@ -159,7 +161,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 }
             }
 
-            return base.CheckExceptionsBeforeAppendError(node, infector, infectionSource, model, container, results, interprocInfo, level);
+            return base.CheckExceptionsBeforeAppendError(infector, infectionSource, model, container, results, interprocInfo);
         }
 
         private string FormatMessage(string message)

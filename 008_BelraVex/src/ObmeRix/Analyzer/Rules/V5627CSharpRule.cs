@@ -24,23 +24,21 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
     {
         public IEnumerable<string> SASTIds => new string[] { AnalysisResults.GetOWASPId(5, 3, 4),};
 
-        public string ErrorCode => "V5627";
+        public override string ErrorCode => "V5627";
 
-        public uint Level => 1;
+        public override uint Level => 1;
 
-        public uint CWEId => 943;
+        public override uint CWEId => 943;
 
-        public AnalyzerType AnalyzerType => AnalyzerType.NoSQLInjection;
+        public override AnalyzerType AnalyzerType => AnalyzerType.NoSQLInjection;
 
         protected override bool CheckExceptionsBeforeAppendError(
-            SyntaxNode node,
             ExpressionSyntax infector,
             SyntaxNode infectionSource,
             SemanticModelAdapter model,
             VisitInfoContainer container,
             AnalysisResults results,
-            (SyntaxNode, SyntaxNode, int) interprocInfo,
-            uint level)
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
             var type = model.GetTypeSymbol(infectionSource)?.SpecialType;
             // A method parameter that is not a string is not treated as a source; a non-string
@@ -50,14 +48,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 return true;
 
             return base.CheckExceptionsBeforeAppendError(
-                node,
                 infector,
                 infectionSource,
                 model,
                 container,
                 results,
-                interprocInfo,
-                level);
+                interprocInfo);
         }
 
         protected override uint GetCWEId(

@@ -27,13 +27,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             AnalysisResults.GetOWASPId(5, 1, 4)
         };
 
-        public string ErrorCode => errorCode;
+        public override string ErrorCode => errorCode;
 
-        public uint Level => 1;
+        public override uint Level => 1;
 
-        public uint CWEId => 641;
+        public override uint CWEId => 641;
 
-        public AnalyzerType AnalyzerType => AnalyzerType.OWASP;
+        public override AnalyzerType AnalyzerType => AnalyzerType.OWASP;
 
         /// <summary>
         /// These are compared with the exact output of the type symbol's ToString. Derived or
@@ -46,8 +46,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             "SharpCompress.Archives.IArchiveEntry"
         };
 
-        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode InterproceduralNode, 
-            SyntaxNode PreviousInterproceduralNode, int Count) interprocInfo = default, ExpressionSyntax previousInfector = null)
+        protected override uint GetCWEId(ExpressionSyntax infector, SemanticModelAdapter model, (SyntaxNode innerNode, 
+            SyntaxNode infectionSource, int argIndex) interprocInfo = default, ExpressionSyntax previousInfector = null)
         {
             return CWEId;
         }
@@ -121,9 +121,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// <summary>
         /// Taint is considered only when its source has one of the archive types listed above.
         /// </summary>
-        protected override bool IsSuitableTaintAnnotation(TaintAnnotation annotation, SemanticModelAdapter model)
+        protected override bool CheckExceptionsBeforeAppendError(ExpressionSyntax infector, SyntaxNode infectionSource,
+            SemanticModelAdapter model, VisitInfoContainer container, AnalysisResults results,
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
-            return IsSourceTypeSuitable(annotation.Site, model);
+            // The infection source is the site of the infector's taint annotation.
+            return !IsSourceTypeSuitable(infectionSource, model)
+                || base.CheckExceptionsBeforeAppendError(infector, infectionSource, model, container, results, interprocInfo);
         }
 
         private bool IsSourceTypeSuitable(SyntaxNode infectionSource, SemanticModelAdapter model)

@@ -14,38 +14,57 @@ using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Annotations;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Rules.Base;
+using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.ObmeRix.Analyzer.Rules
 {
     public class V5631CSharpRule : TaintRuleBase, IAliasedRule
     {
         #region IRule implementation
-        private static uint CWEId => 134;
+        private static uint Cwe => 134;
 
-        public RuleAliases RuleAliases { get; } = new RuleAliases(
+        public override string ErrorCode => RuleAliases.First().ErrorCode;
+
+        public override uint Level => RuleAliases.First().Level;
+
+        public override uint CWEId => Cwe;
+
+        public override EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType AnalyzerType => RuleAliases.First().AnalyzerType;
+
+        public IEnumerable<RuleAlias> RuleAliases { get; } = new RuleAliases(
                 (1, new RuleAlias(
                     "V5631",
                     EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.ObmeRix,
                     2,
-                    CWEId,
+                    Cwe,
                     AnalysisResults.GetOWASPId(1, 3, 10))),
                 (2, new RuleAlias(
                     "V3232",
                     EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.CSharp,
                     2,
-                    CWEId)
+                    Cwe)
                 )
         );
         #endregion
 
+        /// <summary>
+        /// The warning is reported under each enabled alias.
+        /// </summary>
+        protected override void AppendError(MessageInfo messageInfo, uint level, uint cwe,
+            IEnumerable<SourceFilePosition> positions, AnalysisResults results)
+        {
+            foreach (var alias in RuleAliases.Where(alias => alias.IsEnabled))
+                results.AppendError(alias, positions, messageInfo.Message, messageInfo.VerboseMessage, level, cwe,
+                    messageInfo.VerboseMessageFormat);
+        }
+
         protected override bool CheckExceptionsBeforeAppendError(
-            SyntaxNode node,
             ExpressionSyntax infector,
             SyntaxNode infectionSource,
             SemanticModelAdapter model,
             VisitInfoContainer container,
             AnalysisResults results,
-            (SyntaxNode leaf, SyntaxNode decl, int ptr) interprocInfo, uint level)
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo)
         {
             // No restrictions for entry points.
             if (infectionSource is ParameterSyntax)
@@ -77,7 +96,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         if (nextType?.AllInterfaces.Any
                             (i => TypeSymbolExtensions.FullName(i).StartsWith("System.Collections.Generic.IEnumerable<")) == true)
                         {
-                            var virtualValue = model.GetReferenceVirtualValue(container, nextExpr, asSpecificAsPossible: true);
+                            var virtualValue = model.GetReferenceVirtualValue(container, nextExpr);
                             // A collection's element count comes from its virtual value, clamped
                             // to [0, int.MaxValue] so the casts cannot overflow.
                             argToInsertCountMin = (int)BigInteger.Max(virtualValue.Count.GetMinBound(), 0);
@@ -108,7 +127,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // Only an exactly known argument count can be compared; a range keeps the report.
             if (argToInsertCountMin == argToInsertCountMax)
             {
-                var strVertualValue = model.GetStringVirtualValue(container, infector, asSpecificAsPossible: true);
+                var strVertualValue = model.GetStringVirtualValue(container, infector);
                 // With no known string values nothing can be proved, so the report stands.
                 if (strVertualValue.Values.Any())
                 {
@@ -166,9 +185,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         protected override uint GetCWEId(
             ExpressionSyntax infector,
             SemanticModelAdapter model,
-            (SyntaxNode leaf, SyntaxNode decl, int ptr) interprocInfo = default,
+            (SyntaxNode innerNode, SyntaxNode infectionSource, int argIndex) interprocInfo = default,
             ExpressionSyntax previousInfector = null) =>
-            V5631CSharpRule.CWEId;
+            Cwe;
 
         protected override string GetDefaultMessage(uint cweId) => AnalyzerResources.V5631Message;
 

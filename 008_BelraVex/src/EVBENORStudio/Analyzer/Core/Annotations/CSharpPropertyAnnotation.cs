@@ -61,6 +61,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 
     internal bool ConfigurationAttackTarget => AreEqualFlags(PropertyFlags.ConfigurationAttackTarget);
     internal bool CookieInjectionTarget => AreEqualFlags(PropertyFlags.CookieInjectionTarget);
+    internal bool ReDoSTarget => AreEqualFlags(PropertyFlags.ReDoSTarget);
+    internal bool NoSqlInjectionTarget => AreEqualFlags(PropertyFlags.NoSqlInjectionTarget);
+    internal bool ZipSlipTarget => AreEqualFlags(PropertyFlags.ZipSlipTarget);
 
     public Tuple<long, bool> MinValue { get; }
 

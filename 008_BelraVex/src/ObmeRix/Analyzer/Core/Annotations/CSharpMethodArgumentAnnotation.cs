@@ -69,6 +69,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         internal bool ConfigurationAttackTarget => AreEqualFlags(ArgFlags.ConfigurationAttackTarget);
         internal bool CookieInjectionTarget => AreEqualFlags(ArgFlags.CookieInjectionTarget);
         internal bool TargetObjectForSnapshot => AreEqualFlags(ArgFlags.TargetObjectForSnapshot);
+        internal bool ReDoSTarget => AreEqualFlags(ArgFlags.ReDoSTarget);
+        internal bool NoSQLInjectionTarget => AreEqualFlags(ArgFlags.NoSQLInjectionTarget);
+        internal bool ZipSlipTarget => AreEqualFlags(ArgFlags.ZipSlipTarget);
 
         /// <summary>
         /// Copies flags, names and group from an existing annotation and only sets the position, so
