@@ -23,16 +23,12 @@ namespace BelraVex.ObmeRix.Analyzer
     /// </summary>
     internal class SubprocessAnalyzer : IDisposable
     {
-        public class AnalysisStartedFromSubprocessEventArgs : EventArgs
+        public class AnalysisStartedFromSubprocessEventArgs : AnalysisStartedEventArgs
         {
             public AnalysisStartedFromSubprocessEventArgs(AnalysisStage analysisStage, int sourceFileCount)
+                : base(analysisStage, sourceFileCount)
             {
-                AnalysisStage = analysisStage;
-                SourceFileCount = sourceFileCount;
             }
-
-            public AnalysisStage AnalysisStage { get; }
-            public int SourceFileCount { get; }
         }
 
         /// <summary>
