@@ -2081,6 +2081,12 @@ namespace BelraVex.ObmeRix {
             }
         }
         
+        internal static string V3134Message {
+            get {
+                return ResourceManager.GetString("V3134Message", resourceCulture);
+            }
+        }
+        
         internal static string V3135VerboseMessage {
             get {
                 return ResourceManager.GetString("V3135VerboseMessage", resourceCulture);
@@ -4490,6 +4496,18 @@ namespace BelraVex.ObmeRix {
         internal static string V5628MessageVerbose {
             get {
                 return ResourceManager.GetString("V5628MessageVerbose", resourceCulture);
+            }
+        }
+        
+        internal static string V5629Message {
+            get {
+                return ResourceManager.GetString("V5629Message", resourceCulture);
+            }
+        }
+        
+        internal static string V5629MessageVerbose {
+            get {
+                return ResourceManager.GetString("V5629MessageVerbose", resourceCulture);
             }
         }
         

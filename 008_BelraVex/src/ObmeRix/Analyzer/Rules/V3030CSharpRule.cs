@@ -364,8 +364,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         model,
                         ei,
                         ao,
-                        SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways,
-                        expectToBeContained: true)));
+                        SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways)));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			results.AppendError(
 				RuleAliases,
-				node.GetPosition(),
+				node,
 				AnalyzerResources.V3163MessageCatch);
 		}
 
@@ -63,7 +63,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 			results.AppendError(
 				RuleAliases,
-				node.GetPosition(),
+				node,
 				AnalyzerResources.V3163MessageFinally);
 		}
 	}

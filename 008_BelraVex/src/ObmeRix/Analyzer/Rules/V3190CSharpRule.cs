@@ -9,6 +9,7 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Utils;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules.Base;
+using BelraVex.ObmeRix.Core.VirtualValues;
 
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
 namespace BelraVex.ObmeRix.Analyzer.Rules
@@ -160,8 +161,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     info.IsCaptured = IsVariableCaptured(symbol, invocation.SpanStart);
                 }
 
-                SyntaxNodeUtils.AnalyzeUsageValueInBlock(model, node, SyntaxNodeUtils.GetFullExpression(node, true, true, null), out SyntaxNode readUsage, SyntaxNodeUtils.UsageAnalysisOptions.ReadValue);
-                SyntaxNodeUtils.AnalyzeUsageValueInBlock(model, node, SyntaxNodeUtils.GetFullExpression(node, true, true, null), out SyntaxNode writeUsage, SyntaxNodeUtils.UsageAnalysisOptions.WriteValue);
+                SyntaxNodeUtils.AnalyzeUsageValueInBlock(model, node, VirtualValuesUtils.GetFullExpression(node, true, true), out SyntaxNode readUsage, SyntaxNodeUtils.UsageAnalysisOptions.ReadValue);
+                SyntaxNodeUtils.AnalyzeUsageValueInBlock(model, node, VirtualValuesUtils.GetFullExpression(node, true, true), out SyntaxNode writeUsage, SyntaxNodeUtils.UsageAnalysisOptions.WriteValue);
 
                 if (readUsage != null)
                     info.Usages.Add(readUsage);
@@ -235,7 +236,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                         rewrite,
                                         string.Format(AnalyzerResources.V3190Message, info.Kind),
                                         string.Format(AnalyzerResources.V3190MessageVerbose, variable.Key, info.Kind),
-                                        rewrite.IsInLambda(out _, loopBody) ? 2u : level,
+                                        rewrite.IsInLambda(loopBody) ? 2u : level,
                                         CWEId,
                                         AnalyzerResources.V3190MessageVerbose,
                                         new[] { "SEC-SYNCHRONIZATION" });

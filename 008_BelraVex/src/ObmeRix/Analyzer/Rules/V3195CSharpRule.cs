@@ -120,9 +120,27 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				results.AppendError(this, new List<SyntaxNode> { assignment.Left, declaringSyntax },
 					string.Format(AnalyzerResources.V3195Message, leftCollectionSymbolType),
 					string.Format(AnalyzerResources.V3195MessageVerbose, leftCollectionSymbol.Name, leftCollectionSymbolType),
-					verboseMessageFormatString: AnalyzerResources.V3195MessageVerbose,
-					tags: new[] { "SEC-NULL" });
+					verboseMessageTemplate: AnalyzerResources.V3195MessageVerbose,
+					sastMetrics: new[] { "SEC-NULL" });
 			}
+		}
+
+		/// <summary>
+		/// Whether the Add methods the collection initializer of the member calls are extension
+		/// methods: null when one of them does not resolve, so it is unknown.
+		/// </summary>
+		private bool? IsExtensionAddMethod(SemanticModelAdapter model, ExpressionSyntax member, InitializerExpressionSyntax initializer)
+		{
+			var semanticModel = model.GetModel(member);
+			var isExtension = false;
+			foreach (var element in initializer.Expressions)
+			{
+				if (!(semanticModel?.GetCollectionInitializerSymbolInfo(element).Symbol is IMethodSymbol addMethod))
+					return null;
+				isExtension |= addMethod.IsExtensionMethod || addMethod.ReducedFrom != null;
+			}
+
+			return isExtension;
 		}
 
 		private bool IsChangedInBody(

@@ -285,7 +285,6 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         visitInfo.ParentContainer, 
                         expression,
                         visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                        true,
                         true),
 
                 TypeKind.StringType =>

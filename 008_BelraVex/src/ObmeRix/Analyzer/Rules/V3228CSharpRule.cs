@@ -18,7 +18,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 	public class V3228CSharpRule : ISingleErrorCodeRule,
 			IVisitAssignmentExpressionRule,
 			IVisitVariableDeclaratorRule,
-			IVisitRule,
+			IDefaultVisitRule,
 			IVisitIdentifierNameRule,
 			IVisitBlockRule,
 			IVisitSwitchSectionRule,
@@ -244,7 +244,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			}
 		}
 
-		public void Visit(SemanticModelAdapter model, VisitInfo visitInfo, SyntaxNode node, AnalysisResults results)
+		public void DefaultVisit(SemanticModelAdapter model, VisitInfo visitInfo, SyntaxNode node, AnalysisResults results)
 		{
 			bool IsCondition(SyntaxNode q) =>
 			  q is ExpressionSyntax &&

@@ -16,7 +16,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
     /// literal returns of password-named string methods. Code marked as unit test is skipped by
     /// every visitor except the switch and method-declaration ones.
     /// </summary>
-    public class V5601CSharpRule: Base.IVisitVariableDeclarationRule,
+    public class V5601CSharpRule: Base.ISingleErrorCodeRule, Base.ISASTRuleInfo,
+                                  Base.IVisitVariableDeclarationRule,
                                   Base.IVisitAssignmentExpressionRule,
                                   Base.IVisitInvocationExpressionRule,
                                   Base.IVisitObjectCreationExpressionRule,
@@ -457,7 +458,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             identifierString = identifierString.FixUppercaseParts();
 
             foreach (var keypart in _passwordIdentifiersKeyparts)
-                if (identifierString.SearchSubWord(keypart, caseSensitive: false))
+                if (identifierString.SearchSubWord(keypart))
                     return true;
 
             return false;

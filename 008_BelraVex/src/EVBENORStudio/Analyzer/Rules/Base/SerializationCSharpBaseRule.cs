@@ -59,7 +59,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base {
             ctor.DeclaredAccessibility == Accessibility.Internal);
         }
 
-        private static bool? IsAutoImplementedProperty(this IPropertySymbol propSmb) {
+        internal static bool? IsAutoImplementedProperty(this IPropertySymbol propSmb) {
             AccessorDeclarationSyntax getAccessorDecl = SerializationUtils.GetNodeDeclaration(propSmb.GetMethod) as AccessorDeclarationSyntax;
             AccessorDeclarationSyntax setAccessorDecl = SerializationUtils.GetNodeDeclaration(propSmb.SetMethod) as AccessorDeclarationSyntax;
             // Both accessors bodiless means auto-implemented; a missing accessor or one not
