@@ -63,6 +63,14 @@ class C { Box M() { return new Box { Items = { 1, 2 } }; } }";
             Assert.Empty(Codes(source.Replace("{ get; set; }", "{ get; set; } = new List<int>();"), typeof(V3195CSharpRule)));
         }
 
+        [Fact]
+        public void AParameterTheBodyNeverReadsIsReported()
+        {
+            const string source = "public class C { public int M(int a, int b) { b = 1; return a + 1; } }";
+            Assert.Equal(new[] { "V3203" }, Codes(source, typeof(V3203CSharpRule)));
+            Assert.Empty(Codes(source.Replace("b = 1; return a + 1;", "return a + b;"), typeof(V3203CSharpRule)));
+        }
+
         /// <summary>
         /// Rules whose calls were mended: an empty catch block; a hard-coded password.
         /// </summary>

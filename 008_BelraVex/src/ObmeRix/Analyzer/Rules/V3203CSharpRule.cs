@@ -207,7 +207,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 }
             }
 
-            var localAttributes = node.GetAllAttributes();
+            var localAttributes = node.GetAllAttributes().ToList();
 
             ApplyRule(node.Body, parameters, localAttributes, model, visitInfo, results);
         }
