@@ -72,6 +72,28 @@ class C { Box M() { return new Box { Items = { 1, 2 } }; } }";
         }
 
         /// <summary>
+        /// Rules that stood on helpers added for them: a renamed variable left out of a copied line
+        /// (V3127), `x?.GetType()` of a nullable compared with typeof(T?) (V3230), a case outside
+        /// the known range of the switched value (V3202), a nested if repeating its outer condition (V3030).
+        /// </summary>
+        [Fact]
+        public void CopiedLinesNullableGetTypeUnreachableCasesAndRepeatedConditionsAreReported()
+        {
+            const string copied = "class C { int a, b; void M(int x1, int y1, int x2, int y2) {\n a = x1 * x1 + y1 * y1;\n\n b = x2 * x2 + y1 * y2;\n} }";
+            Assert.Equal(new[] { "V3127" }, Codes(copied, typeof(V3127CSharpRule)));
+            Assert.Empty(Codes(copied.Replace("y1 * y2", "y2 * y2"), typeof(V3127CSharpRule)));
+            const string getType = "class C { bool M(int? o) { return o?.GetType() == typeof(int?); } }";
+            Assert.Equal(new[] { "V3230" }, Codes(getType, typeof(V3230CSharpRule)));
+            Assert.Empty(Codes(getType.Replace("typeof(int?)", "typeof(int)"), typeof(V3230CSharpRule)));
+            const string cases = "class C { int M(int a) { if (a < 0 || a > 5) return 0; switch (a) { case 7: return 1; default: return 2; } } }";
+            Assert.Equal(new[] { "V3202" }, Codes(cases, typeof(V3202CSharpRule)));
+            Assert.Empty(Codes(cases.Replace("case 7", "case 3"), typeof(V3202CSharpRule)));
+            const string nested = "class C { void F() { } void M(int a) { if (a > 0) { if (a > 0) { F(); } } } }";
+            Assert.Equal(new[] { "V3030" }, Codes(nested, typeof(V3030CSharpRule)));
+            Assert.Empty(Codes(nested.Replace("if (a > 0) { F(); }", "if (a > 1) { F(); }"), typeof(V3030CSharpRule)));
+        }
+
+        /// <summary>
         /// Rules whose calls were mended: an empty catch block; a hard-coded password.
         /// </summary>
         [Fact]

@@ -49,12 +49,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             && conditionalAccess.Expression.Contains(node);
 
         /// <summary>
-        /// The object a method is called on (`a` in `a.M()`), null when it is called without one.
+        /// The object a method is called on (`a` in `a.M()` and in `a?.M()`), null when it is called
+        /// without one.
         /// </summary>
         public static ExpressionSyntax GetCaller(this SyntaxNode node) =>
             node is InvocationExpressionSyntax { Expression: MemberAccessExpressionSyntax memberAccess }
                 ? memberAccess.Expression
-                : node is MemberAccessExpressionSyntax access ? access.Expression : null;
+                : node is InvocationExpressionSyntax { Expression: MemberBindingExpressionSyntax, Parent: ConditionalAccessExpressionSyntax conditionalAccess }
+                    ? conditionalAccess.Expression
+                    : node is MemberAccessExpressionSyntax access ? access.Expression : null;
 
         /// <summary>
         /// The type that declares the called method.
