@@ -32,19 +32,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         }
 
         /// <summary>
-        /// Removes parentheses, casts and prefix operators (`-`, `!`, `~`, `++`, …) in any order,
-        /// so `(int)-(x)` gives `x`.
+        /// Removes parentheses and prefix operators (`-`, `!`, `~`, `++`, …) in any order, so `-(x)`
+        /// gives `x`; casts stay.
         /// </summary>
-        public static ExpressionSyntax SkipParenthesizeCastAndPrefixUnary(this ExpressionSyntax node) =>
-            SkipWrappers(node, skipCasts: true);
-
-        /// <summary>
-        /// Removes parentheses and prefix operators in any order, so `-(x)` gives `x`; casts stay.
-        /// </summary>
-        public static ExpressionSyntax SkipParenthesizeAndPrefixUnary(this ExpressionSyntax node) =>
-            SkipWrappers(node, skipCasts: false);
-
-        private static ExpressionSyntax SkipWrappers(ExpressionSyntax node, bool skipCasts)
+        public static ExpressionSyntax SkipParenthesizeAndPrefixUnary(this ExpressionSyntax node)
         {
             while (true)
             {
@@ -55,9 +46,6 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                         continue;
                     case PrefixUnaryExpressionSyntax prefixUnary:
                         node = prefixUnary.Operand;
-                        continue;
-                    case CastExpressionSyntax cast when skipCasts:
-                        node = cast.Expression;
                         continue;
                 }
 

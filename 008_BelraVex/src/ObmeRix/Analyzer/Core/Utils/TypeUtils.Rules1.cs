@@ -11,10 +11,5 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         {
             return specialType.HasValue && IsStringType(specialType.Value);
         }
-
-        public static bool IsStringType(this SpecialType specialType)
-        {
-            return specialType == SpecialType.System_String;
-        }
     }
 }
