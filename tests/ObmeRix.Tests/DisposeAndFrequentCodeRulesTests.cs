@@ -65,5 +65,38 @@ class Player : UnityEngine.MonoBehaviour
             Assert.Equal(new[] { "V4002" }, Codes(source, typeof(V4002CSharpRule)));
             Assert.Empty(Codes(source.Replace("text += \"x\";", "builder.Append(\"x\");"), typeof(V4002CSharpRule)));
         }
+
+        /// <summary>
+        /// A method that touches the Unity API, called between a switch to a background thread
+        /// and the switch back, gives V3214 (its events found in the callee and put along the
+        /// flow); called after the switch back, it gives none.
+        /// </summary>
+        [Fact]
+        public void UnityApiUsedFromABackgroundThreadIsReported()
+        {
+            const string source = @"
+using System.Threading.Tasks;
+using UnityEngine;
+namespace UnityEngine
+{
+    public class Transform { public void Translate(float x, float y, float z) { } }
+    public class MonoBehaviour { public Transform transform => null; }
+    public class Awaitable { public static Task BackgroundThreadAsync() => null; public static Task MainThreadAsync() => null; }
+}
+class Mover : MonoBehaviour
+{
+    async Task Move()
+    {
+        await Awaitable.BackgroundThreadAsync();
+        Step();
+        await Awaitable.MainThreadAsync();
+    }
+    void Step() { transform.Translate(0, 0, 1); }
+}";
+            Assert.Equal(new[] { "V3214" }, Codes(source, typeof(V3214CSharpRule)));
+            Assert.Empty(Codes(source.Replace(@"        Step();
+        await Awaitable.MainThreadAsync();", @"        await Awaitable.MainThreadAsync();
+        Step();"), typeof(V3214CSharpRule)));
+        }
     }
 }

@@ -174,7 +174,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             }
 
             var container = VirtualValuesFinder
-                .Create(model, visitInfo, node)
+                .Create(model, visitInfo.ParentContainer, node, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken)
                 .GetVirtualValuesContainer(node);
 
             var foundEvents =

@@ -19,8 +19,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// The events that what the expression calls (a method, constructor or property getter in
         /// the analyzed sources) raises when it runs: string concatenations into a string, lambdas
-        /// capturing outer state and allocating casts in its body, and those of the calls it makes
-        /// in turn. Each event keeps its site in the callee and has the call as its originating node.
+        /// capturing outer state, allocating casts, Unity thread switches (awaited) and uses of the
+        /// Unity API in its body, and those of the calls it makes in turn. Each event keeps its site in the callee and has the call as its originating node.
         /// </summary>
         public static HashSet<IEvent> FindInterproceduralEvents(SyntaxNode node, SemanticModelAdapter model,
             VirtualValuesContainer container, CancellationToken cancellationToken)
@@ -57,11 +57,22 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                         events.Add(new LambdaUsageEvent(lambda, 1));
                         break;
                     case InvocationExpressionSyntax invocation:
-                        AllocCastEvent.AppendIfNecessary(model.GetSymbol(invocation) as IMethodSymbol,
-                            swapName => events.Add(new AllocCastEvent(invocation, 1, swapName)));
+                        var method = model.GetSymbol(invocation) as IMethodSymbol;
+                        AllocCastEvent.AppendIfNecessary(method, swapName => events.Add(new AllocCastEvent(invocation, 1, swapName)));
+                        if (invocation.ParentSkippingParenthesized() is AwaitExpressionSyntax)
+                            SwitchingThreadInAsyncUnityCodeEvent.AppendIfNecessary(method,
+                                kind => events.Add(new SwitchingThreadInAsyncUnityCodeEvent(invocation, kind)));
+                        UsingPotentialThreadUnsafeUnityAPIEvent.AppendIfNecessary(invocation, model,
+                            () => events.Add(new UsingPotentialThreadUnsafeUnityAPIEvent(invocation)));
                         CollectCalleeEvents(invocation, model, events, visitedBodies, depth - 1, cancellationToken);
                         break;
+                    case MemberAccessExpressionSyntax access when model.GetSymbol(access) is IPropertySymbol:
+                        UsingPotentialThreadUnsafeUnityAPIEvent.AppendIfNecessary(access, model,
+                            () => events.Add(new UsingPotentialThreadUnsafeUnityAPIEvent(access)));
+                        break;
                     case ObjectCreationExpressionSyntax creation:
+                        UsingPotentialThreadUnsafeUnityAPIEvent.AppendIfNecessary(creation, model,
+                            () => events.Add(new UsingPotentialThreadUnsafeUnityAPIEvent(creation)));
                         CollectCalleeEvents(creation, model, events, visitedBodies, depth - 1, cancellationToken);
                         break;
                 }
