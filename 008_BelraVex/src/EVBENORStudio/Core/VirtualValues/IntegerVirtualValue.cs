@@ -1563,6 +1563,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             return result;
         }
 
+        /// <summary>
+        /// Whether the value is known to be exactly the given one (a single range of it alone).
+        /// </summary>
+        public bool IsExactValue(BigInteger value)
+        {
+            var ranges = GetRanges();
+            return ranges.Count == 1 && ranges[0].Low == value && ranges[0].High == value;
+        }
+
         public bool IsInRange(BigInteger value)
         {
             foreach (IntegerRange range in Ranges)

@@ -28,6 +28,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         VulnerableRegexPattern,
         UnityObjectDestroyAnnotation,
         TaintedDataSource,
-        SensitiveDataSource
+        SensitiveDataSource,
+        HasBeenReset,
+        CollectionReferenceTransfered
     }
 }

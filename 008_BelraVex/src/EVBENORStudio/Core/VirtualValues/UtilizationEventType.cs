@@ -24,6 +24,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         AwaitedOnNullOrPotentialNull,
         NegativeSizeArrayCreation,
         ModifyingCollectionDuringIteration,
+        EmptyCollectionException,
+        IndexGreaterThanCollectionCountException,
+        IndexGreaterThanOrEqualCollectionCountException,
+        InvalidSectionExceptionArgument,
         /// <summary>
         /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
         /// carry no attribute.

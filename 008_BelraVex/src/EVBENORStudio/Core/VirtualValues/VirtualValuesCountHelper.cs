@@ -27,6 +27,16 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 				.Any();
 		}
 
+		/// <summary>
+		/// True when the type or any base type or interface is named IEnumerable, generic or not.
+		/// </summary>
+		public static bool IsIEnumerable(SemanticModelAdapter model, ITypeSymbol collectionType) {
+			return model
+				.GetBaseTypesAndSelf(collectionType)
+				.Concat(collectionType?.AllInterfaces ?? Enumerable.Empty<INamedTypeSymbol>())
+				.Any(iFace => iFace.Name == "IEnumerable");
+		}
+
 		public static bool IsString(ITypeSymbol type) {
 			return type.GetSpecialType() == SpecialType.System_String;
 		}

@@ -59,6 +59,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                 // hold (global, solution, project, command line) and settings, not from
                 // RulesContainer itself.
                 var innerRulesContainer = RulesContainer.GetOriginalRulesContainer(Options.GetAllMergedRulesConfigs(), Settings);
+                CachesContainer.LoadUserAnnotations(Options.GetAllMergedRulesConfigs(), ParentProject);
                 using (var worker = new CSharpRulesWalker(
                     model, model.SyntaxTree, Options, innerRulesContainer, AnalysisResults, cancellationToken))
                 {

@@ -728,8 +728,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             // reused for every later node whose owner type is the same symbol.
             var methods = _cachesContainer.TypeSymbolToMethodAnnotations.GetOrAdd(symbolMetodKey, _ =>
             {
-                return CSharpMethodAnnotationList
-                        .Methods
+                return MethodAnnotations
                         .Where(method => method.EqualsOwnerMethod(this, node))
                         .ToList();
             });
@@ -763,8 +762,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
             var methods = _cachesContainer.TypeSymbolToMethodAnnotations.GetOrAdd(symbolMetodKey, _ =>
             {
-                return CSharpMethodAnnotationList
-                        .Methods
+                return MethodAnnotations
                         .Where(method => method.EqualsOwnerMethod(this, node))
                         .ToList();
             });
@@ -832,8 +830,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
             var methods = _cachesContainer.MethodSymbolToObjectCreationAnnotation.GetOrAdd(symbolMetodKey, _ =>
             {
-                return CSharpObjectCreationAnnotationList
-                        .ObjectCreations
+                return ObjectCreationAnnotations
                         .Where(objectCreation => objectCreation.EqualsOwnerObjectCreation(this, node))
                         .ToList();
             });
@@ -886,7 +883,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
             var properties = _cachesContainer.TypeSymbolToPropertyAnnotations.GetOrAdd(symbolMethodKey, _ =>
             {
-                return CSharpPropertyAnnotationList.Properties
+                return PropertyAnnotations
                     .Where(property => property.EqualsOwnerProperty(this, propertySymbol))
                     .OrderByDescending(prop => prop, CSharpPropertyAnnotation.InfoFullnessComparer)
                     .ToList();

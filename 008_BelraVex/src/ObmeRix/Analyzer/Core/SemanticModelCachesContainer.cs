@@ -13,7 +13,7 @@ using BelraVex.ObmeRix.Core.VirtualValues;
 
 namespace BelraVex.ObmeRix.Analyzer.Core
 {
-	public class SemanticModelCachesContainer
+	public partial class SemanticModelCachesContainer
 	{
 		private readonly Compilation _compilation;
 

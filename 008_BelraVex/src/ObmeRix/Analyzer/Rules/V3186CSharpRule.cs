@@ -223,8 +223,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (startIndexArgIndex.Count != 1 || countArgIndex.Count != 1)
                 return;
 
-            IntegerVirtualValue startIndexValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, args[startIndexArgIndex[0]], default, true, true);
-            IntegerVirtualValue countValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, args[countArgIndex[0]], default, true, true);
+            IntegerVirtualValue startIndexValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, args[startIndexArgIndex[0]], default, true);
+            IntegerVirtualValue countValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, args[countArgIndex[0]], default, true);
 
             ExpressionSyntax site = null;
             ReferenceVirtualValue collectionValue = null;

@@ -69,5 +69,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		ZipSlipValidation = 1L << 52,
 		// The call copies the data the object passed here holds at that moment.
 		TargetObjectForSnapshot = 1L << 53,
+		// The collection an index or section argument of the call refers to (else the caller).
+		TargetCollection = 1L << 54,
+		// An index that must be less than the collection's count (RemoveAt).
+		ShouldBeLessThanCollectionCount = 1L << 55,
+		// An index that may equal the collection's count (Insert).
+		ShouldBeLessThanOrEqualCollectionCount = 1L << 56,
+		// The number of elements of the section the call works on.
+		WorkingSectionSize = 1L << 57,
+		// A disposable object passed here is not disposed with the object created.
+		PossibleResourceLeak = 1L << 58,
 	}
 }

@@ -39,5 +39,13 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		AddsDataToCaller = 1 << 23,
 		// The call copies the data the object holds at that moment (ToArray, ToList).
 		CreatesInternalDataSnapshot = 1 << 24,
+		// The call runs over the collection later, when its result is enumerated (Where, Select).
+		DefferedCollectionProcessing = 1 << 25,
+		// The call runs over the collection at once (ToList, Count, Any).
+		ImmediateCollectionProcessing = 1 << 26,
+		// The call works on a section from a start index forward (GetRange, RemoveRange).
+		FormForwardSection = 1 << 27,
+		// The call works on a section from a start index backward (LastIndexOf with a count).
+		FormBackwardSection = 1 << 28,
 	}
 }

@@ -61,6 +61,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         public bool CallerIsXMLParser => AreEqualFlags(MethodFlags.CallerIsXMLParser);
         public bool AddsDataToCaller => AreEqualFlags(MethodFlags.AddsDataToCaller);
         public bool CreatesInternalDataSnapshot => AreEqualFlags(MethodFlags.CreatesInternalDataSnapshot);
+        public bool EmptyCollectionException => AreEqualFlags(MethodFlags.EmptyCollectionException);
+        public bool DefferedCollectionProcessing => AreEqualFlags(MethodFlags.DefferedCollectionProcessing);
+        public bool ImmediateCollectionProcessing => AreEqualFlags(MethodFlags.ImmediateCollectionProcessing);
+        public bool FormForwardSection => AreEqualFlags(MethodFlags.FormForwardSection);
+        public bool FormBackwardSection => AreEqualFlags(MethodFlags.FormBackwardSection);
 
         public CSharpMethodAnnotation(CSharpMethodReturnTypeAnnotation returnType,
             MethodFlags methodAnnotationFlags,

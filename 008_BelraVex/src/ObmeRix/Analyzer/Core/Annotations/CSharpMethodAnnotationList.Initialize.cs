@@ -48,6 +48,25 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             Add(MethodFlags.CreatesInternalDataSnapshot | MethodFlags.UseReturn, "System.Collections.Generic", "List", "ToArray");
             Add(MethodFlags.CreatesInternalDataSnapshot | MethodFlags.UseReturn, "System.Text", "StringBuilder", "ToString");
             Add(MethodFlags.UseReturn, "System", "String", "Join", AddArg(ArgFlags.Skip), AddArg(ArgFlags.TargetObjectForSnapshot));
+
+            // Calls that throw when the sequence they are called on is empty.
+            Add(MethodFlags.EmptyCollectionException | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "First");
+            Add(MethodFlags.EmptyCollectionException | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "Last");
+            Add(MethodFlags.EmptyCollectionException | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "Single");
+
+            // Calls that go over the sequence later, when their result is enumerated, or at once.
+            Add(MethodFlags.DefferedCollectionProcessing | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "Where");
+            Add(MethodFlags.DefferedCollectionProcessing | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "Select");
+            Add(MethodFlags.ImmediateCollectionProcessing | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "ToList");
+            Add(MethodFlags.ImmediateCollectionProcessing | MethodFlags.ArgIndifferent, "System.Linq", "Enumerable", "Any");
+
+            // An index (or a section from it) of the list the call is made on.
+            Add(MethodFlags.None, "System.Collections.Generic", "List", "RemoveAt", AddArg(ArgFlags.ShouldBeLessThanCollectionCount));
+            Add(MethodFlags.None, "System.Collections.Generic", "List", "Insert", AddArg(ArgFlags.ShouldBeLessThanOrEqualCollectionCount), AddArg(ArgFlags.Skip));
+            Add(MethodFlags.FormForwardSection, "System.Collections.Generic", "List", "GetRange",
+                AddArg(ArgFlags.ShouldBeLessThanOrEqualCollectionCount), AddArg(ArgFlags.WorkingSectionSize));
+            Add(MethodFlags.FormForwardSection, "System.Collections.Generic", "List", "RemoveRange",
+                AddArg(ArgFlags.ShouldBeLessThanOrEqualCollectionCount), AddArg(ArgFlags.WorkingSectionSize));
         }
     }
 }

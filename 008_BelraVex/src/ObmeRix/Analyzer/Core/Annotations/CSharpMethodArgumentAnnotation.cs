@@ -69,6 +69,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         internal bool ConfigurationAttackTarget => AreEqualFlags(ArgFlags.ConfigurationAttackTarget);
         internal bool CookieInjectionTarget => AreEqualFlags(ArgFlags.CookieInjectionTarget);
         internal bool TargetObjectForSnapshot => AreEqualFlags(ArgFlags.TargetObjectForSnapshot);
+        public bool TargetCollection => AreEqualFlags(ArgFlags.TargetCollection);
+        public bool ShouldBeLessThanCollectionCount => AreEqualFlags(ArgFlags.ShouldBeLessThanCollectionCount);
+        public bool ShouldBeLessThanOrEqualCollectionCount => AreEqualFlags(ArgFlags.ShouldBeLessThanOrEqualCollectionCount);
+        public bool WorkingSectionSize => AreEqualFlags(ArgFlags.WorkingSectionSize);
+        public bool PossibleResourceLeak => AreEqualFlags(ArgFlags.PossibleResourceLeak);
 
         /// <summary>
         /// Copies flags, names and group from an existing annotation and only sets the position, so

@@ -90,7 +90,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
             if (AreEqualFlags(ObjectCreationFlags.ArgIndifferent))
                 return true;
 
-            if (node is ObjectCreationExpressionSyntax object_creation_expression_syntax)
+            if (node is BaseObjectCreationExpressionSyntax object_creation_expression_syntax)
             {
                 return EqualsSigantureObjectCreation(model, object_creation_expression_syntax);
             }
@@ -100,11 +100,12 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
                 return EqualsSigantureAttribute(model, attribute_syntax);
             }
 
-            // Only object creations and attributes are supported; any other node kind throws.
+            // Only object creations (explicit or target-typed) and attributes are supported; any
+            // other node kind throws.
             throw new Exception();
         }
 
-        private bool EqualsSigantureObjectCreation(SemanticModelAdapter model, ObjectCreationExpressionSyntax node)
+        private bool EqualsSigantureObjectCreation(SemanticModelAdapter model, BaseObjectCreationExpressionSyntax node)
         {
             int argIndex = 0;
 

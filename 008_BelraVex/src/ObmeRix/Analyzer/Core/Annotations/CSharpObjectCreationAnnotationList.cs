@@ -10,8 +10,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
     {
         public static List<CSharpObjectCreationAnnotation> ObjectCreations { get; } = new List<CSharpObjectCreationAnnotation>
         {
+            // A command does not dispose the connection it is given.
             new CSharpObjectCreationAnnotation(ObjectCreationFlags.None, "System.Data.SqlClient", "SqlCommand",
-                new CSharpMethodArgumentAnnotation(ArgFlags.SqlInjectionTarget, (string)null, (string)null, -1), IgnoreNext()),
+                new CSharpMethodArgumentAnnotation(ArgFlags.SqlInjectionTarget, (string)null, (string)null, -1),
+                new CSharpMethodArgumentAnnotation(ArgFlags.PossibleResourceLeak, (string)null, (string)null, -1)),
             new CSharpObjectCreationAnnotation(ObjectCreationFlags.None, "System.IO", "StreamReader",
                 new CSharpMethodArgumentAnnotation(ArgFlags.FilePath, (string)null, (string)null, -1), IgnoreNext()),
             new CSharpObjectCreationAnnotation(ObjectCreationFlags.None, "System.IO", "FileStream",
