@@ -27,7 +27,7 @@ namespace ObmeRix.Tests
 
         private static List<ErrorInfo> Analyze(string source, params Type[] rules) => Analyze(source, new RulesContainer(rules));
 
-        internal static List<ErrorInfo> Analyze(string source, RulesContainer rules)
+        internal static List<ErrorInfo> Analyze(string source, RulesContainer rules, AnalyzerOptions options = null)
         {
             // The caches and the unit read the document's file from disk.
             var path = Path.Combine(Path.GetTempPath(), "RuleFamilySample" + Guid.NewGuid().ToString("N") + ".cs");
@@ -41,7 +41,7 @@ namespace ObmeRix.Tests
                 var document = project.AddDocument("Sample.cs", SourceText.From(source), filePath: path);
                 var compilation = document.Project.GetCompilationAsync().Result;
                 var caches = new SemanticModelCachesContainer(compilation, new[] { document }, CancellationToken.None);
-                var unit = new CSharpAnalysisUnit(new AnalyzerOptions(), new DotNetProjectBox(document.Project, null, null, null),
+                var unit = new CSharpAnalysisUnit(options ?? new AnalyzerOptions(), new DotNetProjectBox(document.Project, null, null, null),
                     compilation, document, new ApplicationSettings(), caches, rules, new LicenseInfo());
                 unit.Execute(CancellationToken.None, false);
                 Assert.True(unit.Successed);

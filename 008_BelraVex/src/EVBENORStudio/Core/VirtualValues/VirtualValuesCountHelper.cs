@@ -23,6 +23,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 		public static bool IsIList(SemanticModelAdapter model, ITypeSymbol collectionType) {
 			return model
 				.GetBaseTypesAndSelf(collectionType)
+				.Concat(collectionType?.AllInterfaces ?? Enumerable.Empty<INamedTypeSymbol>())
 				.Where(iFace => iFace.Name == "IList" || iFace.Name == "IReadOnlyList")
 				.Any();
 		}
