@@ -57,14 +57,15 @@ namespace App
 
         /// <summary>
         /// The library calls annotated for the collection rules, each on a collection whose count
-        /// breaks what the call needs, and on one that does not.
+        /// (followed through its creation and Add) breaks what the call needs, and on one that does
+        /// not.
         /// </summary>
         [Theory]
-        [InlineData(typeof(V3179CSharpRule), "var list = new List<int>(); return list.First();", "var list = new List<int> { 1 }; return list.First();")]
-        [InlineData(typeof(V3184CSharpRule), "var list = new List<int>(); list.RemoveAt(0); return 0;", "var list = new List<int> { 1 }; list.RemoveAt(0); return 0;")]
+        [InlineData(typeof(V3179CSharpRule), "var list = new List<int>(); return list.First();", "var list = new List<int>(); list.Add(1); return list.First();")]
+        [InlineData(typeof(V3184CSharpRule), "var list = new List<int>(); list.RemoveAt(0); return 0;", "var list = new List<int>(); list.Add(1); list.RemoveAt(0); return 0;")]
         [InlineData(typeof(V3186CSharpRule), "var list = new List<int> { 1, 2, 3 }; return list.GetRange(1, 5).Count;", "var list = new List<int> { 1, 2, 3 }; return list.GetRange(1, 2).Count;")]
         [InlineData(typeof(V3191CSharpRule), "var list = new List<int>(); return list.Any() ? 1 : 0;", "var list = new List<int> { 1 }; return list.Any() ? 1 : 0;")]
-        [InlineData(typeof(V3222CSharpRule), "var c = new SqlCommand(\"select 1\", new SqlConnection(\"cs\")); return 0;", "var c = new SqlCommand(\"select 1\"); return 0;")]
+        [InlineData(typeof(V3222CSharpRule), "var c = new SqlCommand(\"select 1\", new SqlConnection(\"cs\")); return 0;", "using (var conn = new SqlConnection(\"cs\")) { var c = new SqlCommand(\"select 1\", conn); } return 0;")]
         public void CollectionAnnotationsOfLibraryCallsAreChecked(Type rule, string wrong, string right)
         {
             const string source = @"

@@ -355,6 +355,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         {
             var container = VirtualValuesFinder.GetVirtualValuesContainer(node);
             VirtualValuesUtils.ResetChangedVariables(Model, node, container, includeConditionalParts: true, resetAssignedVariables: false);
+            VirtualValuesCountHelper.ProcessCountCase(Model, node, container);
             VirtualValuesCountHelper.ResetCount(Model, node.ArgumentList, container);
         }
 
