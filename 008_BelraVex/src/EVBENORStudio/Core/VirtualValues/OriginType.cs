@@ -29,6 +29,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         UnityObjectDestroyAnnotation,
         TaintedDataSource,
         SensitiveDataSource,
+        FilePath,
         HasBeenReset,
         CollectionReferenceTransfered
     }
