@@ -57,14 +57,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core
         }
 
         /// <summary>
-        /// The declaration of the symbol in the analyzed sources (for a generic instance, its
-        /// definition), or null when it is declared only in metadata.
+        /// The definition of the symbol (for a generic instance, its original definition), also when
+        /// it is declared only in metadata: the callers key every use of List&lt;T&gt;.Add by it.
         /// </summary>
-        public ISymbol GetSourceDefinitionSymbol(ISymbol symbol)
-        {
-            var definition = symbol?.OriginalDefinition;
-            return definition != null && definition.DeclaringSyntaxReferences.Length > 0 ? definition : null;
-        }
+        public ISymbol GetSourceDefinitionSymbol(ISymbol symbol) => symbol?.OriginalDefinition;
 
         /// <summary>
         /// Whether the declaration gives no value (a local without initializer, a parameter without

@@ -414,7 +414,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			if (constQuality(a))
 				return constQuality(b);
 
-			return AreNodesTheSameVariable(model,
+			return model.AreNodesTheSameVariable(
 										   a,
 										   b,
 										   NodesComparrisonOptions.IgnoreCircularShift |

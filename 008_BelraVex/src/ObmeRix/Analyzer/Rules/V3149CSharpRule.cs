@@ -191,7 +191,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     // A virtual or override call whose result is definitely null is skipped, since
                     // an override elsewhere may return a matching type.
                     if ((parentMethod.IsVirtual || parentMethod.IsOverride) &&
-                        v.State == VirtualState.Null)
+                        v.ValueNullState == NullState.Null)
                     {
                         continue;
                     }

@@ -157,7 +157,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     reportMessage,
                     (arg is LiteralExpressionSyntax || arg is PrefixUnaryExpressionSyntax) ? reportMessage : reportMessageFull,
                     Level,
-                    expression: expression
+                    verboseMessageTemplate: expression
                 );
             }
         }
@@ -176,7 +176,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             foreach (var size in rankSyntax.Sizes)
             {
-                var value = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfoContainer, size, default, fromParent: true);
+                var value = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfoContainer, size, default);
                 // Sizes with no value, an undefined value or a full default range carry no
                 // information and are skipped rather than reported.
                 if (value.Empty() || value.Undefined() || value.IsOneOfDefaultRanges())

@@ -48,7 +48,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             var arg = arguments[0].Expression;
             var flagVV = VirtualValuesUtils.GetIntegerVirtualValue(
                 model, visitInfo.ParentContainer, arg,
-                visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken, true, true);
+                visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken, true);
 
             if (!IsEqualToZero(flagVV))
                 return;

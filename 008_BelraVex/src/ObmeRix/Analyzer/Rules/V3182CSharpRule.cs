@@ -79,8 +79,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (!(e.Node is BinaryExpressionSyntax node))
                 return;
 
-            var leftValue = VirtualValuesUtils.GetIntegerVirtualValue(visitInfo.Model, visitInfo.ParentContainer, node.Left, default(System.Threading.CancellationToken), true, true);
-            var rightValue = VirtualValuesUtils.GetIntegerVirtualValue(visitInfo.Model, visitInfo.ParentContainer, node.Right, default(System.Threading.CancellationToken), true, true);
+            var leftValue = VirtualValuesUtils.GetIntegerVirtualValue(visitInfo.Model, visitInfo.ParentContainer, node.Left, default(System.Threading.CancellationToken), true);
+            var rightValue = VirtualValuesUtils.GetIntegerVirtualValue(visitInfo.Model, visitInfo.ParentContainer, node.Right, default(System.Threading.CancellationToken), true);
 
             // With a zero operand the zero result is expected rather than a disjoint-flags
             // mistake; such a node is still recorded so outer expressions containing it stay
@@ -92,7 +92,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 return;
             }
 
-            var val = VirtualValuesUtils.GetIntegerVirtualValue(visitInfo.Model, visitInfo.ParentContainer, node, default(System.Threading.CancellationToken), true, true);
+            var val = VirtualValuesUtils.GetIntegerVirtualValue(visitInfo.Model, visitInfo.ParentContainer, node, default(System.Threading.CancellationToken), true);
             // An outer expression whose inner '&' was already reported or skipped is skipped, so
             // that, for example, 'a & b & c' yields at most one warning.
             if (IsEqualToZero(val) && !ContainsProcessedNodes(node))

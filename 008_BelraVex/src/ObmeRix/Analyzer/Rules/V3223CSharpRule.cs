@@ -343,7 +343,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (!(assignment.Right.SkipParenthesize() is BinaryExpressionSyntax binary))
                 return false;
 
-            return binary.ExpandBinaryExpression().Item1
+            return ExpandBinaryExpression(binary)
                          .Any(x => SyntaxNodeUtils.AreNodesTheSameVariable(model, x, node,
                                                                            SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways,
                                                                            null, null, true));

@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// V3120, V3223 and the virtual-value rules V3171, V3180, V3182, each on a source made for it and
+    /// its corrected form, through CSharpAnalysisUnit behind the licence check.
+    /// </summary>
+    public class LoopsFlagsAndLocksRulesTests
+    {
+        private static string[] Codes(string source, Type rule) =>
+            RuleFamiliesTests.Analyze(source, new RulesContainer(new[] { rule })).Select(error => error.ErrorCode).ToArray();
+
+        /// <summary>
+        /// A loop on a private field nothing else writes never ends; written in another method, the
+        /// field can change outside the loop, and it is not reported.
+        /// </summary>
+        [Fact]
+        public void ALoopOnAFieldChangedNowhereIsReported()
+        {
+            const string source = @"
+class C
+{
+    private bool _stop;
+    void Run() { while (!_stop) { System.Threading.Thread.Sleep(1); } }
+}";
+            Assert.Equal(new[] { "V3120" }, Codes(source, typeof(V3120CSharpRule)));
+            Assert.Empty(Codes(source.Replace("void Run()", "public void Stop() { _stop = true; } void Run()"), typeof(V3120CSharpRule)));
+        }
+
+        /// <summary>
+        /// A field incremented under a lock and as x = x + 1 outside it is reported; a
+        /// [ThreadStatic] field, of which each thread has its own, is not.
+        /// </summary>
+        [Fact]
+        public void AFieldChangedBothUnderALockAndWithoutIsReported()
+        {
+            const string source = @"
+class C
+{
+    private int _count;
+    private readonly object _sync = new object();
+    public void Add() { lock (_sync) { _count++; } }
+    public void Reset() { _count = _count + 1; }
+}";
+            Assert.Equal(new[] { "V3223" }, Codes(source, typeof(V3223CSharpRule)));
+            Assert.Empty(Codes(source.Replace("private int _count;", "[System.ThreadStatic] private static int _count;"), typeof(V3223CSharpRule)));
+        }
+
+        /// <summary>
+        /// The virtual values the three rules read: a negative array size, HasFlag with a zero flag,
+        /// and disjoint flags intersected are each reported; their corrected forms are not.
+        /// </summary>
+        [Fact]
+        public void NegativeSizesAndZeroFlagsAreReported()
+        {
+            const string source = @"
+using System.IO;
+class C
+{
+    int[] A() { int n = -5; return new int[n]; }
+    bool F(FileAccess access) { return access.HasFlag((FileAccess)0); }
+    FileAccess G() { return FileAccess.Read & FileAccess.Write; }
+}";
+            Assert.Equal(new[] { "V3171" }, Codes(source, typeof(V3171CSharpRule)));
+            Assert.Empty(Codes(source.Replace("-5", "5"), typeof(V3171CSharpRule)));
+            Assert.Equal(new[] { "V3180" }, Codes(source, typeof(V3180CSharpRule)));
+            Assert.Empty(Codes(source.Replace("(FileAccess)0", "FileAccess.Read"), typeof(V3180CSharpRule)));
+            Assert.Equal(new[] { "V3182" }, Codes(source, typeof(V3182CSharpRule)));
+            Assert.Empty(Codes(source.Replace("FileAccess.Read & FileAccess.Write", "FileAccess.ReadWrite & FileAccess.Write"), typeof(V3182CSharpRule)));
+        }
+    }
+}
