@@ -7,7 +7,7 @@ using Xunit;
 namespace ObmeRix.Tests
 {
     /// <summary>
-    /// V3120, V3223 and the virtual-value rules V3171, V3180, V3182, each on a source made for it and
+    /// V3120, V3223, V3216 and the virtual-value rules V3171, V3180, V3182, each on a source made for it and
     /// its corrected form, through CSharpAnalysisUnit behind the licence check.
     /// </summary>
     public class LoopsFlagsAndLocksRulesTests
@@ -49,6 +49,31 @@ class C
 }";
             Assert.Equal(new[] { "V3223" }, Codes(source, typeof(V3223CSharpRule)));
             Assert.Empty(Codes(source.Replace("private int _count;", "[System.ThreadStatic] private static int _count;"), typeof(V3223CSharpRule)));
+        }
+
+        /// <summary>
+        /// A Unity object field shown in the inspector checked with ?. is reported, as Unity's
+        /// destroyed objects are not null; assigned in another method of the class, it is not.
+        /// </summary>
+        [Fact]
+        public void AnInspectorFieldCheckedWithConditionalAccessIsReported()
+        {
+            const string source = @"
+using UnityEngine;
+namespace UnityEngine
+{
+    public class Object { }
+    public class Component : Object { }
+    public class MonoBehaviour : Component { }
+    public class Transform : Component { public void Rotate() { } }
+}
+class Player : MonoBehaviour
+{
+    public Transform target;
+    void Update() { target?.Rotate(); }
+}";
+            Assert.Equal(new[] { "V3216" }, Codes(source, typeof(V3216CSharpRule)));
+            Assert.Empty(Codes(source.Replace("void Update()", "void Start() { target = new Transform(); } void Update()"), typeof(V3216CSharpRule)));
         }
 
         /// <summary>

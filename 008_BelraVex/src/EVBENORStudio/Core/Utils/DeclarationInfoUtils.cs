@@ -84,7 +84,7 @@ namespace BelraVex.ObmeRix.Core.Utils {
             exp,
             invocation,
             out var argumentParameterPairs,
-            out var paramsArgumentsPair
+            out _
           );
 
           var localDependencies = GetInfoOfExpressionDeclaration(exp, model).Dependencies;
@@ -101,13 +101,9 @@ namespace BelraVex.ObmeRix.Core.Utils {
               // A params parameter may receive several arguments, and each one becomes a
               // dependency.
               if ( param.IsParams ) {
-                if ( paramsArgumentsPair.paramsParameter != null
-                  && paramsArgumentsPair.paramsParameter.Equals(param)
-                ) {
-                  passedExpressions = paramsArgumentsPair.argumentsExpressions;
-                }
+                passedExpressions = argumentParameterPairs.Where(pair => pair.parameter.Equals(param)).Select(pair => pair.expression).ToList();
               } else {
-                var argumentExpr = argumentParameterPairs.FirstOrDefault(pair => pair.parameter.Equals(param)).argument;
+                var argumentExpr = argumentParameterPairs.FirstOrDefault(pair => pair.parameter.Equals(param)).expression;
                 if ( argumentExpr != null ) {
                   passedExpressions = new List<ExpressionSyntax>(1) { argumentExpr };
                 }
@@ -337,7 +333,7 @@ namespace BelraVex.ObmeRix.Core.Utils {
           // every kind of change the callee can make.
           var flags = ValueChangeFlags.Default;
           foreach ( var info in resultFromRecursion.ChangePositionsOfDependencies[changePositionOfDependence] ) {
-            flags |= info.flags;
+            flags |= info.potentialChange;
           }
 
           foreach ( var recNode in collector.DeclarationsOfRecursionNodes[recursionNode] ) {
@@ -352,7 +348,7 @@ namespace BelraVex.ObmeRix.Core.Utils {
 
             foreach ( var accChInfo in resultFromRecursion
                        .ChangePositionsOfDependencies[changePositionOfDependence]
-                       .SelectMany(info => info.ownersOfField)
+                       .SelectMany(info => info.modifiedDependencies)
                    )
               set.Add(accChInfo);
 

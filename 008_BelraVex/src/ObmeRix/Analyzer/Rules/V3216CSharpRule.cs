@@ -263,8 +263,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             var refVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(
                 model,
                 visitInfo.ParentContainer,
-                checkedNode,
-                checkInvariantsInside: true
+                checkedNode
             );
 
             // null state of the field is known
