@@ -29,6 +29,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         UnityObjectDestroyAnnotation,
         TaintedDataSource,
         SensitiveDataSource,
-        FilePath
+        FilePath,
+        HasBeenReset,
+        CollectionReferenceTransfered
     }
 }

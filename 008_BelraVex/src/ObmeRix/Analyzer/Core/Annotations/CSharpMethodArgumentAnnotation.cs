@@ -72,6 +72,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         internal bool ReDoSTarget => AreEqualFlags(ArgFlags.ReDoSTarget);
         internal bool NoSQLInjectionTarget => AreEqualFlags(ArgFlags.NoSQLInjectionTarget);
         internal bool ZipSlipTarget => AreEqualFlags(ArgFlags.ZipSlipTarget);
+        public bool TargetCollection => AreEqualFlags(ArgFlags.TargetCollection);
+        public bool ShouldBeLessThanCollectionCount => AreEqualFlags(ArgFlags.ShouldBeLessThanCollectionCount);
+        public bool ShouldBeLessThanOrEqualCollectionCount => AreEqualFlags(ArgFlags.ShouldBeLessThanOrEqualCollectionCount);
+        public bool WorkingSectionSize => AreEqualFlags(ArgFlags.WorkingSectionSize);
+        public bool PossibleResourceLeak => AreEqualFlags(ArgFlags.PossibleResourceLeak);
 
         /// <summary>
         /// Copies flags, names and group from an existing annotation and only sets the position, so
