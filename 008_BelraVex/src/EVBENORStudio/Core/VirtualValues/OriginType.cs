@@ -28,6 +28,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         VulnerableRegexPattern,
         UnityObjectDestroyAnnotation,
         TaintedDataSource,
-        SensitiveDataSource
+        SensitiveDataSource,
+        FilePath,
+        HasBeenReset,
+        CollectionReferenceTransfered
     }
 }

@@ -24,6 +24,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         AwaitedOnNullOrPotentialNull,
         NegativeSizeArrayCreation,
         ModifyingCollectionDuringIteration,
+        EmptyCollectionException,
+        IndexGreaterThanCollectionCountException,
+        IndexGreaterThanOrEqualCollectionCountException,
+        InvalidSectionExceptionArgument,
         /// <summary>
         /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
         /// carry no attribute.
@@ -66,5 +70,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         ConfigurationAttackTarget,
         [TaintAnalysisAnnotation]
         CookieInjectionTarget,
+        [TaintAnalysisAnnotation]
+        ParsedByVulnerableRegex,
+        [TaintAnalysisAnnotation]
+        NoSQLInjectionTarget,
+        [TaintAnalysisAnnotation]
+        ZipSlipTarget,
     }
 }

@@ -23,8 +23,19 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 		public static bool IsIList(SemanticModelAdapter model, ITypeSymbol collectionType) {
 			return model
 				.GetBaseTypesAndSelf(collectionType)
+				.Concat(collectionType?.AllInterfaces ?? Enumerable.Empty<INamedTypeSymbol>())
 				.Where(iFace => iFace.Name == "IList" || iFace.Name == "IReadOnlyList")
 				.Any();
+		}
+
+		/// <summary>
+		/// True when the type or any base type or interface is named IEnumerable, generic or not.
+		/// </summary>
+		public static bool IsIEnumerable(SemanticModelAdapter model, ITypeSymbol collectionType) {
+			return model
+				.GetBaseTypesAndSelf(collectionType)
+				.Concat(collectionType?.AllInterfaces ?? Enumerable.Empty<INamedTypeSymbol>())
+				.Any(iFace => iFace.Name == "IEnumerable");
 		}
 
 		public static bool IsString(ITypeSymbol type) {
