@@ -28,6 +28,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         IndexGreaterThanCollectionCountException,
         IndexGreaterThanOrEqualCollectionCountException,
         InvalidSectionExceptionArgument,
+        // The value is the result of a deferred (lazy) LINQ call; Site is that call.
+        LazyLinqCallResult,
+        // The lazy LINQ result was run: enumerated, or handed to a call that runs it.
+        LazyLinqExecuted,
         /// <summary>
         /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
         /// carry no attribute.

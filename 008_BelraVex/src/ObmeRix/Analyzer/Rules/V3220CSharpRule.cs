@@ -210,7 +210,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     e.Results.AppendError(this, new List<SyntaxNode> { lastUsageLocalSymbol, utilization.Site },
                         string.Format(AnalyzerResources.V3220MessageInterprocedural, symbol.Name, constructionType),
                         string.Format(AnalyzerResources.V3220MessageVerboseInterprocedural, symbol.Name, constructionType, constructionName),
-                        level, verboseMessage: AnalyzerResources.V3220MessageVerboseInterprocedural);
+                        level, verboseMessageTemplate: AnalyzerResources.V3220MessageVerboseInterprocedural);
                 }
                 else
                 {

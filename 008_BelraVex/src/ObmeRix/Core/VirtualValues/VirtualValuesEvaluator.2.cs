@@ -66,13 +66,21 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             }
 
 
+            var retTypeSmb = Model.GetTypeSymbol(node);
+            // A deferred query's result is marked with the call that built it.
+            if (annotation.DefferedCollectionProcessing && retTypeSmb.IsReferenceTypeOrNullable())
+            {
+                var lazyResult = new ReferenceVirtualValue(false);
+                lazyResult.AppendUtilizationEvent(node, UtilizationEventType.LazyLinqCallResult, node, null);
+                annotatedValues.Add(new ReferenceVariable(node, null, lazyResult));
+            }
+
             // Without return-value annotations, the result is true only if one of the special
             // cases above added something.
             if (annotation.ReturnValue == null)
                 return annotatedValues.Any();
 
             var minValueAnnotation = annotation.ReturnValue.MinValue;
-            var retTypeSmb = Model.GetTypeSymbol(node);
             if (minValueAnnotation != null)
             {
                 var retTypeSpecialType = retTypeSmb.GetSpecialType();

@@ -197,6 +197,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             var head = EvaluateLoopHead(node, node.Statement, GetOuterContainer(node));
             BeforeLoop(node, head);
             forEachContainer = head.Clone(true);
+            SetLazyLinqExecutedAnnotation(node.Expression, GetOuterContainer(node), node.Expression);
         }
 
         /// <summary>
@@ -357,6 +358,22 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             VirtualValuesUtils.ResetChangedVariables(Model, node, container, includeConditionalParts: true, resetAssignedVariables: false);
             VirtualValuesCountHelper.ProcessCountCase(Model, node, container);
             VirtualValuesCountHelper.ResetCount(Model, node.ArgumentList, container);
+            // A lazy query handed to a call, or one a call runs at once, is no longer unrun.
+            if (Model.IsLazyLinqCall(node))
+                return;
+            if (Model.IsMethodResetLazyLinqStatus(node) && node.GetCaller() is ExpressionSyntax caller)
+                SetLazyLinqExecutedAnnotation(caller, container, node);
+            foreach (var argument in node.ArgumentList?.Arguments ?? default)
+                SetLazyLinqExecutedAnnotation(argument.Expression, container, node);
+        }
+
+        private void SetLazyLinqExecutedAnnotation(ExpressionSyntax query, VirtualValuesContainer container, ExpressionSyntax site)
+        {
+            if (!(Model.GetTypeSymbol(query)?.IsReferenceType ?? false))
+                return;
+            var value = VirtualValuesUtils.GetReferenceVirtualValue(Model, container, query, cancellationToken: CancellationToken);
+            if (value?.ContainsAnnotation(UtilizationEventType.LazyLinqCallResult) == true)
+                value.AppendUtilizationEvent(site, UtilizationEventType.LazyLinqExecuted, site, null);
         }
 
         public void AfterProcessExpressionStatement(ExpressionStatementSyntax node) =>

@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using BelraVex.ObmeRix.Analyzer.Core;
+using BelraVex.ObmeRix.Analyzer.Rules;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The rules on deferred LINQ queries (the evaluator marks a Where/Select result as lazy and
+    /// its run by ToList/Any, foreach or a call), through the analysis unit behind the licence check.
+    /// </summary>
+    public class LazyLinqRulesTests
+    {
+        private static string[] Codes(string source, params Type[] rules) =>
+            RuleFamiliesTests.Analyze(source, new RulesContainer(rules)).Select(error => error.ErrorCode).ToArray();
+
+        private const string Source = @"
+using System.Collections.Generic;
+using System.Linq;
+class C
+{
+    void Use(IEnumerable<int> items) { }
+    int M(List<int> list)
+    {
+        int limit = 1;
+        var big = list.Where(x => x > limit);
+        limit = 5;
+        RUN
+        return list.Count;
+    }
+}";
+
+        /// <summary>A query built and never run gives V3220; run by ToList, foreach or a call, none.</summary>
+        [Fact]
+        public void AnUnrunLazyQueryIsReported()
+        {
+            Assert.Equal(new[] { "V3220" }, Codes(Source.Replace("RUN", ""), typeof(V3220CSharpRule)));
+            Assert.Empty(Codes(Source.Replace("RUN", "var all = big.ToList(); Use(all);"), typeof(V3220CSharpRule)));
+            Assert.Empty(Codes(Source.Replace("RUN", "Use(big);"), typeof(V3220CSharpRule)));
+        }
+
+        /// <summary>A variable the query's lambda captures, changed before the query runs, gives V3219.</summary>
+        [Fact]
+        public void ACapturedVariableChangedBeforeTheQueryRunsIsReported()
+        {
+            var run = Source.Replace("RUN", "foreach (var b in big) Use(null);");
+            Assert.Equal(new[] { "V3219" }, Codes(run, typeof(V3219CSharpRule)));
+            Assert.Empty(Codes(run.Replace("limit = 5;", ""), typeof(V3219CSharpRule)));
+        }
+    }
+}
