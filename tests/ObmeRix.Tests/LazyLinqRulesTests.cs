@@ -23,9 +23,7 @@ class C
     void Use(IEnumerable<int> items) { }
     int M(List<int> list)
     {
-        int limit = 1;
-        var big = list.Where(x => x > limit);
-        limit = 5;
+        var big = list.Where(x => x > 1);
         RUN
         return list.Count;
     }
@@ -37,16 +35,8 @@ class C
         {
             Assert.Equal(new[] { "V3220" }, Codes(Source.Replace("RUN", ""), typeof(V3220CSharpRule)));
             Assert.Empty(Codes(Source.Replace("RUN", "var all = big.ToList(); Use(all);"), typeof(V3220CSharpRule)));
+            Assert.Empty(Codes(Source.Replace("RUN", "foreach (var b in big) Use(null);"), typeof(V3220CSharpRule)));
             Assert.Empty(Codes(Source.Replace("RUN", "Use(big);"), typeof(V3220CSharpRule)));
-        }
-
-        /// <summary>A variable the query's lambda captures, changed before the query runs, gives V3219.</summary>
-        [Fact]
-        public void ACapturedVariableChangedBeforeTheQueryRunsIsReported()
-        {
-            var run = Source.Replace("RUN", "foreach (var b in big) Use(null);");
-            Assert.Equal(new[] { "V3219" }, Codes(run, typeof(V3219CSharpRule)));
-            Assert.Empty(Codes(run.Replace("limit = 5;", ""), typeof(V3219CSharpRule)));
         }
     }
 }

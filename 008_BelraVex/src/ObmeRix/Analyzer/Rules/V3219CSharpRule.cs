@@ -308,6 +308,31 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         }
         
         /// <summary>
+        /// The locals and parameters declared outside the lambdas passed as arguments and read
+        /// inside them: one identifier for each captured variable.
+        /// </summary>
+        private static List<IdentifierNameSyntax> GetCapturedIdentifiersFromLambdaArguments(SemanticModelAdapter model, SeparatedSyntaxList<ArgumentSyntax>? arguments)
+        {
+            var captured = new List<IdentifierNameSyntax>();
+            var symbols = new HashSet<ISymbol>(SymbolEqualityComparer.Default);
+            foreach (var lambda in arguments.Value.Select(argument => argument.Expression).OfType<AnonymousFunctionExpressionSyntax>())
+            {
+                foreach (var identifier in lambda.DescendantNodes().OfType<IdentifierNameSyntax>())
+                {
+                    var symbol = model.GetSymbol(identifier);
+                    if (!(symbol is ILocalSymbol || symbol is IParameterSymbol))
+                        continue;
+                    // A variable declared inside the lambda (its parameters included) is not captured.
+                    if (symbol.DeclaringSyntaxReferences.Any(reference => lambda.Span.Contains(reference.Span)))
+                        continue;
+                    if (symbols.Add(symbol))
+                        captured.Add(identifier);
+                }
+            }
+            return captured;
+        }
+
+        /// <summary>
         /// Resolves one virtual value for the identifier at its location. Only the first candidate
         /// is used. It is cloned so that later analysis of the container cannot change the stored
         /// capture-time value.
