@@ -7,7 +7,7 @@ using Xunit;
 namespace ObmeRix.Tests
 {
     /// <summary>
-    /// The rules on deferred LINQ queries (the evaluator marks a Where/Select result as lazy and
+    /// V3125 (a value used after its null check) and the rules on deferred LINQ queries (the evaluator marks a Where/Select result as lazy and
     /// its run by ToList/Any, foreach or a call), through the analysis unit behind the licence check.
     /// </summary>
     public class LazyLinqRulesTests
@@ -37,6 +37,25 @@ class C
             Assert.Empty(Codes(Source.Replace("RUN", "var all = big.ToList(); Use(all);"), typeof(V3220CSharpRule)));
             Assert.Empty(Codes(Source.Replace("RUN", "foreach (var b in big) Use(null);"), typeof(V3220CSharpRule)));
             Assert.Empty(Codes(Source.Replace("RUN", "Use(big);"), typeof(V3220CSharpRule)));
+        }
+
+        /// <summary>A value checked against null and then used unchecked gives V3125; used only where checked, none.</summary>
+        [Fact]
+        public void AValueUsedAfterItsNullCheckIsReported()
+        {
+            const string source = @"
+class C
+{
+    int M(string s)
+    {
+        int n = 0;
+        if (s != null) n = s.Length;
+        return n + s.Length;
+    }
+}";
+            var rules = new RulesContainer(new[] { typeof(V3125CSharpRule) });
+            Assert.Equal(new[] { 8 }, RuleFamiliesTests.Analyze(source, rules).Select(error => error.LineNumber).ToArray());
+            Assert.Empty(RuleFamiliesTests.Analyze(source.Replace("return n + s.Length;", "return n;"), rules));
         }
     }
 }

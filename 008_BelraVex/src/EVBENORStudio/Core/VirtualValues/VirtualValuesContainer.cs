@@ -23,6 +23,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         public ListEnumerable<StringVariable> StringVariables { get; }
         public ListEnumerable<ReferenceVariable> ReferenceVariables { get; }
         public List<VisitInfo> ParentVisitInfos { get; } = new List<VisitInfo>();
+        // The containers that hold whenever the code of this one has run (a switch section's): the
+        // data flow joins the branches inside it into this container, so it is the one, and none
+        // of them is kept apart as one that only may run.
+        public List<VirtualValuesContainer> mustExecuteContainers => new List<VirtualValuesContainer> { this };
+        public List<VirtualValuesContainer> mayExecuteContainers => new List<VirtualValuesContainer>();
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private List<BooleanVariable> _booleanVariables = new List<BooleanVariable>();
