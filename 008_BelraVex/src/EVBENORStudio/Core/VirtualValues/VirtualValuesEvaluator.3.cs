@@ -57,6 +57,13 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     Results.Add(expression, new List<IVirtualVariable> { new DummyVariable(expression, null, new DummyVirtualValue(), isConstant: true) });
                 else
                     Results.Add(expression, constVars);
+
+                // A constant string join records where its parts meet without a separator.
+                if (expression is BinaryExpressionSyntax join && join.IsKind(SyntaxKind.AddExpression)
+                    && constVars?.OfType<ReferenceVariable>().Any() == true
+                    && BelraVex.ObmeRix.Core.Utils.IncorrectConcatenationUtils.IsIncorrectConcatenationOfConstant(join.Left, join.Right, Model, Container, out var valueAtSite))
+                    foreach (var referenceVariable in constVars.OfType<ReferenceVariable>())
+                        referenceVariable.Value.AppendOrigin(join, OriginType.ConcatenationWithoutSeparator, valueAtSite as ReferenceVirtualValue ?? referenceVariable.Value);
                 return true;
             }
 

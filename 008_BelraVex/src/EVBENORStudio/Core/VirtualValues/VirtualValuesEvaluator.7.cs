@@ -458,6 +458,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues {
 					}
 				}
 
+				// Joins without a separator already on either side stay with the result; a new one
+				// is recorded at this node with the left value as the value at the join.
+				virtualValue.AppendAnnotations(leftReferenceVar.Value.FindAnnotations(OriginType.ConcatenationWithoutSeparator)
+					.Concat(rightReferenceVar.Value.FindAnnotations(OriginType.ConcatenationWithoutSeparator)));
+
+				if(BelraVex.ObmeRix.Core.Utils.IncorrectConcatenationUtils.IsIncorrectConcatenation(Model, node.Left, node.Right,
+					expr => Results.TryGetValue(expr, out var vars) ? vars.OfType<StringVariable>().FirstOrDefault()?.Value : null, out _))
+					virtualValue.AppendOrigin(node, OriginType.ConcatenationWithoutSeparator, leftReferenceVar.Value);
+
 				listVirtualVariables.Add(new ReferenceVariable(
 					node, null, virtualValue,
 					leftReferenceVar.IsConstant && rightReferenceVar.IsConstant)

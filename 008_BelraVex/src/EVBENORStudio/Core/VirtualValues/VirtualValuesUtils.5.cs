@@ -343,6 +343,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     countValue.SetConstant(stringVal?.Length ?? 0, contractType: ContractType.Explicit);
                     var value = new ReferenceVirtualValue(false, contractType: ContractType.Explicit);
                     value.Count.CopyFrom(countValue);
+                    // A constant join records where its parts meet without a separator.
+                    if (expression is BinaryExpressionSyntax join && join.IsKind(SyntaxKind.AddExpression)
+                        && BelraVex.ObmeRix.Core.Utils.IncorrectConcatenationUtils.IsIncorrectConcatenationOfConstant(join.Left, join.Right, model, container, out var valueAtSite))
+                        value.AppendOrigin(join, OriginType.ConcatenationWithoutSeparator, valueAtSite as ReferenceVirtualValue ?? value);
                     return value;
                 }
 

@@ -51,7 +51,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         private void ProcessObjCreation(SemanticModelAdapter model, VisitInfo visitInfo, BaseObjectCreationExpressionSyntax node, AnalysisResults results)
         {
-            var annotation = model.GetObjectCreationAnnotation(node);
+            var annotation = model.GetObjectCreationAnnotation(node, true);
 
             if (annotation != null)
                 ApplyRule(node, model, visitInfo, annotation.Arguments, results);
@@ -73,7 +73,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         {
             var args = node.GetArgumentExpressions(model, false);
 
-            var indices = args.GetAnnotatedArgsIndices(argumentAnnotations, annotation => annotation.SqlQuery,
+            var indices = args.GetAnnotatedArgsIndices(argumentAnnotations, annotation => annotation.SqlInjectionTarget,
                 out _);
 
             foreach (var index in indices)
@@ -116,7 +116,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 var annotatedVirtualValue = VirtualValuesUtils.GetAnnotatedValuesFromArgument(
                     model, valuesContainer, node, arg, token).OfType<ReferenceVirtualValue>().FirstOrDefault();
 
-                var queryAnnotation = annotatedVirtualValue?.FindAnnotation(UtilizationEventType.UsedAsSqlQuery);
+                var queryAnnotation = annotatedVirtualValue?.FindAnnotation(UtilizationEventType.SQLInjectionTarget);
 
                 if (queryAnnotation != null && TryGetAnnotationPositionNodes(annotatedVirtualValue, out var concatenationSites))
                     foreach (var site in concatenationSites)
