@@ -13,7 +13,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
     /// bound. _minValue and _maxValue are the domain of the variable's type, and out-of-domain
     /// results wrap around within it.
     /// </summary>
-    public class IntegerVirtualValue : IVirtualValue
+    public partial class IntegerVirtualValue : IVirtualValue
     {
         private static readonly IntegerRangesComparer IntegerRangesComparer = new IntegerRangesComparer();
         /// <summary>
@@ -495,6 +495,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             result.State = State;
             result.ContractExpression = ContractExpression;
             result.ContractType = ContractType;
+            result.PossiblyOverflowed = PossiblyOverflowed;
 
             if (_annotations != null && _annotations.Count > 0)
             {
@@ -529,6 +530,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
             State = other.State;
             Parent = other.Parent;
+            PossiblyOverflowed = oth.PossiblyOverflowed;
 
             if (preserveAssignments)
             {
@@ -1031,6 +1033,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                                                        leftRange.IsHighPrecise & rightRange.IsHighPrecise));
                 }
             }
+            result.MarkOverflow();
             result.BalanceRanges();
 
             result.ContractExpression = left.ContractExpression ?? right.ContractExpression;
@@ -1056,6 +1059,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                                                        leftRange.IsHighPrecise & rightRange.IsLowPrecise));
                 }
             }
+            result.MarkOverflow();
             result.BalanceRanges();
             result.State = left.State == VirtualState.Set && right.State == VirtualState.Set
                          ? VirtualState.Set

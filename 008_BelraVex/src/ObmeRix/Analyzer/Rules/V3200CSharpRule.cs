@@ -48,8 +48,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (!typeSymbol.SpecialType.IsIntegerType() || !exprNodeType.SpecialType.IsIntegerType())
                 return;
 
-            var (typeMinValue, typeMaxValue) = typeSymbol.SpecialType.GetMinAndMaxValues();
-            var (_, exprNodeMaxValue) = exprNodeType.SpecialType.GetMinAndMaxValues();
+            var (typeMinValue, typeMaxValue) = TypeUtils.GetMinAndMaxValues(typeSymbol.SpecialType);
+            var (_, exprNodeMaxValue) = TypeUtils.GetMinAndMaxValues(exprNodeType.SpecialType);
 
             // This rule uses virtual values. BigIntegers are unsupported
             if (typeMinValue == 0)
@@ -72,7 +72,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 // A fully known value that cannot overflow is silent; an unknown value or any
                 // possible overflow leads to the warning.
                 if (virtualValue.State == VirtualState.Set
-                    && virtualValue.PossiblyOverflowed == OverflowType.None)
+                    && virtualValue.PossiblyOverflowed == IntegerVirtualValue.OverflowState.None)
                     return;
 
                 results.AppendError(
