@@ -33,5 +33,26 @@ class C
             Assert.Equal(new[] { "V3200" }, Codes(wraps, typeof(V3200CSharpRule)));
             Assert.Empty(Codes(wraps.Replace("int.MinValue", "10").Replace("= 1", "= 3"), typeof(V3200CSharpRule)));
         }
+
+        /// <summary>
+        /// int.MaxValue + 1 overflows for every value; computed in long it does not.
+        /// </summary>
+        [Fact]
+        public void AnArithmeticOverflowIsReported()
+        {
+            const string overflows = @"
+class C
+{
+    long M()
+    {
+        int a = int.MaxValue;
+        int b = 1;
+        int c = a + b;
+        return c;
+    }
+}";
+            Assert.Equal(new[] { "V3217" }, Codes(overflows, typeof(V3217CSharpRule)));
+            Assert.Empty(Codes(overflows.Replace("int c = a + b;", "long c = (long)a + b;"), typeof(V3217CSharpRule)));
+        }
     }
 }

@@ -496,6 +496,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             result.ContractExpression = ContractExpression;
             result.ContractType = ContractType;
             result.PossiblyOverflowed = PossiblyOverflowed;
+            result.OverflowForAllValues = OverflowForAllValues;
 
             if (_annotations != null && _annotations.Count > 0)
             {
@@ -531,6 +532,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             State = other.State;
             Parent = other.Parent;
             PossiblyOverflowed = oth.PossiblyOverflowed;
+            OverflowForAllValues = oth.OverflowForAllValues;
 
             if (preserveAssignments)
             {

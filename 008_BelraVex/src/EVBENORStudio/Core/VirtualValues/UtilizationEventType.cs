@@ -29,8 +29,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         IndexGreaterThanOrEqualCollectionCountException,
         InvalidSectionExceptionArgument,
         /// <summary>
-        /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
-        /// carry no attribute.
+        /// Members from here to ZipSlipTarget carry TaintAnalysisAnnotation; the members above this
+        /// one and the arithmetic events after it carry no attribute.
         /// </summary>
         [TaintAnalysisAnnotation]
         SQLInjectionTarget,
@@ -76,5 +76,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         NoSQLInjectionTarget,
         [TaintAnalysisAnnotation]
         ZipSlipTarget,
+        ArithmeticOverflow,
+        ArithmeticUnderflow,
     }
 }

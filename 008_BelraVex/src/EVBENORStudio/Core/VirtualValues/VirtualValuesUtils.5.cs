@@ -98,11 +98,13 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// Gets the IntegerVirtualValue, returns null if it has no value
         /// </summary>
         public static IntegerVirtualValue GetIntegerVirtualValue(this SemanticModelAdapter model, VisitInfoContainer visitInfoContainer,
-            ExpressionSyntax expression, CancellationToken cancellationToken = default, bool descendOutOfInvocation = true)
+            ExpressionSyntax expression, CancellationToken cancellationToken = default, bool descendOutOfInvocation = true,
+            bool needToCheckBigInteger = false)
         {
             var virtualValuesFinder = VirtualValuesFinder.Create(model, visitInfoContainer, expression, cancellationToken);
-            return GetIntegerVirtualValue(model, virtualValuesFinder.GetVirtualValuesContainer(expression), expression,
+            var value = GetIntegerVirtualValue(model, virtualValuesFinder.GetVirtualValuesContainer(expression), expression,
                 cancellationToken: cancellationToken, descendOutOfInvocation: descendOutOfInvocation);
+            return needToCheckBigInteger ? CheckConversionOverflow(model, visitInfoContainer, expression, value, cancellationToken) : value;
         }
         /// <summary>
         /// Gets the IntegerVirtualValue, returns UnknownValue if it has no value

@@ -86,15 +86,15 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             var binaryValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, node,
                 visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                needToCheckBigInteger: true, adjacentNodeForEvent: true);
+                needToCheckBigInteger: true);
 
             var leftValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, node.Left,
                 visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                needToCheckBigInteger: true, adjacentNodeForEvent: true);
+                needToCheckBigInteger: true);
 
             var rightValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, node.Right,
                 visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                needToCheckBigInteger: true, adjacentNodeForEvent: true);
+                needToCheckBigInteger: true);
 
             if (TryProcessTaintCase(visitInfo, node, results, binaryValue, leftValue, rightValue))
                 return;
@@ -157,7 +157,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             results.AppendError(
                 ruleInfo: this,
                 node: node,
-                defaultMessage: string.Format(AnalyzerResources.V3217Message, overflowTypeForMessage),
+                message: string.Format(AnalyzerResources.V3217Message, overflowTypeForMessage),
                 verboseMessage: string.Format(AnalyzerResources.V3217MessageVerbose, overflowTypeForMessage, node.GetNormalizedText()),
                             verboseMessageTemplate: AnalyzerResources.V3217MessageVerbose,
                             cwe: GetCWE(binaryValue.OverflowForAllValues.Value),
@@ -188,7 +188,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             var virtualValue = VirtualValuesUtils.GetIntegerVirtualValue(model, visitInfo.ParentContainer, node,
                 visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken,
-                needToCheckBigInteger: true, adjacentNodeForEvent: true);
+                needToCheckBigInteger: true);
 
             if (virtualValue.OverflowForAllValues.HasValue)
             {
@@ -565,7 +565,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                 results.AppendError(
                                     ruleInfo: this,
                                     nodes: new List<SyntaxNode> { node, variableAnnotation.Site },
-                                    defaultMessage: defaultMessage,
+                                    message: defaultMessage,
                                     verboseMessage: verboseMessage,
                                     level: Level,
                                     cwe: cwe,
@@ -583,8 +583,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         // return a + b;
         private bool PossibleCheckedByConditon(SemanticModelAdapter model, BinaryExpressionSyntax node, BinaryExpressionSyntax binaryExpression)
         {
-            (IEnumerable<SyntaxNode> binaryNodes, OperationType binaryExpressionsOperationType) = SyntaxNodeUtils.ExpandBinaryExpression(binaryExpression);
-            (List<ExpressionSyntax> nodes, OperationType sourceExpressionOperationType) = SyntaxNodeUtils.ExpandBinaryExpression(node);
+            var (binaryNodes, _) = SyntaxNodeUtils.ExpandBinaryExpression(binaryExpression);
+            var (nodes, _) = SyntaxNodeUtils.ExpandBinaryExpression(node);
             // Starts true, so an operand list with no entries counts as already checked by the
             // condition.
             var result = true;

@@ -41,5 +41,28 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             references = symbol.DeclaringSyntaxReferences;
             return !references.IsDefaultOrEmpty;
         }
+
+        /// <summary>
+        /// True when one node lies inside the other (or they are the same node); a null node is
+        /// connected to nothing.
+        /// </summary>
+        public static bool AreConnectedNodes(SyntaxNode first, SyntaxNode second) =>
+            first != null && second != null &&
+            (first.Span.Contains(second.Span) || second.Span.Contains(first.Span)) &&
+            first.SyntaxTree == second.SyntaxTree;
+
+        /// <summary>
+        /// An expression passed to a method called in an if condition, as in
+        /// if (IsInRange(a + b)), is left to that method: the call is the check.
+        /// </summary>
+        public static bool IsExcludedMethodInIfConditionV3217Case(SemanticModelAdapter model, SyntaxNode node)
+        {
+            var argument = node.UpTo<ArgumentSyntax>();
+            var ifStatement = node.UpTo<IfStatementSyntax>();
+            return argument != null && ifStatement != null &&
+                   ifStatement.Condition.Span.Contains(argument.Span) &&
+                   argument.Parent?.Parent is InvocationExpressionSyntax invocation &&
+                   model.TryGetSymbol(invocation, out IMethodSymbol _);
+        }
     }
 }
