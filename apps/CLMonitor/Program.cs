@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text;
 using System.Threading;
 using BelraVex.ObmeRix.Analyzer.Integration;
+using BelraVex.ObmeRix.CLMonitoringHelper;
 using BelraVex.ObmeRix.CommonTypes;
 using CommandLine;
 
@@ -70,6 +74,15 @@ namespace BelraVex.ObmeRix.CLMonitoring
     {
         private static int Main(string[] args)
         {
+            // "wrap <serverId> <compiler> <arguments…>", as a compiler's Image File Execution Options
+            // Debugger value starts it: the compiler's arguments are not CLMonitor's options.
+            if (args.Length > 0 && args[0] == "wrap")
+            {
+                if (args.Length >= 3)
+                    return Wrap(args[1], args.Skip(2).ToArray());
+                Console.Error.WriteLine("Usage: CLMonitor.exe wrap <serverId> <compiler> [arguments]");
+                return 1;
+            }
             return Parser.Default.ParseArguments(args, typeof(TraceOptions), typeof(AnalyzeFromDumpOptions))
                 .MapResult((TraceOptions options) => Trace(options),
                     (AnalyzeFromDumpOptions options) => AnalyzeFromDump(options), errors => 1);
@@ -133,6 +146,135 @@ namespace BelraVex.ObmeRix.CLMonitoring
                     new TimeTracking().Write(options.TimeTrackingPath, session._dataForTimeTracking);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The wrapper a wrapped compiler's start runs instead (see BackupRegIFEO): sends the call,
+        /// as the process-list monitoring would have read it, to the monitoring's pipe server, then
+        /// runs the compiler with the same arguments, its standard streams and exit code passed on.
+        /// </summary>
+        private static int Wrap(string serverId, string[] compilerArgs)
+        {
+            string image = FindImage(compilerArgs[0]);
+            string commandLine = String.Join(" ", compilerArgs.Skip(1).Select(QueryInformationProcess.QuoteArgument).Prepend(QueryInformationProcess.QuoteArgument(image)));
+            var source = new TraceSource("CLMonitor");
+            source.Listeners.Clear();
+            var logger = new TraceSourceWrapper(source);
+            CLMonitoringPreprocessor preprocessor = new ClMonitoring(logger).GetPreprocessorByImagePath(image);
+            string currentDirectory = Environment.CurrentDirectory;
+            string expandedCommandLine = commandLine;
+            if (preprocessor != CLMonitoringPreprocessor.Undetermined
+                && ClMonitoring.ReadResponseFile(ref expandedCommandLine, currentDirectory, preprocessor, logger))
+            {
+                var environment = new SerializableDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
+                    environment[(string)variable.Key] = (string)variable.Value;
+                var info = new ClMonitoring.CompilerProcessInfo(Process.GetCurrentProcess().Id, currentDirectory, expandedCommandLine,
+                    image, preprocessor, environment, commandLine);
+                var message = new StringWriter();
+                new System.Xml.Serialization.XmlSerializer(typeof(ClMonitoring.CompilerProcessInfo)).Serialize(message, info);
+                try
+                {
+                    using (var client = new NamedPipeClientStream(".", serverId, PipeDirection.Out))
+                    {
+                        client.Connect(5000);
+                        using (var writer = new StreamWriter(client, new UTF8Encoding(false)))
+                            writer.Write(message.ToString());
+                    }
+                }
+                catch (Exception e) when (e is TimeoutException || e is IOException)
+                {
+                    // The monitoring has ended: the build goes on without it.
+                    logger.TraceEvent(TraceEventType.Warning, 0, "CLMonitor pipe " + serverId + ": " + e.Message);
+                }
+            }
+            string arguments = String.Join(" ", compilerArgs.Skip(1).Select(QueryInformationProcess.QuoteArgument));
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                return RunPastDebugger(QueryInformationProcess.QuoteArgument(image) + " " + arguments);
+            using (Process compiler = Process.Start(new ProcessStartInfo(image, arguments) { UseShellExecute = false }))
+            {
+                compiler.WaitForExit();
+                return compiler.ExitCode;
+            }
+        }
+
+        /// <summary>
+        /// The compiler's path: as given when it names a file, else found in the current folder or PATH.
+        /// </summary>
+        private static string FindImage(string program)
+        {
+            var folders = new[] { Environment.CurrentDirectory }.Concat(
+                (Environment.GetEnvironmentVariable("PATH") ?? "").Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries));
+            foreach (string folder in folders)
+                foreach (string name in new[] { program, program + ".exe" })
+                {
+                    string path = Path.Combine(folder, name);
+                    if (File.Exists(path))
+                        return Path.GetFullPath(path);
+                }
+            return program;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct StartupInfo
+        {
+            public int cb;
+            public string lpReserved, lpDesktop, lpTitle;
+            public int dwX, dwY, dwXSize, dwYSize, dwXCountChars, dwYCountChars, dwFillAttribute, dwFlags;
+            public short wShowWindow, cbReserved2;
+            public IntPtr lpReserved2, hStdInput, hStdOutput, hStdError;
+        }
+
+        private struct ProcessInformation
+        {
+            public IntPtr hProcess, hThread;
+            public int dwProcessId, dwThreadId;
+        }
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool CreateProcess(string applicationName, StringBuilder commandLine, IntPtr processAttributes, IntPtr threadAttributes,
+            bool inheritHandles, int creationFlags, IntPtr environment, string currentDirectory, ref StartupInfo startupInfo, out ProcessInformation processInformation);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool DebugActiveProcessStop(int processId);
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr GetStdHandle(int stdHandle);
+
+        [DllImport("kernel32.dll")]
+        private static extern int WaitForSingleObject(IntPtr handle, int milliseconds);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool GetExitCodeProcess(IntPtr process, out int exitCode);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        /// <summary>
+        /// Windows: a compiler started as a debugger's child (DEBUG_ONLY_THIS_PROCESS) is not sent to
+        /// its Image File Execution Options Debugger, which is this wrapper; it is detached at once
+        /// and runs on its own with this process's standard handles.
+        /// </summary>
+        private static int RunPastDebugger(string commandLine)
+        {
+            const int DebugOnlyThisProcess = 0x2, UseStdHandles = 0x100, Infinite = -1;
+            var startup = new StartupInfo { dwFlags = UseStdHandles, hStdInput = GetStdHandle(-10), hStdOutput = GetStdHandle(-11), hStdError = GetStdHandle(-12) };
+            startup.cb = Marshal.SizeOf(startup);
+            if (!CreateProcess(null, new StringBuilder(commandLine), IntPtr.Zero, IntPtr.Zero, true, DebugOnlyThisProcess, IntPtr.Zero, null,
+                ref startup, out ProcessInformation process))
+                throw new System.ComponentModel.Win32Exception();
+            try
+            {
+                DebugActiveProcessStop(process.dwProcessId);
+                WaitForSingleObject(process.hProcess, Infinite);
+                GetExitCodeProcess(process.hProcess, out int exitCode);
+                return exitCode;
+            }
+            finally
+            {
+                CloseHandle(process.hThread);
+                CloseHandle(process.hProcess);
+            }
         }
 
         private static int Trace(TraceOptions options)

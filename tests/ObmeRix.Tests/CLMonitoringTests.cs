@@ -281,6 +281,49 @@ namespace ObmeRix.Tests
             Assert.Empty(Directory.GetFiles(dir, "*.i"));
         }
 
+        /// <summary>
+        /// Wrapper mode: the monitoring registers gcc's Image File Execution Options Debugger (Mono's
+        /// emulated registry) and the wrapper, started with that value as Windows would, sends the
+        /// call to the monitoring's pipe and runs gcc, passing on its exit code.
+        /// </summary>
+        [Fact]
+        public void WrappedCompilerCallReachesTheMonitoring()
+        {
+            string dir = MakeCProject();
+            var monitoring = new ClMonitoring(new TraceSourceWrapper(new TraceSource("CLMonitor")))
+                { WrappedCompilers = new HashSet<string> { "gcc" } };
+            var files = new List<PreprocessedFileInfo>();
+            monitoring.MonitoringCompleted += (sender, e) => files.AddRange(e.PreprocessingList);
+            var thread = new Thread(() => monitoring.StartMonitoring(0));
+            thread.Start();
+            string debugger = null;
+            for (int i = 0; i < 100 && debugger == null; i++, Thread.Sleep(100))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Image File Execution Options\gcc"))
+                    debugger = key?.GetValue("Debugger") as string;
+            Assert.NotNull(debugger);
+            string[] parts = debugger.Split('"');
+            int Wrap(string compile)
+            {
+                var info = new ProcessStartInfo("mono", "\"" + parts[1] + "\"" + parts[2] + " /usr/bin/gcc " + compile) { WorkingDirectory = dir, UseShellExecute = false };
+                using (var process = Process.Start(info))
+                {
+                    process.WaitForExit();
+                    return process.ExitCode;
+                }
+            }
+            Assert.Equal(0, Wrap("-c -DLEVEL=2 main.c"));
+            Assert.NotEqual(0, Wrap("-c missing.c"));
+            monitoring.StopMonitoring();
+            thread.Join();
+
+            Assert.True(File.Exists(Path.Combine(dir, "main.o")));
+            var main = Assert.Single(files, f => f.SourceFileName == Path.Combine(dir, "main.c"));
+            Assert.Equal(CLMonitoringPreprocessor.GCC, main.preprocessor);
+            Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Image File Execution Options\gcc"))
+                Assert.Null(key?.GetValue("Debugger"));
+        }
+
         private static BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string> CurrentEnvironment()
         {
             var environment = new BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string>();

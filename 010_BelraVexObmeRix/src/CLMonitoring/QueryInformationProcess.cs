@@ -203,7 +203,7 @@ namespace BelraVex.ObmeRix.CLMonitoringHelper
             return String.Empty;
         }
 
-        private static string QuoteArgument(string argument)
+        public static string QuoteArgument(string argument)
         {
             if (argument.Length > 0 && argument.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
                 return argument;
