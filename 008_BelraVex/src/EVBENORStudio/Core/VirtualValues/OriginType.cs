@@ -31,6 +31,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         SensitiveDataSource,
         FilePath,
         HasBeenReset,
-        CollectionReferenceTransfered
+        CollectionReferenceTransfered,
+        NotDisposed
     }
 }

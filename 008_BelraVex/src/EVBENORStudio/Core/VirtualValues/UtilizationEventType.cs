@@ -28,6 +28,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         IndexGreaterThanCollectionCountException,
         IndexGreaterThanOrEqualCollectionCountException,
         InvalidSectionExceptionArgument,
+        // The object is disposed here: its later uses may come after its Dispose.
+        PotentiallyDisposed,
+        // The object is used while it may already be disposed.
+        UsedAfterDispose,
         /// <summary>
         /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
         /// carry no attribute.

@@ -357,6 +357,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             VirtualValuesUtils.ResetChangedVariables(Model, node, container, includeConditionalParts: true, resetAssignedVariables: false);
             VirtualValuesCountHelper.ProcessCountCase(Model, node, container);
             VirtualValuesCountHelper.ResetCount(Model, node.ArgumentList, container);
+            ProcessDisposeState(node, container);
         }
 
         public void AfterProcessExpressionStatement(ExpressionStatementSyntax node) =>
@@ -375,8 +376,13 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// <summary>
         /// The object a member is read through is dereferenced here: its last access.
         /// </summary>
-        public void AfterProcessMemberAccessExpression(MemberAccessExpressionSyntax node) =>
-            VirtualValuesUtils.SetLastAccessNode(Model, node, VirtualValuesFinder.GetVirtualValuesContainer(node), true, CancellationToken);
+        public void AfterProcessMemberAccessExpression(MemberAccessExpressionSyntax node)
+        {
+            var container = VirtualValuesFinder.GetVirtualValuesContainer(node);
+            VirtualValuesUtils.SetLastAccessNode(Model, node, container, true, CancellationToken);
+            if (!(node.Parent is InvocationExpressionSyntax invocation && invocation.Expression == node))
+                ProcessDisposeState(node, container);
+        }
 
         /// <summary>
         /// `i++`, `--i` and the like: the variable takes its value plus or minus one.

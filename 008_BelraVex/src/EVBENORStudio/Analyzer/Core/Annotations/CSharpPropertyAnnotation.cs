@@ -64,6 +64,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
     internal bool ReDoSTarget => AreEqualFlags(PropertyFlags.ReDoSTarget);
     internal bool NoSqlInjectionTarget => AreEqualFlags(PropertyFlags.NoSqlInjectionTarget);
     internal bool ZipSlipTarget => AreEqualFlags(PropertyFlags.ZipSlipTarget);
+    public bool CanBeUsedAfterDispose => AreEqualFlags(PropertyFlags.CanBeUsedAfterDispose);
+    public bool TrueIfCallerDisposed => AreEqualFlags(PropertyFlags.TrueIfCallerDisposed);
 
     public Tuple<long, bool> MinValue { get; }
 

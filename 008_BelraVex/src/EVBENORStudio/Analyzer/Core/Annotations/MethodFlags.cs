@@ -47,5 +47,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		FormForwardSection = 1 << 27,
 		// The call works on a section from a start index backward (LastIndexOf with a count).
 		FormBackwardSection = 1 << 28,
+		// The call is safe on a disposed object (a second Dispose, Close).
+		CanBeUsedAfterDispose = 1 << 29,
 	}
 }

@@ -7,7 +7,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 	/// Bit 3 (value 8) is unused; IsGetterNonImmutableState takes bit 4.
 	/// </summary>
 	[Flags]
-	public enum PropertyFlags {
+	public enum PropertyFlags : long {
 		None = 0,
 		/// <summary>
 		/// Here NotLookToSubclass is 1, unlike ArgFlags and MethodFlags, where the same name is 8.
@@ -45,5 +45,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations {
 		ReDoSTarget = 1 << 29,
 		TransferAnnotationsDependsOnCaller = 1 << 30,
 		ZipSlipTarget = 1 << 3,
+		// The property may be read on a disposed object.
+		CanBeUsedAfterDispose = 1L << 31,
+		// The property is true once its object is disposed (IsDisposed).
+		TrueIfCallerDisposed = 1L << 32,
 	}
 }

@@ -45,6 +45,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 
         public bool Disposing => AreEqualFlags(MethodFlags.Disposing);
 
+        public bool CanBeUsedAfterDispose => AreEqualFlags(MethodFlags.CanBeUsedAfterDispose);
+
         public bool IsReturnsInternal => AreEqualFlags(MethodFlags.IsReturnsInternal);
 
         public bool IsReturnsNewValue => AreEqualFlags(MethodFlags.IsReturnsNewValue);
