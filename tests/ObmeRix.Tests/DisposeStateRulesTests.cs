@@ -37,5 +37,35 @@ class C
             Assert.Equal(new[] { "V3178" }, Codes(source, typeof(V3178CSharpRule)));
             Assert.Empty(Codes(source.Replace("stream.Dispose();", "").Replace("return stream.Length;", "stream.Dispose(); return 0;"), typeof(V3178CSharpRule)));
         }
+
+        /// <summary>
+        /// A Unity object found false by its check (destroyed or null) and then used there gives
+        /// V3188; used where the check found it alive, none.
+        /// </summary>
+        [Fact]
+        public void AUnityObjectUsedWhereItMayBeDestroyedIsReported()
+        {
+            const string source = @"
+namespace UnityEngine
+{
+    public class Object
+    {
+        public string name { get; set; }
+        public static implicit operator bool(Object o) => o != null;
+    }
+    public class GameObject : Object { }
+}
+class C
+{
+    string M(UnityEngine.GameObject target)
+    {
+        if (!target)
+            return target.name;
+        return """";
+    }
+}";
+            Assert.Equal(new[] { "V3188" }, Codes(source, typeof(V3188CSharpRule)));
+            Assert.Empty(Codes(source.Replace("if (!target)", "if (target)"), typeof(V3188CSharpRule)));
+        }
     }
 }

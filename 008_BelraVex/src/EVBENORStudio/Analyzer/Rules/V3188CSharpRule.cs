@@ -84,7 +84,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 		{
 			if (TypeUtils.IsNullableMember(model, node))
 				return;
-			if (NullDerefRuleBase.IsExtension(model, visitInfo, node, out _))
+			if (NullDerefRuleBase.IsExtesion(model, visitInfo, node, out _))
 				return;
 
 			var symbolMemberAccess = model.GetSymbol(node);
@@ -147,7 +147,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			if (argumentExpressions.Count == 0)
 				return;
 
-			var virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo, node).GetVirtualValuesContainer(node);
+			var virtualValuesContainer = VirtualValuesFinder.Create(model, visitInfo.ParentContainer, node, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken).GetVirtualValuesContainer(node);
 
 			var index = 0;
 			foreach (var argumentExpression in argumentExpressions)
@@ -170,7 +170,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				// A warning needs three things together: a dereference inside the callee, a known
 				// destroyed state, and that state coming from an expression rather than another
 				// source.
-				if (annotation == null || unityDestroyedState is UnityObjectDestroyState.None || unityDestroyStateSourceType is not UnityDestroyStateSourceType.Expression)
+				if (annotation == null || unityDestroyedState is UnityObjectDestroyState.UnknownOrNotDestroyed || unityDestroyStateSourceType is not UnityDestroyStateSourceType.Expression)
 					continue;
 
 				if (model.GetSymbol(annotation.Site)?.Kind == SymbolKind.Field)
@@ -220,7 +220,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 			var referenceVirtualValue = VirtualValuesUtils.GetReferenceVirtualValue(model, container, expression, true);
 
 			// No report unless the destroyed state comes from an expression.
-			if (referenceVirtualValue.GetUnityObjDestroyState(out var declarationNode, out var unityDestroyStateSourceType) == UnityObjectDestroyState.None
+			if (referenceVirtualValue.GetUnityObjDestroyState(out var declarationNode, out var unityDestroyStateSourceType) == UnityObjectDestroyState.UnknownOrNotDestroyed
 				|| unityDestroyStateSourceType != UnityDestroyStateSourceType.Expression)
 				return;
 

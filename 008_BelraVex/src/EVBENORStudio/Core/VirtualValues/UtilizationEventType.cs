@@ -32,6 +32,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         PotentiallyDisposed,
         // The object is used while it may already be disposed.
         UsedAfterDispose,
+        // A UnityEngine.Object is dereferenced (a member of it is called or read).
+        UnityObjectDereference,
         /// <summary>
         /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
         /// carry no attribute.

@@ -358,7 +358,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 {
                     valueOriginal = valueOriginal.Clone(false);
                     if (IsNegated(expression))
+                    {
                         valueOriginal.SetConstant();
+                        valueOriginal.SetUnityObjDestroyState(node, UnityObjectDestroyState.PotentialDestroyed, UnityDestroyStateSourceType.Expression);
+                    }
                     else
                         valueOriginal.ExcludeConstant();
                     value = new ReferenceVariable(

@@ -14,7 +14,7 @@ using static BelraVex.ObmeRix.Analyzer.Core.Utils.SyntaxNodeExtensions;
 
 namespace BelraVex.ObmeRix.Core.VirtualValues
 {
-    public class ReferenceVirtualValue : MemberContainingValue, IVirtualValue
+    public partial class ReferenceVirtualValue : MemberContainingValue, IVirtualValue
     {
         private static readonly BigInteger _maxCount32 = new BigInteger(int.MaxValue);
         private static readonly BigInteger _maxCount64 = new BigInteger(long.MaxValue);

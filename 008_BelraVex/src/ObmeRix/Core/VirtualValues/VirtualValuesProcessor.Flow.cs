@@ -382,6 +382,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             VirtualValuesUtils.SetLastAccessNode(Model, node, container, true, CancellationToken);
             if (!(node.Parent is InvocationExpressionSyntax invocation && invocation.Expression == node))
                 ProcessDisposeState(node, container);
+            ProcessUnityObjectDereference(node, container);
         }
 
         /// <summary>
