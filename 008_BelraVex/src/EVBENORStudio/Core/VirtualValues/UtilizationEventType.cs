@@ -28,6 +28,12 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         IndexGreaterThanCollectionCountException,
         IndexGreaterThanOrEqualCollectionCountException,
         InvalidSectionExceptionArgument,
+        // The object is disposed here: its later uses may come after its Dispose.
+        PotentiallyDisposed,
+        // The object is used while it may already be disposed.
+        UsedAfterDispose,
+        // A UnityEngine.Object is dereferenced (a member of it is called or read).
+        UnityObjectDereference,
         /// <summary>
         /// Members from here to ZipSlipTarget carry TaintAnalysisAnnotation; the members above this
         /// one and the arithmetic events after it carry no attribute.
