@@ -28,9 +28,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         IndexGreaterThanCollectionCountException,
         IndexGreaterThanOrEqualCollectionCountException,
         InvalidSectionExceptionArgument,
+        // The object is disposed here: its later uses may come after its Dispose.
+        PotentiallyDisposed,
+        // The object is used while it may already be disposed.
+        UsedAfterDispose,
+        // A UnityEngine.Object is dereferenced (a member of it is called or read).
+        UnityObjectDereference,
         /// <summary>
-        /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
-        /// carry no attribute.
+        /// Members from here to ZipSlipTarget carry TaintAnalysisAnnotation; the members above this
+        /// one and the arithmetic events after it carry no attribute.
         /// </summary>
         [TaintAnalysisAnnotation]
         SQLInjectionTarget,
@@ -76,5 +82,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         NoSQLInjectionTarget,
         [TaintAnalysisAnnotation]
         ZipSlipTarget,
+        ArithmeticOverflow,
+        ArithmeticUnderflow,
     }
 }
