@@ -32,9 +32,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         LazyLinqCallResult,
         // The lazy LINQ result was run: enumerated, or handed to a call that runs it.
         LazyLinqExecuted,
+        // The object is disposed here: its later uses may come after its Dispose.
+        PotentiallyDisposed,
+        // The object is used while it may already be disposed.
+        UsedAfterDispose,
+        // A UnityEngine.Object is dereferenced (a member of it is called or read).
+        UnityObjectDereference,
         /// <summary>
-        /// Members from here to the end carry TaintAnalysisAnnotation; the members above this one
-        /// carry no attribute.
+        /// Members from here to ZipSlipTarget carry TaintAnalysisAnnotation; the members above this
+        /// one and the arithmetic events after it carry no attribute.
         /// </summary>
         [TaintAnalysisAnnotation]
         SQLInjectionTarget,
@@ -80,5 +86,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         NoSQLInjectionTarget,
         [TaintAnalysisAnnotation]
         ZipSlipTarget,
+        ArithmeticOverflow,
+        ArithmeticUnderflow,
     }
 }
