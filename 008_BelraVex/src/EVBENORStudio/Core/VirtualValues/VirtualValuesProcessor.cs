@@ -205,6 +205,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     newValue.Assigned = newValue.ReAssigned = false;
                 } 
             }
+
+            if (initializer != null)
+            {
+                SetValueOrigin(container, declarator, declarator);
+            }
         }
 
         public void AfterProcessVariableDeclarator(VariableDeclaratorSyntax declarator)
@@ -335,6 +340,11 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
             VirtualValuesUtils.ProccessAssignmentContainer(assignment, container, Model, AssignedLoopVariables, Walker.TimeoutAndGlobalCancellationToken, () => { ProcessIncrementAndDecrement(assignment); });
             VirtualValuesUtils.ResetDependentProperties(Model, assignment.Left, container);
+
+            if (assignment.IsKind(SyntaxKind.SimpleAssignmentExpression))
+            {
+                SetValueOrigin(container, assignment.Left, assignment);
+            }
 
             if (assignment.IsKind(SyntaxKind.DivideAssignmentExpression) || assignment.IsKind(SyntaxKind.ModuloAssignmentExpression))
             {

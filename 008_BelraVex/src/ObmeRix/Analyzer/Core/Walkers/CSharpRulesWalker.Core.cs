@@ -356,7 +356,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Walkers
         {
             CommonVisit(typeof(IVisitAssignmentExpressionRule), node,
                 (rule, visitInfo) => (rule as IVisitAssignmentExpressionRule).VisitAssignmentExpression(Model, visitInfo, node, Result),
-                () => base.VisitAssignmentExpression(node));
+                () => base.VisitAssignmentExpression(node),
+                () => { VirtualValuesProcessor.BeforeProcessAssignment(node); return Tuple.Create<VirtualValuesContainer, List<VirtualValuesContainer>>(null, null); },
+                containers => VirtualValuesProcessor.AfterProcessAssignment(node));
         }
 
         public override void VisitAttribute(AttributeSyntax node)
