@@ -155,7 +155,7 @@ namespace BelraVex.ObmeRix.CLMonitoring
         /// </summary>
         private static int Wrap(string serverId, string[] compilerArgs)
         {
-            string image = FindImage(compilerArgs[0]);
+            string image = Analyzer.ProcessUtils.GetFullExePath(compilerArgs[0], null, Environment.CurrentDirectory) ?? compilerArgs[0];
             string commandLine = String.Join(" ", compilerArgs.Skip(1).Select(QueryInformationProcess.QuoteArgument).Prepend(QueryInformationProcess.QuoteArgument(image)));
             var source = new TraceSource("CLMonitor");
             source.Listeners.Clear();
@@ -196,23 +196,6 @@ namespace BelraVex.ObmeRix.CLMonitoring
                 compiler.WaitForExit();
                 return compiler.ExitCode;
             }
-        }
-
-        /// <summary>
-        /// The compiler's path: as given when it names a file, else found in the current folder or PATH.
-        /// </summary>
-        private static string FindImage(string program)
-        {
-            var folders = new[] { Environment.CurrentDirectory }.Concat(
-                (Environment.GetEnvironmentVariable("PATH") ?? "").Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries));
-            foreach (string folder in folders)
-                foreach (string name in new[] { program, program + ".exe" })
-                {
-                    string path = Path.Combine(folder, name);
-                    if (File.Exists(path))
-                        return Path.GetFullPath(path);
-                }
-            return program;
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

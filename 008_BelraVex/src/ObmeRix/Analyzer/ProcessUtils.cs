@@ -6,7 +6,8 @@ using System.Linq;
 namespace BelraVex.ObmeRix.Analyzer
 {
     /// <summary>
-    /// Finds the program a process start would run (the runner records which "dotnet" gives its "--info").
+    /// Finds the program a process start would run (the runner records which "dotnet" gives its "--info";
+    /// CLMonitor's wrap verb finds the wrapped compiler).
     /// </summary>
     internal static class ProcessUtils
     {
