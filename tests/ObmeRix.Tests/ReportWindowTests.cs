@@ -23,13 +23,13 @@ namespace ObmeRix.Tests
     {
         /// <summary>
         /// The grid lists the report's warnings; a row's message, file and line cells hold their text,
-        /// drawn in a colour other than the cell's background.
+        /// drawn in a colour other than the cell's background; the Help button shows its text.
         /// </summary>
         [Fact]
         public void LoadedReportListsItsWarningsReadably()
         {
             int rows = 0;
-            string message = null, file = null, line = null;
+            string message = null, file = null, line = null, help = null;
             bool readable = false;
             WithReport((form, control, grid, src) =>
             {
@@ -40,12 +40,14 @@ namespace ObmeRix.Tests
                 line = CellText(grid, row, "Line");
                 var cell = grid.Columns.First(c => c.PropertyColumn?.Name == "Message").GetDataCell(row);
                 readable = cell.View.ForeColor.ToArgb() != cell.View.BackColor.ToArgb();
+                help = ((ToolStrip)control.Controls.Find("EVBENORToolStrip", true).First()).Items.Find("toolStripButton_Help", true).First().Text;
             });
             Assert.Equal(3, rows);
             Assert.Equal("Expression is always true.", message);
             Assert.Equal("main.cpp", file);
             Assert.Equal("20", line);
             Assert.True(readable);
+            Assert.Equal("Help", help);
         }
 
         /// <summary>

@@ -2036,7 +2036,7 @@ namespace BelraVex.ObmeRix
 
 			if (current < siteVersion)
 			{
-				string additionalMessage = CommonTypes.ResourcesAdapter.Get("AdditionalUpdateMessage");
+				string additionalMessage = CustomResources.Get("AdditionalUpdateMessage");
 				if (Utility.InformationMessageYesNo(String.Format(String.IsNullOrEmpty(additionalMessage) ? Resources.NeedForUpdate : Resources.NeedForUpdate + "\n" + additionalMessage, VersionToString(current), VersionToString(siteVersion))) == DialogResult.Yes)
 				{
 					var updaterFilename = Resources.UpdaterFilename;

@@ -2398,7 +2398,7 @@ namespace BelraVex.ObmeRix {
         }
         
         public void AskSupport() {
-            Utility.OpenWebPage(ResourcesAdapter.Get("RequestHelpAddress"));
+            Utility.OpenWebPage(CustomResources.Get("RequestHelpAddress"));
         }
         #endregion
         #endregion

@@ -1,6 +1,7 @@
 namespace BelraVex.ObmeRix {
     // The members the 002 copy of Resources.Designer.cs holds and the built (007) copy lacks, and
-    // the message-budget, task and statistics texts the report window reads, which no copy holds.
+    // the message-budget, task and statistics texts the report window reads and the help-button,
+    // update and renewal texts CustomResources reads, which no copy holds.
     internal partial class Resources {
         internal static string AboutEVBENORStudio {
             get {
@@ -169,6 +170,36 @@ namespace BelraVex.ObmeRix {
         internal static string StatisticsExcelNotFound {
             get {
                 return ResourceManager.GetString("StatisticsExcelNotFound", resourceCulture);
+            }
+        }
+
+        internal static string AdditionalUpdateMessage {
+            get {
+                return ResourceManager.GetString("AdditionalUpdateMessage", resourceCulture);
+            }
+        }
+
+        internal static string HelpText {
+            get {
+                return ResourceManager.GetString("HelpText", resourceCulture);
+            }
+        }
+
+        internal static string HelpToolTip {
+            get {
+                return ResourceManager.GetString("HelpToolTip", resourceCulture);
+            }
+        }
+
+        internal static string HelpUrl {
+            get {
+                return ResourceManager.GetString("HelpUrl", resourceCulture);
+            }
+        }
+
+        internal static string RenewLicenseAddress {
+            get {
+                return ResourceManager.GetString("RenewLicenseAddress", resourceCulture);
             }
         }
     }

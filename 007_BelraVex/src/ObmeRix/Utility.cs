@@ -613,7 +613,7 @@ namespace BelraVex.ObmeRix
             }
             else
             {
-                new MessageBoxEx(ResourcesAdapter.Get("InternalError"), exMessage, ResourcesAdapter.Get("RequestHelpClickable"), ResourcesAdapter.Get("RequestHelpAddress")).ShowDialog();
+                new MessageBoxEx(CustomResources.Get("InternalError"), exMessage, CustomResources.Get("RequestHelpClickable"), CustomResources.Get("RequestHelpAddress")).ShowDialog();
             }
         }
 
@@ -669,7 +669,7 @@ namespace BelraVex.ObmeRix
             // In command-line mode every message except one starting with the license-expired text
             // goes to the exceptions log instead of a dialog, and the caller receives the default
             // answer from GetDialogResult.
-            if (ProcessingEngine.Instance.RunFromCommandLine && !msg.StartsWith(Resources.LicenseExpired))
+            if (ProcessingEngine.Instance.RunFromCommandLine && !msg.StartsWith(CustomResources.Get("LicenseExpired")))
             {
                 AppendTextFileWithExceptions(ExceptionsLogName, msg);
                 return GetDialogResult(buttons);
@@ -985,7 +985,7 @@ namespace BelraVex.ObmeRix
 
         public static void OpenCustomHelpPage()
         {
-            var helpPageUrl = ResourcesAdapter.Get("HelpUrl");
+            var helpPageUrl = CustomResources.Get("HelpUrl");
 
             try
             {

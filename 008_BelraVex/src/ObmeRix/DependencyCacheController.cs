@@ -14,7 +14,7 @@ namespace BelraVex.ObmeRix
         private bool _isModifiedAndWarningsContainingFiles => _analyzerOptions.AnalyzeModifiedFilesMode == DependencyCacheTrackingMode.AnalyzeModifiedAndWarningsContinsFiles;
 
         /// <summary>
-        /// Returns null when hashes are not appended and the cache mode is DoNotUse. Otherwise it
+        /// Returns null when hashes are not appended and the cache mode is NotUseCache. Otherwise it
         /// loads the cache or creates and saves a new one, then records it for the project box,
         /// replacing any earlier entry.
         /// </summary>
@@ -24,7 +24,7 @@ namespace BelraVex.ObmeRix
             // requested explicitly.
             var areHashesAppended = _analyzerOptions.AnalyzeModifiedFilesMode != DependencyCacheTrackingMode.DoNotAnalyzeModified || _analyzerOptions.AppendHashToCache;
 
-            if (areHashesAppended || dependencyCacheMode != DependencyCacheMode.DoNotUse)
+            if (areHashesAppended || dependencyCacheMode != DependencyCacheMode.NotUseCache)
             {
                 currentProjectDependencyCache = new DependencyCache(projectBox.Path,
                                                        projectBox.Tasks.Select(x => x.SourceFilePath).ToList(),
@@ -38,16 +38,21 @@ namespace BelraVex.ObmeRix
                 if (!dependencyCacheFound)
                 {
                     EVBENORLogger.LogInfo(AnalyzerResources.WarningMessageSourceFilesCacheGenerationRequiered, projectBox.Name);
-                    // Saving right away means the cache file exists before the absolute-path
-                    // validation that follows.
+                    // Saving right away means the cache file exists before the validation that
+                    // follows.
                     currentProjectDependencyCache.Save();
                 }
 
-                // A missing file only logs an error; the cache is still registered and returned.
-                var validationResult = currentProjectDependencyCache.ValidateAbsoluteFilePath();
-                if (validationResult == DependencyCache.ValidationResult.AbsFilesFromDepCacheNotFound)
+                // A failed check only logs an error; the cache is still registered and returned.
+                switch (currentProjectDependencyCache.ValidateFilePath())
                 {
-                    EVBENORLogger.LogUniqueError(string.Format(AnalyzerResources.ErrorAbsFilesFromDepCacheNotFound, currentProjectDependencyCache.DependencyCacheFilePath));
+                    case DependencyCache.ValidationResult.DepCacheSourceRootNotSpecified:
+                        EVBENORLogger.LogUniqueError(string.Format(AnalyzerResources.ErrorDepCacheSourceRootNotSpecified, "dependencyCacheSourcesRoot", 'R'));
+                        break;
+
+                    case DependencyCache.ValidationResult.DepCacheSourceRootNotCorrect:
+                        EVBENORLogger.LogUniqueError(string.Format(AnalyzerResources.ErrorDepCacheSourceRootNotCorrect, "dependencyCacheSourcesRoot", 'R'));
+                        break;
                 }
 
                 projectsDependencyCaches[projectBox] = currentProjectDependencyCache;

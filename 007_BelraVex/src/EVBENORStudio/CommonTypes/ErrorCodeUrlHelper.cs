@@ -27,7 +27,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
             if ("Renew".Equals(errorCode))
             {
-                var addressFromResource = ResourcesAdapter.Get("RenewLicenseAddress");
+                var addressFromResource = CustomResources.Get("RenewLicenseAddress");
                 if (!string.IsNullOrEmpty(addressFromResource))
                     return addressFromResource;
                 else

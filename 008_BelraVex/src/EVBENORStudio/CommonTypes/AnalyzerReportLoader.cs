@@ -79,7 +79,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
             internal RawLogLoader(string inputLogPath, string failLogsFilesDirectory) : base(inputLogPath)
             {
-                _cppCoreRawWarningsAnalyzerProcessor = new CppCoreRawWarningsAnalyzerProcessor(failLogsFilesDirectory);
+                _cppCoreRawWarningsAnalyzerProcessor = new CppCoreRawWarningsAnalyzerProcessor();
             }
 
             protected override IEnumerable<ErrorInfo> LoadPlog(ApplicationSettings settings)

@@ -8,7 +8,7 @@ namespace BelraVex.ObmeRix.Core {
   /// </summary>
   public class CsTimeAndMemoryTrackerTask : Task, ITimeAndMemoryTracker 
   {
-      public CsTimeAndMemoryTrackerTask(Action action, string sourceFilePath, InformationAboutAnalyzedFile informationAboutAnalyzedFile) : base(TaskUtils.EventTimeTracked(action, informationAboutAnalyzedFile)) 
+      public CsTimeAndMemoryTrackerTask(Action action, string sourceFilePath, InformationAboutAnalyzedFile informationAboutAnalyzedFile) : base(TaskUtils.EventTimeTracked(action, informationAboutAnalyzedFile).Invoke) 
       {
           SourceFilePath = sourceFilePath;
               

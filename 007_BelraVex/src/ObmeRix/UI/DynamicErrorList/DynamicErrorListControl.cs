@@ -212,9 +212,9 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
         }
 
         private void InitializeCustomHelp() {
-            toolStripButton_Help.Text = ResourcesAdapter.Get("HelpText");
+            toolStripButton_Help.Text = CustomResources.Get("HelpText");
 
-            string toolTip = ResourcesAdapter.Get("HelpToolTip");
+            string toolTip = CustomResources.Get("HelpToolTip");
             // The default tooltip is replaced only when the resource gives a non-empty text.
             if (!string.IsNullOrEmpty(toolTip)) {
                 toolStripButton_Help.ToolTipText = toolTip;

@@ -5,7 +5,6 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.VisualBasic;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.Core;
-using static BelraVex.ObmeRix.Analyzer.AnalyzerActions;
 
 namespace BelraVex.ObmeRix.Analyzer.Core
 {
