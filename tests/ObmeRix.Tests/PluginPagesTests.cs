@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Resources;
 using System.Runtime.Serialization;
 using BelraVex.ObmeRix;
 using Microsoft.VisualStudio.Shell;
@@ -124,6 +126,29 @@ namespace ObmeRix.Tests
             // OnPackageLoaded sets up the report window only when the loaded package's guid is
             // GuidList.guidObmeRixPkg.
             Assert.Equal(typeof(BelraVex.ObmeRix.ObmeRix).GUID, GuidList.guidObmeRixPkg);
+        }
+
+        [Fact]
+        public void PackageResourcesHoldEveryIdThePackageReads()
+        {
+            // The attributes are read as data: constructing ProvideOptionPage loads the page types,
+            // which Mono cannot lay out (they derive from Visual Studio's DialogPage).
+            Type package = typeof(BelraVex.ObmeRix.ObmeRix);
+            var attributes = package.GetCustomAttributesData();
+            CustomAttributeData product = attributes.Single(a => a.AttributeType == typeof(InstalledProductRegistrationAttribute));
+            Assert.True((bool)attributes.Single(a => a.AttributeType == typeof(PackageRegistrationAttribute))
+                .NamedArguments.Single(a => a.MemberName == "UseManagedResourcesOnly").TypedValue.Value);
+            var ids = new[] { "102", "110" }
+                .Concat(product.ConstructorArguments.Take(2).Select(a => ((string)a.Value).TrimStart('#')))
+                .Concat(attributes.Where(a => a.AttributeType == typeof(ProvideOptionPageAttribute))
+                    .SelectMany(a => new[] { a.ConstructorArguments[3].Value.ToString(), a.ConstructorArguments[4].Value.ToString() }))
+                .ToList();
+            Assert.Equal(18, ids.Count);
+            var resources = new ResourceManager("VSPackage", package.Assembly);
+            foreach (string id in ids)
+                Assert.False(string.IsNullOrEmpty(resources.GetString(id)), id);
+            object icon = product.NamedArguments.Single(a => a.MemberName == "IconResourceID").TypedValue.Value;
+            Assert.IsType<System.Drawing.Icon>(resources.GetObject(icon.ToString()));
         }
     }
 }
