@@ -188,9 +188,10 @@ namespace BelraVex.ObmeRix.CLMonitoring
                     logger.TraceEvent(TraceEventType.Warning, 0, "CLMonitor pipe " + serverId + ": " + e.Message);
                 }
             }
-            string arguments = String.Join(" ", compilerArgs.Skip(1).Select(QueryInformationProcess.QuoteArgument));
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                return RunPastDebugger(QueryInformationProcess.QuoteArgument(image) + " " + arguments);
+                return RunPastDebugger(commandLine);
+            // Mono splits the arguments string with shell rules.
+            string arguments = String.Join(" ", compilerArgs.Skip(1).Select(QueryInformationProcess.QuotePosixArgument));
             using (Process compiler = Process.Start(new ProcessStartInfo(image, arguments) { UseShellExecute = false }))
             {
                 compiler.WaitForExit();
@@ -283,8 +284,9 @@ namespace BelraVex.ObmeRix.CLMonitoring
             {
                 new Thread(() =>
                 {
-                    Console.ReadLine();
-                    monitoring.StopMonitoring();
+                    // The end of standard input is no line: then only the contract stops it.
+                    if (Console.ReadLine() != null)
+                        monitoring.StopMonitoring();
                 }) { IsBackground = true }.Start();
             }
 

@@ -290,6 +290,46 @@ namespace ObmeRix.Tests
         public void WrappedCompilerCallReachesTheMonitoring()
         {
             string dir = MakeCProject();
+            var (exitCodes, files) = WrapGcc(dir, "-c -DLEVEL=2 main.c", "-c missing.c");
+            Assert.Equal(0, exitCodes[0]);
+            Assert.NotEqual(0, exitCodes[1]);
+
+            Assert.True(File.Exists(Path.Combine(dir, "main.o")));
+            var main = Assert.Single(files, f => f.SourceFileName == Path.Combine(dir, "main.c"));
+            Assert.Equal(CLMonitoringPreprocessor.GCC, main.preprocessor);
+            Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Image File Execution Options\gcc"))
+                Assert.Null(key?.GetValue("Debugger"));
+        }
+
+        /// <summary>
+        /// A define with quotes, a single quote and a backslash, as a build hands it to gcc: the
+        /// wrapper runs gcc with it unchanged (main.c checks its length), and the monitoring's job
+        /// preprocesses main.c with it unchanged.
+        /// </summary>
+        [Fact]
+        public void QuotedDefineReachesWrappedGccAndPreprocessedFileUnchanged()
+        {
+            string dir = MakeCProject();
+            File.AppendAllText(Path.Combine(dir, "main.c"), "const char p[] = P;\n_Static_assert(sizeof p == 5, \"P changed\");\n");
+            // -DP="a'\\b", quoted for the test's own start of the wrapper.
+            var (exitCodes, files) = WrapGcc(dir, "-c " + BelraVex.ObmeRix.CLMonitoringHelper.QueryInformationProcess.QuotePosixArgument("-DP=\"a'\\\\b\"") + " main.c");
+            Assert.Equal(0, exitCodes[0]);
+
+            var session = new StandaloneServiceSession(new ApplicationSettings { RemoveIntermediateFiles = false }, new LicenseInfo(), null);
+            var main = Assert.Single(files, f => f.SourceFileName == Path.Combine(dir, "main.c"));
+            Assert.Throws<AggregateException>(() => session.Execute(new Dictionary<string, IEnumerable<IIndividualFileItem>>
+                { { dir, new List<IIndividualFileItem> { new CLMonitoringProjectItem(main, new Dictionary<string, List<string>>(), false) } } },
+                null, null, null, CancellationToken.None, false, false));
+            Assert.Contains("const char p[] = \"a'\\\\b\";", File.ReadAllText(main.PreprocessedFileName));
+        }
+
+        /// <summary>
+        /// Runs each compile through the wrapper that the monitoring registers for gcc, as Windows
+        /// would start it: their exit codes and the monitoring's jobs.
+        /// </summary>
+        private static (int[] ExitCodes, List<PreprocessedFileInfo> Files) WrapGcc(string dir, params string[] compiles)
+        {
             var monitoring = new ClMonitoring(new TraceSourceWrapper(new TraceSource("CLMonitor")))
                 { WrappedCompilers = new HashSet<string> { "gcc" } };
             var files = new List<PreprocessedFileInfo>();
@@ -311,17 +351,10 @@ namespace ObmeRix.Tests
                     return process.ExitCode;
                 }
             }
-            Assert.Equal(0, Wrap("-c -DLEVEL=2 main.c"));
-            Assert.NotEqual(0, Wrap("-c missing.c"));
+            int[] exitCodes = compiles.Select(Wrap).ToArray();
             monitoring.StopMonitoring();
             thread.Join();
-
-            Assert.True(File.Exists(Path.Combine(dir, "main.o")));
-            var main = Assert.Single(files, f => f.SourceFileName == Path.Combine(dir, "main.c"));
-            Assert.Equal(CLMonitoringPreprocessor.GCC, main.preprocessor);
-            Assert.Contains("-DLEVEL=2", main.PreprocessorCommandLine);
-            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Image File Execution Options\gcc"))
-                Assert.Null(key?.GetValue("Debugger"));
+            return (exitCodes, files);
         }
 
         private static BelraVex.ObmeRix.CommonTypes.SerializableDictionary<string, string> CurrentEnvironment()

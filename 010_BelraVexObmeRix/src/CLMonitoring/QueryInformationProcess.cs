@@ -224,5 +224,16 @@ namespace BelraVex.ObmeRix.CLMonitoringHelper
             quoted.Append('\\', backslashes * 2);
             return quoted.Append('"').ToString();
         }
+
+        /// <summary>
+        /// Quoted for the POSIX rules that Mono's Process.Start and gcc's response files split
+        /// arguments with: in double quotes, a backslash escapes a backslash or a quote.
+        /// </summary>
+        public static string QuotePosixArgument(string argument)
+        {
+            if (argument.Length > 0 && argument.IndexOfAny(new[] { ' ', '\t', '"', '\'', '\\' }) < 0)
+                return argument;
+            return "\"" + argument.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
     }
 }

@@ -918,6 +918,13 @@ namespace BelraVex.ObmeRix.CLMonitoring
 			for (int i = 0; i < argsList.Length; ++i)
 			{
 				string arg = argsList[i];
+				// Outside Windows the arguments are the compiler's own, as its process had them: gcc
+				// reads its response file with POSIX rules.
+				if (preprocessor == CLMonitoringPreprocessor.GCC && !EnvironmentUtils.IsWindows)
+				{
+					result += CLMonitoringHelper.QueryInformationProcess.QuotePosixArgument(arg) + " ";
+					continue;
+				}
 				/*
 				 *GCC don't interpret slashes, which are not preceded by backslashes and followwed by quote,
 				 *so we interpreted them
