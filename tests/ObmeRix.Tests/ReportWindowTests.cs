@@ -421,7 +421,7 @@ namespace ObmeRix.Tests
         /// 20 and 30), starts the viewer with the report and runs the action on the UI thread once
         /// the report is listed.
         /// </summary>
-        static List<string> WithReport(Action<FormMain, DynamicErrorListControl, EVBENORDataGrid, string> action)
+        internal static List<string> WithReport(Action<FormMain, DynamicErrorListControl, EVBENORDataGrid, string> action)
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);

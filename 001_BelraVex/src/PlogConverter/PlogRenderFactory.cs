@@ -49,6 +49,12 @@ namespace BelraVex.PlogConverter
                 case LogRenderType.Html:
                     renderer = new HtmlPlogRenderer(_parsedArgs.RenderInfo, _errors, _parsedArgs.ErrorCodeMappings, _parsedArgs.OutputNameTemplate);
                     break;
+                case LogRenderType.Txt:
+                    renderer = new TxtPlogRenderer(_parsedArgs.RenderInfo, _errors, _parsedArgs.ErrorCodeMappings, _parsedArgs.OutputNameTemplate);
+                    break;
+                case LogRenderType.Csv:
+                    renderer = new CsvPlogRenderer(_parsedArgs.RenderInfo, _errors, _parsedArgs.ErrorCodeMappings, _parsedArgs.OutputNameTemplate);
+                    break;
                 default:
                     throw new NotSupportedException($"The {renderType} report format is not supported.");
             }

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
+using Xunit;
+
+namespace ObmeRix.Tests
+{
+    /// <summary>
+    /// The report window's Save As for the formats it has PlogConverter write: the viewer runs the
+    /// converter from the install folder and keeps its output under the name chosen in the dialog.
+    /// </summary>
+    [Collection("Standalone main window")]
+    public class ReportSaveAsTests
+    {
+        /// <summary>
+        /// Save As with the plain text, CSV and HTML types picked in the save dialog each writes the
+        /// chosen file, holding every warning of the report.
+        /// </summary>
+        [Fact]
+        public void SaveAsTextCsvAndHtmlWritesTheReportsWarnings()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            var types = new[] { ("Plain text log file", ".txt"), ("Excel CSV log file", ".csv"), ("HTML log file", ".html") };
+            var saved = new List<bool>();
+            // The install folder (registry InstallDir, kept from its first lookup) is the tests'
+            // folder, where the build copies PlogConverter.exe.
+            var installFolder = typeof(EnvironmentUtilsSpecific).GetField("_modulePath", BindingFlags.Static | BindingFlags.NonPublic);
+            var installed = installFolder.GetValue(null);
+            installFolder.SetValue(null, AppDomain.CurrentDomain.BaseDirectory);
+            try
+            {
+                var dialogs = ReportWindowTests.WithReport((form, control, grid, src) =>
+                {
+                    foreach (var (type, extension) in types)
+                    {
+                        var answer = new Timer { Interval = 100 };
+                        answer.Tick += (sender, e) =>
+                        {
+                            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().DeclaringType == typeof(CommonDialog));
+                            if (dialog == null)
+                                return;
+                            answer.Stop();
+                            // As a user: the file type, then the name, then Save.
+                            var boxes = AllControls(dialog).OfType<ComboBox>().Where(b => b.GetType() == typeof(ComboBox)).ToList();
+                            var typeBox = boxes.Single(b => b.Items.Cast<object>().Any(i => i.ToString().StartsWith(type)));
+                            typeBox.SelectedIndex = typeBox.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith(type));
+                            boxes.Single(b => b != typeBox).Text = Path.Combine(dir, "report" + extension);
+                            ((Button)dialog.AcceptButton).PerformClick();
+                        };
+                        answer.Start();
+                        saved.Add(control.SaveXMLLog(string.Empty));
+                        answer.Dispose();
+                    }
+                });
+
+                Assert.Empty(dialogs);
+                Assert.Equal(new[] { true, true, true }, saved);
+                foreach (var (type, extension) in types)
+                {
+                    string text = File.ReadAllText(Path.Combine(dir, "report" + extension));
+                    Assert.All(new[] { "V501", "Identical sub-expressions.", "V547", "Expression is always true.", "V522", "Possible null dereference." },
+                        warning => Assert.Contains(warning, text));
+                }
+            }
+            finally
+            {
+                installFolder.SetValue(null, installed);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        static IEnumerable<Control> AllControls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => AllControls(c).Prepend(c));
+    }
+}
