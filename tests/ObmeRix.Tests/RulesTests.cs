@@ -74,6 +74,22 @@ class C
         }
 
         [Fact]
+        public void AMessageNamesWhatTheRuleFound()
+        {
+            var errors = Analyze(@"
+class D
+{
+    int f;
+    D(int used, int count) { f = used; }
+    bool M(int a) { return a == 1 && a != 2; }
+}");
+            Assert.Contains(errors, error => error.ErrorCode == "V3117" && error.Message.Contains("'count'"));
+            var v3023 = Assert.Single(errors, error => error.ErrorCode == "V3023");
+            Assert.Contains("a == 1 && a != 2", v3023.Message);
+            Assert.DoesNotContain("&amp;", v3023.Message);
+        }
+
+        [Fact]
         public void AnAssignmentOverwrittenBeforeUseIsReported()
         {
             Assert.Contains("V3008", Codes(Clean.Replace("int x = a;", "int x; x = a; x = b;")));
