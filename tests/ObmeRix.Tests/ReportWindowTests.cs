@@ -178,18 +178,29 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// With the suppress file the viewer was given (as its analysis dialog hands it on),
-        /// suppressing a warning writes it into that file and hides it from the list.
+        /// In a report naming no project, suppressing a warning while the viewer knows no suppress
+        /// file asks for one (the user types its name in the save dialog and presses Save); the
+        /// warning is written into that file and hidden from the list.
         /// </summary>
         [Fact]
-        public void SuppressingAWarningWritesTheSuppressFileAndHidesIt()
+        public void SuppressingAWarningAsksForTheSuppressFileWritesItAndHidesIt()
         {
             string[] after = null;
             string suppressed = null;
-            WithReport((form, control, grid, src) =>
+            var dialogs = WithReport((form, control, grid, src) =>
             {
                 string suppressFile = Path.Combine(Path.GetDirectoryName(src), "App.suppress.json");
-                StandaloneTool.instance.SetSuppressFilePath(suppressFile);
+                var answer = new System.Windows.Forms.Timer { Interval = 50 };
+                answer.Tick += (sender, e) =>
+                {
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().DeclaringType == typeof(CommonDialog));
+                    if (dialog == null)
+                        return;
+                    answer.Stop();
+                    dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = suppressFile;
+                    dialog.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+                };
+                answer.Start();
                 try
                 {
                     SelectWarning(grid, "V547");
@@ -197,14 +208,34 @@ namespace ObmeRix.Tests
                 }
                 finally
                 {
+                    answer.Dispose();
                     StandaloneTool.instance.SetSuppressFilePath(string.Empty);
                 }
                 after = Codes(grid);
                 suppressed = File.Exists(suppressFile) ? File.ReadAllText(suppressFile) : null;
-            });
+            }, project: "");
             Assert.Equal(new[] { "V501", "V522" }, after.OrderBy(c => c));
             Assert.Contains("V547", suppressed);
             Assert.DoesNotContain("V501", suppressed);
+            Assert.Empty(dialogs);
+        }
+
+        /// <summary>
+        /// Warnings that name a project cannot be suppressed from the viewer: it says so, asks for no
+        /// suppress file and lists them all still.
+        /// </summary>
+        [Fact]
+        public void SuppressingAWarningOfAProjectIsRefused()
+        {
+            string[] after = null;
+            var dialogs = WithReport((form, control, grid, src) =>
+            {
+                SelectWarning(grid, "V547");
+                Click(control, "addSelectedMessagesToSuppressionBaseToolStripMenuItem");
+                after = Codes(grid);
+            });
+            Assert.Equal(new[] { "V501", "V522", "V547" }, after.OrderBy(c => c));
+            Assert.Equal(new[] { BelraVex.ObmeRix.Standalone.ResourcesIndependent.CannotSuppress }, dialogs);
         }
 
         /// <summary>
@@ -217,7 +248,7 @@ namespace ObmeRix.Tests
         {
             string[] shown = null, after = null;
             string suppressed = null;
-            WithReport((form, control, grid, src) =>
+            var dialogs = WithReport((form, control, grid, src) =>
             {
                 string suppressFile = Path.Combine(Path.GetDirectoryName(src), "App.suppress.json");
                 StandaloneTool.instance.SetSuppressFilePath(suppressFile);
@@ -239,10 +270,11 @@ namespace ObmeRix.Tests
                 }
                 after = Codes(grid);
                 suppressed = File.ReadAllText(suppressFile);
-            });
+            }, project: "");
             Assert.Contains("V547", shown);
             Assert.Equal(new[] { "V501", "V522", "V547" }, after.OrderBy(c => c));
             Assert.DoesNotContain("V547", suppressed);
+            Assert.Empty(dialogs);
         }
 
         /// <summary>
@@ -402,10 +434,10 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>A warning with its ID, position and the hashes of its line and the lines around it, as the analyzer writes it.</summary>
-        static ErrorInfo Warning(int id, string code, string message, string file, int line, uint level)
+        static ErrorInfo Warning(int id, string code, string message, string file, int line, uint level, string project)
         {
             string[] source = File.ReadAllLines(file);
-            var warning = new ErrorInfo(message, file, "App")
+            var warning = new ErrorInfo(message, file, project)
             {
                 DefaultOrder = id, ErrorCode = code, LineNumber = line, Level = level, AnalyzerType = EvbenorReportsLibrary.AnalyzerReport.Enums.AnalyzerType.General,
                 CodePrev = ErrorInfo.GetHashCodeEVBENOR(source[line - 2]),
@@ -418,10 +450,10 @@ namespace ObmeRix.Tests
 
         /// <summary>
         /// Writes a source file and a report of three warnings on it (levels 1, 2 and 1; lines 10,
-        /// 20 and 30), starts the viewer with the report and runs the action on the UI thread once
-        /// the report is listed.
+        /// 20 and 30; of the project given), starts the viewer with the report and runs the action on
+        /// the UI thread once the report is listed.
         /// </summary>
-        static List<string> WithReport(Action<FormMain, DynamicErrorListControl, EVBENORDataGrid, string> action)
+        static List<string> WithReport(Action<FormMain, DynamicErrorListControl, EVBENORDataGrid, string> action, string project = "App")
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
@@ -429,9 +461,9 @@ namespace ObmeRix.Tests
             string plog = Path.Combine(dir, "report.plog");
             File.WriteAllLines(src, Enumerable.Range(1, 40).Select(i => "int x" + i + " = " + i + ";"));
             StandaloneTests.WriteReport(plog,
-                Warning(1, "V501", "Identical sub-expressions.", src, 10, 1),
-                Warning(2, "V547", "Expression is always true.", src, 20, 2),
-                Warning(3, "V522", "Possible null dereference.", src, 30, 1));
+                Warning(1, "V501", "Identical sub-expressions.", src, 10, 1, project),
+                Warning(2, "V547", "Expression is always true.", src, 20, 2, project),
+                Warning(3, "V522", "Possible null dereference.", src, 30, 1, project));
             try
             {
                 return StandaloneTests.RunViewer(plog, form =>

@@ -128,9 +128,9 @@ namespace ObmeRix.Tests
                     var answer = new System.Windows.Forms.Timer { Interval = 200 };
                     answer.Tick += (sender, e) =>
                     {
-                        // The navigate-to-ID dialog is the steps' own to fill in.
+                        // The navigate-to-ID dialog and the file dialogs (Mono's common dialog form) are the steps' own to fill in.
                         foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>()
-                            .Where(f => f.Modal && !(f is BelraVex.ObmeRix.UI.NavigateToIDWindow)).ToArray())
+                            .Where(f => f.Modal && !(f is BelraVex.ObmeRix.UI.NavigateToIDWindow) && f.GetType().DeclaringType != typeof(CommonDialog)).ToArray())
                         {
                             // Mono's message box form keeps its text here; other dialogs are named by their type.
                             var text = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -534,7 +534,7 @@ namespace BelraVex.ObmeRix.Standalone
 
 		public IEnumerable<string> GetSuppressFilePathsForProject(string projectName)
 		{
-			return new List<string> { _suppressFilePath };
+			return string.IsNullOrEmpty(_suppressFilePath) ? new List<string>() : new List<string> { _suppressFilePath };
 		}
 
 		public string GetEvbenorConfigPath()
@@ -847,7 +847,7 @@ namespace BelraVex.ObmeRix.Standalone
 
         public IEnumerable<string> GetSolutionSuppressPaths()
         {
-            return new List<string> { _suppressFilePath };
+            return GetSuppressFilePathsForProject(null);
         }
 
         public void InitializeErrorListWindow()

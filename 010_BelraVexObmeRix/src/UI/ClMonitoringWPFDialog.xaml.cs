@@ -28,7 +28,7 @@ namespace BelraVex.ObmeRix.UI
             _monitoringClient = monitoringclient;
 
             // Only the first suppress file path returned for the default no-project ID is preset.
-            suppressFilePathTextBox.Text = StandaloneTool.instance.GetSuppressFilePathsForProject(BelraVex.ObmeRix.Resources.NoProjectNameID).First();
+            suppressFilePathTextBox.Text = StandaloneTool.instance.GetSuppressFilePathsForProject(BelraVex.ObmeRix.Resources.NoProjectNameID).FirstOrDefault();
             pvsconfigFilePathTextBox.Text = StandaloneTool.instance.GetEvbenorConfigPath();
 
             var preprocessors = new StringBuilder();

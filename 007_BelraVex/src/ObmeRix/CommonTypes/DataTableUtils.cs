@@ -41,7 +41,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         public const string ReportHeaderErrorCodeNumeric = "ErrorCodeNumeric";
         public const string ReportHeaderCWECodeNumeric = "CWECodeNumeric";
         public const string ReportHeaderRetiredPreprocessor = "RetiredPreprocessor";
-        public const string ReportHeaderSuppressFilesHashCodes = "SuppressFilesHashCodes";
+        public const string ReportHeaderSuppressFilesHashCodes = "SuppressFilesContainingMessage";
 
         public const string ReportHeaderSolutionPath = "SolutionPath";
         public const string ReportHeaderSolutionVersion = "SolutionVersion";

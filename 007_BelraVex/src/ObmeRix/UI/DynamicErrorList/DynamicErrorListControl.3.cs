@@ -11,6 +11,7 @@ using System.Text;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
+using BelraVex.ObmeRix.Standalone;
 using BelraVex.ObmeRix.Suppression;
 using BelraVex.ObmeRix.UI.CheckableMessageBox;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
@@ -368,7 +369,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                 markAllSuppressFilesAsPrimary = messageBoxWithCheckBox.CheckBoxIsChecked;
             }
 
-            if (result != DialogResult.Yes) {
+            if (result != DialogResult.Yes || !ViewerMaySuppress(sortedRows.Any(error => error.Key != Resources.NoProjectNameID))) {
                 return false;
             }
 
@@ -385,6 +386,39 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                 return false;
             }
 
+            return true;
+        }
+
+        /// <summary>
+        /// The Standalone viewer's step before suppressing (the plug-in goes on at once): rows of a
+        /// project cannot be suppressed from the viewer, and when it knows no suppress file it asks
+        /// for one. True when the suppression may go on.
+        /// </summary>
+        private static bool ViewerMaySuppress(bool rowsNameAProject)
+        {
+            if (!(ProcessingEngine.PluginInstance is StandaloneTool viewer))
+                return true;
+            if (rowsNameAProject) {
+                Utility.InformationMessage(ResourcesIndependent.CannotSuppress);
+                return false;
+            }
+            if (viewer.GetSolutionSuppressPaths().Any())
+                return true;
+
+            using (var saveFileDialog = new SaveFileDialog()) {
+                saveFileDialog.AddExtension = true;
+                saveFileDialog.FileName = "PVS-Studio";
+                var defaultSuppressFileExt = ".suppress";
+                var defaultJsonSuppressFileExt = ".suppress.json";
+                saveFileDialog.DefaultExt = defaultSuppressFileExt;
+                saveFileDialog.Filter =
+                    "Suppression files (*" + defaultSuppressFileExt + ")|*" + defaultSuppressFileExt + "|" +
+                    "Suppression files (*" + defaultJsonSuppressFileExt + ")|*" + defaultJsonSuppressFileExt;
+                saveFileDialog.OverwritePrompt = true;
+                if (saveFileDialog.ShowDialog() != DialogResult.OK)
+                    return false;
+                viewer.SetSuppressFilePath(saveFileDialog.FileName);
+            }
             return true;
         }
 

@@ -714,6 +714,9 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
               return;
           }
 
+          if (!ViewerMaySuppress(lstSelection.Cast<DataRowView>().Any(row => DataTableUtils.ConvertDataRowtoErrorInfo(row.Row).ProjectNames.Any())))
+            return;
+
           processedMsgCount = ProcessSelectedMessages(lstSelection, isSuppress: addSuppression,
             hasSpecialDiagnosticWithoutPositions: out suppressWasModified, useOnlyPrimarySuppressFilesPaths: useOnlyPrimarySuppressFilesPaths, selectedSuppressFilesPaths: selectedSuppressFilesPaths);
         }

@@ -3,6 +3,7 @@ using EnvDTE;
 using BelraVex.ObmeRix.CommonTypes;
 using BelraVex.ObmeRix.CommonTypes.SpecificCompilation;
 using BelraVex.ObmeRix.Plog;
+using BelraVex.ObmeRix.Standalone;
 using BelraVex.ObmeRix.UI;
 using BelraVex.ObmeRix.UI.DynamicErrorList;
 
@@ -157,7 +158,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 				}
 			}
 
-			var slnFileName = Path.GetFileNameWithoutExtension(ProcessingEngine.PluginInstance.GetProjectGroupFilename());
+			// The viewer opens no solution: its warnings of no project go under the no-project name, as Suppress All writes them.
+			var slnFileName = ProcessingEngine.PluginInstance is StandaloneTool ? Resources.NoProjectNameID : Path.GetFileNameWithoutExtension(ProcessingEngine.PluginInstance.GetProjectGroupFilename());
 			IEnumerable<string> solutionSuppressPaths = ProcessingEngine.PluginInstance.GetSolutionSuppressPaths();
 			// There are no grouped rows and no solution-level suppress files, so there is nowhere
 			// to write. The method returns 0 and no files are saved.
