@@ -407,7 +407,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
             using (var saveFileDialog = new SaveFileDialog()) {
                 saveFileDialog.AddExtension = true;
-                saveFileDialog.FileName = "PVS-Studio";
+                saveFileDialog.FileName = "EVBENOR-Studio";
                 var defaultSuppressFileExt = ".suppress";
                 var defaultJsonSuppressFileExt = ".suppress.json";
                 saveFileDialog.DefaultExt = defaultSuppressFileExt;
