@@ -41,10 +41,10 @@ namespace ObmeRix.Tests
                         var answer = new Timer { Interval = 100 };
                         answer.Tick += (sender, e) =>
                         {
-                            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().DeclaringType == typeof(CommonDialog));
+                            // Until the dialog is gone: a click before it is shown is not taken.
+                            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.GetType().DeclaringType == typeof(CommonDialog));
                             if (dialog == null)
                                 return;
-                            answer.Stop();
                             // As a user: the file type, then the name, then Save.
                             var boxes = AllControls(dialog).OfType<ComboBox>().Where(b => b.GetType() == typeof(ComboBox)).ToList();
                             var typeBox = boxes.Single(b => b.Items.Cast<object>().Any(i => i.ToString().StartsWith(type)));

@@ -195,10 +195,10 @@ namespace ObmeRix.Tests
                 var answer = new System.Windows.Forms.Timer { Interval = 50 };
                 answer.Tick += (sender, e) =>
                 {
-                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().DeclaringType == typeof(CommonDialog));
+                    // Until the dialog is gone: a click before it is shown is not taken.
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.GetType().DeclaringType == typeof(CommonDialog));
                     if (dialog == null)
                         return;
-                    answer.Stop();
                     dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = suppressFile;
                     dialog.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
                 };
