@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.Analyzer;
 using BelraVex.ObmeRix.Analyzer.Core;
-using BelraVex.ObmeRix.Analyzer.Rules.Base;
 using BelraVex.ObmeRix.CommonTypes;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
@@ -93,7 +91,10 @@ class Clean
 {
     int Sum(int a, int b)
     {
-        return a + b;
+        int s = a + b;
+        for (int i = 0; i < 10; i++)
+            s += i;
+        return s;
     }
 }";
 
@@ -118,13 +119,8 @@ class Clean
             var compilation = project.GetCompilationAsync().Result;
             var projectBox = new DotNetProjectBox(project, null, null, null);
             var caches = new SemanticModelCachesContainer(compilation, project.Documents, CancellationToken.None);
-            // As the project parser makes it: every rule type of the library (under Mono the types
-            // that stand on WPF don't load, so the rules' namespace is taken).
-            Type[] types;
-            try { types = typeof(IRule).Assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            var rules = new RulesContainer(types.Where(t => t.IsClass && t.Namespace?.StartsWith("BelraVex.ObmeRix.Analyzer.Rules") == true
-                && typeof(IRule).IsAssignableFrom(t)).ToList(), false, true);
+            // The project parser's own list: every rule type of the library that loads.
+            var rules = new RulesContainer(DotNetProjectParser.CreateAllRules(), false, true);
             var settings = new ApplicationSettings();
             var options = _options;
 

@@ -30,6 +30,7 @@ namespace ObmeRix.Tests
             var wrong = TestPrograms.Run("EVBENOR-Studio_Cmd.exe", "--no-such-option");
             Assert.Equal((int)AnalysisRunState.IncorrectArguments, wrong.ExitCode);
             Assert.Contains("--target", wrong.Output);
+            Assert.DoesNotContain("--pipe", wrong.Output);
             Assert.Contains(AnalyzerResources.ErrorMessageIncorrectArguments, wrong.Output);
 
             var project = Path.Combine(_dir, "App.csproj");

@@ -40,6 +40,7 @@ namespace ObmeRix.Tests
             Assert.Contains("suppression", usage);
             Assert.DoesNotContain("--pipe", usage);
             Assert.DoesNotContain("Internal use only", usage);
+            Assert.DoesNotContain("--sonarqubedata", usage);
         }
 
         [Fact]

@@ -113,6 +113,59 @@ class C
             Assert.DoesNotContain(Analyze(UnknownAfterAssignment, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
         }
 
+        private const string CountedLoops = @"
+class C
+{
+    int Sum()
+    {
+        int s = 0;
+        for (int i = 0; i < 10; i++)
+            s += i;
+        return s;
+    }
+
+    int First(int[] a, int n)
+    {
+        for (int i = 0; i < n; i++)
+            return a[i];
+        return -1;
+    }
+
+    int Once(int n)
+    {
+        int c = 0;
+        for (int i = 0; i < n; i++)
+        {
+            c++;
+            break;
+        }
+        return c;
+    }
+}";
+
+        private const string EndlessLoop = @"
+class C
+{
+    uint Sum()
+    {
+        uint s = 0;
+        for (uint i = 0; i >= 0; i++)
+            s += i;
+        return s;
+    }
+}";
+
+        /// <summary>
+        /// A loop's condition is judged on the values before the loop joined with those its body
+        /// gives, not on those inside it (where it holds).
+        /// </summary>
+        [Fact]
+        public void LoopConditionIsJudgedOnTheValuesAtTheLoopHead()
+        {
+            Assert.DoesNotContain(Analyze(CountedLoops, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
+            Assert.Contains(Analyze(EndlessLoop, typeof(V3022CSharpRule)), error => error.ErrorCode == "V3022");
+        }
+
         private const string UsedBeforeNullCheck = @"
 class C
 {

@@ -1466,7 +1466,7 @@ namespace BelraVex.ObmeRix
                 preprocessorSymbolsBuilder.ToImmutable());
         }
 
-        private static IEnumerable<Type> CreateAllRules()
+        internal static IEnumerable<Type> CreateAllRules()
         {
             try
             {
@@ -1476,7 +1476,7 @@ namespace BelraVex.ObmeRix
                 Type[] types;
                 try { types = Assembly.GetAssembly(iruleType).GetTypes(); }
                 catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                return types.Where(t => t.IsClass && iruleType.IsAssignableFrom(t));
+                return types.Where(t => { try { return t.IsClass && iruleType.IsAssignableFrom(t); } catch (TypeLoadException) { return false; } }).ToList();
             }
             catch (Exception e)
             {

@@ -2260,7 +2260,7 @@ namespace BelraVex.ObmeRix.Analyzer
 
             var parser = new CommandLine.Parser((parsingSettings) =>
             {
-                parsingSettings.HelpWriter = Console.Error;
+                parsingSettings.HelpWriter = null;
                 parsingSettings.IgnoreUnknownArguments = false;
                 parsingSettings.AutoVersion = false;
             });
@@ -2269,6 +2269,8 @@ namespace BelraVex.ObmeRix.Analyzer
             {
                 parser.ParseArguments(() => arguments, args).WithNotParsed(_ =>
                 {
+                    // The usage without the internal options, not the parser's raw help.
+                    Console.Error.Write(arguments.GetUsage());
                     throw new CommandlineArgumentException<TRunState>(
                         args.Length == 1 && args[0] == "--help" ||
                         args.Length == 2 && args[1] == "--help" && AdditionalWorkingModesArgumentNames.All.Contains(args[0])

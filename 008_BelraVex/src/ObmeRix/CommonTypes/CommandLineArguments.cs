@@ -37,10 +37,12 @@ namespace BelraVex.ObmeRix.CommonTypes {
 
             for (var i = 0; i < helpTextLines.Length; ++i) {
                 var line = helpTextLines[i];
-                // A line with the internal marker is dropped together with the line after it, so
-                // an option marked internal vanishes along with its description.
-                if (line.Contains(InternalHelpText)) {
-                    ++i;
+                // A line with the internal marker (or whose help wraps it onto the next line) is
+                // dropped together with the lines after it up to the blank one, so an option
+                // marked internal vanishes along with its description.
+                if (line.Contains(InternalHelpText) || line.Trim().Length > 0 && i + 1 < helpTextLines.Length
+                    && (line.Trim() + " " + helpTextLines[i + 1].Trim()).Contains(InternalHelpText)) {
+                    while (++i < helpTextLines.Length && helpTextLines[i].Trim().Length > 0) { }
                     continue;
                 }
                 // The text is split on '\n' only, so TrimEnd also strips a leftover '\r'.

@@ -22,7 +22,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         /// The values at the head of each loop being walked (the entry joined with the end of one
         /// pass of the body), from which the values after the loop are computed.
         /// </summary>
-        private Dictionary<SyntaxNode, VirtualValuesContainer> LoopHeadContainers { get; } = new Dictionary<SyntaxNode, VirtualValuesContainer>();
+        internal Dictionary<SyntaxNode, VirtualValuesContainer> LoopHeadContainers { get; } = new Dictionary<SyntaxNode, VirtualValuesContainer>();
 
         private CancellationToken CancellationToken => Walker.TimeoutAndGlobalCancellationToken;
 
@@ -95,7 +95,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
         /// <summary>
         /// Walks one pass of a loop body on a copy of the entry values and gives the values at the
-        /// loop head: those of the entry joined with those at the end of the pass and at each continue.
+        /// loop head: those of the entry joined with those at the end of the pass and at each
+        /// continue, a number the pass moves widened to its type's limit.
         /// </summary>
         private VirtualValuesContainer EvaluateLoopHead(StatementSyntax loop, StatementSyntax body, VirtualValuesContainer entry,
             IEnumerable<ExpressionSyntax> incrementors = null)
@@ -120,6 +121,17 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     passes.Add(evaluator.LoopContainer);
                 passes.AddRange(evaluator.ContinueContainers);
                 var head = Join(passes);
+                // A number the pass moves past its range before the loop moves on at each later
+                // pass: at the head it reaches its type's limit that way.
+                foreach (var variable in head.AllVariables.OfType<IntegerVariable>())
+                {
+                    if (!(VirtualValuesUtils.FindVirtualVariable(Model, entry, variable) is IntegerVariable before))
+                        continue;
+                    if (variable.Value.GetMinBound() < before.Value.GetMinBound())
+                        variable.Value.ExpandToMinValue();
+                    if (variable.Value.GetMaxBound() > before.Value.GetMaxBound())
+                        variable.Value.ExpandToMaxValue();
+                }
                 VirtualValuesUtils.CopyAssignedContainersAfterLoop(Model, evaluator.LoopContainer, head);
                 return head;
             }

@@ -56,6 +56,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             var loop = node.FirstAncestorOrSelf<TLoop>();
             if (loop == null)
                 return null;
+            // The loop's own container holds where the condition is true: the condition is judged
+            // at the loop head (the values before the loop joined with those the body gives).
+            if (visitInfoContainer.Walker?.VirtualValuesProcessor?.LoopHeadContainers.TryGetValue(loop, out var head) == true)
+                return new ContainerVirtualValuesFinder(model, head);
             var container = new VirtualValuesFinder(model, visitInfoContainer, cancellationToken).GetVirtualValuesContainer(loop);
             return new ContainerVirtualValuesFinder(model, container);
         }
