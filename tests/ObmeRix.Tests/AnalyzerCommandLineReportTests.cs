@@ -229,7 +229,7 @@ class Clean
         }
 
         /// <summary>
-        /// --parseSolution (what the viewer and the plug-in start the command line with): each C#
+        /// --parseSolutionMode (what the viewer and the plug-in start the command line with): each C#
         /// project built in the configuration, one line "path|platform|configuration|guid".
         /// </summary>
         [Fact]
