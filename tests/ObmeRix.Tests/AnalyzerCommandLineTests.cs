@@ -31,6 +31,7 @@ namespace ObmeRix.Tests
             Assert.Equal((int)AnalysisRunState.IncorrectArguments, wrong.ExitCode);
             Assert.Contains("--target", wrong.Output);
             Assert.DoesNotContain("--pipe", wrong.Output);
+            Assert.Contains("no-such-option", wrong.Output);
             Assert.Contains(AnalyzerResources.ErrorMessageIncorrectArguments, wrong.Output);
 
             var project = Path.Combine(_dir, "App.csproj");

@@ -23,8 +23,9 @@ namespace ObmeRix.Tests
         [Fact]
         public void SaveAsTextCsvAndHtmlWritesTheReportsWarnings()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
+            // Saved in the temporary folder itself: Mono's file dialog opens in the last folder saved
+            // to, and a later one does not close over a folder that is gone.
+            string dir = Path.GetTempPath(), name = Path.GetRandomFileName();
             var types = new[] { ("Plain text log file", ".txt"), ("Excel CSV log file", ".csv"), ("HTML log file", ".html") };
             var saved = new List<bool>();
             // The install folder (registry InstallDir, kept from its first lookup) is the tests'
@@ -49,7 +50,7 @@ namespace ObmeRix.Tests
                             var boxes = AllControls(dialog).OfType<ComboBox>().Where(b => b.GetType() == typeof(ComboBox)).ToList();
                             var typeBox = boxes.Single(b => b.Items.Cast<object>().Any(i => i.ToString().StartsWith(type)));
                             typeBox.SelectedIndex = typeBox.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith(type));
-                            boxes.Single(b => b != typeBox).Text = Path.Combine(dir, "report" + extension);
+                            boxes.Single(b => b != typeBox).Text = Path.Combine(dir, name + extension);
                             ((Button)dialog.AcceptButton).PerformClick();
                         };
                         answer.Start();
@@ -62,7 +63,7 @@ namespace ObmeRix.Tests
                 Assert.Equal(new[] { true, true, true }, saved);
                 foreach (var (type, extension) in types)
                 {
-                    string text = File.ReadAllText(Path.Combine(dir, "report" + extension));
+                    string text = File.ReadAllText(Path.Combine(dir, name + extension));
                     Assert.All(new[] { "V501", "Identical sub-expressions.", "V547", "Expression is always true.", "V522", "Possible null dereference." },
                         warning => Assert.Contains(warning, text));
                 }
@@ -70,7 +71,8 @@ namespace ObmeRix.Tests
             finally
             {
                 installFolder.SetValue(null, installed);
-                Directory.Delete(dir, true);
+                foreach (var (type, extension) in types)
+                    File.Delete(Path.Combine(dir, name + extension));
             }
         }
 

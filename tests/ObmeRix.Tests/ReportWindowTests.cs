@@ -191,7 +191,9 @@ namespace ObmeRix.Tests
             string suppressed = null;
             var dialogs = WithReport((form, control, grid, src) =>
             {
-                string suppressFile = Path.Combine(Path.GetDirectoryName(src), "App.suppress.json");
+                // In the temporary folder itself: Mono's file dialog opens in the last folder saved to,
+                // and a later one does not close over a folder that is gone.
+                string suppressFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".suppress.json");
                 var answer = new System.Windows.Forms.Timer { Interval = 50 };
                 answer.Tick += (sender, e) =>
                 {
@@ -215,6 +217,7 @@ namespace ObmeRix.Tests
                 }
                 after = Codes(grid);
                 suppressed = File.Exists(suppressFile) ? File.ReadAllText(suppressFile) : null;
+                File.Delete(suppressFile);
             }, project: "");
             Assert.Equal(new[] { "V501", "V522" }, after.OrderBy(c => c));
             Assert.Contains("V547", suppressed);

@@ -2267,9 +2267,11 @@ namespace BelraVex.ObmeRix.Analyzer
 
             using (parser)
             {
-                parser.ParseArguments(() => arguments, args).WithNotParsed(_ =>
+                parser.ParseArguments(() => arguments, args).WithNotParsed(errors =>
                 {
-                    // The usage without the internal options, not the parser's raw help.
+                    // The parser's errors, then the usage without the internal options, not the parser's raw help.
+                    foreach (var error in errors.Select(CommandLine.Text.SentenceBuilder.Create().FormatError).Where(text => text.Length > 0))
+                        Console.Error.WriteLine(error);
                     Console.Error.Write(arguments.GetUsage());
                     throw new CommandlineArgumentException<TRunState>(
                         args.Length == 1 && args[0] == "--help" ||
