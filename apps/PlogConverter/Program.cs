@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BelraVex.ObmeRix.CommonTypes;
 using CommandLine;
 
@@ -21,8 +22,9 @@ namespace BelraVex.PlogConverter
         [Option('r', "srcRoot", HelpText = "The source tree root, put in place of the |?| that starts the report's relative paths.")]
         public string SrcRoot { get; set; }
 
-        [Option('m', "errorCodeMapping", Separator = ',', HelpText = "The ids shown beside each warning's code, comma-separated: CWE, and MISRA, OWASP, AUTOSAR (the SAST id).")]
-        public IEnumerable<ErrorCodeMapping> ErrorCodeMappings { get; set; }
+        // One comma-separated value, split here: a sequence option would also take the report path after it.
+        [Option('m', "errorCodeMapping", HelpText = "The ids shown beside each warning's code, comma-separated: CWE, and MISRA, OWASP, AUTOSAR (the SAST id).")]
+        public string ErrorCodeMappings { get; set; }
 
         [Value(0, MetaName = "report", Required = true, HelpText = "The report (.plog) to convert.")]
         public string PlogPath { get; set; }
@@ -57,7 +59,8 @@ namespace BelraVex.PlogConverter
             {
                 RenderInfo = new RenderInfo { SrcRoot = options.SrcRoot ?? "|?|" },
                 RenderTypes = new HashSet<LogRenderType>(options.RenderTypes),
-                ErrorCodeMappings = new HashSet<ErrorCodeMapping>(options.ErrorCodeMappings),
+                ErrorCodeMappings = new HashSet<ErrorCodeMapping>((options.ErrorCodeMappings ?? string.Empty)
+                    .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => (ErrorCodeMapping)Enum.Parse(typeof(ErrorCodeMapping), id, true))),
                 OutputNameTemplate = Path.Combine(options.OutputDir, Path.GetFileName(options.PlogPath))
             };
             var factory = new PlogRenderFactory(parsedArgs, errors, logger);

@@ -28,6 +28,7 @@ namespace ObmeRix.Tests
             string dir = Path.GetTempPath(), name = Path.GetRandomFileName();
             var types = new[] { ("Plain text log file", ".txt"), ("Excel CSV log file", ".csv"), ("HTML log file", ".html") };
             var saved = new List<bool>();
+            bool displayCwe = false;
             // The install folder (registry InstallDir, kept from its first lookup) is the tests'
             // folder, where the build copies PlogConverter.exe.
             var installFolder = typeof(EnvironmentUtilsSpecific).GetField("_modulePath", BindingFlags.Static | BindingFlags.NonPublic);
@@ -37,6 +38,9 @@ namespace ObmeRix.Tests
             {
                 var dialogs = ReportWindowTests.WithReport((form, control, grid, src) =>
                 {
+                    // The CWE ids shown: the converter gets -m just before the report.
+                    displayCwe = BelraVex.ObmeRix.SettingsManager.Instance.Settings.DisplayCWE;
+                    BelraVex.ObmeRix.SettingsManager.Instance.Settings.DisplayCWE = true;
                     foreach (var (type, extension) in types)
                     {
                         var answer = new Timer { Interval = 100 };
@@ -70,6 +74,7 @@ namespace ObmeRix.Tests
             }
             finally
             {
+                BelraVex.ObmeRix.SettingsManager.Instance.Settings.DisplayCWE = displayCwe;
                 installFolder.SetValue(null, installed);
                 foreach (var (type, extension) in types)
                     File.Delete(Path.Combine(dir, name + extension));
