@@ -10,7 +10,7 @@ namespace BelraVex.PlogConverter
     /// Renders the warnings as CSV for Excel: a header, then a row per warning with its file, line,
     /// code, level and message, and the CWE and SAST ids as the mappings ask.
     /// </summary>
-    public class CsvPlogRenderer : PlainPlogRenderer
+    public class CsvPlogRenderer : PlogRendererBase
     {
         public CsvPlogRenderer(RenderInfo renderInfo, IEnumerable<ErrorInfoAdapter> errors, IEnumerable<ErrorCodeMapping> errorCodeMappings, string outputNameTemplate)
             : base(renderInfo, errors, errorCodeMappings, outputNameTemplate)

@@ -12,39 +12,18 @@ namespace BelraVex.PlogConverter
     /// or "No Messages Generated" when there is none. BlameNotifier puts these pages together
     /// and replaces their caption.
     /// </summary>
-    public class HtmlPlogRenderer : IPlogRenderer
+    public class HtmlPlogRenderer : PlogRendererBase
     {
-        private const string SrcRootPlaceholder = "|?|";
-        private readonly string _outputNameTemplate;
-
         public HtmlPlogRenderer(RenderInfo renderInfo, IEnumerable<ErrorInfoAdapter> errors, IEnumerable<ErrorCodeMapping> errorCodeMappings, string outputNameTemplate)
+            : base(renderInfo, errors, errorCodeMappings, outputNameTemplate)
         {
-            RenderInfo = renderInfo;
-            Errors = errors;
-            ErrorCodeMappings = errorCodeMappings ?? Enumerable.Empty<ErrorCodeMapping>();
-            _outputNameTemplate = outputNameTemplate;
         }
 
-        public string LogExtension => ".html";
-        public RenderInfo RenderInfo { get; }
-        public IEnumerable<ErrorInfoAdapter> Errors { get; }
-        public IEnumerable<ErrorCodeMapping> ErrorCodeMappings { get; }
-        public event EventHandler<RenderCompleteEventArgs> RenderComplete;
+        public override string LogExtension => ".html";
 
-        /// <summary>
-        /// Writes the page to the stream, or without one to the file the output name template
-        /// names (template + ".html").
-        /// </summary>
-        public void Render(Stream writer = null)
+        protected override void Write(TextWriter writer)
         {
-            string outputFile = writer == null ? (string.IsNullOrEmpty(_outputNameTemplate) ? "report" : _outputNameTemplate) + LogExtension : null;
-            using (var stream = writer ?? File.Create(outputFile))
-            using (var html = new StreamWriter(stream, new UTF8Encoding(false)))
-            {
-                html.Write(RenderPage());
-            }
-
-            RenderComplete?.Invoke(this, new RenderCompleteEventArgs(outputFile));
+            writer.Write(RenderPage());
         }
 
         private string RenderPage()
@@ -66,27 +45,24 @@ namespace BelraVex.PlogConverter
             if (errors.Count == 0)
                 return page.AppendLine("<h3>No Messages Generated</h3>").Append("</body></html>").ToString();
 
-            // CWE ids have a column of their own; the MISRA, OWASP and AUTOSAR ids are the SAST id.
-            var showCwe = ErrorCodeMappings.Contains(ErrorCodeMapping.CWE);
-            var showSast = ErrorCodeMappings.Any(mapping => mapping != ErrorCodeMapping.CWE);
             page.AppendLine("<table style=\"width: 100%; font: 12pt normal Century Gothic;\" >")
                 .AppendLine("<caption align=\"left\" style=\"font-weight: bold;background: #fff;color: #000;border: none !important;\">MESSAGES</caption>")
                 .Append("<tr style=\"background: black; color: white;\"><th>Project</th><th>File</th><th>Line</th><th>Code</th>")
-                .Append(showCwe ? "<th>CWE</th>" : string.Empty)
-                .Append(showSast ? "<th>SAST</th>" : string.Empty)
+                .Append(ShowCwe ? "<th>CWE</th>" : string.Empty)
+                .Append(ShowSast ? "<th>SAST</th>" : string.Empty)
                 .AppendLine("<th>Message</th></tr>");
 
             foreach (var error in errors)
             {
                 var info = error.ErrorInfo;
-                var fileName = info.FileName?.Replace(SrcRootPlaceholder, RenderInfo?.SrcRoot ?? SrcRootPlaceholder);
+                var fileName = FileNameOf(info);
                 page.Append("<tr>")
                     .Append(Cell(info.ProjectNames == null ? string.Empty : string.Join(", ", info.ProjectNames)))
                     .Append(Cell(fileName))
                     .Append(Cell(info.LineNumber > 0 ? info.LineNumber.ToString() : string.Empty))
                     .Append(Cell(info.ErrorCode))
-                    .Append(showCwe ? Cell(info.ToCWEString()) : string.Empty)
-                    .Append(showSast ? Cell(info.SastId) : string.Empty)
+                    .Append(ShowCwe ? Cell(info.ToCWEString()) : string.Empty)
+                    .Append(ShowSast ? Cell(info.SastId) : string.Empty)
                     .Append(Cell(info.Message))
                     .AppendLine("</tr>");
             }

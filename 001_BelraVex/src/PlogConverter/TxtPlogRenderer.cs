@@ -8,7 +8,7 @@ namespace BelraVex.PlogConverter
     /// Renders the warnings as plain text, a line per warning:
     /// "file(line): code level N CWE-x SAST: message", the CWE and SAST ids as the mappings ask.
     /// </summary>
-    public class TxtPlogRenderer : PlainPlogRenderer
+    public class TxtPlogRenderer : PlogRendererBase
     {
         public TxtPlogRenderer(RenderInfo renderInfo, IEnumerable<ErrorInfoAdapter> errors, IEnumerable<ErrorCodeMapping> errorCodeMappings, string outputNameTemplate)
             : base(renderInfo, errors, errorCodeMappings, outputNameTemplate)

@@ -8,16 +8,16 @@ using BelraVex.ObmeRix.CommonTypes;
 namespace BelraVex.PlogConverter
 {
     /// <summary>
-    /// What the plain text and CSV renderers share: a warning a line, written to the stream they are
-    /// handed or to the file the output name template names (template + extension), with the source
-    /// root put in place of the "|?|" placeholder of the paths.
+    /// What the renderers share: the report written to the stream they are handed or to the file the
+    /// output name template names (template + extension), by default a header and a warning a line,
+    /// with the source root put in place of the "|?|" placeholder of the paths.
     /// </summary>
-    public abstract class PlainPlogRenderer : IPlogRenderer
+    public abstract class PlogRendererBase : IPlogRenderer
     {
         private const string SrcRootPlaceholder = "|?|";
         private readonly string _outputNameTemplate;
 
-        protected PlainPlogRenderer(RenderInfo renderInfo, IEnumerable<ErrorInfoAdapter> errors, IEnumerable<ErrorCodeMapping> errorCodeMappings, string outputNameTemplate)
+        protected PlogRendererBase(RenderInfo renderInfo, IEnumerable<ErrorInfoAdapter> errors, IEnumerable<ErrorCodeMapping> errorCodeMappings, string outputNameTemplate)
         {
             RenderInfo = renderInfo;
             Errors = errors;
@@ -43,18 +43,31 @@ namespace BelraVex.PlogConverter
             using (var stream = writer ?? File.Create(outputFile))
             using (var text = new StreamWriter(stream, Encoding))
             {
-                WriteHeader(text);
-                foreach (var error in Errors)
-                    WriteError(text, error.ErrorInfo, error.ErrorInfo.FileName?.Replace(SrcRootPlaceholder, RenderInfo?.SrcRoot ?? SrcRootPlaceholder));
+                Write(text);
             }
 
             RenderComplete?.Invoke(this, new RenderCompleteEventArgs(outputFile));
+        }
+
+        protected virtual void Write(TextWriter writer)
+        {
+            WriteHeader(writer);
+            foreach (var error in Errors)
+                WriteError(writer, error.ErrorInfo, FileNameOf(error.ErrorInfo));
+        }
+
+        /// <summary>The warning's file, the source root in place of the placeholder.</summary>
+        protected string FileNameOf(ErrorInfo info)
+        {
+            return info.FileName?.Replace(SrcRootPlaceholder, RenderInfo?.SrcRoot ?? SrcRootPlaceholder);
         }
 
         protected virtual void WriteHeader(TextWriter writer)
         {
         }
 
-        protected abstract void WriteError(TextWriter writer, ErrorInfo info, string fileName);
+        protected virtual void WriteError(TextWriter writer, ErrorInfo info, string fileName)
+        {
+        }
     }
 }
