@@ -290,7 +290,7 @@ namespace ObmeRix.Tests
         public void WrappedCompilerCallReachesTheMonitoring()
         {
             string dir = MakeCProject();
-            var (exitCodes, files) = WrapGcc(dir, "-c -DLEVEL=2 main.c", "-c missing.c");
+            var (exitCodes, files) = WrapCompiler("gcc", dir, "-c -DLEVEL=2 main.c", "-c missing.c");
             Assert.Equal(0, exitCodes[0]);
             Assert.NotEqual(0, exitCodes[1]);
 
@@ -303,17 +303,19 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// A define with quotes, a single quote and a backslash, as a build hands it to gcc: the
-        /// wrapper runs gcc with it unchanged (main.c checks its length), and the monitoring's job
-        /// preprocesses main.c with it unchanged.
+        /// A define with quotes, a single quote and a backslash, as a build hands it to gcc or clang:
+        /// the wrapper runs the compiler with it unchanged (main.c checks its length), and the
+        /// monitoring's job preprocesses main.c with it unchanged.
         /// </summary>
-        [Fact]
-        public void QuotedDefineReachesWrappedGccAndPreprocessedFileUnchanged()
+        [Theory]
+        [InlineData("gcc")]
+        [InlineData("clang")]
+        public void QuotedDefineReachesWrappedCompilerAndPreprocessedFileUnchanged(string compiler)
         {
             string dir = MakeCProject();
             File.AppendAllText(Path.Combine(dir, "main.c"), "const char p[] = P;\n_Static_assert(sizeof p == 5, \"P changed\");\n");
             // -DP="a'\\b", quoted for the test's own start of the wrapper.
-            var (exitCodes, files) = WrapGcc(dir, "-c " + BelraVex.ObmeRix.CLMonitoringHelper.QueryInformationProcess.QuotePosixArgument("-DP=\"a'\\\\b\"") + " main.c");
+            var (exitCodes, files) = WrapCompiler(compiler, dir, "-c " + BelraVex.ObmeRix.CLMonitoringHelper.QueryInformationProcess.QuotePosixArgument("-DP=\"a'\\\\b\"") + " main.c");
             Assert.Equal(0, exitCodes[0]);
 
             var session = new StandaloneServiceSession(new ApplicationSettings { RemoveIntermediateFiles = false }, new LicenseInfo(), null);
@@ -325,26 +327,26 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
-        /// Runs each compile through the wrapper that the monitoring registers for gcc, as Windows
-        /// would start it: their exit codes and the monitoring's jobs.
+        /// Runs each compile through the wrapper that the monitoring registers for the compiler, as
+        /// Windows would start it: their exit codes and the monitoring's jobs.
         /// </summary>
-        private static (int[] ExitCodes, List<PreprocessedFileInfo> Files) WrapGcc(string dir, params string[] compiles)
+        private static (int[] ExitCodes, List<PreprocessedFileInfo> Files) WrapCompiler(string compiler, string dir, params string[] compiles)
         {
             var monitoring = new ClMonitoring(new TraceSourceWrapper(new TraceSource("CLMonitor")))
-                { WrappedCompilers = new HashSet<string> { "gcc" } };
+                { WrappedCompilers = new HashSet<string> { compiler } };
             var files = new List<PreprocessedFileInfo>();
             monitoring.MonitoringCompleted += (sender, e) => files.AddRange(e.PreprocessingList);
             var thread = new Thread(() => monitoring.StartMonitoring(0));
             thread.Start();
             string debugger = null;
             for (int i = 0; i < 100 && debugger == null; i++, Thread.Sleep(100))
-                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Image File Execution Options\gcc"))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Image File Execution Options\" + compiler))
                     debugger = key?.GetValue("Debugger") as string;
             Assert.NotNull(debugger);
             string[] parts = debugger.Split('"');
             int Wrap(string compile)
             {
-                var info = new ProcessStartInfo("mono", "\"" + parts[1] + "\"" + parts[2] + " /usr/bin/gcc " + compile) { WorkingDirectory = dir, UseShellExecute = false };
+                var info = new ProcessStartInfo("mono", "\"" + parts[1] + "\"" + parts[2] + " /usr/bin/" + compiler + " " + compile) { WorkingDirectory = dir, UseShellExecute = false };
                 using (var process = Process.Start(info))
                 {
                     process.WaitForExit();

@@ -919,8 +919,8 @@ namespace BelraVex.ObmeRix.CLMonitoring
 			{
 				string arg = argsList[i];
 				// Outside Windows the arguments are the compiler's own, as its process had them: gcc
-				// reads its response file with POSIX rules.
-				if (preprocessor == CLMonitoringPreprocessor.GCC && !EnvironmentUtils.IsWindows)
+				// and clang read their response file with POSIX rules.
+				if ((preprocessor == CLMonitoringPreprocessor.GCC || preprocessor == CLMonitoringPreprocessor.CLANG) && !EnvironmentUtils.IsWindows)
 				{
 					result += CLMonitoringHelper.QueryInformationProcess.QuotePosixArgument(arg) + " ";
 					continue;
