@@ -9,11 +9,11 @@ namespace BelraVex.PlogConverter
 {
     /// <summary>
     /// The arguments the report window's Save As passes (DynamicErrorListControl.RunPlogConverter):
-    /// -t Txt|Csv|Html -o folder [-r source tree root] [-m CWE,MISRA,OWASP,AUTOSAR] report.plog
+    /// -t Txt|Csv|Html|FullHtml -o folder [-r source tree root] [-m CWE,MISRA,OWASP,AUTOSAR] report.plog
     /// </summary>
     internal class CmdOptions
     {
-        [Option('t', "renderTypes", Required = true, Separator = ',', HelpText = "The formats to write, comma-separated: Txt, Csv, Html.")]
+        [Option('t', "renderTypes", Required = true, Separator = ',', HelpText = "The formats to write, comma-separated: Txt, Csv, Html, FullHtml (index.html and a page a source file).")]
         public IEnumerable<LogRenderType> RenderTypes { get; set; }
 
         [Option('o', "outputDir", Required = true, HelpText = "The folder to write to: each output is named after the report plus its format's extension (report.plog.txt).")]

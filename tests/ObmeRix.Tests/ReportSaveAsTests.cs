@@ -81,6 +81,50 @@ namespace ObmeRix.Tests
             }
         }
 
+        /// <summary>
+        /// Save HTML log (the folder dialog, which opens in the report's folder, answered with OK) has
+        /// PlogConverter write the folder's index.html: the report's warnings, each linking to its line
+        /// on the page of its source file, where that line stands marked with its code and message.
+        /// </summary>
+        [Fact]
+        public void SaveHtmlLogWritesAnIndexLinkingToTheWarnedLines()
+        {
+            bool saved = false;
+            string index = null, page = null;
+            var installFolder = typeof(EnvironmentUtilsSpecific).GetField("_modulePath", BindingFlags.Static | BindingFlags.NonPublic);
+            var installed = installFolder.GetValue(null);
+            installFolder.SetValue(null, AppDomain.CurrentDomain.BaseDirectory);
+            try
+            {
+                var dialogs = ReportWindowTests.WithReport((form, control, grid, src) =>
+                {
+                    var answer = new Timer { Interval = 100 };
+                    answer.Tick += (sender, e) =>
+                    {
+                        var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.GetType().DeclaringType == typeof(CommonDialog));
+                        ((Button)dialog?.AcceptButton)?.PerformClick();
+                    };
+                    answer.Start();
+                    saved = control.SaveXMLLog(string.Empty, BelraVex.ObmeRix.ProcessingEngine.SaveDialogType.Directory);
+                    answer.Dispose();
+                    string dir = Path.GetDirectoryName(src);
+                    index = File.ReadAllText(Path.Combine(dir, "index.html"));
+                    var link = System.Text.RegularExpressions.Regex.Match(index, "<a href=\"(sources/[^\"#]+)#L20\">");
+                    page = File.ReadAllText(Path.Combine(dir, link.Groups[1].Value));
+                });
+
+                Assert.Empty(dialogs);
+                Assert.True(saved);
+                Assert.All(new[] { "V501", "Identical sub-expressions.", "V547", "Expression is always true.", "V522", "Possible null dereference." },
+                    warning => Assert.Contains(warning, index));
+                Assert.Contains("<a id=\"L20\"></a>20  int x20 = 20;\n<b>    V547: Expression is always true.</b>", page.Replace("\r", ""));
+            }
+            finally
+            {
+                installFolder.SetValue(null, installed);
+            }
+        }
+
         static IEnumerable<Control> AllControls(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => AllControls(c).Prepend(c));
     }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using BelraVex.ObmeRix.CommonTypes;
 
 namespace BelraVex.PlogConverter
 {
@@ -26,13 +27,14 @@ namespace BelraVex.PlogConverter
             writer.Write(RenderPage());
         }
 
-        private string RenderPage()
+        /// <summary>The head of a page and its body's start: the doctype, the title and the style.</summary>
+        protected static StringBuilder Page(string title)
         {
-            var page = new StringBuilder()
+            return new StringBuilder()
                 .AppendLine("<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">")
                 .AppendLine("<html xmlns=\"http://www.w3.org/1999/xhtml\" lang=\"en\">")
                 .AppendLine("<head>")
-                .AppendLine("<title>Messages</title>")
+                .AppendLine("<title>" + WebUtility.HtmlEncode(title) + "</title>")
                 .AppendLine("<meta http-equiv=\"content-type\" content=\"text/html; charset=utf-8\"/>")
                 .AppendLine("<style type=\"text/css\">")
                 .AppendLine("td { padding: 0 6px; vertical-align: top; }")
@@ -40,6 +42,11 @@ namespace BelraVex.PlogConverter
                 .AppendLine("</style>")
                 .AppendLine("</head>")
                 .AppendLine("<body>");
+        }
+
+        private string RenderPage()
+        {
+            var page = Page("Messages");
 
             var errors = Errors.ToList();
             if (errors.Count == 0)
@@ -58,8 +65,7 @@ namespace BelraVex.PlogConverter
                 var fileName = FileNameOf(info);
                 page.Append("<tr>")
                     .Append(Cell(info.ProjectNames == null ? string.Empty : string.Join(", ", info.ProjectNames)))
-                    .Append(Cell(fileName))
-                    .Append(Cell(info.LineNumber > 0 ? info.LineNumber.ToString() : string.Empty))
+                    .Append(FileAndLineCells(info, fileName))
                     .Append(Cell(info.ErrorCode))
                     .Append(ShowCwe ? Cell(info.ToCWEString()) : string.Empty)
                     .Append(ShowSast ? Cell(info.SastId) : string.Empty)
@@ -70,7 +76,13 @@ namespace BelraVex.PlogConverter
             return page.AppendLine("</table></body></html>").ToString();
         }
 
-        private static string Cell(string text)
+        /// <summary>The warning's File and Line cells.</summary>
+        protected virtual string FileAndLineCells(ErrorInfo info, string fileName)
+        {
+            return Cell(fileName) + Cell(info.LineNumber > 0 ? info.LineNumber.ToString() : string.Empty);
+        }
+
+        protected static string Cell(string text)
         {
             return "<td>" + WebUtility.HtmlEncode(text ?? string.Empty) + "</td>";
         }

@@ -49,6 +49,9 @@ namespace BelraVex.PlogConverter
                 case LogRenderType.Html:
                     renderer = new HtmlPlogRenderer(_parsedArgs.RenderInfo, _errors, _parsedArgs.ErrorCodeMappings, _parsedArgs.OutputNameTemplate);
                     break;
+                case LogRenderType.FullHtml:
+                    renderer = new FullHtmlPlogRenderer(_parsedArgs.RenderInfo, _errors, _parsedArgs.ErrorCodeMappings, _parsedArgs.OutputNameTemplate);
+                    break;
                 case LogRenderType.Txt:
                     renderer = new TxtPlogRenderer(_parsedArgs.RenderInfo, _errors, _parsedArgs.ErrorCodeMappings, _parsedArgs.OutputNameTemplate);
                     break;
