@@ -226,7 +226,7 @@ namespace BelraVex.ObmeRix.CLMonitoringHelper
         }
 
         /// <summary>
-        /// Quoted for the POSIX rules that Mono's Process.Start and gcc's response files split
+        /// Quoted for the POSIX rules that Mono's Process.Start and gcc's and clang's response files split
         /// arguments with: in double quotes, a backslash escapes a backslash or a quote.
         /// </summary>
         public static string QuotePosixArgument(string argument)
