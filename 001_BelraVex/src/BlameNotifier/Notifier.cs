@@ -131,7 +131,7 @@ namespace BelraVex.BlameNotifier
                     recipientType,
                     recipientsFromFile[recipientType]
                         .Concat(recipientsFromVCS[recipientType])
-                        .GroupBy(kv => kv.Key)
+                        .GroupBy(kv => kv.Key, StringComparer.CurrentCultureIgnoreCase)
                         .ToDictionary(
                             g => g.Key,
                             g => g.First().Value,
@@ -348,7 +348,7 @@ namespace BelraVex.BlameNotifier
                                                     // with an empty string for the report entry and with
                                                     // the file name for the log, so the same text serves
                                                     // both.
-                                                    throw new ExternalException(string.Format(message, $@" on the file ""{fileNameKey}"""), 0);
+                                                    throw new ExternalException(string.Format(message, $@" on the file ""{fileNameKey}"""), 1);
                                                 }
                                             }
 
@@ -378,13 +378,11 @@ namespace BelraVex.BlameNotifier
                                                                             string.Format("Original string: {0}. Regular expression: {1}.", blameReport[errorInLine.ErrorInfo.LineNumber - 1], regex));
                                                             Logger.ErrorCode = 1;
                                                         }
-                                                        // This return leaves the whole per-file lambda, not
-                                                        // just this warning, so the remaining warnings of
-                                                        // the file get no blame entry and, since
-                                                        // noBlameInfoErrors was already reset to an empty
-                                                        // list, they are not reported as lacking blame
-                                                        // information either.
-                                                        return; // proceed to the next target file
+                                                        // This warning is reported as lacking blame
+                                                        // information, and the remaining warnings of the
+                                                        // file are still processed.
+                                                        noBlameInfoErrors.AddLast(errorInLine);
+                                                        continue; // proceed to the next warning
                                                     }
 
                                                     string user = m.Groups["user"].Value.Trim();
