@@ -90,7 +90,7 @@ namespace BelraVex.ObmeRix.CommonTypes
             [JsonPropertyAttribute("lines")]
             public List<int> Lines { get; }
 
-            public CompactPosition(string filePath, IEnumerable<int> lines)
+            public CompactPosition([JsonPropertyAttribute("file")] string filePath, IEnumerable<int> lines)
             {
                 FilePath = filePath;
                 Lines = new List<int>(lines);
