@@ -582,12 +582,16 @@ namespace BelraVex.ObmeRix
 			}
 		}
 
-		// Assumes the project path is present in the cache; on a miss TryGetValue leaves config
-		// null and the next line throws NullReferenceException.
+		// On a miss in the cache both configuration and platform are returned as null.
 		public void GetConfigurationForProject(string projectPath, out string configuration, out string platform)
 		{
 			Tuple<string, string> config;
-			_projectConfigurationsCache.Value.TryGetValue(projectPath, out config);
+			if (!_projectConfigurationsCache.Value.TryGetValue(projectPath, out config))
+			{
+				platform = null;
+				configuration = null;
+				return;
+			}
 
 			platform = config.Item1;
 			configuration = config.Item2;
@@ -2211,9 +2215,9 @@ namespace BelraVex.ObmeRix
 				if (SettingsManager.Instance.Settings.IncrementalAnalysis)
 				{
 					AppInstance.ExecuteDTECommand("EVBENORStudio.ShowEVBENORStudioOutputWindow");
-					// Waits, without a timeout, until the error list pane has been created by the
-					// command above; this blocks the calling thread.
-					while (EVBENORErrorList_pane == null)
+					// Pauses once if the error list pane was not created by the command above, then
+					// continues without it.
+					if (EVBENORErrorList_pane == null)
 					{
 						Thread.Sleep(1000);
 					}

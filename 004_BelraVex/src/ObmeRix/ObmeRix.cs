@@ -723,9 +723,14 @@ namespace BelraVex.ObmeRix
 
 		public void GetConfigurationForProject(string projectPath, out string configuration, out string platform)
 		{
-			// A project missing from the cache leaves projectConfig null and the next line throws,
-			// so callers must pass a project path known to the cache; lookups ignore case.
-			this._projectConfigurationsCache.Value.TryGetValue(projectPath, out Tuple<string, string> projectConfig);
+			// A project missing from the cache gets null for both configuration and platform;
+			// lookups ignore case.
+			if (!this._projectConfigurationsCache.Value.TryGetValue(projectPath, out Tuple<string, string> projectConfig))
+			{
+				platform = null;
+				configuration = null;
+				return;
+			}
 			platform = projectConfig.Item1;
 			configuration = projectConfig.Item2;
 		}
