@@ -32,6 +32,10 @@ namespace BelraVex.ObmeRix
                 Utility.ProcessInternalError(ex);
                 e.Cancel = true; //We must set Cancel property to true!
             }
+            finally
+            {
+                workerThread = null;
+            }
         }
 
         public void Abort()
