@@ -208,6 +208,7 @@ namespace BelraVex.ObmeRix.Plog
             if (_bindingOwner.InvokeRequired)
             {
                 _bindingOwner.Invoke((MethodInvoker)delegate() { AppendBindedTable(message); });
+                return;
             }
             else
             {
@@ -656,7 +657,7 @@ namespace BelraVex.ObmeRix.Plog
                 dataView.Table.CaseSensitive = true;
             }
             string oldFilter = dataView.RowFilter;
-            dataView.RowFilter = dataView.RowFilter + " AND (" + FilterExpression + ")";
+            dataView.RowFilter = string.IsNullOrEmpty(oldFilter) ? "(" + FilterExpression + ")" : oldFilter + " AND (" + FilterExpression + ")";
 
             List<DataRowView> bindedRows = new List<DataRowView>();
             foreach (DataRowView dataRowView in dataView)
@@ -703,6 +704,7 @@ namespace BelraVex.ObmeRix.Plog
                 var savedTables = new DataSet();
                 savedTables.Tables.Add(_model.MetaTable);
                 DataRow[] rowsToReset = null;
+                bool wasSeparated = _retiredMessagesAreSeparated;
 
                 switch (type)
                 {
@@ -732,40 +734,46 @@ namespace BelraVex.ObmeRix.Plog
                     default:
                         throw new EVBENORStudioException(Resources.WriteModeNotSpecified);
                 }
-                if (savingJson)
+                try
                 {
-                    List<ErrorInfo> infoList = DataTableUtils.TransformTableToList(savedTables.Tables[1]);
-                    JsonEvbenorReport report = new JsonEvbenorReport();
-                    report.AddRange(infoList);
-                    JsonSerializer serializer = new JsonSerializer { 
-                        Formatting = Newtonsoft.Json.Formatting.Indented,
-                        ContractResolver = new SastPropertyExcludeResolver(),
-                    };
-                    using var sw = new StreamWriter(fileName);
-                    serializer.Serialize(sw, report);
-                }
-                else
-                {
-                    savedTables.WriteXml(fileName, XmlWriteMode.WriteSchema);
-                }
-                savedTables.Tables.Clear();
-                if (writingFullTable)
-                {
-                    _model.FullTable.DefaultView.RowFilter = oldFilter;
-                    _model.FullTable.DefaultView.AllowNew = false;
-                }
-                if (type == WriteMode.FullWithRetired)
-                {
-                    foreach (var row in rowsToReset)
+                    if (savingJson)
                     {
-                        if (row != null)
-                        {
-                            row["Retired"] = true;
-                        }
+                        List<ErrorInfo> infoList = DataTableUtils.TransformTableToList(savedTables.Tables[1]);
+                        JsonEvbenorReport report = new JsonEvbenorReport();
+                        report.AddRange(infoList);
+                        JsonSerializer serializer = new JsonSerializer { 
+                            Formatting = Newtonsoft.Json.Formatting.Indented,
+                            ContractResolver = new SastPropertyExcludeResolver(),
+                        };
+                        using var sw = new StreamWriter(fileName);
+                        serializer.Serialize(sw, report);
                     }
-                    if (!_retiredMessagesAreSeparated)
+                    else
                     {
-                        MoveAllRetiredRows(true);
+                        savedTables.WriteXml(fileName, XmlWriteMode.WriteSchema);
+                    }
+                }
+                finally
+                {
+                    savedTables.Tables.Clear();
+                    if (writingFullTable)
+                    {
+                        _model.FullTable.DefaultView.RowFilter = oldFilter;
+                        _model.FullTable.DefaultView.AllowNew = false;
+                    }
+                    if (type == WriteMode.FullWithRetired)
+                    {
+                        foreach (var row in rowsToReset)
+                        {
+                            if (row != null)
+                            {
+                                row["Retired"] = true;
+                            }
+                        }
+                        if (wasSeparated)
+                        {
+                            MoveAllRetiredRows(true);
+                        }
                     }
                 }
             }
