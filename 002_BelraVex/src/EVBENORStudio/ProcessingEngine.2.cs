@@ -1675,18 +1675,21 @@ namespace BelraVex.ObmeRix
 
             while((sourceLine = logfileStream.ReadLine()) != null)
             {
-              if(string.IsNullOrEmpty(sourceLine) || sourceLine.StartsWith("#"))
+              bool skipLine = string.IsNullOrEmpty(sourceLine) || sourceLine.StartsWith("#");
+              if(skipLine && !logfileStream.EndOfStream)
                 continue;
 
               // Once the encoding marker line is seen, every following line is decoded. The marker
               // line itself is not parsed.
-              if(sourceLine.StartsWith(CppAnalyzerDecoder.EncodeMarker))
+              if(!skipLine && sourceLine.StartsWith(CppAnalyzerDecoder.EncodeMarker))
               {
                 hasEncodingMarker = true;
-                continue;
+                skipLine = true;
+                if(!logfileStream.EndOfStream)
+                  continue;
               }
 
-              if(hasEncodingMarker)
+              if(hasEncodingMarker && !skipLine)
               {
                 sourceLine = CppAnalyzerDecoder.DecodeString(sourceLine, logfileStream.CurrentEncoding);
               }
@@ -1694,7 +1697,7 @@ namespace BelraVex.ObmeRix
               bool currentSourceLineHasProjectName = sourceLine.StartsWith("Project:");
               // The duplicate check is a linear scan of the current batch, so its cost grows with
               // the batch size.
-              if(currentSourceLineHasProjectName || !rawLines.Contains(sourceLine))
+              if(!skipLine && (currentSourceLineHasProjectName || !rawLines.Contains(sourceLine)))
               {
                 if(currentSourceLineHasProjectName)
                 {
@@ -1707,7 +1710,7 @@ namespace BelraVex.ObmeRix
               }
 
               // A batch is flushed at 20000 kept lines, 25000000 characters, or end of file. A
-              // skipped last line does not trigger the end-of-file flush.
+              // skipped last line still triggers the end-of-file flush.
               if(rawLines.Count == 20000 || lineBatchTotalLength >= 25000000L || logfileStream.EndOfStream)
               {
                 bool linebatchHasImplicitProjectName = rawLines.Count > 0 ? rawLines[0].Contains("Project:") : false;
@@ -1789,8 +1792,8 @@ namespace BelraVex.ObmeRix
     }
 
     /// <summary>
-    /// Marks each message as retired or not against every solution suppress file in turn. Each pass
-    /// overwrites IsRetired, so only the last file's answer counts.
+    /// Marks each message as retired or not against every solution suppress file in turn. A message
+    /// found in any of the files stays retired.
     /// </summary>
     public List<ErrorInfo> FilterMessagesFromSolutionSuppressFile(List<ErrorInfo> partialParsedOutput)
     {
@@ -1803,7 +1806,7 @@ namespace BelraVex.ObmeRix
           foreach(ErrorInfo ei in partialParsedOutput.ToList())
           {
             EVBENORMessageBase baseActual = RetiredMessageBase;
-            ei.IsRetired = baseActual.ContainsMessage(supprFilePath, ei, Path.GetFileNameWithoutExtension(slnPath));
+            ei.IsRetired = ei.IsRetired || baseActual.ContainsMessage(supprFilePath, ei, Path.GetFileNameWithoutExtension(slnPath));
           }
         }
 

@@ -1523,22 +1523,20 @@ namespace BelraVex.ObmeRix
 							bool includesMultiProjects = false;
 							while ((str = sr.ReadLine()) != null)
 							{
-								if (string.IsNullOrEmpty(str))
-									continue;
-
 								// Lines starting with '#' are comments. A line starting with the
 								// encode marker switches decoding on for every later line.
-								if (str.StartsWith("#"))
-								{
+								bool isSkipped = string.IsNullOrEmpty(str) || str.StartsWith("#");
+								if (isSkipped && !sr.EndOfStream)
 									continue;
-								}
 
-								if (str.StartsWith(CppAnalyzerDecoder.EncodeMarker))
+								if (!isSkipped && str.StartsWith(CppAnalyzerDecoder.EncodeMarker))
 								{
 									isEncoded = true;
-									continue;
+									isSkipped = true;
+									if (!sr.EndOfStream)
+										continue;
 								}
-								else if (isEncoded)
+								else if (isEncoded && !isSkipped)
 								{
 									str = CppAnalyzerDecoder.DecodeString(str, sr.CurrentEncoding);
 								}
@@ -1548,7 +1546,7 @@ namespace BelraVex.ObmeRix
 								// Duplicate lines in the current chunk are skipped, but "Project:"
 								// headers are always kept. Contains is a linear scan, so this is
 								// quadratic in chunk size.
-								if (isProjectName || !lines.Contains(str))
+								if (!isSkipped && (isProjectName || !lines.Contains(str)))
 								{
 									if (isProjectName)
 										includesMultiProjects = true;
@@ -1557,8 +1555,7 @@ namespace BelraVex.ObmeRix
 									linesSize += trimmed.Length;
 								}
 								// Flushes every 20,000 lines, every 25,000,000 characters, or at
-								// end of stream. If the last line is skipped by a continue, the
-								// tail chunk is not flushed.
+								// end of stream. A skipped last line still flushes the tail chunk.
 								if (lines.Count == 20000 || linesSize >= 25000000 || sr.EndOfStream)
 								{
 									bool removeFirstEmpty = lines.Count > 0 ? lines[0].Contains("Project:") : false;
