@@ -1682,18 +1682,21 @@ namespace BelraVex.ObmeRix
 
             while((sourceLine = logfileStream.ReadLine()) != null)
             {
-              if(string.IsNullOrEmpty(sourceLine) || sourceLine.StartsWith("#"))
+              bool lineIsSkipped = string.IsNullOrEmpty(sourceLine) || sourceLine.StartsWith("#");
+              if(lineIsSkipped && !logfileStream.EndOfStream)
                 continue;
 
               // Once the encoding marker line is seen, every following line is decoded. The marker
               // line itself is not parsed.
-              if(sourceLine.StartsWith(CppAnalyzerDecoder.EncodeMarker))
+              if(!lineIsSkipped && sourceLine.StartsWith(CppAnalyzerDecoder.EncodeMarker))
               {
                 hasEncodingMarker = true;
-                continue;
+                lineIsSkipped = true;
+                if(!logfileStream.EndOfStream)
+                  continue;
               }
 
-              if(hasEncodingMarker)
+              if(hasEncodingMarker && !lineIsSkipped)
               {
                 sourceLine = CppAnalyzerDecoder.DecodeString(sourceLine, logfileStream.CurrentEncoding);
               }
@@ -1701,7 +1704,7 @@ namespace BelraVex.ObmeRix
               bool currentSourceLineHasProjectName = sourceLine.StartsWith("Project:");
               // The duplicate check is a linear scan of the current batch, so its cost grows with
               // the batch size.
-              if(currentSourceLineHasProjectName || !rawLines.Contains(sourceLine))
+              if(!lineIsSkipped && (currentSourceLineHasProjectName || !rawLines.Contains(sourceLine)))
               {
                 if(currentSourceLineHasProjectName)
                 {
@@ -1714,7 +1717,7 @@ namespace BelraVex.ObmeRix
               }
 
               // A batch is flushed at 20000 kept lines, 25000000 characters, or end of file. A
-              // skipped last line does not trigger the end-of-file flush.
+              // skipped last line still triggers the end-of-file flush.
               if(rawLines.Count == 20000 || lineBatchTotalLength >= 25000000L || logfileStream.EndOfStream)
               {
                 bool linebatchHasImplicitProjectName = rawLines.Count > 0 ? rawLines[0].Contains("Project:") : false;
@@ -1796,8 +1799,8 @@ namespace BelraVex.ObmeRix
     }
 
     /// <summary>
-    /// Marks each message as retired or not against every solution suppress file in turn. Each pass
-    /// overwrites IsRetired, so only the last file's answer counts.
+    /// Marks each message as retired or not against every solution suppress file in turn. A message
+    /// found in any of the files stays retired.
     /// </summary>
     public List<ErrorInfo> FilterMessagesFromSolutionSuppressFile(List<ErrorInfo> partialParsedOutput)
     {
@@ -1810,7 +1813,7 @@ namespace BelraVex.ObmeRix
           foreach(ErrorInfo ei in partialParsedOutput.ToList())
           {
             EVBENORMessageBase baseActual = RetiredMessageBase;
-            ei.IsRetired = baseActual.ContainsMessage(supprFilePath, ei, Path.GetFileNameWithoutExtension(slnPath));
+            ei.IsRetired = ei.IsRetired || baseActual.ContainsMessage(supprFilePath, ei, Path.GetFileNameWithoutExtension(slnPath));
           }
         }
 
