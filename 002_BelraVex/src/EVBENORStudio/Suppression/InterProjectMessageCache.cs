@@ -105,7 +105,8 @@ namespace BelraVex.ObmeRix.Suppression
         // The escaping keeps characters in the path from being read as wildcards. A row can match
         // only because the path is a substring of a longer path, and the exact set removal below
         // then leaves it unchanged.
-        var rows = _messageBase.Select(string.Concat(colName, " LIKE '*", suppressPath.EscapeLikeExpression(), "*'"));
+        var ownerPath = suppressPath.RestoreToCurrentDirectory();
+        var rows = _messageBase.Select(string.Concat(colName, " LIKE '*", ownerPath.EscapeLikeExpression(), "*'"));
 
         foreach (var row in rows)
         {
@@ -114,7 +115,7 @@ namespace BelraVex.ObmeRix.Suppression
           var projects = new HashSet<string>(
             ((string) row[colName]).Split('|'),
             EnvironmentUtils.OSDependentPathComparer);
-          projects.Remove(suppressPath);
+          projects.Remove(ownerPath);
           if (projects.Count > 0)
           {
             row[colName] = string.Join("|", projects);

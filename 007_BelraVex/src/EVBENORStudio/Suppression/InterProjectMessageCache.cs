@@ -85,10 +85,11 @@ namespace BelraVex.ObmeRix.Suppression
                 // LIKE '*...*' is a substring match, so it also returns rows whose paths only
                 // contain suppressPath; the exact removal below leaves those rows' paths intact.
                 // Select returns an array, so rows can be removed while looping.
-                foreach (var dataRow in this._messageBase.Select(columnNames + " LIKE '*" + DataTableUtils.EscapeLikeExpression(suppressPath) + "*'"))
+                var ownerPath = MessageBaseExtensions.RestoreToCurrentDirectory(suppressPath);
+                foreach (var dataRow in this._messageBase.Select(columnNames + " LIKE '*" + DataTableUtils.EscapeLikeExpression(ownerPath) + "*'"))
                 {
                     var splitted = new HashSet<string>(((string)dataRow[columnNames]).Split('|'), EnvironmentUtils.OSDependentPathComparer);
-                    splitted.Remove(suppressPath);
+                    splitted.Remove(ownerPath);
 
                     if (splitted.Count > 0)
                     {

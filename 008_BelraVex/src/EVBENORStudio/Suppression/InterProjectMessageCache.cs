@@ -73,10 +73,11 @@ namespace BelraVex.ObmeRix.Suppression
                     ProjectDataColumnNames.Projects);
                 // LIKE with wildcards also matches paths that merely contain this path; the exact
                 // split below removes only the exact entry.
+                var ownerPath = suppressPath.RestoreToCurrentDirectory();
                 var expressionToFind = $"{suppressProjectNameColumnName} LIKE" +
                     // NOTE: String escaping is needed here because suppressPath often contains square brackets and
                     // hyphens which need to be backslash escaped with square bracket escaping.
-                    $" '*{suppressPath.EscapeLikeExpression()}*'";
+                    $" '*{ownerPath.EscapeLikeExpression()}*'";
                 foreach (var found in _messageBase.Select(expressionToFind))
                 {
                     // The Projects column holds the '|'-joined list of suppress files a message
@@ -84,7 +85,7 @@ namespace BelraVex.ObmeRix.Suppression
                     var projectFiles = new HashSet<string>(
                         ((string) found[suppressProjectNameColumnName]).Split('|'),
                         EnvironmentUtils.OSDependentPathComparer);
-                    projectFiles.Remove(suppressPath);
+                    projectFiles.Remove(ownerPath);
                     if (projectFiles.Count > 0)
                     {
                         found[suppressProjectNameColumnName] = string.Join("|", projectFiles);
