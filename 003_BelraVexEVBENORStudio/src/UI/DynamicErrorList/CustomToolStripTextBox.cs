@@ -78,6 +78,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             // re-entry.
             if (_containsDefaultData)
             {
+                _containsDefaultData = false;
                 Text = string.Empty;
             }
 

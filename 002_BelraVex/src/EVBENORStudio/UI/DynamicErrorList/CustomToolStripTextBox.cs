@@ -73,6 +73,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             // Only the hint is cleared on entry; real user text is kept.
             if (_containsDefaultData)
             {
+                _containsDefaultData = false;
                 Text = String.Empty;
             }
 

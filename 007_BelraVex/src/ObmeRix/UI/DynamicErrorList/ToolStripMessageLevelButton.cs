@@ -148,7 +148,10 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
             }
             // Only the hint is cleared; text the user typed is kept.
             if (_containsDefaultData)
+            {
+                _containsDefaultData = false;
                 Text = string.Empty;
+            }
             Color color = SystemColors.ControlText;
             color = ColorThemeManager.Manager.GetColorForComponent(EVBENORColorIndexes.SearchFieldText).Value;
             ForeColor = color;
