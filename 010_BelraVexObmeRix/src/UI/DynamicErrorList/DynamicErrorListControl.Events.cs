@@ -60,8 +60,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     // Tables are cleared and bindings disconnected before reading, so the grid
                     // does not refresh while rows are being filled.
                     this.ClearErrorList();
-                    _plogController.ClearMetadataTable();
                     DataBindingsDisconnect();
+                    this.Invoke(new Action(() => _plogController.ClearMetadataTable()));
 
                     string errorString;
                     string relativePath;

@@ -46,8 +46,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     }
 
                     ClearErrorList();
-                    _plogController.ClearMetadataTable();
                     this.DataBindingsDisconnect();
+                    this.Invoke(new Action(() => { _plogController.ClearMetadataTable(); }));
                     string plogVersion;
                     string plogTarget;
                     string globalFilterState;

@@ -58,11 +58,13 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
                     ClearErrorList();
 
-                    // Clearing the information about current report
-                    _plogController.ClearMetadataTable();
-
                     //For fast processing
                     DataBindingsDisconnect();
+
+                    // Clearing the information about current report
+                    Invoke(new Action(() => {
+                        _plogController.ClearMetadataTable();
+                    }));
 
                     string message;
                     string projectPath;
