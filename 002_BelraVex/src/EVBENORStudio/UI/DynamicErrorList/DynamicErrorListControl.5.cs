@@ -88,24 +88,25 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
       toolStripButton_ClearFilters.Enabled = !bestWarningsRequired;
       toolStripButton_Filters.Enabled = !bestWarningsRequired;
 
-      // This branch runs on every refresh while the mode is on, so the saved states are
-      // overwritten each time. They are re-read from buttons that were already forced to the
-      // values below. Because of this, only the first pass captures the user's real choices.
+      // This branch runs on every refresh while the mode is on. The states are saved only on the
+      // first pass, while the buttons still hold the user's real choices.
       if (bestWarningsRequired)
       {
         // save the state of buttons to restore when the 'Best Warnings' button is deselected
-
-        savedButtonChecked[ToolStrip_Errors] = ToolStrip_Errors.Checked;
-        savedButtonChecked[toolstrip_L1Warnings] = toolstrip_L1Warnings.Checked;
-        savedButtonChecked[toolstrip_L2Warnings] = toolstrip_L2Warnings.Checked;
-        savedButtonChecked[toolstrip_L3Warnings] = toolstrip_L3Warnings.Checked;
-        savedButtonChecked[toolStripButton_Gen] = toolStripButton_Gen.Checked;
-        savedButtonChecked[toolStripButton_OP] = toolStripButton_OP.Checked;
-        savedButtonChecked[toolStripButton_64] = toolStripButton_64.Checked;
-        savedButtonChecked[toolStripButton_CS] = toolStripButton_CS.Checked;
-        savedButtonChecked[toolStripButton_MISRA] = toolStripButton_MISRA.Checked;
-        savedButtonChecked[toolStripButton_AUTOSAR] = toolStripButton_AUTOSAR.Checked;
-        savedButtonChecked[toolStripButton_OWASP] = toolStripButton_OWASP.Checked;
+        if (savedButtonChecked.Count == 0)
+        {
+          savedButtonChecked[ToolStrip_Errors] = ToolStrip_Errors.Checked;
+          savedButtonChecked[toolstrip_L1Warnings] = toolstrip_L1Warnings.Checked;
+          savedButtonChecked[toolstrip_L2Warnings] = toolstrip_L2Warnings.Checked;
+          savedButtonChecked[toolstrip_L3Warnings] = toolstrip_L3Warnings.Checked;
+          savedButtonChecked[toolStripButton_Gen] = toolStripButton_Gen.Checked;
+          savedButtonChecked[toolStripButton_OP] = toolStripButton_OP.Checked;
+          savedButtonChecked[toolStripButton_64] = toolStripButton_64.Checked;
+          savedButtonChecked[toolStripButton_CS] = toolStripButton_CS.Checked;
+          savedButtonChecked[toolStripButton_MISRA] = toolStripButton_MISRA.Checked;
+          savedButtonChecked[toolStripButton_AUTOSAR] = toolStripButton_AUTOSAR.Checked;
+          savedButtonChecked[toolStripButton_OWASP] = toolStripButton_OWASP.Checked;
+        }
 
         // Set the desired state of the buttons to display the "Best Warnings" messages
 
