@@ -661,7 +661,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                     CyclicNavigationHistory.Instance.Reset();
 
                     possibleLines = new[] { lineNumber };
-                    nextPosition = new SourceFilePosition(fileName, lineNumber);
+                    nextPosition = new SourceFilePosition(fileName, lineNumber + 1);
                 }
 
                 if (ProcessingEngine.Instance.OpenRelativePathAndPerformNavigation(nextPosition.FilePath, nextPosition.LineNumber - 1, 0, possibleLines))

@@ -329,7 +329,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
           LightYellowLinesToHighlight = new int[] { lineNumber };
 
-          nextPosition = new SourceFilePosition(filename, lineNumber);
+          nextPosition = new SourceFilePosition(filename, lineNumber + 1);
         }
 
         if (ProcessingEngine.Instance.OpenRelativePathAndPerformNavigation(path: nextPosition.FilePath, line: nextPosition.LineNumber - 1, column: 0, hightLightLines: LightYellowLinesToHighlight))
