@@ -406,7 +406,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 					}
 
 					// если последний выводимый ролик не самый последний, то выводим на одну строку больше
-					if (visibleRows.Count > 1 && visibleRows[visibleRows.Count - 1] < Rows.Count)
+					if (visibleRows.Count > 1 && visibleRows[visibleRows.Count - 1] < Rows.Count - 1)
 					{
 						Rows.AutoSizeRow(visibleRows[visibleRows.Count - 1] + 1);
 					}
@@ -548,7 +548,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 									foreach (object column in Columns)
 									{
 										DataGridColumn modelBind = column as DataGridColumn;
-										if (modelBind != null && modelBind.PropertyColumn.Name.Equals(colName))
+										if (modelBind != null && modelBind.PropertyColumn != null && modelBind.PropertyColumn.Name.Equals(colName))
 											return new ListSortDescription(modelBind.PropertyColumn, direction);
 									}
 									// A secondary column name with no grid column aborts the whole
