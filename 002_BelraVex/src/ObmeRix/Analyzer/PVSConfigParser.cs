@@ -83,7 +83,7 @@ namespace BelraVex.ObmeRix.Analyzer
 				yield return null;
 				yield break;
 			}
-			if(_parserState == ParserStateType.SkipLines) {
+			if(_parserState == ParserStateType.SkipLines && !rawInfo.Line.StartsWith("//V_SECTION_END")) {
 				yield return null;
 				yield break;
 			}
@@ -293,7 +293,7 @@ namespace BelraVex.ObmeRix.Analyzer
 					if (!modeAndPathMatch.Success) {
 						continue;
 					}
-					var mode = modeAndPathMatch.Groups["mode"].Value;
+					var mode = modeAndPathMatch.Groups["mode"].Value.TrimEnd();
 					var path = modeAndPathMatch.Groups["path"].Value;
 					if (mode.Equals("skip-analysis")) {
 						yield return new ExcludePathItem(path);
@@ -605,9 +605,11 @@ namespace BelraVex.ObmeRix.Analyzer
 						analyzerLanguage, rawInfo.FilePath, rawInfo.LineNumber);
 
 					yield return new UserAnnotationsItem (null, _context.ConfigType, errorMessage);
+					yield break;
 				}
 				if (analyzerLanguage != "csharp") {
 					yield return null;
+					yield break;
 				}
 
 				var pathToAnnotations = userAnnotationsMatch.Groups["PathToAnnotations"].Value.Trim(_pathStartAndEndTrimSymbols);
