@@ -194,6 +194,7 @@ namespace BelraVex.ObmeRix.Plog
             if (_bindingOwner.InvokeRequired)
             {
                 _bindingOwner.Invoke(new Action<ErrorInfo>(AppendBindedTable), message);
+                return;
             }
             else
             {
@@ -660,9 +661,9 @@ namespace BelraVex.ObmeRix.Plog
                 dataView.Table.CaseSensitive = true;
             }
             var oldRowFilter = dataView.RowFilter;
-            // The extra filter is joined to the current one with AND and removed again once the
+            // The extra filter is joined to the current one, if any, with AND and removed again once the
             // rows have been copied.
-            dataView.RowFilter = dataView.RowFilter + " AND (" + FilterExpression + ")";
+            dataView.RowFilter = string.IsNullOrEmpty(oldRowFilter) ? "(" + FilterExpression + ")" : oldRowFilter + " AND (" + FilterExpression + ")";
             var rows = new List<DataRowView>();
             foreach (DataRowView rowView in dataView)
             {
@@ -712,6 +713,7 @@ namespace BelraVex.ObmeRix.Plog
                 var tw = new DataSet();
                 tw.Tables.Add(_model.MetaTable);
                 DataRow[] retiredRows = null;
+                var wasSeparated = _retiredMessagesAreSeparated;
                 switch (type)
                 {
                     case WriteMode.Full:
@@ -747,6 +749,8 @@ namespace BelraVex.ObmeRix.Plog
                         throw new ObmeRixException(Resources.WriteModeNotSpecified);
                 }
 
+                try
+                {
                 if(savingJson)
                 {
                     // Table 0 is MetaTable, so index 1 is the message table added by the switch
@@ -767,6 +771,9 @@ namespace BelraVex.ObmeRix.Plog
                 {
                     tw.WriteXml(fileName, XmlWriteMode.WriteSchema);
                 }
+                }
+                finally
+                {
                 // A DataTable can belong to only one DataSet at a time. Detaching here lets
                 // FullTable and MetaTable be added to the next save or read DataSet without an
                 // ArgumentException.
@@ -787,10 +794,11 @@ namespace BelraVex.ObmeRix.Plog
                             item[RetiredColumnIndex] = true;
                         }
                     }
-                    if (!_retiredMessagesAreSeparated)
+                    if (wasSeparated)
                     {
                         MoveAllRetiredRows(true, false);
                     }
+                }
                 }
             }
         }
