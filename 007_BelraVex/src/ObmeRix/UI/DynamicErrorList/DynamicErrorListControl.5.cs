@@ -441,6 +441,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 							{
 								discoveredLine = currentLine;
 								ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
+								firstFoundPriority = false;
 								break;                              
 							}                                             
 							// The pair tests walk outward from the start for up to 9 lines each

@@ -457,6 +457,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                         {
                             discoveredLine = curLine;
                             ProcessingEngine.PluginInstance.MoveSelectionToLineInIDEDocument(Doc, discoveredLine);
+                            bProcessingPreferredLine = false;
                             break;
                         }
 
