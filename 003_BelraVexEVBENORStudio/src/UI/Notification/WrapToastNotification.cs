@@ -69,7 +69,7 @@ namespace BelraVex.ObmeRix.UI.Notification
                 {
                 }
 
-            }).Start();
+            }) { IsBackground = true }.Start();
         }
 
         void WrapToastNotification_Activated(ToastNotification sender, object args)
