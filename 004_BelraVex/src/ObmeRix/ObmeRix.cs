@@ -2509,11 +2509,15 @@ namespace BelraVex.ObmeRix
 				{
 					ObmeRix.AppInstance.ExecuteDTECommand("ObmeRix.ShowObmeRixOutputWindow");
 
-					// Blocks the calling thread with one-second polls until the tool window pane
-					// has been created; nothing bounds this wait.
-					while (ObmeRix.EVBENORErrorList_pane == null)
+					// Tries once more to create the tool window pane; if it still cannot be
+					// created, incremental preparation is skipped for this build.
+					if (ObmeRix.EVBENORErrorList_pane == null)
 					{
-						System.Threading.Thread.Sleep(1000);
+						this.InitializeErrorListWindow();
+					}
+					if (ObmeRix.EVBENORErrorList_pane == null)
+					{
+						return;
 					}
 
 					ObmeRix.AppInstance.ExecuteDTECommand("View.Output");
