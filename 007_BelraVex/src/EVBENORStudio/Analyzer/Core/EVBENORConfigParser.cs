@@ -74,7 +74,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                 yield return null;
             }
             //V_SECTION_BEGIN
-            else if (_parserState == ParserStateType.SkipLines)
+            else if (_parserState == ParserStateType.SkipLines && !rawInfo.Line.StartsWith("//V_SECTION_END"))
             {
                 yield return null;
             }
@@ -305,12 +305,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core
                 foreach (var path in paths)
                 {
                     // Only entries whose mode is exactly "skip-analysis" are kept; other modes and
-                    // entries without '=' are ignored. The mode capture is not trimmed, so a space
-                    // before '=' stops the match.
+                    // entries without '=' are ignored.
                     var match = Regex.Match(path.TrimStart(), "(?<mode>[^=]+)\\s*=\\s*(?<path>.+)");
                     if (match.Success)
                     {
-                        var mode = match.Groups["mode"].Value;
+                        var mode = match.Groups["mode"].Value.TrimEnd();
                         var path_value = match.Groups["path"].Value;
                         if (mode.Equals("skip-analysis"))
                         {
