@@ -110,7 +110,7 @@ namespace BelraVex.ObmeRix.Suppression
 
     public override EVBENORMessageTable GetSuppressFileTable(string aSuppressPath, string projectName, bool markSuppressFileAsPrimary)
     {
-      return base.GetSuppressFileTable(aSuppressPath, projectName, markSuppressFileAsPrimary);
+      return ExecuteMethodSynchronously(() => base.GetSuppressFileTable(aSuppressPath, projectName, markSuppressFileAsPrimary));
     }
 
     public override bool RemoveProject(string aSuppressPath)
