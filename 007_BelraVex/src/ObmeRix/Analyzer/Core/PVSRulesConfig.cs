@@ -659,8 +659,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             }
 
             // Highest priority first, so higher priority items enter the merged config before
-            // lower ones. List.Sort is not stable, so equal priorities may change order.
-            items.Sort((l, r) => r.Priority.CompareTo(l.Priority));
+            // lower ones. OrderByDescending is stable, so equal priorities keep their order.
+            items = items.OrderByDescending(x => x.Priority).ToList();
 
             List<string> pvsRulesConfigPaths = new List<string>();
             // SortedList keeps keys ascending; reversing puts the highest priority paths first,
