@@ -937,7 +937,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 			{
 				// This branch is reached only when Level is null; a null RequiredSubstring would
 				// then give empty braces.
-				collectOn = collectOn + ":{" + RequiredSubstring + "}";
+				collectOn = collectOn + "::{" + RequiredSubstring + "}";
 			}
 			return collectOn;
 		}
@@ -1017,7 +1017,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 		#endregion
 
 		public static readonly string RegexPattern =
-			@"(^|\s*)//V_(?<" + RuleCodeGroupName + @">\d{3,4})_(?<" + TypeOfCustomizationGroupName + @">([^_:\s]*|[^_:\s]*_)*[^_:\s])($|:(?<" + AdditionalInformationGroupName + @">(?:.*))$)";
+			@"(^|\s*)//V_(?<" + RuleCodeGroupName + @">\d{3,4})_(?<" + TypeOfCustomizationGroupName + @">([^:\s]*)[^_:\s])($|:(?<" + AdditionalInformationGroupName + @">(?:.*))$)";
 	}
 	#endregion
 }
