@@ -18,19 +18,21 @@ namespace BelraVex.ObmeRix.Analyzer
         private static readonly ConcurentSet<string> _loggedUniqueMessages = new ConcurentSet<string>(StringComparer.OrdinalIgnoreCase);
         private static readonly object _sendMessageLocker = new object();
         /// <summary>
-        /// Plain List guarded by no lock on most paths; concurrent error logging from several
-        /// threads can race here.
+        /// Plain List; additions are guarded by _sendMessageLocker.
         /// </summary>
         private static readonly List<ErrorInfo> _redirectedMessages = new List<ErrorInfo>();
         private static readonly List<TextWriter> _additionalWriters = new List<TextWriter>();
 
         private static void SaveToRedirectedMessages(string message)
         {
-            _redirectedMessages.Add(
-                new ErrorInfo
-                {
-                    Message = message
-                });
+            lock (_sendMessageLocker)
+            {
+                _redirectedMessages.Add(
+                    new ErrorInfo
+                    {
+                        Message = message
+                    });
+            }
         }
 
         public static IEnumerable<ErrorInfo> RedirectedMessages => _redirectedMessages;
@@ -148,12 +150,13 @@ namespace BelraVex.ObmeRix.Analyzer
                 LogInternal(outputStream, additionalInformation);
 
                 // Loader exceptions are logged separately after the main block, each through the
-                // same output stream. Null entries in that array would fail on lastEx.Message.
+                // same output stream. Null entries in that array are skipped.
                 if (ex is ReflectionTypeLoadException reflectionTypeLoadException && reflectionTypeLoadException.LoaderExceptions != null)
                 {
                     foreach (Exception exception in reflectionTypeLoadException.LoaderExceptions)
                     {
-                        LogError(exception, displayStack, "", outputStream);
+                        if (exception != null)
+                            LogError(exception, displayStack, "", outputStream);
                     }
                 }
             }

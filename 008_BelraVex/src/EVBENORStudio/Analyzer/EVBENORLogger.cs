@@ -129,7 +129,8 @@ namespace BelraVex.ObmeRix.Analyzer
                 {
                     foreach (Exception loaderException in reflectException.LoaderExceptions)
                     {
-                        LogError(loaderException, displayStack);
+                        if (loaderException != null)
+                            LogError(loaderException, displayStack);
                     }
                 }
             }
