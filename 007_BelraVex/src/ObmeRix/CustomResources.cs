@@ -34,7 +34,7 @@ namespace BelraVex.ObmeRix
             return ((entry.cachedData == "") ? str : entry.cachedData);
         }
 
-        protected class ResourceToRegistryEntry
+        private class ResourceToRegistryEntry
         {
             public string registryKey { get; }
             public string registryValue { get; }
