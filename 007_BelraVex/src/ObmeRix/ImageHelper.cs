@@ -91,7 +91,7 @@ namespace BelraVex.ObmeRix {
 
                 _bitmap = bitmap;
                 var rect = new Rectangle(0, 0, _bitmap.Width, _bitmap.Height);
-                _bitmapData = bitmap.LockBits(rect, mode, _bitmap.PixelFormat);
+                _bitmapData = bitmap.LockBits(rect, mode, PixelFormat.Format32bppArgb);
             }
 
             public BitmapLocker(Bitmap bitmap, ImageLockMode mode, Rectangle rect) {
