@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix
       if (document == null)
         return null;
 
-      if ( document.ProjectItem != null && Application.IsProjectKindSupported(document.ProjectItem.ContainingProject.Kind))
+      if ( document.ProjectItem != null && document.ProjectItem.ContainingProject != null && Application.IsProjectKindSupported(document.ProjectItem.ContainingProject.Kind))
         return document.ProjectItem.ContainingProject;
 
       return null;

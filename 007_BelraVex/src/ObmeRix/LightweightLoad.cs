@@ -37,8 +37,8 @@ namespace BelraVex.ObmeRix
             if (document == null)
                 return null;
 
-            // The chain does not check whether ContainingProject is null.
-            if (document.ProjectItem != null &&
+            // The chain checks whether ContainingProject is null.
+            if (document.ProjectItem != null && document.ProjectItem.ContainingProject != null &&
                 Application.IsProjectKindSupported(document.ProjectItem.ContainingProject.Kind))
                 return document.ProjectItem.ContainingProject;
 
