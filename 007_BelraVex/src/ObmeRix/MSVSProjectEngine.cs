@@ -36,6 +36,10 @@ namespace BelraVex.ObmeRix
 				Utility.ProcessInternalError(exception);
 				e.Cancel = true;
 			}
+			finally
+			{
+				this.workerThread = null;
+			}
 		}
 
 		/// <summary>
