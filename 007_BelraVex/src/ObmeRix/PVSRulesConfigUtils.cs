@@ -77,6 +77,7 @@ namespace BelraVex.ObmeRix
             // modified ones and the switcher keeps the originals for a later restore.
             if (solutionConfig.GetAllMergedRulesConfigs(null).IsIgnoreApplicationSettings())
             {
+                RestoreSettings(ref _settings, ref _settingsSwither);
                 _settingsSwither = new SettingsSwitcher(_settings);
                 _settings = _settingsSwither.GetModifiedSettings();
             }
