@@ -245,6 +245,7 @@ namespace BelraVex.ObmeRix.Plog
             if (_bindingOwner.InvokeRequired)
             {
                 _bindingOwner.Invoke(new Action<ErrorInfo>(AppendBindedTable), new object[] { message });
+                return;
             }
             else
             {
@@ -734,7 +735,7 @@ namespace BelraVex.ObmeRix.Plog
                 DataView.Table.CaseSensitive = true;
 
             var OldViewFilter = DataView.RowFilter;
-            DataView.RowFilter += " AND (" + FilterExpression + ")";
+            DataView.RowFilter = string.IsNullOrEmpty(OldViewFilter) ? "(" + FilterExpression + ")" : OldViewFilter + " AND (" + FilterExpression + ")";
 
             var result = new List<DataRowView>();
 
@@ -768,6 +769,7 @@ namespace BelraVex.ObmeRix.Plog
                 }
 
                 var WasFullTable = false;
+                var wasSeparated = retiredMessagesAreSeparated;
                 var oldFilter = this._model.FullTable.DefaultView.RowFilter;
                 var dataSet = new DataSet();
                 dataSet.Tables.Add(_model.MetaTable);
@@ -804,6 +806,8 @@ namespace BelraVex.ObmeRix.Plog
                         throw new ObmeRixException(Resources.WriteModeNotSpecified);
                 }
 
+                try
+                {
                 if(savingJson)
                 {
                     // Table index 1 holds the messages; index 0 is MetaTable.
@@ -819,6 +823,9 @@ namespace BelraVex.ObmeRix.Plog
                     dataSet.WriteXml(fileName, XmlWriteMode.WriteSchema);
                 }
 
+                }
+                finally
+                {
                 // Detaches the model's tables from this DataSet, since a DataTable can belong to
                 // only one DataSet at a time.
                 dataSet.Tables.Clear();
@@ -837,8 +844,9 @@ namespace BelraVex.ObmeRix.Plog
                     }
                     // Rows are moved back to SuppressedTable only when separation was turned off
                     // by the merge above.
-                    if(!retiredMessagesAreSeparated)
+                    if(wasSeparated)
                         MoveAllRetiredRows(true);
+                }
                 }
             }
         }
