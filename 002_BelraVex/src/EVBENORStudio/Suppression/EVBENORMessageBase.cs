@@ -208,7 +208,10 @@ namespace BelraVex.ObmeRix.Suppression
         /// </summary>
         public void ResetInterProjectCache()
         {
-            _suppressWatchers.Clear();
+            lock (_locker)
+            {
+                _suppressWatchers.Clear();
+            }
             _interProjectCache.Clear();
             GC.Collect();
         }
@@ -227,7 +230,10 @@ namespace BelraVex.ObmeRix.Suppression
 
             // A path counts as a known project if its table is cached, or if its file exists, is
             // not empty and has not been marked incorrect.
-            return _tablesCache.ContainsKey(aSuppressPath) || CheckSuppressFileExistsOrIncorrect(aSuppressPath);
+            lock (_locker)
+            {
+                return _tablesCache.ContainsKey(aSuppressPath) || CheckSuppressFileExistsOrIncorrect(aSuppressPath);
+            }
         }
 
         /// <summary>
@@ -251,9 +257,12 @@ namespace BelraVex.ObmeRix.Suppression
             }
 
             // preparation for suppress file loading
-            if (_tablesCache.ContainsKey(aSuppressPath))
+            lock (_locker)
             {
-                projectTable = _tablesCache[aSuppressPath];
+                if (_tablesCache.ContainsKey(aSuppressPath))
+                {
+                    projectTable = _tablesCache[aSuppressPath];
+                }
             }
 
             // checking of suppress file existence or checking of incorrect sup file
@@ -271,7 +280,10 @@ namespace BelraVex.ObmeRix.Suppression
 
                     if (projectTable != null)
                     {
-                        AppendTableToCache(projectTable, aSuppressPath);
+                        lock (_locker)
+                        {
+                            AppendTableToCache(projectTable, aSuppressPath);
+                        }
                     }
                 }
                 finally
@@ -353,21 +365,25 @@ namespace BelraVex.ObmeRix.Suppression
             // by SaveAllProjects resuming monitoring.
             TurnOnOffProjectWatcher(aSuppressPath, false);
 
-            // if cache has no such suppress table - adding it to the cache
-            if (!_tablesCache.ContainsKey(aSuppressPath))
+            EVBENORMessageTable projectTable;
+            lock (_locker)
             {
-                // Returns null when an existing file fails to load. In that case nothing is cached
-                // and the add reports failure.
-                var suppressEvbenorMessageTable = GetEvbenorMessageTable(aSuppressPath, projectName);
-                if (suppressEvbenorMessageTable == null)
+                // if cache has no such suppress table - adding it to the cache
+                if (!_tablesCache.ContainsKey(aSuppressPath))
                 {
-                    return false;
+                    // Returns null when an existing file fails to load. In that case nothing is cached
+                    // and the add reports failure.
+                    var suppressEvbenorMessageTable = GetEvbenorMessageTable(aSuppressPath, projectName);
+                    if (suppressEvbenorMessageTable == null)
+                    {
+                        return false;
+                    }
+
+                    AppendTableToCache(suppressEvbenorMessageTable, aSuppressPath);
                 }
 
-                AppendTableToCache(suppressEvbenorMessageTable, aSuppressPath);
+                projectTable = _tablesCache[aSuppressPath];
             }
-
-            EVBENORMessageTable projectTable = _tablesCache[aSuppressPath];
 
             // adding value to suppression storage
             ErrorInfo tmpErrorInfo = anErrorInfo.Clone();
@@ -425,28 +441,31 @@ namespace BelraVex.ObmeRix.Suppression
             TurnOnOffProjectWatcher(aSuppressPath, false);
 
             // loading cache, if needed
-            if (!_tablesCache.ContainsKey(aSuppressPath))
+            lock (_locker)
             {
-                // ignoring absent non-empty suppress files
-                if (!aSuppressPath.TextFileExistsAndNotEmpty())
+                if (!_tablesCache.ContainsKey(aSuppressPath))
                 {
-                    return true;
+                    // ignoring absent non-empty suppress files
+                    if (!aSuppressPath.TextFileExistsAndNotEmpty())
+                    {
+                        return true;
+                    }
+
+                    // loading here
+                    projectTable = LoadSuppressMessages(aSuppressPath);
+
+                    // ignoring deteriorated suppress files
+                    if (projectTable == null)
+                    {
+                        return true;
+                    }
+
+                    AppendTableToCache(projectTable, aSuppressPath);
                 }
-
-                // loading here
-                projectTable = LoadSuppressMessages(aSuppressPath);
-
-                // ignoring deteriorated suppress files
-                if (projectTable == null)
+                else
                 {
-                    return true;
+                    projectTable = _tablesCache[aSuppressPath];
                 }
-
-                AppendTableToCache(projectTable, aSuppressPath);
-            }
-            else
-            {
-                projectTable = _tablesCache[aSuppressPath];
             }
 
             ErrorInfo tmpErrorInfo = anErrorInfo.Clone();
@@ -487,22 +506,25 @@ namespace BelraVex.ObmeRix.Suppression
             // create collection for tracking of projects, for which saving processed incorrectly
             var unsavedProjects = new List<string>();
 
-            // The cache is iterated over a snapshot, because saving can remove entries: an error
-            // during save drops that path's table in OnSuppressMessageError.
-            var tablesCacheCopy = _tablesCache.ToList();
-
-            // run over all pairs path-project
-            foreach (var tableCachePair in tablesCacheCopy)
+            lock (_locker)
             {
-                var unsavedProject = SaveProject(tableCachePair.Key); // saving and if exceptions occurs, adding filename to list
-                if (!string.IsNullOrEmpty(unsavedProject))
-                {
-                    unsavedProjects.Add(unsavedProject);
-                }
-            }
+                // The cache is iterated over a snapshot, because saving can remove entries: an error
+                // during save drops that path's table in OnSuppressMessageError.
+                var tablesCacheCopy = _tablesCache.ToList();
 
-            // cleaning cache of incorrect and missing suppress files
-            _suppressMissingAndIncorrectCache.Clear();
+                // run over all pairs path-project
+                foreach (var tableCachePair in tablesCacheCopy)
+                {
+                    var unsavedProject = SaveProject(tableCachePair.Key); // saving and if exceptions occurs, adding filename to list
+                    if (!string.IsNullOrEmpty(unsavedProject))
+                    {
+                        unsavedProjects.Add(unsavedProject);
+                    }
+                }
+
+                // cleaning cache of incorrect and missing suppress files
+                _suppressMissingAndIncorrectCache.Clear();
+            }
 
             // resume automatic monitoring of suppress file changes
             TurnOnOffSuppressFileMonitoring(true);
@@ -538,10 +560,13 @@ namespace BelraVex.ObmeRix.Suppression
                         suppressFileMoreOrEqualLastVersion = true;
                     }
 
-                    if (_tablesCache.ContainsKey(aSuppressPath))
+                    lock (_locker)
                     {
-                        _tablesCache.Remove(aSuppressPath);
-                        suppressFileMoreOrEqualLastVersion = true;
+                        if (_tablesCache.ContainsKey(aSuppressPath))
+                        {
+                            _tablesCache.Remove(aSuppressPath);
+                            suppressFileMoreOrEqualLastVersion = true;
+                        }
                     }
 
                     // The path is invalidated in the inter-project cache whether or not a file or
@@ -818,7 +843,10 @@ namespace BelraVex.ObmeRix.Suppression
                 catch (Exception ex)
                 {
                     OnSuppressMessageError(new SuppressMessageErrorEventArgs(ex, suppressProjectPath));
-                    _suppressMissingAndIncorrectCache.Add(suppressProjectPath);
+                    lock (_locker)
+                    {
+                        _suppressMissingAndIncorrectCache.Add(suppressProjectPath);
+                    }
                     return null;
                 }
 
@@ -899,7 +927,10 @@ namespace BelraVex.ObmeRix.Suppression
             {
                 if (ex is MismatchVersionException || ex is ConstraintException)
                 {
-                    _suppressMissingAndIncorrectCache.Add(suppressProjectPath);
+                    lock (_locker)
+                    {
+                        _suppressMissingAndIncorrectCache.Add(suppressProjectPath);
+                    }
                     OnSuppressMessageError(new SuppressMessageErrorEventArgs(ex, suppressProjectPath));
                     return null;
                 }
@@ -937,7 +968,10 @@ namespace BelraVex.ObmeRix.Suppression
                 watcher.Deleted += OnSuppressFileAffected;
                 watcher.Error += OnSuppressWatcherError;
 
-                _suppressWatchers.Add(suppressProjectPath, watcher);
+                lock (_locker)
+                {
+                    _suppressWatchers.Add(suppressProjectPath, watcher);
+                }
             }
         }
 
@@ -1016,27 +1050,30 @@ namespace BelraVex.ObmeRix.Suppression
 
                 // Only watched paths are handled. A cached table is replaced by the file's current
                 // contents, so rows added in memory and not yet saved for that path are lost.
-                if (_suppressWatchers.ContainsKey(triggeringSup))
+                lock (_locker)
                 {
-                    _interProjectCache.Invalidate(triggeringSup);
-                    if (_tablesCache.ContainsKey(triggeringSup))
+                    if (_suppressWatchers.ContainsKey(triggeringSup))
                     {
-                        _tablesCache.Remove(triggeringSup);
-
-                        // If the file is now missing or empty, the path stays out of the table
-                        // cache.
-                        if (triggeringSup.TextFileExistsAndNotEmpty())
+                        _interProjectCache.Invalidate(triggeringSup);
+                        if (_tablesCache.ContainsKey(triggeringSup))
                         {
-                            _suppressMissingAndIncorrectCache.Remove(triggeringSup);
-                            var loadedTable = LoadSuppressMessages(triggeringSup);
-                            if (loadedTable != null)
+                            _tablesCache.Remove(triggeringSup);
+
+                            // If the file is now missing or empty, the path stays out of the table
+                            // cache.
+                            if (triggeringSup.TextFileExistsAndNotEmpty())
                             {
-                                _tablesCache.Add(triggeringSup, loadedTable);
-                                _interProjectCache.Refresh(triggeringSup);
+                                _suppressMissingAndIncorrectCache.Remove(triggeringSup);
+                                var loadedTable = LoadSuppressMessages(triggeringSup);
+                                if (loadedTable != null)
+                                {
+                                    _tablesCache.Add(triggeringSup, loadedTable);
+                                    _interProjectCache.Refresh(triggeringSup);
+                                }
                             }
                         }
-                    }
 
+                    }
                 }
             }
             catch (Exception ex)
@@ -1207,9 +1244,12 @@ namespace BelraVex.ObmeRix.Suppression
             {
                 // An error for a path drops its cached table, discarding unsaved rows, and
                 // invalidates it in the inter-project cache.
-                if (_tablesCache.ContainsKey(suppressMessageErrorEventArgs.SuppressFile))
+                lock (_locker)
                 {
-                    _tablesCache.Remove(suppressMessageErrorEventArgs.SuppressFile);
+                    if (_tablesCache.ContainsKey(suppressMessageErrorEventArgs.SuppressFile))
+                    {
+                        _tablesCache.Remove(suppressMessageErrorEventArgs.SuppressFile);
+                    }
                 }
 
                 // Note: if the file is incorrect, then it would not be added to the cache, for it may have invalid pk

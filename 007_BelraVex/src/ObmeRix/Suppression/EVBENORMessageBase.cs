@@ -68,7 +68,10 @@ namespace BelraVex.ObmeRix.Suppression
 		/// <summary> Resets the interProjectCache </summary>
 		public void ResetInterProjectCache()
 		{
-			_suppressWatchers.Clear();
+			lock(_locker)
+			{
+				_suppressWatchers.Clear();
+			}
 			_interProjectCache.Clear();
 			GC.Collect();
 		}
@@ -83,7 +86,10 @@ namespace BelraVex.ObmeRix.Suppression
 			// paths. A path that is not cached still counts when the file exists, is not empty and
 			// is not already marked missing or incorrect.
 			suppressPath = suppressPath.RestoreToCurrentDirectory();
-			return _tablesCache.ContainsKey(suppressPath) || CheckSuppressFileExistsOrIncorrect(suppressPath);
+			lock(_locker)
+			{
+				return _tablesCache.ContainsKey(suppressPath) || CheckSuppressFileExistsOrIncorrect(suppressPath);
+			}
 		}
 
 		/// <summary> Indicates whether the specified suppress file is primary by marker in the attached version
@@ -93,14 +99,17 @@ namespace BelraVex.ObmeRix.Suppression
 		public virtual bool IsPrimarySuppressFile(string suppressPath)
 		{
 			suppressPath = suppressPath.RestoreToCurrentDirectory();
-			if(_tablesCache.ContainsKey(suppressPath))
+			lock(_locker)
 			{
-				return _tablesCache[suppressPath].IsPrimarySuppressFile;
-			}
+				if(_tablesCache.ContainsKey(suppressPath))
+				{
+					return _tablesCache[suppressPath].IsPrimarySuppressFile;
+				}
 
-			// Loading here does not put the table in the cache. A file that fails to load gives
-			// null, so the comparison with true makes it count as not primary.
-			return CheckSuppressFileExistsOrIncorrect(suppressPath) && LoadSuppressMessages(suppressPath)?.IsPrimarySuppressFile == true;
+				// Loading here does not put the table in the cache. A file that fails to load gives
+				// null, so the comparison with true makes it count as not primary.
+				return CheckSuppressFileExistsOrIncorrect(suppressPath) && LoadSuppressMessages(suppressPath)?.IsPrimarySuppressFile == true;
+			}
 		}
 
 		/// <summary> Indicates whether or not a specified suppressed message exists 
@@ -221,7 +230,10 @@ namespace BelraVex.ObmeRix.Suppression
 
 					tbl = new EVBENORMessageTable(emptyProjectTable, false);
 
-					AppendTableToCache(tbl, suppressPath);
+					lock(_locker)
+					{
+						AppendTableToCache(tbl, suppressPath);
+					}
 				}
 
 				DataTable projectTable = tbl.GetInternalTable(projectName);
@@ -337,23 +349,26 @@ namespace BelraVex.ObmeRix.Suppression
 			TurnOnOffProjectWatcher(suppressPath, false);
 
 			EVBENORMessageTable suppressTable;
-			if(!_tablesCache.ContainsKey(suppressPath))
+			lock(_locker)
 			{
-				// A file that is missing or empty holds nothing to remove, so this counts as
-				// success.
-				if(!PathUtils.TextFileExistsAndNotEmpty(suppressPath))
+				if(!_tablesCache.ContainsKey(suppressPath))
 				{
-					return true;
-				}
+					// A file that is missing or empty holds nothing to remove, so this counts as
+					// success.
+					if(!PathUtils.TextFileExistsAndNotEmpty(suppressPath))
+					{
+						return true;
+					}
 
-				suppressTable = LoadSuppressMessages(suppressPath);
-				if(suppressTable == null)
-					return true;
-				AppendTableToCache(suppressTable, suppressPath);
-			}
-			else
-			{
-				suppressTable = _tablesCache[suppressPath];
+					suppressTable = LoadSuppressMessages(suppressPath);
+					if(suppressTable == null)
+						return true;
+					AppendTableToCache(suppressTable, suppressPath);
+				}
+				else
+				{
+					suppressTable = _tablesCache[suppressPath];
+				}
 			}
 
 			ErrorInfo clonedErrorInfo = anErrorInfo.Clone();
@@ -386,19 +401,22 @@ namespace BelraVex.ObmeRix.Suppression
 			TurnOnOffProjectWatcher(suppressPath, false);
 
 			EVBENORMessageTable suppressTable;
-			if(!_tablesCache.ContainsKey(suppressPath))
+			lock(_locker)
 			{
-				if(!PathUtils.TextFileExistsAndNotEmpty(suppressPath))
-					return 0;
+				if(!_tablesCache.ContainsKey(suppressPath))
+				{
+					if(!PathUtils.TextFileExistsAndNotEmpty(suppressPath))
+						return 0;
 
-				suppressTable = LoadSuppressMessages(suppressPath);
-				if(suppressTable == null)
-					return 0;
-				AppendTableToCache(suppressTable, suppressPath);
-			}
-			else
-			{
-				suppressTable = _tablesCache[suppressPath];
+					suppressTable = LoadSuppressMessages(suppressPath);
+					if(suppressTable == null)
+						return 0;
+					AppendTableToCache(suppressTable, suppressPath);
+				}
+				else
+				{
+					suppressTable = _tablesCache[suppressPath];
+				}
 			}
 
 			// Rows are compared as whole item arrays against the primary key of dtErroors. For
@@ -431,20 +449,23 @@ namespace BelraVex.ObmeRix.Suppression
 			suppressPath = suppressPath.RestoreToCurrentDirectory();
 			EVBENORMessageTable suppressTable;
 			List<InternalSuppressMessage> messages = new List<InternalSuppressMessage>();
-			if(!_tablesCache.ContainsKey(suppressPath))
+			lock(_locker)
 			{
-				if(!PathUtils.TextFileExistsAndNotEmpty(suppressPath))
-					return messages;
+				if(!_tablesCache.ContainsKey(suppressPath))
+				{
+					if(!PathUtils.TextFileExistsAndNotEmpty(suppressPath))
+						return messages;
 
-				suppressTable = LoadSuppressMessages(suppressPath);
-				if(suppressTable == null)
-					return messages;
-				AppendTableToCache(suppressTable, suppressPath);
-				TurnOnOffProjectWatcher(suppressPath, true);
-			}
-			else
-			{
-				suppressTable = _tablesCache[suppressPath];
+					suppressTable = LoadSuppressMessages(suppressPath);
+					if(suppressTable == null)
+						return messages;
+					AppendTableToCache(suppressTable, suppressPath);
+					TurnOnOffProjectWatcher(suppressPath, true);
+				}
+				else
+				{
+					suppressTable = _tablesCache[suppressPath];
+				}
 			}
 
 
@@ -479,21 +500,24 @@ namespace BelraVex.ObmeRix.Suppression
 			TurnOnOffSuppressFileMonitoring(false);
 
 			List<string> result = new List<string>();
-			// ToList takes a snapshot first because a failed save raises OnSuppressMessageError,
-			// which removes that path from _tablesCache while the loop is running.
-			foreach(var _ in _tablesCache.ToList())
+			lock(_locker)
 			{
-				string savedFilePath = SaveProject(_.Key);
-
-				if(!string.IsNullOrEmpty(savedFilePath))
+				// ToList takes a snapshot first because a failed save raises OnSuppressMessageError,
+				// which removes that path from _tablesCache while the loop is running.
+				foreach(var _ in _tablesCache.ToList())
 				{
-					result.Add(savedFilePath);
-				}
-			}
+					string savedFilePath = SaveProject(_.Key);
 
-			// Files just written may now exist, so earlier missing or incorrect verdicts are
-			// dropped.
-			_suppressMissingAndIncorrectCache.Clear();
+					if(!string.IsNullOrEmpty(savedFilePath))
+					{
+						result.Add(savedFilePath);
+					}
+				}
+
+				// Files just written may now exist, so earlier missing or incorrect verdicts are
+				// dropped.
+				_suppressMissingAndIncorrectCache.Clear();
+			}
 			TurnOnOffSuppressFileMonitoring(true);
 
 			return result;
@@ -538,11 +562,14 @@ namespace BelraVex.ObmeRix.Suppression
 
 					result = false;
 
-					if(_tablesCache.ContainsKey(suppressPath))
+					lock(_locker)
 					{
-						_tablesCache.Remove(suppressPath);
+						if(_tablesCache.ContainsKey(suppressPath))
+						{
+							_tablesCache.Remove(suppressPath);
 
-						result = true;
+							result = true;
+						}
 					}
 
 					// The file is deleted even when it was not cached, and either deletion counts
@@ -691,32 +718,35 @@ namespace BelraVex.ObmeRix.Suppression
 		private EVBENORMessageTable GetFromCacheOrLoadCorrectExsistsNotEmptyEVBENORMessageTable(string suppressPath)
 		{
 			suppressPath = suppressPath.RestoreToCurrentDirectory();
-			if(_tablesCache.ContainsKey(suppressPath))
+			lock(_locker)
 			{
-				return _tablesCache[suppressPath];
-			}
-
-			EVBENORMessageTable retrievedTable = null;
-
-			// This returns false and adds the path to the missing or incorrect cache, so a missing
-			// file is probed on disk only once until a save clears that cache.
-			if(CheckSuppressFileExistsOrIncorrect(suppressPath))
-			{
-				try
+				if(_tablesCache.ContainsKey(suppressPath))
 				{
-					TurnOnOffProjectWatcher(suppressPath, false);
-					retrievedTable = LoadSuppressMessages(suppressPath);
-					if(retrievedTable != null)
+					return _tablesCache[suppressPath];
+				}
+
+				EVBENORMessageTable retrievedTable = null;
+
+				// This returns false and adds the path to the missing or incorrect cache, so a missing
+				// file is probed on disk only once until a save clears that cache.
+				if(CheckSuppressFileExistsOrIncorrect(suppressPath))
+				{
+					try
 					{
-						AppendTableToCache(retrievedTable, suppressPath);
+						TurnOnOffProjectWatcher(suppressPath, false);
+						retrievedTable = LoadSuppressMessages(suppressPath);
+						if(retrievedTable != null)
+						{
+							AppendTableToCache(retrievedTable, suppressPath);
+						}
+					}
+					finally
+					{
+						TurnOnOffProjectWatcher(suppressPath, true);
 					}
 				}
-				finally
-				{
-					TurnOnOffProjectWatcher(suppressPath, true);
-				}
+				return retrievedTable;
 			}
-			return retrievedTable;
 		}
 
 		private EVBENORMessageTable GetFromCacheOrLoadOrCreateCorrectExsistsNotEmptyEVBENORMessageTable(string suppressPath, string projectName, bool markSuppressFileAsPrimary)
@@ -724,30 +754,33 @@ namespace BelraVex.ObmeRix.Suppression
 			string fullFilePath = suppressPath.RestoreToCurrentDirectory();
 			EVBENORMessageTable suppressTable;
 
-			if(_tablesCache.ContainsKey(fullFilePath))
+			lock(_locker)
 			{
-				suppressTable = _tablesCache[fullFilePath];
-			}
-			else
-			{
-				// A missing or empty file gets a fresh in-memory table, so a first AddMessage can
-				// create the file on save. A file that exists but fails to load returns null and
-				// is not cached.
-				if(PathUtils.TextFileExistsAndNotEmpty(fullFilePath))
+				if(_tablesCache.ContainsKey(fullFilePath))
 				{
-					suppressTable = LoadSuppressMessages(fullFilePath);
+					suppressTable = _tablesCache[fullFilePath];
 				}
 				else
 				{
-					DataTable emptyProjectTable = projectName.ManufactureProjectTable(false, null);
+					// A missing or empty file gets a fresh in-memory table, so a first AddMessage can
+					// create the file on save. A file that exists but fails to load returns null and
+					// is not cached.
+					if(PathUtils.TextFileExistsAndNotEmpty(fullFilePath))
+					{
+						suppressTable = LoadSuppressMessages(fullFilePath);
+					}
+					else
+					{
+						DataTable emptyProjectTable = projectName.ManufactureProjectTable(false, null);
 
-					suppressTable = new EVBENORMessageTable(emptyProjectTable, markSuppressFileAsPrimary);
+						suppressTable = new EVBENORMessageTable(emptyProjectTable, markSuppressFileAsPrimary);
+					}
+
+					if(suppressTable == null) 
+						return null;
+
+					AppendTableToCache(suppressTable, fullFilePath);
 				}
-
-				if(suppressTable == null) 
-					return null;
-
-				AppendTableToCache(suppressTable, fullFilePath);
 			}
 			return suppressTable;
 		}
@@ -862,7 +895,10 @@ namespace BelraVex.ObmeRix.Suppression
 				watcher.Deleted += OnSuppressFileAffected;
 				watcher.Error += OnSuppressWatcherError;
 
-				_suppressWatchers.Add(suppressProjectPath, watcher);
+				lock(_locker)
+				{
+					_suppressWatchers.Add(suppressProjectPath, watcher);
+				}
 			}
 		}
 
@@ -922,28 +958,31 @@ namespace BelraVex.ObmeRix.Suppression
 					affectedFilePath = fileSystemEventArgs.FullPath;
 				}
 
-				if(_suppressWatchers.ContainsKey(affectedFilePath))
+				lock(_locker)
 				{
-					_interProjectCache.Invalidate(affectedFilePath);
-
-					// Only files that are cached are reloaded. The table is removed first, so a
-					// file that is now empty or broken stays out of the cache.
-					if(_tablesCache.ContainsKey(affectedFilePath))
+					if(_suppressWatchers.ContainsKey(affectedFilePath))
 					{
-						_tablesCache.Remove(affectedFilePath);
+						_interProjectCache.Invalidate(affectedFilePath);
 
-						if(PathUtils.TextFileExistsAndNotEmpty(affectedFilePath))
+						// Only files that are cached are reloaded. The table is removed first, so a
+						// file that is now empty or broken stays out of the cache.
+						if(_tablesCache.ContainsKey(affectedFilePath))
 						{
-							_suppressMissingAndIncorrectCache.Remove(affectedFilePath);
+							_tablesCache.Remove(affectedFilePath);
 
-							EVBENORMessageTable suppressTable = LoadSuppressMessages(affectedFilePath);
-							if (suppressTable != null)
+							if(PathUtils.TextFileExistsAndNotEmpty(affectedFilePath))
 							{
-								// The table is added directly instead of through
-								// AppendTableToCache, which skips the size limit and the duplicate
-								// check and does not add a watcher.
-								_tablesCache.Add(affectedFilePath, suppressTable);
-								_interProjectCache.Refresh(affectedFilePath);
+								_suppressMissingAndIncorrectCache.Remove(affectedFilePath);
+
+								EVBENORMessageTable suppressTable = LoadSuppressMessages(affectedFilePath);
+								if (suppressTable != null)
+								{
+									// The table is added directly instead of through
+									// AppendTableToCache, which skips the size limit and the duplicate
+									// check and does not add a watcher.
+									_tablesCache.Add(affectedFilePath, suppressTable);
+									_interProjectCache.Refresh(affectedFilePath);
+								}
 							}
 						}
 					}
@@ -1100,11 +1139,14 @@ namespace BelraVex.ObmeRix.Suppression
 		{
 			if(!string.IsNullOrWhiteSpace(suppressMessageErrorEventArgs.SuppressFile))
 			{
-				if(_tablesCache.ContainsKey(suppressMessageErrorEventArgs.SuppressFile))
+				lock(_locker)
 				{
-					// A file that failed is removed from the cache and the inter-project cache, so
-					// the next access reads it from disk again.
-					_tablesCache.Remove(suppressMessageErrorEventArgs.SuppressFile);
+					if(_tablesCache.ContainsKey(suppressMessageErrorEventArgs.SuppressFile))
+					{
+						// A file that failed is removed from the cache and the inter-project cache, so
+						// the next access reads it from disk again.
+						_tablesCache.Remove(suppressMessageErrorEventArgs.SuppressFile);
+					}
 				}
 				_interProjectCache.Invalidate(suppressMessageErrorEventArgs.SuppressFile);
 			}
@@ -1218,7 +1260,10 @@ namespace BelraVex.ObmeRix.Suppression
 				EvbenorMessageBase.OnSuppressMessageError(new SuppressMessageErrorEventArgs(suppressMessageError, suppressFile, uniqueError));
 				if(needAddSuppressFilePathToMissingAndIncorrectCache)
 				{
-					EvbenorMessageBase._suppressMissingAndIncorrectCache.Add(suppressFile);
+					lock(EvbenorMessageBase._locker)
+					{
+						EvbenorMessageBase._suppressMissingAndIncorrectCache.Add(suppressFile);
+					}
 				}
 			}
 			
