@@ -38,7 +38,7 @@ namespace BelraVex.ObmeRix.Suppression
                         XmlException xmlExceprion = e.SuppressMessageError as XmlException;
                         lineNumber = xmlExceprion.LineNumber;
                         linePosition = xmlExceprion.LinePosition;
-                        exceptionMessage = xmlExceprion.InnerException.Message;
+                        exceptionMessage = xmlExceprion.InnerException != null ? xmlExceprion.InnerException.Message : xmlExceprion.Message;
                     }
                     else
                     {
