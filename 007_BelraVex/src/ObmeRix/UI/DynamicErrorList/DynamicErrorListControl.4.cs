@@ -107,11 +107,13 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList {
 			if (bestWarningsEnabled) {
 				// The current checked states are saved before best-warnings mode forces its own
 				// set. They are restored once in the branch below and then cleared.
-				foreach (ToolStripButton button in _checkedStatePreservedToolstripButtons) {
-					savedButtonChecked[button] = button.Checked;
-				}
-				foreach (var button in _checkedStatePreservedToolstripMLButtons) {
-					savedButtonChecked[button] = button.Checked;
+				if (savedButtonChecked.Count == 0) {
+					foreach (ToolStripButton button in _checkedStatePreservedToolstripButtons) {
+						savedButtonChecked[button] = button.Checked;
+					}
+					foreach (var button in _checkedStatePreservedToolstripMLButtons) {
+						savedButtonChecked[button] = button.Checked;
+					}
 				}
 
 				// Best-warnings mode shows all three warning levels, no errors, and only the
