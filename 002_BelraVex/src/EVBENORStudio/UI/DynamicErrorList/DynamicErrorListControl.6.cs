@@ -348,7 +348,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                 // differs from the one last navigated, so stepping through linked positions
                 // restarts for a new warning.
                 if (EVBENORErrorList.SelectedDataRows.Skip(1).Any()
-                    || (EVBENORErrorList.SelectedDataRows.Any() && CyclicNavigationHistory.Instance.LastSelectedHashCode != EVBENORErrorList.SelectedDataRows.First().GetHashCode()))
+                    || (EVBENORErrorList.SelectedDataRows.Any() && CyclicNavigationHistory.Instance.LastSelectedHashCode != (EVBENORErrorList.SelectedDataRows.First() as DataRowView)?.Row.GetHashCode()))
                 {
                     CyclicNavigationHistory.Instance.Reset();
                 }

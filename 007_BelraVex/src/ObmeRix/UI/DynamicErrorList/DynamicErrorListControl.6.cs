@@ -40,7 +40,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
           {
             // Cycling through related positions continues only while the same single row stays
             // selected; any other row restarts the cycle from its first position.
-            if (CyclicNavigationHistory.Instance.LastSelectedHashCode != EVBENORErrorList.SelectedDataRows.First().GetHashCode())  // if current selected message isn't the same that was selected last cycle, then reset cycle navigation
+            if (CyclicNavigationHistory.Instance.LastSelectedHashCode != (EVBENORErrorList.SelectedDataRows.First() as DataRowView)?.Row.GetHashCode())  // if current selected message isn't the same that was selected last cycle, then reset cycle navigation
             {
               CyclicNavigationHistory.Instance.Reset();
             }
