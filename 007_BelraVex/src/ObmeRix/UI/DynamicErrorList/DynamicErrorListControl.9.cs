@@ -459,7 +459,10 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
         public void toolPauseResumeAnalysis_Click(object sender, EventArgs e)
         {
-            // _execDlg is not null-checked here, unlike in toolRevealProgress_Click.
+            // _execDlg is null-checked here, as in toolRevealProgress_Click.
+            if (_execDlg == null || _execDlg.IsDisposed)
+                return;
+
             _execDlg.BeginInvoke(new Action(() => { _execDlg.ChangePauseButton(); }));
         }
 
