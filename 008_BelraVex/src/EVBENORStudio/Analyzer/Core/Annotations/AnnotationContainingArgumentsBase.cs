@@ -15,8 +15,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         {
             NamespaceName = namespaceName;
             ClassName = className;
-            // The list is only sized from the array. Its elements are not copied into it.
-            Arguments = new List<CSharpMethodArgumentAnnotation>(methodArgumentAnnotations.Length);
+            // The list is filled with the elements of the array.
+            Arguments = new List<CSharpMethodArgumentAnnotation>(methodArgumentAnnotations);
         }
 
         public abstract AnnotationContainingArgumentsBase ShallowCopyWithNewArguments(IEnumerable<CSharpMethodArgumentAnnotation> argumentsAnnotation);
