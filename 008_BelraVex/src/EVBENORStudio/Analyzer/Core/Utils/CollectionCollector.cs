@@ -216,7 +216,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 
         public override void VisitInvocationExpression(InvocationExpressionSyntax node)
         {
-            base.VisitInvocationExpression(node);
+            AddCollection(node);
         }
 
         public override void VisitLiteralExpression(LiteralExpressionSyntax node)
