@@ -195,7 +195,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                     return false;
                 }
 
-                return symbol.Kind is SymbolKind.Field or SymbolKind.Method or SymbolKind.Property;
+                return false;
             }
 
             // For a call, the callee is examined rather than the invocation.
@@ -309,7 +309,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             WrappingExpressions skipWrappingExpressions = WrappingExpressions.None,
             AllExpressionsOptions options = DefaultAllExpressionsOptions)
         {
-            if (options.AreEqual(AllExpressionsOptions.ReturnFirstElement))
+            if (!options.AreEqual(AllExpressionsOptions.ReturnFirstElement))
             {
                 // The first element is tested but not yielded here; the loop below yields whatever
                 // this block steps to.
