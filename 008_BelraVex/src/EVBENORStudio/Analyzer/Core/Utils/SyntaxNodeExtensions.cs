@@ -50,7 +50,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         {
             if (node is ParenthesizedExpressionSyntax expr)
             {
-                return expr.SkipParenthesize();
+                return expr.Expression.SkipParenthesize();
             }
 
             return node;
@@ -735,12 +735,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
         {
             while (node != null)
             {
-                if (node is InvocationExpressionSyntax invocation && invocation.Expression is IdentifierNameSyntax nameMethod)
+                if (node is TypeOfExpressionSyntax)
                 {
-                    if (nameMethod.Identifier.Text == "typeof")
-                    {
-                        return true;
-                    }
+                    return true;
                 }
 
                 node = node.Parent;
@@ -801,7 +798,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                             newNodeWithReplacedDesc = newNodeWithReplacedDesc.ReplaceTrivia(newNodeWithReplacedDesc.GetLeadingTrivia(), replaceCommentsAndWhiteSpaceSelector);
                         }
                     }
-                    else if (newNodeWithReplacedDesc is IdentifierNameSyntax && parentNode.ParentSkippingParenthesized() is MemberAccessExpressionSyntax && ((MemberAccessExpressionSyntax)parentNode.ParentSkippingParenthesized()).Name == newNodeWithReplacedDesc && newNodeWithReplacedDesc.HasLeadingTrivia)
+                    else if (newNodeWithReplacedDesc is IdentifierNameSyntax && parentNode is MemberAccessExpressionSyntax && ((MemberAccessExpressionSyntax)parentNode).Name == newNodeWithReplacedDesc && newNodeWithReplacedDesc.HasLeadingTrivia)
                     {
                         // case: a.b.c
                         // the "b" and "c" should be converted to "a.b.c"
@@ -810,8 +807,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                     }
                     else if(
                         newNodeWithReplacedDesc is IdentifierNameSyntax &&
-                        parentNode.ParentSkippingParenthesized() is MemberBindingExpressionSyntax &&
-                        ((MemberBindingExpressionSyntax)parentNode.ParentSkippingParenthesized()).Name == newNodeWithReplacedDesc &&
+                        parentNode is MemberBindingExpressionSyntax &&
+                        ((MemberBindingExpressionSyntax)parentNode).Name == newNodeWithReplacedDesc &&
                         newNodeWithReplacedDesc.HasLeadingTrivia)
                     {
                         // case: a?.b
@@ -829,7 +826,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 
                     #region Trailing
 
-                    if (newNodeWithReplacedDesc is IdentifierNameSyntax && parentNode.ParentSkippingParenthesized() is MemberAccessExpressionSyntax && ((MemberAccessExpressionSyntax)parentNode.ParentSkippingParenthesized()).Expression == newNodeWithReplacedDesc && newNodeWithReplacedDesc.HasTrailingTrivia)
+                    if (newNodeWithReplacedDesc is IdentifierNameSyntax && parentNode is MemberAccessExpressionSyntax && ((MemberAccessExpressionSyntax)parentNode).Expression == newNodeWithReplacedDesc && newNodeWithReplacedDesc.HasTrailingTrivia)
                     {
                         // case: a.b.c
                         // the "a" and "b" should be converted to "a.b.c"
