@@ -572,7 +572,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             {
                 if (IsExit) return;
                 if (FirstNode == node) return;
-                if (CheckLastNode(node)) return;
+                if (!(node is VariableDeclaratorSyntax && !AreEqualFlags(UsageAnalysisOptions.IncludingLastLine)) && CheckLastNode(node)) return;
                 base.Visit(node);
             }
 
@@ -623,9 +623,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                         var typeSym = Model.GetTypeSymbol(node.Initializer.Value);
                         if (typeSym != null && !typeSym.IsStandartType())
                         {
-                            if (TestWrite(node.Initializer.Value, false)) return;
+                            TestWrite(node.Initializer.Value, false);
                         }
                     }
+                    CheckLastNode(node);
+                    return;
                 }
                 base.VisitVariableDeclarator(node);
             }
