@@ -78,7 +78,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
             // whatever they hold when it is called, which is after the unwrapping below.
             bool AppendCache(bool calculatedValue)
             {
-                if (appendResultToCache)
+                if (appendResultToCache && (val1Annotations is null || !val1Annotations.Any()) && (val2Annotations is null || !val2Annotations.Any()))
                     model.SetCachedAreNodesTheSameVariable(val1, val2, options, calculatedValue);
                 return calculatedValue;
             }
