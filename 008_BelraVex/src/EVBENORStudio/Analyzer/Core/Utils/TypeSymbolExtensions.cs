@@ -89,14 +89,14 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                 {
                     if (typeNameSymbol.TypeArguments.Length >= 1)
                     {
-                        return string.Format("{0}?", FullName(typeNameSymbol.TypeArguments[0]));
+                        return string.Format("{0}?", FullName(typeNameSymbol.TypeArguments[0])) + tail;
                     }
                 }
                 if (typeNameSymbol.IsGenericType)
                 {
                     // Generic types skip the namespace assembly below, and the cached symbol
-                    // string is returned without the array tail.
-                    return typeNameSymbol.GetCachedSymbolString();
+                    // string is returned with the array tail.
+                    return typeNameSymbol.GetCachedSymbolString() + tail;
                 }
             }
 
@@ -241,6 +241,12 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                     }
                 }
             }
+
+            // Constructed generic targets were already decided by their type arguments above.
+            if (!ignoreTypeArguments && !(typeSymbol is ITypeParameterSymbol)
+                && typeOtherSymbol is INamedTypeSymbol otherGenericSymbol && otherGenericSymbol.IsGenericType
+                && !otherGenericSymbol.IsUnboundGenericType && !otherGenericSymbol.TypeArguments.Any(t => t is ITypeParameterSymbol))
+                return false;
 
             // Falls back to a name-based match on the target's containing symbol and simple name.
             return IsSubclassOf(typeSymbol, model, typeOtherSymbol.ContainingSymbol?.GetCachedSymbolString() ?? string.Empty, typeOtherSymbol.Name, comparer);
