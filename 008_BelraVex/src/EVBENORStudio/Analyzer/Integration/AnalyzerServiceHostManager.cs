@@ -282,7 +282,8 @@ namespace BelraVex.ObmeRix.Analyzer.Integration
                     // results from the previous stage reach the client before the new totals.
                     progressReporter.StageChanged += (sender, args) =>
                     {
-                        while (callbackQueue.Any())
+                        while (commObject.State == CommunicationState.Opened && !Volatile.Read(ref queueProcessingHasFaulted)
+                                                                                   && callbackQueue.Any())
                         {
                             Thread.Sleep(100);
                         }
