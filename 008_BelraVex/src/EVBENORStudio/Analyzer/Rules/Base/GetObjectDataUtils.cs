@@ -282,7 +282,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base
         if (prop.AccessorList == null)
         {
           returnExprs.AddRange(prop.ExpressionBody
-            .DescendantNodes(dn => dn.IsKind(SyntaxKind.SimpleMemberAccessExpression))
+            .DescendantNodes(dn => dn == prop.ExpressionBody || dn.IsKind(SyntaxKind.SimpleMemberAccessExpression))
             .OfType<IdentifierNameSyntax>());
         }
         else
