@@ -145,8 +145,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base {
             // extract all interfaces of the declared type base types
             if (IncludeBaseTypes) {
                 // Adds interfaces inherited by each listed base type; a base type that fails to
-                // resolve here yields null for SelectMany.
-                types.AddRange(node.BaseList.Types.SelectMany(bt => model.GetTypeSymbol(bt.Type)?.AllInterfaces.Select(p => p.FullName())).ToList());
+                // resolve here contributes no interfaces.
+                types.AddRange(node.BaseList.Types.SelectMany(bt => model.GetTypeSymbol(bt.Type)?.AllInterfaces.Select(p => p.FullName()) ?? Enumerable.Empty<string>()).ToList());
             }
 
             return types.Contains(SerializationMembersUtils.ISerializableName);
