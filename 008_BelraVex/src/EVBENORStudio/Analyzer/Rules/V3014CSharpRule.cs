@@ -102,10 +102,10 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         if (SyntaxNodeUtils.AreNodesTheSameVariable(model, changedVar, variable, SyntaxNodeUtils.NodesComparrisonOptions.IgnoreVolatile))
                             hasVariableInPassedForStatement = true;
 
-                    // The first open outer loop whose incrementors do not change the variable ends
-                    // the check, so later outer loops are not searched for it.
+                    // An open outer loop whose incrementors do not change the variable is skipped,
+                    // so later outer loops are still searched for it.
                     if (!hasVariableInPassedForStatement)
-                        return;
+                        continue;
 
                     foreach (var cnode in cfcv.Value)
                     {
