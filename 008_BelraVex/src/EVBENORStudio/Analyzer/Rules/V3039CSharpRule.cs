@@ -135,9 +135,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules {
                                           AssignmentExpressionSyntax node, AnalysisResults results) {
       var filePathIsExpected = CheckInterprocedual(model, visitInfo, node, node.Right,
         out var expectedAnnotation);
-      // Unlike the method case, no absolute-path test is made; the annotation alone triggers the
+      // As in the method case, the annotated value must also be an absolute path to trigger the
       // warning.
-      if (filePathIsExpected) {
+      if (filePathIsExpected && IsAbsolutePathLiteral(model, visitInfo, node.Right)) {
         AddError(model, AnalysisResults.GetPositionsOfNodes(node, expectedAnnotation), results,
           MessageType.interProcProperty, node.Right);
       }
