@@ -188,8 +188,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 // tokens must be equal once the paired word is removed, so p.X and q.X count as
                 // different sources and are not reported.
                 if (matrix[1][1] != 3 && 
-                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1, "") !=
-                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1, ""))
+                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), "") !=
+                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist1;
@@ -215,8 +215,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 matrix[1][1] == 2) //d
             {
                 if (matrix[1][0] != 3 &&
-                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1, "") !=
-                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2, ""))
+                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), "") !=
+                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist1;
@@ -237,8 +237,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 matrix[1][1] == 2) //d
             {
                 if (matrix[0][1] != 3 &&
-                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2, "") !=
-                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2, ""))
+                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), "") !=
+                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist2;
@@ -253,8 +253,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 (matrix[1][1] == 2 || matrix[1][1] == 3)) //d
             {
                 if (matrix[1][1] != 3 && 
-                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2, "") !=
-                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2, ""))
+                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), "") !=
+                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist2;
@@ -275,8 +275,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 matrix[1][1] == 1) //d
             {
                 if (matrix[1][0] != 3 && 
-                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2, "") !=
-                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1, ""))
+                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), "") !=
+                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist2;
@@ -296,8 +296,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 matrix[1][1] == 1) //d
             {
                 if (matrix[0][1] != 3 && 
-                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1, "") !=
-                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1, ""))
+                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), "") !=
+                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist1;
@@ -312,8 +312,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             {
 
                 if (matrix[0][1] != 3 && 
-                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1, "") !=
-                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2, ""))
+                    syntaxTokens[0][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), "") !=
+                    syntaxTokens[1][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist2;
@@ -328,8 +328,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 matrix[1][1] == 1) //d
             {
                 if (matrix[0][1] != 3 && 
-                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2, "") !=
-                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1, ""))
+                    syntaxTokens[0][3].Text.ToLower().Replace(antagonist.Antagonist2.ToLower(), "") !=
+                    syntaxTokens[1][1].Text.ToLower().Replace(antagonist.Antagonist1.ToLower(), ""))
                     return true;
 
                 incorrectAntagonist = antagonist.Antagonist2;
