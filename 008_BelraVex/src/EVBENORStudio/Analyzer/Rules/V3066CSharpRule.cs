@@ -126,7 +126,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules {
 			}
 
 			var typeSymbolFullName = upperBlock.IsKind(SyntaxKind.ConstructorDeclaration)
-				? fncSymbol.ReceiverType.Name
+				? fncSymbol.GetCachedSymbolString()
 				: fncSymbol.GetCachedSymbolString();
 			var nodeLine = node.GetLineNumber();
 
