@@ -169,7 +169,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         ?.AccessorList
                         ?.Accessors.SingleOrDefault(p => p.IsKind(SyntaxKind.GetAccessorDeclaration)));
 
-                    return getter != null && getter.Body == null;
+                    return getter != null && getter.Body == null && getter.ExpressionBody == null;
                 }
             }
 
