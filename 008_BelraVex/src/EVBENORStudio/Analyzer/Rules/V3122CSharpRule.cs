@@ -107,6 +107,27 @@ namespace BelraVex.ObmeRix.Analyzer.Rules {
                     isBidirectional = true;
                     break;
 
+                case InvocationForAnalyseContains:
+                    // Contains(value, comparisonType) carries the option as its second argument.
+                    if (count == 2)
+                    {
+                        stringComparison = node.ArgumentList.Arguments[1].Expression;
+                    }
+                    break;
+
+                case InvocationForAnalyseReplace:
+                    // Replace(oldValue, newValue, comparisonType) takes three arguments, and
+                    // (oldValue, newValue, ignoreCase, culture) takes four with the bool third.
+                    if (count == 3)
+                    {
+                        stringComparison = node.ArgumentList.Arguments[2].Expression;
+                    }
+                    else if (count == 4)
+                    {
+                        ignoreCase = node.ArgumentList.Arguments[2].Expression;
+                    }
+                    break;
+
                 case InvocationForAnalyseEndsWith:
                 case InvocationForAnalyseStartsWith:
                     // EndsWith/StartsWith(value, comparisonType) takes two arguments, and (value,
