@@ -231,9 +231,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // For a params parameter the element type is what each argument is compared against,
             // so char passed into params object[] is checked as char against object, not against
             // the array type.
-            if (parameter?.IsParams is true)
+            if (parameter?.IsParams is true && parameter.Type is IArrayTypeSymbol arrayType)
             {
-                return ((IArrayTypeSymbol)parameter.Type).ElementType;
+                return arrayType.ElementType;
             }
             return parameter?.Type;
         }
