@@ -104,11 +104,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 					}
 				}
 
-				// Per-file state is cleared after the file is walked; _accurateStatistics is kept.
+				// Per-file state is cleared after the file is walked.
 				_targetExprWithoutComparerAndItemTypes.Clear();
 				_targetExprWithComparerAndItemTypes.Clear();
 
 				_statistics.Clear();
+				_accurateStatistics.Clear();
 			};
 		}
 
