@@ -415,8 +415,8 @@ namespace BelraVex.ObmeRix
       if ( oldVersion < new Version( 5, 4 ) ) {
         SettingsUtils.ModifyDetactableErrors( ref DisableDetectableErrors, "V2009", false );
       }
-      // Ensures SourceTreeRoot ends with a separator. An empty root becomes "\" on Windows.
-      if ( oldVersion < new Version( 5, 6 ) && SourceTreeRoot != null ) {
+      // Ensures a non-empty SourceTreeRoot ends with a separator; an empty root stays unset.
+      if ( oldVersion < new Version( 5, 6 ) && !string.IsNullOrEmpty( SourceTreeRoot ) ) {
         if ( !SourceTreeRoot.EndsWith( Path.DirectorySeparatorChar.ToString() ) ) {
           SourceTreeRoot = SourceTreeRoot + Path.DirectorySeparatorChar;
         }

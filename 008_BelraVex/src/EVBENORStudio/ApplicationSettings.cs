@@ -272,7 +272,7 @@ namespace BelraVex.ObmeRix
             {
                 // Adds a trailing separator so later relative-path transforms see a directory
                 // root, for example "C:\src" becomes "C:\src\".
-                if (SourceTreeRoot != null)
+                if (!string.IsNullOrEmpty(SourceTreeRoot))
                 {
                     if (!SourceTreeRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     {
