@@ -110,8 +110,8 @@ namespace BelraVex.ObmeRix
             StringBuilder passw;
             StringBuilder uname;
 
-            passw = new StringBuilder();
-            uname = new StringBuilder();
+            passw = new StringBuilder(100);
+            uname = new StringBuilder(100);
             CREDUI_INFO credui;
 
             credui = new CREDUI_INFO();
@@ -125,7 +125,7 @@ namespace BelraVex.ObmeRix
             CREDUI_FLAGS credFlags = CREDUI_FLAGS.DO_NOT_PERSIST | CREDUI_FLAGS.ALWAYS_SHOW_UI | CREDUI_FLAGS.GENERIC_CREDENTIALS;
 
             // The 100-character limits are passed to the API as the buffer sizes; the builders
-            // start empty, so capacity comes from these values.
+            // are created with the same capacity.
             CredUIReturnCodes result = CredUIPromptForCredentials(ref credui,
                                                                   serverName,   // Target serverName
                                                                   System.IntPtr.Zero,     // Reserved
