@@ -845,7 +845,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
             if (vsVersion == null || !VSToToolsVersionMap.ContainsKey(vsVersion))
             {
-                using (var reader = XmlReader.Create(new FileStream(projectPath, FileMode.Open, FileAccess.Read)))
+                using (var reader = XmlReader.Create(new FileStream(projectPath, FileMode.Open, FileAccess.Read), new XmlReaderSettings { CloseInput = true }))
                 {
                     while (reader.Read())
                     {
