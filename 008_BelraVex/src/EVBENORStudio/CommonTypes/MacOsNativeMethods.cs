@@ -15,8 +15,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 		internal const int HW_MEMSIZE = 24;
 
 		/// <summary>
-		/// Flavor passed to host_statistics64; count must hold the struct size in 32-bit words, 24
-		/// ulongs giving 48.
+		/// Flavor passed to host_statistics64; count must hold the struct size in 32-bit words.
 		/// </summary>
 		internal const int HOST_VM_INFO64 = 4;
 
@@ -91,10 +90,10 @@ namespace BelraVex.ObmeRix.CommonTypes
 		/// </summary>
 		internal struct vm_statistics64
 		{
-			internal ulong free_count;
-			internal ulong active_count;
-			internal ulong inactive_count;
-			internal ulong wire_count;
+			internal uint free_count;
+			internal uint active_count;
+			internal uint inactive_count;
+			internal uint wire_count;
 			internal ulong zero_fill_count;
 			internal ulong reactivations;
 			internal ulong pageins;
@@ -104,16 +103,16 @@ namespace BelraVex.ObmeRix.CommonTypes
 			internal ulong lookups;
 			internal ulong hits;
 			internal ulong purges;
-			internal ulong purgeable_count;
-			internal ulong speculative_count;
+			internal uint purgeable_count;
+			internal uint speculative_count;
 			internal ulong decompressions;
 			internal ulong compressions;
 			internal ulong swapins;
 			internal ulong swapouts;
-			internal ulong compressor_page_count;
-			internal ulong throttled_count;
-			internal ulong external_page_count;
-			internal ulong internal_page_count;
+			internal uint compressor_page_count;
+			internal uint throttled_count;
+			internal uint external_page_count;
+			internal uint internal_page_count;
 			internal ulong total_uncompressed_pages_in_compressor;
 		}
 
