@@ -37,7 +37,7 @@ namespace BelraVex.ObmeRix.CommonTypes
         }
 
         /// <summary>
-        /// Sum of physical memory and virtual size in bytes, or zero if either part failed. For
+        /// Sum of physical memory and virtual size in bytes, or zero if physical memory failed. For
         /// example, 8 GiB + 2 GiB = 10 GiB.
         /// </summary>
         public static ulong GetTotalRAM()
@@ -83,7 +83,7 @@ namespace BelraVex.ObmeRix.CommonTypes
 
         private static ulong SafeAdd(ulong left, ulong right)
         {
-            if (IsFailure(left) || IsFailure(right))
+            if (IsFailure(left))
             {
                 return FailureValue;
             }
