@@ -37,7 +37,7 @@ namespace BelraVex.ObmeRix.CommonTypes.SpecificCompilation
 			}
 		}
 
-		private static Version _productVersion = EnvironmentUtils.GetShortCurrentVersion();
+		private static Version _productVersion = GetShortProductCurrentVersion();
 
 		private static bool _getEVBENORStudioExePathWithApplicationSettingsArgumentMethodCalled = false;
 
