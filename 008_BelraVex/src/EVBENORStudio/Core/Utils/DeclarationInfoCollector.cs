@@ -49,6 +49,7 @@ namespace BelraVex.ObmeRix.Core.Utils
             _rootDeclaration = declaration;
             Result = new DeclarationInfo();
             DeclarationsOfRecursionNodes = new Dictionary<SyntaxNode, List<ExpressionSyntax>>();
+            _notDeclaredAPICallings.Clear();
             Visit(declaration);
 
             // Runs only after the walk, because it needs the full set of dependencies and every
@@ -152,7 +153,7 @@ namespace BelraVex.ObmeRix.Core.Utils
                 if (symbol.Kind == SymbolKind.Property)
                 {
                     // Если свойство было объявлено не в исходном коде, значит, оно объявлено в библиотеке. Добавляем соответствующие пометки.
-                    if (!symbol.Locations.Any())
+                    if (!symbol.Locations.Any(l => l.IsInSource))
                     {
                         if (symbol.ContainingType != null)
                         {
