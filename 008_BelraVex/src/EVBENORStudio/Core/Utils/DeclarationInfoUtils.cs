@@ -75,9 +75,12 @@ namespace BelraVex.ObmeRix.Core.Utils {
             continue;
           }
 
+          var callNode = exp.Parent is MemberAccessExpressionSyntax memberAccess && memberAccess.Name == exp
+            ? memberAccess.Parent
+            : exp.Parent;
           var invocation =
-            (exp as InvocationExpressionSyntax)?.ArgumentList
-            ?? (exp as BaseObjectCreationExpressionSyntax)?.ArgumentList;
+            (callNode as InvocationExpressionSyntax)?.ArgumentList
+            ?? (callNode as BaseObjectCreationExpressionSyntax)?.ArgumentList;
 
           var mappingSuccess = SyntaxNodeUtils.TryGetArgumentParametersMapping(
             model,
