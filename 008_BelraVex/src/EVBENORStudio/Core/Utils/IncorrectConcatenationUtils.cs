@@ -209,8 +209,8 @@ namespace BelraVex.ObmeRix.Core.Utils
 
                 // Interpolated text item.
                 if (item is InterpolatedStringTextSyntax textItem) {
-                    var value = textItem.TextToken.Text;
-                    itemValueList.Add(textItem.TextToken.Text);
+                    var value = textItem.TextToken.ValueText;
+                    itemValueList.Add(value);
                 } else if (item is InterpolationSyntax interpolationItem
                         && f(interpolationItem.Expression) is var interpolationVirtualValue
                         && interpolationVirtualValue?.State == VirtualState.Set) {

@@ -29,9 +29,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 StringVirtualValue stringValueLocal = null;
                 if (content is InterpolatedStringTextSyntax interpolatedStringText)
                 {
-                    // Escaped braces in literal text are collapsed, so "{{" in source contributes
-                    // a single "{".
-                    var stringBuilder = new StringBuilder(interpolatedStringText.TextToken.Text)
+                    // Escape sequences are resolved and escaped braces in literal text are
+                    // collapsed, so "\n" in source contributes a newline and "{{" a single "{".
+                    var stringBuilder = new StringBuilder(interpolatedStringText.TextToken.ValueText)
                         .Replace("{{", "{")
                         .Replace("}}", "}");
                     stringValueLocal = new StringVirtualValue();
