@@ -166,13 +166,14 @@ namespace BelraVex.ObmeRix.Core.Utils
                 }
 
                 // Every possible value of the argument is checked, and one unsafe value is enough
-                // to report the call. The out list is reassigned by each check, so it holds what
-                // the last check produced.
+                // to report the call. The out list gathers what every unsafe value produced.
                 foreach (var value in regexValue.Values)
                 {
-                    if (value != null && IsUnsafeRegex(value, out unsafeRegexes))
+                    if (value != null && IsUnsafeRegex(value, out var valueRegexes))
                     {
                         founded = true;
+                        unsafeRegexes = unsafeRegexes ?? new List<string>();
+                        unsafeRegexes.AddRange(valueRegexes);
                     }
                 }
             }
@@ -839,13 +840,19 @@ namespace BelraVex.ObmeRix.Core.Utils
         }
 
         /// <summary>
-        /// Strips up to two leading @ or $ characters and the enclosing quotes. Escape sequences
-        /// are kept exactly as written in the source. When the captured value is empty, the full
+        /// A non-empty string literal token yields its compiled value, with escape sequences
+        /// resolved. Otherwise strips up to two leading @ or $ characters and the enclosing
+        /// quotes. When the captured value is empty, the full
         /// raw token text is returned instead. A token without quotes matches nothing and comes
         /// back unchanged.
         /// </summary>
         private static string GetStringValueFromToken(SyntaxToken token)
         {
+            if (token.IsKind(SyntaxKind.StringLiteralToken) && !string.IsNullOrEmpty(token.ValueText))
+            {
+                return token.ValueText;
+            }
+
             string value = stringValuePattern.Replace(token.Text, "${value}");
             if (string.IsNullOrEmpty(value))
             {
