@@ -151,11 +151,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         public static StringVirtualValue operator !(StringVirtualValue other)
         {
             var clone = other.Clone();
-            // The clone does not get copies of the two sets: it takes the very same set objects
-            // from other, swapped. A later change to either set through one value also shows up in
-            // the other.
-            clone._values = other._excludedValues;
-            clone._excludedValues = other._values;
+            // The clone gets its own copies of the two sets from other, swapped.
+            clone._values = new HashSet<string>(other._excludedValues);
+            clone._excludedValues = new HashSet<string>(other._values);
 
             if (other.Annotations.Any())
             {
@@ -209,7 +207,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 
                     break;
                 case VirtualState.Set:
-                    Values.Remove(other.Values.First());
+                    // Removing the last possible value leaves nothing, so the value becomes Empty.
+                    if (Values.Remove(other.Values.First()) && Values.Count == 0)
+                        State = VirtualState.Empty;
                     ExcludedValues.Add(other.Values.First());
                     // Removing a value can change the common case of those left, so Case is
                     // recomputed.
@@ -909,7 +909,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             return Equals(other);
         }
         /// <summary>
-        /// State, Assigned, Overflown and the contract are not compared. Case, the whitespace flag,
+        /// Assigned, Overflown and the contract are not compared. State, Case, the whitespace flag,
         /// both sets and the annotations must match.
         /// </summary>
         public override bool Equals(object obj)
@@ -917,6 +917,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             var other = obj as StringVirtualValue;
             if (other is null)
                 return this as object == obj;
+            if (State != other.State)
+                return false;
             if (Case != other.Case)
                 return false;
             if (NotAWhitespace != other.NotAWhitespace)
