@@ -232,7 +232,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 				{
 					// The first arm seeds resVals with all its values. Each later arm is merged
 					// into them one by one.
-					if (resVals is null || !resVals.Any())
+					if (resVals is null)
 					{
 						resVals = new List<IVirtualValue>();
 						foreach (var @var in vars)
