@@ -87,7 +87,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     if (exprType.IsReferenceTypeOrNullable())
                     {
                         var rvv = new ReferenceVirtualValue(NullState.Unknown, expr);
-                        rvv.AppendTaintAnnotation(taintSource, SanitizationType.None);
+                        rvv.AppendTaintAnnotation(taintSource, sanitizationType);
                         list.Add(new ReferenceVariable(expr, null, rvv));
                     }
 
