@@ -80,15 +80,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             };
 
         /// <summary>
-        /// Only the variable hashes are XORed in, so the order of VariablesFromCondition does not
-        /// change the hash, but a variable listed twice cancels itself out.
+        /// Only the hashes of distinct variables are XORed in, so neither the order nor repeats in
+        /// VariablesFromCondition change the hash.
         /// </summary>
         public override int GetHashCode()
         {
             // Value is dereferenced without a null check, so an annotation built with a null
             // assigned value throws here.
             var retVal = base.GetHashCode() ^ Value.GetHashCode() ^ (IsReassigned ? 0 : 1);
-            foreach (var variable in VariablesFromCondition)
+            foreach (var variable in VariablesFromCondition.Distinct())
                 retVal ^= variable.GetHashCode();
 
             return retVal;
@@ -113,9 +113,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             if (!Value.Equals(otherAnn.Value))
                 return false;
 
-            // Only inclusion is checked: every variable of this condition must appear in the other
-            // one, so a larger list on the other side still compares equal, and the check is not
-            // symmetric.
+            // Inclusion is checked both ways: every variable of each condition must appear in the
+            // other one, so the check is symmetric.
             foreach (var variableInCurrentCond in VariablesFromCondition)
             {
                 var exist = otherAnn.VariablesFromCondition.Any(variableInCurrentCond.Equals);
@@ -123,6 +122,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 if (!exist)
                     return false;
             }
+
+            if (otherAnn.VariablesFromCondition.Any(v => !VariablesFromCondition.Any(v.Equals)))
+                return false;
 
             return true;
         }
