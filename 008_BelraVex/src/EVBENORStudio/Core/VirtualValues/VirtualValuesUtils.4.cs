@@ -43,7 +43,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 && memberSymbol.DeclaringSyntaxReferences.First().GetSyntax()
                     is PropertyDeclarationSyntax propertyDeclaration
                 && propertyDeclaration.AccessorList?.Accessors.Any() == true
-                && propertyDeclaration.AccessorList.Accessors.All(acc => acc.Body is null))
+                && propertyDeclaration.AccessorList.Accessors.All(acc => acc.Body is null && acc.ExpressionBody is null))
             {
                 return true;
             }
