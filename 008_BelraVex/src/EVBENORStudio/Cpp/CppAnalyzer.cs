@@ -208,7 +208,7 @@ namespace BelraVex.ObmeRix.Cpp
                     // In intermodular mode each project's first pass is collected into
                     // blockingTasks so the single merge task starts only after every project's
                     // first run has finished.
-                    var preAnalysisSubtasks = CreateAnalysisTasks(CppAnalysisRunMode.FirstRun, scheduler, projectBox, cancellationToken, sourceFileFilters, otherWppTasks);
+                    var preAnalysisSubtasks = CreateAnalysisTasks(CppAnalysisRunMode.FirstRun, scheduler, projectBox, cancellationToken, sourceFileFilters, otherWppTasks, dependencyCache);
                     blockingTasks = blockingTasks.Concat(preAnalysisSubtasks).ToArray();
                     projectTasks.AddRange(preAnalysisSubtasks);
 
@@ -495,9 +495,9 @@ namespace BelraVex.ObmeRix.Cpp
                         task.PrepareErrorsForSaving(saveErrorFiles), task.ParentProject.Properties, task.ParseOnly, analysisMode);
                     if (_dependencyCacheFiltersMode)
                     {
-                        // dependencyCache is non-null here only for Default runs; in intermodular
-                        // mode with the cache filters mode on it is null and this call throws.
-                        dependencyCache.AddDependencies(task.SourceFilePath, task.PreprocessedFileDependencies);
+                        // dependencyCache is non-null here only for Default and FirstRun runs; the
+                        // merge and second runs pass none and record no dependencies.
+                        dependencyCache?.AddDependencies(task.SourceFilePath, task.PreprocessedFileDependencies);
                     }
                 }
 
