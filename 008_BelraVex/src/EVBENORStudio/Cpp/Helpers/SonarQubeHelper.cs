@@ -382,7 +382,7 @@ namespace BelraVex.ObmeRix.Cpp.Helpers
 
             // Any prefix that lies under the working directory is reported as the working
             // directory itself.
-            if (prefix.StartsWith(Environment.CurrentDirectory, StringComparison.CurrentCultureIgnoreCase))
+            if (prefix.Equals(Environment.CurrentDirectory, StringComparison.CurrentCultureIgnoreCase) || prefix.StartsWith(Environment.CurrentDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
             {
                 return Environment.CurrentDirectory;
             }
