@@ -325,11 +325,9 @@ namespace BelraVex.ObmeRix
                             dependenciesWithRelativeRoot[relativeDependencyKey] = 0;
                         }
 
-                        // This changes the live record, so after Save the in-memory dependency
-                        // keys are relative until the next load. Record keys in _records are left
-                        // unchanged.
-                        record.Value.Dependencies = dependenciesWithRelativeRoot;
-                        recordsWithRelativeRoot[relativeRecordKey] = record.Value;
+                        // A separate record is written out, so after Save the in-memory
+                        // dependency keys still hold the paths as they were added.
+                        recordsWithRelativeRoot[relativeRecordKey] = new DependencyData(dependenciesWithRelativeRoot.Keys) { Hash = record.Value.Hash };
                     }
 
                     File.WriteAllText(DependencyCacheFilePath, JsonConvert.SerializeObject(recordsWithRelativeRoot.ToArray()));

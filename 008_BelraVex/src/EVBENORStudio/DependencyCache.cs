@@ -124,10 +124,9 @@ namespace BelraVex.ObmeRix
                         relativeDependencies[depPath] = default(byte);
                     }
 
-                    // This overwrites the in-memory record, so after Save the cached sets hold the
-                    // marked relative paths rather than absolute ones.
-                    record.Value.Dependencies = relativeDependencies;
-                    relativeRecords[sourcePath] = record.Value;
+                    // A separate record is written out, so after Save the cached sets still hold
+                    // the paths as they were added.
+                    relativeRecords[sourcePath] = new DependencyData(relativeDependencies.Keys);
                 }
 
                 File.WriteAllText(DependencyCacheFilePath, JsonConvert.SerializeObject(relativeRecords.ToArray()));
