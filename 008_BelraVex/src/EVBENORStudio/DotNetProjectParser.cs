@@ -420,9 +420,9 @@ namespace BelraVex.ObmeRix
                     if (cancellationToken.IsCancellationRequested)
                         break;
 
-                    if (filesToAnalyze == null ||
-                        document.FilePath == null ||
-                        filesToAnalyze.Contains(new FileInfo(document.FilePath).FullName, EnvironmentUtils.OSDependentPathComparer))
+                    if (document.FilePath != null &&
+                        (filesToAnalyze == null ||
+                        filesToAnalyze.Contains(new FileInfo(document.FilePath).FullName, EnvironmentUtils.OSDependentPathComparer)))
                     {
                         // Built lazily, so a project with no document selected never evaluates its
                         // Compile items.
