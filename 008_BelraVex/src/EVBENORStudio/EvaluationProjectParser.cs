@@ -83,11 +83,11 @@ namespace BelraVex.ObmeRix
             {
                 Task.WaitAll(openProjectsTasks);
             }
-            catch (OperationCanceledException)
+            catch (AggregateException ex) when (ex.Flatten().InnerExceptions.Any(e => e is OperationCanceledException))
             {
                 // After a cancel, wait again so that every task has finished adding its state
                 // before the bag is read.
-                Task.WaitAll(openProjectsTasks);
+                Task.WhenAll(openProjectsTasks).ContinueWith(t => { }).Wait();
                 // States are flag-OR'd, so any failure of any project shows up in the combined
                 // result.
                 return projectRunStates.Aggregate(AnalysisRunState.Success, (accumulated, next) => accumulated | next);
@@ -147,7 +147,10 @@ namespace BelraVex.ObmeRix
                 var projectBox = CreateEvaluationProjectBox(filePath, globalProperties);
                 // Projects is a plain List, and OpenProjectsWithoutSolution calls this
                 // concurrently.
-                Projects.Add(projectBox);
+                lock (Projects)
+                {
+                    Projects.Add(projectBox);
+                }
             }
             catch (Exception ex)
             {
