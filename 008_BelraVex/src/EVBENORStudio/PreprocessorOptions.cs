@@ -5,8 +5,8 @@ namespace BelraVex.ObmeRix
     /// </summary>
     public enum PreprocessorOptions
     {
-        VisualCPP = PreprocessorEnum.VisualCPP,
-        Clang = PreprocessorEnum.Clang,
-        VisualCPPAfterClang = PreprocessorEnum.VisualCPPAfterClang,
+        VisualCPP = (int)PreprocessorEnum.VisualCPP,
+        Clang = (int)PreprocessorEnum.Clang,
+        VisualCPPAfterClang = (int)PreprocessorEnum.VisualCPPAfterClang,
     }
 }
