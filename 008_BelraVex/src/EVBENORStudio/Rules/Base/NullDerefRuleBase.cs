@@ -43,7 +43,7 @@ namespace BelraVex.ObmeRix.Rules.Base
                  // Only branch bodies count: a node inside a ternary condition, a for condition or
                  // a foreach collection runs unconditionally with that construct.
                  var isConditionalBranch =
-                   anc is IfStatementSyntax
+                   anc is IfStatementSyntax ifStatement && !ifStatement.Condition.Contains(node)
                    || anc is ConditionalExpressionSyntax conditional && !conditional.Condition.Contains(node)
                    || anc is ForStatementSyntax @for && @for.Condition?.Contains(node) == false
                    || anc is ForEachStatementSyntax forEach && !forEach.Expression.Contains(node);
