@@ -230,6 +230,8 @@ namespace BelraVex.ObmeRix.Rules.Base
 				    !model.TryGetSymbol(relationSyntax.Expression, out IPropertySymbol symb)
 				) break;
 				curAnnotation = model.GetPropertyAnnotation(symb);
+				if (curAnnotation == null)
+					break;
 				expression = relationSyntax.Expression;
 			}
 
