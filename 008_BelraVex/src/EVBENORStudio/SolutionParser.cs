@@ -526,8 +526,8 @@ namespace BelraVex.ObmeRix
             {
                 Task.WaitAll(parseProjectTasks.ToArray());
             }
-            catch(OperationCanceledException) {
-                Task.WaitAll(parseProjectTasks.ToArray()); //waits 'til the threads finish
+            catch(AggregateException ex) when (ex.Flatten().InnerExceptions.All(e => e is OperationCanceledException)) {
+                Task.WaitAll(parseProjectTasks.Select(t => t.ContinueWith(_ => { })).ToArray()); //waits 'til the threads finish
             }
 
             projectParsers.ForEach(parser =>
