@@ -46,8 +46,8 @@ namespace BelraVex.ObmeRix.Suppression
                         lineNumber = ex.LineNumber;
                         linePosition = ex.LinePosition;
                         // The inner exception's message is used; an XmlException with no inner
-                        // exception throws NullReferenceException here.
-                        msg = ex.InnerException.Message;
+                        // exception falls back to its own message.
+                        msg = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                     }
                     else
                     {
