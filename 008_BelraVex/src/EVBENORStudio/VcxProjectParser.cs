@@ -91,9 +91,9 @@ namespace BelraVex.ObmeRix
                 // so none is still writing when the results are read.
                 Task.WaitAll(tasks);
             }
-            catch (OperationCanceledException)
+            catch (AggregateException)
             {
-                Task.WaitAll(tasks);
+                Task.WaitAll(tasks.Select(t => t.ContinueWith(_ => { })).ToArray());
                 // On cancellation the states gathered so far are returned and no project is added
                 // to Projects.
                 return projectRunStates.Aggregate(AnalysisRunState.Success, (accumulated, next) => accumulated | next);
@@ -207,7 +207,15 @@ namespace BelraVex.ObmeRix
             // With no resolver, external DTDs and entities are not fetched while the project XML
             // is read.
             document.XmlResolver = null;
-            document.Load(filePath);
+            try
+            {
+                document.Load(filePath);
+            }
+            catch (Exception ex) when (ex is XmlException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                // An unreadable file yields no values here; the load below reports the error.
+                return (null, null);
+            }
             var projectConfigurations = document.GetElementsByTagName("ProjectConfiguration");
             foreach (XmlNode projectConfig in projectConfigurations)
             {
