@@ -103,9 +103,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         {
             if (NamespaceName != null || ClassName != null)
             { //if the presence of annotation for the class
-                // In the subclass branch this type is not null-checked before IsSubclassOf is
-                // called on it.
+                // An owner type that cannot be resolved matches no owner annotation.
                 var type = node.GetOwnerTypeSymbol(model);
+                if (type == null)
+                    return false;
                 if (AreEqualFlags(MethodFlags.NotLookToSubclass))
                 {
                     if (type == null)
@@ -141,9 +142,8 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
                     return false;
                 if (AreEqualFlags(MethodFlags.NotLookToSubclass))
                 {
-                    // Here ContainingNamespace is not null-checked, unlike the invocation
-                    // overload.
-                    if (NamespaceName != null && !NamespaceName.Equals(type.ContainingNamespace.GetCachedSymbolString()))
+                    // A type outside any namespace never matches a required namespace.
+                    if (NamespaceName != null && !NamespaceName.Equals(type.ContainingNamespace?.GetCachedSymbolString()))
                         return false;
                     if (ClassName != null && !ClassName.Equals(type.Name))
                         return false;
@@ -312,9 +312,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
                     }
                 }
 
-                // Here a RefOrOut annotation rejects a parameter that does have a ref kind, the
-                // opposite of the invocation check.
-                if (Arguments[annotation_index].RefOrOut && param.RefKind != RefKind.None)
+                // A RefOrOut annotation rejects a parameter that has no ref kind, as in the
+                // invocation check.
+                if (Arguments[annotation_index].RefOrOut && param.RefKind == RefKind.None)
                     return false;
 
                 if (Arguments[annotation_index].Params)
