@@ -327,12 +327,11 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
 
             if (!results.IsValid)
             {
-                // Regex.Unescape is applied here and again for messageToLog, so escape sequences
-                // are unescaped twice.
+                // Regex.Unescape is applied once here, and messageToLog uses the result as is.
                 string resultError = Regex.Unescape(GetSchemaErrorsString(results));
                 
                 string selfLogMessage = "Json with user annotations does not match the json schema.";
-                string messageToLog = ("Errors: \n" + Regex.Unescape(resultError) + "\nAnnotation file: '" + _pathToAnnotationFile + "'.");
+                string messageToLog = ("Errors: \n" + resultError + "\nAnnotation file: '" + _pathToAnnotationFile + "'.");
                 // With a temp logger, the report only points to the log file and the full error
                 // text goes into that file.
                 if (_errorLoggerToTempDirectory != null)
