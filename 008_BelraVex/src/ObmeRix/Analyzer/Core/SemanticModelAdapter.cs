@@ -755,7 +755,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
             if (node == null)
                 return null;
 
-            var symbolMetodKey = GetTypeSymbol(node);
+            var symbolMetodKey = GetTypeSymbol(node.Expression);
 
             if (symbolMetodKey == null)
                 return null;

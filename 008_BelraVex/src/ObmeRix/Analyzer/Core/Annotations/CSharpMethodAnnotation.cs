@@ -137,7 +137,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         {
             if (NamespaceName != null || ClassName != null)
             { //if the presence of annotation for the class
-                var type = model.GetTypeSymbol(node);
+                var type = model.GetTypeSymbol(node.Expression);
                 if (type == null)
                     return false;
                 if (AreEqualFlags(MethodFlags.NotLookToSubclass))
