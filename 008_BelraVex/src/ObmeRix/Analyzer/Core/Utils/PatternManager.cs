@@ -255,6 +255,9 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
                             {
                                 var partConfused = Nodes.Where(x =>
                                 {
+                                    if (x.First == null || x.Second == null)
+                                        return false;
+
                                     // Pairs that share either side with n are left out, since that
                                     // would be a duplicate and not a swap.
                                     if (n.First.Equals(x.First, StringComparison.InvariantCultureIgnoreCase) ||
