@@ -27,10 +27,10 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 
 			public override void VisitInvocationExpression(InvocationExpressionSyntax node)
 			{
-				// ReadValue alone decides the branch: in write mode an invocation can mutate its
+				// WriteValue and ReadValue each enable their own branch: in write mode an invocation can mutate its
 				// receiver unless the callee is known to keep state unchanged; in read mode the
 				// receiver is only tested when the callee is not reentrant.
-				if (!AreEqualFlags(UsageAnalysisOptions.ReadValue))
+				if (AreEqualFlags(UsageAnalysisOptions.WriteValue))
 				{
 					var isImmutableState = SyntaxNodeUtils.IsImmutableStateMethod(Model, node);
 					// A null (unknown) answer counts as mutating only when
@@ -46,7 +46,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Utils
 							return;
 					}
 				}
-				else if (AreEqualFlags(UsageAnalysisOptions.ReadValue))
+				if (AreEqualFlags(UsageAnalysisOptions.ReadValue))
 				{
 					var isReentrantMethod = SyntaxNodeUtils.IsReentrantMethod(Model, node);
 					if (isReentrantMethod == false || (!isReentrantMethod.HasValue && AreEqualFlags(UsageAnalysisOptions.IsNullImmutableEquivalentFalse)))
