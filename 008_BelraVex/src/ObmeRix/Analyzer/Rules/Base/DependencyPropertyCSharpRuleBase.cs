@@ -122,10 +122,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules.Base
             var initInvocatioExpressionSyntax = syntaxNodeDeclaring?.Initializer?.Value as InvocationExpressionSyntax;
             if (initInvocatioExpressionSyntax != null)
             {
-                // The initializer path checks only the System.Windows base type, while the static
-                // constructor path below also accepts Windows.UI.Xaml.
+                // The initializer path, like the static constructor path below, accepts both the
+                // System.Windows and the Windows.UI.Xaml base types.
                 if (initInvocatioExpressionSyntax.GetTokenName().Value.Text == "Register"
-                    && model.GetSymbol(initInvocatioExpressionSyntax)?.ContainingType?.IsSubclassOf(model, "System.Windows", "DependencyProperty") == true)
+                    && (model.GetSymbol(initInvocatioExpressionSyntax)?.ContainingType?.IsSubclassOf(model, "System.Windows", "DependencyProperty") == true
+                        || model.GetSymbol(initInvocatioExpressionSyntax)?.ContainingType?.IsSubclassOf(model, "Windows.UI.Xaml", "DependencyProperty") == true))
                 {
                     return initInvocatioExpressionSyntax.ArgumentList.Arguments;
                 }
