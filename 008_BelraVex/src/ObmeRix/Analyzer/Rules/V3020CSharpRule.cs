@@ -100,6 +100,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         private void ApplyRuleV3020(SemanticModelAdapter model, StatementSyntax node, AnalysisResults results)
         {
+            level = defaultLevel;
             if (ApplyRuleV3020Impl(model, node))
             {
                 if (errNode.Key.GetLineNumber() - node.GetLineNumber() > 30)
