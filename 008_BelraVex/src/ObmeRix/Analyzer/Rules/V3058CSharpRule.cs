@@ -104,6 +104,22 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         FindIssues(model, results, reallocation.Item1, reallocation.Item2, statements, mapInstance);
                     });
                 }
+
+                // Maps that are never re-created in this block are checked over the whole block.
+                var otherMapBehaviors = new Dictionary<string, List<MapComputedBehavior>>();
+
+                foreach (var statement in statements)
+                {
+                    var invokeExpr = statement.ChildNodes().OfType<InvocationExpressionSyntax>().FirstOrDefault();
+
+                    if (invokeExpr is not null)
+                        MapKeyDuplicationRuleUtils.AccumulateComputedValues(model, invokeExpr, otherMapBehaviors);
+                }
+
+                AppendGroupedErrors(results, otherMapBehaviors
+                    .Where(mapBehavior => !mapToRangesMap.Keys.Contains(mapBehavior.Key))
+                    .Select(mapBehavior => MapKeyDuplicationRuleUtils.GetDuplicatedIssues(mapBehavior.Value))
+                    .ToList());
             }
             else
                 FindIssues(model, results, node.Statements);
