@@ -55,10 +55,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (!ctorSymbol.ContainingType.IsAbstract)
                 SyntaxNodeUtils.DecreaseWarningLevel(ref level);
 
-            // Member access nodes are not descended into, so for "this.Foo" only the whole access
-            // is tested, never its inner parts a second time.
-            var badMembers = node.DescendantNodes(n => !(n is MemberAccessExpressionSyntax))
+            // The name part of a member access is skipped, so for "this.Foo" only the whole access
+            // is tested, while the expression part of a longer chain is still checked.
+            var badMembers = node.DescendantNodes()
                                  .Where(desc => desc is IdentifierNameSyntax || desc is MemberAccessExpressionSyntax)
+                                 .Where(desc => !(desc.Parent is MemberAccessExpressionSyntax parentAccess && parentAccess.Name == desc))
                                  .Where(desc => ((ExpressionSyntax)desc).IsMemberThisClass(model, false) && !IsInsideLambda(desc))
                                  .Select(desc => new { desc, symbol = model.GetSymbol(desc) })
                                  .Where(a =>
