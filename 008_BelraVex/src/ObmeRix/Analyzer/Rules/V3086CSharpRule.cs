@@ -406,8 +406,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             // Members that repeat the same variable are dropped from each side, so every distinct
             // variable is checked only once in the cross comparison below.
-            firstMemberNodes = firstMemberNodes.RemoveAll(f1 => firstMemberNodes.Any(f2 => f1 != f2 && model.AreNodesTheSameVariable(f1, f2, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways)));
-            secondMemberNodes = secondMemberNodes.RemoveAll(f1 => secondMemberNodes.Any(f2 => f1 != f2 && model.AreNodesTheSameVariable(f1, f2, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways)));
+            firstMemberNodes = firstMemberNodes.RemoveAll(f1 => firstMemberNodes.TakeWhile(f2 => f1 != f2).Any(f2 => model.AreNodesTheSameVariable(f1, f2, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways)));
+            secondMemberNodes = secondMemberNodes.RemoveAll(f1 => secondMemberNodes.TakeWhile(f2 => f1 != f2).Any(f2 => model.AreNodesTheSameVariable(f1, f2, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways)));
 
             var hereIsFunction = false;
             var hereIsStaticFunction = false;
