@@ -54,6 +54,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         };
 
         private List<ErrorInfo> errorClassNodes;
+        private readonly Stack<List<ErrorInfo>> errorClassNodesStack = new Stack<List<ErrorInfo>>();
 
         public AnalyzerType AnalyzerType
         {
@@ -129,9 +130,10 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         {
             errorClassNodes = new List<ErrorInfo>();
             visitInfo.Tag.Set(this, errorClassNodes);
+            errorClassNodesStack.Push(errorClassNodes);
             // Reports for this and members are written when the subscribed node visit ends.
-            // errorClassNodes is replaced on every class or struct visit, so ApplyRuleV3090 adds
-            // to the list of the latest visited declaration.
+            // errorClassNodes is the list of the innermost declaration still being visited, so
+            // ApplyRuleV3090 adds to the list of the enclosing declaration.
             visitInfo.AfterNodeVisit += VisitInfo_AfterBlockVisit;
         }
 
@@ -332,6 +334,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         private void VisitInfo_AfterBlockVisit(object sender, AfterBlockVisitEventArgs e)
         {
             level = 3;
+
+            if (errorClassNodesStack.Count > 0)
+                errorClassNodesStack.Pop();
+            if (errorClassNodesStack.Count > 0)
+                errorClassNodes = errorClassNodesStack.Peek();
 
             var errorNodes = e.VisitInfo.Tag.Get<List<ErrorInfo>>(this);
 
