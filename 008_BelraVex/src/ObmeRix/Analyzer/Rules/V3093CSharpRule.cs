@@ -170,10 +170,10 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (condition.DescendantNodesAndSelf().Any(x => x.IsKind(SyntaxKind.LogicalOrExpression))
                 && condition.DescendantNodesAndSelf().Any(x => x.IsKind(SyntaxKind.BitwiseOrExpression)))
             {
-                return condition.DescendantNodesAndSelf().Any(
+                return !(condition.DescendantNodesAndSelf().Any(
                     x => x.IsKind(SyntaxKind.LogicalAndExpression))
                     && condition.DescendantNodesAndSelf().Any(
-                        x => x.IsKind(SyntaxKind.BitwiseAndExpression));
+                        x => x.IsKind(SyntaxKind.BitwiseAndExpression)));
             }
 
             return true;
