@@ -481,9 +481,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         var checkOtherInitializers = false;
                         foreach (var reference in method.DeclaringSyntaxReferences)
                         {
-                            // A constructor chaining through this(...) or base(...) counts as
-                            // covering the member without its own assignment.
-                            if (reference.GetSyntax() is ConstructorDeclarationSyntax constructorSyntax && constructorSyntax.Initializer != null)
+                            // A constructor chaining through this(...) counts as covering the
+                            // member without its own assignment.
+                            if (reference.GetSyntax() is ConstructorDeclarationSyntax constructorSyntax && constructorSyntax.Initializer?.Kind() == SyntaxKind.ThisConstructorInitializer)
                             {
                                 checkOtherInitializers = true;
                                 continue;
