@@ -156,13 +156,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         .Distinct(new MembersComparer())
                         .Where(x => x != null);
 
-                    // This returns from the whole handler rather than skipping one entry, so the
-                    // entries after a mixed or unresolved subject are not reported. That includes
-                    // a subject created only by a declaration or assignment, whose list is still
-                    // empty.
+                    // A mixed or unresolved subject is skipped, and the entries after it are still
+                    // reported. That includes a subject created only by a declaration or
+                    // assignment, whose list is still empty.
                     if (props.Count() != 1)
                     {
-                        return;
+                        continue;
                     }
 
                     var currentProp = props.First().Name;
@@ -171,7 +170,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     // Clearing Target here stops VisitMemberAccessExpression,
                     // VisitVariableDeclarator and VisitAssignmentExpression from recording
                     // anything until the next declaration visit sets it again.
-                    // VisitBinaryExpression does not check Target for null.
+                    // VisitBinaryExpression also checks Target before recording.
                     Target = null;
                 }
             };
@@ -482,7 +481,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 // The access is recorded only when the evaluator gives a result for the whole
                 // condition, meaning the comparison appears to be always true or always false for
                 // the known values.
-                if (evaluator.Evaluate() != null)
+                if (evaluator.Evaluate() != null
+                    && Target != null
+                    && node.Ancestors().Contains(Target.Declaration))
                 {
                     Target.AddMember(memberAccessSyntax, model);
                 }
