@@ -178,10 +178,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                                 indexCheck = true;
                             }
                             else if (outerControlVariable.Kind() == SyntaxKind.SimpleMemberAccessExpression) {
-                                // Member-access branch: the initializer is cast to a member access
-                                // again, so an inner initializer that is a bare identifier throws
-                                // here when the outer variable is a member access.
-                                var indexerName1 = (IdentifierNameSyntax)((MemberAccessExpressionSyntax)declaration.Initializer.Value.SkipParenthesize()).Name;
+                                // Member-access branch: the inner indexer name is compared with
+                                // the member name of the outer member-access control variable.
+                                var indexerName1 = ((MemberAccessExpressionSyntax)outerControlVariable).Name;
                                 if (!SyntaxNodeUtils.AreNodesTheSameVariable(
                                                                model,
                                                                indexerName,
