@@ -183,7 +183,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             else
             {
                 SyntaxNode mainParent = lineNode.FirstAncestorOrSelf(x => x is MethodDeclarationSyntax || x is PropertyDeclarationSyntax, x => !(x is ClassDeclarationSyntax) && !(x is AnonymousFunctionExpressionSyntax));
-                if (mainParent != lineNode)
+                if (mainParent != null && mainParent != lineNode)
                 {
                     // A label above the write that a goto below jumps back to makes the code a
                     // loop, so the value can be read on the next pass. For example, a label on
