@@ -123,8 +123,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
                 foreach (var accessNode in isAliveCheck.DescendantNodesAndSelf().OfType<MemberAccessExpressionSyntax>())
                 {
-                    if (model.GetTypeSymbol(accessNode.Expression).GetCachedSymbolString()
-                        != $"{typeof(WeakReference).FullName}.IsAlive")
+                    if (model.GetSymbol(accessNode).GetCachedSymbolString()
+                        == $"{typeof(WeakReference).FullName}.IsAlive")
                         return CheckIsAliveOrder(isAliveCheck, weakSite);
                 }
             }
