@@ -193,7 +193,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     return false;
 
                 // check that it is not in catch clause block => skip
-                if (_nestingLevel != 0 && value.Site.UpTo<TryStatementSyntax>() == invocation.UpTo<TryStatementSyntax>() &&
+                if (_nestingLevel != 0 && value.Site.UpTo<TryStatementSyntax>() != null &&
+                    value.Site.UpTo<TryStatementSyntax>() == invocation.UpTo<TryStatementSyntax>() &&
                     value.Site.UpTo<TryStatementSyntax>().Contains(invocation.UpTo<CatchClauseSyntax>()))
                 {
                     return false;
@@ -341,6 +342,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // The receiver text is everything before "Name(". For example, "x.y.Foo(1)" gives
             // index 4 and the target "x.y".
             int propertyIndex = parent.ToString().IndexOf(methodName + "(");
+            if (propertyIndex < 0)
+                propertyIndex = parent.ToString().IndexOf(methodName + "<");
             targetObjectStr = parent.ToString().Substring(0, propertyIndex).TrimEnd('.', '?', '!');
         }
 
