@@ -370,8 +370,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 var argIndex2 = values.Item2;
 
                 // If neither pair member's originating node is found among the arguments,
-                // argIndex1 is null and this line throws.
-                var argumentNum = (argIndex1!.Value + 1).GetIndexNumberAsString();
+                // argIndex1 is null and no argument number is produced.
+                var argumentNum = argIndex1 is null ? null : (argIndex1.Value + 1).GetIndexNumberAsString();
 
                 var argumentsPlural = kindStr switch
                 {
