@@ -69,7 +69,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // An element binding is only reached through a conditional access; the collection is
             // the expression before "?", which is needed both for the indexer check and for the
             // message.
-            if (!(node.Parent is ConditionalAccessExpressionSyntax conditional) || IsCustomIndexer(conditional.Expression, node, model))
+            var conditional = node.Ancestors().OfType<ConditionalAccessExpressionSyntax>()
+                .FirstOrDefault(c => c.WhenNotNull.Span.Contains(node.Span));
+            if (conditional == null || IsCustomIndexer(conditional.Expression, node, model))
                 return;
 
             ProcessArgumentList(
