@@ -106,12 +106,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         {
             var varValue = VirtualValuesUtils.GetReferenceVirtualValue(model, visitInfo.ParentContainer, expression, true);
 
-            // Any known state (null, potential null or not null) suppresses the warning. Only
-            // unset or unknown values go on to the checks below.
+            // A known null or potential null state suppresses the warning. Other values go on
+            // to the checks below.
             if (varValue.State == VirtualState.Set &&
                 (varValue.ValueNullState == NullState.Null ||
-                 varValue.ValueNullState == NullState.PotentialNull ||
-                 varValue.ValueNullState == NullState.NotNull))
+                 varValue.ValueNullState == NullState.PotentialNull))
             {
                 return true;
             }
