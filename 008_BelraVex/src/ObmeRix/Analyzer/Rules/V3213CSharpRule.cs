@@ -101,8 +101,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         {
                 if (node.ArgumentList.Arguments.FirstOrDefault()?.Expression is TypeOfExpressionSyntax expr)
                 {
-                    // Unlike the generic path, included is not passed here, and interfaces are not
-                    // exempt.
+                    // As in the generic path, Component itself passes and interfaces are exempt.
+                    if (model.TryGetSymbol(expr.Type, out ITypeSymbol typeSymbol) &&
+                        (typeSymbol.TypeKind.Equals(TypeKind.Interface) ||
+                         typeSymbol.IsSubclassOf(model, "UnityEngine", "Component")))
+                    {
+                        return false;
+                    }
                     if (!expr.Type.IsSubclassOf(model, "UnityEngine", "Component"))
                     {
                         results.AppendError(this, node,
