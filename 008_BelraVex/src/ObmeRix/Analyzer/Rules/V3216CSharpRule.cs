@@ -249,7 +249,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     {
                         var argType = argumentSyntax.RefKindKeyword;
 
-                        if (!argType.IsMissing)
+                        if (!argType.IsMissing && !argType.IsKind(SyntaxKind.None))
                         {
                             return;
                         }
