@@ -55,7 +55,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if (value == null)
                 return;
 
-            ProcessAssignment(model, visitInfo, variableDeclarator, value);
+            // Handled after the declarator is visited, so the initializer has been walked first.
+            visitInfo.AfterNodeVisit += AfterNodeVisitDeclarator;
         }
 
         public void VisitCompilationUnit(SemanticModelAdapter model, VisitInfo visitInfo, CompilationUnitSyntax node, AnalysisResults results)
@@ -251,6 +252,14 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 return;
 
             ProcessAssignment(e.Model, e.VisitInfo, assignment.Left, assignment.Right);
+        }
+
+        private void AfterNodeVisitDeclarator(object sender, AfterBlockVisitEventArgs e)
+        {
+            if (!(e.Node is VariableDeclaratorSyntax variableDeclarator) || variableDeclarator.Initializer?.Value == null)
+                return;
+
+            ProcessAssignment(e.Model, e.VisitInfo, variableDeclarator, variableDeclarator.Initializer.Value);
         }
 
         private void ClearCollections(object sender, AfterBlockVisitEventArgs e)
