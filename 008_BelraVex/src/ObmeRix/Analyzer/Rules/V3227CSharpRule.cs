@@ -77,7 +77,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
 
             var left = model.GetConstantValue(node.Left);
-            var integerLeft = left.Value.ConvertToInteger();
+            var integerLeft = left.HasValue ? left.Value.ConvertToInteger() : default;
             // 1 << (n % k) builds a bit mask with a bounded count and is accepted.
             if (integerLeft.HasValue && integerLeft.Value == BigInteger.One && node.Right.Kind() == SyntaxKind.ModuloExpression && operatorToken == SyntaxKind.LeftShiftExpression)
                 return;
