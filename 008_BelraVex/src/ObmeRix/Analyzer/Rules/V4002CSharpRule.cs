@@ -149,7 +149,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 }
 
                 if (groupedByLeftOperandEvents.Count == 0)
-                    return;
+                    continue;
 
 
                 foreach (var group in groupedByLeftOperandEvents.Values)
