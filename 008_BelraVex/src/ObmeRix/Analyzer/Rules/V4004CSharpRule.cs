@@ -86,9 +86,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 AnalyzerResources.V4004Message,
                 rootStnDirInFormVerbMsg, otherStatementsPart);
 
-            // The resource string stays unformatted with its placeholders, and the part about
-            // other statements is appended after it.
-            verbMsgFormatString = AnalyzerResources.V4004Message + otherStatementsPart;
+            // Only the root-statement placeholder stays unformatted; the part about other
+            // statements is filled in now.
+            verbMsgFormatString = string.Format(AnalyzerResources.V4004Message, "{0}", otherStatementsPart);
         }
 
         protected override void CreateInterproceduralMessages(
@@ -111,7 +111,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 AnalyzerResources.V4004MessageInterprocVerbose,
                 rootStnDirInFormVerbMsg, otherStatementsPart, nodeEvents.InterprocNodeName, nodeEvents.InterprocNodeKindAsString);
 
-            verbMsgFormatString = AnalyzerResources.V4004MessageInterprocVerbose + otherStatementsPart;
+            verbMsgFormatString = string.Format(
+                AnalyzerResources.V4004MessageInterprocVerbose,
+                "{0}", otherStatementsPart, nodeEvents.InterprocNodeName, nodeEvents.InterprocNodeKindAsString);
         }
     }
 }

@@ -89,9 +89,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 AnalyzerResources.V4005Message,
                 rootStnDirInFormVerbMsg, otherStatementsPart);
 
-            // The resource string stays unformatted with its placeholders, and the part about
-            // other statements is appended after it.
-            verbMsgFormatString = AnalyzerResources.V4005Message + otherStatementsPart;
+            // Only the root-statement placeholder stays unformatted; the part about other
+            // statements is filled in now.
+            verbMsgFormatString = string.Format(AnalyzerResources.V4005Message, "{0}", otherStatementsPart);
         }
 
         protected override void CreateInterproceduralMessages(
@@ -117,7 +117,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 AnalyzerResources.V4005MessageInterprocVerbose,
                 rootStnDirInFormVerbMsg, otherStatementsPart, nodeEvents.InterprocNodeName, nodeEvents.InterprocNodeKindAsString);
 
-            verbMsgFormatString = AnalyzerResources.V4005MessageInterprocVerbose + otherStatementsPart;
+            verbMsgFormatString = string.Format(
+                AnalyzerResources.V4005MessageInterprocVerbose,
+                "{0}", otherStatementsPart, nodeEvents.InterprocNodeName, nodeEvents.InterprocNodeKindAsString);
         }
     }
 }
