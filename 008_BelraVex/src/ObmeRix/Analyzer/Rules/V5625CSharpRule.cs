@@ -140,9 +140,9 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         private void ProcessAssembly(IAssemblySymbol assembly, AnalysisResults results, ImmutableArray<(string Name, string Version)> transitiveChain)
         {
-            // Names cached as having no matches skip the storage lookup, but their references are
-            // still walked. An assembly with no matches can still depend on one that has them.
-            if (!IsAssemblyWithoutVulnerabilities(assembly.Name))
+            // Name and version pairs cached as having no matches skip the storage lookup, but their
+            // references are still walked. An assembly with no matches can still depend on one that has them.
+            if (!IsAssemblyWithoutVulnerabilities($"{assembly.Identity.Name}:{assembly.Identity.Version}"))
             {
                 ProcessPotentiallyVulnerableAssembly(assembly, results, transitiveChain);
             }
@@ -175,7 +175,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             }
             else
             {
-                AddSafeAssembly(assemblyIdentity.Name);
+                AddSafeAssembly($"{assemblyIdentity.Name}:{assemblyIdentity.Version}");
             }
         }
 
