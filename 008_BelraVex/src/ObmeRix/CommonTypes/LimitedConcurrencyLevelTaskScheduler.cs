@@ -96,7 +96,7 @@ namespace BelraVex.ObmeRix.CommonTypes {
                         // While paused, the worker waits a second and checks again. After
                         // cancellation the pause is ignored and the queue drains.
                         if(!this._cancellationToken.IsCancellationRequested) {
-                            Thread.Sleep(1000);
+                            Monitor.Wait(this._tasks, 1000);
                             continue;
                         }
                     }
