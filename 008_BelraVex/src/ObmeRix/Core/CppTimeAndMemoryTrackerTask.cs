@@ -13,15 +13,27 @@ namespace BelraVex.ObmeRix.Core {
       public CppTimeAndMemoryTrackerTask(Action action, string sourceFilePath, IEnumerable<Task> blockingTasks, InformationAboutAnalyzedFile informationAboutAnalyzedFile, uint weight = 0) : base(TaskUtils.EventTimeTracked(action, informationAboutAnalyzedFile), blockingTasks, weight) 
       {
           SourceFilePath = sourceFilePath;
+          trackedFile = informationAboutAnalyzedFile;
               
           //set results after completion
           this.ContinueWith(t => AnalysisTime = informationAboutAnalyzedFile.Time);
           // The continuations are scheduled separately from the task's own completion, so the
-          // properties may be filled in only after waiters resume.
+          // getters read the tracked values directly once the task has completed.
           this.ContinueWith(t => MemoryUsage = informationAboutAnalyzedFile.Memory);
       }
-      public TimeSpan AnalysisTime { get; set; }
-      public long? MemoryUsage { get; set; }
+      private readonly InformationAboutAnalyzedFile trackedFile;
+      private TimeSpan? analysisTime;
+      private long? memoryUsage;
+      public TimeSpan AnalysisTime
+      {
+          get { return analysisTime ?? (IsCompleted ? trackedFile.Time : default(TimeSpan)); }
+          set { analysisTime = value; }
+      }
+      public long? MemoryUsage
+      {
+          get { return memoryUsage ?? (IsCompleted ? (long?)trackedFile.Memory : null); }
+          set { memoryUsage = value; }
+      }
       public string SourceFilePath { get; set; }
   }
 }

@@ -11,17 +11,29 @@ namespace BelraVex.ObmeRix.Core {
       public CsTimeAndMemoryTrackerTask(Action action, string sourceFilePath, InformationAboutAnalyzedFile informationAboutAnalyzedFile) : base(TaskUtils.EventTimeTracked(action, informationAboutAnalyzedFile).Invoke) 
       {
           SourceFilePath = sourceFilePath;
+          trackedFile = informationAboutAnalyzedFile;
               
           //set results after completion
           this.ContinueWith(t => AnalysisTime = informationAboutAnalyzedFile.Time);
-          // Each continuation runs independently after the task ends, so these values may still be
-          // unset when a waiter sees the task complete.
+          // Each continuation runs independently after the task ends, so the getters read the
+          // tracked values directly once the task has completed.
           this.ContinueWith(t => MemoryUsage = informationAboutAnalyzedFile.Memory);
           
       }
 
-      public TimeSpan AnalysisTime { get; set; }
-      public long? MemoryUsage { get; set; }
+      private readonly InformationAboutAnalyzedFile trackedFile;
+      private TimeSpan? analysisTime;
+      private long? memoryUsage;
+      public TimeSpan AnalysisTime
+      {
+          get { return analysisTime ?? (IsCompleted ? trackedFile.Time : default(TimeSpan)); }
+          set { analysisTime = value; }
+      }
+      public long? MemoryUsage
+      {
+          get { return memoryUsage ?? (IsCompleted ? (long?)trackedFile.Memory : null); }
+          set { memoryUsage = value; }
+      }
       public string SourceFilePath { get; set; }
   }
 }
