@@ -234,12 +234,12 @@ namespace BelraVex.ObmeRix.Core.Utils
             isThenBranchRarelyExecuted = false;
             isElseBranchRarelyExecuted = false;
 
-            // A rare-true call anywhere in the condition marks both branches rare, because the
-            // whole if is driven by infrequent input.
+            // A rare-true call anywhere in the condition marks the then branch rare, because it
+            // is driven by infrequent input; the else branch runs on the other frames.
             if (DoesExpressionContainMethodsRarelyReturningTrue(condition, model))
             {
                 isThenBranchRarelyExecuted = true;
-                isElseBranchRarelyExecuted = true;
+                isElseBranchRarelyExecuted = false;
                 return;
             }
 
