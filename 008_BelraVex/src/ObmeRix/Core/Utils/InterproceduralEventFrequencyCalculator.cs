@@ -194,14 +194,14 @@ namespace BelraVex.ObmeRix.Core.Utils
 			if (_infoOfConditions.Count > 0)
 			{
 				var topCondition = _infoOfConditions.Peek();
+				// Marked as exited so a copy kept in the inverse list is read as a finished block.
+				topCondition.HappendExitOfParentStatement = true;
 				// if the condition block may contain a return or break statement, the code after it runs under the inversed condition
 				// if (a) throw; if (b) break;
 				if (topCondition.ParentStatementIsIncludedReturn != false || topCondition.ParentStatementIsIncludedActualBreakOrContinue != false)
 				{
 					_rememberInversedInfos.Add(GetInverseConditionInfo(topCondition));
 				}
-				// Marked as exited so a copy kept in the inverse list is read as a finished block.
-				topCondition.HappendExitOfParentStatement = true;
 				_infoOfConditions.Pop();
 			}
 		}
@@ -209,9 +209,9 @@ namespace BelraVex.ObmeRix.Core.Utils
 		public void OnReturnStatement()
 		{
 			var first = true;
-			// Reverse makes the bottom of the stack come first, so the first item is the outermost
-			// open condition, not the inner one.
-			foreach (var info in _infoOfConditions.Reverse()) // start from inner conditinos
+			// A Stack enumerates from the top, so the first item is the innermost open
+			// condition.
+			foreach (var info in _infoOfConditions) // start from inner conditinos
 			{
 				// if (a) return; if (b) return;
 				if (first)
@@ -261,7 +261,7 @@ namespace BelraVex.ObmeRix.Core.Utils
 				return;
 			}
 			var first = true;
-			foreach (var info in _infoOfConditions.Reverse()) // start from inner conditinos
+			foreach (var info in _infoOfConditions) // start from inner conditinos
 			{
 				// Only conditions opened at the current loop depth are affected by this break or
 				// continue.
@@ -307,6 +307,7 @@ namespace BelraVex.ObmeRix.Core.Utils
 							var conditionInfoInv = sLastMethodSite.Clone();
 							conditionInfoInv.OrCount = newOrCount;
 							conditionInfoInv.AndCount = newAndCount;
+							conditionInfoInv.EvaluationResult = !sLastMethodSite.EvaluationResult;
 
 							sLastMethodSite = conditionInfoInv;
 						}
@@ -364,9 +365,9 @@ namespace BelraVex.ObmeRix.Core.Utils
 			var creatureCode = andCount + orCount + constdivider;
 			if (_infoOfConditions.Count > 0)
 			{
-				// The innermost condition is the last item, since Stack enumerates from the top
+				// The innermost condition is the top item, since Stack enumerates from the top
 				// down.
-				var isSiteOnParentRightSide = _infoOfConditions.Last().Condition.Span.End >= site.Span.End;
+				var isSiteOnParentRightSide = _infoOfConditions.Peek().Condition.Span.End >= site.Span.End;
 				// we need to remove exprs after (isntead of providing method span for same result)
 				// when we reach signal expr frequency calc, we know that this expr is alive
 				// if frequency calc on exit of parent-condition, then we need to remove condition from calc
