@@ -32,8 +32,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     symbol.Name.EndsWith("DestroyImmediate") ||
                     symbol.Name.EndsWith("DestroyObject"))
                 {
-                    // The first argument must be exactly MonoBehaviour or GameObject by static
-                    // type; subclasses such as a user MonoBehaviour do not match.
+                    // The first argument must be MonoBehaviour or GameObject by static type, or
+                    // derive from one; subclasses such as a user MonoBehaviour also match.
                     if (symbol.ContainingType.FullName() == "UnityEngine.Object" && FirstArgIsMonoBehaviourOrGameObject(invocation))
                     {
                         appendEventFunc(false);
@@ -73,12 +73,15 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                     return false;
                 }
 
-                var fullName = firstArgType.FullName();
-
-                if (fullName == "UnityEngine.MonoBehaviour" ||
-                    fullName == "UnityEngine.GameObject")
+                for (var type = firstArgType; type != null; type = type.BaseType)
                 {
-                    return true;
+                    var fullName = type.FullName();
+
+                    if (fullName == "UnityEngine.MonoBehaviour" ||
+                        fullName == "UnityEngine.GameObject")
+                    {
+                        return true;
+                    }
                 }
 
                 return false;
