@@ -10,12 +10,18 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
     {
         /// <summary>
         /// Empty rather than null when built through the second constructor, but stays null through
-        /// the first constructor and in clones.
+        /// the first constructor; clones keep the value of their source.
         /// </summary>
         public IEnumerable<ISymbol> CapturedSymbols { get; }
 
         public LambdaUsageEvent(SyntaxNode site, SyntaxNode originatingNode, float eventFrequency) : base(site, originatingNode, eventFrequency)
         {
+        }
+
+        private LambdaUsageEvent(SyntaxNode site, SyntaxNode originatingNode, float eventFrequency, IEnumerable<ISymbol> capturedSymbols)
+            : base(site, originatingNode, eventFrequency)
+        {
+            CapturedSymbols = capturedSymbols;
         }
 
         /// <summary>
@@ -49,8 +55,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         public override IEvent Clone()
         {
             // Frequency 0 is passed because CopyFrequencyFrom overwrites it; CapturedSymbols is
-            // not carried over, so a clone has null there.
-            var cloned = new LambdaUsageEvent(Site, OriginatingNode, 0);
+            // carried over from this event.
+            var cloned = new LambdaUsageEvent(Site, OriginatingNode, 0, CapturedSymbols);
             cloned.CopyFrequencyFrom(this);
 
             return cloned;
