@@ -494,12 +494,12 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         }
 
         /// <summary>
-        /// Keeps the set of known types but resets every fact to Unknown. The default comparer is
-        /// used here, not SymbolEqualityComparer.
+        /// Keeps the set of known types but resets every fact to Unknown. The copy uses
+        /// SymbolEqualityComparer.Default like the original.
         /// </summary>
         public TypeAnnotation CopyWithDefaultValue()
         {
-            return new TypeAnnotation(_allTypes.ToDictionary(p => p.Key, p => ObjectTypeInfo.Unknown));
+            return new TypeAnnotation(new Dictionary<ITypeSymbol, ObjectTypeInfo>(_allTypes.ToDictionary(p => p.Key, p => ObjectTypeInfo.Unknown), SymbolEqualityComparer.Default));
         }
     }
 }
