@@ -139,7 +139,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         }
 
         public override int GetHashCode() => 
-            base.GetHashCode() ^ VariableWithCorrespondingValue.GetHashCode();
+            base.GetHashCode() ^ (VariableWithCorrespondingValue.GetNode()?.GetHashCode() ?? 0);
 
         public override bool Equals(object obj)
         {
