@@ -470,6 +470,13 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                         (int)secondArgValue.GetRanges().First().High
                     );
                 }
+                else if (comparisonArgNode != null)
+                {
+                    indexOf = currentString.IndexOf(
+                        searchedValue,
+                        comparisonType
+                    );
+                }
                 else
                 {
                     indexOf = currentString.IndexOf(
@@ -496,10 +503,10 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
         {
             if (startIndex?.State == VirtualState.Set && startIndex.GetMaxBound() > 0)
             {
-                // The first range reaching above zero supplies the start; a range that only
-                // touches zero from below is treated as start 1.
-                var startRange = startIndex.GetRanges().First(range => range.Low > 0 || range.High > 0);
-                var startIndexValue = startRange.Low > 0 ? startRange.Low : 1;
+                // The first range reaching zero or above supplies the start; a range that
+                // includes zero is treated as start 0.
+                var startRange = startIndex.GetRanges().First(range => range.High >= 0);
+                var startIndexValue = startRange.Low > 0 ? startRange.Low : 0;
                 var newValues = new List<IntegerRange>();
                 var resultRanges = resultValue.GetRanges();
                 foreach (var range in resultRanges)
