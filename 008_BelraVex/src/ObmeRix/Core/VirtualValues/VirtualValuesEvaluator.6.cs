@@ -233,7 +233,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
 						{
 							newVariable = VirtualValuesUtils.GetVariableForValue(newValVar.GetValue(), node.Left);
 						}
-						else if (newValVar is IntegerVariable newVarInt)
+						else if (newValVar is IntegerVariable newVarInt && node.Kind() != SyntaxKind.DivideAssignmentExpression && node.Kind() != SyntaxKind.ModuloAssignmentExpression)
 						{
 							if (Results.TryGetValue(node.Left, out var newLeftVars))
 							{
