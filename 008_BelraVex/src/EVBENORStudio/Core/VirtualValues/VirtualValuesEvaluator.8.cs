@@ -125,8 +125,8 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 if (stringNodes.Count() == 1)
                 {
                   var stringNode = stringNodes.First().Value;
-                  // A single known value that is null or whitespace makes the call true. Any known
-                  // value with a non-whitespace character makes it false. The boolean is flipped
+                  // A single known value that is null or whitespace makes the call true. Known values
+                  // that all have a non-whitespace character make it false. The boolean is flipped
                   // when the call sits under a negation.
                   if (stringNode.Values.Count == 1 && string.IsNullOrWhiteSpace(stringNode.Values.First()))
                   {
@@ -134,7 +134,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                       VirtualValuesUtils.GetVariableForValue(new BooleanVirtualValue(!negated), node));
                     success = true;
                   }
-                  else if (stringNode.Values.Count > 0 && stringNode.Values.Any(val => !string.IsNullOrWhiteSpace(val)))
+                  else if (stringNode.Values.Count > 0 && stringNode.Values.All(val => !string.IsNullOrWhiteSpace(val)))
                   {
                     results.Add(
                       VirtualValuesUtils.GetVariableForValue(new BooleanVirtualValue(negated), node));

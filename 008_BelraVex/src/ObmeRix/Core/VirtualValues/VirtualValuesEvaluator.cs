@@ -42,9 +42,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
             // every left value in the loops below. Each use clones it, so the shared instance is
             // never changed.
             IVirtualVariable leftLogicalAndExpression = skipSpecialBooleanCase
-                                               ? ProcessSpecialBooleanCase(node.Left, leftValues) : leftValues.FirstOrDefault();
+                                               ? ProcessSpecialBooleanCase(node.Left, leftValues) : null;
             IVirtualVariable rightLogicalAndExpression = skipSpecialBooleanCase
-                                                ? ProcessSpecialBooleanCase(node.Right, rightValues) : rightValues.FirstOrDefault();
+                                                ? ProcessSpecialBooleanCase(node.Right, rightValues) : null;
             
             var leftVariables = new List<IVirtualVariable>(4);
             var rightVariables = new List<IVirtualVariable>(4);
@@ -696,7 +696,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                 }
 
                 // If the argument is known null, or is exactly the empty string, the call is true.
-                // If any possible value is non-empty while null is excluded, the call is false.
+                // If every possible value is non-empty while null is excluded, the call is false.
                 // isNegated flips both results.
                 if (node.ArgumentList.Arguments.Any())
                 {
@@ -729,7 +729,7 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
                                             new BooleanVirtualValue(!isNegated, null, ContractType.Explicit), node));
                                         isNullOrEmptyCall = true;
                                     }
-                                    else if (val.Values.Count > 0 && val.Values.Any(x => !string.IsNullOrEmpty(x)))
+                                    else if (val.Values.Count > 0 && val.Values.All(x => !string.IsNullOrEmpty(x)))
                                     {
                                         additionalVariables.Add(VirtualValuesUtils.GetVariableForValue(
                                             new BooleanVirtualValue(isNegated, null, ContractType.Explicit), node));
