@@ -62,11 +62,10 @@ namespace BelraVex.ObmeRix
         }
 
         /// <summary>
-        /// This uses the default string hash, not the comparer used in Equals, so two units that
-        /// differ only by case can be equal yet hash differently.
+        /// This uses the same comparer as Equals, so two units that are equal also hash the same.
         /// </summary>
         public override int GetHashCode()
-            => TranslationUnit.GetHashCode();
+            => comparer.GetHashCode(TranslationUnit);
 
         /// <summary>
         /// Null candidates are skipped. The output list keeps candidate order and can hold repeats
