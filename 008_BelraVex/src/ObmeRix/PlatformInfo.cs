@@ -19,7 +19,7 @@ namespace BelraVex.ObmeRix
             // 1. Configuration (Debug/Release)
             // --------------------------------------------------
             var configuration =
-                project?.AllEvaluatedProperties?.FirstOrDefault(p => p.Name.Equals("Configuration"))?.EvaluatedValue
+                project?.GetPropertyValue("Configuration")
                 ?? string.Empty;
 
 
@@ -27,7 +27,7 @@ namespace BelraVex.ObmeRix
             // 2. Platform (x64/Win32 — MSVC)
             // --------------------------------------------------
             var inferredPlatform =
-                project?.AllEvaluatedProperties?.FirstOrDefault(p => p.Name.Equals("Platform"))?.EvaluatedValue
+                project?.GetPropertyValue("Platform")
                 ?? string.Empty;
 
 
