@@ -91,9 +91,9 @@ namespace BelraVex.ObmeRix.Rules.Base {
       var significantEvents = new List<IEnumerable<T>>();
 
       // The sorted query is evaluated again on each Count and Skip. Example: 7 events with a limit
-      // of 3 give groups of 3, 3 and 1. The byte index would wrap past 255, so very large event
-      // counts would never end the loop.
-      for (byte i = 0; i < sortedRuleIssues.Count(); i += EventsNumberLimitInOneWarning) {
+      // of 3 give groups of 3, 3 and 1. The int index does not wrap, so the loop ends for any
+      // event count.
+      for (int i = 0; i < sortedRuleIssues.Count(); i += EventsNumberLimitInOneWarning) {
         var significantEventsGroup = sortedRuleIssues.Skip(i).Take(EventsNumberLimitInOneWarning);
         significantEvents.Add(significantEventsGroup);
       }
@@ -139,7 +139,7 @@ namespace BelraVex.ObmeRix.Rules.Base {
 
         var significantEvents = new List<IEnumerable<T>>();
 
-        for (byte i = 0; i < sortedRuleIssues.Count(); i += EventsNumberLimitInOneWarning) {
+        for (int i = 0; i < sortedRuleIssues.Count(); i += EventsNumberLimitInOneWarning) {
           var significantEventsGroup = sortedRuleIssues.Skip(i).Take(EventsNumberLimitInOneWarning);
           significantEvents.Add(significantEventsGroup);
         }
@@ -161,7 +161,7 @@ namespace BelraVex.ObmeRix.Rules.Base {
             var list = new List<SyntaxNode>(1 + significantEventsSites.Count){nodeEvents.InterproceduralNode};
             list.AddRange(significantEventsSites);
 
-            CreateInterproceduralMessages(model, sortedRuleIssues.ToList(), nodeEvents, out var defaultMessage, out var verboseMessage, out var verbMsgFormatString);
+            CreateInterproceduralMessages(model, significantEventsGroup.OrderBy(ev => ev.Site.Span).ToList(), nodeEvents, out var defaultMessage, out var verboseMessage, out var verbMsgFormatString);
             results.AppendError(GetRuleInfo(), list, defaultMessage, verboseMessage,
               level: level, verboseMessageTemplate: verbMsgFormatString);
             _warningsNumber++;
