@@ -141,7 +141,8 @@ namespace BelraVex.ObmeRix.Rules.RulesUtils
 					if (callerSymbol.IsVirtual || callerSymbol.IsOverride || callerSymbol.IsAbstract)
 					{
 						if (nameLocationLookup == null)
-							nameLocationLookup = _callers.Where(entry => entry.Key.IsOverride).ToLookup(entry => (entry.Key.Kind, entry.Key.Name));
+							nameLocationLookup = _callers.Where(entry => entry.Key.IsOverride).ToLookup(entry => (entry.Key.Kind, entry.Key.Name),
+								entry => new KeyValuePair<ISymbol, List<SyntaxReference>>(entry.Key, entry.Value.ToList()));
 
 						foreach (var relatedEntry in nameLocationLookup[(callerSymbol.Kind, callerSymbol.Name)])
 						{
