@@ -117,7 +117,7 @@ namespace BelraVex.ObmeRix.Analyzer
                     .Select(pathFilter => SourcesRoot != null &&
                                           pathFilter.StartsWith("*" + SourcesRoot,
                                               StringComparison.OrdinalIgnoreCase)
-                        ? "*" + pathFilter.Substring(SourcesRoot.Length)
+                        ? "*" + pathFilter.Substring(SourcesRoot.Length + 1)
                         : pathFilter),
                 PVSPaths.EnvironmentUtils.OSDependentPathComparer);
         }
