@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Net;
+using System.IO;
 
 namespace BelraVex.ObmeRix.Standalone
 {
@@ -73,7 +74,14 @@ namespace BelraVex.ObmeRix.Standalone
 			string faviconLocation= "http://" + url.Host + "/favicon.ico";
 			try
 			{
-				return Image.FromStream(WebRequest.Create(faviconLocation).GetResponse().GetResponseStream());
+				using (WebResponse response = WebRequest.Create(faviconLocation).GetResponse())
+				using (Stream responseStream = response.GetResponseStream())
+				{
+					MemoryStream buffer = new MemoryStream();
+					responseStream.CopyTo(buffer);
+					buffer.Position = 0;
+					return Image.FromStream(buffer);
+				}
 			}
 			catch (Exception)
 			{
