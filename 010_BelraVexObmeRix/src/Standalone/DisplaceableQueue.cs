@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix.Standalone {
         /// Position 0 or an empty history (-1) gives default(T) without moving.
         /// </summary>
         public T MoveToPrevItem(int step = 1) {
-            if (CurrentPosition != 0) {
+            if (CurrentPosition > 0) {
                 CurrentPosition -= step;
                 return _positions[CurrentPosition];
             }
