@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix.Standalone {
       if (DockPanel == null)
         return;
 
-      var ldc = DockPanel.ActiveDocumentPane.Contents;
+      var ldc = Pane.Contents;
       var listVisibleWindows = new List<IDockContent>(ldc);
       foreach (var content in listVisibleWindows) {
         if (content == this && exceptThis)
