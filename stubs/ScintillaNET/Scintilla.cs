@@ -363,7 +363,7 @@ namespace ScintillaNET
             }
         }
 
-        /// <summary>The text differs from the save point (the last EmptyUndoBuffer).</summary>
+        /// <summary>The text differs from the save point (the last EmptyUndoBuffer or SetSavePoint).</summary>
         public new bool Modified { get { return _undo.Count != _savePoint; } }
 
         public new void Undo()
@@ -409,6 +409,14 @@ namespace ScintillaNET
             _redo.Clear();
             _savePoint = 0;
             base.ClearUndo();
+            RaiseSavePointEvents(wasModified);
+        }
+
+        /// <summary>The current text becomes the save point; the undo history stays.</summary>
+        public void SetSavePoint()
+        {
+            bool wasModified = Modified;
+            _savePoint = _undo.Count;
             RaiseSavePointEvents(wasModified);
         }
 

@@ -424,6 +424,7 @@ namespace BelraVex.ObmeRix.Standalone
 			try
 			{
                 File.WriteAllText(path,editor.Text,originalEncoding);
+                editor.SetSavePoint();
 				Modified = false;
                 SaveError = false;
 			}
