@@ -152,7 +152,7 @@ namespace BelraVex.ObmeRix.Standalone
                 {
                     // Lines is zero-based, so StartingLine must be smaller than the line count to
                     // be indexed safely here.
-                    if(selected.StartingLine <= currentPage.Editor.Lines.Count)
+                    if(selected.StartingLine < currentPage.Editor.Lines.Count)
                     {
                         ScintillaNET.Line currentLine = currentPage.Editor.Lines[selected.StartingLine];
 
