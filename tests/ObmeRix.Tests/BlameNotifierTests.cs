@@ -127,6 +127,53 @@ namespace ObmeRix.Tests
         }
 
         [Fact]
+        public void FileThatBlameRefusesEndsWithErrorCodeAndStaysInTheFullReport()
+        {
+            var source = MakeRepository(VcsType.Git);
+            var untracked = Path.Combine(_dir, "New.cs");
+            File.WriteAllText(untracked, "int d;\n");
+            var plog = WriteReport(
+                Warning("V501", "Alice warning", source, 1),
+                Warning("V502", "Untracked warning", untracked, 1));
+            var recipients = WriteFile("recipients.txt", "Alice alice@example.com\n*Boss boss@example.com\n");
+
+            using (var smtp = new LoopbackSmtpServer())
+            {
+                var logger = Send(plog, recipients, smtp.Port);
+
+                Assert.Equal(1, logger.ErrorCode);
+                Assert.Contains("Blame has exited with non-zero code", logger.ErrorWriter.ToString());
+                Assert.Contains("Alice warning", smtp.MailTo("alice@example.com"));
+                Assert.Contains("Untracked warning", smtp.MailTo("boss@example.com"));
+            }
+        }
+
+        [Fact]
+        public void BlameLineThatDoesNotMatchLeavesTheFilesOtherWarningsBlamed()
+        {
+            Tool("git", "init -q", _dir);
+            var source = Path.Combine(_dir, "Source.cs");
+            File.WriteAllText(source, "int a;\n");
+            Tool("git", "add Source.cs", _dir);
+            Tool("git", "-c \"user.name=O'Brien\" -c user.email=obrien@example.com commit -q -m change", _dir);
+            File.WriteAllText(source, "int a;\nint b;\n");
+            Commit(VcsType.Git, "Bob", "", _dir);
+            var plog = WriteReport(
+                Warning("V501", "Unblamed warning", source, 1),
+                Warning("V502", "Bob warning", source, 2));
+            var recipients = WriteFile("recipients.txt", "Bob bob@example.com\n*Boss boss@example.com\n");
+
+            using (var smtp = new LoopbackSmtpServer())
+            {
+                var logger = Send(plog, recipients, smtp.Port);
+
+                Assert.Contains("doesn't match the blame format", logger.ErrorWriter.ToString());
+                Assert.Contains("Bob warning", smtp.MailTo("bob@example.com"));
+                Assert.Contains("Unblamed warning", smtp.MailTo("boss@example.com"));
+            }
+        }
+
+        [Fact]
         public void RecipientLineWithoutMailAddressStopsSendingWithItsLineNumber()
         {
             var plog = WriteReport(Warning("V501", "A warning", Path.Combine(_dir, "a.cs"), 1));
