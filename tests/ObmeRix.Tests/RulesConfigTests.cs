@@ -82,6 +82,24 @@ namespace ObmeRix.Tests
         }
 
         [Fact]
+        public void LinesAfterASectionEndAndSpacedAnalysisPathsApply()
+        {
+            string sln = MakeSolution(
+                "//V_SECTION_BEGIN",
+                "//-V::3002",
+                "//V_SECTION_END",
+                "//-V::3001",
+                "//V_ANALYSIS_PATHS skip-analysis = */generated/*");
+
+            PVSRulesConfig config = PVSRulesConfigUtils.GetPvsConfig(sln);
+
+            Assert.False(config.TryCheckActivationStateInConfig("V3002", out _));
+            Assert.True(config.TryCheckActivationStateInConfig("V3001", out bool v3001Active));
+            Assert.False(v3001Active);
+            Assert.Equal("*/generated/*", config.GetExcludePaths().Single().ExcludePath);
+        }
+
+        [Fact]
         public void SolutionConfigThatIgnoresApplicationSettingsSwapsThemUntilRestored()
         {
             string sln = MakeSolution("//V_IGNORE_GLOBAL_SETTINGS ON");
