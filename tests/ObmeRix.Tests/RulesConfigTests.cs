@@ -116,5 +116,33 @@ namespace ObmeRix.Tests
             PVSRulesConfigUtils.RestoreSettings(ref settings, ref switcher);
             Assert.Same(userSettings, settings);
         }
+
+        [Fact]
+        public void SettingsIgnoredTwiceAreStillRestoredToTheUsersOwn()
+        {
+            string sln = MakeSolution("//V_IGNORE_GLOBAL_SETTINGS ON");
+            var userSettings = new ApplicationSettings { UserName = "user" };
+            ApplicationSettings settings = userSettings;
+            SettingsSwitcher switcher = null;
+
+            // SettingsManager.LoadIgnoredSettings runs again while the switch is on.
+            PVSRulesConfigUtils.ChangeSettings(sln, ref settings, ref switcher);
+            PVSRulesConfigUtils.ChangeSettings(sln, ref settings, ref switcher);
+            PVSRulesConfigUtils.RestoreSettings(ref settings, ref switcher);
+            Assert.Same(userSettings, settings);
+        }
+
+        [Fact]
+        public void OverridingRuleFilterWithoutLevelIsWrittenSoItReadsBack()
+        {
+            string sln = MakeSolution("//V_OVERRIDE ON", "//-V::3001::{generated}");
+
+            // The overriding settings are written to a config file of their own.
+            string written = PVSRulesConfigUtils.GetPvsConfig(sln).PVSRulesConfigPaths.Last();
+            PVSRulesConfig reread = PVSRulesConfigUtils.GetPvsConfig(MakeSolution(File.ReadAllLines(written)));
+
+            Assert.True(reread.TryCheckActivationStateInConfig("V3001", "in generated code", 1, out bool active));
+            Assert.False(active);
+        }
     }
 }
