@@ -128,6 +128,39 @@ namespace ObmeRix.Tests
             }
         }
 
+        [Fact]
+        public void AFailedSaveLeavesTheReportSavable()
+        {
+            var warnings = Warnings();
+            using (var report = Read(WriteReportWithDataSet(warnings)))
+            {
+                // The target's folder does not exist, so the save fails.
+                string unwritable = Path.Combine(_dir, "missing", "saved.plog");
+                Assert.ThrowsAny<Exception>(() => report.WritePlog(unwritable, WriteMode.Full, "app.sln", "17.0"));
+
+                string plog = Path.Combine(_dir, "saved.plog");
+                report.WritePlog(plog, WriteMode.Full, "app.sln", "17.0");
+                using (var saved = Read(plog))
+                    AssertSameWarnings(warnings, saved.GetMessages(false));
+            }
+        }
+
+        [Fact]
+        public void SavingWithRetiredKeepsShownRetiredMessagesInTheList()
+        {
+            var warnings = Warnings();
+            warnings[0].IsRetired = true;
+            using (var report = Read(WriteReportWithDataSet(warnings)))
+            {
+                // The retired messages are shown in the list, not kept apart.
+                report.MoveAllRetiredRows(false);
+                report.WritePlog(Path.Combine(_dir, "saved.plog"), WriteMode.FullWithRetired, "app.sln", "17.0");
+
+                Assert.False(report.RetiredMessagesAreSeparated);
+                Assert.Equal(3, report.GetMessages(false).Count);
+            }
+        }
+
         [Theory]
         [InlineData("notareport.plog", "this is not XML")]
         [InlineData("noversion.plog", "<NewDataSet><Solution_Path><SolutionPath>a.sln</SolutionPath></Solution_Path></NewDataSet>")]
