@@ -395,6 +395,35 @@ namespace ObmeRix.Tests
             Assert.Equal(new[] { string.Format(BelraVex.ObmeRix.UI.DynamicErrorList.Resources.FIleDoesNotExist, Path.Combine(Path.GetTempPath(), "no-such-report.plog")) }, dialogs);
         }
 
+        /// <summary>
+        /// Best warnings shows every level; after a refresh while it is on, leaving it brings back
+        /// the level buttons as the user had set them.
+        /// </summary>
+        [Fact]
+        public void LeavingBestWarningsBringsBackTheUsersLevelButtons()
+        {
+            bool inMode = false, after = true;
+            WithReport((form, control, grid, src) =>
+            {
+                var best = ((ToolStrip)control.Controls.Find("EVBENORToolStrip", true).First()).Items.Find("toolStripButtonShowBestWarnings", true).First();
+                var level2 = control.toolstrip_L2Warnings;
+                string uncheckedButtons = BelraVex.ObmeRix.SettingsManager.Instance.Settings.UncheckedButtons;
+                if (level2.Checked)
+                    level2.PerformClick();
+                best.PerformClick();
+                control.RefreshErrorList();
+                inMode = level2.Checked;
+                best.PerformClick();
+                after = level2.Checked;
+                // The viewer keeps the buttons' states in its settings: they are put back.
+                level2.Checked = true;
+                BelraVex.ObmeRix.SettingsManager.Instance.Settings.UncheckedButtons = uncheckedButtons;
+                BelraVex.ObmeRix.SettingsManager.Instance.Save();
+            });
+            Assert.True(inMode);
+            Assert.False(after);
+        }
+
         static int GridRowOf(EVBENORDataGrid grid, string code)
         {
             for (int r = 1; r < grid.Rows.Count; r++)
