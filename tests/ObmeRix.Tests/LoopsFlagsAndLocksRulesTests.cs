@@ -7,7 +7,7 @@ using Xunit;
 namespace ObmeRix.Tests
 {
     /// <summary>
-    /// V3120, V3223, V3216 and the virtual-value rules V3171, V3180, V3182, each on a source made for it and
+    /// V3120, V3014, V3223, V3216 and the virtual-value rules V3171, V3180, V3182, each on a source made for it and
     /// its corrected form, through CSharpAnalysisUnit behind the licence check.
     /// </summary>
     public class LoopsFlagsAndLocksRulesTests
@@ -30,6 +30,30 @@ class C
 }";
             Assert.Equal(new[] { "V3120" }, Codes(source, typeof(V3120CSharpRule)));
             Assert.Empty(Codes(source.Replace("void Run()", "public void Stop() { _stop = true; } void Run()"), typeof(V3120CSharpRule)));
+        }
+
+        /// <summary>
+        /// An inner loop stepping the counter of a loop further out than its own parent is
+        /// reported; stepping its own counter, it is not.
+        /// </summary>
+        [Fact]
+        public void ALoopSteppingTheCounterOfAnOuterLoopIsReported()
+        {
+            const string source = @"
+class C
+{
+    int M(int[,,] a)
+    {
+        int s = 0;
+        for (int i = 0; i < 3; i++)
+            for (int j = 0; j < 3; j++)
+                for (int k = 0; k < 3; j++)
+                    s += a[i, j, k];
+        return s;
+    }
+}";
+            Assert.Equal(new[] { "V3014" }, Codes(source, typeof(V3014CSharpRule)));
+            Assert.Empty(Codes(source.Replace("k < 3; j++", "k < 3; k++"), typeof(V3014CSharpRule)));
         }
 
         /// <summary>

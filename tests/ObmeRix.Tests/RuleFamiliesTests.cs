@@ -92,7 +92,8 @@ sealed class C : ISerializable
 
         /// <summary>
         /// The members GetObjectData reads are followed back to the fields: a field it leaves out
-        /// is named in the report; with every field written, nothing is reported.
+        /// is named in the report; with every field written, also through an expression-bodied
+        /// property, nothing is reported.
         /// </summary>
         [Fact]
         public void AFieldLeftOutOfGetObjectDataIsReported()
@@ -102,6 +103,29 @@ sealed class C : ISerializable
             Assert.EndsWith(": b.", errors[0].Message);
             Assert.Empty(Analyze(Serializable.Replace(@"info.AddValue(""a"", a); }", @"info.AddValue(""a"", a); info.AddValue(""b"", b); }"),
                 typeof(V3099CSharpRule)));
+            Assert.Empty(Analyze(Serializable.Replace("int b;", "int b;\n    int B => b;")
+                .Replace(@"info.AddValue(""a"", a); }", @"info.AddValue(""a"", a); info.AddValue(""b"", B); }"), typeof(V3099CSharpRule)));
+        }
+
+        /// <summary>
+        /// A copied line that keeps X on its left while its right side moved on to Y is reported;
+        /// with Y on both sides, it is not.
+        /// </summary>
+        [Fact]
+        public void ACopiedAssignmentKeepingThePairedNameIsReported()
+        {
+            const string source = @"
+class P { public int X; public int Y; }
+class C
+{
+    void M(P a, P b)
+    {
+        a.X = b.X;
+        a.X = b.Y;
+    }
+}";
+            Assert.Equal(new[] { "V3056" }, Codes(source, typeof(V3056CSharpRule)));
+            Assert.Empty(Codes(source.Replace("a.X = b.Y;", "a.Y = b.Y;"), typeof(V3056CSharpRule)));
         }
 
         /// <summary>
