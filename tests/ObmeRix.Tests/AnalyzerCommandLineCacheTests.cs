@@ -46,6 +46,7 @@ namespace ObmeRix.Tests
                 cache.AddDependencies(missing, new string[0]);
                 cache.Save();
                 Assert.NotNull(hashError);
+                Assert.True(cache.DependsOnAny(source, new[] { Path.Combine(root, "a.h") }));
             }
             finally
             {
