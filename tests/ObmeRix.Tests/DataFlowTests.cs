@@ -8,6 +8,7 @@ using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Core.Walkers;
 using BelraVex.ObmeRix.Analyzer.Rules;
 using BelraVex.ObmeRix.CommonTypes;
+using BelraVex.ObmeRix.Core.VirtualValues;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Text;
@@ -223,6 +224,25 @@ class C
             using (var walker = new VirtualValueTestWalker(model, model.SyntaxTree, options, Rules(), results, CancellationToken.None))
                 walker.WalkFullTree();
             Assert.Empty(VirtualValueTestWalker.Asserts.Value);
+        }
+
+        /// <summary>
+        /// A string value and its negation keep sets of their own; excluding the only possible
+        /// value leaves no value at all, which differs from an unknown one.
+        /// </summary>
+        [Fact]
+        public void StringValuesKeepTheirOwnSetsAndExcludingTheLastValueLeavesNone()
+        {
+            var value = new StringVirtualValue();
+            value.AppendConstant("a");
+            var negated = !value;
+            negated.AppendConstant("b");
+            Assert.DoesNotContain("b", value.ExcludedValues);
+
+            value.ExcludeConstant("a");
+            Assert.Equal(VirtualState.Empty, value.State);
+            Assert.False(value.HasValue("z"));
+            Assert.NotEqual(new StringVirtualValue(), new StringVirtualValue(VirtualState.Empty));
         }
     }
 }
