@@ -1,6 +1,10 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.Analyzer;
+using BelraVex.ObmeRix.Analyzer.Core;
 using Microsoft.CodeAnalysis;
 using Xunit;
 
@@ -30,6 +34,27 @@ namespace ObmeRix.Tests
             Assert.Same(tfs[0], TargetFrameworkResolver.ResolveTargetFramework(tfs));
             Assert.Equal("netstandard2.0", TargetFrameworkResolver.ResolveTargetFramework(tfs, new TargetFrameworkInfo("netstandard2.0")).Raw);
             Assert.Same(tfs[0], TargetFrameworkResolver.ResolveTargetFramework(tfs, new TargetFrameworkInfo("net6.0")));
+        }
+
+        /// <summary>
+        /// A C++ project opened with no configuration or platform given, whose file is not
+        /// well-formed XML, fails alone: its state is returned and no project is added.
+        /// </summary>
+        [Fact]
+        public void MalformedCppProjectFailsWithoutEndingTheRun()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "Malformed" + Guid.NewGuid().ToString("N") + ".vcxproj");
+            File.WriteAllText(path, "<Project>");
+            try
+            {
+                var parser = new VcxProjectParser(new AnalyzerOptions(), new ApplicationSettings(), CancellationToken.None, null, null);
+                Assert.NotEqual(AnalysisRunState.Success, parser.OpenProject(path));
+                Assert.Empty(parser.Projects);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
