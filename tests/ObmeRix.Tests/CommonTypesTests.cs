@@ -106,6 +106,10 @@ namespace ObmeRix.Tests
                 Assert.Equal(EnvironmentUtils.GetShortCurrentVersion().ToString(), loaded.Version);
                 Assert.Same(loaded, SettingsUtils.GetLastLoadedSettings());
                 Assert.Equal("|?|" + Path.DirectorySeparatorChar + "main.cs", loaded.TransformPathToRelative("/src/app" + Path.DirectorySeparatorChar + "main.cs"));
+                // An empty source tree root stays unset through the upgrade.
+                var unset = new ApplicationSettings { SourceTreeRoot = "", Version = "4.0" };
+                unset.Upgrade(EnvironmentUtils.GetShortCurrentVersion());
+                Assert.Equal("", unset.SourceTreeRoot);
 
                 // Without a user name and serial number there is no licence to ask the core about.
                 var license = new LicenseInfo();
