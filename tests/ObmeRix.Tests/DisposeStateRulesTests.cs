@@ -39,6 +39,32 @@ class C
         }
 
         /// <summary>
+        /// A generic method called with its type argument on a disposed object gives V3178 too;
+        /// called before the Dispose(), none.
+        /// </summary>
+        [Fact]
+        public void AGenericMethodCalledAfterDisposeIsReported()
+        {
+            const string source = @"
+class R : System.IDisposable
+{
+    public void Dispose() { }
+    public T Get<T>() { return default(T); }
+}
+class C
+{
+    int M()
+    {
+        var r = new R();
+        r.Dispose();
+        return r.Get<int>();
+    }
+}";
+            Assert.Equal(new[] { "V3178" }, Codes(source, typeof(V3178CSharpRule)));
+            Assert.Empty(Codes(source.Replace("r.Dispose();", "").Replace("return r.Get<int>();", "var n = r.Get<int>(); r.Dispose(); return n;"), typeof(V3178CSharpRule)));
+        }
+
+        /// <summary>
         /// A Unity object found false by its check (destroyed or null) and then used there gives
         /// V3188; used where the check found it alive, none.
         /// </summary>

@@ -113,5 +113,47 @@ class C
             Assert.Equal(new[] { "V5601" }, Codes(source, typeof(V5601CSharpRule)));
             Assert.Empty(Codes(source.Replace("\"secret\"", "o.ToString()"), typeof(V5601CSharpRule)));
         }
+
+        /// <summary>
+        /// Rules whose checks were mended: a weak reference's target kept and then used under an
+        /// unrelated condition, not under IsAlive (V3145); a virtual property read through a member access in
+        /// a constructor (V3068); GetComponent given typeof of a type that is no component, not of
+        /// an interface (V3213).
+        /// </summary>
+        [Fact]
+        public void AWeakTargetAVirtualMemberInAConstructorAndAWrongComponentTypeAreReported()
+        {
+            const string weak = @"
+using System;
+class C
+{
+    WeakReference wr = new WeakReference(new object());
+    string M(string s)
+    {
+        var t = wr.Target;
+        if (s.Length > 0)
+            return t.ToString();
+        return s;
+    }
+}";
+            Assert.Equal(new[] { "V3145" }, Codes(weak, typeof(V3145CSharpRule)));
+            Assert.Empty(Codes(weak.Replace("s.Length > 0", "wr.IsAlive"), typeof(V3145CSharpRule)));
+            const string ctor = "public class C { public int Len; public virtual string Name { get { return Len.ToString(); } } public C() { Len = Name.Length; } }";
+            Assert.Equal(new[] { "V3068" }, Codes(ctor, typeof(V3068CSharpRule)));
+            Assert.Empty(Codes(ctor.Replace("virtual ", ""), typeof(V3068CSharpRule)));
+            const string unity = @"
+namespace UnityEngine
+{
+    public class Object { }
+    public class Component : Object { public Component GetComponent(System.Type type) { return null; } }
+    public interface IMover { }
+}
+class C
+{
+    void M(UnityEngine.Component c) { c.GetComponent(typeof(string)); }
+}";
+            Assert.Equal(new[] { "V3213" }, Codes(unity, typeof(V3213CSharpRule)));
+            Assert.Empty(Codes(unity.Replace("typeof(string)", "typeof(UnityEngine.IMover)"), typeof(V3213CSharpRule)));
+        }
     }
 }
