@@ -101,6 +101,33 @@ class Player : MonoBehaviour
         }
 
         /// <summary>
+        /// The same field only passed as a plain argument elsewhere is still reported; passed with
+        /// ref, which may assign it, it is not.
+        /// </summary>
+        [Fact]
+        public void AnInspectorFieldOnlyPassedAsAPlainArgumentIsReported()
+        {
+            const string source = @"
+using UnityEngine;
+namespace UnityEngine
+{
+    public class Object { }
+    public class Component : Object { }
+    public class MonoBehaviour : Component { }
+    public class Transform : Component { public void Rotate() { } }
+}
+class Player : MonoBehaviour
+{
+    public Transform target;
+    static void Use(Transform t) { }
+    void Start() { Use(target); }
+    void Update() { target?.Rotate(); }
+}";
+            Assert.Equal(new[] { "V3216" }, Codes(source, typeof(V3216CSharpRule)));
+            Assert.Empty(Codes(source.Replace("(Transform t)", "(ref Transform t)").Replace("Use(target)", "Use(ref target)"), typeof(V3216CSharpRule)));
+        }
+
+        /// <summary>
         /// The virtual values the three rules read: a negative array size, HasFlag with a zero flag,
         /// and disjoint flags intersected are each reported; their corrected forms are not.
         /// </summary>
