@@ -98,5 +98,80 @@ class Mover : MonoBehaviour
         await Awaitable.MainThreadAsync();", @"        await Awaitable.MainThreadAsync();
         Step();"), typeof(V3214CSharpRule)));
         }
+
+        /// <summary>
+        /// In Update, a string grown in nested loops on a path that runs every frame gives V4002: in the
+        /// else of a key press check, after an always-false check that returns, and in the else of an
+        /// always-false check.
+        /// </summary>
+        [Fact]
+        public void ConcatenationOnAPathRunEveryFrameIsReported()
+        {
+            const string source = @"
+namespace UnityEngine
+{
+    public class MonoBehaviour { }
+    public enum KeyCode { Space }
+    public static class Input { public static bool GetKeyDown(KeyCode key) => false; }
+}
+class Player : UnityEngine.MonoBehaviour
+{
+    private string text = """";
+    void Update()
+    {
+        if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Space)) { }
+        else
+        {
+            for (int i = 0; i < 10; i++)
+                for (int j = 0; j < 10; j++)
+                    text += ""x"";
+        }
+    }
+}";
+            Assert.Equal(new[] { "V4002" }, Codes(source, typeof(V4002CSharpRule)));
+            const string afterFalseCheck = @"
+namespace UnityEngine { public class MonoBehaviour { } }
+class Player : UnityEngine.MonoBehaviour
+{
+    private string text = """";
+    void Update()
+    {
+        bool off = false;
+        if (off) return;
+        for (int i = 0; i < 10; i++)
+            text += ""x"";
+    }
+}";
+            Assert.Equal(new[] { "V4002" }, Codes(afterFalseCheck, typeof(V4002CSharpRule)));
+            Assert.Equal(new[] { "V4002" }, Codes(afterFalseCheck.Replace("if (off) return;", "if (off) { } else {").Replace("\"x\";", "\"x\"; }"), typeof(V4002CSharpRule)));
+        }
+
+        /// <summary>
+        /// Update reading an array property 260 times in a loop (more events than a byte counts): the
+        /// analysis ends, with V4004 three times (the rule's limit in one method).
+        /// </summary>
+        [Fact]
+        public void ManyArrayAccessesInUpdateEndInWarnings()
+        {
+            string source = @"
+namespace UnityEngine
+{
+    public class MonoBehaviour { }
+    public static class Input { public static int[] touches => null; }
+}
+class Player : UnityEngine.MonoBehaviour
+{
+    int n;
+    void Update()
+    {
+        for (int i = 0; i < 10; i++)
+        {
+" + string.Concat(Enumerable.Repeat("            n += UnityEngine.Input.touches.Length;\n", 260)) + @"        }
+    }
+}";
+            var analysis = System.Threading.Tasks.Task.Run(() => Codes(source, typeof(V4004CSharpRule)));
+            Assert.True(analysis.Wait(TimeSpan.FromMinutes(1)), "the analysis did not end");
+            Assert.Equal(new[] { "V4004", "V4004", "V4004" }, analysis.Result);
+        }
     }
 }
