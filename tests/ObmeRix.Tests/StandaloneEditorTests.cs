@@ -131,6 +131,31 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// File → Save writes the editor tab and clears its modified mark; an edit after the save marks
+        /// the tab modified again (so closing it asks to save).
+        /// </summary>
+        [Fact]
+        public void AnEditAfterSavingMarksTheTabModifiedAgain()
+        {
+            string source = WriteSource();
+            WithMainWindow(form =>
+            {
+                StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 0, 0);
+                var page = (EditorPage)form.ActiveDocument;
+                page.Editor.InsertText(0, "// first\n");
+                Assert.True(page.Modified);
+                MenuItem(form, "&File", "&Save").PerformClick();
+                Assert.False(page.Modified);
+                Assert.StartsWith("// first\n", File.ReadAllText(source));
+
+                page.Editor.InsertText(0, "// second\n");
+                Assert.True(page.Modified);
+                MenuItem(form, "&File", "&Save").PerformClick();
+                Assert.StartsWith("// second\n// first\n", File.ReadAllText(source));
+            });
+        }
+
+        /// <summary>
         /// The Edit menu on the active editor tab: Find selects the next place of the text, Go To Line
         /// puts the caret on the line asked for, the zoom changes the editor's and the status bar's zoom.
         /// </summary>
