@@ -156,6 +156,31 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// "Close All But This" on the tab of a floating editor closes the other windows of its own
+        /// pane only: the docked editor tab, active, stays open.
+        /// </summary>
+        [Fact]
+        public void CloseAllButThisOnAFloatingTabKeepsTheDockedTabs()
+        {
+            string source = WriteSource(), other = Path.Combine(_dir, "other.cpp");
+            File.WriteAllText(other, "int other;\n");
+            WithMainWindow(form =>
+            {
+                StandaloneTool.instance.OpenFileInIDEAndNavigateTo(other, 0, 0);
+                var floating = (EditorPage)form.ActiveDocument;
+                floating.DockState = WeifenLuo.WinFormsUI.Docking.DockState.Float;
+                StandaloneTool.instance.OpenFileInIDEAndNavigateTo(source, 0, 0);
+                var docked = (EditorPage)form.ActiveDocument;
+                Assert.NotSame(floating, docked);
+
+                floating.TabPageContextMenuStrip.Items[1].PerformClick();
+                Assert.False(docked.IsDisposed);
+                Assert.NotNull(docked.DockPanel);
+                Assert.Same(docked, form.ActiveDocument);
+            });
+        }
+
+        /// <summary>
         /// The Edit menu on the active editor tab: Find selects the next place of the text, Go To Line
         /// puts the caret on the line asked for, the zoom changes the editor's and the status bar's zoom.
         /// </summary>
