@@ -116,8 +116,7 @@ namespace BelraVex.ObmeRix.Standalone {
         private void MarginClicked(object sender, MarginClickEventArgs e) {
             if (e.Margin == BOOKMARK_MARGIN) {
                 var line = Lines[LineFromPosition(e.Position)];
-                // Written as 1u << 3, so it must stay in step with BOOKMARK_MARKER.
-                uint Bmask = 1u << 3;
+                uint Bmask = 1u << BOOKMARK_MARKER;
                 if ((line.MarkerGet() & Bmask) != 0)
                     line.MarkerDelete(BOOKMARK_MARKER);
                 else

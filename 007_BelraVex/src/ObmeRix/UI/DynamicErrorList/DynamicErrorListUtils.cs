@@ -24,7 +24,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
         /// </summary>
         /// <param name="button">Кнопка для мигания</param>
         /// <param name="timeSec">Время работы мигания в секундах</param>
-        public static void StartBlinking(ToolStripItem button, int timeSec, int sec = 1000)
+        public static void StartBlinking(ToolStripItem button, int timeSec, int sec = BlinkInterval)
         {
             // A second call for an item that is already blinking is ignored rather than restarting
             // it.

@@ -353,7 +353,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// to its member name or to the invoked expression, so a.b.c.VeryLongName shows as
         /// VeryLongName. When neither form applies, the full text is kept.
         /// </summary>
-        private string GetMaxName(SyntaxNode node, int maxLetters = 30)
+        private string GetMaxName(SyntaxNode node, int maxLetters = MaxLettersForSite)
         {
             var nodeText = node.SkipParenthesizeCastAndAs().GetNormalizedText();
             if (nodeText.Length < maxLetters)
