@@ -60,7 +60,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // A field qualifies only if every modifier is public, static or readonly, so private
             // or instance fields are never checked, and a field with no modifiers at all also
             // passes.
-            foreach (VariableDeclaratorSyntax declaratorSyntax in Enumerable.ToList<VariableDeclaratorSyntax>(Enumerable.SelectMany<FieldDeclarationSyntax, VariableDeclaratorSyntax>(Enumerable.Where<FieldDeclarationSyntax>(Enumerable.OfType<FieldDeclarationSyntax>(node.ChildNodes()), n => Enumerable.All<SyntaxToken>(n.Modifiers, m => m.IsKind(SyntaxKind.PublicKeyword) || m.IsKind(SyntaxKind.StaticKeyword) || m.IsKind(SyntaxKind.ReadOnlyKeyword))), n => (IEnumerable<VariableDeclaratorSyntax>)n.Declaration.Variables)))
+            foreach (VariableDeclaratorSyntax declaratorSyntax in Enumerable.ToList<VariableDeclaratorSyntax>(Enumerable.SelectMany<FieldDeclarationSyntax, VariableDeclaratorSyntax>(Enumerable.Where<FieldDeclarationSyntax>(Enumerable.OfType<FieldDeclarationSyntax>(node.ChildNodes()), n => Enumerable.All<SyntaxToken>(n.Modifiers, m => m.IsKind(SyntaxKind.PublicKeyword) || m.IsKind(SyntaxKind.StaticKeyword) || m.IsKind(SyntaxKind.ReadOnlyKeyword))), n => n.Declaration.Variables)))
             {
                 // A declarator without a recognised registration initializer yields no value and
                 // is skipped.
@@ -74,7 +74,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         return;
                     ITypeSymbol typeSymbol = model.GetTypeSymbol(expressionSyntax.Type);
                     string fullName = typeSymbol?.FullName();
-                    INamedTypeSymbol symbol = model.GetSymbol((SyntaxNode)node) as INamedTypeSymbol;
+                    INamedTypeSymbol symbol = model.GetSymbol(node) as INamedTypeSymbol;
                     // ConstructedFrom makes a generic class compare as its open definition, the
                     // same form as typeof(Foo<>).
                     string cachedSymbolString = symbol != null ? SymbolNameCache.GetCachedSymbolString(symbol.ConstructedFrom) : null;

@@ -17,12 +17,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
   public class V3092CSharpRule : ISingleErrorCodeRule, IVisitIfStatementRule
   {
     private Dictionary<IfStatementSyntax, List<V3092CSharpRule.NodeBox>> ifVirtualValues = new Dictionary<IfStatementSyntax, List<V3092CSharpRule.NodeBox>>();
-    private Func<SemanticModelAdapter, ExpressionSyntax, List<V3092CSharpRule.ValueBox>, IEnumerable<V3092CSharpRule.ValueBox>> GetValues = (Func<SemanticModelAdapter, ExpressionSyntax, List<V3092CSharpRule.ValueBox>, IEnumerable<V3092CSharpRule.ValueBox>>) ((model, expression, values) => values.Select<V3092CSharpRule.ValueBox, V3092CSharpRule.ValueBox>((Func<V3092CSharpRule.ValueBox, V3092CSharpRule.ValueBox>) (v =>
+    private Func<SemanticModelAdapter, ExpressionSyntax, List<V3092CSharpRule.ValueBox>, IEnumerable<V3092CSharpRule.ValueBox>> GetValues = (model, expression, values) => values.Select<V3092CSharpRule.ValueBox, V3092CSharpRule.ValueBox>(v =>
     {
       // Flips a comparison to read from the other operand's side: for "5 < x" seen from x, the
       // operator becomes ">", giving "x > 5". Equality and inequality stay unchanged, and any
       // other operator maps to None.
-      Func<SyntaxKind, SyntaxKind> invertOperator = (Func<SyntaxKind, SyntaxKind>) (compareOperator =>
+      Func<SyntaxKind, SyntaxKind> invertOperator = compareOperator =>
       {
         switch (compareOperator)
         {
@@ -41,11 +41,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
           default:
             return SyntaxKind.None;
         }
-      });
+      };
       // When the requested expression is not the left operand, it is taken as the right one, so
       // the box is rebuilt around the left operand's value with the operator flipped.
       return !SyntaxNodeUtils.CompareExpressions(model, expression, v.Exprs, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways) ? new V3092CSharpRule.ValueBox(v.Exprs, v.Value, invertOperator(v.Operator)) : new V3092CSharpRule.ValueBox(v.RigthExprs, v.RigthValue, v.Operator);
-    })));
+    });
 
     public const string errorCode = "V3092";
 
@@ -128,11 +128,11 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
       for (int index = 1; index < nodeBoxList.Count; ++index)
       {
         if (this.CheckVariableValue(e.Model, nodeBoxList[0], nodeBoxList[index]))
-          e.Results.AppendError((IRuleInfo) this, (IEnumerable<int>) new int[2]
+          e.Results.AppendError(this, new int[2]
           {
             nodeBoxList[0].Expression.GetLineNumber(),
             nodeBoxList[index].Expression.GetLineNumber()
-          }, string.Format(AnalyzerResources.V3092Message), string.Format(AnalyzerResources.V3092VerboseMessage, (object) nodeBoxList[0].Expression.GetNormalizedText(), (object) nodeBoxList[index].Expression.GetNormalizedText()), new uint?(), new uint?(), "");
+          }, string.Format(AnalyzerResources.V3092Message), string.Format(AnalyzerResources.V3092VerboseMessage, nodeBoxList[0].Expression.GetNormalizedText(), nodeBoxList[index].Expression.GetNormalizedText()), new uint?(), new uint?(), "");
       }
     }
 
@@ -153,22 +153,22 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
       V3092CSharpRule.NodeBox nodeBox)
     {
       Dictionary<ExpressionSyntax, List<V3092CSharpRule.ValueBox>> dictionaryValues = new Dictionary<ExpressionSyntax, List<V3092CSharpRule.ValueBox>>();
-      Action<V3092CSharpRule.ValueBox, ExpressionSyntax> putIndictionaryValue = (Action<V3092CSharpRule.ValueBox, ExpressionSyntax>) ((value, Expr) =>
+      Action<V3092CSharpRule.ValueBox, ExpressionSyntax> putIndictionaryValue = (value, Expr) =>
       {
         if (Expr == null)
           return;
         // Keys are matched by value rather than reference, so "x" in "x > 0" and "x" in "x < 10"
         // share one entry and collect both bounds.
-        ExpressionSyntax key = dictionaryValues.Keys.FirstOrDefault<ExpressionSyntax>((Func<ExpressionSyntax, bool>) (k => SyntaxNodeUtils.CompareExpressions(model, k, Expr, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways))) ?? Expr;
+        ExpressionSyntax key = dictionaryValues.Keys.FirstOrDefault<ExpressionSyntax>(k => SyntaxNodeUtils.CompareExpressions(model, k, Expr, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways)) ?? Expr;
         if (!dictionaryValues.ContainsKey(key))
           dictionaryValues.Add(key, new List<V3092CSharpRule.ValueBox>());
         dictionaryValues[key].Add(value);
-      });
-      nodeBox.Values.ForEach((Action<V3092CSharpRule.ValueBox>) (value =>
+      };
+      nodeBox.Values.ForEach(value =>
       {
         putIndictionaryValue(value, value.Exprs);
         putIndictionaryValue(value, value.RigthExprs);
-      }));
+      });
       return dictionaryValues;
     }
 
@@ -184,7 +184,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         while (enumerator.MoveNext())
         {
           KeyValuePair<ExpressionSyntax, List<V3092CSharpRule.ValueBox>> mv = enumerator.Current;
-          bool commonResult = iteratorDictionaryValues.Any<KeyValuePair<ExpressionSyntax, List<V3092CSharpRule.ValueBox>>>((Func<KeyValuePair<ExpressionSyntax, List<V3092CSharpRule.ValueBox>>, bool>) (iv =>
+          bool commonResult = iteratorDictionaryValues.Any<KeyValuePair<ExpressionSyntax, List<V3092CSharpRule.ValueBox>>>(iv =>
           {
             if (!SyntaxNodeUtils.CompareExpressions(model, mv.Key, iv.Key, SyntaxNodeUtils.NodesComparrisonOptions.CompareByValueAlways))
               return false;
@@ -216,18 +216,18 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             // Otherwise the later range must lie entirely inside the main one. For main 0..10 and
             // later 2..8 this holds.
             return iteratorMinBound <= mainMinBound && iteratorMaxBound < mainMaxBound ? this.CheckIntersect(iteratorMaxBound, iteratorMax.Operator, mainMinBound, mainMin.Operator) : mainMinBound <= iteratorMinBound && mainMaxBound >= iteratorMaxBound;
-          }));
-          mv.Value.ForEach((Action<V3092CSharpRule.ValueBox>) (v =>
+          });
+          mv.Value.ForEach(v =>
           {
             if (!resultAnalize.ContainsKey(v))
               resultAnalize.Add(v, false);
             // A value box counts as covered if any variable it belongs to matched. Every box must
             // be covered for the whole condition to be judged redundant.
             resultAnalize[v] |= commonResult;
-          }));
+          });
         }
       }
-      return isFindSegments && resultAnalize.All<KeyValuePair<V3092CSharpRule.ValueBox, bool>>((Func<KeyValuePair<V3092CSharpRule.ValueBox, bool>, bool>) (ra => ra.Value));
+      return isFindSegments && resultAnalize.All<KeyValuePair<V3092CSharpRule.ValueBox, bool>>(ra => ra.Value);
     }
 
     private bool CheckIntersect(
@@ -259,7 +259,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
       ExpressionSyntax expression,
       List<V3092CSharpRule.ValueBox> values)
     {
-      V3092CSharpRule.ValueBox result = (V3092CSharpRule.ValueBox) null;
+      V3092CSharpRule.ValueBox result = null;
       foreach (V3092CSharpRule.ValueBox candidate in this.GetValues(model, expression, values))
       {
         // Among lower bounds, a later ">=" replaces an earlier one on an equal value, while ">"
@@ -275,7 +275,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
       ExpressionSyntax expression,
       List<V3092CSharpRule.ValueBox> values)
     {
-      V3092CSharpRule.ValueBox result = (V3092CSharpRule.ValueBox) null;
+      V3092CSharpRule.ValueBox result = null;
       foreach (V3092CSharpRule.ValueBox candidate in this.GetValues(model, expression, values))
       {
         if (candidate.Operator == SyntaxKind.LessThanToken && (result == null || candidate.Value.GetMaxBound() > result.Value.GetMaxBound()) || candidate.Operator == SyntaxKind.LessThanEqualsToken && (result == null || candidate.Value.GetMaxBound() >= result.Value.GetMaxBound()))

@@ -30,23 +30,23 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
       DoStatementSyntax node,
       AnalysisResults results)
     {
-      Optional<object> constantValue = model.GetConstantValue((SyntaxNode) node.Condition);
+      Optional<object> constantValue = model.GetConstantValue(node.Condition);
       // Only a condition whose constant value prints as false counts, so the body runs exactly
       // once and a continue jumps to that false check, acting like a break.
       if (!constantValue.HasValue || constantValue.Value.ToString() != false.ToString())
         return;
       // Descent stops at nested loops, because a continue inside one of them targets that inner
       // loop, not this do statement.
-      SyntaxNode syntaxNode = ((SyntaxNode) node.Statement).DescendantNodesAndSelf((Func<SyntaxNode, bool>) (a =>
-        !(a is CommonForEachStatementSyntax) && !(a is ForStatementSyntax) && !(a is DoStatementSyntax) && !(a is WhileStatementSyntax)), false).FirstOrDefault<SyntaxNode>((Func<SyntaxNode, bool>) (a => a.IsKind(SyntaxKind.ContinueStatement)));
+      SyntaxNode syntaxNode = node.Statement.DescendantNodesAndSelf(a =>
+        !(a is CommonForEachStatementSyntax) && !(a is ForStatementSyntax) && !(a is DoStatementSyntax) && !(a is WhileStatementSyntax), false).FirstOrDefault<SyntaxNode>(a => a.IsKind(SyntaxKind.ContinueStatement));
       if (syntaxNode == null)
         return;
       // Both the continue and the condition lines are reported, so the warning links the jump to
       // the check it lands on.
-      results.AppendError((IRuleInfo) this, (IEnumerable<int>) new int[2]
+      results.AppendError(this, new int[2]
       {
         syntaxNode.GetLineNumber(),
-        ((SyntaxNode) node.Condition).GetLineNumber()
+        node.Condition.GetLineNumber()
       }, AnalyzerResources.V3098Message, "", new uint?(), new uint?(), "");
     }
   }

@@ -83,7 +83,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
             // When a value is known but carries no DefaultNullValue origin, it comes from
             // somewhere else and this rule does not report it.
-            if (virtualValue1 != null && !((IVirtualValue) virtualValue1).ContainsAnnotation(OriginType.DefaultNullValue))
+            if (virtualValue1 != null && !virtualValue1.ContainsAnnotation(OriginType.DefaultNullValue))
                 return;
 
             ApplyRule3146(model, visitInfo, node.Expression, results);

@@ -93,7 +93,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         /// </summary>
         private static CSharpMethodArgumentAnnotation AddArg(ArgFlags annotation, int mutualExcludeGroup = -1)
         {
-            return new CSharpMethodArgumentAnnotation(annotation, (string)null, (string)null, mutualExcludeGroup);
+            return new CSharpMethodArgumentAnnotation(annotation, null, null, mutualExcludeGroup);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         /// </summary>
         private static CSharpMethodArgumentAnnotation IgnoreNextArgs()
         {
-            return new CSharpMethodArgumentAnnotation(ArgFlags.IgnoreNext, (string)null, (string)null, -1);
+            return new CSharpMethodArgumentAnnotation(ArgFlags.IgnoreNext, null, null, -1);
         }
 
         /// <summary>

@@ -12,15 +12,15 @@ namespace BelraVex.ObmeRix.Analyzer.Core.Annotations
         {
             // A command does not dispose the connection it is given.
             new CSharpObjectCreationAnnotation(ObjectCreationFlags.None, "System.Data.SqlClient", "SqlCommand",
-                new CSharpMethodArgumentAnnotation(ArgFlags.SqlInjectionTarget, (string)null, (string)null, -1),
-                new CSharpMethodArgumentAnnotation(ArgFlags.PossibleResourceLeak, (string)null, (string)null, -1)),
+                new CSharpMethodArgumentAnnotation(ArgFlags.SqlInjectionTarget, null, null, -1),
+                new CSharpMethodArgumentAnnotation(ArgFlags.PossibleResourceLeak, null, null, -1)),
             new CSharpObjectCreationAnnotation(ObjectCreationFlags.None, "System.IO", "StreamReader",
-                new CSharpMethodArgumentAnnotation(ArgFlags.FilePath, (string)null, (string)null, -1), IgnoreNext()),
+                new CSharpMethodArgumentAnnotation(ArgFlags.FilePath, null, null, -1), IgnoreNext()),
             new CSharpObjectCreationAnnotation(ObjectCreationFlags.None, "System.IO", "FileStream",
-                new CSharpMethodArgumentAnnotation(ArgFlags.FilePath, (string)null, (string)null, -1), IgnoreNext()),
+                new CSharpMethodArgumentAnnotation(ArgFlags.FilePath, null, null, -1), IgnoreNext()),
         };
 
         private static CSharpMethodArgumentAnnotation IgnoreNext() =>
-            new CSharpMethodArgumentAnnotation(ArgFlags.IgnoreNext, (string)null, (string)null, -1);
+            new CSharpMethodArgumentAnnotation(ArgFlags.IgnoreNext, null, null, -1);
     }
 }
