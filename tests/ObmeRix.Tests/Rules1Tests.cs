@@ -94,7 +94,7 @@ class C { Box M() { return new Box { Items = { 1, 2 } }; } }";
         }
 
         /// <summary>
-        /// Rules whose calls were mended: an empty catch block; a hard-coded password.
+        /// V3163 reports an empty catch block; V5601 a hard-coded password.
         /// </summary>
         [Fact]
         public void AnEmptyCatchAndAHardCodedPasswordAreReported()
