@@ -648,24 +648,24 @@ namespace BelraVex.ObmeRix.UI.OptionsPages
         {
             TextBox textBox = sender as TextBox;
             Binding binding = new Binding();
-            ViewModelItemOptionsPageDontCheckFiles viewModekItem = GetViewModel(textBox);
-            binding.Source = viewModekItem;
+            ViewModelItemOptionsPageDontCheckFiles viewModelItem = GetViewModel(textBox);
+            binding.Source = viewModelItem;
             binding.Path = new PropertyPath("Value");
             binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             // The validation rule is chosen by list type, and the row's IsNewRow is passed to the
             // rule.
-            if (viewModekItem.IsFileName)
+            if (viewModelItem.IsFileName)
             {
-                binding.ValidationRules.Add(new ValidiationFileNameMasks(viewModekItem.IsNewRow));
+                binding.ValidationRules.Add(new ValidiationFileNameMasks(viewModelItem.IsNewRow));
             }
             else
             {
-                binding.ValidationRules.Add(new ValidiationPathMasks(viewModekItem.IsNewRow));
+                binding.ValidationRules.Add(new ValidiationPathMasks(viewModelItem.IsNewRow));
             }
             BindingOperations.SetBinding(textBox, TextBox.TextProperty, binding);
-            var currentModov = GetViewModel(sender);
-            TreeViewItem parentItem = (TreeViewItem)treeViewOptions.ItemContainerGenerator.ContainerFromIndex(currentModov.ParentViewModel.IndexProperty);
-            TreeViewItem currentItem = (TreeViewItem)parentItem.ItemContainerGenerator.ContainerFromIndex(currentModov.Index);
+            var currentViewModel = GetViewModel(sender);
+            TreeViewItem parentItem = (TreeViewItem)treeViewOptions.ItemContainerGenerator.ContainerFromIndex(currentViewModel.ParentViewModel.IndexProperty);
+            TreeViewItem currentItem = (TreeViewItem)parentItem.ItemContainerGenerator.ContainerFromIndex(currentViewModel.Index);
             // The GotFocus handler is added each time this text box loads, so a reloaded row can
             // trigger it more than once.
             currentItem.GotFocus += currentElemetn_GotFocus;
