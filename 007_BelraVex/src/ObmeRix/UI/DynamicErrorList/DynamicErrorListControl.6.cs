@@ -358,7 +358,7 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
 
         // The suppress-all tip appears at most once per IDE session, and only for logs of 1000
         // rows or more. The flag is set even when the user has chosen not to see it again.
-        if (EVBENORErrorList.Rows.Count >= 1000 &&
+        if (EVBENORErrorList.Rows.Count >= MinMessagesCountToShowTip &&
             !_isAnyReminderShowedForThisRunVisualStudio)
         {
           using (var reminder = new ReminderDialog(messageText: DynamicErrorList.Resources.SuppressAllTip,
