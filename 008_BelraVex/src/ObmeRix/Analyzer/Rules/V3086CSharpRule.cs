@@ -120,13 +120,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         private void CommonProcessing(SemanticModelAdapter model, AnalysisResults results, IEnumerable<SyntaxNode> assignmentExpressionColl)
         {
             const int maxNumberVariables = 100;
-            var otherstuff = 0;
+            var nodeCount = 0;
             foreach (var a in assignmentExpressionColl)
             {
                 // Counts nodes without materializing the list; scopes with more than 100
                 // assignments or declarators are skipped entirely, which keeps the pairwise search
                 // below from growing quadratically on large members.
-                if (otherstuff++ > maxNumberVariables)
+                if (nodeCount++ > maxNumberVariables)
                 {
                     return;
                 }
@@ -326,13 +326,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 }
             }
 
-            var anaf = firstNode.Ancestors(true).FirstOrDefault(a => a is BlockSyntax
+            var firstScope = firstNode.Ancestors(true).FirstOrDefault(a => a is BlockSyntax
                                                              || a is AnonymousFunctionExpressionSyntax
                                                              || a is TypeDeclarationSyntax);
 
             foreach (var a in secondNode.Ancestors(true))
             {
-                if (a == anaf)
+                if (a == firstScope)
                 {
                     return true;
                 }
