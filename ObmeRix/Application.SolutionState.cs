@@ -8,7 +8,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 namespace BelraVex.ObmeRix
 {
     /// <summary>
-    /// What the later copy of Application (007) adds to this one: solution-state helpers and
+    /// What the later copy of Application (007_BelraVex) adds to this one: solution-state helpers and
     /// opening a document through its project.
     /// </summary>
     public partial class Application

@@ -1,7 +1,7 @@
 namespace BelraVex.ObmeRix {
-    // The members the 002 copy of Resources.Designer.cs holds and the built (007) copy lacks, and
-    // the message-budget, task and statistics texts the report window reads and the help-button,
-    // update and renewal texts CustomResources reads, which no copy holds.
+    // The members 002_BelraVex/src/EVBENORStudio/Resources.Designer.cs holds and the built copy
+    // beside this file lacks, and the message-budget, task and statistics texts the report window
+    // reads and the help-button, update and renewal texts CustomResources reads, which no copy holds.
     internal partial class Resources {
         internal static string AboutEVBENORStudio {
             get {

@@ -117,7 +117,7 @@ namespace BelraVex.ObmeRix
         void InitializeErrorListWindow();
 
 		// Members the report window, ProcessingEngine and the report model call (as in the later
-		// 007 form of this interface).
+		// form of this interface, 007_BelraVex/src/ObmeRix/IPVSStudioPlugin.cs).
 		System.Collections.Hashtable GetControlColors(out bool result);
 		bool IsUseSolutionDirAsSourceTreeRoot();
 		bool GetIsDisableSuppressFileSorting();

@@ -17,7 +17,7 @@ using Xunit;
 namespace ObmeRix.Tests
 {
     /// <summary>
-    /// The rule families of the 008 rule files, behind the licence check: a source is analysed by a
+    /// The rule families of the library's rules, behind the licence check: a source is analysed by a
     /// CSharpAnalysisUnit (as the command line joins it once the licence is checked) with the
     /// rules of the family in its container.
     /// </summary>

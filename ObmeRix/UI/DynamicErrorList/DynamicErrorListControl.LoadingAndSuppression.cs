@@ -85,8 +85,8 @@ namespace BelraVex.ObmeRix.UI.DynamicErrorList
                         _previousGlobalFilterState = log;
                     }
 
-                    // The dependency file (read as the 010 copy of this method reads it) is optional; a
-                    // failure reading it is reported but does not stop the report from loading.
+                    // The dependency file (read as the viewer's copy of this method reads it) is optional;
+                    // a failure reading it is reported but does not stop the report from loading.
                     try
                     {
                         // It sits next to the report with the same base name: run.plog gives run.dpn.
