@@ -125,9 +125,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules {
 				return;
 			}
 
-			var typeSymbolFullName = upperBlock.IsKind(SyntaxKind.ConstructorDeclaration)
-				? fncSymbol.GetCachedSymbolString()
-				: fncSymbol.GetCachedSymbolString();
+			var typeSymbolFullName = fncSymbol.GetCachedSymbolString();
 			var nodeLine = node.GetLineNumber();
 
 			// Any other call in the same member that resolves to the same symbol string within
