@@ -47,15 +47,15 @@ namespace BelraVex.ObmeRix.CommonTypes
 			_platform = platform ?? string.Empty;
 			_configuration = configuration ?? string.Empty;
 
-			// An uncreated Lazy has no watchers yet, so it is left as is and will read the new
-			// settings when first evaluated.
+			// Only a created Lazy has watchers. The Lazy is replaced either way, because one whose
+			// evaluation threw stays uncreated and would rethrow that exception on every read.
 			if (_cache.IsValueCreated == true)
 			{
 				// Old watchers are silenced first so they cannot fire against the cache being
 				// replaced.
 				_cache.Value.DisableFileSystemWatchersEvents();
-				_cache = new Lazy<SolutionCache>(GenerateResultsForSolution);
 			}
+			_cache = new Lazy<SolutionCache>(GenerateResultsForSolution);
 		}
 
 		public static IEnumerable<string> GetSolutionSuppressPaths()

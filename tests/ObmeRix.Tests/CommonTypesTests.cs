@@ -1,9 +1,11 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Linq;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.CommonTypes;
 using EvbenorReportsLibrary.AnalyzerReport.Enums;
+using Moq;
 using Xunit;
 
 namespace ObmeRix.Tests
@@ -119,6 +121,35 @@ namespace ObmeRix.Tests
             finally
             {
                 Directory.Delete(Path.GetDirectoryName(settingsPath), true);
+            }
+        }
+
+        /// <summary>
+        /// A solution evaluation that throws (here the host, asked for the active solution) is not
+        /// kept once another solution is set: the next read evaluates again.
+        /// </summary>
+        [Fact]
+        public void FailedSolutionEvaluationIsDroppedWhenAnotherSolutionIsSet()
+        {
+            IObmeRixPlugin before = ProcessingEngine.PluginInstance;
+            var host = new Mock<IObmeRixPlugin>();
+            string platform, configuration;
+            host.Setup(h => h.GetActiveConfigurationAndPlatform(out platform, out configuration)).Throws(new InvalidOperationException("No solution yet."));
+            ProcessingEngine.PluginInstance = host.Object;
+            try
+            {
+                ProjectEvaluationCache.SetSolutionAndConfiguration(null, null, null);
+                Assert.Throws<InvalidOperationException>(() => ProjectEvaluationCache.GetSolutionSuppressPaths());
+
+                // The host answers now, with no solution file: there is nothing to evaluate.
+                host.Reset();
+                ProjectEvaluationCache.SetSolutionAndConfiguration(null, null, null);
+                Assert.Empty(ProjectEvaluationCache.GetSolutionSuppressPaths());
+            }
+            finally
+            {
+                ProjectEvaluationCache.SetSolutionAndConfiguration(null, null, null);
+                ProcessingEngine.PluginInstance = before ?? host.Object;
             }
         }
     }

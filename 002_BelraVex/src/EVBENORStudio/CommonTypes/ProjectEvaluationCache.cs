@@ -79,15 +79,16 @@ namespace BelraVex.ObmeRix.CommonTypes
             _platform = platform ?? string.Empty;
             _configuration = configuration ?? string.Empty;
 
-            // Only a cache that was already built has live watchers to silence; an unbuilt Lazy is
-            // left alone and just picks up the new settings on first use.
+            // Only a cache that was already built has live watchers to silence. The Lazy is
+            // replaced either way, because one whose build threw stays unbuilt and would rethrow
+            // that exception on every read.
             if (_cache.IsValueCreated)
             {
                 var currentCache = _cache.Value;
                 currentCache.DisableFileSystemWatchersEvents();
-
-                _cache = new Lazy<SolutionCache>(GenerateResultsForSolution);
             }
+
+            _cache = new Lazy<SolutionCache>(GenerateResultsForSolution);
         }
 
         public static IEnumerable<string> GetSolutionSuppressPaths()
