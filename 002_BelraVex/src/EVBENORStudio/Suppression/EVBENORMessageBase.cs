@@ -497,14 +497,14 @@ namespace BelraVex.ObmeRix.Suppression
         /// <summary>
         /// Saves all suppressed messages into all corresponding suppress files.
         /// </summary>
-        /// <returns>List of paths to unsaved projects.</returns>
+        /// <returns>List of paths to saved suppress files; a file whose save failed is not in it.</returns>
         public virtual IEnumerable<String> SaveAllProjects()
         {
             // stopping automatic monitoring of suppress file changes
             TurnOnOffSuppressFileMonitoring(false);
 
-            // create collection for tracking of projects, for which saving processed incorrectly
-            var unsavedProjects = new List<string>();
+            // create collection for tracking of projects, for which saving processed correctly
+            var savedProjects = new List<string>();
 
             lock (_locker)
             {
@@ -515,10 +515,10 @@ namespace BelraVex.ObmeRix.Suppression
                 // run over all pairs path-project
                 foreach (var tableCachePair in tablesCacheCopy)
                 {
-                    var unsavedProject = SaveProject(tableCachePair.Key); // saving and if exceptions occurs, adding filename to list
-                    if (!string.IsNullOrEmpty(unsavedProject))
+                    var savedProject = SaveProject(tableCachePair.Key); // saving and if no exception occurs, adding filename to list
+                    if (!string.IsNullOrEmpty(savedProject))
                     {
-                        unsavedProjects.Add(unsavedProject);
+                        savedProjects.Add(savedProject);
                     }
                 }
 
@@ -529,7 +529,7 @@ namespace BelraVex.ObmeRix.Suppression
             // resume automatic monitoring of suppress file changes
             TurnOnOffSuppressFileMonitoring(true);
 
-            return unsavedProjects;
+            return savedProjects;
         }
 
         /// <summary>
