@@ -332,7 +332,10 @@ namespace BelraVex.ObmeRix.Suppression
                 if (projectTable == null)
                 {
                     projectTable = new EVBENORMessageTable(MessageBaseExtensions.ManufactureProjectTable(projectName, false, null));
-                    AppendTableToCache(projectTable, aSuppressPath);
+                    lock (_locker)
+                    {
+                        AppendTableToCache(projectTable, aSuppressPath);
+                    }
                 }
 
                 // Add modified record
@@ -1309,9 +1312,12 @@ namespace BelraVex.ObmeRix.Suppression
         private bool CheckSuppressFileExistsOrIncorrect(string suppressProjectPath)
         {
             // caching to prevent false-positive hangs on downed networks during sup file checking and access
-            if (_suppressMissingAndIncorrectCache.Contains(suppressProjectPath))
+            lock (_locker)
             {
-                return false;
+                if (_suppressMissingAndIncorrectCache.Contains(suppressProjectPath))
+                {
+                    return false;
+                }
             }
 
             if (suppressProjectPath.TextFileExistsAndNotEmpty())
@@ -1321,7 +1327,10 @@ namespace BelraVex.ObmeRix.Suppression
 
             // The path is marked missing, and a watcher is added and enabled so a file created
             // later raises events.
-            _suppressMissingAndIncorrectCache.Add(suppressProjectPath);
+            lock (_locker)
+            {
+                _suppressMissingAndIncorrectCache.Add(suppressProjectPath);
+            }
 
             // Possible Suppress file absence. Need to re-check sup file with the watcher, since the file can appear after build
             AddSuppressFileMonitoring(suppressProjectPath);
