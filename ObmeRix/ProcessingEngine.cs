@@ -110,7 +110,8 @@ namespace BelraVex.ObmeRix
 			var numVersion = 0.0;
 
 			// An unparsable version yields an empty path. Before version 15 the install directory
-			// comes from the registry, and from 15 on from the IDE executable location.
+			// comes from the registry, and from 15 on from the location of that version's IDE
+			// executable.
 			if (!Double.TryParse(version, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out numVersion))
 			{
 				result = string.Empty;
@@ -121,7 +122,7 @@ namespace BelraVex.ObmeRix
 			}
 			else
 			{
-				result = Path.GetDirectoryName(VSSearchUtils.GetVisualStudioExePath());
+				result = Path.GetDirectoryName(VSSearchUtils.GetVisualStudioExePath((uint)numVersion));
 			}
 
 			if (!string.IsNullOrEmpty(result))

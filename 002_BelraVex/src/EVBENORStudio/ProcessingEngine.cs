@@ -180,9 +180,14 @@ namespace BelraVex.ObmeRix
       else if (ideMajorVersion < 15)
       {
         // Only versions below 15 are looked up in the registry, for example "14.0" reads the
-        // InstallDir value under the ...\VisualStudio\14.0 key. For other versions result stays
-        // empty.
+        // InstallDir value under the ...\VisualStudio\14.0 key. From 15 on, the directory of that
+        // version's IDE executable is taken, if one is found.
         result = Registry.GetValue(vsRoot + currentIDEVersion, "InstallDir", string.Empty) as string;
+      }
+      else
+      {
+        string ideExePath = VSSearchUtils.GetVisualStudioExePath((uint)ideMajorVersion);
+        result = string.IsNullOrEmpty(ideExePath) ? string.Empty : Path.GetDirectoryName(ideExePath);
       }
 
       // The file name is appended only to a found directory. An empty result is returned unchanged
