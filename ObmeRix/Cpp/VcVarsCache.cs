@@ -35,10 +35,9 @@ namespace BelraVex.ObmeRix.Cpp
             new ConcurrentDictionary<string, ConcurrentDictionary<string, VcVarsData>>();
 
         /// <summary>
-        /// Lookup is case sensitive, so a platform such as "Win32" is not found here and falls
-        /// through to the guessing path.
+        /// Lookup ignores case, so project platforms such as "Win32" and "ARM" are found here.
         /// </summary>
-        private static readonly Dictionary<string, string> VsPlatformToVcVarsPlatform = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> VsPlatformToVcVarsPlatform = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             {"win32", "x86"},
             {"x86",   "x86"},
