@@ -118,10 +118,15 @@ namespace BelraVex.ObmeRix.Cpp
             }
 
             cppProjectBox.VcVarsPath = vcVarsData.VcVarsPath;
-            // For Clang toolsets the project's path properties are merged into the variables; this
-            // merge alters the cached data shared by later callers.
+            // For Clang toolsets the project's path properties are merged into a copy of the
+            // variables, so the cached data shared by later callers is left as it is.
             if (isClangToolset)
             {
+                vcVarsData = new VcVarsData
+                {
+                    VcVarsPath = vcVarsData.VcVarsPath,
+                    EnvironmentVariables = vcVarsData.EnvironmentVariables.ToDictionary(kvp => kvp.Key, kvp => new List<string>(kvp.Value), StringComparer.OrdinalIgnoreCase),
+                };
                 void AddValues(string propertyName, string environmentVariable)
                 {
                     var property = cppProjectBox.EvalProject.Properties.FirstOrDefault(p => p.Name.Equals(propertyName, StringComparison.OrdinalIgnoreCase));
