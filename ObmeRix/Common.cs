@@ -80,7 +80,7 @@ namespace BelraVex.ObmeRix
             {
                 var cachedResult = _compilersPlatformsAndCppVersion[ preprocessorImageLine ].Split( '#' );
                 platform = cachedResult[ 0 ];
-                compilerVersion = new Version( cachedResult[ 2 ] );
+                Version.TryParse( cachedResult[ 2 ], out compilerVersion );
                 langVerstion = cachedResult[ 1 ];
             }
             else

@@ -113,7 +113,7 @@ namespace BelraVex.ObmeRix {
                 // "x64#C++#19.23".
                 var values = _compilersPlatformsAndCppVersion[key].Split(new[] { '#' });
                 platform = values[0];
-                compilerVersion = new Version(values[2]);
+                Version.TryParse(values[2], out compilerVersion);
                 lang = values[1];
             }
             else {

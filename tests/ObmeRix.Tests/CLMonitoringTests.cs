@@ -368,6 +368,25 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// Files of a compiler whose version is not known: the first one caches the compiler's
+        /// platform and the next ones read it back.
+        /// </summary>
+        [Fact]
+        public void EachFileOfCompilerWithoutVersionGetsItsLanguage()
+        {
+            string dir = MakeCProject();
+            string gcc = Path.Combine(dir, "gcc");
+            Run("ln", "-s /usr/bin/gcc " + gcc, dir);
+            foreach (string file in new[] { "main.c", "util.c" })
+            {
+                var info = new PreprocessedFileInfo { preprocessor = CLMonitoringPreprocessor.GCC, PreprocessorImageLine = gcc,
+                    SourceFileName = Path.Combine(dir, file), PreprocessorCommandLine = "-c " + file, Environment = CurrentEnvironment() };
+                Assert.Equal("C", Common.GetLanguageVersionByCompilerCommandLine(info, out string platform, null));
+                Assert.Equal("x64", platform);
+            }
+        }
+
+        /// <summary>
         /// A file that is no dump is refused with the errors the monitoring client turns into its
         /// "dump reading error" warning: a gzip error, or an XML document of another kind.
         /// </summary>
