@@ -33,7 +33,11 @@ namespace BelraVex.ObmeRix
                 from k in (from v in value
                            select v.Key)
                 .OrderBy((k) => k.TranslationUnit)
-                 select JObject.FromObject(k.Order()));
+                 select new JObject(JObject.FromObject(k.Order()).Properties())
+                 {
+                     // The unit's map enumerates in hash order, so its keys are sorted here.
+                     ["Dependencies"] = JObject.FromObject(new SortedDictionary<string, string>(k.Dependencies))
+                 });
             jsonObject.WriteTo(writer);
         }
     }

@@ -11,8 +11,9 @@ namespace BelraVex.ObmeRix
     public static class DependencyUnitExtension
     {
         /// <summary>
-        /// Replaces Dependencies with a key-sorted copy so serialized output is stable. The new map
-        /// uses the default comparer, not the OS path comparer.
+        /// Replaces Dependencies with a copy filled in key order. The new map uses the default
+        /// comparer, not the OS path comparer, and enumerates in hash order, so the converter sorts
+        /// the keys again as it writes them.
         /// </summary>
         public static DependencyUnit Order(this DependencyUnit unit)
         {

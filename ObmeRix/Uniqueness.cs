@@ -10,8 +10,9 @@ namespace BelraVex.ObmeRix
     public static class DependencyUnitExtension
     {
         /// <summary>
-        /// Replaces the dependencies with a key-sorted copy so the saved JSON has a stable order;
-        /// the copy uses the default comparer rather than the path comparer.
+        /// Replaces the dependencies with a copy filled in key order; the copy uses the default
+        /// comparer rather than the path comparer and enumerates in hash order, so the converter
+        /// sorts the keys again as it writes them.
         /// </summary>
         public static DependencyUnit Order(this DependencyUnit unit) {
 
@@ -120,7 +121,11 @@ namespace BelraVex.ObmeRix
         public override void WriteJson(JsonWriter writer, KeyValuePair<DependencyUnit, object>[] value, JsonSerializer serializer)
         {
             new Newtonsoft.Json.Linq.JArray((from v in value orderby v.Key.TranslationUnit select v.Key)
-                .Select(item => Newtonsoft.Json.Linq.JObject.FromObject(item.Order()))).WriteTo(writer);
+                .Select(item => new Newtonsoft.Json.Linq.JObject(Newtonsoft.Json.Linq.JObject.FromObject(item.Order()).Properties())
+                {
+                    // The unit's map enumerates in hash order, so its keys are sorted here.
+                    ["Dependencies"] = Newtonsoft.Json.Linq.JObject.FromObject(new SortedDictionary<string, string>(item.Dependencies))
+                })).WriteTo(writer);
         }
 
     }

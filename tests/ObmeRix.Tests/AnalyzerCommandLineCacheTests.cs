@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.Analyzer;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ObmeRix.Tests
@@ -61,6 +65,19 @@ namespace ObmeRix.Tests
                 new DependencyCache(project, new[] { source }, cacheRoot, null, false, false, false).ValidateFilePath());
             Assert.Equal(DependencyCache.ValidationResult.DepCacheSourceRootNotCorrect,
                 new DependencyCache(project, new[] { source }, cacheRoot, Path.Combine(_dir, "nowhere"), false, false, false).ValidateFilePath());
+        }
+
+        /// <summary>
+        /// A unit's dependencies are written sorted by path, whatever order they were found in.
+        /// </summary>
+        [Fact]
+        public void DependencyUnitIsWrittenWithItsDependenciesSorted()
+        {
+            var headers = Enumerable.Range(0, 40).Select(i => Path.Combine(_dir, "src", "h" + i + ".h")).Reverse().ToDictionary(h => h, h => "");
+            var unit = new DependencyUnit(Path.Combine(_dir, "src", "a.cpp"), headers);
+            var json = JsonConvert.SerializeObject(new[] { new KeyValuePair<DependencyUnit, object>(unit, null) }, new DependencyUnitDictionaryConverter());
+            var written = JArray.Parse(json)[0]["Dependencies"].Cast<JProperty>().Select(p => p.Name).ToList();
+            Assert.Equal(headers.Keys.OrderBy(h => h), written);
         }
 
         [Fact]
