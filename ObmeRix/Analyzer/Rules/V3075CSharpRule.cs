@@ -21,12 +21,13 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public void VisitPrefixUnaryExpression(SemanticModelAdapter model, Core.Walkers.VisitInfo visitInfo,
             PrefixUnaryExpressionSyntax node, AnalysisResults results)
         {
-            if (ApplyRule(model, node))
+            uint level = Level;
+            if (ApplyRule(model, node, ref level))
             {
                 results.AppendError(this, node, 
                     string.Format(AnalyzerResources.V3075Message, node.OperatorToken), 
                     string.Format(AnalyzerResources.V3075VerboseMessage, 
-                        node.OperatorToken, node.GetNormalizedText()), Level);
+                        node.OperatorToken, node.GetNormalizedText()), level);
             }
         }
 
@@ -34,7 +35,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// Reports a prefix operator applied directly to the same operator, with parentheses in
         /// between ignored. For example "--x", "!!x" or "-(-x)".
         /// </summary>
-        private bool ApplyRule(SemanticModelAdapter model, PrefixUnaryExpressionSyntax node)
+        private bool ApplyRule(SemanticModelAdapter model, PrefixUnaryExpressionSyntax node, ref uint level)
         {
             var operand = node.Operand.SkipParenthesize();
             var outerUnary = node;
@@ -42,7 +43,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             if(outerUnary.Kind() == innerUnary.Kind())
             {
                 // For "!!", a null or reference operand type means no report. Value-type cases are
-                // still reported, but with Level raised to lowLevel.
+                // still reported, but with the level of this report raised to lowLevel.
                 if(innerUnary.IsKind(SyntaxKind.LogicalNotExpression))
                 {
                     var unaryExpr = innerUnary.SkipParenthesize() as PrefixUnaryExpressionSyntax;
@@ -51,9 +52,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                     var operandType = model.GetTypeSymbol(unaryExpr.Operand);
                     if(operandType is null || operandType.IsReferenceType)
                         return false;
-                    // Level is an instance property that is overwritten here and never reset, so
-                    // later reports from this rule instance keep the value 3.
-                    Level = lowLevel;
+                    level = lowLevel;
                 }
 
                 return true;
