@@ -30,9 +30,10 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
             int line1 = 0;
             int line2 = 0;
 
-            if (ApplyRuleV3029(model, node, ref line1, ref line2))
+            uint level = Level;
+            if (ApplyRuleV3029(model, node, ref line1, ref line2, ref level))
             {
-                results.AppendError(this, new List<int> { line1, line2 }, message: AnalyzerResources.V3029Message, verboseMessage: string.Format(AnalyzerResources.V3029VerboseMessage, line1, line2));
+                results.AppendError(this, new List<int> { line1, line2 }, message: AnalyzerResources.V3029Message, verboseMessage: string.Format(AnalyzerResources.V3029VerboseMessage, line1, line2), level: level);
             }
         }
 
@@ -40,7 +41,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         /// The pair is always formed from node and the if right after it, so each pair is reported
         /// only from its first statement.
         /// </summary>
-        bool ApplyRuleV3029(SemanticModelAdapter model, IfStatementSyntax node, ref int line1, ref int line2)
+        bool ApplyRuleV3029(SemanticModelAdapter model, IfStatementSyntax node, ref int line1, ref int line2, ref uint level)
         {
             (int NodeTupleIndex, IfStatementSyntax ifStatementSyntax)[] ends = GetIfsWithoutElse(node.Parent.ChildNodes());
             if (ends.Length < 2)
@@ -193,7 +194,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                         }
                         if (haveChanged)
                         {
-                            SyntaxNodeUtils.DecreaseWarningLevel(ref defaultLevel);
+                            SyntaxNodeUtils.DecreaseWarningLevel(ref level);
                         }
                         line1 = current?.ifStatementSyntax.Condition.GetLineNumber() ?? 0;
                         line2 = next.ifStatementSyntax.Condition.GetLineNumber();
