@@ -16,8 +16,8 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
     public class V3227CSharpRule : ISingleErrorCodeRule, IRule, IRuleInfo, IVisitBinaryExpressionRule
     {
         /// <summary>
-        /// Level 3 by default; raised to 2 in place when the other operand is a constant
-        /// expression, and never reset, so it persists for later visits.
+        /// Level 3 by default; a report whose other operand is a constant expression is raised to
+        /// 2.
         /// </summary>
         public uint _level = 3;
 
@@ -110,11 +110,12 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
                 // binary.
                 var operatorOtherExpression = node.Right is BinaryExpressionSyntax ? (node.Right as BinaryExpressionSyntax)!.OperatorToken : (node.Left as BinaryExpressionSyntax)!.OperatorToken;
                 var expressionWithConstant = node.Right as BinaryExpressionSyntax;
+                var level = _level;
                 if ((expressionWithConstant != null && model.GetConstantValue(expressionWithConstant).HasValue) 
                     || (node.Left is BinaryExpressionSyntax expr_ && model.GetConstantValue(expr_).HasValue))
-                    _level = 2;
+                    level = 2;
                 results.AppendError(this, node, AnalyzerResources.V3227Message,
-                    string.Format(AnalyzerResources.V3227MessageVerbose, operatorOtherExpression.Text, node.OperatorToken.Text), verboseMessageTemplate: AnalyzerResources.V3227MessageVerbose);
+                    string.Format(AnalyzerResources.V3227MessageVerbose, operatorOtherExpression.Text, node.OperatorToken.Text), level: level, verboseMessageTemplate: AnalyzerResources.V3227MessageVerbose);
             }
         }
 
