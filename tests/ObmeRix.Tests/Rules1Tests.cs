@@ -155,5 +155,21 @@ class C
             Assert.Equal(new[] { "V3213" }, Codes(unity, typeof(V3213CSharpRule)));
             Assert.Empty(Codes(unity.Replace("typeof(string)", "typeof(UnityEngine.IMover)"), typeof(V3213CSharpRule)));
         }
+
+        /// <summary>
+        /// A report made at a changed level leaves the level of the rule's later reports in the
+        /// file as it was: !!f on a bool (3) before -(-x) (2); a shift by a constant sum (2) before
+        /// one by n + 1 (3); repeated ifs around an unknown call (3) before repeated ifs around an
+        /// increment (2).
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(V3075CSharpRule), "bool M(int x) { bool a = !!f; return a && -(-x) > 0; }", new uint[] { 3, 2 })]
+        [InlineData(typeof(V3227CSharpRule), "int M(int x) { return (x << 1 + 2) + (x << n + 1); }", new uint[] { 2, 3 })]
+        [InlineData(typeof(V3029CSharpRule), "void M() { if (f) System.Console.WriteLine(); if (f) System.Console.WriteLine(); n++;\n if (f) n++; if (f) n--; }", new uint[] { 3, 2 })]
+        public void AReportAtAnotherLevelLeavesTheLaterReportsLevel(Type rule, string method, uint[] levels)
+        {
+            var errors = RuleFamiliesTests.Analyze("class C { int n; bool f;\n" + method + " }", new RulesContainer(new[] { rule }));
+            Assert.Equal(levels, errors.Select(error => error.Level).ToArray());
+        }
     }
 }
