@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using BelraVex.ObmeRix;
 using BelraVex.ObmeRix.Analyzer.Core;
 using BelraVex.ObmeRix.Analyzer.Rules;
 using Xunit;
@@ -172,6 +174,46 @@ class Player : UnityEngine.MonoBehaviour
             var analysis = System.Threading.Tasks.Task.Run(() => Codes(source, typeof(V4004CSharpRule)));
             Assert.True(analysis.Wait(TimeSpan.FromMinutes(1)), "the analysis did not end");
             Assert.Equal(new[] { "V4004", "V4004", "V4004" }, analysis.Result);
+        }
+
+        /// <summary>
+        /// Camera.main read in a loop of Update, which runs every frame, gives V4005, a rule of the
+        /// optimization group: a rules config turning that group off (//-V::OP) leaves none.
+        /// </summary>
+        [Fact]
+        public void AHeavyMemberReadInUpdateIsReportedInTheOptimizationGroup()
+        {
+            const string source = @"
+namespace UnityEngine
+{
+    public class MonoBehaviour { }
+    public class Camera { public static Camera main => null; public float depth; }
+}
+class Player : UnityEngine.MonoBehaviour
+{
+    float depth;
+    void Update()
+    {
+        for (int i = 0; i < 10; i++)
+            depth += UnityEngine.Camera.main.depth;
+    }
+}";
+            var dir = Path.Combine(Path.GetTempPath(), "NoOptimizationGroup" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var config = Path.Combine(dir, "App.evbenorconfig");
+                File.WriteAllText(config, "//-V::OP\n");
+                var options = new AnalyzerOptionsFactory().Get(null, null, Path.Combine(dir, "App.csproj"), false, false, new ApplicationSettings(),
+                    null, null, false, false, false, analyzerArguments: new AnalyzerArguments { EVBENORRulesConfigPath = config });
+
+                Assert.Equal(new[] { "V4005" }, Codes(source, typeof(V4005CSharpRule)));
+                Assert.Empty(RuleFamiliesTests.Analyze(source, new RulesContainer(new[] { typeof(V4005CSharpRule) }), options: options));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
