@@ -21,7 +21,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public uint CWEId => 0;
 
-        public AnalyzerType AnalyzerType => AnalyzerType.CSharp;
+        public AnalyzerType AnalyzerType => AnalyzerType.Optimization;
 
         protected override void VisitAssignmentExpressionIfFrequent(SemanticModelAdapter model, VisitInfo visitInfo, AssignmentExpressionSyntax node, AnalysisResults results)
         {

@@ -33,7 +33,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
         public uint Level => _level;
         public uint CWEId => 0;
 
-        public AnalyzerType AnalyzerType => AnalyzerType.ApplicationLogic;
+        public AnalyzerType AnalyzerType => AnalyzerType.Optimization;
 
         private uint _level;
 

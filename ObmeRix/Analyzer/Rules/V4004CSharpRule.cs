@@ -25,7 +25,7 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 
         public uint CWEId => 0;
 
-        public AnalyzerType AnalyzerType => AnalyzerType.CSharp;
+        public AnalyzerType AnalyzerType => AnalyzerType.Optimization;
 
         protected override bool FilterMatchPairEvents => true;
 
