@@ -93,5 +93,36 @@ class C
             Assert.Equal(new[] { "V3188" }, Codes(source, typeof(V3188CSharpRule)));
             Assert.Empty(Codes(source.Replace("if (!target)", "if (target)"), typeof(V3188CSharpRule)));
         }
+
+        /// <summary>
+        /// A Unity object used and passed to a method while alive, then passed again where its
+        /// check found it destroyed, gives V3188 for the second call.
+        /// </summary>
+        [Fact]
+        public void AUnityObjectPassedAgainWhereItMayBeDestroyedIsReported()
+        {
+            const string source = @"
+namespace UnityEngine
+{
+    public class Object
+    {
+        public string name { get; set; }
+        public static implicit operator bool(Object o) => o != null;
+    }
+    public class GameObject : Object { }
+}
+class C
+{
+    string Name(UnityEngine.GameObject o) { return o.name; }
+    string M(UnityEngine.GameObject target)
+    {
+        var first = target.name + Name(target);
+        if (!target)
+            return Name(target);
+        return first;
+    }
+}";
+            Assert.Equal(new[] { "V3188" }, Codes(source, typeof(V3188CSharpRule)));
+        }
     }
 }

@@ -157,9 +157,6 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				// yields 3.
 				index++;
 
-				if (HasBeenProcessed(argumentExpression, model))
-					continue;
-
 				var referenceVirtualValue = VirtualValuesUtils.GetAnnotatedValuesFromArgument(model, virtualValuesContainer, node, argumentExpression, visitInfo.ParentContainer.Walker.TimeoutAndGlobalCancellationToken).OfType<ReferenceVirtualValue>().FirstOrDefault();
 				if (referenceVirtualValue == null)
 					continue;
@@ -171,6 +168,10 @@ namespace BelraVex.ObmeRix.Analyzer.Rules
 				// destroyed state, and that state coming from an expression rather than another
 				// source.
 				if (annotation == null || unityDestroyedState is UnityObjectDestroyState.UnknownOrNotDestroyed || unityDestroyStateSourceType is not UnityDestroyStateSourceType.Expression)
+					continue;
+
+				// After the state checks, as in ApplyRule: HasBeenProcessed records the node.
+				if (HasBeenProcessed(argumentExpression, model))
 					continue;
 
 				if (model.GetSymbol(annotation.Site)?.Kind == SymbolKind.Field)
