@@ -202,6 +202,31 @@ class C
             Assert.DoesNotContain(Analyze(CheckedBeforeUse, typeof(V3095CSharpRule)), error => error.ErrorCode == "V3095");
         }
 
+        private const string SetterWithErrorCode = @"
+using System.Runtime.InteropServices;
+class C
+{
+    bool _f;
+    int _x;
+    public int P
+    {
+        get { return _x; }
+        set { _x = 1; Marshal.ThrowExceptionForHR(CODE); }
+    }
+}";
+
+        /// <summary>
+        /// ThrowExceptionForHR throws only for a negative code: a setter whose code may be 0 comes
+        /// back and is reported for not using its value; one whose code is always negative never
+        /// comes back and is not.
+        /// </summary>
+        [Fact]
+        public void ErrorCodeThatMayBeNonNegativeDoesNotHalt()
+        {
+            Assert.Contains(Analyze(SetterWithErrorCode.Replace("CODE", "_f ? -1 : 0"), typeof(V3077CSharpRule)), error => error.ErrorCode == "V3077");
+            Assert.DoesNotContain(Analyze(SetterWithErrorCode.Replace("CODE", "_f ? -2 : -1"), typeof(V3077CSharpRule)), error => error.ErrorCode == "V3077");
+        }
+
         /// <summary>
         /// The `//vv:` markers of the project's test walker: each names a variable and the contract
         /// its value must have at that point of the flow.

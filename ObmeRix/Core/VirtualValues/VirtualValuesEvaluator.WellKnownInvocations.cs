@@ -420,9 +420,9 @@ namespace BelraVex.ObmeRix.Core.VirtualValues
       {
         // Only a negative HRESULT counts as a failure that makes ThrowExceptionForHR throw. The
         // call is marked as halting only when the lowest possible value of the code is known
-        // precisely and is below zero. For example, a code with a precise min bound of -2147467259
-        // halts; a code known to range over 0..5 does not.
-        result = (int)errorCodeVariable.Value.GetMinBound() < 0;
+        // precisely and even the highest possible value is below zero. For example, a code of
+        // -2147467259 halts; a code known to range over -1..5 does not.
+        result = (int)errorCodeVariable.Value.GetMaxBound() < 0;
       }
 
       if (result)
