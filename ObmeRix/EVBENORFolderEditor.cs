@@ -23,10 +23,10 @@ namespace BelraVex.ObmeRix
         {
             try
             {
-                // Only string values are edited; null or any other type is handed back unchanged
-                // without opening the dialog.
+                // Only string values are edited, null (a folder not set yet) among them; any other
+                // type is handed back unchanged without opening the dialog.
                 string path = value as string;
-                if (path == null)
+                if (path == null && value != null)
                 {
                     return value;
                 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Runtime.Serialization;
+using System.Windows.Forms;
 using BelraVex.ObmeRix;
 using Microsoft.VisualStudio.Shell;
 using Xunit;
@@ -64,6 +65,30 @@ namespace ObmeRix.Tests
                     File.WriteAllBytes(path, saved);
                 SettingsManager.Instance.Settings = before;
             }
+        }
+
+        /// <summary>
+        /// The source tree root's browse button on a root not set yet (null): the folder dialog
+        /// opens, and OK hands back the chosen folder with its separator.
+        /// </summary>
+        [Fact]
+        public void FolderEditorBrowsesForAFolderNotSetYet()
+        {
+            object chosen;
+            using (var answer = new Timer { Interval = 100 })
+            using (var editor = new EVBENORFolderEditor())
+            {
+                answer.Tick += (s, e) =>
+                {
+                    var dialog = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.GetType().DeclaringType == typeof(CommonDialog));
+                    ((Button)dialog?.AcceptButton)?.PerformClick();
+                };
+                answer.Start();
+                chosen = editor.EditValue(null, null, null);
+            }
+
+            Assert.EndsWith(Path.DirectorySeparatorChar.ToString(), Assert.IsType<string>(chosen));
+            Assert.True(Directory.Exists((string)chosen));
         }
 
         [Fact]

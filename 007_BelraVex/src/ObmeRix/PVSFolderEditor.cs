@@ -28,10 +28,10 @@ namespace BelraVex.ObmeRix
 		{
 			try
 			{
-				// Non-string values, including null, are returned unchanged without opening the
-				// dialog.
+				// Non-string values are returned unchanged without opening the dialog; null (a
+				// folder not set yet) opens it.
 				string oldPath = value as string;
-				if (oldPath == null)
+				if (oldPath == null && value != null)
 				{
 					return value;
 				}
