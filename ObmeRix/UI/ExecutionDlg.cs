@@ -201,8 +201,8 @@ namespace BelraVex.ObmeRix.UI
 
 		public void SetProgressBarValueAndMaximumAndUpdateFilesCountAndTimesLabels(bool analyzeModifiedFiles, int progressBarValue, int progressBarMaximum)
 		{
-			progressBar.Value = progressBarValue;
 			progressBar.Maximum = progressBarMaximum;
+			progressBar.Value = progressBarValue;
 			if (analyzeModifiedFiles)
 			{
 				SetFilesCountLabelWithoutTotalCount(progressBar.Value);

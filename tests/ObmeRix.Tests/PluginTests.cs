@@ -52,6 +52,36 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// The progress dialog's count as the analysis updates it: a count past the old total,
+        /// with a larger new total, is shown as both.
+        /// </summary>
+        [Fact]
+        public void ProgressDialogTakesACountPastItsOldTotal()
+        {
+            var host = new Mock<IObmeRixPlugin>();
+            bool colorsFound;
+            host.Setup(h => h.GetControlColors(out colorsFound)).Returns(new Hashtable());
+            host.Setup(h => h.ApplyColorTheme(It.IsAny<Bitmap>(), It.IsAny<EVBENORColorIndexes>())).Returns((Bitmap b, EVBENORColorIndexes i) => b);
+            // As the package: the report window, which the dialog joins, is made on first use.
+            host.Setup(h => h.InitializeErrorListWindow()).Callback(() => new DynamicErrorListControl());
+            IObmeRixPlugin before = ProcessingEngine.PluginInstance;
+            ProcessingEngine.PluginInstance = host.Object;
+            try
+            {
+                using (var dialog = new BelraVex.ObmeRix.UI.ExecutionDlg(new ManualResetEvent(false), null))
+                {
+                    dialog.SetInitialCount(10, 0, 0);
+                    dialog.SetProgressBarValueAndMaximumAndUpdateFilesCountAndTimesLabels(false, 20, 30);
+                    Assert.Equal("20/30", dialog.Controls.Find("label_files_c", true).Single().Text);
+                }
+            }
+            finally
+            {
+                ProcessingEngine.PluginInstance = before ?? host.Object;
+            }
+        }
+
+        /// <summary>
         /// The recent-reports list as the package builds it (PerformInitialize): each report is an OLE
         /// command of its own from id 8192 on, beside the hidden anchor command; clicking one hands
         /// its report to the package's handler, which opens it.
