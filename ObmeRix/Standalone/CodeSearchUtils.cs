@@ -93,9 +93,7 @@ namespace BelraVex.ObmeRix.Standalone
 						// keyword ending the earlier lines, this is not a definition.
 						if (!string.IsNullOrEmpty(lineBefore.ToString()) || !IsCppDefinition(readBuffer))
 						{
-							// Result is reset to false when a C++ definition candidate is
-							// rejected, even if an earlier line had set it to true.
-							Result = false;
+							// A rejected candidate leaves Result as earlier lines set it.
 							return;
 						}
 					}

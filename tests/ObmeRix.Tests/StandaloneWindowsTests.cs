@@ -83,6 +83,23 @@ namespace ObmeRix.Tests
         }
 
         /// <summary>
+        /// Definition search in a file whose first hit is a definition and whose later hit is not:
+        /// the file is still reported as found, beside its one match.
+        /// </summary>
+        [Fact]
+        public void DefinitionSearchKeepsAFileFoundAfterALaterHitThatIsNoDefinition()
+        {
+            string file = Path.Combine(_dir, "shape.h");
+            File.WriteAllText(file, "struct Shape {};\nShape make();\n");
+
+            var results = new SynchronizedBindingList<FindResult>();
+            bool found = false;
+            CodeSearchUtils.FindTablessTextInFile("Shape", "Shape", file, results, StringComparison.InvariantCulture, SearchMode.CppDefinition, ref found);
+            Assert.Single(results);
+            Assert.True(found);
+        }
+
+        /// <summary>
         /// The recent-files menu as the main window keeps it: a report opened is listed first, and is
         /// listed again by the menu of the next run.
         /// </summary>

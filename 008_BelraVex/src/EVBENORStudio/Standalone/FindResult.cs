@@ -199,9 +199,7 @@ namespace BelraVex.ObmeRix.Standalone
 				if (!IsCppDefinition(buffer) &&
 				    (!string.IsNullOrEmpty(buffer.ToString()) || !IsCppDefinition(readBuffer)))
 				{
-					// A rejected CppDefinition candidate sets Result to false even after earlier
-					// matches in the same file.
-					Result = false;
+					// A rejected CppDefinition candidate leaves Result as earlier matches set it.
 					return;
 				}
 			}
