@@ -85,8 +85,8 @@ namespace BelraVex.ObmeRix.UI.OptionsPages
                     // This handler is detached before removing the row, so the removal below is
                     // not repeated when the text box loses focus.
                     textBox.LostFocus -= TextBoxItemMasks_LostFocus;
-                    // When focus leaves the page, an empty entry is dropped without rebuilding the
-                    // list or moving focus. No focus is set because the page itself is losing
+                    // When focus leaves the page, an empty entry is dropped and the list rebuilt
+                    // without moving focus. No focus is set because the page itself is losing
                     // focus.
                     RemoveOption(textBox, false);
                 }
@@ -395,13 +395,13 @@ namespace BelraVex.ObmeRix.UI.OptionsPages
                     PropertyInfo propertyInfo = GetPropertyOptionsPage(viewModelParent.IndexProperty);
                     propertyInfo.SetValue(_optionsPage, viewModelParent.Options.Select(o => o.Value).ToArray(), null);
 
+                    //Показываем новую измененную коллекцию
+                    List<ViewModelItemOptionsPageDontCheckFiles> itemObjects = ConvertItemToViewModel(viewModelParent, (string[])propertyInfo.GetValue(_optionsPage, null)); //Получаем таблицу
+                    itemObjects.Add(GetEmptyRow((string[])(propertyInfo.GetValue(_optionsPage, null)), viewModelParent));       //Добавляем последнию строку
+                    viewModelParent.Options = itemObjects;
+
                     if (isSetFocusedNextElement)
                     {
-                        //Показываем новую измененную коллекцию
-                        List<ViewModelItemOptionsPageDontCheckFiles> itemObjects = ConvertItemToViewModel(viewModelParent, (string[])propertyInfo.GetValue(_optionsPage, null)); //Получаем таблицу
-                        itemObjects.Add(GetEmptyRow((string[])(propertyInfo.GetValue(_optionsPage, null)), viewModelParent));       //Добавляем последнию строку
-                        viewModelParent.Options = itemObjects;
-
                         //Установка фокуса
                         TreeViewItem parentItem = (TreeViewItem)treeViewOptions.ItemContainerGenerator.ContainerFromIndex(viewModelItem.ParentViewModel.IndexProperty);
                         // Focus moves to the row now at the deleted index. When the last entry was
