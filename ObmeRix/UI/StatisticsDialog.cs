@@ -160,18 +160,18 @@ namespace BelraVex.ObmeRix.UI
                                             // unhandled exception on a thread-pool thread ends the
                                             // process. The generator is disposed once rendering
                                             // returns or throws.
-                                            using (var chartGenerator = new ExcelChartGenerator(stats))
+                                            try
                                             {
-                                                try
+                                                using (var chartGenerator = new ExcelChartGenerator(stats))
                                                 {
                                                     string msg;
                                                     bool res = chartGenerator.Render(out msg, includeSuppressed);
                                                     if (!res) Utility.InformationMessage(msg, handle);
                                                 }
-                                                catch (Exception ex)
-                                                {
-                                                    Utility.ProcessInternalError(ex);
-                                                }
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                Utility.ProcessInternalError(ex);
                                             }
                                         }
                                         );
