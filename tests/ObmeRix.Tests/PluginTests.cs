@@ -62,12 +62,12 @@ namespace ObmeRix.Tests
             bool colorsFound;
             host.Setup(h => h.GetControlColors(out colorsFound)).Returns(new Hashtable());
             host.Setup(h => h.ApplyColorTheme(It.IsAny<Bitmap>(), It.IsAny<EVBENORColorIndexes>())).Returns((Bitmap b, EVBENORColorIndexes i) => b);
-            // As the package: the report window, which the dialog joins, is made on first use.
-            host.Setup(h => h.InitializeErrorListWindow()).Callback(() => new DynamicErrorListControl());
             IObmeRixPlugin before = ProcessingEngine.PluginInstance;
             ProcessingEngine.PluginInstance = host.Object;
             try
             {
+                // The report window, which the dialog joins, as the tool window pane makes it.
+                using (new DynamicErrorListControl())
                 using (var dialog = new BelraVex.ObmeRix.UI.ExecutionDlg(new ManualResetEvent(false), null))
                 {
                     dialog.SetInitialCount(10, 0, 0);
