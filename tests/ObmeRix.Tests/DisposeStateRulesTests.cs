@@ -64,14 +64,8 @@ class C
             Assert.Empty(Codes(source.Replace("r.Dispose();", "").Replace("return r.Get<int>();", "var n = r.Get<int>(); r.Dispose(); return n;"), typeof(V3178CSharpRule)));
         }
 
-        /// <summary>
-        /// A Unity object found false by its check (destroyed or null) and then used there gives
-        /// V3188; used where the check found it alive, none.
-        /// </summary>
-        [Fact]
-        public void AUnityObjectUsedWhereItMayBeDestroyedIsReported()
-        {
-            const string source = @"
+        /// <summary>The Unity object of the V3188 cases: its bool conversion is its destroyed-or-null check.</summary>
+        private const string UnityObject = @"
 namespace UnityEngine
 {
     public class Object
@@ -81,6 +75,16 @@ namespace UnityEngine
     }
     public class GameObject : Object { }
 }
+";
+
+        /// <summary>
+        /// A Unity object found false by its check (destroyed or null) and then used there gives
+        /// V3188; used where the check found it alive, none.
+        /// </summary>
+        [Fact]
+        public void AUnityObjectUsedWhereItMayBeDestroyedIsReported()
+        {
+            const string source = UnityObject + @"
 class C
 {
     string M(UnityEngine.GameObject target)
@@ -101,16 +105,7 @@ class C
         [Fact]
         public void AUnityObjectPassedAgainWhereItMayBeDestroyedIsReported()
         {
-            const string source = @"
-namespace UnityEngine
-{
-    public class Object
-    {
-        public string name { get; set; }
-        public static implicit operator bool(Object o) => o != null;
-    }
-    public class GameObject : Object { }
-}
+            const string source = UnityObject + @"
 class C
 {
     string Name(UnityEngine.GameObject o) { return o.name; }
