@@ -12,7 +12,7 @@ namespace BelraVex.ObmeRix.Analyzer.Core
 
     internal interface IPlaceholdersToValuesContainer
     {
-        EVBENORRulesConfig.EVBENORRulesConfig TryResolvePlaceholders();
+        EVBENORRulesConfig TryResolvePlaceholders();
 
         /// <summary>
         /// Pairs of placeholder and value used when resolving.
